@@ -1,0 +1,27 @@
+#pragma warning disable 1591
+
+namespace Privobex.AlreFen.Data
+{
+    public static partial class DB
+    {
+        public sealed partial class Context
+        {
+            private static partial class ArgFactory
+            {
+                /// <summary>
+                /// Takes the id of the API key to delete as its only input.
+                /// </summary>
+                public static Privobex.Data.GenericDbParameter[] ApiKeys_DeleteApiKey(System.Nullable<int> ApiKey_Id)
+                {
+                    // A null id is still sent as a parameter, and the procedure decides what a
+                    // null means.
+                    return new Privobex.Data.GenericDbParameter[]
+                    {
+                        new Privobex.Data.GenericDbParameter("@ApiKey_Id", System.Data.DbType.Int32, -1, System.Data.ParameterDirection.Input, ApiKey_Id)
+                    };
+                }
+            }
+        }
+    }
+}
+#pragma warning restore 1591

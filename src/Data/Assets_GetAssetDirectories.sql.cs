@@ -1,0 +1,23 @@
+#pragma warning disable 1591
+
+namespace Privobex.AlreFen.Data
+{
+    public static partial class DB
+    {
+        public sealed partial class Context
+        {
+            private static partial class ArgFactory
+            {
+                /// <summary>
+                /// Lists every asset directory. There are no parameters, so an empty shared array
+                /// is returned.
+                /// </summary>
+                public static Privobex.Data.GenericDbParameter[] Assets_GetAssetDirectories()
+                {
+                    return global::System.Array.Empty<Privobex.Data.GenericDbParameter>();
+                }
+            }
+        }
+    }
+}
+#pragma warning restore 1591

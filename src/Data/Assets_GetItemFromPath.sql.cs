@@ -1,0 +1,33 @@
+#pragma warning disable 1591
+
+namespace Privobex.AlreFen.Data
+{
+    public static partial class DB
+    {
+        public sealed partial class Context
+        {
+            private static partial class ArgFactory
+            {
+                /// <summary>
+                /// Works like Assets_FindFromPath, except that the canonical path and the cache
+                /// configuration are inputs here, and the item comes back as XML through
+                /// AssetItem_DataSet.
+                /// </summary>
+                public static Privobex.Data.GenericDbParameter[] Assets_GetItemFromPath(System.Nullable<int> Feed_Id, string AssetPath_Text, System.Nullable<Privobex.Data.YNIndicator> IncludeDeleted_Indicator, System.Nullable<Privobex.Data.YNIndicator> AllowCaseInsensitiveMatch_Indicator, string CanonicalAssetPath_Text = null, string Inherited_CacheConfiguration_XML = null, string AssetItem_DataSet = null)
+                {
+                    return new Privobex.Data.GenericDbParameter[]
+                    {
+                        new Privobex.Data.GenericDbParameter("@Feed_Id", System.Data.DbType.Int32, -1, System.Data.ParameterDirection.Input, Feed_Id),
+                        new Privobex.Data.GenericDbParameter("@AssetPath_Text", System.Data.DbType.String, -1, System.Data.ParameterDirection.Input, AssetPath_Text),
+                        new Privobex.Data.GenericDbParameter("@IncludeDeleted_Indicator", System.Data.DbType.AnsiStringFixedLength, -1, System.Data.ParameterDirection.Input, IncludeDeleted_Indicator),
+                        new Privobex.Data.GenericDbParameter("@AllowCaseInsensitiveMatch_Indicator", System.Data.DbType.AnsiStringFixedLength, -1, System.Data.ParameterDirection.Input, AllowCaseInsensitiveMatch_Indicator),
+                        new Privobex.Data.GenericDbParameter("@CanonicalAssetPath_Text", System.Data.DbType.String, -1, System.Data.ParameterDirection.Input, CanonicalAssetPath_Text),
+                        new Privobex.Data.GenericDbParameter("@Inherited_CacheConfiguration_XML", System.Data.DbType.Xml, -1, System.Data.ParameterDirection.Input, Inherited_CacheConfiguration_XML),
+                        new Privobex.Data.GenericDbParameter("@AssetItem_DataSet", System.Data.DbType.Xml, -1, System.Data.ParameterDirection.InputOutput, AssetItem_DataSet)
+                    };
+                }
+            }
+        }
+    }
+}
+#pragma warning restore 1591

@@ -1,0 +1,17 @@
+using Privobex.Extensibility.FileSystems;
+
+namespace Privobex.AlreFen.Extensibility.PackageStores
+{
+    /// <summary>
+    /// Exposes an existing file system as a package store without changing it.
+    /// </summary>
+    internal sealed class FileSystemWrapper : FileSystemPackageStore
+    {
+        public FileSystemWrapper(FileSystem fs)
+        {
+            this.FileSystem = fs;
+        }
+
+        public override FileSystem FileSystem { get; }
+    }
+}

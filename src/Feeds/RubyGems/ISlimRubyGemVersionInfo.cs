@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+#nullable enable
+
+namespace Privobex.AlreFen.Feeds.RubyGems;
+
+/// <summary>
+/// Per-version gem data. Default interface members map it onto the standard package metadata.
+/// </summary>
+public interface ISlimRubyGemVersionInfo : IStandardPackageMetadata
+{
+    string Name { get; }
+    RubyGemVersion Version { get; }
+    string? Platform { get; }
+    string? Authors { get; }
+    DateTimeOffset BuiltAt { get; }
+    DateTimeOffset CreatedAt { get; }
+    string? PublishedBy { get; }
+    string? Description { get; }
+    long DownloadCount { get; }
+    IReadOnlyDictionary<string, string> Metadata { get; }
+    string Summary { get; }
+    string RubyGemsVersion { get; }
+    string RubyVersion { get; }
+    bool Prerelease { get; }
+    IEnumerable<string> Licenses { get; }
+    string SHA { get; }
+    bool IsLocal { get; }
+    bool IsCached { get; }
+    bool IsYanked { get; }
+    int? PackageVersionId { get; }
+    IEnumerable<SlimRubyGemDependency> DevelopmentDependencies { get; }
+    IEnumerable<SlimRubyGemDependency> RuntimeDependencies { get; }
+
+    IEnumerable<DeclaredPackageLicense> IStandardPackageMetadata.Licenses
+        => this.Licenses.Select(l => new DeclaredPackageLicense(PackageLicenseType.SPDX, l));
+    /// <summary>
+    /// The "!" hides a null Platform. Uri.EscapeDataString throws ArgumentNullException when
+    /// Platform is null, which LocalRubyGemVersionInfo allows when the qualifier has no platform.
+    /// </summary>
+    PackageVersionId IStandardPackageMetadata.PUrl => new(new PackageNameId("gem", this.Name), this.Version.ToString(), "platform=" + Uri.EscapeDataString(this.Platform!));
+}

@@ -1,0 +1,12 @@
+using Privobex.Serialization;
+using Privobex.ServiceMessaging;
+
+namespace Privobex.AlreFen.Messaging;
+
+/// <summary>
+/// Carries no data. The type alone is the signal.
+/// </summary>
+[SlimSerializable]
+public sealed class EnableServiceLoggingMessage : ServiceMessage
+{
+}
