@@ -11,7 +11,6 @@ using Privobex.Configuration;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.UserDirectories;
 using System.IO;
 using System.Collections.Generic;
 
@@ -277,6 +276,37 @@ public sealed class AlreFenConfig : AlreFenConfig<AlreFenConfig>
         public static bool RunHealthChecks
         {
             get => ReadBoolean() == true;
+            set => WriteValue(value);
+        }
+        public static bool ExcludeAllDelistedNuGetPackages
+        {
+            get => ReadBoolean() == true;
+            set => WriteValue(value);
+        }
+        public static bool AllowUnassessedVulnerabilityDownloads
+        {
+            get => ReadBoolean() == true;
+            set => WriteValue(value);
+        }
+        public static bool OmitInvaldNuGetConnectorVersions
+        {
+            get => ReadBoolean() == true;
+            set => WriteValue(value);
+        }
+        public static bool ScaProjectsEnabled
+        {
+            get => ReadBoolean() == true;
+            set => WriteValue(value);
+        }
+        public static bool AllowUnknownLicenseDownloads
+        {
+            get => ReadBoolean() == true;
+            set => WriteValue(value);
+        }
+        // Minutes a completed on-demand vulnerability lookup is kept; 0 (unset) turns it off.
+        public static int OnDemandVulnerabilityInfo
+        {
+            get => ReadInt32() ?? 0;
             set => WriteValue(value);
         }
     }
@@ -1032,6 +1062,7 @@ public sealed class AlreFenConfig : AlreFenConfig<AlreFenConfig>
                 if (!OperatingSystem.IsLinux())
                 {
                     SharedConfig.UpdateConfigFile(config => config.IntegratedAuthenticationEnabled = value);
+                    SharedConfig.Initialize(true);
                 }
                 WriteValue(value);
             }
@@ -1117,7 +1148,7 @@ public sealed class AlreFenConfig : AlreFenConfig<AlreFenConfig>
                 // The new key is written first and the old key is then cleared, so the fallback in
                 // the getter cannot bring back a stale limit.
                 WriteValue(value);
-                DB.Configuration_SetValue("NuGetRequestLimit", null);
+                WriteValue((string?)null, "NuGetRequestLimit");
             }
         }
         [Undisclosed]
@@ -1143,6 +1174,7 @@ public sealed class AlreFenConfig : AlreFenConfig<AlreFenConfig>
                 if (!OperatingSystem.IsLinux())
                 {
                     SharedConfig.UpdateConfigFile(config => config.UseHttpsRedirection = value);
+                    SharedConfig.Initialize(true);
                 }
                 WriteValue(value);
             }

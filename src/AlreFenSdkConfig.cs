@@ -1,7 +1,6 @@
 using System.Net.Http.Headers;
 using Privobex.Configuration;
 using Privobex.AlreFen.Data;
-using Privobex.SDK;
 using Privobex.Security;
 using Privobex.Serialization;
 
@@ -105,12 +104,12 @@ namespace Privobex.AlreFen
             {
                 return new Web.Security.TaskChecker();
             }
-            public override Extensibility.UserDirectories.IUserDirectoryUser? GetCurrentUser()
+            public override Privobex.Extensibility.UserDirectories.IUserDirectoryUser? GetCurrentUser()
             {
                 // Any failure reading or casting the request item is treated as no signed-in user.
                 try
                 {
-                    return (Extensibility.UserDirectories.IUserDirectoryUser?)Privobex.Web.AhHttpContext.Current?.Items?[UserKey];
+                    return (Privobex.Extensibility.UserDirectories.IUserDirectoryUser?)Privobex.Web.AhHttpContext.Current?.Items?[UserKey];
                 }
                 catch
                 {
@@ -170,8 +169,8 @@ namespace Privobex.AlreFen
             public override SecureResourceInfo? GetSecureResourceById(int id) => null;
             public override IEnumerable<SecureResourceInfo>? GetSecureResources() => null;
 
-            public override IEnumerable<RaftItemInfo>? GetRaftItems(Extensibility.RaftRepositories.RaftItemType type, object? context) => null;
-            public override RaftItemInfo? GetRaftItem(Extensibility.RaftRepositories.RaftItemType type, string itemId, object? context) => null;
+            public override IEnumerable<RaftItemInfo>? GetRaftItems(Privobex.Extensibility.RaftRepositories.RaftItemType type, object? context) => null;
+            public override RaftItemInfo? GetRaftItem(Privobex.Extensibility.RaftRepositories.RaftItemType type, string itemId, object? context) => null;
 
             public override HttpClient CreateHttpClient()
             {

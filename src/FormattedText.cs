@@ -1,8 +1,4 @@
 using System.Text.Json.Serialization;
-using Privobex.ExecutionEngine;
-using Privobex.ExecutionEngine.Executer;
-using Privobex.ExecutionEngine.IO;
-using Privobex.UPack.Packaging;
 
 namespace Privobex.AlreFen;
 

@@ -1,6 +1,7 @@
 using System;
 using Privobex.Serialization;
 using Newtonsoft.Json;
+using JsonSerializer = Newtonsoft.Json.JsonSerializer;
 
 namespace Privobex.AlreFen;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen;
 

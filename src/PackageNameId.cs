@@ -2,8 +2,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text.RegularExpressions;
 using Privobex.Data;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.AlreFen.Feeds;
 
 namespace Privobex.AlreFen;

@@ -1,8 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Apk;
 using Privobex.AlreFen.Feeds.Cran;
@@ -61,29 +61,10 @@ public sealed class PackageVersionId : IEquatable<PackageVersionId>, IEquatable<
     public static bool operator !=(IPackageVersionId? id1, PackageVersionId? id2) => !Equals(id2, id1);
 
     [return: NotNullIfNotNull(nameof(id))]
-    public static implicit operator PUrl?(PackageVersionId? id)
-    {
-        if (id is null)
-            return null;
-
-        // The version ID is carried into the PUrl so a known record is not looked up again.
-        return new PUrl(id.Name.Type, id.Name.Name, id.Version, id.Name.Group, (string)id.Qualifier, id.Id);
-    }
-    [return: NotNullIfNotNull(nameof(id))]
     public static implicit operator PackageNameId?(PackageVersionId? id)
     {
         return id?.Name;
     }
-    [return: NotNullIfNotNull(nameof(purl))]
-    public static explicit operator PackageVersionId?(PUrl? purl)
-    {
-        if(purl is null)
-            return null;
-
-        // Unlike FromPUrl, the record ID is dropped here.
-        return new PackageVersionId(new PackageNameId(purl.PackageType, purl.PackageName, purl.PackageGroupName), purl.PackageVersion, purl.Qualifier, null);
-    }
-
     /// <summary>
     /// Gets the package name ID.
     /// </summary>
@@ -199,26 +180,29 @@ public sealed class PackageVersionId : IEquatable<PackageVersionId>, IEquatable<
         return new PackageVersionId(this.Name, this.Version, qualifier: default(PUrlQualifier), id: null);
     }
 
-    public PUrl ToPurl()
+    /// <summary>
+    /// Reads the form that <see cref="ToString"/> writes: pkg:type[/group]/name@version[?qualifier].
+    /// </summary>
+    public static PackageVersionId Parse(string s) => TryParse(s, out var id) ? id : throw new FormatException("Invalid format for purl string.");
+    public static bool TryParse(string? s, [NotNullWhen(true)] out PackageVersionId? id)
     {
-        return new PUrl(
-            this.Name.Type,
-            this.Name.Name,
-            this.Version,
-            this.Name.Group,
-            (string)this.Qualifier,
-            this.Id
-        );
+        id = null;
+        if (string.IsNullOrWhiteSpace(s))
+            return false;
+
+        var q = s.IndexOf('?');
+        var at = s.LastIndexOf('@', q < 0 ? s.Length - 1 : q);
+        if (at < 0 || !PackageNameId.TryParse(s[..at], out var name))
+            return false;
+
+        var version = Uri.UnescapeDataString(q < 0 ? s[(at + 1)..] : s[(at + 1)..q]);
+        if (version.Length == 0)
+            return false;
+
+        id = new PackageVersionId(name, version, q < 0 ? null : s[(q + 1)..]);
+        return true;
     }
-    public static PackageVersionId FromPUrl(PUrl purl)
-    {
-        return new PackageVersionId(
-            new PackageNameId(purl.PackageType, purl.PackageName, purl.PackageGroupName),
-            purl.PackageVersion,
-            purl.Qualifier,
-            purl.PackageId
-        );
-    }
+    public static PackageVersionId FromPUrl(PUrl purl) => new(new PackageNameId(purl.PackageType, purl.PackageName, purl.PackageGroupName), purl.PackageVersion, purl.Qualifier);
     /// <summary>
     /// Keeps both name and version record IDs, so no database lookup is needed later.
     /// </summary>

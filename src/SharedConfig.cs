@@ -66,7 +66,7 @@ namespace Privobex.AlreFen
         public static bool EmbeddedDatabaseEnabled => 
             string.IsNullOrEmpty(ConnectionString) 
                 && !string.IsNullOrEmpty(PostgresConnectionString) 
-                && PostgresConnectionString.Contains("Server=127.0.0.1") 
+                && (PostgresConnectionString.Contains("Server=127.0.0.1") || PostgresConnectionString.Contains("Host=127.0.0.1")) 
                 && PostgresConnectionString.Contains("Port=5728");
         /// <summary>
         /// Gets whether to use PostgreSQL.
@@ -125,10 +125,9 @@ namespace Privobex.AlreFen
                 // lists come from the same lookup order: environment first, then the override
                 // file, then the config file.
                 var webServerUrls23 = ReadUrls() ?? overrideFile?.Prefixes ?? configFile?.WebServerUrls;
-                // ProcessUrls enumerates its input, so if no environment variable, override file
-                // or config file gives URLs this throws; WebServerUrls above is left null in the
-                // same case.
-                WebServerUrls23 = ProcessUrls(webServerUrls23).ToList();
+                // If no environment variable, override file or config file gives URLs, the list is
+                // empty; WebServerUrls above is left null in the same case.
+                WebServerUrls23 = ProcessUrls(webServerUrls23 ?? []).ToList();
                 WebServerCertificate = ReadServerEndpoint() ?? configFile?.WebServerCertificate;
                 IntegratedAuthenticationEnabled = ReadIntegratedAuthenticationEnabled() ?? configFile?.IntegratedAuthenticationEnabled;
                 UseHttpsRedirection = ReadUseHttpsRedirection() ?? configFile?.UseHttpsRedirection;

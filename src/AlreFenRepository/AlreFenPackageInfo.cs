@@ -1,5 +1,5 @@
 using Privobex.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.AlreFenRepository
 {

@@ -5,8 +5,8 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.TableTypes;
 using Privobex.Security.ApiKeys;
 using Privobex.Serialization;
 using Privobex.Web.Handlers;
@@ -195,6 +195,7 @@ public sealed class AlreFenApiKey : IApiKeyData
         }
         if (string.IsNullOrWhiteSpace(key.ImpersonateUser)
             && key is not null
+            && key.AllowFeedManagementApi == false
             && key.AllowPackagePromotionApi == false
             && key.AllowRepackagingApi == false
             && key.UseApiKeyTasks == false)
@@ -267,6 +268,7 @@ public sealed class AlreFenApiKey : IApiKeyData
         }
         else if (string.IsNullOrWhiteSpace(key.ImpersonateUser)
             && key is not null
+            && key.AllowFeedManagementApi == false
             && key.AllowPackagePromotionApi == false
             && key.AllowRepackagingApi == false
             && key.UseApiKeyTasks == false)
@@ -283,7 +285,7 @@ public sealed class AlreFenApiKey : IApiKeyData
             key.AllowFeedManagementApi,
             key.AllowPackagePromotionApi,
             key.AllowRepackagingApi,
-            key.AllowSbomUpload,
+            key.AllowSbomApi,
             key.AllowSbomUpload
         );
     }

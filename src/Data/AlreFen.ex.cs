@@ -9,25 +9,12 @@ using Privobex.Diagnostics;
 using Privobex.IO;
 using Privobex.Web;
 using Privobex.AlreFen;
-using Privobex.AlreFen.ComponentModel;
-using Privobex.AlreFen.AssetDirectories;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.TableTypes;
 using Privobex.AlreFen.Extensibility;
-using Privobex.AlreFen.Erorrs;
 using Privobex.AlreFen.Feeds;
-using Privobex.AlreFen.Feeds.RemoteRepositories;
-using Privobex.AlreFen.Feeds.Licenses.CycloneDxModels;
-using Privobex.AlreFen.Feeds.VulnerabilityDatabases.OssIndex;
-using Privobex.AlreFen.Jobs;
 using Privobex.AlreFen.Licensing;
-using Privobex.AlreFen.Migrations;
 using Privobex.AlreFen.Packages;
-using Privobex.AlreFen.Plugins;
-using Privobex.AlreFen.PowerShell;
-using Privobex.AlreFen.UPack;
-using Privobex.AlreFen.WebApplications;
-using Privobex.AlreFen.Web.Feeds;
 
 // This file is generated; any changes will be overwritten during the next build!
 namespace Privobex.AlreFen.Data

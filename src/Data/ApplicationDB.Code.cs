@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.TableTypes;
 using Privobex.Data;
 
 #nullable enable
@@ -19,6 +19,70 @@ namespace Privobex.AlreFen.Data
             /// </summary>
             public Task Policies_SetFeedsAsync(int? Policy_Id, string? FeedIds_Csv) =>
                 ExecuteNonQueryAsync("Policies_SetFeeds", DB.Context.ArgFactory.Policies_SetFeeds(Policy_Id, FeedIds_Csv));
+            public void Policies_SetFeeds(int? Policy_Id, string? FeedIds_Csv) =>
+                ExecuteNonQuery("Policies_SetFeeds", DB.Context.ArgFactory.Policies_SetFeeds(Policy_Id, FeedIds_Csv));
+            public int? Policies_CreateOrUpdateException(int? Policy_Id, string PolicyException_Configuration, int? PolicyException_Id = null) =>
+                ExecuteScalar<int?>("Policies_CreateOrUpdateException", DB.Context.ArgFactory.Policies_CreateOrUpdateException(Policy_Id, PolicyException_Configuration, PolicyException_Id), 2);
+            public Task<int?> Policies_CreateOrUpdateExceptionAsync(int? Policy_Id, string PolicyException_Configuration, int? PolicyException_Id = null) =>
+                ExecuteScalarAsync<int?>("Policies_CreateOrUpdateException", DB.Context.ArgFactory.Policies_CreateOrUpdateException(Policy_Id, PolicyException_Configuration, PolicyException_Id), 2);
+            public int? Policies_CreateOrUpdatePolicy(string Policy_Name, string PriorityOverride_Code, string OtherRules_Configuration, int? Policy_Id = null) =>
+                ExecuteScalar<int?>("Policies_CreateOrUpdatePolicy", DB.Context.ArgFactory.Policies_CreateOrUpdatePolicy(Policy_Name, PriorityOverride_Code, OtherRules_Configuration, Policy_Id), 3);
+            public Task<int?> Policies_CreateOrUpdatePolicyAsync(string Policy_Name, string PriorityOverride_Code, string OtherRules_Configuration, int? Policy_Id = null) =>
+                ExecuteScalarAsync<int?>("Policies_CreateOrUpdatePolicy", DB.Context.ArgFactory.Policies_CreateOrUpdatePolicy(Policy_Name, PriorityOverride_Code, OtherRules_Configuration, Policy_Id), 3);
+            public void Policies_DeleteException(int? PolicyException_Id) =>
+                ExecuteNonQuery("Policies_DeleteException", DB.Context.ArgFactory.Policies_DeleteException(PolicyException_Id));
+            public Task Policies_DeleteExceptionAsync(int? PolicyException_Id) =>
+                ExecuteNonQueryAsync("Policies_DeleteException", DB.Context.ArgFactory.Policies_DeleteException(PolicyException_Id));
+            public void Policies_DeletePolicy(int? Policy_Id) =>
+                ExecuteNonQuery("Policies_DeletePolicy", DB.Context.ArgFactory.Policies_DeletePolicy(Policy_Id));
+            public Task Policies_DeletePolicyAsync(int? Policy_Id) =>
+                ExecuteNonQueryAsync("Policies_DeletePolicy", DB.Context.ArgFactory.Policies_DeletePolicy(Policy_Id));
+            public Outputs.Policies_GetAllPolicyData Policies_GetAllPolicyData()
+            {
+                var parameters = DB.Context.ArgFactory.Policies_GetAllPolicyData();
+                using (var result = this.Execute("Policies_GetAllPolicyData", parameters, Privobex.Data.DatabaseCommandReturnType.DataSet))
+                {
+                    var tablePolicies = ReadAndAdvance<Tables.Policies>(result);
+                    var tablePolicyAssessmentTypeRules = ReadAndAdvance<Tables.PolicyAssessmentTypeRules>(result);
+                    var tablePolicyLicenseRules = ReadAndAdvance<Tables.PolicyLicenseRules>(result);
+                    var tablePolicyExceptions = ReadAndAdvance<Tables.PolicyExceptions>(result);
+                    var tableFeedPolicies = ReadAndAdvance<Tables.FeedPolicies>(result);
+                    var tableProjectPolicies = ReadAndAdvance<Tables.ProjectPolicies>(result);
+                    result.CopyOutputValues(parameters);
+                    return new DB.Outputs.Policies_GetAllPolicyData()
+                    {
+                        Policies = tablePolicies,
+                        PolicyAssessmentTypeRules = tablePolicyAssessmentTypeRules,
+                        PolicyLicenseRules = tablePolicyLicenseRules,
+                        PolicyExceptions = tablePolicyExceptions,
+                        FeedPolicies = tableFeedPolicies,
+                        ProjectPolicies = tableProjectPolicies
+                    };
+                }
+            }
+            public async Task<Outputs.Policies_GetAllPolicyData> Policies_GetAllPolicyDataAsync()
+            {
+                var parameters = DB.Context.ArgFactory.Policies_GetAllPolicyData();
+                using (var result = await this.ExecuteAsync("Policies_GetAllPolicyData", parameters, Privobex.Data.DatabaseCommandReturnType.DataSet).ConfigureAwait(false))
+                {
+                    var tablePolicies = await ReadAndAdvanceAsync<Tables.Policies>(result).ConfigureAwait(false);
+                    var tablePolicyAssessmentTypeRules = await ReadAndAdvanceAsync<Tables.PolicyAssessmentTypeRules>(result).ConfigureAwait(false);
+                    var tablePolicyLicenseRules = await ReadAndAdvanceAsync<Tables.PolicyLicenseRules>(result).ConfigureAwait(false);
+                    var tablePolicyExceptions = await ReadAndAdvanceAsync<Tables.PolicyExceptions>(result).ConfigureAwait(false);
+                    var tableFeedPolicies = await ReadAndAdvanceAsync<Tables.FeedPolicies>(result).ConfigureAwait(false);
+                    var tableProjectPolicies = await ReadAndAdvanceAsync<Tables.ProjectPolicies>(result).ConfigureAwait(false);
+                    result.CopyOutputValues(parameters);
+                    return new DB.Outputs.Policies_GetAllPolicyData()
+                    {
+                        Policies = tablePolicies,
+                        PolicyAssessmentTypeRules = tablePolicyAssessmentTypeRules,
+                        PolicyLicenseRules = tablePolicyLicenseRules,
+                        PolicyExceptions = tablePolicyExceptions,
+                        FeedPolicies = tableFeedPolicies,
+                        ProjectPolicies = tableProjectPolicies
+                    };
+                }
+            }
             /// <summary>
             /// The rule entries are passed as a table argument. Any type implementing
             /// IPolicyAssessmentRuleEntry is accepted, and an empty sequence is forwarded as is.

@@ -15,7 +15,7 @@ namespace Privobex.AlreFen.Data
             /// size of -1 leaves the length unset, and nullable arguments are passed through as
             /// null values.
             /// </summary>
-            private static class ArgFactory
+            private static partial class ArgFactory
             {
                 public static GenericDbParameter[] BowerPackages_GetPackages(Int32? Feed_Id)
                 {

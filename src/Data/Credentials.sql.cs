@@ -29,7 +29,7 @@ namespace Privobex.AlreFen.Data
                         new Privobex.Data.GenericDbParameter("@Credential_Name", System.Data.DbType.String, 50, System.Data.ParameterDirection.Input, Credential_Name),
                         new Privobex.Data.GenericDbParameter("@CredentialType_Name", System.Data.DbType.AnsiString, 50, System.Data.ParameterDirection.Input, CredentialType_Name),
                         new Privobex.Data.GenericDbParameter("@Configuration_Xml", System.Data.DbType.Xml, -1, System.Data.ParameterDirection.Input, Configuration_Xml),
-                        new Privobex.Data.GenericDbParameter("@AllowFunctionAccess_Indicator", System.Data.DbType.AnsiStringFixedLength, 1, System.Data.ParameterDirection.Input, AllowFunctionAccess_Indicator),
+                        new Privobex.Data.GenericDbParameter("@AllowFunctionAccess_Indicator", System.Data.DbType.AnsiStringFixedLength, 1, System.Data.ParameterDirection.Input, AllowFunctionAccess_Indicator is null ? null : (Privobex.Data.YNIndicator)AllowFunctionAccess_Indicator),
                         new Privobex.Data.GenericDbParameter("@Credential_Id", System.Data.DbType.Int32, -1, System.Data.ParameterDirection.InputOutput, Credential_Id)
                     };
                 }

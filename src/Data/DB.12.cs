@@ -212,10 +212,9 @@ public static partial class DB
         }
 
         /// <summary>
-        /// Private, so only code inside Context can create an instance that passes keepConnection
-        /// through to the base class.
+        /// Passes keepConnection through to the base class.
         /// </summary>
-        private Context(bool keepConnection)
+        public Context(bool keepConnection)
             : base(keepConnection)
         {
         }

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 #nullable enable
 
 namespace Privobex.AlreFen.Data;

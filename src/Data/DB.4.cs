@@ -4,8 +4,8 @@ using PrivobexVarBinary = Privobex.Data.VarBinaryInput;
 using System.Threading.Tasks;
 using System.Linq;
 using Privobex.Data;
-using Privobex.AlreFen.Data.TableTypes;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Tables;
 #nullable enable
 
 namespace Privobex.AlreFen.Data;

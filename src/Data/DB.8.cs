@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Privobex.Data;
-using Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.TableTypes;
 
 namespace Privobex.AlreFen.Data
 {

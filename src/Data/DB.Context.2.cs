@@ -197,5 +197,201 @@ partial class DB
         public IEnumerable<Tables.PgvdVulnerabilities_Statistics_AssessmentTypes> PgvdVulnerabilities_GetStatisticsAssessmentTypes() => this.EnumerateTable<Tables.PgvdVulnerabilities_Statistics_AssessmentTypes>("PgvdVulnerabilities_GetStatisticsAssessmentTypes", ArgFactory.PgvdVulnerabilities_GetStatisticsAssessmentTypes());
         public Task<IList<Tables.PgvdVulnerabilities_Statistics_AssessmentTypes>> PgvdVulnerabilities_GetStatisticsAssessmentTypesAsync() => this.ExecuteTableAsync<Tables.PgvdVulnerabilities_Statistics_AssessmentTypes>("PgvdVulnerabilities_GetStatisticsAssessmentTypes", ArgFactory.PgvdVulnerabilities_GetStatisticsAssessmentTypes());
         public IEnumerable<Tables.PgvdVulnerabilities_Statistics_Severity> PgvdVulnerabilities_GetStatisticsSeverities() => this.EnumerateTable<Tables.PgvdVulnerabilities_Statistics_Severity>("PgvdVulnerabilities_GetStatisticsSeverities", ArgFactory.PgvdVulnerabilities_GetStatisticsSeverities());
+        public Task<IList<Tables.PgvdVulnerabilities_Statistics_Severity>> PgvdVulnerabilities_GetStatisticsSeveritiesAsync() => this.ExecuteTableAsync<Tables.PgvdVulnerabilities_Statistics_Severity>("PgvdVulnerabilities_GetStatisticsSeverities", ArgFactory.PgvdVulnerabilities_GetStatisticsSeverities());
+        public Outputs.PgvdVulnerabilities_GetVulnerabilities PgvdVulnerabilities_GetVulnerabilities(string Ecosystem_Name, string AssessmentType_Name, YNIndicator? OnlyUnassessed_Indicator, string OrderBy_Name, YNIndicator? OrderByDesc_Indicator, int? Skip_Count, int? Take_Count)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilities(Ecosystem_Name, AssessmentType_Name, OnlyUnassessed_Indicator, OrderBy_Name, OrderByDesc_Indicator, Skip_Count, Take_Count);
+            using (var results = this.Execute("PgvdVulnerabilities_GetVulnerabilities", args, DatabaseCommandReturnType.MultipleResults))
+            {
+                var __PgvdVulnerabilities_Extended = ReadAndAdvance<Tables.PgvdVulnerabilities_Extended>(results);
+                var __PgvdPackageNames_Extended = ReadAndAdvance<Tables.PgvdPackageNames_Extended>(results);
+                var __PgvdAssessments_Extended = ReadAndAdvance<Tables.PgvdAssessments_Extended>(results);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public async Task<Outputs.PgvdVulnerabilities_GetVulnerabilities> PgvdVulnerabilities_GetVulnerabilitiesAsync(string Ecosystem_Name, string AssessmentType_Name, YNIndicator? OnlyUnassessed_Indicator, string OrderBy_Name, YNIndicator? OrderByDesc_Indicator, int? Skip_Count, int? Take_Count)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilities(Ecosystem_Name, AssessmentType_Name, OnlyUnassessed_Indicator, OrderBy_Name, OrderByDesc_Indicator, Skip_Count, Take_Count);
+            using (var results = await this.ExecuteAsync("PgvdVulnerabilities_GetVulnerabilities", args, DatabaseCommandReturnType.MultipleResults).ConfigureAwait(false))
+            {
+                var __PgvdVulnerabilities_Extended = await ReadAndAdvanceAsync<Tables.PgvdVulnerabilities_Extended>(results).ConfigureAwait(false);
+                var __PgvdPackageNames_Extended = await ReadAndAdvanceAsync<Tables.PgvdPackageNames_Extended>(results).ConfigureAwait(false);
+                var __PgvdAssessments_Extended = await ReadAndAdvanceAsync<Tables.PgvdAssessments_Extended>(results).ConfigureAwait(false);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public Outputs.PgvdVulnerabilities_GetVulnerabilitiesForImage PgvdVulnerabilities_GetVulnerabilitiesForImage(int? DockerImage_Id)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilitiesForImage(DockerImage_Id);
+            using (var results = this.Execute("PgvdVulnerabilities_GetVulnerabilitiesForImage", args, DatabaseCommandReturnType.MultipleResults))
+            {
+                var __PgvdVulnerabilities_Extended = ReadAndAdvance<Tables.PgvdVulnerabilities_Extended>(results);
+                var __PgvdPackageNames_Extended = ReadAndAdvance<Tables.PgvdPackageNames_Extended>(results);
+                var __PgvdAssessments_Extended = ReadAndAdvance<Tables.PgvdAssessments_Extended>(results);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public async Task<Outputs.PgvdVulnerabilities_GetVulnerabilitiesForImage> PgvdVulnerabilities_GetVulnerabilitiesForImageAsync(int? DockerImage_Id)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilitiesForImage(DockerImage_Id);
+            using (var results = await this.ExecuteAsync("PgvdVulnerabilities_GetVulnerabilitiesForImage", args, DatabaseCommandReturnType.MultipleResults).ConfigureAwait(false))
+            {
+                var __PgvdVulnerabilities_Extended = await ReadAndAdvanceAsync<Tables.PgvdVulnerabilities_Extended>(results).ConfigureAwait(false);
+                var __PgvdPackageNames_Extended = await ReadAndAdvanceAsync<Tables.PgvdPackageNames_Extended>(results).ConfigureAwait(false);
+                var __PgvdAssessments_Extended = await ReadAndAdvanceAsync<Tables.PgvdAssessments_Extended>(results).ConfigureAwait(false);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public Outputs.PgvdVulnerabilities_GetVulnerabilitiesForPackage PgvdVulnerabilities_GetVulnerabilitiesForPackage(int? PackageName_Id)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilitiesForPackage(PackageName_Id);
+            using (var results = this.Execute("PgvdVulnerabilities_GetVulnerabilitiesForPackage", args, DatabaseCommandReturnType.MultipleResults))
+            {
+                var __PgvdVulnerabilities_Extended = ReadAndAdvance<Tables.PgvdVulnerabilities_Extended>(results);
+                var __PgvdPackageNames_Extended = ReadAndAdvance<Tables.PgvdPackageNames_Extended>(results);
+                var __PgvdAssessments_Extended = ReadAndAdvance<Tables.PgvdAssessments_Extended>(results);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public async Task<Outputs.PgvdVulnerabilities_GetVulnerabilitiesForPackage> PgvdVulnerabilities_GetVulnerabilitiesForPackageAsync(int? PackageName_Id)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilitiesForPackage(PackageName_Id);
+            using (var results = await this.ExecuteAsync("PgvdVulnerabilities_GetVulnerabilitiesForPackage", args, DatabaseCommandReturnType.MultipleResults).ConfigureAwait(false))
+            {
+                var __PgvdVulnerabilities_Extended = await ReadAndAdvanceAsync<Tables.PgvdVulnerabilities_Extended>(results).ConfigureAwait(false);
+                var __PgvdPackageNames_Extended = await ReadAndAdvanceAsync<Tables.PgvdPackageNames_Extended>(results).ConfigureAwait(false);
+                var __PgvdAssessments_Extended = await ReadAndAdvanceAsync<Tables.PgvdAssessments_Extended>(results).ConfigureAwait(false);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public Outputs.PgvdVulnerabilities_GetVulnerabilitiesForRepository PgvdVulnerabilities_GetVulnerabilitiesForRepository(int? DockerRepository_Id)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilitiesForRepository(DockerRepository_Id);
+            using (var results = this.Execute("PgvdVulnerabilities_GetVulnerabilitiesForRepository", args, DatabaseCommandReturnType.MultipleResults))
+            {
+                var __PgvdVulnerabilities_Extended = ReadAndAdvance<Tables.PgvdVulnerabilities_Extended>(results);
+                var __PgvdPackageNames_Extended = ReadAndAdvance<Tables.PgvdPackageNames_Extended>(results);
+                var __PgvdAssessments_Extended = ReadAndAdvance<Tables.PgvdAssessments_Extended>(results);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public async Task<Outputs.PgvdVulnerabilities_GetVulnerabilitiesForRepository> PgvdVulnerabilities_GetVulnerabilitiesForRepositoryAsync(int? DockerRepository_Id)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerabilitiesForRepository(DockerRepository_Id);
+            using (var results = await this.ExecuteAsync("PgvdVulnerabilities_GetVulnerabilitiesForRepository", args, DatabaseCommandReturnType.MultipleResults).ConfigureAwait(false))
+            {
+                var __PgvdVulnerabilities_Extended = await ReadAndAdvanceAsync<Tables.PgvdVulnerabilities_Extended>(results).ConfigureAwait(false);
+                var __PgvdPackageNames_Extended = await ReadAndAdvanceAsync<Tables.PgvdPackageNames_Extended>(results).ConfigureAwait(false);
+                var __PgvdAssessments_Extended = await ReadAndAdvanceAsync<Tables.PgvdAssessments_Extended>(results).ConfigureAwait(false);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended
+                };
+            }
+        }
+        public Outputs.PgvdVulnerabilities_GetVulnerability PgvdVulnerabilities_GetVulnerability(int? Pgvd_Id, string? PgvdId_Text = default)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerability(Pgvd_Id, PgvdId_Text);
+            using (var results = this.Execute("PgvdVulnerabilities_GetVulnerability", args, DatabaseCommandReturnType.MultipleResults))
+            {
+                var __PgvdVulnerabilities_Extended = (ReadAndAdvance<Tables.PgvdVulnerabilities_Extended>(results)).FirstOrDefault();
+                var __PgvdPackageNames_Extended = ReadAndAdvance<Tables.PgvdPackageNames_Extended>(results);
+                var __PgvdAssessments_Extended = ReadAndAdvance<Tables.PgvdAssessments_Extended>(results);
+                var __PgvdComments = ReadAndAdvance<Tables.PgvdComments>(results);
+                var __ProjectBuilds_Extended = ReadAndAdvance<Tables.ProjectBuilds_Extended>(results);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended,
+                    PgvdComments = __PgvdComments,
+                    ProjectBuilds_Extended = __ProjectBuilds_Extended
+                };
+            }
+        }
+        public async Task<Outputs.PgvdVulnerabilities_GetVulnerability> PgvdVulnerabilities_GetVulnerabilityAsync(int? Pgvd_Id, string? PgvdId_Text = default)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_GetVulnerability(Pgvd_Id, PgvdId_Text);
+            using (var results = await this.ExecuteAsync("PgvdVulnerabilities_GetVulnerability", args, DatabaseCommandReturnType.MultipleResults).ConfigureAwait(false))
+            {
+                var __PgvdVulnerabilities_Extended = (await ReadAndAdvanceAsync<Tables.PgvdVulnerabilities_Extended>(results).ConfigureAwait(false)).FirstOrDefault();
+                var __PgvdPackageNames_Extended = await ReadAndAdvanceAsync<Tables.PgvdPackageNames_Extended>(results).ConfigureAwait(false);
+                var __PgvdAssessments_Extended = await ReadAndAdvanceAsync<Tables.PgvdAssessments_Extended>(results).ConfigureAwait(false);
+                var __PgvdComments = await ReadAndAdvanceAsync<Tables.PgvdComments>(results).ConfigureAwait(false);
+                var __ProjectBuilds_Extended = await ReadAndAdvanceAsync<Tables.ProjectBuilds_Extended>(results).ConfigureAwait(false);
+                results.CopyOutputValues(args);
+                return new()
+                {
+                    PgvdVulnerabilities_Extended = __PgvdVulnerabilities_Extended,
+                    PgvdPackageNames_Extended = __PgvdPackageNames_Extended,
+                    PgvdAssessments_Extended = __PgvdAssessments_Extended,
+                    PgvdComments = __PgvdComments,
+                    ProjectBuilds_Extended = __ProjectBuilds_Extended
+                };
+            }
+        }
+        /// <summary>
+        /// Both counts are InputOutput; they are read from positions 0 and 1 of args.
+        /// </summary>
+        public (int? AssessmentsMigrated, int? CommentsMigrated) PgvdVulnerabilities_MigrateVulnerabilityAssessments(int? AssessmentsMigrated_Count = default, int? CommentsMigrated_Count = default)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_MigrateVulnerabilityAssessments(AssessmentsMigrated_Count, CommentsMigrated_Count);
+            this.ExecuteNonQuery("PgvdVulnerabilities_MigrateVulnerabilityAssessments", args);
+            return ((int?)CoerceReturnValue<int>(args[0].Value), (int?)CoerceReturnValue<int>(args[1].Value));
+        }
+        public async Task<(int? AssessmentsMigrated, int? CommentsMigrated)> PgvdVulnerabilities_MigrateVulnerabilityAssessmentsAsync(int? AssessmentsMigrated_Count = default, int? CommentsMigrated_Count = default)
+        {
+            var args = ArgFactory.PgvdVulnerabilities_MigrateVulnerabilityAssessments(AssessmentsMigrated_Count, CommentsMigrated_Count);
+            await this.ExecuteNonQueryAsync("PgvdVulnerabilities_MigrateVulnerabilityAssessments", args).ConfigureAwait(false);
+            return ((int?)CoerceReturnValue<int>(args[0].Value), (int?)CoerceReturnValue<int>(args[1].Value));
+        }
+        public IEnumerable<Tables.PgvdVulnerabilities> PgvdVulnerabilities_UpdateIndex<TPgvdEntry, TPgvdPackageEntry>(IEnumerable<TPgvdEntry> Entries_Table, IEnumerable<TPgvdPackageEntry> Packages_Table) where TPgvdEntry : TableTypes.IPgvdEntry where TPgvdPackageEntry : TableTypes.IPgvdPackageEntry => this.EnumerateTable<Tables.PgvdVulnerabilities>("PgvdVulnerabilities_UpdateIndex", ArgFactory.PgvdVulnerabilities_UpdateIndex(Entries_Table, Packages_Table));
+        public Task<IList<Tables.PgvdVulnerabilities>> PgvdVulnerabilities_UpdateIndexAsync<TPgvdEntry, TPgvdPackageEntry>(IEnumerable<TPgvdEntry> Entries_Table, IEnumerable<TPgvdPackageEntry> Packages_Table) where TPgvdEntry : TableTypes.IPgvdEntry where TPgvdPackageEntry : TableTypes.IPgvdPackageEntry => this.ExecuteTableAsync<Tables.PgvdVulnerabilities>("PgvdVulnerabilities_UpdateIndex", ArgFactory.PgvdVulnerabilities_UpdateIndex(Entries_Table, Packages_Table));
     }
 }

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Privobex.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Data;
 

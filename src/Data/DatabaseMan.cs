@@ -70,12 +70,16 @@ public static class DatabaseMan
 
     public static async Task WaitForServiceReinitializationAsync(CancellationToken cancellationToken)
     {
-        using ServiceMessenger reinitializeServiceMessenger = OperatingSystem.IsLinux() ? MessengerConfig.GetInternalServer() : ServiceMessenger.CreateServer("pipe://alrefen-dbless-ctrl", () => new EncryptionKey(Privobex.PrivobexLib.UTF8Encoding.GetBytes("PIPE_KEY_PLACEHOLDER".PadRight(32, '~'))));
+        // On Linux the process-wide internal messenger is shared, so only the pipe server is disposed.
+        var shared = OperatingSystem.IsLinux();
+        ServiceMessenger reinitializeServiceMessenger = shared ? MessengerConfig.GetInternalServer() : ServiceMessenger.CreateServer("pipe://alrefen-dbless-ctrl", () => new EncryptionKey(Privobex.PrivobexLib.UTF8Encoding.GetBytes("PIPE_KEY_PLACEHOLDER".PadRight(32, '~'))));
+        using var ownMessenger = shared ? null : reinitializeServiceMessenger;
         reinitializeServiceMessenger.AddHandler<DatabaseMan.ReinitializeServiceMessage>(m =>
         {
             DatabaseMan.CheckConnection();
-            // Disposing from inside the handler stops further messages once one recheck has run.
-            reinitializeServiceMessenger.Dispose();
+            // Disposing the pipe server from inside the handler stops further messages once one recheck has run.
+            if (!shared)
+                reinitializeServiceMessenger.Dispose();
         });
         reinitializeServiceMessenger.Start();
         // Polls once a second until a reinitialization message leads to a successful check; a

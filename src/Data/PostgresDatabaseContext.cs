@@ -603,8 +603,8 @@ public partial class PostgresDatabaseContext : DatabaseContext
     private static string[] Projects_GetProjectInfo =>
     [
         """SELECT * FROM "Projects" WHERE "Project_Id" = "@Project_Id";""",
-        """SELECT * FROM "ProjectFeeds";""",
-        """SELECT * FROM "ProjectPolicies";"""
+        """SELECT * FROM "ProjectFeeds" WHERE "Project_Id" = "@Project_Id";""",
+        """SELECT * FROM "ProjectPolicies" WHERE "Project_Id" = "@Project_Id";"""
     ];
 
     private static string[] ApiKeys_GetApiKeys =>

@@ -54,7 +54,7 @@ public sealed class ReplicationConfiguration : IReplicationConfiguration
         if (this.FeedIds?.Length is not > 0)
             return new ValidationResults(false, "At least one or more feeds must be selected.");
 
-        if (this.Direction == ReplicationDirection.NotSet)
+        if (this.Direction == ReplicationDirection.None)
             return new ValidationResults(false, "Communication mode must be Incoming or Outgoing.");
 
         if (this.Direction == ReplicationDirection.Outgoing)

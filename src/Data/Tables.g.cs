@@ -705,9 +705,9 @@ namespace Privobex.AlreFen.Data
             public CycloneDX.Models.Bom Bom => this.bom.Value;
             private CycloneDX.Models.Bom GetBom()
             {
-                if (this.OribinalSbom_Bytes == null || this.OribinalSbom_Bytes.Length == 0)
+                if (this.OriginalSbom_Bytes == null || this.OriginalSbom_Bytes.Length == 0)
                     return null;
-                using (var ms = new MemoryStream(this.OribinalSbom_Bytes, writable: false))
+                using (var ms = new MemoryStream(this.OriginalSbom_Bytes, writable: false))
                 using (var sr = new System.IO.Compression.BrotliStream(ms, System.IO.Compression.CompressionMode.Decompress))
                 {
                     return this.Format_Code switch
@@ -719,7 +719,7 @@ namespace Privobex.AlreFen.Data
                 }
             }
             public required string Format_Code { get; set; }
-            public required byte[] OribinalSbom_Bytes { get; set; }
+            public required byte[] OriginalSbom_Bytes { get; set; }
             public int ProjectBuild_Id { get; set; }
             public int ProjectBuildSbom_Id { get; set; }
             public DateTime Upload_Date { get; set; }

@@ -2,7 +2,7 @@ using Privobex.Diagnostics;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 

@@ -15,7 +15,7 @@ public sealed class GenerateApkChecksumsExecution : ManualExecution
 {
     public override async Task ExecuteAsync(IManualExecutionContext context)
     {
-        // Only active feeds are requested, and the type name match ignores case.
+        // Inactive feeds are included, and the type name match ignores case.
         var apkFeeds = (await DB.Feeds_GetFeedsAsync(true))
             .Where(f => f.FeedType_Name.Equals("APK", StringComparison.OrdinalIgnoreCase))
             .ToList();

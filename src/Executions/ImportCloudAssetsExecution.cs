@@ -111,7 +111,7 @@ namespace Privobex.AlreFen.Executions
 
                         context.Log.LogInformation($"Importing {PathEx.Combine('/', sourceRoot, item.Name)}...");
                         using var sourceStream = await source.OpenReadAsync(PathEx.Combine('/', sourceRoot, item.Name), FileAccessHints.SequentialScan, context.CancellationToken);
-                        await feed.CreateFileAsync(PathEx.Combine('/', targetRoot, item.Name), this.Overwrite, sourceStream, progress: this.ReportCopyProgress);
+                        await feed.CreateFileAsync(PathEx.Combine('/', targetRoot, item.Name), this.Overwrite, sourceStream, reportProgress: this.ReportCopyProgress);
                         filesImported++;
                         // Uses the listed size rather than the bytes actually copied, so a wrong
                         // listed size skews the overall percent.

@@ -98,7 +98,7 @@ namespace Privobex.AlreFen.Executions
                                                                FileShare.Read | FileShare.Delete, 
                                                                4096, true))
                             {
-                                await dropPathFeed.InstallPackageAsync(PathEx.GetFileName(fileName), stream, allowOverwrite ? InstallPackageOptions.OverwriteExisting : InstallPackageOptions.None).ConfigureAwait(false);
+                                await dropPathFeed.InstallPackageAsync(PathEx.GetFileName(fileName), stream, allowOverwrite ? InstallPackageOptions.OverwriteExisting : InstallPackageOptions.DoNotOverwrite).ConfigureAwait(false);
                             }
 
                             feed.LogDebug("Package added.");

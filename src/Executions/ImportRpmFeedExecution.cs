@@ -66,7 +66,7 @@ namespace Privobex.AlreFen.Executions
                     {
                         try
                         {
-                            await feed.InstallPackageAsync(stream, this.Overwrite ? InstallPackageOptions.OverwriteExisting : InstallPackageOptions.None);
+                            await feed.InstallPackageAsync(stream, this.Overwrite ? InstallPackageOptions.OverwriteExisting : InstallPackageOptions.DoNotOverwrite);
                         }
                         catch (PackageAlreadyExistsException)
                         {

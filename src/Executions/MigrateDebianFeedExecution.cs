@@ -29,7 +29,7 @@ public sealed class MigrateDebianFeedExecution : ManualExecution
             // earlier sources already imported.
             using var fromFeed = DebianFeed.GetDebianFeed(fromFeedId) ?? throw new ExecutionFailureException($"Feed (id={fromFeedId}) not found.");
 
-            context.Log.LogInformation($"Importing from {fromFeed.FeedName} to {toFeed}...");
+            context.Log.LogInformation($"Importing from {fromFeed.FeedName} to {toFeed.FeedName}...");
 
             int count = 0;
 

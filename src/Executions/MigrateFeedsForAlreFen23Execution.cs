@@ -51,7 +51,7 @@ public sealed class MigrateFeedsForAlreFen23Execution : ManualExecution
                         context.Log.LogError("Feed " + feedData.Feed_Name + " must be migrated later.");
                         anyErrors = true;
                     }
-                    await db.Feeds_SetFeedPropertyAsync(feed.FeedId, feedConfig_Xml: feed.FeedConfig.SerializeToPersistedObjectXml());
+                    await db.Feeds_SetFeedPropertyAsync(feed.FeedId, FeedConfiguration_Xml: feed.FeedConfig.SerializeToPersistedObjectXml());
                     continue;
                 }
 
@@ -65,13 +65,13 @@ public sealed class MigrateFeedsForAlreFen23Execution : ManualExecution
                     {
                         context.Log.LogInformation("Feed has already been migrated to AlreFen 2023. Remigrating...");
                         feed.FeedConfig.MigratedTo23 = false;
-                        await db.Feeds_SetFeedPropertyAsync(feed.FeedId, feedConfig_Xml: feed.FeedConfig.SerializeToPersistedObjectXml());
+                        await db.Feeds_SetFeedPropertyAsync(feed.FeedId, FeedConfiguration_Xml: feed.FeedConfig.SerializeToPersistedObjectXml());
                     }
 
                     if (this.DeactivateFeeds)
                     {
                         log.LogDebug("Deactivating feed...");
-                        await db.Feeds_SetFeedPropertyAsync(feed.FeedId, isActive: false);
+                        await db.Feeds_SetFeedPropertyAsync(feed.FeedId, Active_Indicator: false);
                     }
 
                     log.LogInformation($"Importing legacy data for {feed.FeedName} ({feed.FeedType}) feed...");
@@ -84,7 +84,7 @@ public sealed class MigrateFeedsForAlreFen23Execution : ManualExecution
                     if (this.DeactivateFeeds)
                     {
                         log.LogDebug("Reactivating feed...");
-                        await db.Feeds_SetFeedPropertyAsync(feed.FeedId, isActive: true);
+                        await db.Feeds_SetFeedPropertyAsync(feed.FeedId, Active_Indicator: true);
                     }
 
                     log.LogInformation("Import complete for " + feed.FeedName + " feed.");
@@ -93,7 +93,7 @@ public sealed class MigrateFeedsForAlreFen23Execution : ManualExecution
                     // MigratedTo23 false.
                     feed.FeedConfig.MigratedTo23 = true;
                     feed.FeedConfig.Migration23Skipped = false;
-                    await db.Feeds_SetFeedPropertyAsync(feed.FeedId, feedConfig_Xml: feed.FeedConfig.SerializeToPersistedObjectXml());
+                    await db.Feeds_SetFeedPropertyAsync(feed.FeedId, FeedConfiguration_Xml: feed.FeedConfig.SerializeToPersistedObjectXml());
                 }
                 catch (Exception ex)
                 {

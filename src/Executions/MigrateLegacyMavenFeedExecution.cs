@@ -3,7 +3,7 @@ using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.Serialization;
@@ -32,7 +32,7 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
 
         // The type is switched before anything else; the final catch switches it back to "Maven"
         // if metadata migration fails.
-        DB.Feeds_SetFeedProperty(this.FeedId, isActive: false, feedType_Name: "Maven2");
+        DB.Feeds_SetFeedProperty(this.FeedId, Active_Indicator: false, FeedType_Name: "Maven2");
 
         // current IFeed instance won't be correct, so load a new one to be safe
         var mavenFeed = Maven2Feed.GetMaven2Feed(feed.Feed_Id)
@@ -48,7 +48,7 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
 
             foreach (var connector in DB.Feeds_GetFeedConnectors(this.FeedId))
             {
-                log.LogDebug($"Feed is associated with \"{connector.Connector_Name}\" connector (ID={connector.Feed_Id}). Removing association...");
+                log.LogDebug($"Feed is associated with \"{connector.Connector_Name}\" connector (ID={connector.Connector_Id}). Removing association...");
                 DB.Feeds_DeleteFeedConnector(feed.Feed_Id, connector.Connector_Id);
 
                 if (knownConnectors.TryGetValue(connector.Connector_Url, out var knownConnector))
@@ -60,10 +60,10 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
                 {
                     log.LogDebug($"Creating a new Maven2 connector to \"{connector.Connector_Url}\"....");
                     var newConnectorId = DB.Connectors_CreateOrUpdateConnector(
-                        feedType_Name: "Maven2",
-                        connector_Name: connector.Connector_Name,
-                        connector_Url: connector.Connector_Url,
-                        connectorConfiguration_Xml: connector.ConnectorConfiguration_Xml
+                        FeedType_Name: "Maven2",
+                        Connector_Name: connector.Connector_Name,
+                        Connector_Url: connector.Connector_Url,
+                        ConnectorConfiguration_Xml: connector.ConnectorConfiguration_Xml
                     );
                     log.LogDebug($"Associating new connector (ID={newConnectorId}) to feed...");
                     DB.Feeds_AddFeedConnector(feed.Feed_Id, newConnectorId);
@@ -176,23 +176,21 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
                         stream.Position = 0;
 
                         int nameId = DB.PackageNameIds_GetOrCreatePackageNameId(purl.Name.Type, purl.Name.Group, purl.Name.Name, true).Value;
-                        int versionId = DB.PackageVersionIds_GetOrCreatePackageVersionId(nameId, purl.Version, qualifier: purl.Qualifier, isRelease: true).Value;
+                        int versionId = DB.PackageVersionIds_GetOrCreatePackageVersionId(nameId, purl.Version, (string?)purl.Qualifier, true).Value;
                         // Records are created unlisted and with no publish date.
                         DB.FeedPackageVersions_CreateOrUpdatePackageVersion(
-                            feedId: this.FeedId,
-                            packageVersionId: versionId,
-                            created: DateTime.UtcNow,
-                            source: null,
-                            size: stream.Length,
-                            restored: false,
-                            unlisted: true,
-                            publishDate: null,
-                            metadata: pomBytes,
-                            md5: md5.Hash,
-                            sha1: sha1.Hash,
-                            sha256: sha256.Hash,
-                            sha512: sha512.Hash,
-                            hashPath: fileName
+                            Feed_Id: this.FeedId,
+                            PackageVersion_Id: versionId,
+                            Published_Date: null,
+                            Package_Size: stream.Length,
+                            Cached_Indicator: false,
+                            Listed_Indicator: false,
+                            Manifest_Bytes: pomBytes,
+                            Hash_MD5_Bytes: md5.Hash,
+                            Hash_SHA1_Bytes: sha1.Hash,
+                            Hash_SHA256_Bytes: sha256.Hash,
+                            Hash_SHA512_Bytes: sha512.Hash,
+                            FileName_Text: fileName
                         );
 
                         migratedNameIds.Add(nameId);
@@ -218,10 +216,8 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
                 // the total can include existing rows.
                 var versions = 
                     DB.FeedPackageVersions_GetPackageVersions(
-                            feedId: this.FeedId,
-                            packageNameId: id,
-                            searchText: null,
-                            tags: null
+                            Feed_Id: this.FeedId,
+                            PackageName_Id: id
                         )
                         .Select(v => PackageVersion<Maven2Version>.Parse(v.Package_Version))
                         .ToList();
@@ -235,15 +231,15 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
                 var latestReleaseVersion = latestRelease.Count > 0 ? latestRelease.Max() : null;
 
                 DB.FeedPackages_SetLatestVersions(
-                    feedId: this.FeedId,
-                    packageNameId: id,
-                    latestVersion: latest.ToNormalizedUniqueString(),
-                    latestReleaseVersion: latestReleaseVersion?.ToNormalizedUniqueString()
+                    Feed_Id: this.FeedId,
+                    PackageName_Id: id,
+                    Latest_Package_Version: latest.ToNormalizedUniqueString(),
+                    LatestStable_Package_Version: latestReleaseVersion?.ToNormalizedUniqueString()
                 );
             }
 
             log.LogDebug($"Reactivating {feed.Feed_Name} (ID={feed.Feed_Id})...");
-            DB.Feeds_SetFeedProperty(this.FeedId, isActive: true);
+            DB.Feeds_SetFeedProperty(this.FeedId, Active_Indicator: true);
 
             log.LogInformation($"Migrated {migratedVersions} artifacts {migratedNameIds.Count} packages");
         }
@@ -253,7 +249,7 @@ public sealed class MigrateLegacyMavenFeedExecution : ManualExecution
             log.LogInformation("This feed will be reverted to a legacy feed. Note that you will need to re-add any connectors that were removed from this feed.");
             // The feed is reactivated as "Maven", but removed connector links and rows already
             // written are not restored.
-            DB.Feeds_SetFeedProperty(this.FeedId, isActive: true, feedType_Name: "Maven");
+            DB.Feeds_SetFeedProperty(this.FeedId, Active_Indicator: true, FeedType_Name: "Maven");
         }
     }
 }

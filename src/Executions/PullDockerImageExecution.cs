@@ -93,9 +93,9 @@ public sealed class PullDockerImageExecution : ManualExecution
                     }
                 }
 
-                // The manifest is written only after all its blobs are installed. allowOverwrite
-                // lets a repeat pull replace an existing tag.
-                await feed.CreateManifestAsync(manifest, repositoryName.ToString(), tagOrDigest, allowOverwrite: true).ConfigureAwait(false);
+                // The manifest is written only after all its blobs are installed; a repeat pull
+                // replaces an existing tag.
+                await feed.CreateManifestAsync(manifest, repositoryName.ToString(), tagOrDigest).ConfigureAwait(false);
 
                 return;
             }

@@ -301,7 +301,7 @@ namespace Privobex.AlreFen.Executions
 				if (ver.UniquePart != ver.ToString())
 				{
 					context.Log.LogWarning($"{PrivobexLib.UTF8Encoding.GetString(p.Package_Name)}.{ver} contains build metadata; deleting...");
-					await db.Packages_RecordPackageDeleteAsync(p.Feed_Id, p.Group_Name, p.Package_Name, p.Version_Text, p.File_Type);
+					await db.Packages_RecordPackageDeleteAsync(p.Feed_Id, p.Group_Name, p.Package_Name, p.Version_Text, p.File_Type, p.DeletedOn_Date);
 				}
 			}
 		}

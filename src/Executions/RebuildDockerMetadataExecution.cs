@@ -19,7 +19,7 @@ public sealed class RebuildDockerMetadataExecution : ManualExecution
         {
             using var db = new Context();
 
-            var images = await db.DockerImages_GetImagesAsync();
+            var images = await db.DockerImages_GetImagesAsync(null);
 
             foreach (var image in images)
             {

@@ -19,7 +19,7 @@ public sealed class RebuildHelmChartMetadataExecution : ManualExecution
 
         using var _ = new Context();
 
-        var feeds = (await _.Feeds_GetFeedsAsync(retention: false))
+        var feeds = (await _.Feeds_GetFeedsAsync(false))
             .Where(f => f.FeedType_Name == "Helm")
             .ToList();
 
@@ -48,7 +48,7 @@ public sealed class RebuildHelmChartMetadataExecution : ManualExecution
 
         static async Task ProcessChartAsync(HelmFeed feed, IHelmChart chart, CancellationToken cancellationToken)
         {
-            var containerImages = await feed.GetContainerImagesFromValuesYamlAsync(chart);
+            var containerImages = await feed.GetContainerImagesFromValuesYamlAsync(chart, cancellationToken);
             // A chart with no image references returns before the delete, so its existing links
             // are left in place.
             if (containerImages.Count == 0)

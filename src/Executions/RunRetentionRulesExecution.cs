@@ -25,7 +25,7 @@ public sealed class RunRetentionRulesExecution : ManualExecution
         if (feed is not IRetentionFeed retentionFeed)
             throw new ExecutionFailureException($"Feed {feed.FeedName} does not support retention rules.");
 
-        var actualDryRun = this.DryRun || AlreFenConfig.Feeds.RetentionDryRun || feed.FeedConfig.RetentionRulesEnabled;
+        var actualDryRun = this.DryRun || AlreFenConfig.Feeds.RetentionDryRun || !feed.FeedConfig.RetentionRulesEnabled;
         var runner = new RetentionRunner(retentionFeed, context.Log, context.ExecutionId);
         await runner.PerformRetentionAsync(actualDryRun, context.CancellationToken);
     }

@@ -2,7 +2,7 @@ using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
 using static Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.Feeds.Docker.BlobScanner;
 using Privobex.Serialization;

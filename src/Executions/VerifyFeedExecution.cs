@@ -54,7 +54,7 @@ public sealed class VerifyFeedExecution : ManualExecution, IFeedVerificationCont
         if (wasActive)
         {
             context.Log.LogInformation("Deactivating feed.");
-            await Feeds_SetFeedPropertyAsync(this.FeedId, null, null, active: false).ConfigureAwait(false);
+            await Feeds_SetFeedPropertyAsync(this.FeedId, null, null, Active_Indicator: false).ConfigureAwait(false);
         }
 
         try
@@ -68,7 +68,7 @@ public sealed class VerifyFeedExecution : ManualExecution, IFeedVerificationCont
             if (wasActive)
             {
                 context.Log.LogInformation("Re-activating feed.");
-                await Feeds_SetFeedPropertyAsync(this.FeedId, null, null, active: true).ConfigureAwait(false);
+                await Feeds_SetFeedPropertyAsync(this.FeedId, null, null, Active_Indicator: true).ConfigureAwait(false);
             }
         }
     }

@@ -27,7 +27,7 @@ public sealed class FeedImportExecution : ManualExecution
         // The index stays zero until the service reports its first download, so listing is shown
         // until then.
         if (this.downloadIndex == 0)
-            return new ActiveExecutionStatus("Getting list of packages...");
+            return new ActiveExecutionStatus("Getting list of packages...", null);
 
         // Percent is the share of packages started, minus one so it stays below 100 while the last
         // download runs; with 3 of 4 started this gives 74. A total of zero here would make the

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Serialization;
 using Lucene.Net.Analysis;
 

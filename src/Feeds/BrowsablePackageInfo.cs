@@ -4,8 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Policies;
 using Privobex.Web.Controls;
@@ -265,12 +265,12 @@ namespace Privobex.AlreFen.Feeds
             // one license is yielded for them.
             if (this.Feed is Maven.MavenFeed)
             {
-                var purl = new PUrl("maven", this.Name, this.DisplayVersion!, this.Group);
+                var purl = new PackageVersionId(new PackageNameId("maven", this.Name, this.Group), this.DisplayVersion!);
                 if (this.GetLicenseDeclaration() is PackageLicenseDeclaration.Spdx spdx && TryGetLicenseDefinition(spdx.SpdxCodes.FirstOrDefault() ?? "", out var spdxDefinition))
                 {
                     yield return new FoundLicense(purl, "S", spdxDefinition, null, null);
                 }
-                else if (FindLicenseFromPurl(PackageVersionId.FromPUrl(purl)) is FoundLicense poms)
+                else if (FindLicenseFromPurl(purl) is FoundLicense poms)
                 {
                     yield return poms;
                 }

@@ -1,7 +1,6 @@
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.Packages;
-using Privobex.AlreFen.Data.TableTypes;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Privobex.Extensibility.PackageAccessRules;
 using Privobex.Feeds;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.UPack.Packaging;
 using Privobex.Web.Controls.SimpleHtml;
 

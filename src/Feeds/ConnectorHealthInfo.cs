@@ -1,4 +1,4 @@
-using Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Domains;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.TableTypes;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Privobex.Data;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Serialization;
 
 #nullable enable

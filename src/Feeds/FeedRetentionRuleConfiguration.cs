@@ -1,5 +1,5 @@
 #nullable disable
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.Serialization;
 
 namespace Privobex.AlreFen.Feeds;

@@ -23,11 +23,11 @@ public interface IBrowsablePackageFeed
     /// Throws ArgumentNullException for a null purl. The version text is parsed by this feed's own
     /// ParseVersion.
     /// </summary>
-    BrowsablePackageId FromPUrl(PUrl purl)
+    BrowsablePackageId FromPUrl(PackageVersionId purl)
     {
         ArgumentNullException.ThrowIfNull(purl);
 
-        return new BrowsablePackageId(purl.PackageGroupName, purl.PackageName, this.ParseVersion(purl.PackageVersion));
+        return new BrowsablePackageId(purl.Name.Group, purl.Name.Name, this.ParseVersion(purl.Version));
     }
 }
 

@@ -1,6 +1,6 @@
 using System.IO;
 using System.Threading;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Privobex.Diagnostics;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds;
 

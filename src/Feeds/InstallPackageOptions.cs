@@ -12,5 +12,15 @@ public enum InstallPackageOptions
     CreateOnly = 1,
     Cache = 2,
     Promotion = 4,
-    SkipAnalysis = 5
+    SkipAnalysis = 8,
+
+    // Names that callers use for the members above. Overwriting is the default: only CreateOnly refuses an existing version.
+    None = Default,
+    Overwrite = Default,
+    OverwriteExisting = Default,
+    AllowOverwrite = Default,
+    CopyOptions = Default,
+    DoNotOverwrite = CreateOnly,
+    ThrowIfExists = CreateOnly,
+    Promote = Promotion
 }

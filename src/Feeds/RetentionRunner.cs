@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.Licensing;
 using Privobex.Serialization;

@@ -11,8 +11,8 @@ using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.HealthCheck;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Notifiers;
@@ -21,17 +21,6 @@ using Privobex.Text;
 using Privobex.Web;
 
 namespace Privobex.AlreFen.Feeds;
-
-public interface IStandardCanonicalPackageFeed : IPackageFeed<IStandardCanonicalPackageMetadata>
-{
-    public Task PullPackageAsync(IStandardCanonicalPackageMetadata package, CancellationToken cancellationToken = default);
-
-    public new Task<IStandardCanonicalPackageMetadata?> GetPackageAsync(PackageVersionId packageId, bool includeConnectors = true, CancellationToken cancellationToken = default);
-
-    public new IAsyncEnumerable<IStandardCanonicalPackageMetadata> GetPackagesAsync(PackageNameId nameId, string? version = null, bool includeConnectors = true, CancellationToken cancellationToken = default);
-
-    public new Task<Stream> OpenLocalPackageAsync(IStandardCanonicalPackageMetadata package, OpenPackageOptions options = OpenPackageOptions.Default, CancellationToken cancellationToken = default);
-}
 
 public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> : StandardPackageFeed<TPackageVersionRow, TVersion, TConnector>, IStandardCanonicalPackageFeed, IHealthCheckFeed
     where TPackageVersionRow : class, IPackageVersionTable<TPackageVersionRow>
@@ -52,6 +41,16 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
     protected virtual PackageFileArchiveType ArchiveType => PackageFileArchiveType.Unspecified;
 
     protected abstract TPackage GetLocalPackage(TPackageVersionRow row);
+
+    // Rows, manifests and connectors come from the type parameters' static members.
+    protected override IEnumerable<TPackageVersionRow> GetPackageVersions(PackageNameId? packageNameId = null, Context? db = null) => TPackageVersionRow.EnumerateRows(this.FeedId, packageNameId, null, db ?? this.Db);
+    protected override TPackageVersionRow? GetPackageVersion(PackageVersionId packageVersionId, Context? db = null) => TPackageVersionRow.GetRow(this.FeedId, packageVersionId, db ?? this.Db);
+    protected sealed override (IStandardPackageMetadata Metadata, byte[] ManifestBytes) ReadPackageMetadata(Stream packageStream, PackageInstallContext context)
+    {
+        var (manifest, bytes) = TManifest.ReadAndParseMetadataFromPackage(packageStream, context);
+        return (new PackageManifestShim(manifest), bytes);
+    }
+    internal override Connector GetFeedConnector(Connectors c) => TConnector.Create(c);
 
     /// <summary>
     /// Returns package metadata by package URL.
@@ -309,7 +308,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
                     // reads from the start.
                     tempStream.Position = 0;
 
-                    await this.AddPackageAsync(tempStream, InstallPackageOptions.CacheConnectorPackages, installContext, cancellationToken: cancellationToken).ConfigureAwait(false);
+                    await this.AddPackageAsync(tempStream, InstallPackageOptions.Cache, installContext, cancellationToken: cancellationToken).ConfigureAwait(false);
 
                     // The add step consumed the stream, so it is rewound again before being handed
                     // back to the caller, who then owns and must dispose it.
@@ -785,6 +784,10 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
     /// </summary>
     protected abstract class StandardLocalPackageMetadata
     {
+        protected StandardLocalPackageMetadata(TPackageVersionRow row)
+            : this(row, TManifest.ReadMetadataFromDataRow(row), PackageVersion<TVersion>.Parse(row.Package_Version))
+        {
+        }
         protected StandardLocalPackageMetadata(TPackageVersionRow row, TManifest manifest, PackageVersion version)
         {
             this.Row = row;

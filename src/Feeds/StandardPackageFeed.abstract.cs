@@ -1,5 +1,5 @@
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -9,8 +9,8 @@ using Privobex.Extensibility;
 using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.TableTypes;
 using Privobex.AlreFen.Extensions.FileSystems;
 using Privobex.AlreFen.Feeds.Assets;
 using Privobex.AlreFen.Licensing;
@@ -353,7 +353,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                 await db.BeginTransactionAsync(IsolationLevel.ReadCommitted, cancellationToken).ConfigureAwait(false);
 
                 var (versionId, nameId) = this.CreateOrUpdatePackage(
-                    purl: (PUrl)myPurl,
+                    purl: myPurl,
                     db: db,
                     publishDate: publishDate ?? DateTime.UtcNow,
                     packageSize: stream.Length,
@@ -465,7 +465,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                 await db.BeginTransactionAsync(IsolationLevel.ReadCommitted, cancellationToken).ConfigureAwait(false);
 
                 var (versionId, nameId) = this.CreateOrUpdatePackage(
-                    purl: (PUrl)purl,
+                    purl: purl,
                     db: db,
                     publishDate: DateTime.UtcNow,
                     packageSize: asset.Size,
@@ -1074,7 +1074,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
     /// <param name="originUrl">Origin URL of the package.</param>
     /// <returns>An ID value indicating the newly inserted or updated package version.</returns>
     protected (int VersionId, int NameId) CreateOrUpdatePackage(
-        PUrl purl,
+        PackageVersionId purl,
         DB.Context db,
         DateTime? publishDate = null,
         string? publishedBy = null,
@@ -1092,25 +1092,25 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
     )
     {
         // The create flag is on, so unknown names and versions get new ids here.
-        int nameId = db.PackageNameIds_GetOrCreatePackageNameId(purl.PackageType, purl.PackageGroupName, purl.PackageName, (YNIndicator)true).Value;
-        int versionId = db.PackageVersionIds_GetOrCreatePackageVersionId(nameId, purl.PackageVersion, (string?)purl.Qualifier, (YNIndicator)true).Value;
+        int nameId = db.PackageNameIds_GetOrCreatePackageNameId(purl.Name.Type, purl.Name.Group, purl.Name.Name, (YNIndicator)true).Value;
+        int versionId = db.PackageVersionIds_GetOrCreatePackageVersionId(nameId, purl.Version, (string?)purl.Qualifier, (YNIndicator)true).Value;
 
         db.FeedPackageVersions_CreateOrUpdatePackageVersion(
-            feed_Id: this.FeedId,
-            packageVersion_Id: versionId,
-            publishDate: publishDate,
-            publishedBy_Name: publishedBy,
-            package_Size: packageSize,
-            cached_Indicator: (YNIndicator?)cached,
-            listed_Indicator: (YNIndicator?)listed,
-            allow_Indicator: (YNIndicator?)allow,
-            manifest: (VarBinaryInput)manifest,
-            hash_MD5: md5,
-            hash_SHA1: sha1,
-            hash_SHA256: sha256,
-            hash_SHA512: sha512,
-            version_FileName: fileName,
-            originUrl: originUrl
+            Feed_Id: this.FeedId,
+            PackageVersion_Id: versionId,
+            Published_Date: publishDate,
+            PublishedBy_User_Name: publishedBy,
+            Package_Size: packageSize,
+            Cached_Indicator: (YNIndicator?)cached,
+            Listed_Indicator: (YNIndicator?)listed,
+            Allow_Indicator: (YNIndicator?)allow,
+            Manifest_Bytes: (VarBinaryInput)manifest,
+            Hash_MD5_Bytes: md5,
+            Hash_SHA1_Bytes: sha1,
+            Hash_SHA256_Bytes: sha256,
+            Hash_SHA512_Bytes: sha512,
+            FileName_Text: fileName,
+            Origin_Url: originUrl
         );
 
         // The latest versions are recalculated from every row for the package, including the one

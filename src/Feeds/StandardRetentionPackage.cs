@@ -1,6 +1,6 @@
 using Privobex.AC;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -10,8 +10,8 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Privobex.Diagnostics;
 using Privobex.IO;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Licensing;
 
 namespace Privobex.AlreFen.Feeds

@@ -1,7 +1,7 @@
 using System.IO.Compression;
 using Privobex.Data;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.TableTypes;
 
 namespace Privobex.AlreFen.Licenses;
 

@@ -7,9 +7,10 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Privobex.Data;
+using Privobex.Serialization;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.TableTypes;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 
 namespace Privobex.AlreFen.Licenses;
@@ -385,7 +386,7 @@ public static partial class LicenseMan
         public override int GetHashCode() => this.Id.GetHashCode();
     }
 
-    public sealed record FoundLicense(PUrl PUrl, string DetectionTypeCode, LicenseDefinition Definition, byte[]? DetectedHash = null, string? DetectedSpdxCode = null) : IPackageLicenseEntry
+    public sealed record FoundLicense(PackageVersionId PUrl, string DetectionTypeCode, LicenseDefinition Definition, byte[]? DetectedHash = null, string? DetectedSpdxCode = null) : IPackageLicenseEntry
     {
         string IPackageLicenseEntry.License_Type => "SPDX";
         string IPackageLicenseEntry.Value_Text => Definition.Code;

@@ -1,9 +1,6 @@
 using System.Text.Json;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.DelayedActions;
-using Privobex.AlreFen.Executer;
-using Privobex.AlreFen.Plugins;
 using Privobex.Serialization;
 using Privobex.Serialization.Slim;
 using Privobex.ServiceMessaging;

@@ -1,4 +1,4 @@
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Vulnerabilities;
 
@@ -23,7 +23,7 @@ public interface IApiKeyActivity : IActivity
     /// <summary>
     /// Gets a list of the API Keys this event is related to.
     /// </summary>
-    IList<ApiKeys> ApiKeys { get; set; }
+    IList<Data.Tables.ApiKeys> ApiKeys { get; set; }
 }
 
 /// <summary>

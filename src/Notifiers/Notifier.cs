@@ -8,7 +8,7 @@ using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Templating;
 using Privobex.ExecutionEngine.Variables;
 using Privobex.IO;
-using Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Domains;
 using Privobex.AlreFen.Licensing;
 using Privobex.Serialization;
 using Markdig;
@@ -40,7 +40,7 @@ public abstract class Notifier : ILogSink
     /// </summary>
     public string Description => this switch
     {
-        PackageEventNotifier n => $"Package Event ({NotifierPackageEventTypes.GetName(n.EventCode)})",
+        PackageEventNotifier n => $"Package Event ({(NotifierPackageEventTypes.GetValues().Contains(n.EventCode) ? NotifierPackageEventTypes.GetName(n.EventCode) : n.EventCode)})",
         NewVulnerabilityNotifier => "New Vulnerability Detected",
         BuildIssueNotifier => "Build Issues Detected",
         NonCompliantPackageNotifier => "Noncompliant Package Detected",
@@ -406,11 +406,10 @@ internal static class NotifierExtensions
                 // The evaluated recipient string goes into MailAddressCollection.Add, which
                 // accepts a comma-separated list, so one template can address several recipients.
                 message.To.Add(to);
-                // Both plain-text and HTML views are rendered from the same Markdown body, so mail
-                // clients can pick either. These calls use Markdig's default pipeline; the
-                // MarkdownPipeline field is not passed here.
-                message.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Markdown.ToPlainText(body), new ContentType("text/plain")));
-                message.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Markdown.ToHtml(body), new ContentType("text/html")));
+                // Both plain-text and HTML views are rendered from the same Markdown body with the
+                // MarkdownPipeline field, so mail clients can pick either.
+                message.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Markdown.ToPlainText(body, MarkdownPipeline), new ContentType("text/plain")));
+                message.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Markdown.ToHtml(body, MarkdownPipeline), new ContentType("text/html")));
                 await client.SendMailAsync(message).ConfigureAwait(false);
                 return NotificationDispatchResults.Success;
             }
@@ -459,6 +458,8 @@ internal static class NotifierExtensions
             request.Headers.Referrer = new Uri(value);
         else if (name.Equals("User-Agent", StringComparison.OrdinalIgnoreCase))
             request.Headers.UserAgent.ParseAdd(value);
+        else if (name.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
+            request.Content!.Headers.Add(name, value);
         else
             request.Headers.Add(name, value);
     }

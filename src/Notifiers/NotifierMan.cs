@@ -3,7 +3,7 @@ using System.Net.Mail;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Licensing;
 using Privobex.AlreFen.Vulnerabilities;
@@ -71,17 +71,17 @@ public static class NotifierMan
             }
 
             var notifier = notifierData.Notifier_Configuration.Value;
-            // The preprocessed activity replaces the shared variable, so every later notifier in
-            // the loop sees this notifier's changes.
-            activity = notifier.PreProcessActivity(activity);
-            if (!notifier.HandlesActivity(activity))
+            // Each notifier preprocesses the original activity; later notifiers do not see this
+            // notifier's changes.
+            var notifierActivity = notifier.PreProcessActivity(activity);
+            if (!notifier.HandlesActivity(notifierActivity))
             {
                 continue;
             }
 
             // A notifier with both an e-mail target and a webhook runs only on the enterprise
             // edition. Otherwise it is skipped with no record.
-            if (notifier.EmailTo != null && notifier.WebhookTemplate != null && !LicensingInformation.IsEnterpriseEdition)
+            if (notifier.EmailTo != null && notifier.WebhookUrl != null && !LicensingInformation.IsEnterpriseEdition)
             {
                 continue;
             }
@@ -91,23 +91,23 @@ public static class NotifierMan
             var lastDispatched = DateTime.UtcNow;
             try
             {
-                var context = new ActivityDispatchContext(notifierData, activity);
+                var context = new ActivityDispatchContext(notifierData, notifierActivity);
 
                 var result = await notifier.DispatchNotificationAsync(context).ConfigureAwait(false);
                 if (result.Dispatched)
                 {
-                    await DB.Notifiers_AddDispatchResultsAsync(notifierData.Notifier_Id, lastDispatched, "S", result.DetailsText == null ? null : UTF8Encoding.GetBytes(result.DetailsText)).ConfigureAwait(false);
+                    await DB.Notifiers_AddDispatchResultsAsync(notifierData.Notifier_Id, lastDispatched, "S", result.DetailsText == null ? null : PrivobexLib.UTF8Encoding.GetBytes(result.DetailsText)).ConfigureAwait(false);
                 }
                 else
                 {
-                    await DB.Notifiers_AddDispatchResultsAsync(notifierData.Notifier_Id, lastDispatched, result.ResultCode, result.DetailsText == null ? null : UTF8Encoding.GetBytes(result.DetailsText)).ConfigureAwait(false);
+                    await DB.Notifiers_AddDispatchResultsAsync(notifierData.Notifier_Id, lastDispatched, result.ResultCode, result.DetailsText == null ? null : PrivobexLib.UTF8Encoding.GetBytes(result.DetailsText)).ConfigureAwait(false);
                 }
             }
             catch (Exception ex)
             {
                 // Any exception counts as a failure with code "F", and the full exception text is
                 // stored. The loop then goes on to the next notifier.
-                await DB.Notifiers_AddDispatchResultsAsync(notifierData.Notifier_Id, lastDispatched, "F", UTF8Encoding.GetBytes(ex.ToString())).ConfigureAwait(false);
+                await DB.Notifiers_AddDispatchResultsAsync(notifierData.Notifier_Id, lastDispatched, "F", PrivobexLib.UTF8Encoding.GetBytes(ex.ToString())).ConfigureAwait(false);
             }
         }
     }
@@ -160,7 +160,7 @@ public static class NotifierMan
         return DispatchNotificationsAsync(new NoncompliantPackageActivity(((Feed)sfeed).FeedId, package, complianceResult, complianceDetails));
     }
 
-    private sealed class StandardPackageVulnerabilityActivity(VulnerabilityMan.PackageVulnerability vuln, IStandardPackageMetadata package, int feedId) : IVulnerabilityActivity
+    private sealed class StandardPackageVulnerabilityActivity(VulnerabilityMan.PackageVulnerability vuln, IStandardPackageMetadata package, FeedId feedId) : IVulnerabilityActivity
     {
         public VulnerabilityMan.Vulnerability Vulnerability => vuln;
         public FeedId? FeedId => feedId;

@@ -35,7 +35,7 @@ public sealed class PackageEventNotifier : Notifier<IEventActivity>, IMissingPer
         {
             try
             {
-                this.WebhookContent = UTF8Encoding.GetString(Convert.FromBase64String(missingProperties["ContentBytes"]));
+                this.WebhookContent = PrivobexLib.UTF8Encoding.GetString(Convert.FromBase64String(missingProperties["ContentBytes"]));
             }
             catch
             {
@@ -50,7 +50,7 @@ public sealed class PackageEventNotifier : Notifier<IEventActivity>, IMissingPer
         {
             try
             {
-                this.WebhookHeaders = UTF8Encoding.GetString(Convert.FromBase64String(missingProperties["HeaderBytes"]));
+                this.WebhookHeaders = PrivobexLib.UTF8Encoding.GetString(Convert.FromBase64String(missingProperties["HeaderBytes"]));
             }
             catch
             {

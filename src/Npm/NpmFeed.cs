@@ -5,12 +5,12 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Domains;
 using Privobex.AlreFen.Data.StoredProcedures;
 using Privobex.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Data;
 
 namespace Privobex.AlreFen.Npm

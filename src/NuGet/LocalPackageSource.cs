@@ -8,7 +8,7 @@ using Privobex.Diagnostics;
 using Privobex.NuGet;
 using Privobex.NuGet.Packages;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.OData;
 
 namespace Privobex.AlreFen.NuGet

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Privobex.NuGet.Packages;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.NuGet
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Privobex.NuGet.Packages;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.NuGet
 {

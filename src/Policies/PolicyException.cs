@@ -1,5 +1,5 @@
 using Privobex.Security;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Serialization;
 
 namespace Privobex.AlreFen.Policies;

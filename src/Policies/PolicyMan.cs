@@ -3,8 +3,8 @@ using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Licensing;
@@ -41,9 +41,9 @@ public static class PolicyMan
         IStandardPackageMetadata package,
         IEnumerable<LicenseMan.FoundLicense>? foundLicenses,
         IEnumerable<VulnerabilityMan.PackageVulnerability>? vulns,
-        int? projectId,
-        Func<PackageVersion?>? getLatestPatchHandler,
-        ILogSink? log
+        int? projectId = null,
+        Func<PackageVersion?>? getLatestPatchHandler = null,
+        ILogSink? log = null
     ) => Analyze(policies, package, package.PUrl, null, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
 
     public static ComplianceReport AnalyzePurl(
@@ -51,9 +51,9 @@ public static class PolicyMan
         PackageVersionId purl,
         IEnumerable<LicenseMan.FoundLicense>? foundLicenses,
         IEnumerable<VulnerabilityMan.PackageVulnerability>? vulns,
-        int? projectId,
-        Func<PackageVersion?>? getLatestPatchHandler,
-        ILogSink? log
+        int? projectId = null,
+        Func<PackageVersion?>? getLatestPatchHandler = null,
+        ILogSink? log = null
     ) => Analyze(policies, null, purl, null, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
 
     public static ComplianceReport AnalyzeRemoteMeatdata(
@@ -570,6 +570,7 @@ public static class PolicyMan
                             where feed != null
                             select feed
                 let projectIds = from proj in allData.ProjectPolicies
+                                 where proj.Policy_Id == p.Policy_Id
                                  select proj.Project_Id
                 let licenseRules = from l in allData.PolicyLicenseRules
                                    where l.Policy_Id == p.Policy_Id

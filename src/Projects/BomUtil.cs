@@ -197,8 +197,8 @@ public static class BomUtil
             {
                 // Components whose purl cannot be parsed are skipped rather than failing the
                 // import.
-                if (PUrl.TryParse(component.Purl, out var purl))
-                    db.Projects_CreateBuildPackage(buildId, purl.PackageType, purl.PackageGroupName, purl.PackageName, purl.PackageVersion, purl.Qualifier);
+                if (PackageVersionId.TryParse(component.Purl, out var purl))
+                    db.Projects_CreateBuildPackage(buildId, purl.Name.Type, purl.Name.Group, purl.Name.Name, purl.Version, (string?)purl.Qualifier);
             }
         }
 

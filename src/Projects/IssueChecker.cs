@@ -7,9 +7,9 @@ using System.Threading.Tasks;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Domains;
 
 namespace Privobex.AlreFen.Projects
 {

@@ -8,9 +8,9 @@ using System.Threading.Tasks;
 using Privobex;
 using Privobex.Data;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.TableTypes;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 

@@ -8,16 +8,13 @@ namespace Privobex.AlreFen.Projects;
 /// </summary>
 public static class PurlExtensions
 {
-    public static PUrl FromTable(this IPUrlTable p)
+    public static PackageVersionId FromTable(this IPUrlTable p)
     {
         ArgumentNullException.ThrowIfNull(p, nameof(p));
-        return new PUrl(
-            ConvertAlreFenFeedType(p.PackageType_Name),
-            p.Package_Name,
+        return new PackageVersionId(
+            new PackageNameId(ConvertAlreFenFeedType(p.PackageType_Name), p.Package_Name, p.PackageGroup_Name, p.Package_Id),
             p.Package_Version,
-            p.PackageGroup_Name,
-            p.Qualifier_Text,
-            p.Package_Id
+            p.Qualifier_Text
         );
     }
     /// <summary>
@@ -48,8 +45,7 @@ public static class PurlExtensions
         if (feedType.Equals("Universal", StringComparison.OrdinalIgnoreCase))
             return "upack";
         
-        // Unknown types pass through in lowercase, but only when that lowercase string is already
-        // interned; otherwise the original casing is returned.
-        return string.IsInterned(feedType.ToLowerInvariant()) ?? feedType;
+        // Unknown types pass through in lowercase.
+        return feedType.ToLowerInvariant();
     }
 }

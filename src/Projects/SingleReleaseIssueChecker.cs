@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Data;
 using System.Linq;
-using Privobex.AlreFen.Data.DB.Outputs;
+using static Privobex.AlreFen.Data.DB.Outputs;
 
 namespace Privobex.AlreFen.Projects;
 

@@ -4,7 +4,7 @@ using System.Text.Json;
 using Privobex.Extensibility.VulnerabilitySources;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.TableTypes;
+using static Privobex.AlreFen.Data.TableTypes;
 
 namespace Privobex.AlreFen.Vulnerabilities;
 

@@ -1,5 +1,5 @@
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Packages;
 using System;
 using System.Net;

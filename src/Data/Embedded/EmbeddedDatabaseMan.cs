@@ -80,7 +80,7 @@ public static partial class EmbeddedDatabaseMan
             {
                 Host = "127.0.0.1",
                 Port = 5728,
-                Database = "postgres",
+                Database = "alrefen",
                 Username = "alrefen",
                 Password = password
             }.ToString();
@@ -102,7 +102,8 @@ public static partial class EmbeddedDatabaseMan
 
     public static async Task CreateAlreFenDatabaseAsync(string connectionString)
     {
-        using var conn = new NpgsqlConnection(connectionString);
+        // The database is created from the maintenance database of the same server.
+        using var conn = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connectionString) { Database = "postgres" }.ToString());
         await conn.OpenAsync().ConfigureAwait(false);
 
         // Fails if the database already exists.

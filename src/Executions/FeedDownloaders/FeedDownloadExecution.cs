@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Privobex.Diagnostics;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 
@@ -51,7 +51,7 @@ public abstract class FeedDownloadExecution<TFeed, TConnector, TPackageFetchInfo
 		// An index of zero means downloading has not begun, so no percentage can be shown yet.
 		if (downloadIndex == 0)
 		{
-			return new ActiveExecutionStatus("Getting list of packages...");
+			return new ActiveExecutionStatus("Getting list of packages...", null);
 		}
 		// For example, index 3 of 12 gives 25 percent.
 		return new ActiveExecutionStatus("Downloading " + downloadName + "...", (int)((double)downloadIndex / (double)totalPackages * 100.0));
@@ -131,7 +131,7 @@ public abstract class FeedDownloadExecution<TFeed, TConnector, TPackageFetchInfo
 		WritePackageInfo(writer, packageFetchInfo);
 		// The record is written before the limit is checked. With MaxCount 100, the 101st record
 		// throws, which ends the whole import before any download starts.
-		if (totalPackages++ >= MaxCount)
+		if (totalPackages++ >= MaxCount && MaxCount > 0)
 		{
 			throw new CancelException($"The remote feed has more than the maximum configured number of packages ({MaxCount}).");
 		}

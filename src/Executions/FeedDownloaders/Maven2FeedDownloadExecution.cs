@@ -18,7 +18,7 @@ public sealed class Maven2FeedDownloadExecution : FeedDownloadExecution<Maven2Fe
         string[]? packageNames
     )
     {
-        if (packageNames is not null)
+        if (packageNames is { Length: > 0 })
         {
             await this.ExecuteWithPackageListAsync(feed, connector, context, packageNames);
         }
@@ -49,7 +49,7 @@ public sealed class Maven2FeedDownloadExecution : FeedDownloadExecution<Maven2Fe
                     context.Log.LogWarning($"Artifact \"{package}\" is invalid.");
                     continue;
                 }
-                var nameId = new PackageNameId(FeedType.Maven2, parts[..slash], parts[(slash + 1)..]);
+                var nameId = new PackageNameId(FeedType.Maven2, parts[(slash + 1)..], parts[..slash]);
 
                 var versions = await connector.GetVersionsFromMetadataXmlAsync(nameId, context.CancellationToken);
                 if (versions.Count == 0)

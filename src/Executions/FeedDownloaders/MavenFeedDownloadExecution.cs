@@ -12,7 +12,7 @@ public sealed class MavenFeedDownloadExecution : FeedDownloadExecution<MavenFeed
 {
     private protected override async Task ExecuteAsync(MavenFeed feed, MavenConnector connector, IManualExecutionContext context, string[]? packageNames)
     {
-        if (packageNames is null)
+        if (packageNames is null or [])
         {
             await DownloadAllPackageVersionsAsync(feed, connector, context);
         }

@@ -23,14 +23,14 @@ public sealed class NpmFeedDownloadExecution : FeedDownloadExecution<NpmFeed, Np
             // Pages through an empty-query search by skip offset until a page is empty or brings
             // nothing new.
             int offset = 0;
-            var results = await connector.SearchPackagesAsync(string.Empty, skip: offset, cancellationToken: context.CancellationToken).ToListAsync();
+            var results = await connector.SearchPackagesAsync(string.Empty, null, offset, context.CancellationToken).ToListAsync();
             while (results.Count > 0)
             {
                 foreach (var package in results)
                     await FetchAsync(package.Name).ConfigureAwait(false);
 
                 offset += results.Count;
-                var newResults = await connector.SearchPackagesAsync(string.Empty, skip: offset, cancellationToken: context.CancellationToken).ToListAsync();
+                var newResults = await connector.SearchPackagesAsync(string.Empty, null, offset, context.CancellationToken).ToListAsync();
 
                 // Stops when every package in the new page was already in the previous one, so a
                 // source that ignores skip and keeps returning the same page cannot loop forever.
@@ -68,7 +68,7 @@ public sealed class NpmFeedDownloadExecution : FeedDownloadExecution<NpmFeed, Np
             // The name is parsed into scope and name so scoped packages are looked up under their
             // scope.
             var id = NpmPackageId.Parse(p);
-            var results = await connector.GetPackagesAsync(new PackageNameId(FeedType.Npm, id.Name, id.Scope), cancellationToken: context.CancellationToken).ToListAsync();
+            var results = await connector.GetPackagesAsync(new PackageNameId(FeedType.Npm, id.Name, id.Scope), null, context.CancellationToken).ToListAsync();
             if (results.Count == 0)
             {
                 context.Log.LogWarning("The package " + p + " could not be found.");

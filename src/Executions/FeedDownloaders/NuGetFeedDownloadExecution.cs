@@ -62,7 +62,7 @@ public sealed class NuGetFeedDownloadExecution : FeedDownloadExecution<NuGetFeed
             {
                 // With Overwrite set, existing versions are replaced and the already-exists
                 // warning is not expected.
-                await feed.AddPackageAsync(packageStream, options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.None);
+                await feed.AddPackageAsync(packageStream, options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.DoNotOverwrite);
             }
             catch (PackageAlreadyExistsException)
             {

@@ -40,7 +40,7 @@ internal sealed class PypiFeedDownloadExecution : FeedDownloadExecution<PypiFeed
                     // stream.
                     await feed.AddPackageAsync(
                         stream,
-                        options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.None,
+                        options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.DoNotOverwrite,
                         context: new() { FileName = package.FileName },
                         cancellationToken: context.CancellationToken
                     );

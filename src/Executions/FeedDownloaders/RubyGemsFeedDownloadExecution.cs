@@ -53,7 +53,7 @@ public sealed class RubyGemsFeedDownloadExecution : FeedDownloadExecution<RubyGe
                 foreach (var downloadPackage in packages)
                 {
                     using var packageStream = await connector.DownloadPackageAsync(downloadPackage, context.CancellationToken);
-                    await feed.AddPackageAsync(packageStream, options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.None, cancellationToken: context.CancellationToken);
+                    await feed.AddPackageAsync(packageStream, options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.DoNotOverwrite, cancellationToken: context.CancellationToken);
                 }
             }
             catch (PackageAlreadyExistsException)

@@ -2,7 +2,7 @@ using System.Collections.Immutable;
 using System.Data;
 using Privobex.Data;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.Domains;
+using static Privobex.AlreFen.Data.Domains;
 using Npgsql;
 using NpgsqlTypes;
 using SqlClient = Microsoft.Data.SqlClient;

@@ -48,6 +48,20 @@ public sealed class MigrateToPostgresExecution : ManualExecution
 
     public override async Task ExecuteAsync(IManualExecutionContext context)
     {
+        try
+        {
+            await this.MigrateAsync(context);
+        }
+        catch
+        {
+            // A failed or canceled migration must not leave the API and jobs disabled.
+            AlreFenConfig.Service.DisableApiAndJobs = false;
+            throw;
+        }
+    }
+
+    private async Task MigrateAsync(IManualExecutionContext context)
+    {
         // A restart supervisor is required because the run ends by restarting the process; without
         // one the job logs the host-specific reason and stops before changing anything.
         if (!RestartMan.IsSupervisorAvailable)

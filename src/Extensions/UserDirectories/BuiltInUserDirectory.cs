@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Security.Cryptography;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Extensibility.UserDirectories;
 
 namespace Privobex.AlreFen.Extensions.UserDirectories

@@ -290,7 +290,6 @@ public sealed class AzureImportService : FeedImportService
                                     PUrl = purl,
                                     FileName = file.name
                                 },
-                                isDownload: true,
                                 cancellationToken: context.CancellationToken
                             );
                             // The count is per imported file here and per version in the other
@@ -325,12 +324,11 @@ public sealed class AzureImportService : FeedImportService
                         await purl.EnsureDatabaseIdAsync();
                         await sFeed.AddPackageAsync(
                             packageStream,
-                            FeedExtensions.CopyOptions,
+                            InstallPackageOptions.CopyOptions,
                             new PackageInstallContext()
                             {
                                 PUrl = purl
                             },
-                            isDownload: true,
                             cancellationToken: context.CancellationToken
                         );
                         count++;

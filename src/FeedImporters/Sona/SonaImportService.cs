@@ -335,9 +335,9 @@ public sealed class SonaImportService : FeedImportService
                             // "distro=stable".
                             var pUrl = new PackageVersionId
                             (
-                                feed: new PackageNameId(feed.FeedType, component.name, null),
-                                packageVersion: component.version,
-                                qualifiers: new PUrlQualifier($"distro={debianDistribution}{(string.IsNullOrWhiteSpace(component.group) ? string.Empty : ("&arch=" + component.group))}")
+                                name: new PackageNameId(feed.FeedType, component.name, null),
+                                version: component.version,
+                                qualifier: new PUrlQualifier($"distro={debianDistribution}{(string.IsNullOrWhiteSpace(component.group) ? string.Empty : ("&arch=" + component.group))}")
                             );
                             await pUrl.EnsureDatabaseIdAsync();
                             await standardFeed.AddPackageAsync(packageStream, InstallPackageOptions.CreateOnly, new PackageInstallContext { PUrl = pUrl, FileName = PathEx.GetFileName(asset.path), Distribution = debianDistribution }, null, true, context.CancellationToken);
@@ -361,8 +361,8 @@ public sealed class SonaImportService : FeedImportService
                             context.Log.LogInformation("Importing file " + asset.path + "...");
                             var pUrl = new PackageVersionId
                             (
-                                feed: new PackageNameId(feed.FeedType, component.name, @namespace: AH.NullIf(component.group, string.Empty)),
-                                packageVersion: component.version
+                                name: new PackageNameId(feed.FeedType, component.name, group: AH.NullIf(component.group, string.Empty)),
+                                version: component.version
                             );
 
                             await pUrl.EnsureDatabaseIdAsync();
@@ -374,8 +374,8 @@ public sealed class SonaImportService : FeedImportService
                         {
                             var pUrl = new PackageVersionId
                             (
-                                feed: new PackageNameId(feed.FeedType, component.name, @namespace: AH.NullIf(component.group, string.Empty)),
-                                packageVersion: component.version
+                                name: new PackageNameId(feed.FeedType, component.name, group: AH.NullIf(component.group, string.Empty)),
+                                version: component.version
                             );
 
                             await pUrl.EnsureDatabaseIdAsync();

@@ -3,7 +3,7 @@ using System.IO.Compression;
 using System.Net;
 using ICSharpCode.SharpZipLib.Tar;
 using Privobex.AlreFen.Configurations;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.NuGetV3;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.PackageTracking;

@@ -1,5 +1,5 @@
 using System;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Retention;
 
 namespace Privobex.AlreFen.Feeds.Assets;

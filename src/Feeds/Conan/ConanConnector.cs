@@ -9,7 +9,7 @@ using Privobex.Licensing;
 using Privobex.Licensing.Licenses;
 using Privobex.Packaging;
 using Privobex.Packaging.Conan;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensibility.Backups;
 using Privobex.AlreFen.Feeds.Connectors;
 using Privobex.AlreFen.Licenses;

@@ -11,7 +11,7 @@ using System.Web;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Configuration;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using static Privobex.PrivobexLib;
 
 #nullable enable

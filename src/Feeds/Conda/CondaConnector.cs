@@ -3,7 +3,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using Privobex.Diagnostics;
 using Privobex.IO;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.OSS;
 using Privobex.AlreFen.PackageCache;
 using Privobex.AlreFen.Web;

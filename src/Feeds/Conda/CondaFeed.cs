@@ -2,7 +2,7 @@ using System.Text.Json;
 using Privobex.ExecutionEngine;
 using Privobex.IO;
 using Privobex.AlreFen.Configurations;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.Pypi;
 using Privobex.AlreFen.Migrations;
 

@@ -9,7 +9,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.Pypi;
 using Privobex.AlreFen.Licenses;
 using SharpCompress.Common;

@@ -3,7 +3,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Runtime.CompilerServices;
 using Privobex.IO;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Debian2;
 using Privobex.AlreFen.Packages;

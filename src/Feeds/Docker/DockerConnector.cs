@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Web;
 using Newtonsoft.Json;
 using Privobex.AlreFen.Feeds;

@@ -11,7 +11,7 @@ using Privobex.IO;
 using Privobex.AlreFen.AuditLogging;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Data.Extensions;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using YamlDotNet.Core;
 using YamlDotNet.RepresentationModel;
 

@@ -1,5 +1,5 @@
 using System.Xml.Linq;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensibility.PackageStores;
 
 namespace Privobex.AlreFen.Feeds.Maven;

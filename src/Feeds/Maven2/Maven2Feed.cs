@@ -5,7 +5,7 @@ using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.IO;
 using Privobex.Net;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Maven2.Artifacts;
 using Privobex.AlreFen.Feeds.Maven2.Clients;

@@ -9,7 +9,7 @@ using Privobex.ExecutionEngine.IO;
 using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds.RepackagingRules;
 

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Privobex.Documentation;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.IO;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.NuGet.OData;
 using Privobex.AlreFen.WebApplication;
 using Privobex.Data;

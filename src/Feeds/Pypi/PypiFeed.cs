@@ -8,7 +8,7 @@ using Privobex.Diagnostics;
 using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Web.Controls.CommonMarkdown;
 using Privobex.Security.PackageSignatures;

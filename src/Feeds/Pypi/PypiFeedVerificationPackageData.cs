@@ -1,7 +1,7 @@
 using System.IO;
 using System.Threading.Tasks;
 using Privobex.IO;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensibility.FeedSources;
 using Privobex.AlreFen.Extensibility.PackageStores;
 

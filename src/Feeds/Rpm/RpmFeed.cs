@@ -11,7 +11,7 @@ using Privobex.Net.Zstd;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Caching;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensibility.FileSystems;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Rpm;

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Data;
 using Privobex.Feeds;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.Serialization;
 
 #nullable enable

@@ -10,7 +10,7 @@ using System.Web;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.RubyGems.Api;
 using Privobex.AlreFen.Licenses;
 using Privobex.Serialization.Ruby;

@@ -3,7 +3,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using Privobex.Extensibility.FileSystems;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds.Universal.JsonModels;
 using Privobex.UPack.Packaging;

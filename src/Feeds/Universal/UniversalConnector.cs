@@ -1,6 +1,6 @@
 using System.Net;
 using System.Text;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.UPack;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -13,7 +13,7 @@ using Privobex.Diagnostics;
 using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
 using static Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds.WebHooks;
 using Privobex.AlreFen.WebApplication;

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using Privobex.Feeds;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds.Vsix;
 

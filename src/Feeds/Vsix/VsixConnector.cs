@@ -3,8 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Privobex.IO;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Licenses;
 
 namespace Privobex.AlreFen.Feeds.Vsix;

@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using Privobex.IO;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 
 namespace Privobex.AlreFen.Feeds.Vsix;

@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.IO.Compression;
 using System.Xml.Linq;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds.Vsix;
 

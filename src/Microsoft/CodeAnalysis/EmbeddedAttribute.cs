@@ -11,7 +11,7 @@ namespace Microsoft.CodeAnalysis
     /// shared VB/C# trivia, syntax tree equality, etc., without modifying the public compiler API
     /// or deploying additional files.
     /// </remarks>
-    [AttributeUsage(AttributeTargets.Assembly)]
+    [AttributeUsage(AttributeTargets.All)]
     internal sealed class EmbeddedAttribute : Attribute
     {
     }

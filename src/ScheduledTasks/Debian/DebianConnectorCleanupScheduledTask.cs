@@ -1,5 +1,6 @@
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
+using Privobex.Serialization;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Feeds.Debian;
 

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Privobex.Documentation;
-using Privobex.AlreFen.Authorization;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Feeds.BinaryStore;
 using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.ScheduledTasks;
 

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Privobex;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.Docker;
 
 namespace Privobex.AlreFen.ScheduledTasks.Feed;

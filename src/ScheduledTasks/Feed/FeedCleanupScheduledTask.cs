@@ -6,12 +6,11 @@ using Privobex.Documentation;
 using Privobex.ExecutionEngine;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensions.FileSystems;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Assets;
 using Privobex.AlreFen.Feeds.HealthCheck;
-using Privobex.AlreFen.Feeds.Packages.Exceptions;
 using Privobex.Serialization;
 
 namespace Privobex.AlreFen.ScheduledTasks.Feed

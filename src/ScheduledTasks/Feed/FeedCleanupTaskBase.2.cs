@@ -1,6 +1,6 @@
 using Privobex.Agents;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.NuGet;
 

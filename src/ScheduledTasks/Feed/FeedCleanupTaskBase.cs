@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensions.FileSystems;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Assets;

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using Privobex.Data;
 using Privobex.Diagnostics;
 using Privobex.IO;
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.AlreFen.Extensibility.PackageStores;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Npm;

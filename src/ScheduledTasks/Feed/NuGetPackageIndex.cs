@@ -5,8 +5,8 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensibility.PackageStores;
 using Privobex.AlreFen.Feeds.NuGet;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.AlreFen.Feeds.Pypi;
 
 namespace Privobex.AlreFen.ScheduledTasks.Feed;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Privobex.Data;
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.AlreFen.Feeds.Universal;
 using UniversalPackageId = Privobex.UPack.UniversalPackageId;
 

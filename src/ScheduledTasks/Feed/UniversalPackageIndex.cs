@@ -6,8 +6,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Data;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.DB;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensibility.PackageStores;
 using Privobex.AlreFen.Feeds.Universal;
 

@@ -1,6 +1,6 @@
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Licensing;
@@ -25,7 +25,7 @@ public sealed class ComplianceAnalyzerScheduledTask : ScheduledTaskBase
             context.CancellationToken.ThrowIfCancellationRequested();
 
             // Disposed at the end of each iteration, including when the feed is skipped.
-            using var feed = Feed.GetFeed(f);
+            using var feed = Feeds.Feed.GetFeed(f);
 
             try
             {
@@ -87,20 +87,20 @@ public sealed class ComplianceAnalyzerScheduledTask : ScheduledTaskBase
                             }
                         }
 
-                        var result = PolicyMan.AnalyzePackage(policies, info.Package, licenses, vulnerabilities, getPatchVersion: getPatchVersion, log: new ErrorLogSync(this));
+                        var result = PolicyMan.AnalyzePackage(policies, info.Package, licenses, vulnerabilities, getLatestPatchHandler: getPatchVersion, log: new ErrorLogSync(this));
 
                         var resultCode = result.AnalysisResultCode;
                         // An empty joined description becomes null, so a package with no issues
                         // stores null instead of an empty string.
                         var complianceIssues = AH.NullIf(string.Join("; ", result.GetNoncomplianceIssuesDescriptions()), "");
+                        var analysis = await DB.FeedPackageVersions_GetAnalysisAsync(feed.FeedId, packageId.Id);
                         await DB.FeedPackageVersions_SetAnalysisAsync(feed.FeedId, packageId.Id, resultCode, complianceIssues);
 
                         if (resultCode == "N" && feed is IStandardPackageFeed currentFeed)
                         {
-                            var analysis = await DB.FeedPackageVersions_GetAnalysisAsync(feed.FeedId, packageId.Id);
                             if (analysis?.Result_Code != resultCode)
                             {
-                                Notifiers.NotifierMan.SendNoncompliantPackageNotificationsAsync(currentFeed, info.Package, Domains.PackageAnalysisResults.GetName(resultCode), complianceIssues);
+                                await Notifiers.NotifierMan.SendNoncompliantPackageNotificationsAsync(currentFeed, info.Package, Domains.PackageAnalysisResults.GetName(resultCode), complianceIssues);
                             }
                         }
                     }
@@ -141,7 +141,7 @@ public sealed class ComplianceAnalyzerScheduledTask : ScheduledTaskBase
                 this.Log(e);
         };
 
-        var builds = DB.Projects_GetBuilds(projectId: null, completed: null, connectorId: null, exceptError: null, featureBranchId: null);
+        var builds = DB.Projects_GetBuilds();
 
         var stages = BuildMan.GetStages();
 

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Privobex.Data;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Data.DB;
+using static Privobex.AlreFen.Data.DB;
 using Privobex.AlreFen.Extensibility;
-using Privobex.AlreFen.Extensibility.ScheduledTasks;
-using Privobex.AlreFen.Extensions.Configurations.Retention;
 
 namespace Privobex.AlreFen.ScheduledTasks.General;
 

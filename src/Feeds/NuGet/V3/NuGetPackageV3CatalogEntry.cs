@@ -1,5 +1,5 @@
 using System.Text.Json;
-using Privobex.AlreFen.Data.Tables;
+using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.NuGet.V2;
 
 namespace Privobex.AlreFen.Feeds.NuGet.V3;

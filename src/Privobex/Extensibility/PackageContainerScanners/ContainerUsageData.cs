@@ -1,5 +1,4 @@
 using System;
-using Privobex.AlreFen.Containers;
 
 namespace Privobex.Extensibility.PackageContainerScanners;
 

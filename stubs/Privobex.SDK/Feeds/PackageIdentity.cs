@@ -1,0 +1,29 @@
+// Stand-in for the maker's SDK: Privobex.Feeds package identity interfaces (written from their callers/implementers in src/).
+namespace Privobex.Feeds;
+
+/// <summary>Identifies one package version of a feed.</summary>
+public interface IPackageIdentifier
+{
+    string Group { get; }
+    string Name { get; }
+    object Version { get; }
+    bool FromConnector { get; }
+    bool LocallyStored { get; }
+}
+
+/// <summary>A package as offered to webhook templates: an id plus named properties.</summary>
+public interface IWebhookPackageInfo : IPackageIdentifier
+{
+    string Id { get; }
+    Task<object> GetPropertyAsync(string name, CancellationToken cancellationToken);
+}
+
+/// <summary>A package with named properties.</summary>
+public interface IPackage
+{
+    string Id { get; }
+    string Group { get; }
+    string Name { get; }
+    object Version { get; }
+    object GetProperty(string name);
+}
