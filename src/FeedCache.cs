@@ -102,7 +102,7 @@ public static class FeedCache
     }
     private static SortedList<int, DashboardFeeds> GetDashboardFeeds()
     {
-        return DB.Dashboards_GetDashboardInfo(dashboardId: 1, true).DashboardFeeds.ToSortedList(f => f.Feed_Id);
+        return DB.Dashboards_GetDashboardInfo(Packages_Count: 1, true).DashboardFeeds.ToSortedList(f => f.Feed_Id);
     }
 
     private sealed class FeedLookups

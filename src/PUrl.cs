@@ -25,6 +25,10 @@ public sealed class PUrl
     public string PackageName { get; }
     public string PackageVersion { get; }
     public PUrlQualifier Qualifier { get; }
+    /// <summary>
+    /// "group/name", or the name alone when there is no group.
+    /// </summary>
+    public string GroupAndName => this.PackageGroupName is null ? this.PackageName : this.PackageGroupName + "/" + this.PackageName;
 
     public static PUrl Parse(string s)
     {

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
+using Privobex.Data;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Domains;
 using static Privobex.AlreFen.Data.DB;

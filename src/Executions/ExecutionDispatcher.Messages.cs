@@ -57,7 +57,7 @@ partial class ExecutionDispatcher
 
     public static ExecutionStatus GetFeedCleanupStatus(int feedId)
     {
-        var task = running.Values.Where(r => r.Row.Feed_Id == feedId).Select(r => r.Job).OfType<ScheduledTasks.Feed.FeedCleanupScheduledTask>().FirstOrDefault();
+        var task = running.Values.Where(r => r.Row.Feed_Id == feedId && string.Equals(r.Row.ScheduledTaskType_Code, "FeedCleanup", StringComparison.OrdinalIgnoreCase)).Select(r => r.Job).OfType<ScheduledTaskBase>().FirstOrDefault();
         return task == null ? null : new ExecutionStatus(task.PercentComplete, task.StatusMessage);
     }
 

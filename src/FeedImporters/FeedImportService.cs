@@ -6,6 +6,7 @@ using Privobex.AlreFen.FeedImporters.Azure;
 using Privobex.AlreFen.FeedImporters.Sona;
 using Privobex.Web;
 using Privobex.Web.Controls;
+using SimpleHtml = Privobex.Web.Controls.SimpleHtml;
 
 namespace Privobex.AlreFen.FeedImporters;
 
@@ -57,7 +58,7 @@ public abstract class FeedImportService : ServiceCredentials
         /// type, the call throws at run time instead of failing to compile.
         /// </summary>
         public static Task<OptionsEditor> CreateAsync(FeedImportService service, object importOptions, Feed feed, CancellationToken cancellationToken)
-            => CreateInternalAsync((dynamic)service, importOptions, feed, cancellationToken);
+            => CreateInternalAsync((dynamic)service, (dynamic)importOptions, feed, cancellationToken);
 
         private static async Task<OptionsEditor> CreateInternalAsync(ArtifactoryImportService service, ArtifactoryImportOptions importOptions, Feed feed, CancellationToken cancellationToken)
         {
@@ -235,7 +236,7 @@ public abstract class FeedImportService : ServiceCredentials
         /// <param name="importOptions">Import options to show</param>
         /// <returns>An OptionsSummary</returns>
         public static Task<OptionsSummary> CreateAsync(FeedImportService service, object importOptions, FeedType feedType, CancellationToken cancellationToken)
-            => CreateInternalAsync((dynamic)service, importOptions, feedType, cancellationToken);
+            => CreateInternalAsync((dynamic)service, (dynamic)importOptions, feedType, cancellationToken);
 
         private static async Task<OptionsSummary> CreateInternalAsync(ArtifactoryImportService service, ArtifactoryImportOptions importOptions, FeedType feedType, CancellationToken cancellationToken)
         {

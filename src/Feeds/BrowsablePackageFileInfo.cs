@@ -16,5 +16,5 @@ public sealed record BrowsablePackageFileInfo(
     /// <summary>
     /// Gets the package information for the file.
     /// </summary>
-    public IStandardCanonicalPackageMetadata? Package { get; }
+    public IStandardCanonicalPackageMetadata? Package { get; init; }
 }

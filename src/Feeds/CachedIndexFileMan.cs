@@ -72,7 +72,7 @@ public static class CachedIndexFileMan
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            Diagnostics.LogSink.LogError(connector, "Local index file update failure: " + ex.Message, ex);
+            Privobex.Diagnostics.LogSink.LogError(connector, "Local index file update failure: " + ex.Message, ex);
         }
     }
 }

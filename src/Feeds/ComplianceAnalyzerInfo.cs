@@ -1,5 +1,5 @@
 using Privobex.AlreFen.Licenses;
-using Privobex.AlreFen.Licenses.LicenseMan;
+using static Privobex.AlreFen.Licenses.LicenseMan;
 
 namespace Privobex.AlreFen.Feeds;
 

@@ -625,7 +625,7 @@ namespace Privobex.AlreFen.Feeds
             try
             {
                 // A ConnectorId of 0, as on URL-built connectors, is passed as null.
-                await DB.AlreFenLicensingViolations_RecordViolationAsync(this.FeedId, AH.NullIf(this.ConnectorId, 0), GetUrlHash(url), url).ConfigureAwait(false);
+                await DB.AlreFenLicensingViolations_RecordViolationAsync(this.FeedId, AH.NullIf(this.ConnectorId, 0), GetUrlHash(url), url, null, null).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

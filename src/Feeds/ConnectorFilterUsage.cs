@@ -7,5 +7,6 @@ public enum ConnectorFilterUsage
 {
     BrowseFeedPage = 0,
     PackageDetailsPage = 1,
-    ApiRequest = 2
+    ApiRequest = 2,
+    DownloadApiRequest = 3
 }

@@ -1,10 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json.Serialization;
-using Privobex.AlreFen.Common.Markdown;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Extensibility.Connections;
 using Privobex.AlreFen.Licenses;
-using Privobex.AlreFen.Promotions;
 
 namespace Privobex.AlreFen.Feeds;
 

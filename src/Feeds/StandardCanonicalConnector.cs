@@ -1,7 +1,6 @@
 #nullable enable
 
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Extensions.SecureResources;
 
 namespace Privobex.AlreFen.Feeds;
 

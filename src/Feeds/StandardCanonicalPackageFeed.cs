@@ -16,6 +16,7 @@ using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.HealthCheck;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Notifiers;
+using Privobex.AlreFen.Policies;
 using Privobex.Security;
 using Privobex.Text;
 using Privobex.Web;
@@ -186,7 +187,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
 
     public virtual async Task<PackageFileInfo?> GetFileWithinPackageAsync(TPackage package, string filePath, CancellationToken cancellationToken = default)
     {
-        var openHandler = this.ArchiveType switch
+        Func<Stream, string, PackageFileInfo?>? openHandler = this.ArchiveType switch
         {
             PackageFileArchiveType.Zip => PackageFileInfo.OpenZipEntry,
             PackageFileArchiveType.Tar => PackageFileInfo.OpenTarEntry,
@@ -230,7 +231,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
 
     public virtual async IAsyncEnumerable<SlimFileSystemInfo>? ListFilesWithinPackageAsync(TPackage package, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
-        var listHandler = this.ArchiveType switch
+        Func<Stream, IEnumerable<SlimFileSystemInfo>>? listHandler = this.ArchiveType switch
         {
             PackageFileArchiveType.Zip => PackageFileInfo.ListZipEntries,
             PackageFileArchiveType.Tar => PackageFileInfo.ListTarEntries,
@@ -362,12 +363,12 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
             if (this.FeedConfig.PackageStatisticsEnabled)
             {
                 await DB.PackageDownloads_AddDownloadAsync(
-                    feed_Name: this.FeedName,
-                    package_Name: package.PUrl.Name.ToReadableName(),
-                    package_Version: package.Version.OriginalString,
-                    userName: context?.UserName ?? "",
-                    ip: context?.ClientIPAddress.Truncate(15) ?? "",
-                    userAgent: context?.UserAgent ?? ""
+                    Feed_Name: this.FeedName,
+                    Package_Id: package.PUrl.Name.ToReadableName(),
+                    Version_Text: package.Version.OriginalString,
+                    User_Name: context?.UserName ?? "",
+                    IP_Address: context?.ClientIPAddress.Truncate(15) ?? "",
+                    UserAgent_Name: context?.UserAgent ?? ""
                 );
             }
         }
@@ -390,10 +391,10 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
             var purlId = (await package.PUrl.EnsureDatabaseIdAsync().ConfigureAwait(false)).Id!.Value;
 
             await DB.FeedPackageVersions_CreateOrUpdatePackageVersionAsync(
-                feedId: this.FeedId,
-                packageVersionId: purlId,
-                isCached: false,
-                originUrl: package.OriginUrl
+                Feed_Id: this.FeedId,
+                PackageVersion_Id: purlId,
+                Cached_Indicator: false,
+                Origin_Url: package.OriginUrl
             );
         }
         else if (package.PackageState == FeedPackageState.Remote && package.Connector != null)
@@ -436,7 +437,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         // include local packages
         var localPackages = this.GetPackageVersions(null)
             .Select(this.GetLocalPackage)
-            .Where(p => includePrerelease || p.Version.Prerelease == string.Empty)
+            .Where(p => includePrerelease || !p.Version.IsPrerelease)
             .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
             .SelectMany(g => g.MaxByGroup(p => p.Version!))
             .ToList();
@@ -448,7 +449,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         foreach (var connector in this.Connectors)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            await foreach (var package in connector.GetLatestPackageVersionsAsync(cancellationToken)
+            await foreach (var package in connector.SearchPackagesAsync(cancellationToken: cancellationToken)
                 .WithExceptionHandling(ex => this.HandleConnectorException(ex)).ConfigureAwait(false))
             {
                 if (!connector.IsPackageIncluded(package.Name))
@@ -481,7 +482,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
 
         var localPackages = this.GetPackageVersions(null)
             .Select(this.GetLocalPackage)
-            .Where(p => nameMatch(p.Name) && (includePrerelease || p.Version!.Prerelease == string.Empty))
+            .Where(p => nameMatch(p.Name) && (includePrerelease || !p.Version!.IsPrerelease))
             .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
             .SelectMany(g => g.MaxByGroup(p => p.Version!))
             .ToList();
@@ -489,7 +490,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         return await this.AggregateConnectorResultsAsync(
             localResults: localPackages,
             packageNameComparer: StringComparer.OrdinalIgnoreCase,
-            connectorResults: (c, t) => c.SearchLatestPackagesAsync(query, maxCount, includePrerelease, t),
+            connectorResults: (c, t) => c.SearchPackagesAsync(query, maxCount, null, t).Where(p => includePrerelease || !p.Version!.IsPrerelease),
             maxCount: maxCount,
             packageComparer: (l, r) => l.PUrl == r.PUrl,
             cancellationToken: cancellationToken
@@ -621,17 +622,13 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
                 name: new PackageNameId(
                     type: nonCanonPackage.PackageType_Name,
                     name: nonCanonPackage.Package_Name,
-                    group: nonCanonPackage.PackageGroup_Name
-                )
-                {
-                    Id = nonCanonPackage.PackageName_Id,
-                },
+                    group: nonCanonPackage.PackageGroup_Name,
+                    id: nonCanonPackage.PackageName_Id
+                ),
                 version: nonCanonPackage.Package_Version,
-                qualifier: nonCanonPackage.Qualifier_Text
-            )
-            {
-                Id = nonCanonPackage.PackageVersion_Id
-            };
+                qualifier: nonCanonPackage.Qualifier_Text,
+                id: nonCanonPackage.PackageVersion_Id
+            );
             noncanonNames.Add(purl);
         }
 
@@ -757,6 +754,57 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         };
     }
 
+    /// <summary>
+    /// Groups the local packages and then each connector's packages by name (at most maxCount names, local
+    /// names first); a connector package equal to one already in its group is left out. A failing connector
+    /// adds an error and does not stop the others.
+    /// </summary>
+    private async Task<ResultSetWithErrors<IReadOnlyList<TPackage>>> AggregateConnectorResultsAsync(IEnumerable<TPackage> localResults, StringComparer packageNameComparer, Func<TConnector, CancellationToken, IAsyncEnumerable<TPackage>> connectorResults, int? maxCount, Func<TPackage, TPackage, bool> packageComparer, CancellationToken cancellationToken)
+    {
+        var groups = new Dictionary<string, List<TPackage>>(packageNameComparer);
+        var results = new List<IReadOnlyList<TPackage>>();
+        var errors = new List<string>();
+
+        void Add(TPackage package)
+        {
+            if (!groups.TryGetValue(package.Name, out var group))
+            {
+                if (maxCount.HasValue && results.Count >= maxCount.Value)
+                    return;
+
+                group = [];
+                groups.Add(package.Name, group);
+                results.Add(group);
+            }
+
+            if (!group.Any(p => packageComparer(p, package)))
+                group.Add(package);
+        }
+
+        foreach (var package in localResults)
+            Add(package);
+
+        foreach (var connector in this.Connectors)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            try
+            {
+                await foreach (var package in connectorResults(connector, cancellationToken).ConfigureAwait(false))
+                {
+                    if (connector.IsPackageIncluded(package.Name))
+                        Add(package);
+                }
+            }
+            catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
+            {
+                this.HandleConnectorException(ex);
+                errors.Add($"Connector {connector.ConnectorName}: {ex.Message}");
+            }
+        }
+
+        return new ResultSetWithErrors<IReadOnlyList<TPackage>>(results, errors);
+    }
+
     private bool HandleConnectorException(Exception ex)
     {
         // Cancellation and HTTP 404 responses are expected outcomes and are not logged. Returning
@@ -826,7 +874,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
 
         public virtual bool TryGetProperty(string name, [MaybeNullWhen(false)] out object value) => this.Manifest.TryGetProperty(name, out value);
     }
-    private sealed class StandardBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, TPackage package) : BrowsablePackageInfo(feed)
+    private sealed class StandardBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, TPackage package) : BrowsablePackageInfo(feed, new BrowsablePackageId(package.PUrl.Name.Group, package.Name, package.Version))
     {
         public new StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> Feed => (StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector>)base.Feed;
 
@@ -848,7 +896,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         public override bool ShowTitleInsteadOfName => this.Feed.ShowTitleInsteadOfName;
         public override string Title => package.Title ?? base.Title;
 
-        public override ValueTask<IReadOnlyCollection<RepackageHistory>> GetRepackageHistoryAsync() => package.GetRepackageHistoryAsync();
+        public override ValueTask<IReadOnlyCollection<RepackageHistory>> GetRepackageHistoryAsync() => package.GetRepackageHistoryAsync(default);
         public override ValueTask<IReadOnlyCollection<BrowsablePackageDependencyGroup>> GetDependenciesAsync() => ValueTask.FromResult(package.DependencyGroups);
 
         public override PackageLicenseDeclaration GetLicenseDeclaration() => package.LicenseDeclaration;
@@ -862,7 +910,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
                 PublishedBy = package.PublishedBy,
                 OriginUrl = package.OriginUrl,
                 Downloads = package.Downloads ?? 0,
-                Description = await package.GetDescriptionAsync().ConfigureAwait(false),
+                Description = await package.GetDescriptionAsync(default).ConfigureAwait(false),
                 AdditionalProperties = package.DisplayProperties,
                 AdditionalBlocks = package.DisplayBlocks
             };
@@ -871,10 +919,10 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         public override async Task<(ComplianceAnalysisResult Result, string Detail)> GetComplianceAnalysisAsync(bool alwaysReanalyze, ILogSink log, CancellationToken cancellationToken = default)
         {
             var result = await this.Feed.GetPackageAnalysisAsync(new PackageMetadataShim(package), alwaysReanalyze, log, cancellationToken).ConfigureAwait(false);
-            return (result.Result_Code.ToComplianceResult(), result.Detail_Text!);
+            return (PackageAnalysisResults.ToComplianceResult(result.Result_Code), result.Detail_Text!);
         }
     }
-    private sealed class StandardMultifileBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, IReadOnlyList<TPackage> packages) : BrowsablePackageInfo(feed)
+    private sealed class StandardMultifileBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, IReadOnlyList<TPackage> packages) : BrowsablePackageInfo(feed, new BrowsablePackageId(packages[0].PUrl.Name.Group, packages[0].Name, packages[0].Version))
     {
         public new StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> Feed => (StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector>)base.Feed;
 
@@ -901,7 +949,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         public override IStandardCanonicalPackageMetadata StandardCanonicalPackage => packages[0];
         public override IEnumerable<IStandardCanonicalPackageMetadata> StandardCanonicalPackages => packages.Cast<IStandardCanonicalPackageMetadata>();
 
-        public override ValueTask<IReadOnlyCollection<RepackageHistory>> GetRepackageHistoryAsync() => packages[0].GetRepackageHistoryAsync();
+        public override ValueTask<IReadOnlyCollection<RepackageHistory>> GetRepackageHistoryAsync() => packages[0].GetRepackageHistoryAsync(default);
 
         public override ValueTask<IReadOnlyCollection<BrowsablePackageDependencyGroup>> GetDependenciesAsync() => ValueTask.FromResult(packages[0].DependencyGroups);
 
@@ -938,7 +986,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
                 // The description is taken from the first asset whose description is not blank.
                 if (string.IsNullOrWhiteSpace(package.Description?.Text))
                 {
-                    package.Description = await p.GetDescriptionAsync().ConfigureAwait(false);
+                    package.Description = await p.GetDescriptionAsync(default).ConfigureAwait(false);
                 }
 
                 package.AdditionalProperties ??= p.DisplayProperties;
@@ -958,7 +1006,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
             }
             else
             {
-                List<BrowsablePackageFileInfo> list = [..packages.Select(p => new BrowsablePackageFileInfo(p))];
+                List<BrowsablePackageFileInfo> list = [..packages.Select(p => new BrowsablePackageFileInfo(p.FileName ?? p.Name, this.Feed.RelativeFeedApiUrl + p.DownloadUrl, p.Size, p.Published, p.PUrl.Id) { Package = p })];
                 files = list;
             }
 
@@ -976,7 +1024,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         public PackageVersionId PUrl => this.Manifest.PUrl;
         public bool? AllowDownloadOverride => null;
         public string Id => this.Manifest.PUrl.Name.ToReadableName();
-        public FeedType Type => this.PUrl.Name.Type.FromPUrlPackageType().ToFeedType().GetValueOrDefault();
+        public FeedType Type => this.PUrl.Name.FeedType.GetValueOrDefault();
         public string? Group => this.Manifest.PUrl.Name.Group;
         public string Name => this.Manifest.PUrl.Name.Name;
         /// <summary>
@@ -994,7 +1042,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         public PackageVersionId PUrl => m.PUrl;
         public bool? AllowDownloadOverride => m.AllowOverride;
         public string Id => this.PUrl.Name.ToReadableName();
-        public FeedType Type => this.PUrl.Name.Type.FromPUrlPackageType().ToFeedType().GetValueOrDefault();
+        public FeedType Type => this.PUrl.Name.FeedType.GetValueOrDefault();
         public string? Group => this.PUrl.Name.Group;
         public string Name => this.PUrl.Name.Name;
         public PackageVersion Version => m.Version!;
@@ -1021,7 +1069,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
 
         public bool Equals(TPackage? x, TPackage? y)
         {
-            if (x == y)
+            if (ReferenceEquals(x, y))
                 return true;
 
             if (x is null || y is null)

@@ -11,7 +11,7 @@ public abstract class StandardPackageFeed<TVersion, TConnector> : StandardPackag
     where TVersion : IPackageVersion<TVersion>, IComparable<TVersion>, IEquatable<TVersion>, IParsable<TVersion>
     where TConnector : Connector
 {
-    private protected StandardPackageFeed(Feeds f, Context? externalDbContext = null) : base(f, externalDbContext)
+    private protected StandardPackageFeed(Data.Tables.Feeds f, Context? externalDbContext = null) : base(f, externalDbContext)
     {
     }
 
@@ -25,6 +25,6 @@ public abstract class StandardPackageFeed<TVersion, TConnector> : StandardPackag
     {
         // The null checks in the call below are therefore never taken; a null id throws here.
         ArgumentNullException.ThrowIfNull(packageVersionId);
-        return (db ?? this.Db).FeedPackageVersions_GetPackageVersion(FeedId, packageVersionId?.Id, packageVersionId?.Name.Type, packageVersionId?.Name.Group, packageVersionId?.Name.Name, packageVersionId?.Version, packageVersionId?.Qualifier);
+        return (db ?? this.Db).FeedPackageVersions_GetPackageVersion(FeedId, packageVersionId?.Id, packageVersionId?.Name.Type, packageVersionId?.Name.Group, packageVersionId?.Name.Name, packageVersionId?.Version, (string?)packageVersionId.Qualifier);
     }
 }

@@ -341,7 +341,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                 // ReadPackageMetadata has already moved the stream, so it is rewound before the
                 // copy.
                 stream.Position = 0;
-                await MultiHasher.CopyAndComputeHashesAsync(stream, fileStream, hashes: [md5, sha1, sha256, sha512], cancellationToken: cancellationToken).ConfigureAwait(false);
+                await MultiHasher.CopyAndComputeHashesAsync(stream, fileStream, reportProgress: null, algorithms: [md5, sha1, sha256, sha512], cancellationToken: cancellationToken).ConfigureAwait(false);
             }
 
             await this.AfterPackageCopiedAsync(manifest, context, cancellationToken).ConfigureAwait(false);
@@ -850,12 +850,12 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                     if (update)
                     {
                         await this.Db.FeedPackageVersions_CreateOrUpdatePackageVersionAsync(
-                            feed_Id: package.Feed_Id,
-                            packageVersion_Id: package.PackageVersion_Id,
-                            hash_MD5: md5.Hash,
-                            hash_SHA1: sha1.Hash,
-                            hash_SHA256: sha256.Hash,
-                            hash_SHA512: sha512.Hash
+                            Feed_Id: package.Feed_Id,
+                            PackageVersion_Id: package.PackageVersion_Id,
+                            Hash_MD5_Bytes: md5.Hash,
+                            Hash_SHA1_Bytes: sha1.Hash,
+                            Hash_SHA256_Bytes: sha256.Hash,
+                            Hash_SHA512_Bytes: sha512.Hash
                         ).ConfigureAwait(false);
                     }
                 }
@@ -909,10 +909,10 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                 this.LogInformation($"Merging {nonCanonical.GetPUrl()} into {canonicalPurl}...");
 
                 var mergeResult = await this.Db.FeedPackageVersions_MergePackageVersionAsync(
-                    feed_Id: this.FeedId,
-                    packageVersion_Id: nonCanonical.PackageVersion_Id,
-                    canonical_PackageVersion_Id: canonicalPurl.Id,
-                    preserve_Download_Count_Indicator: null
+                    Feed_Id: this.FeedId,
+                    Source_PackageVersion_Id: nonCanonical.PackageVersion_Id,
+                    Target_PackageVersion_Id: canonicalPurl.Id,
+                    SourceAction_Code: null
                 ).ConfigureAwait(false);
 
                 // A merge result of "U" means the row was moved to the canonical id, so the file
@@ -1328,13 +1328,13 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
     private Task SetPackageStatusAsync(TPackageVersionRow row, PackageStatus status, DB.Context db)
     {
         return db.FeedPackageVersions_CreateOrUpdatePackageVersionAsync(
-                feed_Id: this.FeedId,
-                packageVersion_Id: row.PackageVersion_Id,
-                listed_Indicator: (YNIndicator?)status.Listed,
-                allow_Indicator: (YNIndicator?)status.Allow,
-                deprecated_Indicator: (YNIndicator)status.Deprecated,
-                deprecationReason_Text: status.DeprecationReason,
-                clear_Allowed_Indicator: (YNIndicator)status.ClearAllowed
+                Feed_Id: this.FeedId,
+                PackageVersion_Id: row.PackageVersion_Id,
+                Listed_Indicator: (YNIndicator?)status.Listed,
+                Allow_Indicator: (YNIndicator?)status.Allow,
+                Deprecated_Indicator: (YNIndicator)status.Deprecated,
+                DeprecationReason_Text: status.DeprecationReason,
+                ClearAllow_Indicator: (YNIndicator)status.ClearAllowed
             );
     }
 

@@ -96,7 +96,7 @@ public interface IPackageComplianceActivity : IPackageActivity, IActivity
 /// <summary>
 /// Implemented by notification event args related to vulnerabilities.
 /// </summary>
-public interface IVulnerabilityActivity : IActivity
+public interface IVulnerabilityActivity : IPackageActivity
 {
     /// <summary>
     /// Gets details about the vulnerability.

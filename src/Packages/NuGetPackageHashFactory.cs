@@ -37,7 +37,7 @@ namespace Privobex.AlreFen.Packages
             {
                 try
                 {
-                    return new SHA512Cng();
+                    return SHA512.Create();
                 }
                 catch
                 {

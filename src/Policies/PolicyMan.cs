@@ -165,7 +165,7 @@ public static class PolicyMan
                         continue;
                     }
 
-                    exemptions |= exception.Exemptions;
+                    exemptions |= exception.Exemptions ?? PolicyRuleExemptions.None;
                 }
             }
 
@@ -576,11 +576,11 @@ public static class PolicyMan
                                    where l.Policy_Id == p.Policy_Id
                                    let lic = LicenseMan.GetLicenseDefinition(l.License_Id)
                                    where lic != null
-                                   select new LicenseRule(lic, l.Rule_Code.ToPolicyRule())
+                                   select new LicenseRule(lic, PolicyRules.ToPolicyRule(l.Rule_Code))
                 let assTypeRules = from a in allData.PolicyAssessmentTypeRules
                                    where a.Policy_Id == p.Policy_Id
                                    where assTypes.ContainsKey(a.AssessmentType_Id)
-                                   select new AssessmentTypeRule(assTypes[a.AssessmentType_Id], a.Rule_Code.ToPolicyRule())
+                                   select new AssessmentTypeRule(assTypes[a.AssessmentType_Id], PolicyRules.ToPolicyRule(a.Rule_Code))
                 let exceptions = from e in allData.PolicyExceptions
                                  where e.Policy_Id == p.Policy_Id
                                  select e

@@ -1,6 +1,9 @@
 using System.IO.Compression;
 using System.Text;
 using System.Web;
+using Privobex.Web;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Licenses;
 using Bom = CycloneDX.Models.Bom;
 using Component = CycloneDX.Models.Component;
 using ExternalReference = CycloneDX.Models.ExternalReference;

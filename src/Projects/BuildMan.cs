@@ -1,3 +1,6 @@
+using Privobex.AlreFen.Data;
+using static Privobex.AlreFen.Data.Tables;
+
 namespace Privobex.AlreFen.Projects;
 
 public static class BuildMan
@@ -13,7 +16,7 @@ public static class BuildMan
         // promotion.
         DB.Projects_PromoteBuild(build.ProjectBuild_Id, targetStage.ProjectBuildStage_Name);
 
-        var otherBuilds = DB.Projects_GetBuilds(projectId: build.Project_Id)
+        var otherBuilds = DB.Projects_GetBuilds(Project_Id: build.Project_Id)
             .Where(b => b.ProjectBuild_Id != build.ProjectBuild_Id && b.BuildStatus_Code == "A" && b.ProjectBuildStage_Name == targetStage.ProjectBuildStage_Name)
             .ToList();
 

@@ -449,7 +449,7 @@ public static class RMetadataMan
     {
         var connector = new NpmConnector(provider.Url_Text);
 
-        await foreach (var item in connector.GetPackagesAsync(packageName).ConfigureAwait(false))
+        await foreach (var item in connector.GetPackagesAsync(packageName, null, default).ConfigureAwait(false))
         {
             yield return new(
                 item.Version,
@@ -519,7 +519,7 @@ public static class RMetadataMan
     )
     {
         var connector = new ComposerConnector(provider.Url_Text);
-        var items = await connector.GetManifestsAsync(packageName).ToListAsync().ConfigureAwait(false);
+        var items = await connector.GetManifestsAsync(packageName, null, default).ToListAsync().ConfigureAwait(false);
 
         foreach (var item in items)
         {

@@ -11,7 +11,7 @@ namespace Privobex.AlreFen.ScheduledTasks;
 /// Queues an execution of mode "T" for each active scheduled task whose cron expression is due,
 /// and a manual execution for each one-shot rebuild trigger that is set; the execution dispatcher runs them.
 /// </summary>
-public static class ScheduledTaskScheduler
+public static partial class ScheduledTaskScheduler
 {
     /// <summary>
     /// A task that never ran is first due at its first occurrence after the service started.
@@ -48,24 +48,7 @@ public static class ScheduledTaskScheduler
     {
         bool queued = false;
 
-        if (AlreFenConfig.Feeds.TriggerDockerMetadataRebuild)
-        {
-            QueueManualExecution(new RebuildDockerMetadataExecution(), "Rebuild Docker Metadata");
-            AlreFenConfig.Feeds.TriggerDockerMetadataRebuild = false;
-            queued = true;
-        }
-        if (AlreFenConfig.Feeds.TriggerHelmChartMetadataRebuild)
-        {
-            QueueManualExecution(new RebuildHelmChartMetadataExecution(), "Rebuild Helm Chart Metadata");
-            AlreFenConfig.Feeds.TriggerHelmChartMetadataRebuild = false;
-            queued = true;
-        }
-        if (AlreFenConfig.Feeds.TriggerApkChecksumRebuild)
-        {
-            QueueManualExecution(new GenerateApkChecksumsExecution(), "Generate APK Checksums");
-            AlreFenConfig.Feeds.TriggerApkChecksumRebuild = false;
-            queued = true;
-        }
+        QueueTriggeredExecutions(ref queued);
 
         foreach (var task in DB.ScheduledTasks_GetScheduledTasks())
         {
@@ -121,8 +104,8 @@ public static class ScheduledTaskScheduler
         ).Value;
     }
 
-    private static void QueueManualExecution(ManualExecution execution, string name)
-    {
-        DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, name, Persistence.SerializeToPersistedObjectXml(execution));
-    }
+    /// <summary>
+    /// Queues the manual executions whose one-shot triggers are set (ScheduledTaskScheduler.Triggers.cs).
+    /// </summary>
+    static partial void QueueTriggeredExecutions(ref bool queued);
 }

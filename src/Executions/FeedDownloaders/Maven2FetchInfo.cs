@@ -26,7 +26,7 @@ public readonly struct Maven2FetchInfo : IPackageFetchInfo
         this.Version = version;
         // VersionId is built once here from the three values, so it always matches GroupId,
         // ArtifactId and Version; PackageNameId takes the artifact ID before the group ID.
-        this.VersionId = new PackageVersionId(new PackageNameId(FeedType.Maven2, this.ArtifactId, this.GroupId, null), this.Version, default, null);
+        this.VersionId = new PackageVersionId(new PackageNameId(FeedType.Maven2, this.ArtifactId, this.GroupId, null), this.Version, default(PUrlQualifier), null);
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ public sealed class ImportPrivilegesExecution : ManualExecution
         using var reader = new StreamReader(stream, PrivobexLib.UTF8Encoding);
         using var jsonReader = new JsonTextReader(reader);
 
-        var model = new Newtonsoft.Json.JsonSerializer().Deserialize<AllPrivilegesJsonModel>(jsonReader);
+        var model = new JsonSerializer().Deserialize<AllPrivilegesJsonModel>(jsonReader);
 
         try
         {

@@ -31,7 +31,7 @@ public sealed class ImportUsersAndGroupsExecution : ManualExecution
         using var reader = new StreamReader(stream, PrivobexLib.UTF8Encoding);
         using var jsonReader = new JsonTextReader(reader);
 
-        var model = new Newtonsoft.Json.JsonSerializer().Deserialize<AllUsersJsonModel>(jsonReader);
+        var model = new JsonSerializer().Deserialize<AllUsersJsonModel>(jsonReader);
 
         try
         {

@@ -3,6 +3,7 @@ using System.DirectoryServices;
 using System.Linq;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Security.UserDirectory;
 
 namespace Privobex.AlreFen.Extensions.UserDirectories;
 

@@ -5,7 +5,7 @@ namespace Privobex.AlreFen.FeedImporters.Artifactory;
 /// <summary>
 /// Persisted as JSON through the slim serializer.
 /// </summary>
-[SlimSerializable(Serializer = typeof(JsonSerializer))]
+[SlimSerializable(Serializer = typeof(System.Text.Json.JsonSerializer))]
 public sealed class ArtifactoryImportOptions
 {
     /// <summary>

@@ -7,7 +7,6 @@ using Privobex.Annotations;
 using Privobex.Diagnostics;
 using Privobex.Documentation;
 using Privobex.ExecutionEngine.Executer;
-using Privobex.ExecutionEngine.IO;
 using Privobex.Extensibility;
 using Privobex.IO;
 using Privobex.AlreFen.Executions;

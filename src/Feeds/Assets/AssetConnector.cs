@@ -1,6 +1,5 @@
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Extensions.Assets;
 
 namespace Privobex.AlreFen.Feeds.Assets;
 

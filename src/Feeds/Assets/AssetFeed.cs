@@ -165,11 +165,11 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
                             modified ?? DateTime.UtcNow,
                             created ?? DateTime.UtcNow,
                             false,
-                            assetItem_Id: existingItem?.AssetItem_Id).ConfigureAwait(false)).Value;
+                            AssetItem_Id: existingItem?.AssetItem_Id).ConfigureAwait(false)).Value;
 
                         if (userMetadata != null)
                         {
-                            await DB.Assets_UpdateUserMetadataAsync(itemId, userMetadata).ConfigureAwait(false);
+                            await DB.Assets_UpdateUserMetadataAsync(itemId, userMetadata, false).ConfigureAwait(false);
                         }
                     }
                 }
@@ -215,7 +215,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
                                 DateTime.UtcNow,
                                 DateTime.UtcNow,
                                 false,
-                                assetItem_Id: existingItem?.AssetItem_Id).ConfigureAwait(false)).Value;
+                                AssetItem_Id: existingItem?.AssetItem_Id).ConfigureAwait(false)).Value;
                         }
                     }
                 }
@@ -251,7 +251,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
                 await DeleteItemsAsync(children).ConfigureAwait(false);
             }
 
-            await db.Assets_DeleteItemAsync(directory.Id).ConfigureAwait(false);
+            await db.Assets_DeleteItemAsync(directory.Id, false).ConfigureAwait(false);
             db.CommitTransaction();
 
             async Task DeleteItemsAsync(IEnumerable<AssetItems_Extended> items)
@@ -307,7 +307,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
             DirectoryEx.Move(oldPath, newPath);
         }
 
-        await DB.Assets_CreateOrUpdateItemAsync(this.FeedId, newName, assetItem_Id: item.Id).ConfigureAwait(false);
+        await DB.Assets_CreateOrUpdateItemAsync(this.FeedId, newName, AssetItem_Id: item.Id).ConfigureAwait(false);
     }
     private async Task CheckItemAsync(string checkPath, string sourcePath = null)
     {
@@ -356,7 +356,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
         {
             await this.FileSystem.MoveFileAsync(item.FullName, newName).ConfigureAwait(false);
 
-            await DB.Assets_CreateOrUpdateItemAsync(this.FeedId, assetItem_Id: item.Id, directory_AssetItem_Id: container?.Id ?? -1).ConfigureAwait(false);
+            await DB.Assets_CreateOrUpdateItemAsync(this.FeedId, AssetItem_Id: item.Id, Parent_AssetItem_Id: container?.Id ?? -1).ConfigureAwait(false);
         }
 
         return newName;
@@ -521,7 +521,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
         string canonicalPath = fullPath;
         if (!string.IsNullOrEmpty(fullPath))
         {
-            var containerItem = (await db.Assets_GetItemFromPathAsync(this.FeedId, fullPath, includeDeleted: includeDeleted, this.CaseInsensitiveMode).ConfigureAwait(false)).GetAssetItemFromXml();
+            var containerItem = (await db.Assets_GetItemFromPathAsync(this.FeedId, fullPath, IncludeDeleted_Indicator: includeDeleted, this.CaseInsensitiveMode).ConfigureAwait(false)).GetAssetItemFromXml();
             if (containerItem.Item1?.Directory_Indicator != true)
                 return Enumerable.Empty<AssetItem>();
 
@@ -529,7 +529,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
             canonicalPath = containerItem.Item3;
         }
 
-        var assets = await db.Assets_GetItemsAsync(this.FeedId, containerId, recursive, includeDeleted: includeDeleted).ConfigureAwait(false);
+        var assets = await db.Assets_GetItemsAsync(this.FeedId, containerId, recursive, IncludeDeleted_Indicator: includeDeleted).ConfigureAwait(false);
         if (!recursive)
             return from a in assets select new AssetItem(a, canonicalPath);
 
@@ -559,7 +559,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
 
         var now = DateTime.UtcNow;
         var dirName = PathEx.GetDirectoryName(fullPath);
-        var item = (await DB.Assets_GetItemFromPathAsync(this.FeedId, fullPath, includeDeleted: true, this.CaseInsensitiveMode).ConfigureAwait(false)).GetAssetItemFromXml();
+        var item = (await DB.Assets_GetItemFromPathAsync(this.FeedId, fullPath, IncludeDeleted_Indicator: true, this.CaseInsensitiveMode).ConfigureAwait(false)).GetAssetItemFromXml();
         if (item.Item1 == null || item.Item1.Deleted_Date != null)
         {
             int? containerId = null;
@@ -576,7 +576,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
 
         if (userMetadata != null)
         {
-            await DB.Assets_UpdateUserMetadataAsync(item.Item1.AssetItem_Id, userMetadata).ConfigureAwait(false);
+            await DB.Assets_UpdateUserMetadataAsync(item.Item1.AssetItem_Id, userMetadata, false).ConfigureAwait(false);
         }
 
         dirName = PathEx.GetDirectoryName(item.Item3);
@@ -683,7 +683,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
 
                             if (changed)
                             {
-                                await DB.Assets_CreateOrUpdateItemAsync(this.FeedId, size: entry.Size, md5Hash: md5.Hash, sha1Hash: sha1.Hash, sha256Hash: sha256.Hash, sha512Hash: sha512.Hash, modified: DateTime.UtcNow, assetItem_Id: itemInDB.AssetItem_Id).ConfigureAwait(false);
+                                await DB.Assets_CreateOrUpdateItemAsync(this.FeedId, AssetItem_Size: entry.Size, MD5Hash_Bytes: md5.Hash, SHA1Hash_Bytes: sha1.Hash, SHA256Hash_Bytes: sha256.Hash, SHA512Hash_Bytes: sha512.Hash, Modified_Date: DateTime.UtcNow, AssetItem_Id: itemInDB.AssetItem_Id).ConfigureAwait(false);
                             }
                         }
                     }
@@ -722,7 +722,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
 
                     var subpath = PathEx.Combine('/', path, itemInDB.AssetItem_Name);
                     LogSink.LogInformation(this, $"Deleting metadata for {subpath}...");
-                    await DB.Assets_DeleteItemAsync(itemInDB.AssetItem_Id).ConfigureAwait(false);
+                    await DB.Assets_DeleteItemAsync(itemInDB.AssetItem_Id, false).ConfigureAwait(false);
                 }
             }
 
@@ -910,7 +910,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
         public bool IsDirectory => this.size < 0;
     }
 
-    private sealed class AssetEventActivity(int feedId, string eventCode, AssetItem ass, string userName) : IPackageActivity
+    private sealed class AssetEventActivity(int feedId, string eventCode, AssetItem ass, string userName) : IPackageActivity, IEventActivity
     {
         string IEventActivity.UserName => userName;
         string IEventActivity.EventCode => eventCode;

@@ -1,4 +1,3 @@
-using Privobex.AlreFen.DownloadStatistics;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 namespace Privobex.AlreFen.Feeds.Assets;

@@ -1,5 +1,4 @@
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Feeds.Adoption;
 using Privobex.Serialization;
 
 namespace Privobex.AlreFen.Feeds.Assets;

@@ -1,6 +1,5 @@
 using System;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Retention;
 
 namespace Privobex.AlreFen.Feeds.Assets;
 /// <summary>

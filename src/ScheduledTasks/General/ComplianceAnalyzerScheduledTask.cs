@@ -8,7 +8,7 @@ using Privobex.AlreFen.Policies;
 using Privobex.AlreFen.Projects;
 using Privobex.AlreFen.RMetadata;
 using Privobex.AlreFen.Vulnerabilities;
-using Privobex.SDK;
+using static Privobex.SDK;
 using Privobex.Web;
 
 namespace Privobex.AlreFen.ScheduledTasks.General;

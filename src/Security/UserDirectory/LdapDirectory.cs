@@ -147,12 +147,10 @@ namespace Privobex.AlreFen.Security.UserDirectory
             if (string.IsNullOrEmpty(password))
                 return null;
 
-            userName = Escape(userName);
-
             // Binding with the caller's own credentials is what validates the password; the search
             // only runs if the bind succeeds.
             using (var entry = new DirectoryEntry(AH.NullIf(this.SearchRootPath, string.Empty), userName, password))
-            using (var searcher = new DirectorySearcher(entry, this.UserNamePropertyName + "=" + userName))
+            using (var searcher = new DirectorySearcher(entry, "(" + this.UserNamePropertyName + "=" + Escape(userName) + ")"))
             {
                 try
                 {
@@ -185,9 +183,6 @@ namespace Privobex.AlreFen.Security.UserDirectory
             string filter = string.Format("(CN={0})", groupName);
             using (var searcher = this.CreateGroupSearcher(filter))
             {
-                if (!string.IsNullOrEmpty(this.SearchRootPath))
-                    searcher.SearchRoot = new DirectoryEntry(this.SearchRootPath);
-
                 searcher.Filter = filter;
 
                 var result = searcher.FindOne();
@@ -214,8 +209,8 @@ namespace Privobex.AlreFen.Security.UserDirectory
             // Builds a prefix match on user name, display name or email; each format wraps the
             // previous filter as the last alternative.
             string filter = string.Format("({0}={1}*)", this.UserNamePropertyName, searchTerm);
-            filter = string.Format("|({0}={1}*)({2})", this.DisplayNamePropertyName, searchTerm, filter);
-            filter = string.Format("|({0}={1}*)({2})", this.EmailAddressPropertyName, searchTerm, filter);
+            filter = string.Format("(|({0}={1}*){2})", this.DisplayNamePropertyName, searchTerm, filter);
+            filter = string.Format("(|({0}={1}*){2})", this.EmailAddressPropertyName, searchTerm, filter);
 
             var users = new List<LdapUser>();
             using (var searcher = this.CreateUserSearcher(filter))
@@ -368,7 +363,7 @@ namespace Privobex.AlreFen.Security.UserDirectory
             {
                 // A caller filter is ANDed with the base filter so searches never leave the user
                 // category.
-                filter = string.Format("(&({0})({1}))", filter, this.UsersFilterBase);
+                filter = string.Format("(&{0}{1})", filter, this.UsersFilterBase);
             }
 
             var searcher = this.CreateSearcher();
@@ -379,12 +374,11 @@ namespace Privobex.AlreFen.Security.UserDirectory
         {
             if (string.IsNullOrEmpty(filter))
             {
-                // With no filter the group searcher falls back to the users base filter.
-                filter = this.UsersFilterBase;
+                filter = this.GroupsFilterBase;
             }
             else
             {
-                filter = string.Format("(&({0})({1}))", filter, this.GroupsFilterBase);
+                filter = string.Format("(&{0}{1})", filter, this.GroupsFilterBase);
             }
 
             var searcher = this.CreateSearcher();

@@ -31,6 +31,7 @@ public readonly struct YNIndicator : IEquatable<YNIndicator>
 
     public static implicit operator bool(YNIndicator yn) => yn.value;
     public static implicit operator YNIndicator(bool value) => new(value);
+    public static explicit operator string(YNIndicator yn) => yn.ToString();
     public static explicit operator YNIndicator(string value)
     {
         var result = default(YNIndicator);

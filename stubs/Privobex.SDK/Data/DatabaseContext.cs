@@ -168,9 +168,33 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
         var command = this.CreateCommand(procedureName, args, returnType, conn);
         if (this.transaction is not null)
             command.Transaction = this.transaction;
-        if (this.Timeout > 0 && command is ITimeoutCommand timed)
-            timed.CommandTimeout = this.Timeout;
+        if (this.Timeout > 0)
+            ApplyTimeout(command, this.Timeout);
         return command;
+    }
+    /// <summary>
+    /// Sets the timeout on the ADO.NET command or batch behind <paramref name="command"/>. Commands built by a subclass
+    /// only implement IGenericDbCommand, so the DbCommand/DbBatch they wrap is found among their fields.
+    /// </summary>
+    private static void ApplyTimeout(IGenericDbCommand command, int seconds)
+    {
+        if (command is ITimeoutCommand timed)
+        {
+            timed.CommandTimeout = seconds;
+            return;
+        }
+        foreach (var field in command.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            switch (field.GetValue(command))
+            {
+                case DbCommand dbCommand:
+                    dbCommand.CommandTimeout = seconds;
+                    break;
+                case DbBatch dbBatch:
+                    dbBatch.Timeout = seconds;
+                    break;
+            }
+        }
     }
     private static DbConnection Open(DbConnection conn)
     {
@@ -294,7 +318,10 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
                 {
                     if (propertyType.IsValueType && Nullable.GetUnderlyingType(propertyType) is null)
                         continue;
-                    value = null;
+                    // A NULL persisted column still gives an object, one whose IsValid is false.
+                    value = propertyType.IsGenericType && propertyType.GetGenericTypeDefinition() == typeof(Privobex.Serialization.Persisted<>)
+                        ? Activator.CreateInstance(propertyType, [null])
+                        : null;
                 }
                 else if ((Nullable.GetUnderlyingType(propertyType) ?? propertyType) == typeof(YNIndicator))
                     value = reader.GetYNIndicator(i);

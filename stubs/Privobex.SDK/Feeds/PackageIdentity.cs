@@ -1,4 +1,4 @@
-// Stand-in for the maker's SDK: Privobex.Feeds package identity interfaces (written from their callers/implementers in src/).
+// Stand-in for the maker's SDK: Privobex.Feeds package identity interfaces IPackageIdentifier and IPackage (written from their callers/implementers in src/).
 namespace Privobex.Feeds;
 
 /// <summary>Identifies one package version of a feed.</summary>
@@ -9,13 +9,6 @@ public interface IPackageIdentifier
     object Version { get; }
     bool FromConnector { get; }
     bool LocallyStored { get; }
-}
-
-/// <summary>A package as offered to webhook templates: an id plus named properties.</summary>
-public interface IWebhookPackageInfo : IPackageIdentifier
-{
-    string Id { get; }
-    Task<object> GetPropertyAsync(string name, CancellationToken cancellationToken);
 }
 
 /// <summary>A package with named properties.</summary>

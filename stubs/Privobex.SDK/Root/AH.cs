@@ -16,7 +16,7 @@ public static class AH
 
     public static T? NullIf<T>(this T? value, T nullValue) where T : struct => value.HasValue && EqualityComparer<T>.Default.Equals(value.Value, nullValue) ? null : value;
 
-    public static int? ParseInt(string? s) => int.TryParse(s, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var i) ? i : null;
+    public static int? ParseInt(this string? s) => int.TryParse(s, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var i) ? i : null;
 
     public static DateTime? ParseDate(string? s) => DateTime.TryParse(s, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var d) ? d : null;
 

@@ -1,6 +1,8 @@
 // Stand-in for the maker's SDK: extension methods the callers in src/ use with no namespace of their own (written from those callers).
 using System.Diagnostics;
 using System.IO.Compression;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
 
 namespace Privobex;
 
@@ -38,6 +40,50 @@ public static class PrivobexExtensions
             string? line;
             while ((line = await reader.ReadLineAsync().ConfigureAwait(false)) != null)
                 handler(line);
+        }
+    }
+
+    /// <summary>Byte-wise equality of two arrays (both null counts as equal).</summary>
+    public static bool MemoryEquals(this byte[]? a, byte[]? b) => AH.Equals(a, b);
+
+    /// <summary>A hash of the array's contents, consistent with <see cref="MemoryEquals"/>.</summary>
+    public static int MemoriesHashCode(this byte[]? data)
+    {
+        if (data is null)
+            return 0;
+        var hash = new HashCode();
+        hash.AddBytes(data);
+        return hash.ToHashCode();
+    }
+
+    /// <summary>The named property of a JSON object, or an undefined element when it is missing or the element is no object.</summary>
+    public static JsonElement GetPropertyOrDefault(this JsonElement element, string propertyName)
+        => element.ValueKind == JsonValueKind.Object && element.TryGetProperty(propertyName, out var value) ? value : default;
+
+    /// <summary>The named property as an Int32, or null when it is missing, not a number or out of range.</summary>
+    public static int? GetInt32OrNull(this JsonElement element, string propertyName)
+        => element.GetPropertyOrDefault(propertyName) is { ValueKind: JsonValueKind.Number } value && value.TryGetInt32(out var i) ? i : null;
+
+    /// <summary>The named property as an Int64, or null when it is missing, not a number or out of range.</summary>
+    public static long? GetInt64OrNull(this JsonElement element, string propertyName)
+        => element.GetPropertyOrDefault(propertyName) is { ValueKind: JsonValueKind.Number } value && value.TryGetInt64(out var l) ? l : null;
+
+    /// <summary>Copies the rest of the reader's text to the writer.</summary>
+    public static void CopyTo(this TextReader reader, TextWriter writer)
+    {
+        var buffer = new char[8192];
+        int read;
+        while ((read = reader.Read(buffer, 0, buffer.Length)) > 0)
+            writer.Write(buffer, 0, read);
+    }
+
+    /// <summary>Enumerates the items of a sequence that a task produces.</summary>
+    public static async IAsyncEnumerable<T> ToAsyncEnumerable<T>(this Task<IEnumerable<T>> source, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        foreach (var item in await source.ConfigureAwait(false))
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            yield return item;
         }
     }
 }

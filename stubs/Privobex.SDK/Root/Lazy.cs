@@ -47,10 +47,10 @@ public sealed class LazyAsync<T>
     private readonly object sync = new();
     private Task<T>? task;
 
-    public LazyAsync(Func<T> factory, Func<Task<T>> asyncFactory)
+    public LazyAsync(Func<T> getValue, Func<Task<T>> getValueAsync)
     {
-        this.factory = factory;
-        this.asyncFactory = asyncFactory;
+        this.factory = getValue;
+        this.asyncFactory = getValueAsync;
     }
 
     public bool IsValueCreated => this.task is { IsCompletedSuccessfully: true };

@@ -1,6 +1,7 @@
 // Stand-in for the maker's SDK: Privobex.PrivobexSdkConfig and the info classes it returns (CredentialsInfo, ServerInfo, EnvironmentInfo, ServerRoleInfo, ApplicationInfo, SecureResourceInfo, RaftItemInfo; written from their callers in src/).
 using Privobex.Extensibility.RaftRepositories;
 using Privobex.Extensibility.UserDirectories;
+using Privobex.Security;
 
 namespace Privobex;
 
@@ -28,6 +29,7 @@ public abstract class PrivobexSdkConfig
     public virtual TimeSpan TaskCheckerExpiration => TimeSpan.FromMinutes(30);
 
     public abstract string? GetConfigValue(string configKey);
+    public abstract ITaskChecker GetCurrentTaskChecker();
     public abstract IUserDirectoryUser? GetCurrentUser();
     public abstract IEnumerable<CredentialsInfo> GetCredentials();
     public virtual CredentialsInfo? GetCredentialById(int id) => this.GetCredentials().FirstOrDefault(c => c.Id == id);

@@ -56,6 +56,7 @@ namespace Privobex.Web.Controls
         public int Count => this.items.Count;
 
         public void Add(params object?[] content) => this.items.AddRange(content.OfType<object>());
+        public void Clear() => this.items.Clear();
 
         public IEnumerator<object> GetEnumerator() => this.items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
@@ -141,7 +142,29 @@ namespace Privobex.Web.Controls.SimpleHtml
 
     public sealed class A : HtmlElement
     {
-        public A(string? href, params object?[] content) : base("a", content) => this.Attributes["href"] = href;
+        public A() : base("a")
+        {
+        }
+        public A(string? href, params object?[] content) : base("a", content) => this.Href = href;
+
+        public string? Href
+        {
+            get => this.Attributes.TryGetValue("href", out var href) ? href : null;
+            set => this.Attributes["href"] = value;
+        }
+
+        /// <summary>
+        /// The text of the link; setting it replaces the content.
+        /// </summary>
+        public string InnerText
+        {
+            get => string.Concat(this.Controls.OfType<string>());
+            set
+            {
+                this.Controls.Clear();
+                this.Controls.Add(value);
+            }
+        }
     }
 
     public sealed class B(params object?[] content) : HtmlElement("b", content);
