@@ -26,7 +26,7 @@ public sealed class PUrl
     public string PackageVersion { get; }
     public PUrlQualifier Qualifier { get; }
     /// <summary>
-    /// "group/name", or the name alone when there is no group.
+    /// Group/Name, or only Name when there is no group.
     /// </summary>
     public string GroupAndName => this.PackageGroupName is null ? this.PackageName : this.PackageGroupName + "/" + this.PackageName;
 

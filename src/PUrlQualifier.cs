@@ -25,7 +25,7 @@ public readonly struct PUrlQualifier : IEquatable<PUrlQualifier>
         this.text = this.entries.Length > 0 ? string.Join('&', this.entries.Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value))) : null;
     }
 
-    public static explicit operator string?(PUrlQualifier q) => q.text;
+    public static implicit operator string?(PUrlQualifier q) => q.text;
     public static bool operator ==(PUrlQualifier a, PUrlQualifier b) => a.Equals(b);
     public static bool operator !=(PUrlQualifier a, PUrlQualifier b) => !a.Equals(b);
 

@@ -5,12 +5,12 @@ using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 
-namespace Privobex.AlreFen.Bower
+namespace Privobex.AlreFen.Feeds.Bower
 {
     /// <summary>
     /// Interconnects with a Bower repository.
     /// </summary>
-    internal sealed class BowerConnector : ConnectorBase
+    public sealed class BowerConnector : Connector
     {
         private Lazy<string> packagesUrl;
 
@@ -19,10 +19,10 @@ namespace Privobex.AlreFen.Bower
         /// </summary>
         /// <param name="url">URL of the repository (service or packages URL).</param>
         /// <param name="filterCsv">CSV filter of items to include.</param>
-        public BowerConnector(string url, string filterCsv)
-            : base(filterCsv)
+        public BowerConnector(Data.Tables.Connectors c)
+            : base(c)
         {
-            this.Url = url;
+            this.Url = c.Connector_Url;
 
             this.packagesUrl = new Lazy<string>(
                 () =>

@@ -797,6 +797,99 @@ namespace Privobex.AlreFen.Data
             public string? AffectedVersions_Text { get; set; }
         }
 
+        public interface IPgvcIndexEntry : ITableValuedInput
+        {
+            string External_Id { get; }
+            DateTime Modified_Date { get; }
+            DateTime? Published_Date { get; }
+            string? Summary_Text { get; }
+            string? Details_Text { get; }
+            DateTime? Withdrawn_Date { get; }
+            string? CVSSScore_Text { get; }
+
+            /// <summary>
+            /// One OSV advisory of the ecosystem passed beside the table; External_Id is the advisory id.
+            /// </summary>
+            private static readonly SqlMetaData[] metadata = [
+                new SqlMetaData("External_Id", SqlDbType.VarChar, 100),
+                new SqlMetaData("Modified_Date", SqlDbType.DateTime),
+                new SqlMetaData("Published_Date", SqlDbType.DateTime),
+                new SqlMetaData("Summary_Text", SqlDbType.VarChar, -1),
+                new SqlMetaData("Details_Text", SqlDbType.VarChar, -1),
+                new SqlMetaData("Withdrawn_Date", SqlDbType.DateTime),
+                new SqlMetaData("CVSSScore_Text", SqlDbType.VarChar, 200)
+            ];
+            SqlDataRecord ITableValuedInput.ToSqlDataRecord()
+            {
+                var rec = new SqlDataRecord(metadata);
+                rec.SetString(0, External_Id);
+                rec.SetDateTime(1, Modified_Date);
+                if (Published_Date is not null)
+                    rec.SetDateTime(2, Published_Date.GetValueOrDefault());
+                else
+                    rec.SetDBNull(2);
+                if (Summary_Text is not null)
+                    rec.SetString(3, Summary_Text);
+                else
+                    rec.SetDBNull(3);
+                if (Details_Text is not null)
+                    rec.SetString(4, Details_Text);
+                else
+                    rec.SetDBNull(4);
+                if (Withdrawn_Date is not null)
+                    rec.SetDateTime(5, Withdrawn_Date.GetValueOrDefault());
+                else
+                    rec.SetDBNull(5);
+                if (CVSSScore_Text is not null)
+                    rec.SetString(6, CVSSScore_Text);
+                else
+                    rec.SetDBNull(6);
+                return rec;
+            }
+        }
+
+        public class PgvcIndexEntry : IPgvcIndexEntry
+        {
+            public required string External_Id { get; set; }
+            public DateTime Modified_Date { get; set; }
+            public DateTime? Published_Date { get; set; }
+            public string? Summary_Text { get; set; }
+            public string? Details_Text { get; set; }
+            public DateTime? Withdrawn_Date { get; set; }
+            public string? CVSSScore_Text { get; set; }
+        }
+
+        public interface IPgvcIndexPackageEntry : ITableValuedInput
+        {
+            string External_Id { get; }
+            string Package_Name { get; }
+            string? AffectedVersions_Text { get; }
+
+            private static readonly SqlMetaData[] metadata = [
+                new SqlMetaData("External_Id", SqlDbType.VarChar, 100),
+                new SqlMetaData("Package_Name", SqlDbType.VarChar, 200),
+                new SqlMetaData("AffectedVersions_Text", SqlDbType.VarChar, -1)
+            ];
+            SqlDataRecord ITableValuedInput.ToSqlDataRecord()
+            {
+                var rec = new SqlDataRecord(metadata);
+                rec.SetString(0, External_Id);
+                rec.SetString(1, Package_Name);
+                if (AffectedVersions_Text is not null)
+                    rec.SetString(2, AffectedVersions_Text);
+                else
+                    rec.SetDBNull(2);
+                return rec;
+            }
+        }
+
+        public class PgvcIndexPackageEntry : IPgvcIndexPackageEntry
+        {
+            public required string External_Id { get; set; }
+            public required string Package_Name { get; set; }
+            public string? AffectedVersions_Text { get; set; }
+        }
+
         public interface IPolicyAssessmentRuleEntry : ITableValuedInput
         {
             int? AssessmentType_Id { get; }

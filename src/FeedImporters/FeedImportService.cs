@@ -264,7 +264,7 @@ public abstract class FeedImportService : ServiceCredentials
                 new SlimFormField("Organization:", service.ServiceUrl) { Category = "General" },
                 new SlimFormField("Authentication:", "Personal Access Token") { Category = "General" },
                 new SlimFormField("Feed:", importOptions.FeedName),
-                new SlimFormField("Project:", importOptions.Project ?? new SimpleHtml.I("none")),
+                new SlimFormField("Project:", (object)importOptions.Project ?? new SimpleHtml.I("none")),
                 new SlimFormField("Package Count:", await service.GetPackagesCountAsync(importOptions, feedType, cancellationToken))
             ];
 

@@ -240,7 +240,7 @@ namespace Privobex.AlreFen.Feeds
                 case FeedType.NuGet:
                 case FeedType.Chocolatey:
                 case FeedType.PowerShell:
-                    connector = new NuGetConnector(url);
+                    connector = new NuGetConnector(url, connectorType);
                     break;
 
                 case FeedType.Npm:
@@ -546,10 +546,9 @@ namespace Privobex.AlreFen.Feeds
             var request = WebRequest.CreateHttp(url);
             request.UserAgent = $"AlreFen/{typeof(AlreFenConfig).Assembly.GetName().Version} ({Environment.OSVersion})";
 
-            // This check accepts an empty password while GetBasicAuthToken rejects one. With a
-            // user name and an empty password, the header is "Basic " with no token.
-            if (!string.IsNullOrEmpty(this.UserName) && this.Password != null)
-                request.Headers.Add(HttpRequestHeader.Authorization, "Basic " + this.GetBasicAuthToken());
+            // The header is sent only when GetBasicAuthToken gives a token (a user name and a password).
+            if (this.GetBasicAuthToken() is string basicAuthToken)
+                request.Headers.Add(HttpRequestHeader.Authorization, "Basic " + basicAuthToken);
             else
                 request.UseDefaultCredentials = true;
 
@@ -589,6 +588,18 @@ namespace Privobex.AlreFen.Feeds
                 deny = BuildFilter(string.Join(',', this.DenyFilters));
 
             return new FilterExpressions(allow, deny);
+        }
+
+        /// <summary>
+        /// Builds one case-insensitive regular expression that matches a whole name against any entry of a
+        /// comma-separated filter list, where * stands for any text and ? for one character (as the connector filters).
+        /// </summary>
+        internal static System.Text.RegularExpressions.Regex BuildRegex(string filterCsv)
+        {
+            var parts = filterCsv.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                .Select(p => "^" + System.Text.RegularExpressions.Regex.Escape(p).Replace(@"\*", ".*").Replace(@"\?", ".") + "$");
+
+            return new System.Text.RegularExpressions.Regex(string.Join("|", parts), System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant | System.Text.RegularExpressions.RegexOptions.Singleline);
         }
 
         private static FilterExpression BuildFilter(string filterCsv)

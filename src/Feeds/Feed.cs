@@ -615,9 +615,8 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
         return url + "/" + Uri.EscapeDataString(this.FeedName) + "/";
     }
     /// <summary>
-    /// This uses the same type-to-path map as GetAlreFenBaseUrl, except that Debian is not listed
-    /// here and so falls back to "debian". Docker returns "/" because its feeds are served from the
-    /// domain root.
+    /// This uses the same type-to-path map as GetAlreFenBaseUrl. Docker returns "/" because its
+    /// feeds are served from the domain root.
     /// </summary>
     private string GetRelativeFeedUrl()
     {
@@ -633,6 +632,8 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
             feedTypePath = "nuget";
         else if (this.FeedType == FeedType.Maven)
             feedTypePath = "maven2";
+        else if (this.FeedType == FeedType.Debian)
+            feedTypePath = "debian-feeds";
         else if (this.FeedType == FeedType.Debian2)
             feedTypePath = "debian";
         else

@@ -18,9 +18,8 @@ namespace Privobex.AlreFen.Feeds;
 public sealed record PackageStatus(bool? Allow = null, bool? Listed = null, bool Deprecated = false, string? DeprecationReason = null, bool ClearAllowed = false, long? DownloadCount = null, string? PublishedBy = null, DateTime? PublishedDate = null, DateTime? DownloadDate = null)
 {
     /// <summary>
-    /// True only when Listed is unset and neither Deprecated nor ClearAllowed is set. Allow,
-    /// DownloadCount and the publish and download details are not checked, so a status that sets
-    /// only Allow still reports DoNothing.
+    /// True only when Allow and Listed are unset and neither Deprecated nor ClearAllowed is set.
+    /// DownloadCount and the publish and download details are not checked.
     /// </summary>
-    public bool DoNothing => !this.Listed.HasValue && !this.Deprecated && !this.ClearAllowed;
+    public bool DoNothing => !this.Allow.HasValue && !this.Listed.HasValue && !this.Deprecated && !this.ClearAllowed;
 }

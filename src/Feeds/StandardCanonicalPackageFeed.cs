@@ -476,9 +476,9 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
     /// <returns>List of packages.</returns>
     public async Task<ResultSetWithErrors<IReadOnlyList<TPackage>>> SearchLatestPackagesAsync(string? query, int? maxCount, bool includePrerelease, CancellationToken cancellationToken = default)
     {
-        // A query matches only a whole name, ignoring case; a null or empty query matches every
-        // name.
-        var nameMatch = new Func<string, bool>(name => string.IsNullOrEmpty(query) || string.Equals(name, query, StringComparison.OrdinalIgnoreCase));
+        // A query matches any name that contains it, ignoring case; a null or empty query matches
+        // every name.
+        var nameMatch = new Func<string, bool>(name => string.IsNullOrEmpty(query) || name.Contains(query, StringComparison.OrdinalIgnoreCase));
 
         var localPackages = this.GetPackageVersions(null)
             .Select(this.GetLocalPackage)

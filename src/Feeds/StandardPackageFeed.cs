@@ -1748,7 +1748,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                     Version_Text = p.Package_Version,
                     File_Type = p.Qualifier_Text,
                     Updated_Date = p.Published_Date,
-                    Package_Hash = p.Hash_SHA512_Bytes ?? p.Hash_SHA256_Bytes ?? p.Hash_SHA1_Bytes ?? p.Hash_SHA1_Bytes,
+                    Package_Hash = p.Hash_SHA512_Bytes ?? p.Hash_SHA256_Bytes ?? p.Hash_SHA1_Bytes ?? p.Hash_MD5_Bytes,
                     MD5 = p.Hash_MD5_Bytes,
                     SHA1 = p.Hash_SHA1_Bytes,
                     SHA256 = p.Hash_SHA256_Bytes,

@@ -52,5 +52,6 @@ public static class LicenseImporter
         }
 
         db.CommitTransaction();
+        LicenseMan.InvalidateCache();
     }
 }

@@ -83,7 +83,10 @@ public static partial class LicenseMan
         if (licenseDeclaration is PackageLicenseDeclaration.Url url)
         {
             if(lookups.Value.UrlLookup.TryGetValue(url.LicenseUrl, out var lic) || lookups.Value.UrlLookup.TryGetValue(TrimLicenseUrl(url.LicenseUrl), out lic))
+            {
                 yield return new(purl, "U", lic);
+                yield break;
+            }
 
             // Case-insensitive fallback that compares both sides after trimming. It walks the
             // whole dictionary, so the cost grows with the number of known URLs.

@@ -35,7 +35,7 @@ public sealed class LicensingInformation
     /// <summary>
     /// True if the AlreFen instance is licensed at the free edition, is an edge node, or its license could not be read
     /// </summary>
-    public static bool IsFreeEditionEdgeNodeOrInvalid => IsEdgeNode || Try(() => Current?.LicenseKey?.LicenseType == AlreFenLicenseType.Free, true);
+    public static bool IsFreeEditionEdgeNodeOrInvalid => IsEdgeNode || Try(() => Current?.IsValid != true || Current.LicenseKey?.LicenseType == AlreFenLicenseType.Free, true);
 
     /// <summary>
     /// True if the AlreFen instance is configured as an edge node.
@@ -45,7 +45,12 @@ public sealed class LicensingInformation
     /// <summary>
     /// True if the AlreFen instance is licensed at the free edition or its license could not be read
     /// </summary>
-    public static bool IsFreeEditionOrInvalid => Try(() => Current?.LicenseKey?.LicenseType == AlreFenLicenseType.Free, true);
+    public static bool IsFreeEditionOrInvalid => Try(() => Current?.IsValid != true || Current.LicenseKey?.LicenseType == AlreFenLicenseType.Free, true);
+
+    /// <summary>
+    /// True if the AlreFen instance is licensed for feed retention (any edition but free; false when the license could not be read)
+    /// </summary>
+    public static bool IsRetentionInclused => !IsFreeEditionOrInvalid;
 
     /// <summary>
     /// True if the AlreFen instance is licensed for package replication

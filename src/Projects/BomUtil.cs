@@ -24,9 +24,9 @@ public static class BomUtil
 
         var bytes = Encoding.UTF8.GetBytes(sbomText);
         using var source = new MemoryStream(bytes, writable: false);
-        // Text starting with an opening brace is read as JSON; anything else, including JSON with
-        // leading whitespace, goes to the XML reader.
-        if (sbomText.StartsWith('{'))
+        // Text starting with an opening brace (after any BOM and whitespace) is read as JSON;
+        // anything else goes to the XML reader.
+        if (sbomText.TrimStart('\uFEFF', ' ', '\t', '\r', '\n').StartsWith('{'))
             return ImportJsonAsync(source);
         else
             return ImportXmlAsync(source);

@@ -64,7 +64,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
             RemotePackageMetadata? rMeatData = null;
             bool vulnsEnabled = true;
 
-            var packageFeed = buildInfo.ProjectBuildPackages_Feeds.FirstOrDefault(f => f.PackageVersion_Id == packageInfo.PackageVersion_Id);
+            var packageFeed = buildInfo.ProjectBuildPackages_Feeds.FirstOrDefault(f => f.PackageVersion_Id == packageInfo.PackageVersion_Id && f.Feed_Id != null);
 
             if (packageFeed != null)
             {

@@ -71,7 +71,7 @@ public static class RMetadataMan
         // load package+version from database
         var cachedRow = await DB.RMetadata_GetPackageVersionAsync(
             rmprovider.RMetadataProvider_Id,
-            version.Name.Id,
+            version.Name.EnsureDatabaseId().Id,
             version.Version
         ).ConfigureAwait(false);
 

@@ -104,12 +104,12 @@ internal sealed class OsvDownloader
     }
 
     /// <summary>
-    /// Builds one range string for all the affected blocks of a package. Each block that yields
-    /// ranges overwrites the result of earlier blocks rather than combining with it.
+    /// Builds one range string for all the affected blocks of a package: the ranges and versions of
+    /// every block are combined.
     /// </summary>
     private static bool TryGetVersionRange(IEnumerable<VulnAffected> affectedPackages, [MaybeNullWhen(false)] out string versions)
     {
-        VulnerabilityPackageVersionRange? ranges = null;
+        var list = new List<VulnerabilityPackageVersionRange>();
         foreach (var package in affectedPackages)
         {
             if (string.IsNullOrEmpty(package.Package?.Name))
@@ -117,8 +117,6 @@ internal sealed class OsvDownloader
 
             if (package.Ranges is { Length: > 0 })
             {
-                var list = new List<VulnerabilityPackageVersionRange>();
-
                 foreach (var range in package.Ranges)
                 {
                     // Only ECOSYSTEM and SEMVER ranges are used. GIT ranges hold commit hashes,
@@ -127,47 +125,40 @@ internal sealed class OsvDownloader
                         continue;
 
                     string? introduced = null;
-                    string? fixed_ = null;
 
                     foreach (var evt in range.Events)
                     {
                         // order within events signifies what happened to the vuln list
                         // so if we were introduced and then got fixed in a single affected block
-                        // it'll be in the order of introduced and then fixed
-                        if (introduced == null)
+                        // it'll be in the order of introduced and then fixed; each such pair is one interval
+                        if (!string.IsNullOrEmpty(evt.Introduced))
+                        {
                             introduced = evt.Introduced;
+                        }
+                        else if (!string.IsNullOrEmpty(evt.Fixed) && introduced != null)
+                        {
+                            // 0 is the magic version equivalent to "starting at the beginning of time"
+                            if (introduced == "0")
+                                list.Add(VulnerabilityPackageVersionRange.Maximum(evt.Fixed, true));
+                            else
+                                list.Add(VulnerabilityPackageVersionRange.Range(introduced, false, evt.Fixed, true));
 
-                        if (fixed_ == null)
-                            fixed_ = evt.Fixed;
+                            introduced = null;
+                        }
                     }
 
-                    // A range that is still open, with no fixed event, is dropped entirely.
-                    if (string.IsNullOrEmpty(introduced) || string.IsNullOrEmpty(fixed_))
-                        continue;
-
-                    // 0 is the magic version equivalent to "starting at the beginning of time"
-                    if (introduced == "0")
-                        list.Add(VulnerabilityPackageVersionRange.Maximum(fixed_, true));
-                    else
-                        list.Add(
-                            VulnerabilityPackageVersionRange.Range(introduced, false, fixed_, true)
-                        );
+                    // An interval that is still open, with no fixed event, is not recorded.
                 }
-
-                if (list.Count > 0)
-                    ranges = VulnerabilityPackageVersionRange.Multiple(list);
             }
             else if (package.Versions is { Length: > 0 })
             {
-                ranges = VulnerabilityPackageVersionRange.Multiple(
-                    package.Versions.Select(VulnerabilityPackageVersionRange.Single)
-                );
+                list.AddRange(package.Versions.Select(VulnerabilityPackageVersionRange.Single));
             }
         }
-        
-        if (ranges != null)
+
+        if (list.Count > 0)
         {
-            versions = ranges.GetValueOrDefault().ToString();
+            versions = VulnerabilityPackageVersionRange.Multiple(list).ToString();
             return true;
         }
         versions = null;

@@ -104,7 +104,7 @@ public sealed class OtterScanner : PackageContainerScanner
                 }
                 else if (prop.Name == "containers" && prop.Value is JArray containersArray)
                 {
-                    containerData = this.ReadContainers(serverName, containersArray);
+                    containerData = containerData.Concat(this.ReadContainers(serverName, containersArray));
                 }
             }
         }

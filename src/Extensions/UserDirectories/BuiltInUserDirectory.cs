@@ -71,6 +71,9 @@ namespace Privobex.AlreFen.Extensions.UserDirectories
         /// </summary>
         public static bool CheckPassword(string passwordText, byte[] passwordBytes, byte[] saltBytes)
         {
+            if (passwordText == null || passwordBytes == null || saltBytes == null)
+                return false;
+
             using (var hash = new Rfc2898DeriveBytes(passwordText, saltBytes, 10000, HashAlgorithmName.SHA1))
             {
                 byte[] testHash = hash.GetBytes(20);

@@ -581,7 +581,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
 
         dirName = PathEx.GetDirectoryName(item.Item3);
         await this.FileSystem.CreateDirectoryAsync(item.Item3).ConfigureAwait(false);
-        return new AssetItem(item.Item1, PathEx.GetDirectoryName(dirName));
+        return new AssetItem(item.Item1, dirName);
     }
     internal override async Task PurgeFeedAsync()
     {

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Privobex.AlreFen.Data;
 
 namespace Privobex.AlreFen.Feeds.Bower;
 
@@ -140,7 +141,7 @@ public sealed class BowerFeed : Feed<BowerConnector>, IBrowsablePackageFeed
     public override PackageVersion ParseVersion(string s) => throw new NotSupportedException();
     public PackageNameId GetPackageNameId(BrowsablePackageId id) => new(FeedType.Bower, id.Name);
 
-    internal override Connector GetFeedConnector(Connectors c) => new BowerConnector(c);
+    internal override Connector GetFeedConnector(Data.Tables.Connectors c) => new BowerConnector(c);
     internal override Task PurgeFeedAsync() => Task.CompletedTask;
     /// <summary>
     /// Cache clearing is not supported in Bower feeds (for now at least).

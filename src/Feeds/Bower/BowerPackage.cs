@@ -49,7 +49,7 @@ public sealed class BowerPackage : IBasicPackageInfo
 
     Task<object?> IBasicPackageInfo.GetPropertyAsync(string name, CancellationToken cancellationToken) => Task.FromResult<object?>(null);
 
-    private sealed class ThisUsedToBe : IPackageVersion<ThisUsedToBe>
+    private sealed class ThisUsedToBe : IPackageVersion<ThisUsedToBe>, IParsable<ThisUsedToBe>, IEquatable<ThisUsedToBe>, IComparable<ThisUsedToBe>
     {
         bool IPackageVersion.IsPrerelease => false;
         public static PackageVersion<ThisUsedToBe> AnEmptyString = new(new());

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Privobex.AlreFen.Extensibility.Browsing;
 using Privobex.Web;
 using Privobex.Web.Controls.SimpleHtml;
 
@@ -12,7 +11,7 @@ public sealed class BrowsableBowerPackageInfo : BrowsablePackageInfo<BowerFeed>
     private readonly BowerPackage package;
 
     public BrowsableBowerPackageInfo(BowerFeed feed, BowerPackage package)
-        : base(feed, new BrowsablePackageId(package.Name)) => this.package = package;
+        : base(feed, new BrowsablePackageId(package.Name, ((IBasicPackageInfo)package).Version)) => this.package = package;
 
     /// <summary>
     /// Bower packages expose no standard package metadata, so this list is always empty.
@@ -39,7 +38,7 @@ public sealed class BrowsableBowerPackageInfo : BrowsablePackageInfo<BowerFeed>
     /// </summary>
     public override ValueTask<BrowsablePackageMetadata> GetMetadataAsync() 
         => new(
-            new() 
+            new BrowsablePackageMetadata() 
             { 
                 Downloads = this.package.Hits, 
                 AdditionalProperties = 

@@ -4,11 +4,7 @@ using System.Text.Json.Serialization;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Feeds.Cargo.Plugin;
 using Privobex.IO;
-using Privobex.AlreFen.Plugins;
-using Privobex.AlreFen.Extensibility.Feeds.Formatting;
-using Privobex.AlreFen.Feeds.LegacyNuGet.Plugin;
 
 namespace Privobex.AlreFen.Feeds.Cargo;
 
@@ -57,7 +53,7 @@ public sealed class CargoFeed : StandardCanonicalPackageFeed<FeedPackageVersions
     }
     public static CargoFeed? GetCargoFeed(string feedName)
     {
-        var dbFeed = DB.Feeds_GetFeed(feedName: feedName);
+        var dbFeed = DB.Feeds_GetFeed(Feed_Name: feedName);
         if (dbFeed == null)
             return null;
 
@@ -187,7 +183,7 @@ public sealed class CargoFeed : StandardCanonicalPackageFeed<FeedPackageVersions
             // The stored size must match the rewritten file, which is smaller by the removed
             // header.
             DB.FeedPackageVersions_CreateOrUpdatePackageVersion(
-                FeedId: this.FeedId,
+                Feed_Id: this.FeedId,
                 PackageVersion_Id: package.PackageVersion_Id,
                 Package_Size: cleanedStream.Length
             );

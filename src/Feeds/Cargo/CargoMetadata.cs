@@ -243,7 +243,7 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
     /// Returns both the parsed metadata and the raw Cargo.toml bytes, so the exact manifest can be
     /// stored and parsed again later by ReadMetadataFromDataRow.
     /// </summary>
-    public static (CargoMetadata Metadata, byte[] Toml) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    public static (CargoMetadata, byte[]) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         using var memory = new MemoryStream();
         // leaveOpen and IsStreamOwner = false keep the caller's stream open after the tar and gzip

@@ -4,8 +4,6 @@ using Privobex.Diagnostics;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Composer;
-using Privobex.AlreFen.IO;
-using Privobex.AlreFen.Storage;
 
 namespace Privobex.AlreFen.Feeds.Composer;
 
@@ -17,7 +15,7 @@ public sealed partial class ComposerFeed : StandardCanonicalPackageFeed<FeedPack
 
     public static ComposerFeed? GetComposerFeed(int feedId)
     {
-        var f = Data.DB.Feeds_GetFeed(feedId);
+        var f = Privobex.AlreFen.Data.DB.Feeds_GetFeed(feedId);
         if (f is null)
             return null;
 
@@ -25,7 +23,7 @@ public sealed partial class ComposerFeed : StandardCanonicalPackageFeed<FeedPack
     }
     public static ComposerFeed? GetComposerFeed(string feedName)
     {
-        var f = Data.DB.Feeds_GetFeed(null, feedName);
+        var f = Privobex.AlreFen.Data.DB.Feeds_GetFeed(null, feedName);
         if (f is null)
             return null;
 

@@ -42,7 +42,7 @@ public sealed partial class ComposerManifest : IPackageManifest<ComposerManifest
     /// Any failure, including a missing composer.json, is rethrown as InvalidPackageException with
     /// the inner exception kept.
     /// </summary>
-    static (ComposerManifest Manifest, byte[] ManifestBytes) IPackageManifest<ComposerManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    static (ComposerManifest, byte[]) IPackageManifest<ComposerManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         ArgumentNullException.ThrowIfNull(packageStream, nameof(packageStream));
 

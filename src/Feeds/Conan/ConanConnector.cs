@@ -10,8 +10,6 @@ using Privobex.Licensing.Licenses;
 using Privobex.Packaging;
 using Privobex.Packaging.Conan;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Extensibility.Backups;
-using Privobex.AlreFen.Feeds.Connectors;
 using Privobex.AlreFen.Licenses;
 using Privobex.Security;
 
@@ -383,21 +381,21 @@ public sealed class ConanConnector : StandardCanonicalConnector<ConanVersion>, I
     /// <summary>
     /// Package obtained from the remote feed
     /// </summary>
-    private sealed class RemotePackage : StandardCanonicalConnector<ConanVersion>.StandardRemotePackage, IConanPackage, IStandardCanonicalPackageMetadata
+    private sealed class RemotePackage(PackageVersionId purl, long? size, DateTime? lastModified, byte[]? md5, byte[]? sha1, byte[]? sha256, byte[]? sha512, ConanConnector connector) : StandardCanonicalConnector<ConanVersion>.StandardRemotePackage(connector), IConanPackage, IStandardCanonicalPackageMetadata
     {
-        public override PackageVersionId PUrl { get; }
+        public override PackageVersionId PUrl { get; } = purl;
 
-        public override byte[]? MD5 { get; }
-        public override byte[]? SHA1 { get; }
-        public override byte[]? SHA256 { get; }
-        public override byte[]? SHA512 { get; }
+        public override byte[]? MD5 { get; } = md5;
+        public override byte[]? SHA1 { get; } = sha1;
+        public override byte[]? SHA256 { get; } = sha256;
+        public override byte[]? SHA512 { get; } = sha512;
 
-        long? IStandardCanonicalPackageMetadata.Size { get; }
+        long? IStandardCanonicalPackageMetadata.Size { get; } = size;
         /// <summary>
         /// Always None; the remote HEAD response carries no license information.
         /// </summary>
         PackageLicenseDeclaration IStandardCanonicalPackageMetadata.LicenseDeclaration => new PackageLicenseDeclaration.None();
-        DateTime? IStandardCanonicalPackageMetadata.Published { get; }
+        DateTime? IStandardCanonicalPackageMetadata.Published { get; } = lastModified;
         /// <summary>
         /// Exposes no extra metadata properties; every lookup fails.
         /// </summary>

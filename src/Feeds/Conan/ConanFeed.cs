@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Privobex.Diagnostics;
-using Privobex.AlreFen.Configuration;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
 using static Privobex.PrivobexLib;
@@ -482,6 +481,9 @@ public sealed partial class ConanFeed : StandardCanonicalPackageFeed<FeedPackage
                 this.LogError($"Failed to import {fileName}: {ex.Message}", ex);
                 return;
             }
+
+            if (!deleteAfterImport)
+                return;
 
             try
             {

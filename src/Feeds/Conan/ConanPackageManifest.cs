@@ -71,9 +71,9 @@ public sealed partial class ConanPackageManifest : IPackageManifest<ConanPackage
     public string? Description { get; }
     public PackageLicenseDeclaration LicenseDeclaration { get; }
 
-    public static (ConanPackageManifest, byte[] conanfilepy) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    public static (ConanPackageManifest, byte[]) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
-        if (context.PUrl == null)
+        if (context.PUrl is null)
             throw new InvalidPackageException("PUrl must be specified for Conan packages.");
 
         byte[] conanFilePy = [];

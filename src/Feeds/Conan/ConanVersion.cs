@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 
 namespace Privobex.AlreFen.Feeds.Conan;
 
-public sealed partial class ConanVersion : IComparable<ConanVersion>, IEquatable<ConanVersion>, IPackageVersion<ConanVersion>
+public sealed partial class ConanVersion : IComparable<ConanVersion>, IEquatable<ConanVersion>, IPackageVersion<ConanVersion>, IParsable<ConanVersion>
 {
     private readonly string[] versionParts;
     private readonly string[]? prereleaseParts;

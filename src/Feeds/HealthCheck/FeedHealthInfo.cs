@@ -58,14 +58,14 @@ public sealed class FeedHealthInfo
     /// <summary>
     /// Gets a value indicating whether errors were detected in this instance.
     /// </summary>
-    public bool ErrorsDetected => (this.MissingFiles
-        ?? this.IncorrectHashes
-        ?? this.NonnormalizedVersions
-        ?? this.IncorrectNames
-        ?? this.NoncanonicalNames
-        ?? this.OrphanedFeedPackages
-        ?? this.ImagesWithMissingLayers
-        ?? this.ImagesWithIncorrectLayers)?.Length > 0;
+    public bool ErrorsDetected => new[] { this.MissingFiles,
+        this.IncorrectHashes,
+        this.NonnormalizedVersions,
+        this.IncorrectNames,
+        this.NoncanonicalNames,
+        this.OrphanedFeedPackages,
+        this.ImagesWithMissingLayers,
+        this.ImagesWithIncorrectLayers }.Any(a => a?.Length > 0);
     /// <summary>
     /// Gets a value indicating whether warnings were detected in this instance.
     /// </summary>

@@ -23,8 +23,8 @@ public sealed class BrowsableMavenPackageInfo : BrowsablePackageInfo<MavenFeed>
         : base(feed, new BrowsablePackageId(artifact.GroupId, artifact.ArtifactId, new PackageVersion<MavenVersion>(artifact.LatestVersion)))
     {
         var fullArtifact = new LazyAsync<FullMavenArtifactVersionInfo>(
-            getSync: () => throw new NotSupportedException(),
-            getAsync: () => this.Feed.GetArtifactVersionAsync(this.Group, this.Name, artifact.LatestVersion.ToString())
+            getValue: () => throw new NotSupportedException(),
+            getValueAsync: () => this.Feed.GetArtifactVersionAsync(this.Group, this.Name, artifact.LatestVersion.ToString())
         );
         // LazyAsync caches the fetch, so dependencies, metadata and files share a single request.
         this.getFullArtifactAsync = () => fullArtifact.ValueAsync;
@@ -48,7 +48,7 @@ public sealed class BrowsableMavenPackageInfo : BrowsablePackageInfo<MavenFeed>
 
     public override IEnumerable<IStandardPackageMetadata> StandardPackages => [];
 
-    public override async Task<(ComplianceAnalysisResult result, string resultJson)> GetComplianceAnalysisAsync(bool alwaysReanalyze, ILogSink log, CancellationToken cancellationToken = default)
+    public override async Task<(ComplianceAnalysisResult Result, string? Detail)> GetComplianceAnalysisAsync(bool alwaysReanalyze, ILogSink log, CancellationToken cancellationToken = default)
     {
         var value = await this.getFullArtifactAsync().ConfigureAwait(false);
         return await this.Feed.GetComplianceAnalysisAsync(value, log, cancellationToken);

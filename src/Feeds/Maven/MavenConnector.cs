@@ -356,7 +356,7 @@ public sealed class MavenConnector : Connector
         if (sqlite == null)
             yield break;
 
-        using var command = new SQLiteCommand("SELECT * FROM MavenArtifacts WHERE GroupId = @GroupId AND ArtifactId = @ArtifactId", sqlite);
+        using var command = new SQLiteCommand("SELECT GroupId, ArtifactId, Version, Name, Description, LastModified, Size, Hash, Classifier, Packaging FROM MavenArtifacts WHERE GroupId = @GroupId AND ArtifactId = @ArtifactId", sqlite);
         command.Parameters.AddWithValue("@GroupId", groupId ?? string.Empty);
         command.Parameters.AddWithValue("@ArtifactId", artifactId);
 
@@ -370,7 +370,7 @@ public sealed class MavenConnector : Connector
         if (sqlite == null)
             yield break;
 
-        using var command = new SQLiteCommand("SELECT * FROM MavenArtifacts WHERE GroupId = @GroupId AND ArtifactId = @ArtifactId AND Version = @Version", sqlite);
+        using var command = new SQLiteCommand("SELECT GroupId, ArtifactId, Version, Name, Description, LastModified, Size, Hash, Classifier, Packaging FROM MavenArtifacts WHERE GroupId = @GroupId AND ArtifactId = @ArtifactId AND Version = @Version", sqlite);
         command.Parameters.AddWithValue("@GroupId", groupId ?? string.Empty);
         command.Parameters.AddWithValue("@ArtifactId", artifactId);
         command.Parameters.AddWithValue("@Version", version);
@@ -386,7 +386,7 @@ public sealed class MavenConnector : Connector
             yield break;
 
         using var command = new SQLiteCommand(
-            "SELECT MA.*\n                                                  FROM MavenArtifactsFTS MA_FTS\n                                                       INNER JOIN MavenArtifacts MA\n                                                               ON MA.GroupId = MA_FTS.GroupId\n                                                              AND MA.ArtifactId = MA_FTS.ArtifactId\n                                                 WHERE MavenArtifactsFTS MATCH @SearchTerm",
+            "SELECT MA.GroupId, MA.ArtifactId, MA.Version, MA.Name, MA.Description, MA.LastModified, MA.Size, MA.Hash, MA.Classifier, MA.Packaging\n                                                  FROM MavenArtifactsFTS MA_FTS\n                                                       INNER JOIN MavenArtifacts MA\n                                                               ON MA.GroupId = MA_FTS.GroupId\n                                                              AND MA.ArtifactId = MA_FTS.ArtifactId\n                                                 WHERE MavenArtifactsFTS MATCH @SearchTerm",
             sqlite
         );
         command.Parameters.AddWithValue("@SearchTerm", searchTerm);

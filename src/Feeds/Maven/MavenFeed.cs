@@ -16,19 +16,14 @@ using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
-using Privobex.AlreFen.AppEndpoints.Packages;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.DB;
 using static Privobex.AlreFen.Data.Domains;
-using Privobex.AlreFen.Data.Entities;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
-using Privobex.AlreFen.Feeds.DropPath;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Policies;
-using Privobex.AlreFen.Purls;
-using Privobex.AlreFen.Storage;
 using Privobex.AlreFen.Vulnerabilities;
 using Privobex.Security;
 using Privobex.Serialization;
@@ -1014,13 +1009,13 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
         }
 
         await DB.Packages_RecordPackagePromotionAsync(
-            packageName: options.PackageId.Name,
-            version: options.PackageId.Version.ToNormalizedUniqueString(),
-            packageGroup: options.PackageId.Group,
-            sourceFeed: this.FeedName,
-            targetFeed: toFeed.FeedName,
-            promotedBy: options.PromotedBy,
-            comments: options.Comments
+            Package_Name: options.PackageId.Name,
+            Version_Text: options.PackageId.Version.ToNormalizedUniqueString(),
+            Group_Name: options.PackageId.Group,
+            From_Feed_Name: this.FeedName,
+            To_Feed_Name: toFeed.FeedName,
+            PromotedBy_User_Name: options.PromotedBy,
+            Comments_Text: options.Comments
         ).ConfigureAwait(false);
     }
 
@@ -1185,11 +1180,11 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
     {
         return db.Packages_RecordPackageDeleteAsync(
             this.FeedId,
-            group: (group != null) ? Encoding.UTF8.GetBytes(group.ToLowerInvariant()) : Array.Empty<byte>(),
-            name: Encoding.UTF8.GetBytes(name.ToLowerInvariant()),
-            version: Encoding.UTF8.GetBytes(version.ToString().ToLowerInvariant()),
-            fileType: (fileType != null) ? Encoding.UTF8.GetBytes(fileType.ToLowerInvariant()) : Array.Empty<byte>(),
-            deletedOn: null
+            Group_Name: (group != null) ? Encoding.UTF8.GetBytes(group.ToLowerInvariant()) : Array.Empty<byte>(),
+            Package_Name: Encoding.UTF8.GetBytes(name.ToLowerInvariant()),
+            Version_Text: Encoding.UTF8.GetBytes(version.ToString().ToLowerInvariant()),
+            File_Type: (fileType != null) ? Encoding.UTF8.GetBytes(fileType.ToLowerInvariant()) : Array.Empty<byte>(),
+            DeletedOn_Date: null
         );
     }
     private Task RecordPackageDeleteAsync(Context db, string group, string name, object version, string fileType)
@@ -1200,11 +1195,11 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
         {
             return db.Packages_RecordPackageDeleteAsync(
                 this.FeedId,
-                group: (group != null) ? Encoding.UTF8.GetBytes(group.ToLowerInvariant()) : Array.Empty<byte>(),
-                name: Encoding.UTF8.GetBytes(name.ToLowerInvariant()),
-                version: Encoding.UTF8.GetBytes(version.ToString().ToLowerInvariant()),
-                fileType: (fileType != null) ? Encoding.UTF8.GetBytes(fileType.ToLowerInvariant()) : Array.Empty<byte>(),
-                DateTime.UtcNow
+                Group_Name: (group != null) ? Encoding.UTF8.GetBytes(group.ToLowerInvariant()) : Array.Empty<byte>(),
+                Package_Name: Encoding.UTF8.GetBytes(name.ToLowerInvariant()),
+                Version_Text: Encoding.UTF8.GetBytes(version.ToString().ToLowerInvariant()),
+                File_Type: (fileType != null) ? Encoding.UTF8.GetBytes(fileType.ToLowerInvariant()) : Array.Empty<byte>(),
+                DeletedOn_Date: DateTime.UtcNow
             );
         }
         else

@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Privobex.AlreFen.Feeds.PackageIndexing;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 
@@ -29,7 +28,7 @@ public interface IMaven2Artifact : IStandardCanonicalPackageMetadata
         var name = purl.Name;
         // A snapshot's folder uses the unresolved snapshot version rather than the timestamped
         // one. If the version doesn't parse, the raw version is used as is.
-        var unresolvedVersion = Maven2Version.Parse(purl.Version)?.ParsedVersion?.GetUnresolvedSnapshot() ?? purl.Version;
+        var unresolvedVersion = PackageVersion<Maven2Version>.Parse(purl.Version)?.ParsedVersion?.GetUnresolvedSnapshot() ?? purl.Version;
         var resolvedFileName = GetFileNameFromPurl(purl);
 
         // The dots in the group become path segments: group com.example gives

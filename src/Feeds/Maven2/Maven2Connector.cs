@@ -4,8 +4,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Privobex.IO;
-using Privobex.AlreFen.Storage;
-using Privobex.AlreFen.Feeds.Connectors;
 using Privobex.AlreFen.Licenses;
 using System.Data.SQLite;
 using System.Runtime.CompilerServices;
@@ -182,7 +180,7 @@ public sealed class Maven2Connector : StandardCanonicalConnector<Maven2Version>,
         // see if our local feed has the base package; if it does, it may have pre-parsed Pom-file metadata
         if (this.Feed != null)
         {
-            var basePackage = await this.Feed.GetPackageAsync(purl.WithoutQualifier(), isFinalVersion: false, cancellationToken);
+            var basePackage = await this.Feed.GetPackageAsync(purl.WithoutQualifier(), includeConnectors: false, cancellationToken);
             if (basePackage?.PomFile != null)
             {
                 return new PomBasedRemotePackage(this, purl, basePackage.PomFile);
@@ -370,8 +368,8 @@ WHERE GroupId = @GroupId AND ArtifactId = @ArtifactId AND Version = @Version
         {
             // A "group/name" term also yields that artifact's releases first, so the same artifact
             // may appear twice alongside the full-text results.
-            foreach (var r in this.Index_GetArtifactReleases(searchTerm[..splitPos], searchTerm.Substring(splitPos + 1, searchTerm.Length - (splitPos + 1))))
-                yield return r;
+            foreach (var release in this.Index_GetArtifactReleases(searchTerm[..splitPos], searchTerm.Substring(splitPos + 1, searchTerm.Length - (splitPos + 1))))
+                yield return release;
         }
 
         // FTS finds up to 1000 matching group/artifact pairs; Latest then keeps only the most
@@ -562,7 +560,7 @@ WITH FTS AS
                 expression = license;
 
             // convert Maven 2 license info into the LicenseDeclaration the connector expects
-            return new PomFile.MavenLicenseInfo(expression, url).ToDeclaration();
+            return new PomFile.MavenLicenseInfo(expression, url, null, null).ToDeclaration();
         }
     }
 }

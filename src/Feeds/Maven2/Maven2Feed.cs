@@ -7,15 +7,9 @@ using Privobex.IO;
 using Privobex.Net;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds;
-using Privobex.AlreFen.Feeds.Maven2.Artifacts;
-using Privobex.AlreFen.Feeds.Maven2.Clients;
-using Privobex.AlreFen.Feeds.StandardCanonical;
-using Privobex.AlreFen.Utilities;
 using Privobex.Serialization;
 
-using CO = Privobex.AlreFen.Configurations;
 using DB = Privobex.AlreFen.Data.DB;
-using FILE = Privobex.IO.File;
 using PG = Privobex.AlreFen.AlreFenConfig;
 
 namespace Privobex.AlreFen.Feeds.Maven2;

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Xml.Linq;
 using Privobex.Diagnostics;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.DependencyFormats.CycloneDX;
 using Privobex.AlreFen.Licenses;
 
 namespace Privobex.AlreFen.Feeds.Maven2;
@@ -221,7 +220,7 @@ public sealed class PomFile : IPackageManifest<PomFile>
         using var stream = new MemoryStream(row.Manifest_Bytes);
         return new PomFile(stream, purl);
     }
-    static (PomFile manifest, byte[]? manifestBytes) IPackageManifest<PomFile>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    static (PomFile, byte[]?) IPackageManifest<PomFile>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         ArgumentNullException.ThrowIfNull(packageStream);
         if (context.PUrl is null)

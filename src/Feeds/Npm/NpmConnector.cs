@@ -104,7 +104,7 @@ public sealed class NpmConnector : StandardCanonicalConnector<SemanticVersion2>,
         }
     }
 
-    public async Task ProxyRequestAsync(Web.AhHttpContext context, string relativeUrl)
+    public async Task ProxyRequestAsync(Privobex.Web.AhHttpContext context, string relativeUrl)
     {
         var req = await CreateWebRequestAsync(ResolveUrl(relativeUrl)).ConfigureAwait(false);
         req.Method = context.Request.HttpMethod;

@@ -11,7 +11,6 @@ using Privobex.IO;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
-using Privobex.AlreFen.Feeds.RepackagingRules;
 
 namespace Privobex.AlreFen.Feeds.Npm;
 
@@ -23,7 +22,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
     /// </summary>
     private static readonly SearchValues<char> UppercaseLetters = SearchValues.Create(Enumerable.Range(0, 26).Select(c => (char)(c + 65)).ToArray());
 
-    public NpmFeed(Feeds f, DB.Context? externalDbContext = null) : base(f, externalDbContext)
+    public NpmFeed(Data.Tables.Feeds f, DB.Context? externalDbContext = null) : base(f, externalDbContext)
     {
     }
 
@@ -51,7 +50,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
     }
     public static NpmFeed? GetNpmFeed(string feedName)
     {
-        var f = DB.Feeds_GetFeed(feedName: feedName);
+        var f = DB.Feeds_GetFeed(Feed_Name: feedName);
         if (f == null)
             return null;
 
@@ -67,7 +66,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
         int feedId = this.FeedId;
         // Local tags are read first and always seed the dictionary; connector tags can only raise
         // them.
-        var dbTags = await DB.Npm_GetPackageTagsAsync(feedId, (await packageName.EnsureDatabaseIdAsync().ConfigureAwait(false)).Id, replicateLocalOnly: false);
+        var dbTags = await DB.Npm_GetPackageTagsAsync(feedId, (await packageName.EnsureDatabaseIdAsync().ConfigureAwait(false)).Id, DoNotIncludeCached_Indicator: false);
         foreach (var dbTag in dbTags)
             tags[dbTag.Tag_Name] = PackageVersion<SemanticVersion2>.Parse(dbTag.Tag_Version);
 
@@ -137,7 +136,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
         {
             // Deleted tags are included so their modification dates are sent too; the deletes
             // themselves are sent by GetReplicationPackageDeletesAsync.
-            var tags = this.Db.Npm_GetPackageTags(feedId: this.FeedId, packageId: null, replicateLocalOnly: false, includeDeleted: true);
+            var tags = this.Db.Npm_GetPackageTags(Feed_Id: this.FeedId, PackageName_Id: null, Deleted_Indicator: true, DoNotIncludeCached_Indicator: false);
 
             foreach (var tag in tags)
             {
@@ -165,7 +164,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
         {
             // Only tags flagged for local replication are checked here, and only those with a
             // Deleted_Date become deletes, dated by that deletion.
-            var tags = this.Db.Npm_GetPackageTags(feedId: this.FeedId, packageId: null, replicateLocalOnly: true);
+            var tags = this.Db.Npm_GetPackageTags(Feed_Id: this.FeedId, PackageName_Id: null, Deleted_Indicator: true, DoNotIncludeCached_Indicator: true);
 
             foreach (var tag in tags)
             {
@@ -198,7 +197,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
                 return null;
 
             // Tag names are matched without regard to case.
-            var tag = (await this.Db.Npm_GetPackageTagsAsync(this.FeedId, packageNameId, replicateLocalOnly: false, includeDeleted: true).ConfigureAwait(false)).FirstOrDefault(t => t.Tag_Name.Equals(packageId.Version!, StringComparison.OrdinalIgnoreCase));
+            var tag = (await this.Db.Npm_GetPackageTagsAsync(this.FeedId, packageNameId, Deleted_Indicator: true, DoNotIncludeCached_Indicator: false).ConfigureAwait(false)).FirstOrDefault(t => t.Tag_Name.Equals(packageId.Version!, StringComparison.OrdinalIgnoreCase));
             if (tag == null)
                 return null;
 
@@ -245,7 +244,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
             var packageNameId = await new PackageNameId(FeedType.Npm, packageId.Name!, packageId.Group).EnsureDatabaseIdAsync(this.Db).ConfigureAwait(false);
 
             // Calling Npm_SetTagVersionAsync without a version is how a tag is removed.
-            await this.Db.Npm_SetTagVersionAsync(this.FeedId, packageNameId.Id, packageId.Version!).ConfigureAwait(false);
+            await this.Db.Npm_SetTagVersionAsync(this.FeedId, packageNameId.Id, packageId.Version!, null).ConfigureAwait(false);
         }
         else
         {
@@ -273,7 +272,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
         return true;
     }
 
-    private protected override FeedConfig CreateFeedConfig(Feeds f) => base.CreateFeedConfig(f).EnsureType<NpmFeedConfig>();
+    private protected override FeedConfig CreateFeedConfig(Data.Tables.Feeds f) => base.CreateFeedConfig(f).EnsureType<NpmFeedConfig>();
 
     async Task<RepackagedOutput> IRepackageFeed.RepackageAsync(RepackageOptions options, CancellationToken cancellationToken)
     {
@@ -288,7 +287,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
         ).ConfigureAwait(false) ?? throw new InvalidOperationException("Package file not found.");
         using var tempStream = new TemporaryStream();
 
-        return NpmPackageManifest.Repackage(
+        return new RepackagedOutput(NpmPackageManifest.Repackage(
             inStream,
             options.NewVersion,
             s =>
@@ -297,7 +296,7 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
                 // version, so the repackaged tarball records where it came from.
                 RepackMan.WriteRepackageHistory(s, options.Name, options.OriginalVersion, options.RepackagedBy, DateTimeOffset.Now, options.Comments);
             }
-        );
+        ));
     }
 
     async Task ILegacyImportableFeed.ImportLegacyPackageDataAsync(ImportLegacyPackageDataContext context, CancellationToken cancellationToken)
@@ -340,21 +339,24 @@ public sealed class NpmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
                 }
 
                 var nameId = await this.Db.FeedPackageVersions_ImportDataAsync(
-                    feedId: this.FeedId,
-                    packageType: purl.Name.Type,
-                    groupName: purl.Name.Group,
-                    packageName: purl.Name.Name,
-                    versionText: canonicalVersion,
-                    purlQualifier: purl.Qualifier,
-                    publishDate: old.Published_Date,
-                    size: old.Package_Size,
-                    downloadCount: old.Download_Count,
-                    lastDownloaded: old.LastDownloaded_Date,
-                    cacheIndicator: old.Cached_Indicator,
-                    deployedIndicator: true,
-                    metadata: old.PackageJson_Bytes,
-                    hashSHA1: old.PackageHash_Bytes,
-                    hashSHA512: old.SHA512Hash_Bytes
+                    Feed_Id: this.FeedId,
+                    PackageType_Name: purl.Name.Type,
+                    PackageGroup_Name: purl.Name.Group,
+                    Package_Name: purl.Name.Name,
+                    Package_Version: canonicalVersion,
+                    Qualifier_Text: purl.Qualifier,
+                    Published_Date: old.Published_Date,
+                    Package_Size: old.Package_Size,
+                    Download_Count: old.Download_Count,
+                    LastDownloaded_Date: old.LastDownloaded_Date,
+                    Cached_Indicator: old.Cached_Indicator,
+                    Listed_Indicator: true,
+                    Manifest_Bytes: old.PackageJson_Bytes,
+                    Hash_MD5_Bytes: null,
+                    Hash_SHA1_Bytes: old.PackageHash_Bytes,
+                    Hash_SHA256_Bytes: null,
+                    Hash_SHA512_Bytes: old.SHA512Hash_Bytes,
+                    FileName_Text: null
                 ).ConfigureAwait(false);
 
                 foreach (var t in old.tags)

@@ -1,4 +1,3 @@
-using Privobex.AlreFen.Feeds.Legacy;
 using Privobex.Serialization;
 
 #nullable enable

@@ -18,7 +18,7 @@ using IOStream = System.IO.Stream;
 
 namespace Privobex.AlreFen.Feeds.Npm
 {
-    public sealed class NpmPackage : NpmPackageBase, IEquatable<NpmPackage>, Privobex.Feeds.IExtendedPackageIdentifier, Privobex.Feeds.IPackageIdentifier, IWebhookPackageInfo, IFilterablePackage, IStandardPackageMetadata
+    public sealed class NpmPackage : NpmPackageBase, IEquatable<NpmPackage>, IExtendedPackageIdentifier, Privobex.Feeds.IPackageIdentifier, IWebhookPackageInfo, IFilterablePackage, IStandardPackageMetadata
     {
         /// <summary>
         /// Only matches package.json one folder deep, e.g. "package/package.json". A nested
@@ -309,13 +309,13 @@ namespace Privobex.AlreFen.Feeds.Npm
             return streamReader.ReadToEnd();
         }
 
-        byte[]? Privobex.Feeds.IExtendedPackageIdentifier.GetPackageHash(Privobex.Feeds.PackageHashAlgorithm algorithm)
+        byte[]? IExtendedPackageIdentifier.GetPackageHash(PackageHashAlgorithm algorithm)
         {
             // Only SHA1 is available. Other algorithms, or a row with no hash, return null.
-            return algorithm != Privobex.Feeds.PackageHashAlgorithm.SHA1 ? (byte[]?) null : this.SHA1?.ToByteArray();
+            return algorithm != PackageHashAlgorithm.SHA1 ? (byte[]?) null : this.SHA1?.ToByteArray();
         }
 
-        DateTimeOffset? Privobex.Feeds.IExtendedPackageIdentifier.Modified => new DateTimeOffset?(new DateTimeOffset(this.Published, TimeSpan.Zero));
+        DateTimeOffset? IExtendedPackageIdentifier.Modified => new DateTimeOffset?(new DateTimeOffset(this.Published, TimeSpan.Zero));
 
         string? Privobex.Feeds.IPackageIdentifier.Group => this.Scope;
 

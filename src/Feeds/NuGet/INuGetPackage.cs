@@ -16,5 +16,5 @@ public interface INuGetPackage : IPackageIdentifier, IWebhookPackageInfo, IStand
     /// The package URL uses the "nuget" type with the normalized version, so equivalent version
     /// strings give the same identifier.
     /// </summary>
-    PackageVersionId IStandardPackageMetadata.PUrl => new(new PackageNameId("nuget", this.Name, null, null), this.Version.ToNormalizedString(), default, null);
+    PackageVersionId IStandardPackageMetadata.PUrl => new(new PackageNameId("nuget", ((IPackageIdentifier)this).Name, null, null), this.Version.ToNormalizedString(), default, null);
 }

@@ -13,8 +13,6 @@ using Privobex.Licensing;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Feeds.NuGet.V2;
 using Privobex.AlreFen.Feeds.NuGet.V3;
-using Privobex.AlreFen.Metrics.Parsing.Npm;
-using Privobex.AlreFen.Packages;
 using NuGet;
 
 namespace Privobex.AlreFen.Feeds.NuGet;
@@ -67,7 +65,7 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
             );
         }
     }
-    public NuGetConnector(string url) : base(FixUrlForNuGetOrg(url), FeedType.NuGet)
+    public NuGetConnector(string url, FeedType feedType = FeedType.NuGet) : base(FixUrlForNuGetOrg(url), feedType)
     {
         // The fixed URL passed to the base constructor can't be reused here, so it is recomputed.
         // Otherwise the "index.json" check would run on the raw input, and a nuget.org address
@@ -79,8 +77,8 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
             this.v3Client = new(url, this);
 
             this.v2Client = new(
-                () => this.GetV2FeedClientFromV3ClientAsync(TimeSpan.FromSeconds(30), null).GetAwaiter().GetResult(),
-                () => this.GetV2FeedClientFromV3ClientAsync(TimeSpan.FromSeconds(30), null)
+                () => this.GetV2FeedClientFromV3ClientAsync(TimeSpan.FromSeconds(30), url => this.GetCachedTextReaderAsync(url)).GetAwaiter().GetResult(),
+                () => this.GetV2FeedClientFromV3ClientAsync(TimeSpan.FromSeconds(30), url => this.GetCachedTextReaderAsync(url))
             );
         }
         else
@@ -527,16 +525,8 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
                     // Every other property is passed as null so that only the feed configuration
                     // is changed.
                     DB.Feeds_SetFeedProperty(
-                        feedId: this.FeedId,
-                        hideDownloadLinkUI: null,
-                        isCached: null,
-                        showReadme: null,
-                        allPackagesAreRelease: null,
-                        storageMode: null,
-                        feedConfiguration_Xml: Serialization.Persistence.SerializeToPersistedObjectXml(config),
-                        isHiddenInList: null,
-                        releaseStageFilter: null,
-                        cacheResolved: null
+                        Feed_Id: this.FeedId,
+                        FeedConfiguration_Xml: Serialization.Persistence.SerializeToPersistedObjectXml(config)
                     );
                     // The cache is invalidated so the next feed read picks up the new flag instead
                     // of the stale configuration.
@@ -547,9 +537,9 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
         else
             details = exception.ToString();
 
-        Diagnostics.LogSink.Log(
+        Privobex.Diagnostics.LogSink.Log(
             this,
-            Diagnostics.MessageLevel.Error,
+            Privobex.Diagnostics.MessageLevel.Error,
             "Connector " + this.ConnectorName + " error: " + exception.Message,
             details,
             groupingKey,
@@ -608,7 +598,7 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
     }
 
 
-    async Task<ICanonicalNuGetPackage> IStandardConnector<ICanonicalNuGetPackage, NuGetConnector>.GetPackageAsync(Versync.PackageVersionId purl, CancellationToken cancellationToken)
+    async Task<ICanonicalNuGetPackage> IStandardConnector<ICanonicalNuGetPackage, NuGetConnector>.GetPackageAsync(PackageVersionId purl, CancellationToken cancellationToken)
     {
         // The purl name is used as the NuGet id and its version string is parsed strictly. A
         // malformed version throws before any request is made.
@@ -669,7 +659,7 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
         }
     }
 
-    static NuGetConnector IStandardConnector<ICanonicalNuGetPackage, NuGetConnector>.Create(string url, FeedType feedType) => new(url);
+    static NuGetConnector IStandardConnector<ICanonicalNuGetPackage, NuGetConnector>.Create(string url, FeedType feedType) => new(url, feedType);
     static NuGetConnector IStandardConnector<ICanonicalNuGetPackage, NuGetConnector>.Create(Tables.Connectors data) => new(data);
 
     private sealed class RemoteCanonicalPackage : StandardRemotePackage, ICanonicalNuGetPackage, IStandardCanonicalPackageMetadata
@@ -683,7 +673,7 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
         /// The purl uses the normalized version string, so equal versions written differently map
         /// to the same identifier.
         /// </summary>
-        public override Versync.PackageVersionId PUrl => new(new(FeedType.NuGet, this.NuGetPackage.Id), this.NuGetPackage.Version.ToNormalizedUniqueString());
+        public override PackageVersionId PUrl => new(new(FeedType.NuGet, this.NuGetPackage.Id), this.NuGetPackage.Version.ToNormalizedUniqueString());
         public new NuGetFeed Feed => ((NuGetConnector)this.Connector).Feed;
 
         public NuGetPackageV3 NuGetPackage { get; }
@@ -693,7 +683,7 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
         /// Descriptions are rendered as Markdown only for Chocolatey feeds. Everywhere else they
         /// are treated as plain text.
         /// </summary>
-        public override FormattedText Description => new(this.NuGetPackage.Description, this.Feed.FeedType == FeedType.Chocolatey ? TextFormat.Markdown : TextFormat.Plain);
+        public override FormattedText Description => new(this.NuGetPackage.Description, this.Feed.FeedType == FeedType.Chocolatey ? TextFormat.Markdown : TextFormat.Text);
         public override bool Listed => this.NuGetPackage.Listed;
         public override long? Downloads => this.NuGetPackage.Downloads;
         public override string IconUrl => this.NuGetPackage.IconUrl;

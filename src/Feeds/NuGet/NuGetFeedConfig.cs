@@ -20,7 +20,7 @@ public sealed class NuGetFeedConfig : FeedConfig
             this.symbolServerEnabled = value;
             // Turning the flag on picks EnabledUnlisted, so a previously chosen enabled mode is
             // replaced rather than kept.
-            this.symbolServerSupport = value ? SymbolServerSupport.EnabledUnlisted : SymbolServerSupport.Disabled;
+            this.symbolServerSupport = value ? SymbolServerSupport.Legacy : SymbolServerSupport.Disabled;
         }
     }
     [Persistent]

@@ -468,15 +468,15 @@ namespace Privobex.AlreFen.Feeds.NuGet
         {
             switch (algorithm)
             {
-                case Privobex.Feeds.PackageHashAlgorithm.SHA1:
+                case Privobex.AlreFen.Feeds.PackageHashAlgorithm.SHA1:
                     return this.SHA1Hash;
-                case Privobex.Feeds.PackageHashAlgorithm.SHA256:
+                case Privobex.AlreFen.Feeds.PackageHashAlgorithm.SHA256:
                     // The stored hash is returned only when the recorded algorithm matches;
                     // otherwise null signals that it is unavailable.
                     if (!string.Equals(this.PackageHashAlgorithm, "SHA256", StringComparison.OrdinalIgnoreCase))
                         return null;
                     return Convert.FromBase64String(this.PackageHash);
-                case Privobex.Feeds.PackageHashAlgorithm.SHA512:
+                case Privobex.AlreFen.Feeds.PackageHashAlgorithm.SHA512:
                     if (!string.Equals(this.PackageHashAlgorithm, "SHA512", StringComparison.OrdinalIgnoreCase))
                         return null;
 

@@ -244,7 +244,7 @@ public class NuGetPackageMetadata : IPackageManifest<NuGetPackageMetadata>
         public override string NamespaceURI => string.Empty;
     }
 
-    static (NuGetPackageMetadata package, byte[] manifest) IPackageManifest<NuGetPackageMetadata>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    static (NuGetPackageMetadata, byte[]) IPackageManifest<NuGetPackageMetadata>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         var package = ParsedNuGetPackage.Read(packageStream);
         return ((NuGetPackageMetadata)package, package.Nuspec);

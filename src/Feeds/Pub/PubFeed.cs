@@ -3,7 +3,6 @@ using System.IO.Compression;
 using ICSharpCode.SharpZipLib.Tar;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Feeds.Pub.V2;
 
 #pragma warning disable CS8614
 #pragma warning disable CS8620
@@ -40,7 +39,7 @@ public sealed class PubFeed : StandardCanonicalPackageFeed<FeedPackageVersions_E
     }
     public static PubFeed? GetPubFeed(string feedName)
     {
-        var f = DB.Feeds_GetFeed(feedName: feedName);
+        var f = DB.Feeds_GetFeed(Feed_Name: feedName);
         if (f == null)
             return null;
 

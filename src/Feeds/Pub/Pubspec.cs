@@ -80,7 +80,7 @@ public sealed class Pubspec : IPackageManifest<Pubspec>
     /// The returned bytes are what gets stored; ReadMetadataFromDataRow later parses the same
     /// bytes, so both paths build the same manifest.
     /// </summary>
-    public static (Pubspec Manifest, byte[] RawBytes) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    public static (Pubspec, byte[]) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         // Leave the caller's stream open; the StreamReader below does the same for the tar stream.
         using var gzip = new GZipStream(packageStream, CompressionMode.Decompress, true);

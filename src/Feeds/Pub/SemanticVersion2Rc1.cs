@@ -10,7 +10,7 @@ namespace Privobex.AlreFen.Feeds.Pub;
 /// Pub version type over ValueSemanticVersion2; components are BigInteger, so very large numbers
 /// don't overflow.
 /// </summary>
-public sealed class SemanticVersion2Rc1 : IPackageVersion<SemanticVersion2Rc1>
+public sealed class SemanticVersion2Rc1 : IEquatable<SemanticVersion2Rc1>, IComparable<SemanticVersion2Rc1>, IComparable, IPackageVersion<SemanticVersion2Rc1>, IParsable<SemanticVersion2Rc1>
 {
     private readonly ValueSemanticVersion2 v;
 

@@ -10,7 +10,6 @@ using Privobex.IO;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
-using Privobex.AlreFen.Web.Controls.CommonMarkdown;
 using Privobex.Security.PackageSignatures;
 using Privobex.Web;
 using Privobex.Web.Controls.SimpleHtml;
@@ -58,7 +57,7 @@ public sealed partial class PypiFeed : StandardCanonicalPackageFeed<
     }
     public static PypiFeed? GetPypiFeed( string feedName )
     {
-        var feed = DB.Feeds_GetFeed( feedName: feedName );
+        var feed = DB.Feeds_GetFeed( Feed_Name: feedName );
         return feed is null ? null : new PypiFeed( feed );
     }
 
@@ -221,7 +220,7 @@ public sealed partial class PypiFeed : StandardCanonicalPackageFeed<
 
                     // Repackage history is added before RECORD is scanned, so any history entry
                     // gets no RECORD line of its own.
-                    streamToWrite.WriteRepackageHistory( manifest.Name, manifest.Version.OriginalString, oldFileName: null, DateTimeOffset.Now, comments, null, null );
+                    RepackMan.WriteRepackageHistory( streamToWrite, manifest.Name, manifest.Version.OriginalString, null, DateTimeOffset.Now, comments, null, null );
 
                     // We have to also fix our entry in the RECORD file 
                     var recordInput = streamToWrite.Entries.FirstOrDefault( e => RecordMetadataRegex().IsMatch( e.FullName ) );

@@ -213,11 +213,11 @@ public sealed partial class PypiPackageMetadata : IPackageManifest<PypiPackageMe
     /// b.whl" becomes "file=a%20b.whl".
     /// </summary>
     public PackageVersionId PUrl => new(
-        new("pypi", PypiFeed.NormalizeName(this.Name), Namespace: null),
+        new("pypi", PypiFeed.NormalizeName(this.Name), group: null),
         this.Version.ToNormalizedUniqueString(),
         "file=" + Uri.EscapeDataString(this.FileName)
     );
-    public PackageLicenseDeclaration LicenseDeclaration => LicenseClassifierMapper.GetPyPiLicenseDeclaration(this.Classifiers, this.NonStandardLicense);
+    public PackageLicenseDeclaration LicenseDeclaration => LicenseClassifierMapper.GetPyPiLicenseDeclaration(this.Classifiers, [this.NonStandardLicense]);
 
     [GeneratedRegex(@"\.dist-info[/\\]METADATA$", RegexOptions.ExplicitCapture | RegexOptions.Compiled)]
     internal static partial Regex WheelMetadataRegex();
@@ -243,7 +243,7 @@ public sealed partial class PypiPackageMetadata : IPackageManifest<PypiPackageMe
     /// <summary>
     /// Reads and parses metadata from a package stream.
     /// </summary>
-    public static (PypiPackageMetadata Metadata, byte[] MetadataBytes) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    public static (PypiPackageMetadata, byte[]) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         // The file name alone selects the archive format, by case-insensitive extension. It is
         // also needed for PUrl.

@@ -1,3 +1,4 @@
+using System.Collections;
 using Privobex.AlreFen.Feeds.RubyGems.Marshal;
 
 namespace Privobex.AlreFen.Feeds.RubyGems;

@@ -1,4 +1,3 @@
-using Privobex.AlreFen.Feeds.StandardCanonical;
 
 namespace Privobex.AlreFen.Feeds.RubyGems;
 

@@ -154,7 +154,7 @@ namespace Privobex.AlreFen.Feeds.RubyGems
         /// gzip-compressed. Its raw bytes are returned alongside the parsed spec so they can be
         /// stored as-is. The caller's stream is left open.
         /// </summary>
-        public static (RubyGemSpec Info, byte[] ManifestBytes) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+        public static (RubyGemSpec, byte[]) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
         {
             using var output = new MemoryStream();
             using (var tarStream = new TarInputStream(packageStream, PrivobexLib.UTF8Encoding) { IsStreamOwner = false })

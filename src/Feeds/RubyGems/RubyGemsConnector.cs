@@ -11,7 +11,6 @@ using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Privobex.IO;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Feeds.RubyGems.Api;
 using Privobex.AlreFen.Licenses;
 using Privobex.Serialization.Ruby;
 using Privobex.Web.Controls.SimpleHtml;
@@ -26,7 +25,7 @@ public sealed class RubyGemsConnector : StandardCanonicalConnector<RubyGemVersio
     {
     }
 
-    public RubyGemsConnector(string url) : base(url, FeedType.Pub)
+    public RubyGemsConnector(string url) : base(url, FeedType.RubyGems)
     {
     }
 

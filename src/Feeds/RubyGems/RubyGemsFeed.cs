@@ -4,12 +4,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.DB;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.ExecutionEngine;
-using Privobex.AlreFen.Extensibility.Feeds;
 using Privobex.AlreFen.Feeds;
-using Privobex.AlreFen.Feeds.ClientOperations;
-using Privobex.AlreFen.Feeds.RubyGems.ClientOperations;
-using Privobex.AlreFen.Reports.Impl;
 using Privobex.Serialization;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.IO;
@@ -30,7 +25,7 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
     private protected override FeedConfig CreateFeedConfig(Privobex.AlreFen.Data.Tables.Feeds f) => base.CreateFeedConfig(f).EnsureType<RubyGemsFeedConfig>();
 
     public static RubyGemsFeed? GetRubyGemsFeed(int feedId) => DB.Feeds_GetFeed(feedId) is { } f ? new RubyGemsFeed(f) : null;
-    public static RubyGemsFeed? GetRubyGemsFeed(string feedName) => DB.Feeds_GetFeed(feedName: feedName) is { } f ? new RubyGemsFeed(f) : null;
+    public static RubyGemsFeed? GetRubyGemsFeed(string feedName) => DB.Feeds_GetFeed(Feed_Name: feedName) is { } f ? new RubyGemsFeed(f) : null;
 
     public override string DefaultRootStoragePath => AlreFenConfig.Storage.RubyGemsLibrary;
 
@@ -46,7 +41,7 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
         group: null,
         name: packageId.Name,
         version: packageId.Version,
-        qualifier: $"platform={Uri.EscapeDataString(AH.CoalesceString(packageId.FileType, "ruby"))}"
+        fileType: $"platform={Uri.EscapeDataString(AH.CoalesceString(packageId.FileType, "ruby"))}"
     );
 
     protected override async Task AfterPackageIndexedAsync(Context db, int packageNameId, int packageVersionId, RubyGemSpec manifest, PackageInstallContext context, CancellationToken cancellationToken)
@@ -54,15 +49,15 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
         // Records the gem in the RubyGems table with every URL null. For an existing gem the
         // stored URLs may be overwritten with null.
         await db.RubyGems_CreateOrUpdatePackageAsync(
-            feedId: this.FeedId,
-            packageId: packageNameId,
-            homepageUrl: null,
-            documentationUrl: null,
-            bugTrackerUrl: null,
-            projectUrl: null,
-            sourceCodeUrl: null,
-            mailingListUrl: null,
-            wikiUrl: null
+            Feed_Id: this.FeedId,
+            PackageName_Id: packageNameId,
+            Homepage_Url: null,
+            Documentation_Url: null,
+            BugTracker_Url: null,
+            Project_Url: null,
+            SourceCode_Url: null,
+            MailingList_Url: null,
+            Wiki_Url: null
         );
 
         await base.AfterPackageIndexedAsync(db, packageNameId, packageVersionId, manifest, context, cancellationToken);
@@ -165,7 +160,7 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
             {
                 try
                 {
-                    await c.FetchAllSpecsAsync((n, v, p) => list.Add(new MarshaledGemRow(n, v.ParsedVersion, platformPool.Intern(p)))).ConfigureAwait(false);
+                    await c.FetchPrereleaseSpecsAsync((n, v, p) => list.Add(new MarshaledGemRow(n, v.ParsedVersion, platformPool.Intern(p)))).ConfigureAwait(false);
                 }
                 catch
                 {

@@ -5,7 +5,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Privobex.IO;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Packaging;
 using Privobex.Serialization;
 using Privobex.UPack;
 using Privobex.UPack.Packaging;
@@ -90,14 +89,14 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
     async Task<Stream?> IStandardConnector<ITerraformModule, TerraformConnector>.DownloadPackageAsync(ITerraformModule packageMeatdata, CancellationToken cancellationToken)
     {
         using var contentStream = new TemporaryStream();
-        if (!await this.DownloadContentAsync().ConfigureAwait(false))
+        if (!await DownloadContentAsync().ConfigureAwait(false))
             return null;
 
         // The zip is read from the start of the buffered download.
         contentStream.Position = 0;
 
         var packageStream = new TemporaryStream();
-        await this.CreateUPackAsync().ConfigureAwait(false);
+        await CreateUPackAsync().ConfigureAwait(false);
 
         // The caller receives the package stream positioned at the start.
         packageStream.Position = 0;
@@ -141,7 +140,7 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
         {
             // leaveOpen keeps packageStream usable after the builder is disposed, so it can be
             // rewound and returned.
-            using var packageBuilder = new UniversalPackageBuilder(packageStream, this.GetPackageMetadata(), leaveOpen: true);
+            using var packageBuilder = new UniversalPackageBuilder(packageStream, GetPackageMetadata(), leaveOpen: true);
             using var zip = new ZipArchive(contentStream, ZipArchiveMode.Read);
 
             var filelessRoot = (string?)null;

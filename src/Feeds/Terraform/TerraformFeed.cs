@@ -1,7 +1,3 @@
-using Privobex.AlreFen.Feeds.PUrl;
-using Privobex.AlreFen.Feeds.StandardCanonical;
-using Privobex.AlreFen.WebApplications.TerraformApi.Models;
-
 namespace Privobex.AlreFen.Feeds.Terraform;
 
 /// <summary>
@@ -17,7 +13,7 @@ public sealed class TerraformFeed(Data.Tables.Feeds f, Data.DB.Context? external
     public override bool SupportsLicenses => false;
     public override bool SupportsVulnerabilities => false;
 
-    public override string DefaultRootStoragePath => SDK.AlreFenConfig.Storage.TerraformPackagesLibrary;
+    public override string DefaultRootStoragePath => AlreFenConfig.Storage.TerraformPackagesLibrary;
     protected override bool HasMultipleFilesPerPackage => false;
     protected override PackageFileArchiveType ArchiveType => PackageFileArchiveType.Zip;
 
@@ -64,9 +60,9 @@ public sealed class TerraformFeed(Data.Tables.Feeds f, Data.DB.Context? external
                 new PackageNameId(this.PUrlPackageType, $"{moduleName}.{provider}", @namespace),
                 version,
                 new PUrlQualifier(),
-                VersionIndex: null
+                id: null
             ),
-            includeFiles: true,
+            includeConnectors: true,
             cancellationToken
         );
     }

@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.IO.Compression;
-using Privobex.AlreFen.DependencyParsing;
-using Privobex.AlreFen.Feeds.PUrl;
 using Privobex.UPack;
 using Privobex.UPack.Packaging;
 
@@ -36,7 +34,7 @@ public sealed class TerraformUPackManifest : IPackageManifest<TerraformUPackMani
             new PackageNameId("terraform", this.ModuleName + "." + this.Provider, upackJson.Group),
             version.ToString(),
             new PUrlQualifier(),
-            VersionIndex: null
+            id: null
         );
 
         // Keeps the parsed metadata so any property can be looked up later by name.
@@ -57,7 +55,7 @@ public sealed class TerraformUPackManifest : IPackageManifest<TerraformUPackMani
 
     Licenses.PackageLicenseDeclaration IPackageManifest.LicenseDeclaration => new Licenses.PackageLicenseDeclaration.None();
 
-    static (TerraformUPackManifest PackageMetadata, byte[] PackageManifestContentForFile) IPackageManifest<TerraformUPackManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    static (TerraformUPackManifest, byte[]) IPackageManifest<TerraformUPackManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         // leaveOpen lets the caller keep using the package stream after the manifest has been
         // read.

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Privobex.IO;
 using Privobex.AlreFen.Feeds.Universal.JsonModels;
-using Privobex.AlreFen.Packaging;
 
 namespace Privobex.AlreFen.Feeds.Universal;
 

@@ -2,6 +2,8 @@ using System.IO.Compression;
 using System.Net;
 using System.Runtime.CompilerServices;
 using Privobex.Extensibility.FileSystems;
+using Privobex.Diagnostics;
+using Privobex.IO;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
@@ -54,7 +56,7 @@ public sealed class UPackFeed : StandardCanonicalPackageFeed<UniversalFeedPackag
 
     protected override Task AfterPackageIndexedAsync(Context db, int packageNameId, int packageVersionId, UPackManifest manifest, PackageInstallContext context, CancellationToken cancellationToken)
     {
-        return db.Universal_CreateOrUpdatePackageVersionAsync(this.FeedId, packageVersionId, manifest?.Contents?.Count > 0);
+        return db.Universal_CreateOrUpdatePackageVersionAsync(this.FeedId, packageVersionId, manifest?.Contents?.Count > 0, null);
     }
 
     public override async Task DeletePackageAsync(PackageVersionId purl, bool purged = false, Context db = null, CancellationToken cancellationToken = default)
@@ -299,12 +301,16 @@ public sealed class UPackFeed : StandardCanonicalPackageFeed<UniversalFeedPackag
                         old.Published_Date,
                         old.Package_Size,
                         old.Download_Count,
-                        cached_Indicator: old.Cached_Indicator,
-                        listed_Indicator: old.Listed_Indicator,
-                        packageMetadata_Bytes: old.PackageMetadata_Bytes,
-                        packageHash_Bytes: old.PackageHash_Bytes,
-                        virtual_Indicator: old.Virtual_Indicator,
-                        constructed_Date: old.Constructed_Date
+                        LastDownloaded_Date: null,
+                        Cached_Indicator: old.Cached_Indicator,
+                        Listed_Indicator: old.Listed_Indicator,
+                        Manifest_Bytes: old.PackageMetadata_Bytes,
+                        Hash_MD5_Bytes: null,
+                        Hash_SHA1_Bytes: old.PackageHash_Bytes,
+                        Hash_SHA256_Bytes: null,
+                        Hash_SHA512_Bytes: null,
+                        Virtual_Indicator: old.Virtual_Indicator,
+                        Constructed_Date: old.Constructed_Date
                     )
                     .ConfigureAwait(false);
 

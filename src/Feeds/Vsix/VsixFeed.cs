@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using Privobex.IO;
+using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.DB;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions.FeedDownloaders;
@@ -17,7 +18,7 @@ public sealed class VsixFeed : StandardCanonicalPackageFeed<FeedPackageVersions_
     /// </summary>
     /// <param name="f">Feed row from database.</param>
     /// <param name="externalDbContext">Database context to use an external transaction (or null to use a new context).</param>
-    public VsixFeed(Feeds f, Context? externalDbContext = null) : base(f, externalDbContext)
+    public VsixFeed(Data.Tables.Feeds f, Context? externalDbContext = null) : base(f, externalDbContext)
     {
     }
 
@@ -59,7 +60,7 @@ public sealed class VsixFeed : StandardCanonicalPackageFeed<FeedPackageVersions_
     /// <returns>VSIX feed, or null if it could not be found.</returns>
     public static VsixFeed? GetVsixFeed(int feedId)
     {
-        var row = DB.Feeds_GetFeed(feedId: feedId);
+        var row = DB.Feeds_GetFeed(Feed_Id: feedId);
         if (row == null)
             return null;
 
@@ -72,7 +73,7 @@ public sealed class VsixFeed : StandardCanonicalPackageFeed<FeedPackageVersions_
     /// <returns>VSIX feed, or null if it could not be found.</returns>
     public static VsixFeed? GetVsixFeed(string feedName)
     {
-        var row = DB.Feeds_GetFeed(feedName: feedName);
+        var row = DB.Feeds_GetFeed(Feed_Name: feedName);
         if (row == null)
             return null;
 

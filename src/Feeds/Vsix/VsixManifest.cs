@@ -158,7 +158,7 @@ public sealed class VsixManifest : IPackageManifest<VsixManifest>
         return manifest;
     }
 
-    static (VsixManifest Manifest, byte[] MetadataFileBytes) IPackageManifest<VsixManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    static (VsixManifest, byte[]) IPackageManifest<VsixManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         ArgumentNullException.ThrowIfNull(packageStream);
 

@@ -7,7 +7,7 @@ namespace Privobex.AlreFen.Feeds.Vsix;
 /// Wraps System.Version; versions with two, three or four components are kept as given, so equality
 /// and ordering follow System.Version semantics.
 /// </summary>
-public sealed class VsixVersion(System.Version v) : IEquatable<VsixVersion>, IComparable<VsixVersion>, IPackageVersion<VsixVersion>
+public sealed class VsixVersion(System.Version v) : IEquatable<VsixVersion>, IComparable<VsixVersion>, IPackageVersion<VsixVersion>, IParsable<VsixVersion>
 {
     private readonly Version v = v ?? throw new ArgumentNullException(nameof(v));
 

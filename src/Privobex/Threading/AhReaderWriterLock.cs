@@ -73,7 +73,10 @@ public sealed class AhReaderWriterLock
     /// Attempts to enter the read lock without waiting.
     /// </summary>
     public AcquiredReader TryAcquireRead()
-        => this.TryAcquireReadInternal() ? new AcquiredReader(this) : default;
+    {
+        lock (this.syncLock)
+            return this.TryAcquireReadInternal() ? new AcquiredReader(this) : default;
+    }
 
     /// <summary>
     /// Enters the write lock.

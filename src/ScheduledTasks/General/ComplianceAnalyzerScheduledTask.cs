@@ -157,7 +157,7 @@ public sealed class ComplianceAnalyzerScheduledTask : ScheduledTaskBase
             // Stage names are matched case-insensitively. A build whose stage is not found gets no
             // issues created.
             var stage = stages.FirstOrDefault(s => s.ProjectBuildStage_Name.Equals(build.ProjectBuildStage_Name, StringComparison.OrdinalIgnoreCase));
-            await analyzer.AnalyzeBuildAsync(build.ProjectBuild_Id, includePackages: true, createIssues: stage?.Configuration?.CreateIssues == true, cancellationToken: context.CancellationToken);
+            await analyzer.AnalyzeBuildAsync(build.ProjectBuild_Id, createIssues: stage?.Configuration?.CreateIssues == true, cancellationToken: context.CancellationToken);
 
             counter++;
             // Progress is logged once per 100 builds.

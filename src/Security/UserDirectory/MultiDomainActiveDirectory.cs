@@ -234,7 +234,7 @@ namespace Privobex.AlreFen.Security.UserDirectory
                             {
                                 // category not specified, so infer from search result
                                 var value = GetSearchResultPropertyValue(result, "objectCategory");
-                                if (value == null)
+                                if (string.IsNullOrEmpty(value))
                                     continue;
 
                                 // With no category requested, an objectCategory containing
@@ -316,7 +316,7 @@ namespace Privobex.AlreFen.Security.UserDirectory
                         {
                             // category not specified, so infer from search result
                             var value = GetSearchResultPropertyValue(result, "objectCategory");
-                            if (value == null)
+                            if (string.IsNullOrEmpty(value))
                                 continue;
 
                             resultIsUser = value.IndexOf("CN=Person", StringComparison.OrdinalIgnoreCase) >= 0;
@@ -364,7 +364,7 @@ namespace Privobex.AlreFen.Security.UserDirectory
                             {
                                 // category not specified, so infer from search result
                                 var value = GetSearchResultPropertyValue(result, "objectCategory");
-                                if (value == null)
+                                if (string.IsNullOrEmpty(value))
                                     continue;
 
                                 resultIsUser = value.IndexOf("CN=Person", StringComparison.OrdinalIgnoreCase) >= 0;

@@ -123,19 +123,20 @@ public static class Logger
     }
 }
 
-/// <summary>Logging helpers for <see cref="ILogSink"/>.</summary>
+/// <summary>Logging helpers for <see cref="ILogSink"/>, called as <c>LogSink.LogError(sink, ...)</c>; the same helpers are
+/// extension methods of <see cref="Privobex.LogSinkExtensions"/> (root namespace, since callers use them without importing this one).</summary>
 public static class LogSink
 {
-    public static void Log(this ILogSink sink, MessageLevel level, string message, string? details = null, string? groupingKey = null, Exception? exception = null)
+    public static void Log(ILogSink sink, MessageLevel level, string message, string? details = null, string? groupingKey = null, Exception? exception = null)
         => sink?.Log(new LogMessageEventArgs(level, message, null, details, null, exception) { GroupingKey = groupingKey });
 
-    public static void LogDebug(this ILogSink sink, string message, string? details = null) => sink.Log(MessageLevel.Debug, message, details);
-    public static void LogInformation(this ILogSink sink, string message, string? details = null) => sink.Log(MessageLevel.Information, message, details);
-    public static void LogWarning(this ILogSink sink, string message, string? details = null) => sink.Log(MessageLevel.Warning, message, details);
-    public static void LogError(this ILogSink sink, string message, string? details = null) => sink.Log(MessageLevel.Error, message, details);
-    public static void LogError(this ILogSink sink, string message, Exception? exception) => sink.Log(MessageLevel.Error, message, exception?.ToString(), exception: exception);
-    public static void LogError(this ILogSink sink, Exception exception) => sink.LogError(exception.Message, exception);
-    public static void LogException(this ILogSink sink, Exception exception) => sink.LogError(exception.Message, exception);
+    public static void LogDebug(ILogSink sink, string message, string? details = null) => Log(sink, MessageLevel.Debug, message, details);
+    public static void LogInformation(ILogSink sink, string message, string? details = null) => Log(sink, MessageLevel.Information, message, details);
+    public static void LogWarning(ILogSink sink, string message, string? details = null) => Log(sink, MessageLevel.Warning, message, details);
+    public static void LogError(ILogSink sink, string message, string? details = null) => Log(sink, MessageLevel.Error, message, details);
+    public static void LogError(ILogSink sink, string message, Exception? exception) => Log(sink, MessageLevel.Error, message, exception?.ToString(), exception: exception);
+    public static void LogError(ILogSink sink, Exception exception) => LogError(sink, exception.Message, exception);
+    public static void LogException(ILogSink sink, Exception exception) => LogError(sink, exception.Message, exception);
 }
 
 /// <summary>Logging helpers for <see cref="ILogger"/>.</summary>
@@ -160,3 +161,4 @@ public sealed class LogSinkShim : ILogSink
 
     public void Log(IMessage message) => this.log?.Invoke(message);
 }
+

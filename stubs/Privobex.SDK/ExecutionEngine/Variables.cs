@@ -12,8 +12,9 @@ public interface IVariableEvaluationContext
 }
 
 /// <summary>
-/// A string with variable references: $Name, ${Name}, @Name, %Name, $Func(arg, ...); a backtick
-/// escapes the next character. A string that is one @ or % reference evaluates to that list or map.
+/// A string with variable references: $Name, ${Name}, @Name, %Name, $Func(arg, ...), list literals
+/// @(a, b) and map literals %(key: value, ...); a backtick escapes the next character. A string that
+/// is one @ or % reference or literal evaluates to that list or map.
 /// </summary>
 public sealed class ProcessedString
 {
@@ -31,10 +32,19 @@ public sealed class ProcessedString
     {
         if (this.parts.Count == 1 && this.parts[0] is Reference only && only.Type != RuntimeValueType.Scalar)
             return await only.EvaluateAsync(context).ConfigureAwait(false);
+        if (this.parts.Count == 1 && this.parts[0] is Literal literal)
+            return await literal.EvaluateAsync(context).ConfigureAwait(false);
 
         var text = new StringBuilder();
         foreach (var part in this.parts)
-            text.Append(part is Reference r ? (await r.EvaluateAsync(context).ConfigureAwait(false)).AsString() : (string)part);
+        {
+            text.Append(part switch
+            {
+                Reference r => (await r.EvaluateAsync(context).ConfigureAwait(false)).AsString(),
+                Literal l => (await l.EvaluateAsync(context).ConfigureAwait(false)).AsString(),
+                _ => (string)part
+            });
+        }
         return new RuntimeValue(text.ToString());
     }
 
@@ -54,6 +64,14 @@ public sealed class ProcessedString
             {
                 literal.Append(s[pos + 1]);
                 pos += 2;
+                continue;
+            }
+            if ((c == '@' || c == '%') && pos + 1 < s.Length && s[pos + 1] == '(')
+            {
+                if (literal.Length > 0)
+                    parts.Add(literal.ToString());
+                literal.Clear();
+                parts.Add(ParseLiteral(s, ref pos));
                 continue;
             }
             if ((c == '$' || c == '@' || c == '%') && TryParseReference(s, ref pos, out var reference))
@@ -123,7 +141,64 @@ public sealed class ProcessedString
             parts[0] = first.TrimStart();
         if (parts.Count > 0 && parts[^1] is string last)
             parts[^1] = last.TrimEnd();
+        parts.RemoveAll(p => p is "");
         return parts;
+    }
+
+    // Reads @(item, ...) or %(key: value, ...) starting at pos; items and values are processed
+    // strings (trimmed), and a trailing comma is allowed.
+    private static Literal ParseLiteral(string s, ref int pos)
+    {
+        int start = pos;
+        bool isMap = s[pos] == '%';
+        pos += 2;
+        var entries = new List<(string? Key, List<object> Value)>();
+        while (true)
+        {
+            while (pos < s.Length && char.IsWhiteSpace(s[pos]))
+                pos++;
+            if (pos >= s.Length)
+                throw new FormatException("Unterminated literal: " + s[start..]);
+            if (s[pos] == ')')
+            {
+                pos++;
+                break;
+            }
+
+            string? key = null;
+            if (isMap)
+            {
+                int colon = s.IndexOf(':', pos);
+                if (colon < 0)
+                    throw new FormatException("Missing ':' in map literal: " + s[start..]);
+                key = s[pos..colon].Trim().Trim('"');
+                pos = colon + 1;
+            }
+
+            var value = Trim(ParseParts(s, ref pos, [',', ')']));
+            if (pos >= s.Length)
+                throw new FormatException("Unterminated literal: " + s[start..]);
+            entries.Add((key, value));
+            if (s[pos++] == ')')
+                break;
+        }
+        return new Literal(isMap, entries);
+    }
+
+    private sealed class Literal(bool isMap, List<(string? Key, List<object> Value)> entries)
+    {
+        public async Task<RuntimeValue> EvaluateAsync(IVariableEvaluationContext context)
+        {
+            var values = new List<RuntimeValue>();
+            foreach (var entry in entries)
+                values.Add(await new ProcessedString(entry.Value).EvaluateValueAsync(context).ConfigureAwait(false));
+            if (!isMap)
+                return new RuntimeValue(values);
+            var map = new Dictionary<string, RuntimeValue>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < entries.Count; i++)
+                map[entries[i].Key!] = values[i];
+            return new RuntimeValue(map);
+        }
     }
 
     private sealed class Reference(RuntimeVariableName name, List<List<object>>? args)

@@ -104,6 +104,8 @@ public sealed class AhHttpRequest
 public sealed class AhHttpResponse(Stream outputStream)
 {
     public Stream OutputStream { get; } = outputStream ?? throw new ArgumentNullException(nameof(outputStream));
+    public int StatusCode { get; set; } = 200;
+    public string? StatusDescription { get; set; }
     public string? ContentType { get; set; }
     public NameValueCollection Headers { get; } = [];
     public AhHttpCachePolicy Cache { get; } = new();

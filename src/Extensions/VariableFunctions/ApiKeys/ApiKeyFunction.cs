@@ -29,7 +29,7 @@ namespace Privobex.AlreFen.Extensions.VariableFunctions.ApiKeys
                      { "Name", i.ApiKey_Name ?? $"(id={i.ApiKey_Id})" },
                      {"LastUsedDate", i.LastUsed_Date?.ToString() ?? "never used"},
                      {"ExpirationDate", i.Expiration_Date?.ToString() ?? "never expires"},
-                     {"ExpiresDays", i.Expiration_Date != null ? (i.Expiration_Date - DateTime.Now)?.Days.ToString() : "never expires"},
+                     {"ExpiresDays", i.Expiration_Date != null ? (i.Expiration_Date - DateTime.UtcNow)?.Days.ToString() : "never expires"},
                      {"User", i.ApiKey_Configuration.IsValid ? (i.ApiKey_Configuration.Value?.ImpersonateUser ?? "System") : "System" }
                  }));
         }

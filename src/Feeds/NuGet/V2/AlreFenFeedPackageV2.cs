@@ -10,8 +10,8 @@ public class AlreFenFeedPackageV2 : NuGetPackageV2
     /// True only when the stored value is the bool true. A missing entry or any other type gives
     /// false.
     /// </summary>
-    public bool IsLatestVersionInFeed => base.TryGetProperty("IsLatestVersion") is { } p ? (p.Value.PropertyValue as bool?) == true : false;
-    public bool IsAbsoluteLatestVersionInFeed => base.TryGetProperty("IsAbsoluteLatestVersion") is { } p ? (p.Value.PropertyValue as bool?) == true : false;
+    public bool IsLatestVersionInFeed => base.TryGetProperty("IsLatestVersion") is { } p ? (p.PropertyValue as bool?) == true : false;
+    public bool IsAbsoluteLatestVersionInFeed => base.TryGetProperty("IsAbsoluteLatestVersion") is { } p ? (p.PropertyValue as bool?) == true : false;
     /// <summary>
     /// When set, the query delegate replaces the stored flag.
     /// </summary>

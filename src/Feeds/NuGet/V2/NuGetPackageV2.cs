@@ -1,3 +1,8 @@
+using System.Collections.ObjectModel;
+using System.IO.Compression;
+using System.Runtime.CompilerServices;
+using System.Xml;
+using System.Xml.Linq;
 namespace Privobex.AlreFen.Feeds.NuGet.V2;
 
 #nullable enable
@@ -189,7 +194,7 @@ public class NuGetPackageV2
             // A failed conversion yields the type's default instead of throwing.
             try
             {
-                return (TValue)Convert.ChangeType(property.Value, typeof(TValue));
+                return (TValue)Convert.ChangeType(property.Value.PropertyValue, typeof(TValue));
             }
             catch
             {

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 namespace Privobex.AlreFen.Feeds.NuGet.V2;
 
 #nullable enable

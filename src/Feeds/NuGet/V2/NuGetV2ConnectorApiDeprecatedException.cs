@@ -1,4 +1,7 @@
 #nullable enable
+using System.Diagnostics;
+using System.Net;
+using System.Xml.Linq;
 
 namespace Privobex.AlreFen.Feeds.NuGet.V2;
 

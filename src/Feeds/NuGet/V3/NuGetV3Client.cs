@@ -188,7 +188,7 @@ internal sealed class NuGetV3Client
         {
             return new SimpleResultSet<NuGetPackageV3SearchResult>(
                 data.EnumerateArray()
-                .Select(o => new NuGetPackageV3SearchResult(o, this.connector))
+                .Select(o => new NuGetPackageV3SearchResult(o, this.connector, this.GetContentUrl(o)))
                 .ToList(),
                 totalHits
             );
@@ -385,6 +385,15 @@ internal sealed class NuGetV3Client
         }
     }
 
+    /// <summary>
+    /// A search result names no content URL, so it is built the way <see cref="DownloadPackageAsync"/> builds it.
+    /// </summary>
+    private string GetContentUrl(JsonElement result)
+    {
+        var id = result.GetProperty("id").GetString()!.ToLowerInvariant();
+        var version = PackageVersion<NuGetVersion>.Parse(result.GetProperty("version").GetString()!).ToNormalizedUniqueString();
+        return $"{this.urls!.PackageBaseAddressUrl}/{id}/{version}/{id}.{version}.nupkg";
+    }
     private NuGetPackageV3? ParseLeaf(JsonElement leafObj)
     {
         if (leafObj.TryGetProperty("catalogEntry", out var catalogEntry) && catalogEntry.ValueKind == JsonValueKind.Object)

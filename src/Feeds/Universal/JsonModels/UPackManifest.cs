@@ -113,7 +113,7 @@ public sealed record UPackManifest : UPackJsonData, IPackageManifest<UPackManife
     /// The package stream is left open for the caller, and the raw manifest bytes are returned
     /// together with the parsed record.
     /// </summary>
-    static (UPackManifest Manifest, byte[] FileData) IPackageManifest<UPackManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    static (UPackManifest, byte[]) IPackageManifest<UPackManifest>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         // A package without a top-level upack.json entry is rejected with InvalidDataException.
         using var archive = new ZipArchive(packageStream, ZipArchiveMode.Read, true);

@@ -1,8 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Privobex.AlreFen.AttestationTypes.Build.v1;
-using Privobex.AlreFen.Feeds.Universal.BuildProcessing;
 
 namespace Privobex.AlreFen.Feeds.Universal.JsonModels;
 
@@ -88,7 +86,7 @@ public sealed record UPackRepackageData
             var group = grpEndIndex == -1 ? null : nameAndGrp[..grpEndIndex];
             var name = grpEndIndex == -1 ? nameAndGrp : nameAndGrp[(grpEndIndex + 1)..];
 
-            purl = new PackageVersionId(new PackageNameId(FeedType.Universal, name.ToString(), group.ToString()), pieces[1], default);
+            purl = new PackageVersionId(new PackageNameId(FeedType.Universal, name.ToString(), group.ToString()), pieces[1]);
 
             return true;
         }

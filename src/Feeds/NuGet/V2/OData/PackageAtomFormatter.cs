@@ -252,8 +252,8 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData
             if (
                 !package.Listed &&
                 (
-                    property.PropertyName == nameof(NuGetNoRubbishPackageInfo.PublishedDate) ||
-                    property.PropertyName == nameof(NuGetNoRubbishPackageInfo.UpdatedDate)
+                    property.PropertyName == nameof(NuGetPackageV2.Published) ||
+                    property.PropertyName == nameof(NuGetPackageV2.LastUpdated)
                 )
             )
             {
