@@ -17,7 +17,7 @@ public static partial class ExecutionDispatcher
 {
     private static readonly ConcurrentDictionary<int, RunningExecution> running = new();
     private static readonly SemaphoreSlim wakeUp = new(0);
-    private static readonly Lazy<Dictionary<string, Type>> taskTypes = new(() => typeof(ScheduledTaskBase).Assembly.GetTypes()
+    private static readonly Lazy<Dictionary<string, Type>> taskTypes = new(() => GetLoadableTypes(typeof(ScheduledTaskBase).Assembly)
         .Where(t => !t.IsAbstract && t.IsSubclassOf(typeof(ScheduledTaskBase)) && t.GetCustomAttribute<ScheduledTaskPropertiesAttribute>() != null)
         .ToDictionary(t => t.GetCustomAttribute<ScheduledTaskPropertiesAttribute>().Code, StringComparer.OrdinalIgnoreCase));
 
@@ -57,6 +57,19 @@ public static partial class ExecutionDispatcher
     {
         if (wakeUp.CurrentCount == 0)
             wakeUp.Release();
+    }
+
+    private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            // A type whose dependencies cannot be loaded is no reason to lose the others.
+            return ex.Types.Where(t => t != null);
+        }
     }
 
     internal static Type GetScheduledTaskType(string code) => code != null && taskTypes.Value.TryGetValue(code, out var type) ? type : null;

@@ -211,6 +211,42 @@ public class CoreTests
     }
 
     [Fact]
+    public void SecurityJsonModels_ExportValidateAndCompare()
+    {
+        var users = new List<Privobex.AlreFen.Data.Tables.Users>
+        {
+            new() { User_Name = "ann", Display_Name = "Ann", Email_Address = "ann@test.example", Password_Bytes = [1, 2], Salt_Bytes = [3] },
+            new() { User_Name = "bob", Display_Name = "Bob" }
+        };
+        var userGroups = new List<Privobex.AlreFen.Data.Tables.UserGroups> { new() { User_Name = "ANN", Group_Name = "Admins" } };
+        var groups = new List<Privobex.AlreFen.Data.Tables.Groups> { new() { Group_Name = "Admins" } };
+
+        var withPasswords = new Privobex.AlreFen.Security.AllUsersJsonModel(users, userGroups, groups, true);
+        Assert.Equal(new[] { "Admins" }, withPasswords.Groups);
+        Assert.Equal(new[] { "Admins" }, withPasswords.Users.Single(u => u.UserName == "ann").Groups);
+        Assert.Equal(new byte[] { 1, 2 }, withPasswords.Users[0].PasswordBytes);
+        Assert.Null(new Privobex.AlreFen.Security.AllUsersJsonModel(users, userGroups, groups, false).Users[0].PasswordBytes);
+        withPasswords.ValidateForImport();
+
+        // The JSON form round-trips through Newtonsoft, as the import execution reads it.
+        var json = Newtonsoft.Json.JsonConvert.SerializeObject(withPasswords);
+        var read = Newtonsoft.Json.JsonConvert.DeserializeObject<Privobex.AlreFen.Security.AllUsersJsonModel>(json)!;
+        Assert.Equal("Ann", read.Users[0].DisplayName);
+        read.Users[1].SaltBytes = [9];
+        Assert.Throws<InvalidOperationException>(read.ValidateForImport);
+
+        var privileges = Newtonsoft.Json.JsonConvert.DeserializeObject<Privobex.AlreFen.Security.AllPrivilegesJsonModel>(
+            """{"Tasks":[{"Name":"Readers","Description":"read","Attributes":["Feeds_Read"],"Permissions":[{"PrincipalName":"Everyone","IsUser":false,"FeedName":"main"}]}]}""")!;
+        privileges.ValidateForImport();
+        var stored = new Privobex.AlreFen.Security.PermissionJsonModel(new Privobex.AlreFen.Data.Tables.Privileges_Extended
+        {
+            Principal_Name = "everyone", PrincipalType_Code = "G", PrivilegeType_Code = "G", Role_Name = "Readers", Feed_Name = "MAIN"
+        });
+        Assert.Contains(stored, privileges.Tasks[0].Permissions);
+        Assert.DoesNotContain(new Privobex.AlreFen.Security.PermissionJsonModel { PrincipalName = "everyone", Restrict = true, FeedName = "main" }, privileges.Tasks[0].Permissions);
+    }
+
+    [Fact]
     public void TaskChecker_GrantsByRoleAndPrincipal_AndRestrictionsWin()
     {
         Init();
@@ -263,6 +299,11 @@ public class CoreTests
         Assert.Equal(AlreFenApiKey.HashApiKey(keyText), AlreFenApiKey.HashApiKey(keyText));
         Assert.NotEqual(AlreFenApiKey.HashApiKey(keyText), AlreFenApiKey.HashApiKey(AlreFenApiKey.GenerateKey()));
         Assert.Equal(ApiKeyBodyLogging.Response, new ApiKey { DoNotLogRequest = true }.BodyLogging);
+
+        // A key saved with the older AllowFeedApi flag loads with AllowFeedsApi.
+        var saved = Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new ApiKey { AllowFeedsApi = true }).Replace("\"AllowFeedsApi\"", "\"AllowFeedApi\"");
+        Assert.DoesNotContain("AllowFeedsApi", saved);
+        Assert.True(Privobex.Serialization.Persistence.DeserializeFromPersistedObjectXml<ApiKey>(saved).AllowFeedsApi);
     }
 
     [Fact]
@@ -362,6 +403,63 @@ public class CoreTests
         // The exported XML imports again, into the same project and build.
         await BomUtil.ImportAsync(xml.TrimStart('\uFEFF'));
         Assert.NotNull(DB.Projects_GetBuildByProject(projectRow.Project_Id, "2.1.0"));
+    }
+
+    [Fact]
+    public async Task Builds_ArePromotedThroughStages_ArchivingTheOtherBuildsOfTheRelease()
+    {
+        Init();
+        var project = Unique("promo-");
+        foreach (var version in new[] { "3.0.1", "3.0.2" })
+        {
+            await BomUtil.ImportAsync($$$"""
+                {"bomFormat":"CycloneDX","specVersion":"1.4","version":1,
+                 "metadata":{"component":{"type":"application","name":"{{{project}}}","version":"{{{version}}}"}},
+                 "components":[{"type":"library","name":"left-pad","version":"1.3.0","purl":"pkg:npm/left-pad@1.3.0"}]}
+                """);
+        }
+        var projectId = DB.Projects_GetProject(null, project).Project_Id;
+
+        var stageName = Unique("Prod");
+        var config = new BuildStageConfiguration { ArchiveBehavior = BuildStageArchiveBehavior.ArchiveSameRelease };
+        DB.Projects_CreateOrUpdateBuildStage(stageName, Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(config));
+        var stage = BuildMan.GetStages().Single(s => s.ProjectBuildStage_Name == stageName);
+        Assert.Equal(BuildStageArchiveBehavior.ArchiveSameRelease, stage.Configuration.ArchiveBehavior);
+
+        await BuildMan.PromoteBuildAsync(DB.Projects_GetBuildByProject(projectId, "3.0.1"), stage);
+        Assert.Equal("A", DB.Projects_GetBuildByProject(projectId, "3.0.1").BuildStatus_Code);
+        await BuildMan.PromoteBuildAsync(DB.Projects_GetBuildByProject(projectId, "3.0.2"), stage);
+
+        var first = DB.Projects_GetBuildByProject(projectId, "3.0.1");
+        var second = DB.Projects_GetBuildByProject(projectId, "3.0.2");
+        Assert.Equal(stageName, second.ProjectBuildStage_Name);
+        Assert.Equal("A", second.BuildStatus_Code);
+        Assert.Equal("U", first.BuildStatus_Code);
+    }
+
+    [Fact]
+    public async Task RemoteMetadata_IsServedFromTheCache()
+    {
+        Init();
+        var name = Unique("cached-pkg-");
+        var providerId = DB.RMetadata_CreateOrUpdateProvider("npm", "http://127.0.0.1:1/npm/",
+            Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig { SearchPatterns = [name] }));
+        Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
+
+        var version = PackageVersionId.Parse($"pkg:npm/{name}@1.2.3");
+        DB.RMetadata_SetPackage(providerId, version.Name.EnsureDatabaseId().Id, DateTime.UtcNow, "S", "1.2.3", "1.2.3");
+        DB.RMetadata_SetPackageVersion(providerId, version.Name.EnsureDatabaseId().Id, "1.2.3",
+            Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RPackageInfo { Listed = true, Deprecated = true, DeprecatedReason = "use other", Licenses = ["MIT"] }));
+
+        // The provider's URL points nowhere: the answer can only come from the cache.
+        var metadata = await Privobex.AlreFen.RMetadata.RMetadataMan.GetRMetadataAsync(version, Privobex.Diagnostics.LogSinkShim.Null);
+        Assert.NotNull(metadata);
+        Assert.True(metadata!.Deprecated);
+        Assert.Equal("use other", metadata.DeprecatedReason);
+        Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>(metadata.License).SpdxCodes);
+
+        // A package no provider's patterns match has no remote metadata.
+        Assert.Null(await Privobex.AlreFen.RMetadata.RMetadataMan.GetRMetadataAsync(PackageVersionId.Parse("pkg:npm/other-pkg@1.0.0"), Privobex.Diagnostics.LogSinkShim.Null));
     }
 
     [Fact]

@@ -2,12 +2,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO.Compression;
 using System.Net;
 using ICSharpCode.SharpZipLib.Tar;
-using Privobex.AlreFen.Configurations;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Feeds.NuGetV3;
 using Privobex.AlreFen.Licenses;
-using Privobex.AlreFen.PackageTracking;
-using Privobex.AlreFen.Util;
 
 namespace Privobex.AlreFen.Feeds.Apk;
 

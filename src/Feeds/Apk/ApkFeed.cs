@@ -11,8 +11,6 @@ using System.Threading.Tasks;
 using Privobex.Data;
 using Privobex.ExecutionEngine;
 using Privobex.IO;
-using Privobex.AlreFen.Feeds.Internal;
-using Privobex.AlreFen.Feeds.SecurityAdvisories;
 using Privobex.AlreFen.Security;
 using Privobex.AlreFen.Web;
 using Privobex.Web;
@@ -60,7 +58,7 @@ public sealed class ApkFeed : StandardCanonicalPackageFeed<Data.Tables.ApkFeedPa
     /// <param name="feedId">Feed identifier.</param>
     public static ApkFeed? GetApkFeed(int feedId)
     {
-        var feed = Data.DB.Feeds_GetFeed(feedId, null);
+        var feed = Privobex.AlreFen.Data.DB.Feeds_GetFeed(feedId, null);
         return feed == null ? null : new ApkFeed(feed);
     }
 
@@ -70,7 +68,7 @@ public sealed class ApkFeed : StandardCanonicalPackageFeed<Data.Tables.ApkFeedPa
     /// <param name="feedName">Feed name.</param>
     public static ApkFeed? GetApkFeed(string feedName)
     {
-        var feedNullable = Data.DB.Feeds_GetFeed(null, feedName);
+        var feedNullable = Privobex.AlreFen.Data.DB.Feeds_GetFeed(null, feedName);
         return feedNullable == null ? null : new ApkFeed(feedNullable);
     }
 

@@ -255,7 +255,7 @@ public sealed class CargoFeed : StandardCanonicalPackageFeed<FeedPackageVersions
     public override async Task<PackageVersionId> AddPackageAsync(Stream stream, InstallPackageOptions options = InstallPackageOptions.Default, PackageInstallContext? context = null, DateTime? publishDate = null, bool listed = true, CancellationToken cancellationToken = default)
     {
         // Uploads are cleaned before storage so the stored file is always a plain gzip archive.
-        var cleanedStream = await PrepareLocalPackageAsync(stream, cancellationToken: default);
+        using var cleanedStream = await PrepareLocalPackageAsync(stream, cancellationToken);
         return await base.AddPackageAsync(cleanedStream!, options, context, publishDate, listed, cancellationToken);
     }
 

@@ -89,18 +89,18 @@ public sealed partial class ConanFeed : StandardCanonicalPackageFeed<FeedPackage
     {
         return this.AggregateFilesAsync(
             id,
-            q => string.IsNullOrEmpty(q["pid"]),
+            q => string.IsNullOrEmpty(q["pid"]) && q["rrev"] == recipeRev,
             c => c.ListRecipeFilesAsync(id, recipeRev, cancellationToken)
         );
     }
 
     public IAsyncEnumerable<string> ListPackageFilesAsync(ConanPackageId id, string recipeRev, string packageId, string packageRev, CancellationToken cancellationToken)
     {
-        // A non-empty pid marks a package file here; local rows are matched by name and version
-        // only.
+        // A non-empty pid marks a package file here; local rows are matched by recipe revision,
+        // package id and package revision.
         return this.AggregateFilesAsync(
             id,
-            q => !string.IsNullOrEmpty(q["pid"]),
+            q => q["rrev"] == recipeRev && q["pid"] == packageId && q["prev"] == packageRev,
             c => c.ListPackageFilesAsync(id, recipeRev, packageId, packageRev, cancellationToken)
         );
     }

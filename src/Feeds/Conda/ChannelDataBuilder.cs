@@ -34,7 +34,7 @@ internal sealed class ChannelDataBuilder
             // Equal strings return 0 without parsing, so identical versions never reach the Pypi
             // version parser.
             var result = VersionCompare(existing.Version, p.Version);
-            if (result > 0)
+            if (result < 0)
             {
                 _channelData[p.Name] = p;
             }

@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using Privobex.Diagnostics;
 using Privobex.IO;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.OSS;
-using Privobex.AlreFen.PackageCache;
 using Privobex.AlreFen.Web;
 using Privobex.Threading;
 using SharpCompress.Compressors.BZip2;
@@ -317,7 +315,7 @@ public sealed class CondaConnector : StandardCanonicalConnector<Pypi.PypiVersion
             try
             {
                 if (compressed)
-                    stream = new BZip2Stream(stream, SharpCompress.Compressors.CompressionMode.Decompress, leaveOpen: false);
+                    stream = new BZip2Stream(stream, SharpCompress.Compressors.CompressionMode.Decompress, false);
 
                 // Disposing the returned stream also disposes the HTTP response; the caller owns
                 // it.

@@ -1,10 +1,9 @@
 using System.Text.Json;
 using Privobex.ExecutionEngine;
 using Privobex.IO;
-using Privobex.AlreFen.Configurations;
+using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Feeds.Pypi;
-using Privobex.AlreFen.Migrations;
 
 namespace Privobex.AlreFen.Feeds.Conda;
 
@@ -63,7 +62,7 @@ public sealed class CondaFeed : StandardCanonicalPackageFeed<CondaFeedPackageVer
         // and every row adds its subdir in sorted order.
         var builder = new ChannelDataBuilder(
             allRows.GroupBy(p => p.Package_Name).Select(g => new CondaChannelPackageInfo(
-                manifest: CondaPackageManifest.ReadMetadataFromDataRow(g.First()),
+                metadata: CondaPackageManifest.ReadMetadataFromDataRow(g.First()),
                 subdirs: [.. g.OrderBy(p => p.GetSubdir()).Select(p => p.GetSubdir())]
             ))
         );
@@ -155,7 +154,7 @@ public sealed class CondaFeed : StandardCanonicalPackageFeed<CondaFeedPackageVer
             var iconPath = PathEx.Combine('/', "icons", $"{manifest.IconHash.FormatHex()}.png");
             if (!await this.FileSystem.FileExistsAsync(iconPath, cancellationToken).ConfigureAwait(false))
             {
-                using var target = await this.FileSystem.CreateFileAsync(iconPath, Extensibility.FileSystems.FileAccessHints.SequentialWrite, cancellationToken).ConfigureAwait(false);
+                using var target = await this.FileSystem.CreateFileAsync(iconPath, Privobex.Extensibility.FileSystems.FileAccessHints.SequentialWrite, cancellationToken).ConfigureAwait(false);
                 await target.WriteAsync(manifest.Icon, cancellationToken).ConfigureAwait(false);
             }
         }
@@ -163,11 +162,11 @@ public sealed class CondaFeed : StandardCanonicalPackageFeed<CondaFeedPackageVer
     protected override Task AfterPackageIndexedAsync(DB.Context db, int packageNameId, int packageVersionId, CondaPackageManifest manifest, PackageInstallContext context, CancellationToken cancellationToken)
     {
         return db.Conda_CreateOrUpdatePackageVersionAsync(
-            feed_id: this.FeedId,
-            package_version_id: packageVersionId,
-            build_number: manifest.BuildNumber,
-            icon_hash: manifest.IconHash,
-            icon_size: manifest.Icon?.Length
+            Feed_Id: this.FeedId,
+            PackageVersion_Id: packageVersionId,
+            Build_Number: manifest.BuildNumber,
+            IconHash_Bytes: manifest.IconHash,
+            Icon_Size: manifest.Icon?.Length
         );
     }
 
@@ -246,28 +245,28 @@ public sealed class CondaFeed : StandardCanonicalPackageFeed<CondaFeedPackageVer
                 this.LogInformation($"Importing {pUrl}...");
 
             var legacyVersionId = await this.Db.Conda_ImportPackageVersionAsync(
-                feed_Id: this.FeedId, 
-                package_Type: pUrl.Name.Type, 
-                package_Group: pUrl.Name.Group, 
-                package_Name: pUrl.Name.Name, 
-                version_Text: pUrl.Version,
-                package_Qualifier: pUrl.Qualifier,
+                Feed_Id: this.FeedId, 
+                PackageType_Name: pUrl.Name.Type, 
+                PackageGroup_Name: pUrl.Name.Group, 
+                Package_Name: pUrl.Name.Name, 
+                Package_Version: pUrl.Version,
+                Qualifier_Text: pUrl.Qualifier,
 
-                publish_Date: old.Published_Date, 
-                package_Size: old.Package_Size,
-                download_Count: old.Download_Count,
-                lastDownloaded_Date: old.LastDownloaded_Date, 
-                cachedPackage_Indicator: old.Cached_Indicator,
+                Published_Date: old.Published_Date, 
+                Package_Size: old.Package_Size,
+                Download_Count: old.Download_Count,
+                LastDownloaded_Date: old.LastDownloaded_Date, 
+                Cached_Indicator: old.Cached_Indicator,
 
-                metadata_Bytes: old.Metadata_Bytes,
-                md5Hash_Bytes: old.MD5Hash_Bytes,
-                sha1Hash_Bytes: old.SHA1Hash_Bytes,
-                sha256Hash_Bytes: old.SHA256Hash_Bytes,
-                sha512Hash_Bytes: null,
+                Manifest_Bytes: old.Metadata_Bytes,
+                Hash_MD5_Bytes: old.MD5Hash_Bytes,
+                Hash_SHA1_Bytes: old.SHA1Hash_Bytes,
+                Hash_SHA256_Bytes: old.SHA256Hash_Bytes,
+                Hash_SHA512_Bytes: null,
 
-                buildNumber: old.Build_Number,
-                iconHash: old.IconHash_Bytes,
-                iconSize: old.Icon_Size
+                Build_Number: old.Build_Number,
+                IconHash_Bytes: old.IconHash_Bytes,
+                Icon_Size: old.Icon_Size
             ).ConfigureAwait(false);
 
             // The version is parsed without its build string, so versions that differ only by

@@ -209,7 +209,7 @@ public sealed partial class CondaPackageManifest : IPackageManifest<CondaPackage
         ? new PackageLicenseDeclaration.None()
         : new PackageLicenseDeclaration.Spdx(this.License);
 
-    public static (CondaPackageManifest Manifest, byte[] Bytes) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+    public static (CondaPackageManifest, byte[]) ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
     {
         // serialized is set whenever ReadFromPackage returns a manifest, so the null-forgiving
         // operator holds here.
@@ -229,7 +229,7 @@ public sealed partial class CondaPackageManifest : IPackageManifest<CondaPackage
 
         var metadata = new CondaPackageManifest(indexElement, aboutElement, runExportsElement)
         {
-            Format = purl["ext"] == "tar.bz2" ? CondaArchiveFormat.TarBz2 : CondaArchiveFormat.Conda,
+            Format = purl["type"] == "tar.bz2" ? CondaArchiveFormat.TarBz2 : CondaArchiveFormat.Conda,
             IconHash = value.IconHash_Bytes,
             IconSize = value.Icon_Size,
         };

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using Privobex.AlreFen.Feeds.Standard;
 
 namespace Privobex.AlreFen.Feeds.Conda;
 

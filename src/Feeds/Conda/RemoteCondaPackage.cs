@@ -3,7 +3,6 @@ using Privobex.Data;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Feeds.Conda;
 using Privobex.AlreFen.Licenses;
-using Privobex.AlreFen.PackageCache;
 
 namespace Privobex.AlreFen.Feeds.Conda;
 

@@ -11,6 +11,8 @@ using SharpCompress.Compressors.BZip2;
 using SharpCompress.Compressors.LZMA;
 using System.Diagnostics.CodeAnalysis;
 using System.Buffers;
+using Privobex.AlreFen.Data;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds.Cran;
 
@@ -38,7 +40,7 @@ public sealed partial class CranFeed : StandardCanonicalPackageFeed<FeedPackageV
     }
     public static CranFeed GetCranFeed(string feedName)
     {
-        var row = DB.Feeds_GetFeed(feedName: feedName);
+        var row = DB.Feeds_GetFeed(Feed_Name: feedName);
         return row == null ? null : new CranFeed(row);
     }
 

@@ -7,9 +7,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Tar;
 using Privobex.AlreFen.Feeds.Debian2;
+using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Licenses;
 using SharpCompress.Compressors.BZip2;
-using SharpCompress.Compressors.Deflate;
 using SharpCompress.Compressors.Xz;
 
 namespace Privobex.AlreFen.Feeds.Cran;

@@ -5,7 +5,7 @@ namespace Privobex.AlreFen.Feeds.Cran
     /// <summary>
     /// Represents a CRAN package.
     /// </summary>
-    public interface ICranPackage : IStandardCanonicalPackageMetadata
+    public partial interface ICranPackage : IStandardCanonicalPackageMetadata
     {
         /// <summary>
         /// Path to the package file.

@@ -1,5 +1,4 @@
 using Privobex.Configuration;
-using Privobex.AlreFen.DependencyResolution;
 using Privobex.UPack;
 
 namespace Privobex.AlreFen.Feeds.Cran;

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Privobex.IO;
 using Org.BouncyCastle.Bcpg.OpenPgp;
+using Privobex.AlreFen.Data;
 
 namespace Privobex.AlreFen.Feeds.Debian;
 
@@ -10,7 +11,7 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
 {
     public DebianFeed(Data.Tables.Feeds feed) : base(feed)
     {
-        if (feed.FeedType_Name != FeedType.Debian)
+        if (feed.FeedType_Name != FeedType.Debian.ToString())
             throw new ArgumentException("Feed must be a Debian feed.", nameof(feed));
     }
 
@@ -89,12 +90,14 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
             signatureGenerator.Generate().Encode(armoredStream);
         }
 
+        // closing the armor writes its checksum and END line
+        armoredStream.Dispose();
         return signatureStream.ToArray();
     }
 
     public static DebianFeed? GetDebianFeed(int feedId)
     {
-        var feed = DB.Feeds_GetFeed(feedId: feedId);
+        var feed = DB.Feeds_GetFeed(Feed_Id: feedId);
         if (feed == null)
             return null;
 
@@ -102,7 +105,7 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
     }
     public static DebianFeed? GetDebianFeed(string feedName)
     {
-        var feed = DB.Feeds_GetFeed(feedName: feedName);
+        var feed = DB.Feeds_GetFeed(Feed_Name: feedName);
         if (feed == null)
             return null;
 
@@ -145,10 +148,10 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
         var packages = Enumerable.Empty<DebianPackage>();
 
         // get all packages in the feed with the name and group, since architecture is a file_type not a name.
-        var nameId = await DB.PackageNameIds_GetOrCreatePackageNameIdAsync("deb", component, name, createOnly: false);
+        var nameId = await DB.PackageNameIds_GetOrCreatePackageNameIdAsync("deb", component, name, CreateId_Indicator: false);
         if (nameId != null)
         {
-            var rows = await DB.FeedPackageVersions_GetPackageVersionsAsync(this.FeedId, packageNameId: nameId).ConfigureAwait(false);
+            var rows = await DB.FeedPackageVersions_GetPackageVersionsAsync(this.FeedId, PackageName_Id: nameId).ConfigureAwait(false);
             packages = rows.Select(DebianPackage.FromTable).Where(p => p.Architecture == architecture);
         }
 
@@ -300,7 +303,7 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
     {
         return this.AddPackageAsync(
             packageStream,
-            options | (promoted ? InstallPackageOptions.Promote : 0),
+            options | (promoted ? InstallPackageOptions.Promotion : 0),
             new PackageInstallContext { Component = component ?? "main" }
         );
     }
@@ -384,7 +387,7 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
             int? nameId = this.Db.PackageNameIds_GetOrCreatePackageNameId("deb", id.Group, nameParts[0]);
             if (nameId != null)
             {
-                packages = this.Db.FeedPackageVersions_GetPackageVersions(this.FeedId, packageNameId: nameId);
+                packages = this.Db.FeedPackageVersions_GetPackageVersions(this.FeedId, PackageName_Id: nameId);
             }
         }
         else
@@ -402,7 +405,7 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
         .Replace("%", Uri.HexEscape('%')).Replace(":", Uri.HexEscape(':'));
     protected override IStandardPackageMetadata ReadPackageMetadata(Data.Tables.FeedPackageVersions_Extended row)
         => DebianPackage.FromTable(row);
-    protected override (IStandardPackageMetadata Metadata, byte[] RawBytes) ReadPackageMetadata(Stream packageStream, PackageInstallContext context)
+    protected override (IStandardPackageMetadata Metadata, byte[] ManifestBytes) ReadPackageMetadata(Stream packageStream, PackageInstallContext context)
     {
         var package = DebianPackage.FromStream(context.Component ?? "main", packageStream);
         return (package, DebianControlWriter.ConvertParagraph(package));
@@ -466,12 +469,13 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
                 old.Download_Count,
                 old.LastDownloaded_Date,
                 old.Cached_Indicator,
-                packageStreamAvailable_Indicator: true,
+                Listed_Indicator: true,
                 old.PackageMetadata_Bytes,
                 null,
                 null,
                 old.PackageSha256_Bytes,
-                old.PackageSha512_Bytes
+                old.PackageSha512_Bytes,
+                null
             ).ConfigureAwait(false))!.Value;
 
             return (feedPackageVersionId, ver, (long)old.Download_Count);

@@ -72,11 +72,11 @@ public sealed class DebianPackage : IStandardServerPackageMetadata, IReadOnlyDic
         using (dataReader)
         using (controlReader)
         {
-            while (dataReader.MoveToNextEntry())
+            while (controlReader.MoveToNextEntry())
             {
-                if (dataReader.Entry.Key == "./control")
+                if (controlReader.Entry.Key == "./control")
                 {
-                    using (var s = dataReader.OpenEntryStream())
+                    using (var s = controlReader.OpenEntryStream())
                     {
                         // Control fields are written after the computed ones, so a Size or
                         // checksum field inside the control file overrides them.

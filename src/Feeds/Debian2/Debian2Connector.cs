@@ -6,9 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Feeds.Debian2.Generator;
-using Privobex.AlreFen.Feeds.Enum;
-using Privobex.AlreFen.Feeds.PackageCaching;
 using SharpCompress.Compressors.Xz;
 
 namespace Privobex.AlreFen.Feeds.Debian2;
@@ -115,7 +112,7 @@ public sealed partial class Debian2Connector : StandardCanonicalConnector<Debian
 
         // Changes are saved before vacuuming, and vacuuming only runs when at least one
         // component/architecture pair was actually rewritten.
-        localIndex.ReleaseExclusiveLock(saveChanges: true);
+        localIndex.ReleaseExclusiveLock(commitChanges: true);
 
         if (didUpdate)
             localIndex.Vacuum();

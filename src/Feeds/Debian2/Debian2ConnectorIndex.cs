@@ -4,7 +4,6 @@ using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Privobex.AlreFen.Indexing;
 
 namespace Privobex.AlreFen.Feeds.Debian2;
 /// <summary>
@@ -459,7 +458,7 @@ internal sealed class Debian2ConnectorIndex : CachedIndexFile, ICachedIndexFile<
             "Hash_Bytes" BLOB NOT NULL,
 
             CONSTRAINT "UQ__PackageIndexes"
-                UNIQUE ("PackageIndex_Id", "Component_Name", "Architecture_Name")
+                UNIQUE ("Component_Name", "Architecture_Name")
         );
 
         CREATE TABLE "Packages"

@@ -52,7 +52,7 @@ public sealed class Debian2Feed : StandardCanonicalPackageFeed<
     }
     public static Debian2Feed? GetDebianFeed(string feedName)
     {
-        var dbFeed = DB.Feeds_GetFeed(feedName);
+        var dbFeed = DB.Feeds_GetFeed(Feed_Name: feedName);
         return dbFeed == null ? null : new Debian2Feed(dbFeed);
     }
 
@@ -88,7 +88,7 @@ public sealed class Debian2Feed : StandardCanonicalPackageFeed<
         // are persisted as well.
         this.Db.Feeds_SetFeedProperty(
             this.FeedId,
-            FeedConfigProperties: this.FeedConfig.SerializeToPersistedObjectXml()
+            FeedConfiguration_Xml: this.FeedConfig.SerializeToPersistedObjectXml()
         );
     }
 

@@ -104,7 +104,7 @@ public partial interface IDebian2Package : IStandardCanonicalPackageMetadata
     /// Casting to the base interface routes the call to its own implementation rather than to the
     /// string overload declared here.
     /// </summary>
-    bool IStandardCanonicalPackageMetadata.TryGetProperty(string name, out object? value) => ((IStandardCanonicalPackageMetadata)this).TryGetProperty(name, out value);
+    bool IStandardCanonicalPackageMetadata.TryGetProperty(string name, out object? value) { bool found = this.TryGetProperty(name, out string? s); value = s; return found; }
 
     private IEnumerable<BrowsablePackageDependency> GetDependencies()
     {

@@ -11,7 +11,6 @@ using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Domains;
 using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Executions;
-using Privobex.AlreFen.Extensibility.Notifiers;
 using Privobex.AlreFen.Extensions.FileSystems;
 using Privobex.AlreFen.Feeds.Debian2;
 using Privobex.AlreFen.Feeds.Docker.BlobScanner;
@@ -20,8 +19,6 @@ using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Licensing;
 using Privobex.AlreFen.Notifiers;
 using Privobex.AlreFen.Policies;
-using Privobex.AlreFen.Retention;
-using Privobex.AlreFen.Serialization;
 using Privobex.AlreFen.Vulnerabilities;
 using Privobex.Security;
 using Privobex.Serialization;
@@ -36,7 +33,7 @@ namespace Privobex.AlreFen.Feeds.Docker;
 
 public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed, IRetentionFeed<DockerRetentionItem>, IHealthCheckFeed
 {
-    internal DockerFeed(Feeds f, DB.Context? externalDbContext = null)
+    internal DockerFeed(Data.Tables.Feeds f, DB.Context? externalDbContext = null)
         : base(f, externalDbContext)
     {
         this.blobStorage = new Lazy<FileSystem>(this.GetBlobStorageFileSystem);
@@ -54,7 +51,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
     public new DockerFeedConfig FeedConfig => (DockerFeedConfig)base.FeedConfig;
     public override string DefaultRootStoragePath => AlreFenConfig.Storage.DockerRepositoryLibrary;
 
-    private protected override FeedConfig CreateFeedConfig(Feeds f)
+    private protected override FeedConfig CreateFeedConfig(Data.Tables.Feeds f)
     {
         return base.CreateFeedConfig(f).EnsureType<DockerFeedConfig>();
     }
@@ -299,7 +296,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
             throw new ArgumentNullException(nameof(uploadId));
         ArgumentNullException.ThrowIfNull(chunkStream);
 
-        var uploadData = (await DB.DockerBlobs_GetUploadsAsync(uploadId: uploadId).ConfigureAwait(false)).FirstOrDefault();
+        var uploadData = (await DB.DockerBlobs_GetUploadsAsync(Upload_Id: uploadId).ConfigureAwait(false)).FirstOrDefault();
         if (uploadData == null)
             throw DockerException.BlobUploadUnknown("blob upload unknown to registry");
 
@@ -437,7 +434,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
         int? configBlobId = null;
         if (manifest.SchemaVersion == 2)
         {
-            var configBlob = (await this.Db.DockerBlobs_GetBlobsAsync(feedId: this.FeedIdOrNullIfUsingCommonBlobStorage, digest: manifest.Config?.Digest?.ToString()).ConfigureAwait(false)).FirstOrDefault();
+            var configBlob = (await this.Db.DockerBlobs_GetBlobsAsync(Feed_Id: this.FeedIdOrNullIfUsingCommonBlobStorage, Blob_Digest: manifest.Config?.Digest?.ToString()).ConfigureAwait(false)).FirstOrDefault();
             configBlobId = configBlob?.DockerBlob_Id;
         }
 
@@ -520,7 +517,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
         int? configBlobId = null;
         if (manifest.SchemaVersion == 2)
         {
-            var configBlob = (await db.DockerBlobs_GetBlobsAsync(feedId: this.FeedIdOrNullIfUsingCommonBlobStorage, digest: manifest.Config?.Digest?.ToString()).ConfigureAwait(false)).FirstOrDefault();
+            var configBlob = (await db.DockerBlobs_GetBlobsAsync(Feed_Id: this.FeedIdOrNullIfUsingCommonBlobStorage, Blob_Digest: manifest.Config?.Digest?.ToString()).ConfigureAwait(false)).FirstOrDefault();
             configBlobId = configBlob?.DockerBlob_Id;
         }
 
@@ -775,7 +772,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
         using var db = new DB.Context();
         db.BeginTransaction();
 
-        var images = await db.DockerImages_GetImagesAsync(feedId: this.FeedId).ConfigureAwait(false);
+        var images = await db.DockerImages_GetImagesAsync(Feed_Id: this.FeedId).ConfigureAwait(false);
         foreach (var manifest in images)
         {
             if (!manifest.Cached_Indicator)
@@ -886,7 +883,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
     }
     public async Task EnsureVirtualTagsAsync()
     {
-        var images = await this.Db.DockerImages_GetImagesAsync(feedId: this.FeedId).ConfigureAwait(false);
+        var images = await this.Db.DockerImages_GetImagesAsync(Feed_Id: this.FeedId).ConfigureAwait(false);
         foreach (var image in images)
             await this.EnsureVirtualTagsAsync(image.Repository_Name).ConfigureAwait(false);
     }
@@ -1258,7 +1255,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
     }
 
 
-    private sealed class DockerEventActivity : IPackageActivity
+    private sealed class DockerEventActivity : IPackageActivity, IEventActivity
     {
         private readonly int feedId;
         private readonly string eventCode;
@@ -1397,7 +1394,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
 
     internal override async Task VerifyFeedAsync(IFeedVerificationContext context, CancellationToken cancellationToken)
     {
-        var images = await this.Db.DockerImages_GetImagesAsync(feedId: this.FeedId).ConfigureAwait(false);
+        var images = await this.Db.DockerImages_GetImagesAsync(Feed_Id: this.FeedId).ConfigureAwait(false);
         var fs = this.BlobFileSystem;
         var verifiedLayers = new Dictionary<DockerDigest, bool>();
 
@@ -1420,12 +1417,12 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
             }
 
             string manifestFileName = GetManifestPath(image.ImageDigest);
-            if (!await fs.FileExistsAsync(manifestFileName, cancellationToken))
+            if (!await this.FileSystem.FileExistsAsync(manifestFileName, cancellationToken))
             {
                 this.LogWarning($"Manifest file missing for {image.ImageDigest} ({image.Repository_Name}:{image.Canonical_Tag_Name}); attempting to recreate...");
                 try
                 {
-                    using (var stream = await fs.CreateDockerManifestAsync(image.ImageDigest))
+                    using (var stream = await this.FileSystem.CreateDockerManifestAsync(image.ImageDigest))
                     {
                         await stream.WriteAsync(image.ManifestJson_Bytes, cancellationToken);
                     }

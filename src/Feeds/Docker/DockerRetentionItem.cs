@@ -1,4 +1,3 @@
-using Privobex.AlreFen.Versioning;
 
 namespace Privobex.AlreFen.Feeds.Docker
 {
@@ -55,7 +54,7 @@ namespace Privobex.AlreFen.Feeds.Docker
         bool IRetentionItem.HasActiveReleases => false;
         DateTime? IRetentionItem.MostRecentReleaseDate => null;
 
-        private sealed class FakeRetentionVersion : IPackageVersion<FakeRetentionVersion>
+        private sealed class FakeRetentionVersion : IPackageVersion<FakeRetentionVersion>, IComparable<FakeRetentionVersion>, IEquatable<FakeRetentionVersion>, IParsable<FakeRetentionVersion>
         {
             private readonly SemanticVersion2? semver;
 
@@ -110,6 +109,12 @@ namespace Privobex.AlreFen.Feeds.Docker
             public override int GetHashCode() => HashCode.Combine(this.Tag, StringComparer.OrdinalIgnoreCase.GetHashCode(this.Value ?? string.Empty));
             public override string ToString() => this.Value;
             string IPackageVersion.ToNormalizedUniqueString() => this.Value;
+            public static FakeRetentionVersion Parse(string s, IFormatProvider? provider) => new(s, true, false);
+            public static bool TryParse(string? s, IFormatProvider? provider, out FakeRetentionVersion result)
+            {
+                result = new(s ?? string.Empty, true, false);
+                return s is not null;
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Privobex.AlreFen.Pqs;
 
 namespace Privobex.AlreFen.Feeds.Helm;
 

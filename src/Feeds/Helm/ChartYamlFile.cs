@@ -6,7 +6,6 @@ using Privobex.AlreFen.Licenses;
 using YamlDotNet.Core;
 using YamlDotNet.RepresentationModel;
 using Privobex.AlreFen.Data;
-using Privobex.AlreFen.Pqs;
 
 
 #nullable disable

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
-using Privobex.AlreFen.Feeds.Helm.RegistryData;
 using YamlDotNet.RepresentationModel;
 
 namespace Privobex.AlreFen.Feeds.Helm;

@@ -6,7 +6,6 @@ using Privobex.Diagnostics;
 using Privobex.Extensibility;
 using Privobex.IO;
 using Privobex.AlreFen.Licenses;
-using Privobex.AlreFen.Web.Rss;
 using Privobex.Web;
 using YamlDotNet.RepresentationModel;
 
@@ -108,7 +107,7 @@ public sealed class HelmConnector : StandardCanonicalConnector<SemanticVersion2>
                         if (string.Equals(chart.PUrl.Name.Name, name))
                         {
                             var c = new IndexYamlChart(this, node);
-                            if (SemanticVersion2.Parse(artifactChart.PUrl.Version) == c.Version)
+                            if (SemanticVersion2.Parse(artifactChart.PUrl.Version) == c.Version.ParsedVersion)
                             {
                                 indexChart = c;
                                 break;

@@ -2,6 +2,8 @@ using System.IO.Compression;
 using SharpCompress.Readers.Tar;
 using YamlDotNet.Core;
 using YamlDotNet.RepresentationModel;
+using Privobex.AlreFen.Data;
+using static Privobex.AlreFen.Data.Tables;
 
 namespace Privobex.AlreFen.Feeds.Helm;
 
@@ -9,7 +11,7 @@ public sealed class HelmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_
 {
     public override IEnumerable<string> PackageFileExtensions { get; } = [".tgz"];
 
-    public HelmFeed(Feeds f, Context? externalDbContext = null) : base(f, externalDbContext) { }
+    public HelmFeed(Data.Tables.Feeds f, DB.Context? externalDbContext = null) : base(f, externalDbContext) { }
 
     public override string PUrlPackageType => "helm";
     public override bool SupportsPackageFileAccess => true;
@@ -33,7 +35,7 @@ public sealed class HelmFeed : StandardCanonicalPackageFeed<FeedPackageVersions_
     }
     public static HelmFeed? GetHelmFeed(string feedName)
     {
-        var f = DB.Feeds_GetFeed(feedName: feedName);
+        var f = DB.Feeds_GetFeed(Feed_Name: feedName);
         if (f == null)
         {
             return null;

@@ -18,7 +18,7 @@ public sealed class NuGetFeedConfig : FeedConfig
         set
         {
             this.symbolServerEnabled = value;
-            // Turning the flag on picks EnabledUnlisted, so a previously chosen enabled mode is
+            // Turning the flag on picks Legacy, so a previously chosen enabled mode is
             // replaced rather than kept.
             this.symbolServerSupport = value ? SymbolServerSupport.Legacy : SymbolServerSupport.Disabled;
         }

@@ -84,9 +84,12 @@ public sealed partial class FullRpmVersion : IComparable<FullRpmVersion>, IEquat
             return 1;
         }
 
-        // The epoch takes no part in ordering or equality, even though ToString and ToUniqueString
-        // include it.
-        var cmp = a.Version.CompareTo(b.Version);
+        // The epoch orders first, as rpm orders versions.
+        var cmp = a.Epoch.CompareTo(b.Epoch);
+        if (cmp != 0)
+            return cmp;
+
+        cmp = a.Version.CompareTo(b.Version);
         if (cmp != 0)
             return cmp;
 

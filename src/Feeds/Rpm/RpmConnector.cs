@@ -7,7 +7,6 @@ using Privobex.IO;
 using Privobex.AlreFen.Feeds.Rpm.Xml;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Packages;
-using Privobex.AlreFen.Storage;
 using SharpCompress.Compressors.Xz;
 using ZstdSharp;
 

@@ -45,7 +45,7 @@ internal sealed class RpmConnectorIndex : CachedIndexFile, ICachedIndexFile<RpmC
         {
             // Primary data is read with required set to true, but the other and file-list readers
             // use false; which elements may be skipped depends on that flag.
-            if (RpmXmlHelper.TryGetCompactElement(reader, out var package, out var bytes, required: true))
+            if (RpmXmlHelper.TryGetCompactElement(reader, out var package, out var bytes, needsLocation: true))
             {
                 cmd.Parameters[0].Value = package.Name;
                 // Versions are stored in their unique string form so that equal versions written
@@ -83,7 +83,7 @@ internal sealed class RpmConnectorIndex : CachedIndexFile, ICachedIndexFile<RpmC
 
         while (reader.NodeType is XmlNodeType.Element && reader.LocalName is "package")
         {
-            if (RpmXmlHelper.TryGetCompactElement(reader, out var package, out var bytes, required: false))
+            if (RpmXmlHelper.TryGetCompactElement(reader, out var package, out var bytes, needsLocation: false))
             {
                 cmd.Parameters[0].Value = package.Name;
                 cmd.Parameters[1].Value = FullRpmVersion.Parse(package.Version).ToUniqueString();
@@ -114,7 +114,7 @@ internal sealed class RpmConnectorIndex : CachedIndexFile, ICachedIndexFile<RpmC
 
         while (reader.NodeType is XmlNodeType.Element && reader.LocalName is "package")
         {
-            if (RpmXmlHelper.TryGetCompactElement(reader, out var package, out var bytes, required: false))
+            if (RpmXmlHelper.TryGetCompactElement(reader, out var package, out var bytes, needsLocation: false))
             {
                 cmd.Parameters[0].Value = package.Name;
                 cmd.Parameters[1].Value = FullRpmVersion.Parse(package.Version).ToUniqueString();

@@ -9,16 +9,13 @@ using Privobex.Extensibility.RaftRepositories;
 using Privobex.IO;
 using Privobex.Net.Zstd;
 using Privobex.AlreFen;
-using Privobex.AlreFen.Caching;
 using Privobex.AlreFen.Data;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Extensibility.FileSystems;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Rpm;
 using Privobex.AlreFen.Feeds.Rpm.Metadata;
 using Privobex.AlreFen.Feeds.Rpm.Xml;
 using Privobex.AlreFen.Packages;
-using Privobex.AlreFen.WebApplication;
 using Privobex.Serialization;
 using Privobex.Web;
 
@@ -35,7 +32,7 @@ public sealed class RpmFeed :
     private static readonly SemaphoreSlim buildIndexLock = new(1, 1);
     private readonly Lazy<RpmFeedData> feedData;
 
-    public RpmFeed(Feeds f) : base(f)
+    public RpmFeed(Data.Tables.Feeds f) : base(f)
     {
         // Configuration is parsed once, on first use; a blank or unreadable setting falls back to
         // default feed data instead of throwing, and a parse error is only logged.
@@ -43,8 +40,8 @@ public sealed class RpmFeed :
         {
             try
             {
-                if (!string.IsNullOrWhiteSpace(f.FeedConfiguration_Xml))
-                    return (RpmFeedData)Persistence.DeserializeFromPersistedObjectXml(f.FeedConfiguration_Xml);
+                // the feed data is the feed configuration (see CreateFeedConfig), so writing it back keeps the base settings
+                return (RpmFeedData)this.FeedConfig;
             }
             catch (Exception ex)
             {
@@ -54,6 +51,8 @@ public sealed class RpmFeed :
             return new RpmFeedData();
         });
     }
+
+    private protected override FeedConfig CreateFeedConfig(Data.Tables.Feeds f) => base.CreateFeedConfig(f).EnsureType<RpmFeedData>();
 
     public override IEnumerable<string> PackageFileExtensions => new[] { ".rpm" };
     public override string DefaultRootStoragePath => AlreFenConfig.Storage.RpmPackagesLibrary;
@@ -80,7 +79,7 @@ public sealed class RpmFeed :
     protected override bool HasMultipleFilesPerPackage => true;
 
     public static RpmFeed? GetRpmFeed(int feedId) => DB.Feeds_GetFeed(feedId) is { } f ? new RpmFeed(f) : null;
-    public static RpmFeed? GetRpmFeed(string feedName) => DB.Feeds_GetFeed(feedName: feedName) is { } f ? new RpmFeed(f) : null;
+    public static RpmFeed? GetRpmFeed(string feedName) => DB.Feeds_GetFeed(Feed_Name: feedName) is { } f ? new RpmFeed(f) : null;
     public static PackageVersionId CreatePUrl(string arch, string name, string version) => new(new PackageNameId(FeedType.Rpm, name), version, "arch=" + Uri.EscapeDataString(arch));
 
     public async Task<IEnumerable<RpmRepositoryData>> EnsureIndexAsync()
@@ -187,7 +186,7 @@ public sealed class RpmFeed :
         // over a remote one with the same name, arch and version.
         foreach (var f in this.GetPackageVersions().Select(p => new LocalPackage(p)))
         {
-            if (written.Add((f.Name, arches.Intern(f.Arch), f.Version)))
+            if (written.Add((f.Name, arches.Intern(f.Arch), (PackageVersion<FullRpmVersion>)f.Version)))
             {
                 primary.WriteLocalPackage(f);
                 other.WriteLocalPackage(f);
@@ -317,21 +316,23 @@ public sealed class RpmFeed :
                     this.LogInformation($"Importing {url}...");
 
                 int packageId = (await this.Db.FeedPackageVersions_ImportDataAsync(
-                    FeedId: this.FeedId,
-                    Type_Code: url.Name.Type,
-                    Group_Name: url.Name.Group,
-                    Name_Name: url.Name.Name,
-                    Version_Text: old.UniqueVersion_Text,
+                    Feed_Id: this.FeedId,
+                    PackageType_Name: url.Name.Type,
+                    PackageGroup_Name: url.Name.Group,
+                    Package_Name: url.Name.Name,
+                    Package_Version: old.UniqueVersion_Text,
                     Qualifier_Text: (string)url.Qualifier,
                     Published_Date: old.Published_Date,
-                    PackageSize_Number: old.Package_Size,
-                    Downloads_Number: old.Download_Count,
+                    Package_Size: old.Package_Size,
+                    Download_Count: old.Download_Count,
                     LastDownloaded_Date: old.LastDownloaded_Date,
-                    IsPrerelease_Indicator: false,
-                    IsListed_Indicator: true,
-                    ManifestBlob_Data: old.Metadata_Bytes,
+                    Cached_Indicator: false,
+                    Listed_Indicator: true,
+                    Manifest_Bytes: old.Metadata_Bytes,
+                    Hash_MD5_Bytes: null,
                     Hash_SHA1_Bytes: old.SHA1_Bytes,
                     Hash_SHA256_Bytes: old.SHA256_Bytes,
+                    Hash_SHA512_Bytes: null,
                     FileName_Text: old.Local_FileName_Text
                 ).ConfigureAwait(false))!.Value;
 
@@ -369,5 +370,6 @@ public sealed class RpmFeed :
 
         public string? RawDescription => this.Manifest.Description;
         public string? License => this.Manifest.License;
+        public override string? Summary => this.Manifest.Summary;
     }
 }

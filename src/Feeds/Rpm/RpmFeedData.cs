@@ -2,7 +2,7 @@ using Privobex.Serialization;
 
 namespace Privobex.AlreFen.Feeds.Rpm;
 
-public sealed class RpmFeedData
+public sealed class RpmFeedData : FeedConfig
 {
     [Persistent]
     public bool ManualKeyManagement { get; set; }

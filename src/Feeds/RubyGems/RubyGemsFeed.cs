@@ -152,8 +152,8 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
 
     public async Task WritePrereleaseSpecsAsync(Stream stream)
     {
-        // Only local prerelease versions are kept, yet connectors still contribute their full spec
-        // list through FetchAllSpecsAsync.
+        // Only local prerelease versions are kept; connectors contribute their prerelease spec list
+        // through FetchPrereleaseSpecsAsync.
         await WriteSpecsInternalAsync(stream, this.GetPackageVersions().Where(gem => RubyGemVersion.Parse(gem.Package_Version).IsPrerelease), async (list, platformPool) =>
         {
             foreach (var c in this.Connectors)

@@ -97,7 +97,7 @@ namespace Privobex.AlreFen.Feeds.Universal
                     // an unbounded range gives no link.
                     var v = range.UpperBound ?? range.LowerBound;
                     if (v != null)
-                        return new BrowsablePackageId(d.Group, d.Name, new BrowsablePackageVersion(v));
+                        return new BrowsablePackageId(d.Group, d.Name, new BrowsablePackageVersion((UniversalPackageVersion)v));
                     else
                         return null;
                 }

@@ -25,7 +25,7 @@ public interface IUniversalPackage : IStandardCanonicalPackageMetadata
     /// <summary>
     /// The group segment is included only when the package has one.
     /// </summary>
-    string IStandardCanonicalPackageMetadata.DownloadUrl => this.PUrl.Name.Group is not null ? $"/download/{this.PUrl.Name.Group}/{this.Name}/{this.Version}" : $"/download/{this.Name}/{this.Version}";
+    string IStandardCanonicalPackageMetadata.DownloadUrl => this.PUrl.Name.Group is not null ? $"/download/{this.PUrl.Name.Group}/{this.PUrl.Name.Name}/{this.Version}" : $"/download/{this.Name}/{this.Version}";
     PackageLicenseDeclaration IStandardCanonicalPackageMetadata.LicenseDeclaration => new PackageLicenseDeclaration.None();
     IReadOnlyList<TitledItem<FormattedText>> IStandardCanonicalPackageMetadata.DisplayBlocks => [];
 }

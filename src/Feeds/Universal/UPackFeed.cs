@@ -334,7 +334,7 @@ public sealed class UPackFeed : StandardCanonicalPackageFeed<UniversalFeedPackag
 
                 var repackageHistory = new System.Text.Json.Nodes.JsonObject
                 {
-                    ["id"] = $"{original.Name.Group}:{original.Name.Name}:{original.Version}".TrimStart(':'),
+                    ["id"] = $"{original.Name.Group}/{original.Name.Name}:{original.Version}".TrimStart('/'),
                     ["using"] = ("AlreFen/" + Privobex.SDK.ProductVersion.ToString(3) + " " + repackagedBy).Trim(),
                     ["date"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")
                 };

@@ -822,7 +822,7 @@ namespace Privobex.AlreFen.Feeds.Universal
             yield return await this.OpenPackageAsync(packageName.Group, packageName.Name, packageVersion, OpenPackageOptions.Default, true, cancellationToken).ConfigureAwait(false);
         }
 
-        private sealed class UniversalPackageInfoWithHash : IWebhookPackageInfo, IPackageIdentifier, Privobex.Feeds.IExtendedPackageIdentifier
+        private sealed class UniversalPackageInfoWithHash : IWebhookPackageInfo, IPackageIdentifier, IExtendedPackageIdentifier
         {
             private readonly IWebhookPackageInfo package;
             private readonly byte[] sha1;
@@ -842,8 +842,8 @@ namespace Privobex.AlreFen.Feeds.Universal
             object IPackageIdentifier.Version => package.Version;
             bool IPackageIdentifier.FromConnector => false;
             bool IPackageIdentifier.LocallyStored => true;
-            DateTimeOffset? Privobex.Feeds.IExtendedPackageIdentifier.Modified => null;
-            byte[] Privobex.Feeds.IExtendedPackageIdentifier.GetPackageHash(Privobex.Feeds.PackageHashAlgorithm algorithm) => algorithm == Privobex.Feeds.PackageHashAlgorithm.SHA1 ? this.sha1 : null;
+            DateTimeOffset? IExtendedPackageIdentifier.Modified => null;
+            byte[] IExtendedPackageIdentifier.GetPackageHash(PackageHashAlgorithm algorithm) => algorithm == PackageHashAlgorithm.SHA1 ? this.sha1 : null;
             Task<object> IWebhookPackageInfo.GetPropertyAsync(string name, CancellationToken cancellationToken) => package.GetPropertyAsync(name, cancellationToken);
         }
 

@@ -12,6 +12,15 @@ internal abstract class RpmScanner : IBlobPackageScanner
 
     public IEnumerable<PackageVersionId> GetInstalledPackages(Stream source)
     {
+        // The database readers seek; a tar entry stream cannot, so its data is copied first.
+        using var seekable = source.CanSeek ? null : new Privobex.IO.TemporaryStream();
+        if (seekable is not null)
+        {
+            source.CopyTo(seekable);
+            seekable.Position = 0;
+            source = seekable;
+        }
+
         foreach (var buffer in this.ReadRpmIndexes(source))
         {
             // The numbers passed to the readers are the rpm header tags for name, version,
@@ -28,7 +37,7 @@ internal abstract class RpmScanner : IBlobPackageScanner
             if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(version) && !string.IsNullOrEmpty(release))
             {
                 var feedVersion = new FullRpmVersion(version, release, (uint)epoch);
-                var feedName = new PackageNameId(FeedType.RPM, name);
+                var feedName = new PackageNameId(FeedType.Rpm, name);
                 // The architecture is added as an escaped qualifier only when present, so the same
                 // version on different architectures gives distinct ids.
                 var packageVersion = string.IsNullOrEmpty(arch)

@@ -140,7 +140,7 @@ public sealed class RpmHeader : IPackageManifest<RpmHeader>
     /// </summary>
     public PackageVersionId PUrl => new PackageVersionId(
         new PackageNameId(FeedType.Rpm, this.Name, null as string),
-        new FullRpmVersion(this.Version, this.Release).ToUniqueString(),
+        new FullRpmVersion(this.Version, this.Release, (uint)this.Epoch).ToUniqueString(),
         $"arch={Uri.EscapeDataString(this.Arch!)}");
 
     public PackageLicenseDeclaration LicenseDeclaration => new PackageLicenseDeclaration.None();
@@ -198,7 +198,7 @@ public sealed class RpmHeader : IPackageManifest<RpmHeader>
 	/// </summary>
 	private static bool IsFileInclusedInPrimary(string fileName) => fileName.StartsWith("/etc/") || fileName.Contains("bin/");
 
-	static (RpmHeader PackageMetadata, byte[] ManifestBytes) IPackageManifest<RpmHeader>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
+	static (RpmHeader, byte[]) IPackageManifest<RpmHeader>.ReadAndParseMetadataFromPackage(Stream packageStream, PackageInstallContext context)
 	{
 		var manifest = Load(packageStream) ?? throw new InvalidPackageException("Package does not have a valid rpm header.");
 		// The stream is rewound so the stored bytes begin at the lead. HeaderEnd is then the byte

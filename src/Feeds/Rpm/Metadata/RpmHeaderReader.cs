@@ -16,7 +16,7 @@ internal sealed class RpmHeaderReader
         this.index = index;
         // Every read seeks this one shared reader. The lock in each Read method keeps seek and
         // read together when callers run concurrently.
-        this.reader = new BigEndianBinaryReader(new MemoryStream(data, writable: false), leaveOpen: false);
+        this.reader = new BigEndianBinaryReader(new MemoryStream(data, writable: false), leaveStreamOpen: false);
         this.HeaderVersion = version;
         this.StoreLength = data.Length;
     }

@@ -93,6 +93,27 @@ internal sealed class RpmPackageIndex
         return null;
     }
 
+    /// <summary>
+    /// Returns null when the tag is absent or the entry has type Null; String and Utf8String
+    /// entries are read, other types throw.
+    /// </summary>
+    public string? ReadString(uint tag)
+    {
+        if (this.index.TryGetValue(tag, out var entry))
+        {
+            var buffer = this.GetEntryData(entry);
+            return entry.Type switch
+            {
+                IndexEntryType.String => ReadNullTerminatedString(buffer),
+                IndexEntryType.Utf8String => ReadNullTerminatedUtf8String(buffer),
+                IndexEntryType.Null => null,
+                _ => throw new InvalidDataException($"Cannot convert {entry.Type} to String."),
+            };
+        }
+
+        return null;
+    }
+
     public string?[]? ReadStringArray(uint tag)
     {
         if (this.index.TryGetValue(tag, out var entry))

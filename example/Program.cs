@@ -1,0 +1,67 @@
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Executions;
+using Privobex.AlreFen.Feeds;
+using Privobex.Serialization;
+
+// The README's example: does the web layer's part (which this project does not have) with the core's own classes.
+// Usage: AlreFen.Example <feed type> <package file>
+//   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
+//   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
+//   running program (`AlreFen run`) dispatches.
+if (args.Length != 2)
+{
+    Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file>");
+    return 2;
+}
+
+SharedConfig.Initialize();
+AlreFenSdkConfig.Initialize(() => new HttpClient());
+
+var (feedType, path) = (args[0], args[1]);
+var suffix = DateTime.UtcNow.ToString("yyyyMMddHHmmss");
+var feed = (StandardPackageFeed)Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}", feedType))!;
+var target = (StandardPackageFeed)Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}-promoted", feedType))!;
+Console.WriteLine($"Created feeds {feed.FeedName} (#{feed.FeedId}) and {target.FeedName} (#{target.FeedId}) of type {feedType}.");
+
+PackageVersionId id;
+using (var file = File.OpenRead(path))
+    id = await feed.AddPackageAsync(file);
+Console.WriteLine($"Added {id} from {Path.GetFileName(path)}.");
+
+foreach (var package in (await feed.SearchPackagesAsync(string.Empty, 10, true)).Results)
+    Console.WriteLine($"Listed: {package.Id}");
+var found = await feed.SearchPackagesAsync(id.Name.Name, 10, true);
+Console.WriteLine($"Search for \"{id.Name.Name}\" found {found.Results.Count()} package(s).");
+
+using (var download = await ((IStandardCanonicalPackageFeed)feed).OpenLocalPackageAsync(id))
+{
+    var copy = new MemoryStream();
+    await download.CopyToAsync(copy);
+    Console.WriteLine($"Downloaded {copy.Length} bytes (the file has {new FileInfo(path).Length}).");
+}
+
+await feed.SetPackageStatusAsync(id, new PackageStatus(Listed: false));
+Console.WriteLine("Unlisted it.");
+
+await ((IPromotionFeed)feed).PromotePackageAsync(new PromotionOptions { PackageId = new BrowsablePackageId(id.Name.Group, id.Name.Name, id.ToVersion()!), Comments = "example", PromotedBy = "example" }, target);
+Console.WriteLine($"Promoted it to {target.FeedName}: {(await target.SearchPackagesAsync(id.Name.Name, 10, true)).Results.Count()} package(s) there.");
+
+await feed.DeletePackageAsync(id);
+Console.WriteLine($"Deleted it from {feed.FeedName}: {(await feed.SearchPackagesAsync(string.Empty, 10, true)).Results.Count()} package(s) left.");
+
+var executionId = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, $"Verify feed {target.FeedName}",
+    Persistence.SerializeToPersistedObjectXml(new VerifyFeedExecution { FeedId = target.FeedId })).Value;
+Console.WriteLine($"Queued execution #{executionId} (VerifyFeed of {target.FeedName}); waiting for the program's dispatcher...");
+for (int i = 0; i < 60; i++)
+{
+    var execution = DB.Executions_GetExecution(executionId);
+    if (execution.ExecutionRunState_Code == "C")
+    {
+        Console.WriteLine($"Execution #{executionId} completed with status {execution.ExecutionStatus_Code}.");
+        return 0;
+    }
+    await Task.Delay(1000);
+}
+Console.WriteLine($"Execution #{executionId} is still pending: is `AlreFen run` running against the same database?");
+return 1;
