@@ -5,7 +5,7 @@ using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 
 // The README's example: does the web layer's part (which this project does not have) with the core's own classes.
-// Usage: AlreFen.Example <feed type> <package file>
+// Usage: AlreFen.Example <feed type> <package file>   (a .deb goes to distribution "stable", component "main")
 //   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
 //   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
 //   running program (`AlreFen run`) dispatches.
@@ -20,13 +20,14 @@ AlreFenSdkConfig.Initialize(() => new HttpClient());
 
 var (feedType, path) = (args[0], args[1]);
 var suffix = DateTime.UtcNow.ToString("yyyyMMddHHmmss");
-var feed = (StandardPackageFeed)Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}", feedType))!;
-var target = (StandardPackageFeed)Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}-promoted", feedType))!;
-Console.WriteLine($"Created feeds {feed.FeedName} (#{feed.FeedId}) and {target.FeedName} (#{target.FeedId}) of type {feedType}.");
+var source = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}", feedType))!;
+var promoted = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}-promoted", feedType))!;
+var (feed, target) = ((IStandardPackageFeed)source, (IStandardPackageFeed)promoted);
+Console.WriteLine($"Created feeds {source.FeedName} (#{source.FeedId}) and {promoted.FeedName} (#{promoted.FeedId}) of type {feedType}.");
 
 PackageVersionId id;
 using (var file = File.OpenRead(path))
-    id = await feed.AddPackageAsync(file);
+    id = await feed.AddPackageAsync(file, context: new PackageInstallContext { FileName = Path.GetFileName(path), Distribution = "stable", Component = "main" });
 Console.WriteLine($"Added {id} from {Path.GetFileName(path)}.");
 
 foreach (var package in (await feed.SearchPackagesAsync(string.Empty, 10, true)).Results)
@@ -44,15 +45,15 @@ using (var download = await ((IStandardCanonicalPackageFeed)feed).OpenLocalPacka
 await feed.SetPackageStatusAsync(id, new PackageStatus(Listed: false));
 Console.WriteLine("Unlisted it.");
 
-await ((IPromotionFeed)feed).PromotePackageAsync(new PromotionOptions { PackageId = new BrowsablePackageId(id.Name.Group, id.Name.Name, id.ToVersion()!), Comments = "example", PromotedBy = "example" }, target);
-Console.WriteLine($"Promoted it to {target.FeedName}: {(await target.SearchPackagesAsync(id.Name.Name, 10, true)).Results.Count()} package(s) there.");
+await feed.PromotePackageAsync(new PromotionOptions { PackageId = new BrowsablePackageId(id.Name.Group, id.Name.Name, id.ToVersion()!), Comments = "example", PromotedBy = "example" }, promoted);
+Console.WriteLine($"Promoted it to {promoted.FeedName}: {(await target.SearchPackagesAsync(id.Name.Name, 10, true)).Results.Count()} package(s) there.");
 
 await feed.DeletePackageAsync(id);
-Console.WriteLine($"Deleted it from {feed.FeedName}: {(await feed.SearchPackagesAsync(string.Empty, 10, true)).Results.Count()} package(s) left.");
+Console.WriteLine($"Deleted it from {source.FeedName}: {(await feed.SearchPackagesAsync(string.Empty, 10, true)).Results.Count()} package(s) left.");
 
-var executionId = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, $"Verify feed {target.FeedName}",
-    Persistence.SerializeToPersistedObjectXml(new VerifyFeedExecution { FeedId = target.FeedId })).Value;
-Console.WriteLine($"Queued execution #{executionId} (VerifyFeed of {target.FeedName}); waiting for the program's dispatcher...");
+var executionId = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, $"Verify feed {promoted.FeedName}",
+    Persistence.SerializeToPersistedObjectXml(new VerifyFeedExecution { FeedId = promoted.FeedId })).Value;
+Console.WriteLine($"Queued execution #{executionId} (VerifyFeed of {promoted.FeedName}); waiting for the program's dispatcher...");
 for (int i = 0; i < 60; i++)
 {
     var execution = DB.Executions_GetExecution(executionId);

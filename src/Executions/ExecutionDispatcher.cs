@@ -27,11 +27,12 @@ public static partial class ExecutionDispatcher
     /// </summary>
     public static async Task RunAsync(CancellationToken cancellationToken)
     {
+        var started = new List<RunningExecution>();
         while (!cancellationToken.IsCancellationRequested)
         {
             try
             {
-                await DispatchAsync();
+                await DispatchAsync(started);
                 await wakeUp.WaitAsync(TimeSpan.FromSeconds(Math.Max(1, AlreFenConfig.Service.ExecutionDispatcherThrottle)), cancellationToken);
             }
             catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
@@ -44,10 +45,10 @@ public static partial class ExecutionDispatcher
             }
         }
 
-        // Give the running executions a moment to record how they ended.
-        foreach (var run in running.Values)
+        // Give the executions this loop started a moment to record how they ended.
+        foreach (var run in started)
             run.Cancellation.Cancel();
-        await Task.WhenAny(Task.WhenAll(running.Values.Select(r => r.Task)), Task.Delay(10000));
+        await Task.WhenAny(Task.WhenAll(started.Select(r => r.Task)), Task.Delay(10000));
     }
 
     /// <summary>
@@ -74,7 +75,7 @@ public static partial class ExecutionDispatcher
 
     internal static Type GetScheduledTaskType(string code) => code != null && taskTypes.Value.TryGetValue(code, out var type) ? type : null;
 
-    private static async Task DispatchAsync()
+    private static async Task DispatchAsync(List<RunningExecution> started)
     {
         foreach (var run in running.Values)
         {
@@ -90,7 +91,10 @@ public static partial class ExecutionDispatcher
                 continue;
 
             var run = new RunningExecution(row, new CancellationTokenSource());
-            running[row.Execution_Id] = run;
+            if (!running.TryAdd(row.Execution_Id, run))
+                continue;
+            started.RemoveAll(r => r.Task.IsCompleted);
+            started.Add(run);
             run.Task = Task.Run(() => ExecuteAsync(run));
         }
     }

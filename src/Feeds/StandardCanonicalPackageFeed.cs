@@ -874,7 +874,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
 
         public virtual bool TryGetProperty(string name, [MaybeNullWhen(false)] out object value) => this.Manifest.TryGetProperty(name, out value);
     }
-    private sealed class StandardBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, TPackage package) : BrowsablePackageInfo(feed, new BrowsablePackageId(package.PUrl.Name.Group, package.Name, package.Version))
+    private sealed class StandardBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, TPackage package) : BrowsablePackageInfo(feed, new BrowsablePackageId(package.PUrl.Name.Group, package.PUrl.Name.Name, package.Version))
     {
         public new StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> Feed => (StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector>)base.Feed;
 
@@ -922,7 +922,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
             return (PackageAnalysisResults.ToComplianceResult(result.Result_Code), result.Detail_Text!);
         }
     }
-    private sealed class StandardMultifileBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, IReadOnlyList<TPackage> packages) : BrowsablePackageInfo(feed, new BrowsablePackageId(packages[0].PUrl.Name.Group, packages[0].Name, packages[0].Version))
+    private sealed class StandardMultifileBrowsablePackageInfo(StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> feed, IReadOnlyList<TPackage> packages) : BrowsablePackageInfo(feed, new BrowsablePackageId(packages[0].PUrl.Name.Group, packages[0].PUrl.Name.Name, packages[0].Version))
     {
         public new StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector> Feed => (StandardCanonicalPackageFeed<TPackageVersionRow, TVersion, TManifest, TPackage, TConnector>)base.Feed;
 

@@ -77,6 +77,7 @@ public class DataLayerTests
         Assert.Equal(2, mine.Count);
         Assert.Equal((1, (int?)null, 3), (mine[0].Feed_Id.GetValueOrDefault(), mine[0].FeedGroup_Id, mine[0].Task_Id));
         Assert.Equal((2, 4), (mine[1].FeedGroup_Id.GetValueOrDefault(), mine[1].Task_Id));
+        DB.ApiKeys_DeleteApiKey(keyId); // its configuration is no persisted API key, which the API-key tests would trip over
     }
 
     [Fact]

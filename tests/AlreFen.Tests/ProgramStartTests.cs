@@ -36,6 +36,29 @@ public class ProgramStartTests
         Assert.Equal(installed, CountSchemaObjects(cs));
     }
 
+    [Fact]
+    public async Task Run_StartsAgainstDatabase_AndStopsOnCtrlC()
+    {
+        using var p = TestDatabase.StartProgram(Env(TestDatabase.Installed), "run");
+        var ready = await ReadUntilAsync(p, "ready and waiting for executions", TimeSpan.FromSeconds(90));
+        Assert.True(ready.Found, ready.Output);
+
+        Process.Start("kill", ["-INT", p.Id.ToString()])!.WaitForExit();
+        Assert.True(p.WaitForExit(30_000), "did not stop on SIGINT");
+        Assert.Equal(0, p.ExitCode);
+    }
+
+    [Fact]
+    public async Task Run_WithWrongConnectionString_ReportsDatabaseError()
+    {
+        var wrong = new NpgsqlConnectionStringBuilder(TestDatabase.ServerConnectionString) { Password = "wrong-password" }.ToString();
+        using var p = TestDatabase.StartProgram(Env(wrong), "run");
+        var error = await ReadUntilAsync(p, "Database error", TimeSpan.FromSeconds(90));
+        p.Kill(true);
+        Assert.True(error.Found, error.Output);
+        Assert.Contains("password authentication failed", error.Output);
+    }
+
     private static async Task<(bool Found, string Output)> ReadUntilAsync(Process p, string text, TimeSpan timeout)
     {
         var output = new System.Text.StringBuilder();

@@ -45,7 +45,7 @@ public sealed class DebianReleaseFile
     public async ValueTask<bool> IsValidAsync(Debian2Feed feed)
     {
         // Any change to the feed's state number invalidates the whole snapshot.
-        if (feed.FeedStateNumber != this.feedStateNumber)
+        if (feed.FeedStateNumber.GetValueOrDefault() != this.feedStateNumber)
             return false;
 
         // Only connectors for this distribution count; a connector added since the build has no

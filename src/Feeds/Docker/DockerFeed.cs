@@ -1333,7 +1333,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
             try
             {
                 this.LogDebug("Deleting upload " + u.Upload_Id + "...");
-                await this.FileSystem.DeleteFileAsync("uploads/" + u.Upload_Id);
+                await this.BlobFileSystem.DeleteFileAsync("uploads/" + u.Upload_Id);
             }
             catch (Exception ex)
             {
@@ -1493,7 +1493,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
 
         foreach (var layer in manifest.Layers)
         {
-            var blob = (await DB.DockerBlobs_GetBlobsAsync(this.FeedId, layer.Digest.ToString()).ConfigureAwait(false)).FirstOrDefault();
+            var blob = (await DB.DockerBlobs_GetBlobsAsync(this.FeedIdOrNullIfUsingCommonBlobStorage, layer.Digest.ToString()).ConfigureAwait(false)).FirstOrDefault();
             if (blob == null)
                 tasks.Add(this.CacheManifestLayerAsync(connectorId, repository, layer));
         }

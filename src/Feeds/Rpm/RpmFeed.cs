@@ -120,7 +120,7 @@ public sealed class RpmFeed :
     }
     protected override Task AfterPackageCopiedAsync(RpmHeader manifest, PackageInstallContext context, CancellationToken cancellationToken)
     {
-        var fullVer = new FullRpmVersion(manifest.Version, manifest.Release);
+        var fullVer = new FullRpmVersion(manifest.Version, manifest.Release, (uint)manifest.Epoch);
         // Stored file name is built as name-version-release.arch.rpm from the package header, not
         // taken from the uploaded file name.
         context.FileName = $"{manifest.Name}-{fullVer.ToUniqueString()}.{manifest.Arch}.rpm";

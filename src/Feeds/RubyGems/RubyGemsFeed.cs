@@ -173,7 +173,7 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
 
     public async Task WriteLatestSpecsAsync(Stream stream)
     {
-        await WriteSpecsInternalAsync(stream, DB.FeedPackageVersions_GetLatestPackageVersions(this.FeedId), async (list, platformPool) =>
+        await WriteSpecsInternalAsync(stream, DB.FeedPackageVersions_GetLatestPackageVersions(this.FeedId, StableOnly_Indicator: true), async (list, platformPool) =>
         {
             foreach (var c in this.Connectors)
             {

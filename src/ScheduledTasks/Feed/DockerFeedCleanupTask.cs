@@ -33,7 +33,7 @@ internal sealed class DockerFeedCleanupTask : FeedCleanupTaskBase<DockerFeed>
         using var db = new DB.Context();
         if (!version.Prerelease)
         {
-            await this.Feed.DeleteTagsAsync(id, [version.Version]);
+            await this.Feed.DeleteTagsAsync(id, [version.Version], false);
 
             // we should never have to delete a repository if we've deleted a tag on an image that's still there
             var tags = await db.DockerImages_GetTagsAsync(this.Feed.FeedId, id);

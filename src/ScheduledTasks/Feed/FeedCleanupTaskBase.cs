@@ -7,7 +7,6 @@ using static Privobex.AlreFen.Data.Tables;
 using Privobex.AlreFen.Extensions.FileSystems;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Assets;
-using Privobex.AlreFen.Feeds.FileSystem;
 using Privobex.AlreFen.Licensing;
 using Privobex.Serialization;
 
@@ -68,7 +67,7 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
     {
         if (this.Feed is not AssetFeed)
             return;
-        if ((this.Feed.PackageStore as Extensibility.PackageStores.FileSystemPackageStore)?.FileSystem is not DirectoryFileSystem fs)
+        if (this.Feed.RawFileSystem is not DirectoryFileSystem fs)
             return;
 
         var mptRoot = Path.Combine(fs.RootDirectory, ".alrefen-multipart-uploads");
@@ -88,7 +87,7 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
 
         this.LogInformation("Cleaning up unreferenced upload chunks...");
 
-        var chunkedUploads = (await DB.ChunkedUploads_GetUploadsAsync(this.Feed.FeedId).ConfigureAwait(false)).ChunkedUploads
+        var chunkedUploads = (await DB.ChunkedUploads_GetUploadsAsync(this.Feed.FeedId).ConfigureAwait(false))
             .Select(p => p.Upload_Id).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
         foreach (var file in uploadPartFiles)
@@ -161,13 +160,14 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
         }
     }
 
-    private async Task RunRetentionRuleAsync(FeedRetentionRules_Extended rule)
+    private async Task RunRetentionRuleAsync(FeedRetentionRules_Extended row)
     {
+        var rule = Persistence.DeserializeFromPersistedObjectXml<FeedRetentionRuleConfiguration>(row.FeedRetention_Configuration!, legacyCompatible: true);
         long totalSize = 0;
 
-        if (rule.SizeTrigger_KBytes is long && !rule.SizeExclusive_Indicator)
+        if (rule.SizeTrigger is long && !rule.SizeExclusive)
         {
-            this.LogDebug($"Rule has an inclusive size trigger of {rule.SizeTrigger_KBytes} KB.");
+            this.LogDebug($"Rule has an inclusive size trigger of {rule.SizeTrigger} KB.");
 
             this.LogInformation("Calculating feed size...");
             this.StatusMessage = "Calculating feed size...";
@@ -177,75 +177,75 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
 
             // Sizes are compared in whole KB after integer division, so a feed exactly at the
             // trigger, or less than 1 KB over it, is skipped.
-            if (totalSize / 1024 <= rule.SizeTrigger_KBytes)
+            if (totalSize / 1024 <= rule.SizeTrigger)
             {
                 this.LogInformation("Feed is not taking up enough space to run rule. Skipping...");
                 return;
             }
         }
 
-        var cachedOnly = rule.DeleteCached_Indicator;
+        var cachedOnly = rule.DeleteCached;
         if (cachedOnly)
         {
             this.LogDebug("Only delete cached packages.");
         }
 
-        var prereleaseOnly = rule.DeletePrereleaseVersions_Indicator;
+        var prereleaseOnly = rule.DeletePrereleaseVersions;
         if (prereleaseOnly)
         {
             this.LogDebug("Only delete prerelease packages.");
         }
 
         Regex? keepId = null;
-        if (!string.IsNullOrWhiteSpace(rule.KeepPackageIds_Csv))
+        if (!string.IsNullOrWhiteSpace(rule.KeepPackageIds))
         {
-            this.LogDebug("Never delete packages that match " + rule.KeepPackageIds_Csv);
-            keepId = BuildRegex(rule.KeepPackageIds_Csv);
+            this.LogDebug("Never delete packages that match " + rule.KeepPackageIds);
+            keepId = BuildRegex(rule.KeepPackageIds);
         }
 
         Regex? deleteId = null;
-        if (!string.IsNullOrWhiteSpace(rule.DeletePackageIds_Csv))
+        if (!string.IsNullOrWhiteSpace(rule.DeletePackageIds))
         {
-            this.LogDebug("Only delete packages that match " + rule.DeletePackageIds_Csv);
-            deleteId = BuildRegex(rule.DeletePackageIds_Csv);
+            this.LogDebug("Only delete packages that match " + rule.DeletePackageIds);
+            deleteId = BuildRegex(rule.DeletePackageIds);
         }
 
         Regex? keepVersion = null;
-        if (!string.IsNullOrWhiteSpace(rule.KeepVersions_Csv))
+        if (!string.IsNullOrWhiteSpace(rule.KeepVersions))
         {
-            this.LogDebug("Never delete packages that match " + rule.KeepVersions_Csv);
-            keepVersion = BuildRegex(rule.KeepVersions_Csv);
+            this.LogDebug("Never delete packages that match " + rule.KeepVersions);
+            keepVersion = BuildRegex(rule.KeepVersions);
         }
 
         Regex? deleteVersion = null;
-        if (!string.IsNullOrWhiteSpace(rule.DeleteVersions_Csv))
+        if (!string.IsNullOrWhiteSpace(rule.DeleteVersions))
         {
-            this.LogDebug("Only delete packages that match " + rule.DeleteVersions_Csv);
-            deleteVersion = BuildRegex(rule.DeleteVersions_Csv);
+            this.LogDebug("Only delete packages that match " + rule.DeleteVersions);
+            deleteVersion = BuildRegex(rule.DeleteVersions);
         }
 
         bool checkUsageDate = false;
         var usageDate = default(DateTime);
-        if (rule.KeepUsedWithin_Days is int days)
+        if (rule.KeepUsedWithinDays is int days)
         {
             usageDate = DateTime.UtcNow.AddDays(-days);
             checkUsageDate = true;
-            this.LogDebug($"Only delete packages that have not been requested in the last {rule.KeepUsedWithin_Days} days (since {usageDate.ToLocalTime()})");
+            this.LogDebug($"Only delete packages that have not been requested in the last {rule.KeepUsedWithinDays} days (since {usageDate.ToLocalTime()})");
         }
 
         bool checkConsumedDate = false;
         var consumedDate = default(DateTime);
-        if (rule.KeepPackageUsageRemoved_Days is int removedUsageDays)
+        if (rule.KeepPackageUsageRemovedDays is int removedUsageDays)
         {
             consumedDate = DateTime.UtcNow.AddDays(-removedUsageDays);
             checkConsumedDate = true;
-            this.LogDebug($"Only delete packages that have removed package usage in the last {rule.KeepPackageUsageRemoved_Days} days (since {consumedDate.ToLocalTime()})");
+            this.LogDebug($"Only delete packages that have removed package usage in the last {rule.KeepPackageUsageRemovedDays} days (since {consumedDate.ToLocalTime()})");
         }
 
-        var checkActiveConsumer = rule.KeepIfActivelyConsumed_Indicator ?? false;
+        var checkActiveConsumer = rule.KeepIfActivelyConsumed;
         bool checkConsumedSinceDate = false;
         var consumedSinceDate = default(DateTime);
-        if (rule.KeepConsumedWithin_Days is int consumedDays)
+        if (rule.KeepConsumedWithinDays is int consumedDays)
         {
             checkConsumedSinceDate = true;
             consumedSinceDate = DateTime.UtcNow.AddDays(-consumedDays);
@@ -253,16 +253,16 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
 
         bool useDownloadCounts = false;
         var minDownloadCount = 0;
-        if (rule.TriggerDownload_Count is int triggerCount)
+        if (rule.TriggerDownloadCount is int triggerCount)
         {
             minDownloadCount = triggerCount;
             useDownloadCounts = true;
             this.LogDebug($"Only delete packages that have been downloaded fewer than {minDownloadCount} times.");
         }
 
-        if (rule.KeepVersions_Count is int)
+        if (rule.KeepVersionCount is int)
         {
-            this.LogDebug($"Never delete the most recent {rule.KeepVersions_Count} versions of packages.");
+            this.LogDebug($"Never delete the most recent {rule.KeepVersionCount} versions of packages.");
         }
 
         var packagesToDelete = new Dictionary<string, List<TinyPackageVersion>>();
@@ -270,8 +270,8 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
 
         bool is5ProjectsEnabled = AlreFenConfig.Feeds.ScaProjectsEnabled;
 
-        this.LogInformation($"Finding packages that match retention rule {rule.Sequence_Number}...");
-        this.StatusMessage = $"Finding packages that match retention rule {rule.Sequence_Number}...";
+        this.LogInformation($"Finding packages that match retention rule {row.Sequence_Number}...");
+        this.StatusMessage = $"Finding packages that match retention rule {row.Sequence_Number}...";
         // The base filters on cached and prerelease again, so a subclass may ignore these
         // arguments and return every package.
         foreach (var package in this.EnumeratePackages(cachedOnly, prereleaseOnly))
@@ -319,9 +319,9 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
 
                         foreach (var p in purl)
                         {
-                            foreach (var project in DB.Projects_GetReleasesByPackage(p.PackageType, p.PackageGroupName, p.PackageName, p.PackageVersion))
+                            foreach (var project in DB.Projects_GetBuildsByPackage(p.PackageType, p.PackageGroupName, p.PackageName, p.PackageVersion))
                             {
-                                if (!project.Inactive_Indicator)
+                                if (project.BuildStatus_Code == Domains.BuildStatus.Active)
                                 {
                                     anyProjectActive = true;
                                     // An active project counts as analysed now, so it satisfies
@@ -374,7 +374,7 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
             );
         }
 
-        var keepCount = rule.KeepVersions_Count ?? 0;
+        var keepCount = rule.KeepVersionCount ?? 0;
         foreach (var versions in packagesToDelete.Values)
         {
             // An id with no more candidate versions than the keep count is skipped entirely. Only
@@ -399,16 +399,16 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
         // An exclusive trigger measures only the packages this rule would delete, so it can only
         // be checked after filtering and keep-count pruning. An inclusive trigger measures the
         // whole feed and is checked before enumeration to skip the work early.
-        if (rule.SizeTrigger_KBytes is long && rule.SizeExclusive_Indicator)
+        if (rule.SizeTrigger is long && rule.SizeExclusive)
         {
-            this.LogDebug($"Rule has an exclusive size trigger of {rule.SizeTrigger_KBytes} KB.");
+            this.LogDebug($"Rule has an exclusive size trigger of {rule.SizeTrigger} KB.");
 
             this.LogInformation("Calculating size of matching packages...");
             this.StatusMessage = "Calculating size of matching packages...";
             totalSize = packagesToDelete.Values.SelectMany(v => v).Sum(v => v.Size);
             this.LogDebug($"Size of matching packages is {totalSize / 1024} KB.");
 
-            if (totalSize / 1024 <= rule.SizeTrigger_KBytes)
+            if (totalSize / 1024 <= rule.SizeTrigger)
             {
                 this.LogInformation("Matching packages are not taking up enough space to run rule. Skipping...");
                 return;
@@ -442,7 +442,7 @@ internal abstract class FeedCleanupTaskBase : ILogger, IDisposable
         // stops once enough has been removed to bring that total down to the trigger. Example:
         // totalSize 5,242,880 bytes with a 4096 KB trigger gives 5,242,880 - 4,194,304 = 1,048,576
         // bytes to free.
-        if (rule.SizeTrigger_KBytes is long sizeTrigger)
+        if (rule.SizeTrigger is long sizeTrigger)
         {
             triggerSize = totalSize - (sizeTrigger * 1024);
         }

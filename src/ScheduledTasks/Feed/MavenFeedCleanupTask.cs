@@ -33,17 +33,14 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
                 .Where(v => !cachedOnly || v.All(f => f.Cached_Indicator))
                 .Where(v => !prereleaseOnly || IsPrerelease(v.Key.Version_Text)))
             {
-                var dependents = this.Feed.GetPackageDependents(versionGroup.Key.GroupId_Text, versionGroup.Key.ArtifactId_Text, versionGroup.Key.Version_Text);
                 yield return new TinyPackageInfo(
                     id: versionGroup.Key.GroupId_Text+":"+ versionGroup.Key.ArtifactId_Text,
                     version: versionGroup.Key.Version_Text,
-                    lastAccessed: versionGroup.Max(f => f.LastDownloaded_Date ?? f.Updated_Date),
+                    lastUsed: versionGroup.Max(f => f.LastDownloaded_Date ?? f.Updated_Date),
                     size: versionGroup.Sum(f => f.File_Size),
                     cached: versionGroup.All(f => f.Cached_Indicator),
                     prerelease: IsPrerelease(versionGroup.Key.Version_Text),
-                    downloads: versionGroup.Sum(f => f.Download_Count),
-                    lastConsumed: (dependents.Count > 0) ? dependents.Max(c => c.Created_Date) : null,
-                    inUse: dependents.Any(c => c.Dependent_Feed_Id != null));
+                    downloads: versionGroup.Sum(f => f.Download_Count));
             }
         }
         protected override int CompareVersions(string version1, string version2)

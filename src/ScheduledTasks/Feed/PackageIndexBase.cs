@@ -26,7 +26,7 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
         public DateTime StartTime { get; } = DateTime.UtcNow;
 
         public TFeed Feed { get; }
-        public PackageStore PackageStore => this.Feed.PackageStore;
+        public Privobex.Extensibility.FileSystems.FileSystem PackageStore => this.Feed.FileSystem;
 
         public int PackagesProcessed
         {

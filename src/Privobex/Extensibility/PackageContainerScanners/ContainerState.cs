@@ -10,5 +10,6 @@ public enum ContainerState
     Restarting = 2,
     Dead = 3,
     Created = 4,
-    Exited = 5
+    Exited = 5,
+    Unhealthy = 6
 }
