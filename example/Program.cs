@@ -35,8 +35,10 @@ foreach (var package in (await feed.SearchPackagesAsync(string.Empty, 10, true))
 var found = await feed.SearchPackagesAsync(id.Name.Name, 10, true);
 Console.WriteLine($"Search for \"{id.Name.Name}\" found {found.Results.Count()} package(s).");
 
-using (var download = await ((IStandardCanonicalPackageFeed)feed).OpenLocalPackageAsync(id))
+var canonical = (IStandardCanonicalPackageFeed)feed;
+using (var download = await canonical.OpenLocalPackageAsync(await canonical.GetPackageAsync(id, false, default), OpenPackageOptions.Default, default))
 {
+    feed.RecordDownload(id);
     var copy = new MemoryStream();
     await download.CopyToAsync(copy);
     Console.WriteLine($"Downloaded {copy.Length} bytes (the file has {new FileInfo(path).Length}).");
