@@ -19,7 +19,7 @@ SharedConfig.Initialize();
 AlreFenSdkConfig.Initialize(() => new HttpClient());
 
 var (feedType, path) = (args[0], args[1]);
-var suffix = DateTime.UtcNow.ToString("yyyyMMddHHmmss");
+var suffix = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff");
 var source = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}", feedType))!;
 var promoted = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}-promoted", feedType))!;
 var (feed, target) = ((IStandardPackageFeed)source, (IStandardPackageFeed)promoted);
@@ -47,7 +47,7 @@ using (var download = await canonical.OpenLocalPackageAsync(await canonical.GetP
 await feed.SetPackageStatusAsync(id, new PackageStatus(Listed: false));
 Console.WriteLine("Unlisted it.");
 
-await feed.PromotePackageAsync(new PromotionOptions { PackageId = new BrowsablePackageId(id.Name.Group, id.Name.Name, id.ToVersion()!), Comments = "example", PromotedBy = "example" }, promoted);
+await feed.PromotePackageAsync(new PromotionOptions { PackageId = found.Results.First().Id, Comments = "example", PromotedBy = "example" }, promoted);
 Console.WriteLine($"Promoted it to {promoted.FeedName}: {(await target.SearchPackagesAsync(id.Name.Name, 10, true)).Results.Count()} package(s) there.");
 
 await feed.DeletePackageAsync(id);

@@ -52,17 +52,6 @@ public class DataLayerTests
     }
 
     [Fact]
-    public void Configuration_ValueIsWrittenByCallAndReadAsRow()
-    {
-        Init();
-        var key = Unique("Data.Test.");
-        DB.Configuration_SetValue(key, "first");
-        DB.Configuration_SetValue(key, "second");
-        Assert.Equal("second", DB.Configuration_GetValue(key).Value_Text);
-        Assert.Null(DB.Configuration_GetValue(Unique("Data.Missing.")));
-    }
-
-    [Fact]
     public async Task ApiKeyTasks_TravelAsJsonb_AndComeBackInTheSecondResultSet()
     {
         Init();
@@ -70,14 +59,19 @@ public class DataLayerTests
         var tasks = new List<TableTypes.ApiKeyTaskEntry> { new() { Feed_Id = 1, Task_Id = 3 }, new() { FeedGroup_Id = 2, Task_Id = 4 } };
         int? keyId = await DB.ApiKeys_CreateOrUpdateApiKeyAsync(text, "test key", "<ApiKey />", text, tasks, null, null, null);
         Assert.True(keyId > 0);
-
-        var all = DB.ApiKeys_GetApiKeys();
-        Assert.Contains(all.ApiKeys, k => k.ApiKey_Id == keyId && k.ApiKey_Text == text);
-        var mine = all.ApiKeyTasks.Where(t => t.ApiKey_Id == keyId).OrderBy(t => t.Task_Id).ToList();
-        Assert.Equal(2, mine.Count);
-        Assert.Equal((1, (int?)null, 3), (mine[0].Feed_Id.GetValueOrDefault(), mine[0].FeedGroup_Id, mine[0].Task_Id));
-        Assert.Equal((2, 4), (mine[1].FeedGroup_Id.GetValueOrDefault(), mine[1].Task_Id));
-        DB.ApiKeys_DeleteApiKey(keyId); // its configuration is no persisted API key, which the API-key tests would trip over
+        try
+        {
+            var all = DB.ApiKeys_GetApiKeys();
+            Assert.Contains(all.ApiKeys, k => k.ApiKey_Id == keyId && k.ApiKey_Text == text);
+            var mine = all.ApiKeyTasks.Where(t => t.ApiKey_Id == keyId).OrderBy(t => t.Task_Id).ToList();
+            Assert.Equal(2, mine.Count);
+            Assert.Equal((1, (int?)null, 3), (mine[0].Feed_Id.GetValueOrDefault(), mine[0].FeedGroup_Id, mine[0].Task_Id));
+            Assert.Equal((2, 4), (mine[1].FeedGroup_Id.GetValueOrDefault(), mine[1].Task_Id));
+        }
+        finally
+        {
+            DB.ApiKeys_DeleteApiKey(keyId); // its configuration is no persisted API key, which the API-key tests would trip over
+        }
     }
 
     [Fact]
@@ -108,9 +102,11 @@ public class DataLayerTests
         Init();
         using var db = new DB.Context(true) { Timeout = 30 };
         var key = Unique("Data.Kept.");
+        db.Configuration_SetValue(key, "first");
         db.Configuration_SetValue(key, "v");
         Assert.Equal("v", db.Configuration_GetValue(key).Value_Text);
         Assert.Equal("v", db.Configuration_GetValue(key).Value_Text);
+        Assert.Null(db.Configuration_GetValue(Unique("Data.Missing.")));
         var ex = Assert.ThrowsAny<Npgsql.PostgresException>(() => db.ExecuteNonQuery("Data_NoSuchProcedure", []));
         Assert.Equal("42883", ex.SqlState);
     }

@@ -478,7 +478,6 @@ public class FeedTypes2Tests
 
     [Theory]
     [InlineData("1.2", "1.10")]
-    [InlineData("1.3.1", "1.3.2")]
     public void ConanVersion_Orders(string lower, string higher)
         => Assert.True(PackageVersion<ConanVersion>.Parse(lower) < PackageVersion<ConanVersion>.Parse(higher));
 

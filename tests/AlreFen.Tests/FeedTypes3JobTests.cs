@@ -125,8 +125,8 @@ public class FeedTypes3JobTests
         Assert.NotNull(await feed.TryGetPackageVersionAsync("main", "hello3", "amd64", "2.0-1"));
         Assert.Contains("main", feed.ListComponents());
 
-        var signed = Encoding.ASCII.GetString(feed.Sign(Encoding.UTF8.GetBytes("Suite: stable\n"), false));
-        Assert.StartsWith("-----BEGIN PGP SIGNED MESSAGE-----\nHash: SHA512\n\nSuite: stable\n", signed);
+        var signed = Encoding.ASCII.GetString(feed.Sign(Encoding.UTF8.GetBytes("Suite: stable\n-dash line\n"), false));
+        Assert.StartsWith("-----BEGIN PGP SIGNED MESSAGE-----\nHash: SHA512\n\nSuite: stable\n- -dash line\n", signed);
         Assert.EndsWith("-----END PGP SIGNATURE-----\n", signed.Replace("\r\n", "\n"));
 
         var detached = feed.Sign(Encoding.UTF8.GetBytes("Suite: stable\n"), true);
@@ -134,6 +134,7 @@ public class FeedTypes3JobTests
         sig.InitVerify(feed.PublicKeys!.GetKeyRings().Cast<PgpPublicKeyRing>().Single().GetPublicKey());
         sig.Update(Encoding.UTF8.GetBytes("Suite: stable\n"));
         Assert.True(sig.Verify());
+        Assert.Equal(HashAlgorithmTag.Sha512, sig.HashAlgorithm);
     }
 
     [Fact]
@@ -335,7 +336,8 @@ public class FeedTypes3JobTests
         Assert.NotNull(await drop.GetPackageAsync(new PackageVersionId(new PackageNameId(FeedType.Cran, "mypkg"), "0.1.2"), true, default));
     }
 
-    public static TheoryData<string> CanonicalTypes => new() { "Helm", "CRAN", "APK", "RPM", "Conda", "Debian2" };
+    // Promotion and verification are shared by the canonical feeds; RPM (own storage path of a row) and Debian2 (own install context) branch off.
+    public static TheoryData<string> CanonicalTypes => new() { "Helm", "RPM", "Debian2" };
 
     [Theory]
     [MemberData(nameof(CanonicalTypes))]
@@ -345,10 +347,7 @@ public class FeedTypes3JobTests
         byte[] package = type switch
         {
             "Helm" => Packages.HelmChart(),
-            "CRAN" => Packages.TarGz(("mypkg/DESCRIPTION", "Package: mypkg\nVersion: 0.1.2\nLicense: MIT\n")),
-            "APK" => Packages.Apk().Apk,
             "RPM" => Packages.Rpm(0),
-            "Conda" => Packages.CondaTarBz2("1.0.1", "py_0"),
             _ => Packages.Deb("hello3", "1.0-1", "amd64"),
         };
         dynamic feed = NewFeed<Feed>(type);

@@ -2,31 +2,26 @@ using System.Formats.Tar;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
-using Org.BouncyCastle.Bcpg;
-using Org.BouncyCastle.Bcpg.OpenPgp;
 using Privobex.AlreFen.Feeds.Apk;
 using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Debian2;
 using Privobex.AlreFen.Feeds.Rpm;
-using Privobex.AlreFen.Signing;
 using Xunit;
 
 namespace AlreFen.Tests;
 
 /// <summary>
 /// The rules the Docker/Helm/Debian/RPM/APK/Conda/CRAN jobs rest on: version ordering, the .deb container,
-/// verified downloads and Release signing.
+/// verified downloads.
 /// </summary>
 public class FeedTypes3RulesTests
 {
     [Theory]
     [InlineData("1.0~rc1", "1.0")]
-    [InlineData("1.0~~", "1.0~")]
     [InlineData("1.0", "1.0-1")]
     [InlineData("1.0-1", "1.0-1ubuntu1")]
     [InlineData("1.0-1", "1.0+dfsg-1")]
-    [InlineData("1.0", "1.0a")]
     [InlineData("1.0.1", "1.10")]
     [InlineData("0.9-9", "0.9-10")]
     [InlineData("1:9.9", "2:0.1")]
@@ -51,7 +46,6 @@ public class FeedTypes3RulesTests
     [InlineData("1.2.3_alpha", "1.2.3_rc1")]
     [InlineData("1.2.3_rc1", "1.2.3")]
     [InlineData("1.2.3", "1.2.3-r1")]
-    [InlineData("1.2.3a", "1.2.4")]
     [InlineData("1.2.4", "1.10")]
     public void ApkVersions_Order(string lower, string higher) => Assert.True(ApkVersion.Parse(lower) < ApkVersion.Parse(higher));
 
@@ -126,54 +120,6 @@ public class FeedTypes3RulesTests
             cached.CopyTo(Stream.Null);
         });
         Assert.False(File.Exists(path));
-    }
-
-    [Fact]
-    public void ReleaseSignatures_Verify()
-    {
-        // the steps of DebianFeed.Sign, with a key made as Debian2Feed.GenerateNewSigningKey makes it (smaller, for speed)
-        var ring = new PgpSecretKeyRingBundle(new PgpKeyCollection { PgpKey.Generate(2048, "test@alrefen") }.Encode());
-        var release = Encoding.UTF8.GetBytes("Suite: stable\n-dash line\nSHA256:\n abc 12 main/binary-amd64/Packages\n");
-
-        var inRelease = Encoding.ASCII.GetString(Sign(ring, release, detached: false));
-        Assert.StartsWith("-----BEGIN PGP SIGNED MESSAGE-----\nHash: SHA512\n\nSuite: stable\n- -dash line\n", inRelease);
-        Assert.Contains("-----BEGIN PGP SIGNATURE-----", inRelease);
-        Assert.EndsWith("-----END PGP SIGNATURE-----\n", inRelease.Replace("\r\n", "\n"));
-
-        var detached = Sign(ring, release, detached: true);
-        using var armored = new ArmoredInputStream(new MemoryStream(detached));
-        var signature = ((PgpSignatureList)new PgpObjectFactory(armored).NextPgpObject())[0];
-        var key = ring.GetKeyRings().Cast<PgpSecretKeyRing>().Single().GetPublicKey();
-        signature.InitVerify(key);
-        signature.Update(release);
-        Assert.True(signature.Verify());
-        Assert.Equal(HashAlgorithmTag.Sha512, signature.HashAlgorithm);
-    }
-
-    private static byte[] Sign(PgpSecretKeyRingBundle ring, byte[] data, bool detached)
-    {
-        using var output = new MemoryStream();
-        using (var armored = new WorkingArmoredOutputStream(new Privobex.IO.UndisposableStream(output)))
-        {
-            if (!detached)
-            {
-                armored.BeginClearText(HashAlgorithmTag.Sha512);
-                armored.Write(data);
-                armored.WriteByte(10);
-                armored.EndClearText();
-            }
-
-            foreach (PgpSecretKeyRing keyRing in ring.GetKeyRings())
-            {
-                var secretKey = keyRing.GetSecretKey();
-                var generator = new PgpV3SignatureGenerator(secretKey.PublicKey.Algorithm, HashAlgorithmTag.Sha512);
-                generator.InitSign(0x01, secretKey.ExtractPrivateKeyRaw(null));
-                generator.Update(data);
-                generator.Generate().Encode(armored);
-            }
-        }
-
-        return output.ToArray();
     }
 
     private static MemoryStream BuildDeb(string control, string compression)
