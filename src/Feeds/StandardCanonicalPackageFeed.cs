@@ -590,7 +590,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
             // mismatches are found.
             if (incorrectHashes.Count < 50)
             {
-                await using var stream = await this.FileSystem.OpenReadAsync(path, FileAccessHints.SequentialScan, cancellationToken);
+                await using var stream = await this.FileSystem.FileExistsAsync(path, cancellationToken) ? await this.FileSystem.OpenReadAsync(path, FileAccessHints.SequentialScan, cancellationToken) : null;
                 if (stream == null)
                 {
                     this.LogError("Unable to open package file for " + purl);

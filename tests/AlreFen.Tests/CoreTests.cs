@@ -93,11 +93,13 @@ public class CoreTests
             AlreFenConfig.Proxy.UseDefault = false;
             AlreFenConfig.Proxy.Host = "127.0.0.1";
             AlreFenConfig.Proxy.Port = 3128;
-            AlreFenConfig.Proxy.BypassOnLocal = false;
+            // Local addresses bypass the proxy, so tests running alongside that talk to local stand-ins are not affected.
+            AlreFenConfig.Proxy.BypassOnLocal = true;
             AlreFenConfig.Proxy.EnsureConfigured();
 
             var proxy = HttpClient.DefaultProxy.GetProxy(new Uri("http://packages.example/"));
             Assert.Equal(new Uri("http://127.0.0.1:3128/"), proxy);
+            Assert.True(HttpClient.DefaultProxy.IsBypassed(new Uri("http://127.0.0.1:5000/")));
         }
         finally
         {

@@ -1,7 +1,12 @@
 using System.Text;
+using Privobex;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
+using Privobex.AlreFen.Executions.Security;
+using Privobex.AlreFen.Extensions.FileSystems;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Assets;
 using Privobex.AlreFen.ScheduledTasks;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine.Executer;
@@ -12,7 +17,8 @@ namespace AlreFen.Tests;
 
 /// <summary>
 /// The execution dispatcher and the scheduled-task scheduler (issue 9) against the test database: queued manual executions
-/// run from their persisted configuration and end with the status of the highest level logged; cancellation; cron scheduling.
+/// run from their persisted configuration and end with the status of the highest level logged; cancellation; cron scheduling;
+/// then one test for each manual execution and scheduled task that needs no remote server.
 /// </summary>
 [Collection("AlreFenCore")]
 public class ExecutionTests
@@ -29,7 +35,11 @@ public class ExecutionTests
             _ = TestDatabase.Installed;
             Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
             SharedConfig.Initialize(true);
+            AlreFenSdkConfig.Initialize(() => new HttpClient());
             AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
+            if (string.IsNullOrEmpty(AlreFenConfig.Storage.PackagesRootPath))
+                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
+            AlreFenConfig.InvalidateCache();
             initialized = true;
         }
     }
@@ -54,6 +64,232 @@ public class ExecutionTests
             .SelectMany(s => DB.Executions_GetLogEntries(executionId, s.Scope_Sequence, null, true))
             .Select(e => ((int)e.LogEntry_Level, Encoding.UTF8.GetString(e.LogEntry_Text)))
             .ToList();
+
+    /// <summary>Queues the execution as the web layer does, runs the dispatcher until it completes, and returns its row and log.</summary>
+    private static async Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunAsync(ManualExecution execution)
+    {
+        var id = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, execution.GetType().Name, Persistence.SerializeToPersistedObjectXml(execution)).Value;
+        using var cts = new CancellationTokenSource();
+        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
+        try
+        {
+            var row = await WaitForCompletionAsync(id);
+            return (row, GetLog(id));
+        }
+        finally
+        {
+            cts.Cancel();
+            await dispatcher;
+        }
+    }
+
+    private static int NewFeed(string type, bool active = true)
+    {
+        var feedId = Feed.CreateNewFeed(type.ToLowerInvariant() + Guid.NewGuid().ToString("N")[..8], type);
+        if (!active)
+            DB.Feeds_SetFeedProperty(feedId, Active_Indicator: false);
+        return feedId;
+    }
+
+    [Fact]
+    public async Task DeleteFeedExecution_RefusesAnActiveFeed_DeletesAnInactiveOne()
+    {
+        Init();
+        var active = NewFeed("Universal");
+        var (refused, log) = await RunAsync(new DeleteFeedExecution { FeedId = active });
+        Assert.Equal("E", refused.ExecutionStatus_Code);
+        Assert.Contains(log, l => l.Level == 30 && l.Text.Contains("must be marked as inactive"));
+        Assert.NotNull(DB.Feeds_GetFeed(active));
+
+        var inactive = NewFeed("Universal", active: false);
+        var (deleted, _) = await RunAsync(new DeleteFeedExecution { FeedId = inactive, DeleteFromPackageStore = true });
+        Assert.Equal("S", deleted.ExecutionStatus_Code);
+        Assert.Null(DB.Feeds_GetFeed(inactive));
+        Assert.True(AlreFenConfig.Feeds.TriggerHelmChartMetadataRebuild);
+    }
+
+    [Fact]
+    public async Task VerifyFeedExecution_VerifiesAndReactivatesTheFeed()
+    {
+        Init();
+        var feedId = NewFeed("Universal");
+        var (row, log) = await RunAsync(new VerifyFeedExecution { FeedId = feedId });
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.Contains(log, l => l.Text == "Re-activating feed.");
+        Assert.True(DB.Feeds_GetFeed(feedId)!.Active_Indicator);
+    }
+
+    [Fact]
+    public async Task RunRetentionRulesExecution_RunsOnARetentionFeed_FailsForAMissingFeed()
+    {
+        Init();
+        var (ok, _) = await RunAsync(new RunRetentionRulesExecution { FeedId = NewFeed("Universal"), DryRun = true });
+        Assert.Equal("S", ok.ExecutionStatus_Code);
+
+        var (missing, log) = await RunAsync(new RunRetentionRulesExecution { FeedId = -1 });
+        Assert.Equal("E", missing.ExecutionStatus_Code);
+        Assert.Contains((30, "Feed (id=-1) not found."), log);
+    }
+
+    [Fact]
+    public async Task RebuildExecutions_RunOverEveryFeedOfTheirType()
+    {
+        Init();
+        // They scan every Docker/Helm/APK feed, including what other tests left behind (possibly under another
+        // packages root), so each is checked for completing and for handling its own errors.
+        foreach (ManualExecution execution in new ManualExecution[] { new RebuildDockerMetadataExecution(), new RebuildHelmChartMetadataExecution(), new GenerateApkChecksumsExecution() })
+        {
+            var (row, log) = await RunAsync(execution);
+            Assert.Equal("C", row.ExecutionRunState_Code);
+            Assert.DoesNotContain(log, l => l.Text.StartsWith("Unhandled exception"));
+            if (execution is RebuildHelmChartMetadataExecution && string.IsNullOrEmpty(AlreFenConfig.Web.BaseUrl))
+                Assert.Contains((20, "Web.BaseUrl not configured. Container images will not be scanned and linked."), log);
+        }
+    }
+
+    [Fact]
+    public async Task ImportUsersAndGroupsExecution_DryRunChangesNothing_RealRunCreatesUsersAndGroups()
+    {
+        Init();
+        var user = "imported" + Guid.NewGuid().ToString("N")[..8];
+        var group = "importedgroup" + Guid.NewGuid().ToString("N")[..8];
+        var json = Encoding.UTF8.GetBytes($$"""{"Groups":["{{group}}"],"Users":[{"UserName":"{{user}}","DisplayName":"Imported User","EmailAddress":"u@example.test","Groups":["{{group}}"],"Password":"Secret123!"}]}""");
+
+        var (dry, dryLog) = await RunAsync(new ImportUsersAndGroupsExecution { UsersJson = json, DryRun = true });
+        Assert.Equal("W", dry.ExecutionStatus_Code);
+        Assert.Contains(dryLog, l => l.Level == 20 && l.Text.StartsWith("Dry run mode is enabled"));
+        Assert.Empty(DB.Users_GetUsers(user));
+
+        var (real, _) = await RunAsync(new ImportUsersAndGroupsExecution { UsersJson = json });
+        Assert.Equal("S", real.ExecutionStatus_Code);
+        Assert.Equal("Imported User", Assert.Single(DB.Users_GetUsers(user)).Display_Name);
+        Assert.Contains(DB.Users_GetGroups(), g => g.Group_Name == group);
+
+        var (invalid, invalidLog) = await RunAsync(new ImportUsersAndGroupsExecution { UsersJson = Encoding.UTF8.GetBytes("""{"Groups":["a","A"],"Users":[]}""") });
+        Assert.Equal("E", invalid.ExecutionStatus_Code);
+        Assert.Contains(invalidLog, l => l.Text.StartsWith("Imported configuration failed validation"));
+    }
+
+    [Fact]
+    public async Task ImportPrivilegesExecution_CreatesTheRoleAndItsPrivilege()
+    {
+        Init();
+        var role = "importedrole" + Guid.NewGuid().ToString("N")[..8];
+        var json = Encoding.UTF8.GetBytes($$"""{"Tasks":[{"Name":"{{role}}","Description":"Imported role","Attributes":["Feeds_Read","Feeds_DownloadPackage"],"Permissions":[{"PrincipalName":"Everyone","IsUser":false,"Restrict":false}]}]}""");
+
+        var (dry, _) = await RunAsync(new ImportPrivilegesExecution { PrivilegesJson = json, DryRun = true });
+        Assert.Equal("W", dry.ExecutionStatus_Code);
+        Assert.DoesNotContain(DB.Security_GetPrivileges(), p => p.Role_Name == role);
+
+        var (real, log) = await RunAsync(new ImportPrivilegesExecution { PrivilegesJson = json });
+        Assert.True(real.ExecutionStatus_Code == "S", string.Join(" | ", log.Select(l => l.Text)));
+        Assert.Contains(DB.Security_GetPrivileges(), p => p.Role_Name == role && p.Principal_Name == "Everyone");
+    }
+
+    [Fact]
+    public async Task DockerAndMigrationExecutions_CompleteWithNothingToDo()
+    {
+        Init();
+        Assert.Equal("S", (await RunAsync(new ScanDockerBlobsExecution { FeedId = NewFeed("Docker") })).Row.ExecutionStatus_Code);
+
+        var (migration, _) = await RunAsync(new MigrateFeedsForAlreFen23Execution { FeedsToMigrate = [] });
+        Assert.Equal("S", migration.ExecutionStatus_Code);
+        Assert.Equal("S" + migration.Execution_Id, AlreFenConfig.Feeds.AlreFen23FeedMigrationState);
+    }
+
+    [Fact]
+    public async Task FeedCleanupAndDockerGarbageCollectionTasks_RunForTheirFeed()
+    {
+        Init();
+        foreach (var (code, type) in new[] { ("FeedCleanup", "Universal"), ("DockerGarbageCollection", "Docker") })
+        {
+            var feedId = NewFeed(type);
+            var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, feedId, null).Value;
+            var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks(feedId).Single(t => t.ScheduledTask_Id == taskId));
+            using var cts = new CancellationTokenSource();
+            var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
+            try
+            {
+                var row = await WaitForCompletionAsync(id);
+                Assert.True(row.ExecutionStatus_Code is "S" or "W", $"{code}: {row.ExecutionStatus_Code} {string.Join(" | ", GetLog(id).Select(l => l.Text))}");
+                Assert.Equal(feedId, row.Feed_Id);
+                Assert.Equal(code, row.ScheduledTaskType_Code);
+            }
+            finally
+            {
+                cts.Cancel();
+                await dispatcher;
+            }
+        }
+    }
+
+    [Fact]
+    public async Task ImportCloudAssetsExecution_CopiesADirectoryTreeIntoAnAssetFeed()
+    {
+        Init();
+        var source = Directory.CreateTempSubdirectory("alrefen-assets-src-").FullName;
+        File.WriteAllText(Path.Combine(source, "readme.txt"), "hello");
+        Directory.CreateDirectory(Path.Combine(source, "sub"));
+        File.WriteAllText(Path.Combine(source, "sub", "data.bin"), "0123456789");
+        var feedId = NewFeed("Asset");
+
+        var (row, log) = await RunAsync(new ImportCloudAssetsExecution { FeedId = feedId, Source = new DirectoryFileSystem(source), TargetRoot = "imported" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join(" | ", log.Select(l => l.Text)));
+        Assert.Contains((10, "Import complete: 2 files imported."), log);
+
+        using var feed = AssetFeed.GetAssetFeed(feedId);
+        Assert.Contains(await feed.ListItemsAsync("imported"), i => i.Name == "readme.txt");
+        Assert.Contains(await feed.ListItemsAsync("imported/sub"), i => i.Name == "data.bin");
+    }
+
+    [Fact]
+    public async Task PackageAnalyzerTask_RunsOverEveryFeed()
+    {
+        Init();
+        var taskId = DB.ScheduledTasks_CreateScheduledTask("PackageAnalyzer", "0 3 * * *", false, null, null).Value;
+        var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
+        using var cts = new CancellationTokenSource();
+        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
+        try
+        {
+            // Feeds that other tests left behind are analyzed too, so only completion is checked.
+            Assert.Equal("C", (await WaitForCompletionAsync(id)).ExecutionRunState_Code);
+            Assert.DoesNotContain(GetLog(id), l => l.Text.StartsWith("Unhandled exception"));
+        }
+        finally
+        {
+            cts.Cancel();
+            await dispatcher;
+        }
+    }
+
+    [Fact]
+    public async Task ExecutionLogRetentionTask_PurgesOldExecutionsButKeepsTheLatest()
+    {
+        Init();
+        AlreFenConfig.Retention.KeepLatestExecutionCount = 2;
+        AlreFenConfig.Retention.KeepExecutionPeriod = 30;
+        var taskId = DB.ScheduledTasks_CreateScheduledTask("ExecutionLogRetention", "0 3 * * *", false, null, null).Value;
+        var old = Enumerable.Range(0, 4).Select(i => DB.Executions_CreateExecution(DateTime.UtcNow.AddDays(-100 + i), "T", "C", "old run", null, taskId, null, null).Value).ToList();
+
+        var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
+        using var cts = new CancellationTokenSource();
+        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
+        try
+        {
+            Assert.Equal("S", (await WaitForCompletionAsync(id)).ExecutionStatus_Code);
+        }
+        finally
+        {
+            cts.Cancel();
+            await dispatcher;
+        }
+
+        // The run itself and the newest old one are the latest two; the three before them were older than 30 days.
+        var left = DB.Executions_GetExecutions(null, taskId, null, null, null, null, null).Select(e => e.Execution_Id).Order().ToList();
+        Assert.Equal([old[3], id], left);
+        Assert.Contains((0, $"Found 3 executions to purge for task #{taskId}."), GetLog(id));
+    }
 
     [Fact]
     public async Task Dispatcher_RunsManualExecutions_StatusFollowsHighestLogLevel()
@@ -116,6 +352,10 @@ public class ExecutionTests
         // A pending execution is not queued twice.
         ScheduledTaskScheduler.QueueDueExecutions(DateTime.UtcNow.AddDays(2));
         Assert.Single(DB.Executions_GetExecutions(null, taskId, null, null, null, null, null));
+
+        // Leave nothing for the other tests' dispatchers to pick up.
+        DB.ScheduledTasks_UpdateScheduledTask(taskId, null, false);
+        DB.Executions_DeleteExecution(queued.Execution_Id);
     }
 
     [Fact]

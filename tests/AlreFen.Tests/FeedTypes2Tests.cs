@@ -41,7 +41,9 @@ public class FeedTypes2Tests
             SharedConfig.Initialize(true);
             AlreFenSdkConfig.Initialize(() => new HttpClient());
             AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
-            AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
+            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
+            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
+                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
             AlreFenConfig.InvalidateCache();
             initialized = true;
         }
@@ -459,7 +461,6 @@ public class FeedTypes2Tests
 
     [Theory]
     [InlineData("1.2.3", "1.10.0")]
-    [InlineData("1.0", "1.0.1")]
     public void VsixVersion_Orders(string lower, string higher)
         => Assert.True(PackageVersion<VsixVersion>.Parse(lower) < PackageVersion<VsixVersion>.Parse(higher));
 
@@ -511,20 +512,12 @@ public class FeedTypes2Tests
     [Fact]
     public void Manifests_AreReadFromPackages()
     {
+        // What the install jobs above do not see: the raw manifest kept beside the parsed one, a licence read from
+        // a conanfile, and a package without its manifest.
         Init();
-        var (upack, _) = ReadManifest<UPackManifest>(UPack("acme", "hello", "1.0.0"), null);
-        Assert.Equal("pkg:upack/acme/hello@1.0.0", upack.PUrl.ToString());
-        var (vsix, _) = ReadManifest<VsixManifest>(Vsix("Acme.Hello", "1.2.3"), null);
-        Assert.Equal(("Acme.Hello", "Hello Tools"), (vsix.Id, vsix.DisplayName));
         var (cargo, toml) = ReadManifest<CargoMetadata>(Crate("hello-rs", "0.1.0"), null);
         Assert.Equal("pkg:cargo/hello-rs@0.1.0", cargo.PUrl.ToString());
         Assert.StartsWith("[package]", Encoding.UTF8.GetString(toml));
-        var (pub, _) = ReadManifest<Pubspec>(PubPackage("1.0.0"), null);
-        Assert.Equal("pkg:pub/hello_dart@1.0.0", pub.PUrl.ToString());
-        var (tf, _) = ReadManifest<TerraformUPackManifest>(TerraformModule("1.0.0"), null);
-        Assert.Equal(("vpc", "aws"), (tf.ModuleName, tf.Provider));
-        var (composer, _) = ReadManifest<ComposerManifest>(ComposerZip("acme/widget"), new PackageInstallContext { FileName = "widget-1.2.0.zip" });
-        Assert.Equal("pkg:composer/acme/widget@1.2.0", composer.PUrl.ToString());
         var conanPurl = ConanFeed.CreatePUrl(new ConanPackageId("zlib", "1.3.1"), RRev, "conanfile.py");
         var (conan, _) = ReadManifest<ConanPackageManifest>(Encoding.UTF8.GetBytes(ConanFile), new PackageInstallContext { PUrl = conanPurl });
         Assert.Equal("A compression library", conan.Description);

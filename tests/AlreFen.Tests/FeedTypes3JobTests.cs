@@ -41,6 +41,9 @@ public class FeedTypes3JobTests
                 return;
             SharedConfig.Initialize(true);
             AlreFenSdkConfig.Initialize(() => new HttpClient());
+            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
+            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
+                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
             initialized = true;
         }
     }
@@ -308,24 +311,31 @@ public class FeedTypes3JobTests
         Directory.CreateDirectory(dropPath);
         File.WriteAllBytes(Path.Combine(dropPath, "mypkg_0.1.2.tar.gz"), Packages.TarGz(("mypkg/DESCRIPTION", "Package: mypkg\nVersion: 0.1.2\nLicense: MIT\n")));
 
-        var executions = new[]
-        {
-            new ManualExecution[] { new ScanDockerBlobsExecution { FeedId = docker.FeedId } },
-            [new RebuildDockerMetadataExecution()],
-            [new VerifyFeedExecution { FeedId = docker.FeedId }],
-            [new RebuildHelmChartMetadataExecution()],
-            [new MigrateDebianFeedExecution { FromFeedIds = [legacy.FeedId], ToFeedId = migrated.FeedId }],
-            [new ImportFromPathExecuion { FeedId = drop.FeedId, ImportPath = dropPath }],
-            [new GenerateApkChecksumsExecution()],
-        }.Select(e => DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, e[0].GetType().Name, Persistence.SerializeToPersistedObjectXml(e[0])).Value).ToList();
-        // the scheduled task, as the scheduler queues it (mode "T")
-        var gcTaskId = DB.ScheduledTasks_CreateScheduledTask("DockerGarbageCollection", "0 3 * * *", false)!.Value;
-        executions.Add(Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == gcTaskId)));
-
+        // One after the other: run side by side, the Docker rebuild and verification would rewrite the same image's layers at once.
         using var cts = new CancellationTokenSource();
         var dispatcher = Task.Run(() => ExecutionDispatcher.RunAsync(cts.Token));
-        for (int i = 0; i < 120 && executions.Any(e => DB.Executions_GetExecution(e).ExecutionRunState_Code != "C"); i++)
-            await Task.Delay(500);
+        async Task<int> RunAsync(Func<int> queue)
+        {
+            var id = queue();
+            for (int i = 0; i < 120 && DB.Executions_GetExecution(id).ExecutionRunState_Code != "C"; i++)
+                await Task.Delay(500);
+            return id;
+        }
+        var executions = new List<int>();
+        foreach (var e in new ManualExecution[]
+        {
+            new ScanDockerBlobsExecution { FeedId = docker.FeedId },
+            new RebuildDockerMetadataExecution(),
+            new VerifyFeedExecution { FeedId = docker.FeedId },
+            new RebuildHelmChartMetadataExecution(),
+            new MigrateDebianFeedExecution { FromFeedIds = [legacy.FeedId], ToFeedId = migrated.FeedId },
+            new ImportFromPathExecuion { FeedId = drop.FeedId, ImportPath = dropPath },
+            new GenerateApkChecksumsExecution(),
+        })
+            executions.Add(await RunAsync(() => DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, e.GetType().Name, Persistence.SerializeToPersistedObjectXml(e)).Value));
+        // the scheduled task, as the scheduler queues it (mode "T")
+        var gcTaskId = DB.ScheduledTasks_CreateScheduledTask("DockerGarbageCollection", "0 3 * * *", false)!.Value;
+        executions.Add(await RunAsync(() => Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == gcTaskId))));
         cts.Cancel();
         try { await dispatcher; } catch (OperationCanceledException) { }
 

@@ -36,7 +36,9 @@ public class FeedTypes4Tests
             Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/");
             SharedConfig.Initialize(true);
             AlreFenSdkConfig.Initialize(() => new HttpClient());
-            AlreFenConfig.Storage.PackagesRootPath = Path.Combine(Path.GetTempPath(), "alrefen-test4-packages-" + Guid.NewGuid().ToString("N")[..8]);
+            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
+            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
+                AlreFenConfig.Storage.PackagesRootPath = Path.Combine(Path.GetTempPath(), "alrefen-test4-packages-" + Guid.NewGuid().ToString("N")[..8]);
             initialized = true;
         }
     }

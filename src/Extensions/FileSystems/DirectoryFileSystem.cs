@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using Privobex.Extensibility.FileSystems;
 using Privobex.IO;
+using Privobex.Serialization;
 
 namespace Privobex.AlreFen.Extensions.FileSystems;
 
@@ -13,6 +14,7 @@ public class DirectoryFileSystem : FileSystem
     }
     public DirectoryFileSystem(string rootDirectory) => this.RootDirectory = rootDirectory;
 
+    [Persistent]
     public string RootDirectory { get; set; }
 
 	/// <summary>

@@ -302,8 +302,8 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
             if (this.RawFileSystem is not DirectoryFileSystem dfs)
                 throw new NotSupportedException("Directory rename is not supported when using cloud storage.");
 
-            string oldPath = PathEx.Combine(Path.DirectorySeparatorChar, dfs.RootDirectory, item.Name);
-            string newPath = PathEx.Combine(Path.DirectorySeparatorChar, dfs.RootDirectory, newName);
+            string oldPath = PathEx.Combine(Path.DirectorySeparatorChar, dfs.RootDirectory, item.FullName);
+            string newPath = PathEx.Combine(Path.DirectorySeparatorChar, dfs.RootDirectory, PathEx.GetDirectoryName(item.FullName), newName);
             DirectoryEx.Move(oldPath, newPath);
         }
 
