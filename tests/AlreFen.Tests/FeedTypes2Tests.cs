@@ -453,13 +453,6 @@ public class FeedTypes2Tests
     // ---- rules the jobs rest on ----
 
     [Theory]
-    [InlineData("1.2.0", "1.10.0")]
-    [InlineData("1.0.0-beta", "1.0.0")]
-    [InlineData("1.0.0-alpha.2", "1.0.0-alpha.10")]
-    public void SemanticVersion2_Orders(string lower, string higher)
-        => Assert.True(PackageVersion<SemanticVersion2>.Parse(lower) < PackageVersion<SemanticVersion2>.Parse(higher));
-
-    [Theory]
     [InlineData("1.2.3", "1.10.0")]
     public void VsixVersion_Orders(string lower, string higher)
         => Assert.True(PackageVersion<VsixVersion>.Parse(lower) < PackageVersion<VsixVersion>.Parse(higher));

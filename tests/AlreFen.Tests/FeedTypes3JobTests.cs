@@ -312,13 +312,15 @@ public class FeedTypes3JobTests
         File.WriteAllBytes(Path.Combine(dropPath, "mypkg_0.1.2.tar.gz"), Packages.TarGz(("mypkg/DESCRIPTION", "Package: mypkg\nVersion: 0.1.2\nLicense: MIT\n")));
 
         // One after the other: run side by side, the Docker rebuild and verification would rewrite the same image's layers at once.
-        using var cts = new CancellationTokenSource();
-        var dispatcher = Task.Run(() => ExecutionDispatcher.RunAsync(cts.Token));
         async Task<int> RunAsync(Func<int> queue)
         {
             var id = queue();
+            using var cts = new CancellationTokenSource();
+            var dispatcher = Task.Run(() => ExecutionDispatcher.RunAsync(cts.Token));
             for (int i = 0; i < 120 && DB.Executions_GetExecution(id).ExecutionRunState_Code != "C"; i++)
                 await Task.Delay(500);
+            cts.Cancel();
+            try { await dispatcher; } catch (OperationCanceledException) { }
             return id;
         }
         var executions = new List<int>();
@@ -336,8 +338,6 @@ public class FeedTypes3JobTests
         // the scheduled task, as the scheduler queues it (mode "T")
         var gcTaskId = DB.ScheduledTasks_CreateScheduledTask("DockerGarbageCollection", "0 3 * * *", false)!.Value;
         executions.Add(await RunAsync(() => Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == gcTaskId))));
-        cts.Cancel();
-        try { await dispatcher; } catch (OperationCanceledException) { }
 
         foreach (var e in executions)
             Assert.Contains(DB.Executions_GetExecution(e).ExecutionStatus_Code, new[] { "S", "W" });
