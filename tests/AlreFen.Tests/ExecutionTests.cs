@@ -37,7 +37,7 @@ public class ExecutionTests
             SharedConfig.Initialize(true);
             AlreFenSdkConfig.Initialize(() => new HttpClient());
             AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
-            if (string.IsNullOrEmpty(AlreFenConfig.Storage.PackagesRootPath))
+            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
                 AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
             AlreFenConfig.InvalidateCache();
             initialized = true;
