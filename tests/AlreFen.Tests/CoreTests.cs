@@ -29,23 +29,10 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class CoreTests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    /// <summary>The process reads its settings from the installed test database, as the program does at start.</summary>
     private static void Init()
     {
-        lock (initLock)
-        {
-            var cs = TestDatabase.Installed;
-            if (initialized)
-                return;
-            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
-            SharedConfig.Initialize(true);
-            Assert.Equal(cs, SharedConfig.PostgresConnectionString);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            initialized = true;
-        }
+        TestDatabase.InitCore();
+        Assert.Equal(TestDatabase.Installed, SharedConfig.PostgresConnectionString);
     }
 
     private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];

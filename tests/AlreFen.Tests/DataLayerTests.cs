@@ -14,20 +14,7 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class DataLayerTests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            _ = TestDatabase.Installed;
-            if (initialized)
-                return;
-            SharedConfig.Initialize(true);
-            initialized = true;
-        }
-    }
+    private static void Init() => TestDatabase.InitCore();
 
     private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
 

@@ -23,26 +23,7 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class ExecutionTests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            if (initialized)
-                return;
-            _ = TestDatabase.Installed;
-            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
-            SharedConfig.Initialize(true);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
-            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
-                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
-            AlreFenConfig.InvalidateCache();
-            initialized = true;
-        }
-    }
+    private static void Init() => TestDatabase.InitCore();
 
     private static int Queue(TestExecution execution, string name)
         => DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, name, Persistence.SerializeToPersistedObjectXml(execution)).Value;

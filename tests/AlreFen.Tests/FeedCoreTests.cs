@@ -25,29 +25,7 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class FeedCoreTests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            _ = TestDatabase.Installed;
-            if (initialized)
-                return;
-            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
-            SharedConfig.Initialize(true);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
-            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
-                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
-            // connector index files (CachedIndexFileMan) go under the local storage path: one per test run
-            if (Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH") == null)
-                Environment.SetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH", Directory.CreateTempSubdirectory("alrefen-local-").FullName);
-            AlreFenConfig.InvalidateCache();
-            initialized = true;
-        }
-    }
+    private static void Init() => TestDatabase.InitCore();
 
     private static T NewFeed<T>(string type) where T : Feed
     {

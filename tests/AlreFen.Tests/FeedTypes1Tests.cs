@@ -20,27 +20,9 @@ namespace AlreFen.Tests;
 /// through the real feed classes against the test database, on packages built here in each format; then the rules they rest on.
 /// </summary>
 [Collection("AlreFenCore")]
-public class FeedTypes1Tests
+public partial class FeedTypes1Tests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            _ = TestDatabase.Installed;
-            if (initialized)
-                return;
-            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
-            SharedConfig.Initialize(true);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
-            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
-                AlreFenConfig.Storage.PackagesRootPath = Path.Combine(Path.GetTempPath(), "alrefen-test-packages-" + Guid.NewGuid().ToString("N")[..8]);
-            initialized = true;
-        }
-    }
+    private static void Init() => TestDatabase.InitCore();
 
     private static T NewFeed<T>(string type) where T : Feed
     {
@@ -99,10 +81,6 @@ public class FeedTypes1Tests
         ("package/package.json", Encoding.UTF8.GetBytes($$"""{"name":"{{name}}","version":"{{version}}","description":"npm {{version}}","license":"MIT"}""")),
         ("package/index.js", "module.exports = 1;"u8.ToArray())));
     private const string PkgInfo = "Metadata-Version: 2.1\nName: Foo_Bar\nVersion: {0}\nSummary: pypi test\nLicense: MIT\nRequires-Python: >=3.8\n\nText.\n";
-    private static MemoryStream Wheel(string version) => Zip(
-        ("foo_bar/__init__.py", ""),
-        ($"foo_bar-{version}.dist-info/METADATA", string.Format(PkgInfo, version)),
-        ($"foo_bar-{version}.dist-info/RECORD", ""));
     private static MemoryStream Sdist(string version) => new(Tar(true, ($"foo_bar-{version}/PKG-INFO", Encoding.UTF8.GetBytes(string.Format(PkgInfo, version)))));
     private static MemoryStream Gem(string name, string version) => new(Tar(false,
         ("metadata.gz", Gzip($"""

@@ -27,27 +27,7 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class FeedTypes2Tests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            _ = TestDatabase.Installed;
-            if (initialized)
-                return;
-            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
-            SharedConfig.Initialize(true);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
-            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
-            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
-                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
-            AlreFenConfig.InvalidateCache();
-            initialized = true;
-        }
-    }
+    private static void Init() => TestDatabase.InitCore();
 
     private static T NewFeed<T>(string type) where T : Feed
     {

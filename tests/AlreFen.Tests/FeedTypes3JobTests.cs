@@ -29,24 +29,7 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class FeedTypes3JobTests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            _ = TestDatabase.Installed;
-            if (initialized)
-                return;
-            SharedConfig.Initialize(true);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
-            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
-                AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
-            initialized = true;
-        }
-    }
+    private static void Init() => TestDatabase.InitCore();
 
     private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
     private static T NewFeed<T>(string type, FeedConfig? config = null) where T : Feed => (T)Feed.GetFeed(Feed.CreateNewFeed(Unique(type.ToLowerInvariant() + "-"), type, config))!;

@@ -20,107 +20,18 @@ namespace AlreFen.Tests;
 /// status, RubyGems latest_specs, Maven2 snapshot and plugin metadata, PyPI wheel repackaging, legacy Maven classifier files,
 /// computed hashes, feed size and promotion; then version rules. Packages are built here in each format.
 /// </summary>
-[Collection("AlreFenCore")]
-public class FeedTypes4Tests
+public partial class FeedTypes1Tests
 {
-    private static readonly object initLock = new();
-    private static bool initialized;
-
-    private static void Init()
-    {
-        lock (initLock)
-        {
-            _ = TestDatabase.Installed;
-            if (initialized)
-                return;
-            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/");
-            SharedConfig.Initialize(true);
-            AlreFenSdkConfig.Initialize(() => new HttpClient());
-            // One packages root per test run, whichever class comes first: the Linux default is shared by every run.
-            if (string.IsNullOrEmpty(DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
-                AlreFenConfig.Storage.PackagesRootPath = Path.Combine(Path.GetTempPath(), "alrefen-test4-packages-" + Guid.NewGuid().ToString("N")[..8]);
-            initialized = true;
-        }
-    }
-
-    private static T NewFeed<T>(string type) where T : Feed
-    {
-        var name = type.ToLowerInvariant() + "-" + Guid.NewGuid().ToString("N")[..8];
-        DB.Feeds_CreateFeed(name, type, null);
-        return (T)Feed.GetFeed(name)!;
-    }
-
-    private static MemoryStream Zip(params (string Name, string Text)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-        {
-            foreach (var (name, text) in entries)
-            {
-                using var w = new StreamWriter(zip.CreateEntry(name).Open());
-                w.Write(text);
-            }
-        }
-        ms.Position = 0;
-        return ms;
-    }
-    private static byte[] Tar(bool gzip, params (string Name, byte[] Data)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (Stream outer = gzip ? new GZipStream(ms, CompressionLevel.Fastest, true) : ms)
-        using (var tar = new TarWriter(outer, TarEntryFormat.Ustar, leaveOpen: true))
-        {
-            foreach (var (name, data) in entries)
-                tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(data) });
-        }
-        return ms.ToArray();
-    }
-    private static byte[] Gzip(string text)
-    {
-        var ms = new MemoryStream();
-        using (var gz = new GZipStream(ms, CompressionLevel.Fastest, true))
-            gz.Write(Encoding.UTF8.GetBytes(text));
-        return ms.ToArray();
-    }
-    private static MemoryStream NpmTgz(string name, string version) => new(Tar(true,
-        ("package/package.json", Encoding.UTF8.GetBytes($$"""{"name":"{{name}}","version":"{{version}}","description":"npm {{version}}","license":"MIT"}""")),
-        ("package/index.js", "module.exports = 1;"u8.ToArray())));
-    private const string PkgInfo = "Metadata-Version: 2.1\nName: Foo_Bar\nVersion: {0}\nSummary: pypi test\nLicense: MIT\nRequires-Python: >=3.8\n\nText.\n";
     private static MemoryStream Wheel(string version) => Zip(
         ("foo_bar/__init__.py", "x = 1\n"),
         ($"foo_bar-{version}.dist-info/METADATA", string.Format(PkgInfo, version)),
         ($"foo_bar-{version}.dist-info/WHEEL", "Wheel-Version: 1.0\nGenerator: test\nRoot-Is-Purelib: true\nTag: py3-none-any\n"),
         ($"foo_bar-{version}.dist-info/RECORD", ""));
-    private static MemoryStream Gem(string name, string version) => new(Tar(false,
-        ("metadata.gz", Gzip($"""
-            --- !ruby/object:Gem::Specification
-            name: {name}
-            version: !ruby/object:Gem::Version
-              version: {version}
-            platform: ruby
-            authors:
-            - Alice
-            dependencies: []
-            licenses:
-            - MIT
-            summary: Test gem
-            rubygems_version: 3.4.10
-            specification_version: 4
-            """)),
-        ("data.tar.gz", Tar(true, ($"lib/{name}.rb", "puts 1"u8.ToArray())))));
     private static string Pom(string artifactId, string version, string packaging = "jar", string name = "Demo") => $"""
         <?xml version="1.0" encoding="UTF-8"?>
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
         <groupId>com.example</groupId><artifactId>{artifactId}</artifactId><version>{version}</version><packaging>{packaging}</packaging><name>{name}</name></project>
         """;
-
-    private static async Task<List<T>> ToListAsync<T>(IAsyncEnumerable<T> source)
-    {
-        var list = new List<T>();
-        await foreach (var item in source)
-            list.Add(item);
-        return list;
-    }
 
     // ---- jobs ----
 

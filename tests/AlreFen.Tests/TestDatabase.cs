@@ -47,6 +47,33 @@ public static class TestDatabase
         }
     }
 
+    private static readonly object initLock = new();
+    private static bool initialized;
+
+    /// <summary>
+    /// Sets the core up once per test run against <see cref="Installed"/>: configuration, SDK, a one-second dispatcher
+    /// throttle, and packages and index files in temporary folders of this run (the Linux defaults are shared by every run).
+    /// </summary>
+    public static void InitCore()
+    {
+        lock (initLock)
+        {
+            _ = Installed;
+            if (initialized)
+                return;
+            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", "http://localhost:8624/;https://localhost:8625/");
+            Privobex.AlreFen.SharedConfig.Initialize(true);
+            Privobex.AlreFen.AlreFenSdkConfig.Initialize(() => new HttpClient());
+            Privobex.AlreFen.AlreFenConfig.Service.ExecutionDispatcherThrottle = 1;
+            if (string.IsNullOrEmpty(Privobex.AlreFen.Data.DB.Configuration_GetValue("Storage.PackagesRootPath")?.Value_Text))
+                Privobex.AlreFen.AlreFenConfig.Storage.PackagesRootPath = Directory.CreateTempSubdirectory("alrefen-packages-").FullName;
+            if (Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH") == null)
+                Environment.SetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH", Directory.CreateTempSubdirectory("alrefen-local-").FullName);
+            Privobex.AlreFen.AlreFenConfig.InvalidateCache();
+            initialized = true;
+        }
+    }
+
     public static (int ExitCode, string Output) RunProgram(IDictionary<string, string>? env, params string[] args)
     {
         using var p = StartProgram(env, args);

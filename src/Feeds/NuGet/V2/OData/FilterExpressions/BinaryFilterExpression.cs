@@ -1,4 +1,4 @@
-// Joined from the older Feeds/NuGet/OData copy for the V2 filter: one-argument ConvertToExpression, versions as PackageVersion<NuGetVersion>.
+// Moved here from the older Feeds/NuGet/OData copy and fitted to the V2 filter: one-argument ConvertToExpression, versions as PackageVersion<NuGetVersion>.
 using System;
 using System.Collections.Generic;
 using System.Linq;
