@@ -28,6 +28,21 @@ try
     SharedConfig.Initialize();
     AlreFenSdkConfig.Initialize(() => new HttpClient());
 
+    // A connection string naming the embedded database (127.0.0.1, port 5728) with no cluster yet: create it first.
+    if (SharedConfig.EmbeddedDatabaseEnabled && !EmbeddedDatabaseMan.IsConfigured)
+    {
+        Console.WriteLine("Initializing the embedded database in " + EmbeddedDatabaseMan.DataDirectory + "...");
+        var init = await EmbeddedDatabaseMan.InitializeDatabaseAsync();
+        if (init.Succeeded)
+        {
+            SharedConfig.AddPostgreSqlConnection(init.ConnectionString!);
+            await EmbeddedDatabaseMan.StartDatabaseAsync();
+            await EmbeddedDatabaseMan.CreateAlreFenDatabaseAsync(init.ConnectionString!);
+        }
+        else
+            Print(init.ProcessOutput);
+    }
+
     if (SharedConfig.EmbeddedDatabaseEnabled && EmbeddedDatabaseMan.IsConfigured)
     {
         if (await EmbeddedDatabaseMan.GetDatabaseStatusAsync() != EmbeddedDatabaseStatus.OK)
@@ -36,6 +51,7 @@ try
             await EmbeddedDatabaseMan.StartDatabaseAsync();
         }
         var update = await EmbeddedDatabaseMan.ExecuteChangeScriptsAsync(SharedConfig.PostgresConnectionString);
+        Print(update);
         if (update.ExitCode != 0)
             DatabaseMan.ChangeScriptError();
     }
@@ -66,3 +82,9 @@ catch (OperationCanceledException) when (stop.IsCancellationRequested)
 }
 Console.WriteLine("AlreFen service stopped.");
 return 0;
+
+static void Print(ProcessOutput output)
+{
+    foreach (var line in output.Lines)
+        (line.Error ? Console.Error : Console.Out).WriteLine(line.Text);
+}

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Npgsql;
+using Privobex.AlreFen.Data.Embedded;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -57,6 +58,48 @@ public class ProgramStartTests
         p.Kill(true);
         Assert.True(error.Found, error.Output);
         Assert.Contains("password authentication failed", error.Output);
+    }
+
+    [Fact]
+    public async Task Run_InitializesStartsAndUpdatesTheEmbeddedDatabase()
+    {
+        // Needs root and the layout the README describes (gosu, /usr/lib/postgresql/17); CI arranges both. An existing
+        // embedded cluster or connection file is left alone.
+        if (Environment.UserName != "root" || !File.Exists("/usr/sbin/gosu") || !File.Exists("/usr/lib/postgresql/17/bin/pg_ctl")
+            || EmbeddedDatabaseMan.IsConfigured || File.Exists("/var/alrefen/packages/.pgsqlconn"))
+            return;
+        try
+        {
+            var first = await RunUntilReadyAsync("Host=127.0.0.1;Port=5728");
+            Assert.Contains("Initializing the embedded database", first);
+            Assert.Contains("change script(s) executed.", first);
+
+            Assert.Equal(0, (await EmbeddedDatabaseMan.StopDatabaseAsync()).ExitCode);
+            Assert.Equal(EmbeddedDatabaseStatus.Stopped, await EmbeddedDatabaseMan.GetDatabaseStatusAsync());
+            // The first run wrote the connection string with the cluster's password to the connection file.
+            var second = await RunUntilReadyAsync(File.ReadAllText("/var/alrefen/packages/.pgsqlconn"));
+            Assert.Contains("Starting the embedded database", second);
+            Assert.Contains("The database is up to date.", second);
+            Assert.Equal(EmbeddedDatabaseStatus.OK, await EmbeddedDatabaseMan.GetDatabaseStatusAsync());
+        }
+        finally
+        {
+            await EmbeddedDatabaseMan.StopDatabaseAsync();
+            if (Directory.Exists(EmbeddedDatabaseMan.DataDirectory))
+                Directory.Delete(EmbeddedDatabaseMan.DataDirectory, true);
+            File.Delete("/var/alrefen/packages/.pgsqlconn");
+        }
+
+        // The embedded database is chosen by a connection string naming 127.0.0.1 port 5728.
+        static async Task<string> RunUntilReadyAsync(string connectionString)
+        {
+            using var p = TestDatabase.StartProgram(Env(connectionString), "run");
+            var ready = await ReadUntilAsync(p, "ready and waiting for executions", TimeSpan.FromSeconds(90));
+            Process.Start("kill", ["-INT", p.Id.ToString()])!.WaitForExit();
+            p.WaitForExit(30_000);
+            Assert.True(ready.Found, ready.Output);
+            return ready.Output;
+        }
     }
 
     private static async Task<(bool Found, string Output)> ReadUntilAsync(Process p, string text, TimeSpan timeout)

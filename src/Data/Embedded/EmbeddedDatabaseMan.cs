@@ -94,11 +94,11 @@ public static partial class EmbeddedDatabaseMan
         }
     }
     public static Task<ProcessOutput> StartDatabaseAsync()
-        => ExecuteBinProcessAsync("pg_ctl", "start", "-D", DataDirectory);
+        => ExecuteBinProcessAsync("pg_ctl", "start", "-D", DataDirectory, "-l", Path.Combine(DataDirectory, "postgresql.log"));
     public static Task<ProcessOutput> StopDatabaseAsync()
         => ExecuteBinProcessAsync("pg_ctl", "stop", "-D", DataDirectory);
     public static Task<ProcessOutput> RestartDatabaseAsync()
-        => ExecuteBinProcessAsync("pg_ctl", "restart", "-D", DataDirectory);
+        => ExecuteBinProcessAsync("pg_ctl", "restart", "-D", DataDirectory, "-l", Path.Combine(DataDirectory, "postgresql.log"));
 
     public static async Task CreateAlreFenDatabaseAsync(string connectionString)
     {
@@ -135,6 +135,9 @@ public static partial class EmbeddedDatabaseMan
             RedirectStandardOutput = true,
             RedirectStandardError = true
         };
+        // Started as `dotnet AlreFen.dll`, the program is the host's first argument.
+        if (Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet")
+            psi.ArgumentList.Insert(0, Environment.GetCommandLineArgs()[0]);
 
         using var process = new Process() { StartInfo = psi };
 
