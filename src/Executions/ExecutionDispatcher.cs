@@ -130,8 +130,8 @@ public static partial class ExecutionDispatcher
                     work = execution.ExecuteAsync(new Context(executionId, token, log));
                 }
 
-                // A job that ignores its token is left behind once the execution is canceled.
-                await work.WaitAsync(token);
+                // A canceled execution ends when its job stops, so nothing it does afterwards goes unlogged.
+                await work;
             }
             catch (ExecutionFailureException ex)
             {

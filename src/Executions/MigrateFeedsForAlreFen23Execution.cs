@@ -80,8 +80,9 @@ public sealed class MigrateFeedsForAlreFen23Execution : ManualExecution
 
                     await importable.ImportLegacyPackageDataAsync(new ImportLegacyPackageDataContext(this.IgnoreFailedPackages, this.VerboseLogging), context.CancellationToken);
 
-                    // If the import throws, this is skipped and the feed stays deactivated.
-                    if (this.DeactivateFeeds)
+                    // If the import throws, this is skipped and the feed stays deactivated; a feed that
+                    // was inactive before stays inactive.
+                    if (this.DeactivateFeeds && feedData.Active_Indicator)
                     {
                         log.LogDebug("Reactivating feed...");
                         await db.Feeds_SetFeedPropertyAsync(feed.FeedId, Active_Indicator: true);

@@ -14,7 +14,7 @@ namespace Privobex.AlreFen.ScheduledTasks
             this.LogDebug("Testing...");
             // Waits in 50 ms steps without blocking a thread.
             while (true)
-                await Task.Delay(50);
+                await Task.Delay(50, context.CancellationToken);
         }
     }
 }

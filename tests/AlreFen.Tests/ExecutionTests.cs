@@ -165,6 +165,10 @@ public class ExecutionTests
         var (real, log) = await RunAsync(new ImportPrivilegesExecution { PrivilegesJson = json });
         Assert.True(real.ExecutionStatus_Code == "S", string.Join(" | ", log.Select(l => l.Text)));
         Assert.Contains(DB.Security_GetPrivileges(), p => p.Role_Name == role && p.Principal_Name == "Everyone");
+
+        // A mirrored re-import leaves the privilege once.
+        Assert.Equal("S", (await RunAsync(new ImportPrivilegesExecution { PrivilegesJson = json, Mirror = true })).Row.ExecutionStatus_Code);
+        Assert.Single(DB.Security_GetPrivileges(), p => p.Role_Name == role);
     }
 
     [Fact]
@@ -173,9 +177,11 @@ public class ExecutionTests
         Init();
         Assert.Equal("S", (await RunAsync(new ScanDockerBlobsExecution { FeedId = NewFeed("Docker") })).Row.ExecutionStatus_Code);
 
+        var inactive = NewFeed("Universal", active: false);
         var (migration, _) = await RunAsync(new MigrateFeedsForAlreFen23Execution { FeedsToMigrate = [] });
         Assert.Equal("S", migration.ExecutionStatus_Code);
         Assert.Equal("S" + migration.Execution_Id, AlreFenConfig.Feeds.AlreFen23FeedMigrationState);
+        Assert.False(DB.Feeds_GetFeed(inactive)!.Active_Indicator);
     }
 
     [Fact]
@@ -201,6 +207,30 @@ public class ExecutionTests
                 cts.Cancel();
                 await dispatcher;
             }
+        }
+    }
+
+    [Fact]
+    public async Task DummyTask_RunsUntilCanceled()
+    {
+        Init();
+        var taskId = DB.ScheduledTasks_CreateScheduledTask("Dummy", "0 3 * * *", false, null, null).Value;
+        var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
+        using var cts = new CancellationTokenSource();
+        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
+        try
+        {
+            for (int i = 0; i < 100 && DB.Executions_GetExecution(id).ExecutionRunState_Code != "X"; i++)
+                await Task.Delay(100);
+            DB.Executions_CancelExecution(id);
+            ExecutionDispatcher.Wake();
+            Assert.Equal("E", (await WaitForCompletionAsync(id)).ExecutionStatus_Code);
+            Assert.Equal([(0, "Testing..."), (30, "The execution was canceled.")], GetLog(id));
+        }
+        finally
+        {
+            cts.Cancel();
+            await dispatcher;
         }
     }
 
@@ -305,6 +335,7 @@ public class ExecutionTests
             Assert.Equal("E", canceled.ExecutionStatus_Code);
             Assert.NotNull(canceled.CanceledOn_Date);
             Assert.Contains((30, "The execution was canceled."), GetLog(wait));
+            Assert.Contains((10, "stopped"), GetLog(wait));
         }
         finally
         {
@@ -369,7 +400,16 @@ public sealed class TestExecution : ManualExecution
             case "boom":
                 throw new InvalidOperationException("unexpected");
             case "wait":
-                await Task.Delay(Timeout.Infinite, context.CancellationToken);
+                try
+                {
+                    await Task.Delay(Timeout.Infinite, context.CancellationToken);
+                }
+                finally
+                {
+                    // Still logged: a canceled execution ends only when its job has stopped.
+                    await Task.Delay(300);
+                    context.Log.LogInformation("stopped");
+                }
                 break;
         }
     }

@@ -5,6 +5,8 @@ using Xunit;
 
 namespace AlreFen.Tests;
 
+// In the core tests' collection: the started program's dispatcher would otherwise take the rows that they queue.
+[Collection("AlreFenCore")]
 public class ProgramStartTests
 {
     private static Dictionary<string, string> Env(string connectionString) => new()

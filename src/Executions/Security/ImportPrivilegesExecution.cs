@@ -111,8 +111,8 @@ public sealed class ImportPrivilegesExecution : ManualExecution
                 }
 
                 scope.LogInformation($"Create {(privilege.Restrict ? "restriction" : "permission")} for {(privilege.IsUser ? "user" : "group")} {privilege.PrincipalName}{(feedId.HasValue || feedGroupId.HasValue ? " to " + (privilege.FeedName ?? privilege.FeedGroupName) : string.Empty)}");
-                // Privileges are added even when an equal one already exists. The matching step
-                // below only removes entries missing from the import.
+                // Privileges are added even when an equal one already exists (the procedure then
+                // keeps the one row). The matching step below only removes entries missing from the import.
                 await db.Security_AddPrivilegeAsync(null, privilege.PrincipalName, privilege.IsUser ? "U" : "G", roleId, feedId, feedGroupId, privilege.Restrict ? "D" : "G");
             }
 
