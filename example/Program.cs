@@ -2,16 +2,19 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Maven;
+using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.Serialization;
 
 // The README's example: does the web layer's part (which this project does not have) with the core's own classes.
 // Usage: AlreFen.Example <feed type> <package file>   (a .deb goes to distribution "stable", component "main")
+//   Maven2 and Maven take the artifact's files (.pom first) by their repository path, e.g. org/x/lib/1.0/lib-1.0.pom org/x/lib/1.0/lib-1.0.jar
 //   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
 //   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
 //   running program (`AlreFen run`) dispatches.
-if (args.Length != 2)
+if (args.Length < 2)
 {
-    Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file>");
+    Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file> [more files of the same Maven artifact]");
     return 2;
 }
 
@@ -22,12 +25,30 @@ var (feedType, path) = (args[0], args[1]);
 var suffix = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff");
 var source = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}", feedType))!;
 var promoted = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}-promoted", feedType))!;
-var (feed, target) = ((IStandardPackageFeed)source, (IStandardPackageFeed)promoted);
 Console.WriteLine($"Created feeds {source.FeedName} (#{source.FeedId}) and {promoted.FeedName} (#{promoted.FeedId}) of type {feedType}.");
+if (source is MavenFeed maven) // legacy Maven: the web layer PUTs each file to its repository path
+{
+    var m = new ParsedMavenPath(path);
+    foreach (var f in args[1..].Select(a => new ParsedMavenPath(a)))
+        using (var file = File.OpenRead(f.OriginalPath))
+            await maven.InstallPackageAsync(f.GroupId!, f.ArtifactId!, f.Version!, f.FileName![(f.ArtifactId + "-" + f.Version).Length..], file);
+    Console.WriteLine($"Added {args.Length - 1} file(s); versions of {m.GroupId}:{m.ArtifactId}: {string.Join(", ", (await maven.GetAllArtifactVersionsAsync(m.GroupId!, m.ArtifactId!))!.Versions)}.");
+    var listed = (await ((IBrowsablePackageFeed)maven).SearchPackagesAsync(m.ArtifactId!, 10, true)).Results.ToList();
+    Console.WriteLine($"Search for \"{m.ArtifactId}\" found {listed.Count} package(s); {m.FileName} downloads as {(await maven.OpenFileAsync(m.GroupId!, m.ArtifactId!, m.Version!, ".pom"))!.Length} bytes.");
+    await ((IPromotionFeed)maven).PromotePackageAsync(new PromotionOptions { PackageId = listed[0].Id, Comments = "example", PromotedBy = "example" }, promoted);
+    await maven.DeleteArtifactVersionAsync(m.GroupId!, m.ArtifactId!, m.Version!);
+    Console.WriteLine($"Promoted it to {promoted.FeedName} and deleted it from {source.FeedName}: {(await ((IBrowsablePackageFeed)maven).SearchPackagesAsync(m.ArtifactId!, 10, true)).Results.Count()} package(s) left.");
+    goto verify;
+}
+var (feed, target) = ((IStandardPackageFeed)source, (IStandardPackageFeed)promoted);
 
-PackageVersionId id;
-using (var file = File.OpenRead(path))
-    id = await feed.AddPackageAsync(file, context: new PackageInstallContext { FileName = Path.GetFileName(path), Distribution = "stable", Component = "main" });
+PackageVersionId id = null!;
+foreach (var one in args[1..]) // Maven2: each file's PUrl comes from its repository path, as the web layer's PUT has it
+    using (var file = File.OpenRead(one))
+    {
+        var added = await feed.AddPackageAsync(file, context: new PackageInstallContext { FileName = Path.GetFileName(one), Distribution = "stable", Component = "main", PUrl = source is Maven2Feed && new ParsedMavenPath(one).TryGetPUrl(out var purl) ? purl : null });
+        id ??= added;
+    }
 Console.WriteLine($"Added {id} from {Path.GetFileName(path)}.");
 
 foreach (var package in (await feed.SearchPackagesAsync(string.Empty, 10, true)).Results)
@@ -53,6 +74,7 @@ Console.WriteLine($"Promoted it to {promoted.FeedName}: {(await target.SearchPac
 await feed.DeletePackageAsync(id);
 Console.WriteLine($"Deleted it from {source.FeedName}: {(await feed.SearchPackagesAsync(string.Empty, 10, true)).Results.Count()} package(s) left.");
 
+verify:
 var executionId = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, $"Verify feed {promoted.FeedName}",
     Persistence.SerializeToPersistedObjectXml(new VerifyFeedExecution { FeedId = promoted.FeedId })).Value;
 Console.WriteLine($"Queued execution #{executionId} (VerifyFeed of {promoted.FeedName}); waiting for the program's dispatcher...");

@@ -226,6 +226,7 @@ public partial class FeedTypes1Tests
                 jar.CopyTo(file);
         }
         await ((ISpecializedDropPathFeed)feed).ImportItemsAsync(drop, true, true, default);
+        Assert.Empty(Directory.EnumerateFileSystemEntries(drop)); // imported files deleted, then the emptied folders
 
         var name = new PackageNameId(FeedType.Maven2, "demo", "com.example");
         Assert.Equal(4, (await ToListAsync(feed.GetPackagesAsync(name, includeConnectors: false))).Count);

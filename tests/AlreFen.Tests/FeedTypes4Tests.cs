@@ -171,6 +171,15 @@ public partial class FeedTypes1Tests
     public void RubyGemVersion_Orders(string a, string b, int sign) =>
         Assert.Equal(sign, Math.Sign(RubyGemVersion.Parse(a).CompareTo(RubyGemVersion.Parse(b))));
 
+    // Gem versions hold no '-' (RubyGems turns it into ".pre."), platforms may: "x86_64-linux".
+    [Fact]
+    public void RubyGemInfo_SplitsPlatformAtFirstDash()
+    {
+        var info = RubyGemInfo.ParseCompact("1.0.0-x86_64-linux |checksum:ab")!;
+        Assert.Equal("1.0.0", info.Version.ToString());
+        Assert.Equal("x86_64-linux", info.Platform.ToString());
+    }
+
     [Fact]
     public void Maven2Version_Snapshot()
     {

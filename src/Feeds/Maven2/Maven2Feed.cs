@@ -167,6 +167,11 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
                         FileName = fileInfo.Name,
                         PUrl = purl,
                     }, cancellationToken: cancellationToken);
+                    if (deleteAfterImport)
+                    {
+                        stream.Dispose();
+                        fileInfo.Delete();
+                    }
                 }
                 catch (InvalidPackageException ex)
                 {

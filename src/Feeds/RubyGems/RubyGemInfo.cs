@@ -53,9 +53,9 @@ public sealed class RubyGemInfo : IEquatable<RubyGemInfo>, IComparable<RubyGemIn
         {
             var version = s.AsSpan(0, index);
 
-            // The last '-' splits off the platform: "1.2.0-java" gives version 1.2.0 and platform
+            // The first '-' splits off the platform: "1.2.0-java" gives version 1.2.0 and platform
             // java. A trailing '-' leaves an empty platform, which is reported as "ruby".
-            index = version.LastIndexOf('-');
+            index = version.IndexOf('-');
             if (index >= 0)
             {
                 var platformIndex = index + 1;
