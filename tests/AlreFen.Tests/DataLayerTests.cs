@@ -62,6 +62,17 @@ public class DataLayerTests
     }
 
     [Fact]
+    public void Dates_ComeBackAsTheUtcInstantWritten()
+    {
+        Init();
+        var start = new DateTime(2026, 3, 4, 5, 6, 7, DateTimeKind.Utc);
+        int? id = DB.Executions_CreateExecution(start, "O", "C", Unique("dates"));
+        var row = DB.Executions_GetExecution(id);
+        Assert.Equal(start, row.Start_Date);
+        Assert.Equal(DateTimeKind.Utc, row.Start_Date.Kind);
+    }
+
+    [Fact]
     public async Task Transaction_RollsBackAndCommits()
     {
         Init();
