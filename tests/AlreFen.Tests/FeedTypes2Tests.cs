@@ -72,7 +72,7 @@ public class FeedTypes2Tests
         return l;
     }
 
-    private static async Task<Tables.Executions_Extended> ImportFromPathAsync(int feedId, string path, bool deleteFiles)
+    internal static async Task<Tables.Executions_Extended> ImportFromPathAsync(int feedId, string path, bool deleteFiles)
     {
         var execution = new ImportFromPathExecuion { FeedId = feedId, ImportPath = path, DeleteFiles = deleteFiles, EnumerateSubDirectories = true };
         var id = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, "import " + path, Persistence.SerializeToPersistedObjectXml(execution)).Value;

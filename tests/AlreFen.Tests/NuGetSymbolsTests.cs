@@ -119,6 +119,13 @@ public class NuGetSymbolsTests
         Assert.False(await feed.FileSystem.FileExistsAsync("Sym.Lib/Sym.Lib.1.0.0.snupkg"));
         Assert.Empty(DB.NuGet_GetMatchingSymbols(feed.FeedId, snupkgPdb.ToByteArray(), "Lib.pdb", 1));
 
+        // a drop-path import takes a .snupkg after the package it belongs to
+        var drop = Directory.CreateTempSubdirectory("nuget-drop").FullName;
+        File.WriteAllBytes(Path.Combine(drop, "Sym.Lib.4.0.0.snupkg"), Nupkg("Sym.Lib", "4.0.0", "SymbolsPackage", ("lib/net8.0/Lib.pdb", PortablePdb(snupkgPdb))).ToArray());
+        File.WriteAllBytes(Path.Combine(drop, "Sym.Lib.4.0.0.nupkg"), Nupkg("Sym.Lib", "4.0.0", null, dll).ToArray());
+        Assert.Equal("S", (await FeedTypes2Tests.ImportFromPathAsync(feed.FeedId, drop, true)).ExecutionStatus_Code);
+        Assert.NotNull(DB.NuGet_GetSymbolPackage(feed.FeedId, "Sym.Lib", "4.0.0"));
+
         // a feed that takes no symbols refuses a .snupkg and records no legacy symbols
         var plain = NewFeed(SymbolServerSupport.Disabled);
         await plain.AddPackageAsync(Nupkg("Sym.Lib", "2.0.0", null, dll, ("lib/net8.0/Lib.pdb", PortablePdb(PdbGuid))));

@@ -12,13 +12,13 @@ namespace Privobex.AlreFen.Feeds.NuGet;
 /// A NuGet feed (also used for Chocolatey and PowerShell feeds): .nupkg packages stored as "id/id.version.nupkg",
 /// indexed from their .nuspec manifest, with NuGet connectors (V3 or V2 API).
 /// </summary>
-public sealed class NuGetFeed : StandardCanonicalPackageFeed<NuGetFeedPackageVersions_Extended, NuGetVersion, NuGetPackageMetadata, ICanonicalNuGetPackage, NuGetConnector>
+public sealed class NuGetFeed : StandardCanonicalPackageFeed<NuGetFeedPackageVersions_Extended, NuGetVersion, NuGetPackageMetadata, ICanonicalNuGetPackage, NuGetConnector>, IDropPathFeed
 {
     public NuGetFeed(Data.Tables.Feeds f, DB.Context? externalDbContext = null) : base(f, externalDbContext)
     {
     }
 
-    public override IEnumerable<string> PackageFileExtensions => [".nupkg"];
+    public override IEnumerable<string> PackageFileExtensions => this.FeedConfig.SymbolServerSupport.HasFlag(SymbolServerSupport.Snupkg) ? [".nupkg", ".snupkg"] : [".nupkg"];
     public override string PUrlPackageType => "nuget";
     public override bool SupportsPackageFileAccess => true;
     public override string DefaultRootStoragePath => AlreFenConfig.Storage.NuGetPackagesLibrary;
@@ -97,6 +97,10 @@ public sealed class NuGetFeed : StandardCanonicalPackageFeed<NuGetFeedPackageVer
         await this.Db.NuGet_CreateOrUpdateSymbolPackageAsync(this.FeedId, row.PackageVersion_Id, publishDate ?? DateTime.UtcNow, stream.Length, ParsedNuGetPackage.GetSymbolEntries(package.GetSymbolsXml())).ConfigureAwait(false);
         return row.GetPUrl();
     }
+    /// <summary>
+    /// A drop path's symbol packages are imported after the packages they belong to.
+    /// </summary>
+    IEnumerable<string> IDropPathFeed.SortBeforeImport(IEnumerable<string> fileNames) => fileNames.OrderBy(f => f.EndsWith(".snupkg", StringComparison.OrdinalIgnoreCase));
     /// <summary>
     /// Deletes the package version, then its symbol package.
     /// </summary>
