@@ -35,8 +35,6 @@ public class CoreTests
         Assert.Equal(TestDatabase.Installed, SharedConfig.PostgresConnectionString);
     }
 
-    private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
-
     [Fact]
     public void SharedConfig_ReadsConnectionAndUrlsFromEnvironment()
     {

@@ -16,8 +16,6 @@ public class DataLayerTests
 {
     private static void Init() => TestDatabase.InitCore();
 
-    private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
-
     [Fact]
     public async Task Feed_IsCreatedReadAndDeleted_ThroughFunctionsAndProcedures()
     {

@@ -28,42 +28,6 @@ public class ExecutionTests
     private static int Queue(TestExecution execution, string name)
         => DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, name, Persistence.SerializeToPersistedObjectXml(execution)).Value;
 
-    private static async Task<Tables.Executions_Extended> WaitForCompletionAsync(int executionId)
-    {
-        for (int i = 0; i < 200; i++)
-        {
-            var row = DB.Executions_GetExecution(executionId);
-            if (row?.ExecutionRunState_Code == "C")
-                return row;
-            await Task.Delay(100);
-        }
-        throw new TimeoutException($"Execution #{executionId} did not complete.");
-    }
-
-    private static List<(int Level, string Text)> GetLog(int executionId)
-        => DB.Executions_GetExecutionLogScopes(executionId)
-            .SelectMany(s => DB.Executions_GetLogEntries(executionId, s.Scope_Sequence, null, true))
-            .Select(e => ((int)e.LogEntry_Level, Encoding.UTF8.GetString(e.LogEntry_Text)))
-            .ToList();
-
-    /// <summary>Queues the execution as the web layer does, runs the dispatcher until it completes, and returns its row and log.</summary>
-    private static async Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunAsync(ManualExecution execution)
-    {
-        var id = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, execution.GetType().Name, Persistence.SerializeToPersistedObjectXml(execution)).Value;
-        using var cts = new CancellationTokenSource();
-        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-        try
-        {
-            var row = await WaitForCompletionAsync(id);
-            return (row, GetLog(id));
-        }
-        finally
-        {
-            cts.Cancel();
-            await dispatcher;
-        }
-    }
-
     private static int NewFeed(string type, bool active = true)
     {
         var feedId = Feed.CreateNewFeed(type.ToLowerInvariant() + Guid.NewGuid().ToString("N")[..8], type);

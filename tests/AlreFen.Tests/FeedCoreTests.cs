@@ -27,38 +27,6 @@ public class FeedCoreTests
 {
     private static void Init() => TestDatabase.InitCore();
 
-    private static T NewFeed<T>(string type) where T : Feed
-    {
-        Init();
-        return (T)Feed.GetFeed(Feed.CreateNewFeed(type.ToLowerInvariant() + Guid.NewGuid().ToString("N")[..8], type))!;
-    }
-
-    private static byte[] Zip(params (string Name, string Content)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (var z = new ZipArchive(ms, ZipArchiveMode.Create, true))
-        {
-            foreach (var (n, c) in entries)
-            {
-                using var s = z.CreateEntry(n).Open();
-                s.Write(Encoding.UTF8.GetBytes(c));
-            }
-        }
-        return ms.ToArray();
-    }
-
-    private static byte[] TarGz(params (string Name, string Content)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (var gz = new GZipStream(ms, CompressionLevel.Fastest, true))
-        using (var tar = new System.Formats.Tar.TarWriter(gz, System.Formats.Tar.TarEntryFormat.Ustar, true))
-        {
-            foreach (var (n, c) in entries)
-                tar.WriteEntry(new System.Formats.Tar.UstarTarEntry(System.Formats.Tar.TarEntryType.RegularFile, n) { DataStream = new MemoryStream(Encoding.UTF8.GetBytes(c)) });
-        }
-        return ms.ToArray();
-    }
-
     private static byte[] UPack(string name, string version) => Zip(("upack.json", $"{{\"group\":\"acme\",\"name\":\"{name}\",\"version\":\"{version}\"}}"), ("package/a.txt", name + version));
 
     private static async Task<UPackFeed> UniversalFeedAsync(params (string Name, string Version)[] packages)
@@ -70,35 +38,6 @@ public class FeedCoreTests
     }
 
     private static string StoredFile(Feed feed, string fileName) => Directory.EnumerateFiles(feed.StoragePath, fileName, SearchOption.AllDirectories).Single();
-
-    private static async Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunAsync(ManualExecution execution)
-    {
-        var id = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, execution.GetType().Name, Persistence.SerializeToPersistedObjectXml(execution)).Value;
-        using var cts = new CancellationTokenSource();
-        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-        try
-        {
-            for (int i = 0; i < 300; i++)
-            {
-                var row = DB.Executions_GetExecution(id);
-                if (row?.ExecutionRunState_Code == "C")
-                {
-                    var log = DB.Executions_GetExecutionLogScopes(id)
-                        .SelectMany(s => DB.Executions_GetLogEntries(id, s.Scope_Sequence, null, true))
-                        .Select(e => ((int)e.LogEntry_Level, Encoding.UTF8.GetString(e.LogEntry_Text)))
-                        .ToList();
-                    return (row, log);
-                }
-                await Task.Delay(100);
-            }
-            throw new TimeoutException($"Execution #{id} did not complete.");
-        }
-        finally
-        {
-            cts.Cancel();
-            await dispatcher;
-        }
-    }
 
     private sealed class ListLog : ILogSink
     {

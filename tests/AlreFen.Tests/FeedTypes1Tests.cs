@@ -24,13 +24,6 @@ public partial class FeedTypes1Tests
 {
     private static void Init() => TestDatabase.InitCore();
 
-    private static T NewFeed<T>(string type) where T : Feed
-    {
-        var name = type.ToLowerInvariant() + "-" + Guid.NewGuid().ToString("N")[..8];
-        DB.Feeds_CreateFeed(name, type, null);
-        return (T)Feed.GetFeed(name)!;
-    }
-
     // ---- packages in each format ----
 
     private static MemoryStream Zip(params (string Name, string Text)[] entries)
@@ -104,14 +97,6 @@ public partial class FeedTypes1Tests
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
         <groupId>com.example</groupId><artifactId>demo</artifactId><version>{version}</version><name>Demo</name></project>
         """;
-
-    private static async Task<List<T>> ToListAsync<T>(IAsyncEnumerable<T> source)
-    {
-        var list = new List<T>();
-        await foreach (var item in source)
-            list.Add(item);
-        return list;
-    }
 
     // ---- jobs ----
 

@@ -14,7 +14,6 @@ using Privobex.AlreFen.Feeds.Terraform;
 using Privobex.AlreFen.Feeds.Universal;
 using Privobex.AlreFen.Feeds.Universal.JsonModels;
 using Privobex.AlreFen.Feeds.Vsix;
-using Privobex.Serialization;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -29,72 +28,8 @@ public class FeedTypes2Tests
 {
     private static void Init() => TestDatabase.InitCore();
 
-    private static T NewFeed<T>(string type) where T : Feed
-    {
-        Init();
-        return (T)Feed.GetFeed(Feed.CreateNewFeed(type.ToLowerInvariant() + Guid.NewGuid().ToString("N")[..8], type))!;
-    }
-
-    private static byte[] Zip(params (string Name, string Content)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (var z = new ZipArchive(ms, ZipArchiveMode.Create, true))
-        {
-            foreach (var (n, c) in entries)
-            {
-                using var s = z.CreateEntry(n).Open();
-                s.Write(Encoding.UTF8.GetBytes(c));
-            }
-        }
-        return ms.ToArray();
-    }
-
-    private static byte[] TarGz(params (string Name, string Content)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (var gz = new GZipStream(ms, CompressionLevel.Fastest, true))
-        using (var tar = new TarWriter(gz, TarEntryFormat.Ustar, true))
-        {
-            foreach (var (n, c) in entries)
-                tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, n) { DataStream = new MemoryStream(Encoding.UTF8.GetBytes(c)) });
-        }
-        return ms.ToArray();
-    }
-
-    private static async Task<List<T>> ToListAsync<T>(IAsyncEnumerable<T>? e)
-    {
-        var l = new List<T>();
-        if (e != null)
-        {
-            await foreach (var x in e)
-                l.Add(x);
-        }
-        return l;
-    }
-
     internal static async Task<Tables.Executions_Extended> ImportFromPathAsync(int feedId, string path, bool deleteFiles)
-    {
-        var execution = new ImportFromPathExecuion { FeedId = feedId, ImportPath = path, DeleteFiles = deleteFiles, EnumerateSubDirectories = true };
-        var id = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, "import " + path, Persistence.SerializeToPersistedObjectXml(execution)).Value;
-        using var cts = new CancellationTokenSource();
-        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-        try
-        {
-            for (int i = 0; i < 300; i++)
-            {
-                var row = DB.Executions_GetExecution(id);
-                if (row?.ExecutionRunState_Code == "C")
-                    return row;
-                await Task.Delay(100);
-            }
-            throw new TimeoutException($"Execution #{id} did not complete.");
-        }
-        finally
-        {
-            cts.Cancel();
-            await dispatcher;
-        }
-    }
+        => (await RunAsync(new ImportFromPathExecuion { FeedId = feedId, ImportPath = path, DeleteFiles = deleteFiles, EnumerateSubDirectories = true })).Row;
 
     // ---- packages the tests build ----
 

@@ -17,7 +17,6 @@ using Privobex.AlreFen.Feeds.Debian2;
 using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.Feeds.Helm;
 using Privobex.AlreFen.Feeds.Rpm;
-using Privobex.Serialization;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -30,9 +29,6 @@ namespace AlreFen.Tests;
 public class FeedTypes3JobTests
 {
     private static void Init() => TestDatabase.InitCore();
-
-    private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
-    private static T NewFeed<T>(string type, FeedConfig? config = null) where T : Feed => (T)Feed.GetFeed(Feed.CreateNewFeed(Unique(type.ToLowerInvariant() + "-"), type, config))!;
 
     /// <summary>Install, get, search, download, unlist/list and delete through the canonical feed.</summary>
     private static async Task<PackageVersionId> CommonJobsAsync(dynamic feed, byte[] package, PackageInstallContext? context = null)
@@ -295,18 +291,7 @@ public class FeedTypes3JobTests
         File.WriteAllBytes(Path.Combine(dropPath, "mypkg_0.1.2.tar.gz"), Packages.TarGz(("mypkg/DESCRIPTION", "Package: mypkg\nVersion: 0.1.2\nLicense: MIT\n")));
 
         // One after the other: run side by side, the Docker rebuild and verification would rewrite the same image's layers at once.
-        async Task<int> RunAsync(Func<int> queue)
-        {
-            var id = queue();
-            using var cts = new CancellationTokenSource();
-            var dispatcher = Task.Run(() => ExecutionDispatcher.RunAsync(cts.Token));
-            for (int i = 0; i < 120 && DB.Executions_GetExecution(id).ExecutionRunState_Code != "C"; i++)
-                await Task.Delay(500);
-            cts.Cancel();
-            try { await dispatcher; } catch (OperationCanceledException) { }
-            return id;
-        }
-        var executions = new List<int>();
+        var executions = new List<Tables.Executions_Extended>();
         foreach (var e in new ManualExecution[]
         {
             new ScanDockerBlobsExecution { FeedId = docker.FeedId },
@@ -317,13 +302,13 @@ public class FeedTypes3JobTests
             new ImportFromPathExecuion { FeedId = drop.FeedId, ImportPath = dropPath },
             new GenerateApkChecksumsExecution(),
         })
-            executions.Add(await RunAsync(() => DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, e.GetType().Name, Persistence.SerializeToPersistedObjectXml(e)).Value));
+            executions.Add((await RunAsync(e)).Row);
         // the scheduled task, as the scheduler queues it (mode "T")
         var gcTaskId = DB.ScheduledTasks_CreateScheduledTask("DockerGarbageCollection", "0 3 * * *", false)!.Value;
-        executions.Add(await RunAsync(() => Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == gcTaskId))));
+        executions.Add((await RunQueuedAsync(Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == gcTaskId)))).Row);
 
         foreach (var e in executions)
-            Assert.Contains(DB.Executions_GetExecution(e).ExecutionStatus_Code, new[] { "S", "W" });
+            Assert.Contains(e.ExecutionStatus_Code, new[] { "S", "W" });
         Assert.NotEmpty(migrated.GetDistros());
         Assert.NotEmpty(await DB.DockerImages_GetImagePackagesAsync((await docker.GetImageAsync("test/app", new DockerImageReference("1.0")))!.DockerImage_Id));
         Assert.NotNull(await drop.GetPackageAsync(new PackageVersionId(new PackageNameId(FeedType.Cran, "mypkg"), "0.1.2"), true, default));
@@ -349,14 +334,7 @@ public class FeedTypes3JobTests
         await ((IPromotionFeed)feed).PromotePackageAsync(new PromotionOptions { PackageId = new BrowsablePackageId(id.Name.Group, id.Name.Name, id.ToVersion()!), Comments = "test", PromotedBy = "tester" }, (Feed)target);
         Assert.NotNull(await ((IStandardCanonicalPackageFeed)target).GetPackageAsync(id, false, default));
 
-        var execution = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, "verify", Persistence.SerializeToPersistedObjectXml(new VerifyFeedExecution { FeedId = (int)feed.FeedId })).Value;
-        using var cts = new CancellationTokenSource();
-        var dispatcher = Task.Run(() => ExecutionDispatcher.RunAsync(cts.Token));
-        for (int i = 0; i < 60 && DB.Executions_GetExecution(execution).ExecutionRunState_Code != "C"; i++)
-            await Task.Delay(250);
-        cts.Cancel();
-        try { await dispatcher; } catch (OperationCanceledException) { }
-        Assert.Equal("S", DB.Executions_GetExecution(execution).ExecutionStatus_Code);
+        Assert.Equal("S", (await RunAsync(new VerifyFeedExecution { FeedId = (int)feed.FeedId })).Row.ExecutionStatus_Code);
     }
 
     /// <summary>Packages and images built to their formats.</summary>

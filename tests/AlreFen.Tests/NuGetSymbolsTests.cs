@@ -9,7 +9,6 @@ using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.NuGet;
 using Privobex.AlreFen.Symbols;
-using Privobex.Serialization;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -145,20 +144,10 @@ public class NuGetSymbolsTests
         await feed.FileSystem.DeleteFileAsync("Sym.Lib/Sym.Lib.3.1.0.nupkg");
 
         var execution = new ReIndexNuGetFeedSymbolsExecution { FeedId = feed.FeedId, UseTransaction = true, LogEveryPackage = true, DeleteOrphanedRecords = true };
-        var id = DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, "Re-index symbols", Persistence.SerializeToPersistedObjectXml(execution)).Value;
-        using var cts = new CancellationTokenSource();
-        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-        Tables.Executions_Extended? run = null;
-        for (int i = 0; i < 200 && run?.ExecutionRunState_Code != "C"; i++)
-        {
-            await Task.Delay(100);
-            run = DB.Executions_GetExecution(id);
-        }
-        cts.Cancel();
-        await dispatcher;
+        var (run, entries) = await RunAsync(execution);
 
-        Assert.Equal("W", run!.ExecutionStatus_Code); // the orphan's warnings
-        var log = DB.Executions_GetExecutionLogScopes(id).SelectMany(s => DB.Executions_GetLogEntries(id, s.Scope_Sequence, null, true)).Select(e => Encoding.UTF8.GetString(e.LogEntry_Text)).ToList();
+        Assert.Equal("W", run.ExecutionStatus_Code); // the orphan's warnings
+        var log = entries.Select(e => e.Text).ToList();
         Assert.Contains("Found 2 packages.", log);
         Assert.Contains("Package Sym.Lib:3.0.0 has 1 symbol files but no source code.", log);
         Assert.Contains("Package Sym.Lib.3.1.0 removed from index.", log);

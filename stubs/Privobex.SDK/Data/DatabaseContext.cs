@@ -63,11 +63,6 @@ public abstract class DatabaseContext : IDisposable, IAsyncDisposable
         this.OpenTransaction.Rollback();
         this.EndTransaction();
     }
-    public async Task RollbackTransactionAsync(CancellationToken cancellationToken = default)
-    {
-        await this.OpenTransaction.RollbackAsync(cancellationToken).ConfigureAwait(false);
-        this.EndTransaction();
-    }
     private DbTransaction OpenTransaction => this.transaction ?? throw new InvalidOperationException("No transaction is open on this context.");
     private void EndTransaction()
     {

@@ -1,4 +1,4 @@
-// Stand-in for the maker's SDK: Privobex.Feeds package identity interfaces IPackageIdentifier and IPackage (written from their callers/implementers in src/).
+// Stand-in for the maker's SDK: Privobex.Feeds package identity interface IPackageIdentifier (written from its callers/implementers in src/).
 namespace Privobex.Feeds;
 
 /// <summary>Identifies one package version of a feed.</summary>
@@ -9,14 +9,4 @@ public interface IPackageIdentifier
     object Version { get; }
     bool FromConnector { get; }
     bool LocallyStored { get; }
-}
-
-/// <summary>A package with named properties.</summary>
-public interface IPackage
-{
-    string Id { get; }
-    string Group { get; }
-    string Name { get; }
-    object Version { get; }
-    object GetProperty(string name);
 }

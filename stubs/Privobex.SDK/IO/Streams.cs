@@ -1,5 +1,5 @@
 // Stand-in for the maker's SDK: Privobex.IO streams (TemporaryStream, PositionStream, DisposingStream, UndisposableStream,
-// ReadOnlyMemoryStream, RandomAccessBufferedStream) and StreamSearcher (written from their callers in src/).
+// ReadOnlyMemoryStream) and StreamSearcher (written from their callers in src/).
 namespace Privobex.IO;
 
 /// <summary>Base for streams that hand every call on to an inner stream.</summary>
@@ -243,11 +243,6 @@ public sealed class ReadOnlyMemoryStream(ReadOnlyMemory<byte> data) : Stream
 
     public override void SetLength(long value) => throw new NotSupportedException();
     public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
-}
-
-/// <summary>Buffers reads of a seekable stream (e.g. for many small reads at scattered positions).</summary>
-public sealed class RandomAccessBufferedStream(Stream inner, int bufferSize) : WrappedStream(new BufferedStream(inner, bufferSize))
-{
 }
 
 /// <summary>Finds a byte sequence in a stream, reading it forward.</summary>

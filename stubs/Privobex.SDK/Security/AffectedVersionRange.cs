@@ -23,8 +23,6 @@ public sealed class AffectedVersionRange
 
     public string Text { get; }
 
-    public bool IsAll => this.intervals == null;
-
     public static AffectedVersionRange Parse(string s)
     {
         ArgumentNullException.ThrowIfNull(s);

@@ -26,14 +26,6 @@ public sealed class Persisted<T> where T : class
         });
     }
 
-    private Persisted(T value)
-    {
-        this.xml = Persistence.SerializeToPersistedObjectXml(value);
-        this.value = new Lazy<(T?, string?)>((value, null));
-    }
-
-    public static Persisted<T> FromValue(T value) => new(value ?? throw new ArgumentNullException(nameof(value)));
-
     public bool IsValid => this.value.Value.Value != null;
 
     /// <summary>The value; throws when the XML cannot be read.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the maker's SDK: Privobex.Web request types (AhHttpContext, AhHttpRequest, AhHttpResponse, AhCache, AhHttpCachePolicy, HttpCacheability, AhHostingEnvironment, HttpContextThatWorksOnLinux; written from their callers in src/). There is no web server here: the host that handles a request creates the context and sets Current.
+// Stand-in for the maker's SDK: Privobex.Web request types (AhHttpContext, AhHttpRequest, AhHttpResponse, AhCache, AhHttpCachePolicy, HttpCacheability, AhHostingEnvironment; written from their callers in src/). There is no web server here: the host that handles a request creates the context and sets Current.
 using System.Collections;
 using System.Collections.Specialized;
 using System.IO.Compression;
@@ -196,12 +196,4 @@ public static class AhHostingEnvironment
             }
         });
     }
-}
-
-/// <summary>
-/// The request being handled, found the same way on every platform (see <see cref="AhHttpContext.Current"/>).
-/// </summary>
-public static class HttpContextThatWorksOnLinux
-{
-    public static AhHttpContext? Current => AhHttpContext.Current;
 }

@@ -77,15 +77,6 @@ public sealed class VariableFunctionParameterAttribute(int index) : Attribute
     public bool Optional { get; set; }
 }
 
-/// <summary>
-/// Names the list property that receives the arguments left over after the indexed ones.
-/// </summary>
-[AttributeUsage(AttributeTargets.Class)]
-public sealed class VariadicVariableFunctionAttribute(string variadicPropertyName) : Attribute
-{
-    public string VariadicPropertyName { get; } = variadicPropertyName;
-}
-
 public sealed class VariableFunctionArgumentMissingException(string parameterName)
     : Exception($"Missing argument for required parameter {parameterName}.")
 {
