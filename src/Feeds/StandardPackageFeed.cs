@@ -1332,7 +1332,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
                 PackageVersion_Id: row.PackageVersion_Id,
                 Listed_Indicator: (YNIndicator?)status.Listed,
                 Allow_Indicator: (YNIndicator?)status.Allow,
-                Deprecated_Indicator: (YNIndicator)status.Deprecated,
+                Deprecated_Indicator: status.Deprecated ? YNIndicator.Yes : null,
                 DeprecationReason_Text: status.DeprecationReason,
                 ClearAllow_Indicator: (YNIndicator)status.ClearAllowed
             );

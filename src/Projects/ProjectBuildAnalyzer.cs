@@ -40,7 +40,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
         if (buildInfo.ProjectBuilds_Extended == null)
             throw new ArgumentException("Invalid build id.");
 
-        var policies = PolicyMan.GetProjectPolicies(buildInfo.ProjectBuilds_Extended.ProjectBuild_Id);
+        var policies = PolicyMan.GetProjectPolicies(buildInfo.ProjectBuilds_Extended.Project_Id);
         if (!LicensingInformation.IsEnterpriseEdition)
         {
             // Basic edition keeps only global policies. A warning is logged only when something

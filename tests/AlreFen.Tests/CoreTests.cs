@@ -425,6 +425,35 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task ProjectBuilds_AreAnalysedWithTheirProjectsPolicies()
+    {
+        Init();
+        var project = Unique("policy-app-");
+        foreach (var version in new[] { "4.0.1", "4.0.2" })
+        {
+            await BomUtil.ImportAsync($$$"""
+                {"bomFormat":"CycloneDX","specVersion":"1.4","version":1,
+                 "metadata":{"component":{"type":"application","name":"{{{project}}}","version":"{{{version}}}"}},
+                 "components":[{"type":"library","name":"left-pad","version":"1.3.0","purl":"pkg:npm/left-pad@1.3.0"}]}
+                """);
+        }
+        var projectId = DB.Projects_GetProject(null, project).Project_Id;
+        var policyId = DB.Policies_CreateOrUpdatePolicy(Unique("project-policy-"), null, null)!.Value;
+        DB.Projects_CreateOrUpdateProject(project, null, null, null, PolicyIds_Csv: policyId.ToString(), Project_Id: projectId);
+        Privobex.AlreFen.Policies.PolicyMan.InvalidateCache();
+
+        // Basic edition keeps the Global policy only, and says so when the project had one of its own.
+        foreach (var version in new[] { "4.0.1", "4.0.2" })
+        {
+            using var analyzer = new ProjectBuildAnalyzer();
+            var messages = new List<string>();
+            analyzer.MessageLogged += (_, e) => messages.Add(e.Message);
+            await analyzer.AnalyzeBuildAsync(DB.Projects_GetBuildByProject(projectId, version).ProjectBuild_Id);
+            Assert.Contains("Only the Global policy is used for projects in AlreFen Basic edition", messages);
+        }
+    }
+
+    [Fact]
     public async Task RemoteMetadata_IsServedFromTheCache()
     {
         Init();

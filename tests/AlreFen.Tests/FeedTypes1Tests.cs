@@ -127,6 +127,8 @@ public partial class FeedTypes1Tests
         var after = await feed.GetPackageAsync(one.PUrl, includeConnectors: false);
         Assert.False(after!.Listed);
         Assert.Equal("old", after.DeprecationReason);
+        await feed.SetPackageStatusAsync(one.PUrl, new PackageStatus(Allow: false));
+        Assert.True((await feed.GetPackageAsync(one.PUrl, includeConnectors: false))!.Deprecated);
 
         await feed.DeletePackageAsync(new PackageVersionId(name, "1.1.0-beta.1"));
         Assert.Single(await ToListAsync(feed.GetPackagesAsync(name, includeConnectors: false)));
