@@ -184,7 +184,8 @@ public class ExecutionTests
         var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
         try
         {
-            for (int i = 0; i < 100 && DB.Executions_GetExecution(id).ExecutionRunState_Code != "X"; i++)
+            // A cancel that comes before the task has begun its work skips it; this one comes once the task has logged.
+            for (int i = 0; i < 300 && GetLog(id).Count == 0; i++)
                 await Task.Delay(100);
             DB.Executions_CancelExecution(id);
             ExecutionDispatcher.Wake();
