@@ -81,7 +81,7 @@ namespace Privobex.AlreFen.Feeds
                 throw;
             }
         }
-        public async Task<TextReader> GetCachedTextReaderAsync(string url)
+        public new async Task<TextReader> GetCachedTextReaderAsync(string url)
         {
             var response = await this.GetCachedResponseAsync(url).ConfigureAwait(false);
             // Disposing the reader disposes the response along with the content stream. The 64 KB
@@ -112,7 +112,7 @@ namespace Privobex.AlreFen.Feeds
                 ).ConfigureAwait(false);
             }
         }
-        protected virtual Task<HttpWebRequest> CreateWebRequestAsync(string url)
+        protected new virtual Task<HttpWebRequest> CreateWebRequestAsync(string url)
         {
             var req = WebRequest.CreateHttp(url);
             req.UserAgent = $"AlreFen/{typeof(AlreFenConfig).Assembly.GetName().Version} ({Environment.OSVersion})";
@@ -162,12 +162,12 @@ namespace Privobex.AlreFen.Feeds
             try
             {
                 await new Context(false).AlreFenLicensingViolations_RecordViolationAsync(
-                    FeedId: this.FeedId,
-                    ConnectorId: AH.NullIf(this.ConnectorId, 0),
-                    ConnectorUrlHash: GetUrlHash(url),
-                    ConnectorUrl: url,
-                    UserName: null,
-                    PackageName: null
+                    this.FeedId,
+                    AH.NullIf(this.ConnectorId, 0),
+                    GetUrlHash(url),
+                    url,
+                    null,
+                    null
                 ).ConfigureAwait(false);
             }
             catch (Exception ex)
@@ -212,7 +212,7 @@ namespace Privobex.AlreFen.Feeds
         /// Subclasses release resources in Dispose(bool). Dispose() has no finalizer and does not
         /// suppress one.
         /// </summary>
-        public abstract class Response : IDisposable
+        public new abstract class Response : IDisposable
         {
             public abstract string ContentType { get; }
             public abstract long ContentLength { get; }
@@ -230,7 +230,7 @@ namespace Privobex.AlreFen.Feeds
             {
             }
         }
-        protected sealed class CachedResponse : Response
+        protected new sealed class CachedResponse : Response
         {
             private readonly byte[] compressedContent;
 
@@ -255,7 +255,7 @@ namespace Privobex.AlreFen.Feeds
                 );
             }
         }
-        protected sealed class DirectResponse : Response
+        protected new sealed class DirectResponse : Response
         {
             private readonly HttpWebResponse response;
 
@@ -292,12 +292,12 @@ namespace Privobex.AlreFen.Feeds
                     try
                     {
                         await new Context(false).Connectors_UpdateCachedResponseAsync(
-                            ConnectorId: connectorId,
-                            Request_Hash: hash,
-                            Request_Url: url,
-                            Content_Type: this.response.ContentType,
-                            Content_Length: uncompressedLength,
-                            Content_Bytes: compressedData
+                            connectorId,
+                            hash,
+                            url,
+                            this.response.ContentType,
+                            uncompressedLength,
+                            compressedData
                         ).ConfigureAwait(false);
                     }
                     catch

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Privobex.AlreFen.Feeds.Npm;
 
 namespace Privobex.AlreFen.Npm
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Feeds.NuGet.V2;
 
 namespace Privobex.AlreFen.Feeds.NuGet
 {
@@ -12,7 +13,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
     {
         private int? connectorId;
 
-        public ConnectorWebClient(AlreFenFeedPackage package)
+        public ConnectorWebClient(AlreFenFeedPackageV2 package)
         {
             if (package == null)
                 throw new ArgumentNullException("package");
@@ -41,21 +42,17 @@ namespace Privobex.AlreFen.Feeds.NuGet
             {
                 // The connector is read again on every request, so edits to its credentials take
                 // effect without a new client.
-                var connector = DB.Connectors_GetConnector(this.connectorId, null);
+                var row = DB.Connectors_GetConnector(this.connectorId, null);
+                var connector = row != null ? Connector.GetConnector(row) : null;
                 // Stored credentials replace integrated security only when a user name is set; an
                 // empty password is still sent.
-                if (connector != null && !string.IsNullOrEmpty(connector.User_Name))
+                if (connector != null && !string.IsNullOrEmpty(connector.UserName))
                 {
                     if (this.Timeout == null)
-                        request.Timeout = connector.Timeout_Period * 1000;
+                        request.Timeout = (int)connector.Timeout.TotalMilliseconds;
 
-                    var bytes = connector.Password_Bytes ?? new byte[0];
-                    for (int i = 0; i < bytes.Length; i++)
-                    {
-                        bytes[i] = (byte)~bytes[i];
-                    }
                     request.UseDefaultCredentials = false;
-                    request.Credentials = new NetworkCredential(connector.User_Name, System.Text.Encoding.UTF8.GetString(bytes));
+                    request.Credentials = new NetworkCredential(connector.UserName, connector.Password ?? string.Empty);
                     // Sends the credentials on the first request instead of waiting for a 401
                     // challenge.
                     request.PreAuthenticate = true;

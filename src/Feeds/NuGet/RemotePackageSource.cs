@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using Privobex.AlreFen.Feeds.NuGet.V2;
 
 namespace Privobex.AlreFen.Feeds.NuGet
 {
@@ -10,7 +11,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
     /// Reads a remote NuGet feed, narrowing every query by the connector's allow and deny name
     /// patterns.
     /// </summary>
-    public sealed class RemotePackageSource : IPackageSource
+    public sealed class RemotePackageSource : IV2PackageSource
     {
         private readonly NuGetFeedClient feed;
         private string odataConnectorFilter;
@@ -50,67 +51,67 @@ namespace Privobex.AlreFen.Feeds.NuGet
             };
         }
 
-        public async Task<IPackageQueryResults<AlreFenFeedPackage>> QueryAsync(NuGetQueryOptions options)
+        public async Task<IPackageQueryResults<AlreFenFeedPackageV2>> QueryAsync(NuGetQueryOptions options)
         {
             if (this.excluded)
-                return CheckedQueryResults<AlreFenFeedPackage>.Empty;
+                return CheckedQueryResults<AlreFenFeedPackageV2>.Empty;
 
             try
             {
                 var subset = await this.feed.QueryAsync(this.UpdateFilter(options)).ConfigureAwait(false);
                 // Every returned package is rewrapped so it carries this source's connector id.
-                return new CheckedQueryResults<AlreFenFeedPackage>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
             }
             catch (Exception ex)
             {
                 // Failures are reported inside the result rather than thrown, so callers must
                 // check the result for an error.
-                return new CheckedQueryResults<AlreFenFeedPackage>(ex);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(ex);
             }
         }
-        public async Task<IPackageQueryResults<AlreFenFeedPackage>> SearchAsync(NuGetQueryOptions options, string searchTerm, string targetFramework, bool includePrerelease)
+        public async Task<IPackageQueryResults<AlreFenFeedPackageV2>> SearchAsync(NuGetQueryOptions options, string searchTerm, string targetFramework, bool includePrerelease)
         {
             if (this.excluded)
-                return CheckedQueryResults<AlreFenFeedPackage>.Empty;
+                return CheckedQueryResults<AlreFenFeedPackageV2>.Empty;
 
             try
             {
                 var subset = await this.feed.SearchAsync(this.UpdateFilter(options), searchTerm, targetFramework, includePrerelease).ConfigureAwait(false);
-                return new CheckedQueryResults<AlreFenFeedPackage>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
             }
             catch (Exception ex)
             {
-                return new CheckedQueryResults<AlreFenFeedPackage>(ex);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(ex);
             }
         }
-        public async Task<IPackageQueryResults<AlreFenFeedPackage>> GetUpdatesAsync(NuGetQueryOptions options, string packageIds, string versions, string targetFrameworks, bool includePrerelease, bool includeAllVersions, string versionConstraints)
+        public async Task<IPackageQueryResults<AlreFenFeedPackageV2>> GetUpdatesAsync(NuGetQueryOptions options, string packageIds, string versions, string targetFrameworks, bool includePrerelease, bool includeAllVersions, string versionConstraints)
         {
             if (this.excluded)
-                return CheckedQueryResults<AlreFenFeedPackage>.Empty;
+                return CheckedQueryResults<AlreFenFeedPackageV2>.Empty;
 
             try
             {
                 var subset = await this.feed.GetUpdatesAsync(this.UpdateFilter(options), packageIds, versions, targetFrameworks, includePrerelease, includeAllVersions, versionConstraints).ConfigureAwait(false);
-                return new CheckedQueryResults<AlreFenFeedPackage>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
             }
             catch (Exception ex)
             {
-                return new CheckedQueryResults<AlreFenFeedPackage>(ex);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(ex);
             }
         }
-        public async Task<IPackageQueryResults<AlreFenFeedPackage>> FindPackagesByIdAsync(NuGetQueryOptions options, string id)
+        public async Task<IPackageQueryResults<AlreFenFeedPackageV2>> FindPackagesByIdAsync(NuGetQueryOptions options, string id)
         {
             if (this.excluded)
-                return CheckedQueryResults<AlreFenFeedPackage>.Empty;
+                return CheckedQueryResults<AlreFenFeedPackageV2>.Empty;
 
             try
             {
                 var subset = await this.feed.FindPackagesByIdAsync(this.UpdateFilter(options, true), id).ConfigureAwait(false);
-                return new CheckedQueryResults<AlreFenFeedPackage>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(subset.Select(p => new RemoteFeedPackage(p, this.connectorId)), subset.TotalCount);
             }
             catch (Exception ex)
             {
-                return new CheckedQueryResults<AlreFenFeedPackage>(ex);
+                return new CheckedQueryResults<AlreFenFeedPackageV2>(ex);
             }
         }
 
@@ -196,7 +197,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
             // connector's "and".
             return "(" + query + ") and " + this.odataConnectorFilter;
         }
-        private void InitializeConnectorFilter(IList<string> allowFilters, IList<string> denyFilters)
+        private void InitializeConnectorFilter(IReadOnlyCollection<string> allowFilters, IReadOnlyCollection<string> denyFilters)
         {
             string allowFilter = null;
 
@@ -233,14 +234,14 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 this.odataConnectorFilter = string.Format("({0} and {1})", allowFilter, denyFilter);
         }
 
-        private sealed class RemoteFeedPackage : AlreFenFeedPackage
+        private sealed class RemoteFeedPackage : AlreFenFeedPackageV2
         {
-            public RemoteFeedPackage(NuGetPackage package, int? connectorId)
+            public RemoteFeedPackage(NuGetPackageV2 package, int? connectorId)
                 : base(GetRemoteProperties(package, connectorId))
             {
             }
 
-            private static IEnumerable<NuGetPackagePropertyInfo> GetRemoteProperties(NuGetPackage package, int? connectorId)
+            private static IEnumerable<NuGetPackagePropertyInfo> GetRemoteProperties(NuGetPackageV2 package, int? connectorId)
             {
                 // Local-only flags and any connector id the remote feed reports are dropped, so
                 // they cannot be taken from the remote data.

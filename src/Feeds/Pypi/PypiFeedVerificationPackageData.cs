@@ -2,7 +2,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Privobex.IO;
 using static Privobex.AlreFen.Data.Tables;
-using Privobex.AlreFen.Extensibility.FeedSources;
 using Privobex.AlreFen.Extensibility.PackageStores;
 
 namespace Privobex.AlreFen.Feeds.Pypi;
@@ -20,10 +19,10 @@ internal sealed class PypiFeedVerificationPackageData : FeedVerificationPackageD
     }
 
     /// <summary>
-    /// The store id is keyed by name, version text and file name, since a release may hold several
-    /// files.
+    /// The store id is keyed by name, version text and the rest of the file name as its file type, since a
+    /// release may hold several files.
     /// </summary>
-    public override PackageStorePackageId PackageId => new(null, this.package.Package_Name, this.package.Version_Text, fileName: this.package.File_Name);
+    public override PackageStorePackageId PackageId => new(null, this.package.Package_Name, this.package.Version_Text, fileType: this.package.File_Name[(this.package.Package_Name + "-" + this.package.Version_Text).Length..]);
     public override long? Size => package.Package_Size;
     public override byte[] MD5 => this.package.MD5Hash_Bytes;
     public override byte[] SHA1 => null;

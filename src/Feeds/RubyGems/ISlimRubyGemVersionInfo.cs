@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Privobex.AlreFen.Licenses;
 
 #nullable enable
 
@@ -11,8 +12,8 @@ namespace Privobex.AlreFen.Feeds.RubyGems;
 /// </summary>
 public interface ISlimRubyGemVersionInfo : IStandardPackageMetadata
 {
-    string Name { get; }
-    RubyGemVersion Version { get; }
+    new string Name { get; }
+    new RubyGemVersion Version { get; }
     string? Platform { get; }
     string? Authors { get; }
     DateTimeOffset BuiltAt { get; }
@@ -34,8 +35,8 @@ public interface ISlimRubyGemVersionInfo : IStandardPackageMetadata
     IEnumerable<SlimRubyGemDependency> DevelopmentDependencies { get; }
     IEnumerable<SlimRubyGemDependency> RuntimeDependencies { get; }
 
-    IEnumerable<DeclaredPackageLicense> IStandardPackageMetadata.Licenses
-        => this.Licenses.Select(l => new DeclaredPackageLicense(PackageLicenseType.SPDX, l));
+    PackageLicenseDeclaration IStandardPackageMetadata.GetLicenseDeclaration()
+        => this.Licenses.Any() ? new PackageLicenseDeclaration.Spdx([.. this.Licenses]) : new PackageLicenseDeclaration.None();
     /// <summary>
     /// The "!" hides a null Platform. Uri.EscapeDataString throws ArgumentNullException when
     /// Platform is null, which LocalRubyGemVersionInfo allows when the qualifier has no platform.
