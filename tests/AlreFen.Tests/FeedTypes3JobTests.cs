@@ -338,7 +338,7 @@ public class FeedTypes3JobTests
     }
 
     /// <summary>Packages and images built to their formats.</summary>
-    private static class Packages
+    internal static class Packages
     {
         public static DockerDigest Digest(byte[] b) => DockerDigest.Parse("sha256:" + Convert.ToHexStringLower(SHA256.HashData(b)));
 

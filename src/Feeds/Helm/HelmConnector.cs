@@ -136,10 +136,11 @@ public sealed class HelmConnector : StandardCanonicalConnector<SemanticVersion2>
         }
 
         // RelativeOrAbsolute lets relative urls from index.yaml through; they are resolved against
-        // the connector URL below. A relative Uri has no Scheme, so it must not reach the scheme
-        // checks unresolved.
+        // the connector URL here, as a relative Uri has no Scheme for the checks below.
         if (!Uri.TryCreate(downloadUrl, UriKind.RelativeOrAbsolute, out var downloadUri))
             throw new InvalidPackageException($"Chart {chart.PUrl} has an invalid download uri: {downloadUrl}");
+        if (!downloadUri.IsAbsoluteUri)
+            downloadUri = new Uri(this.ResolveUrl(downloadUrl));
 
         if (downloadUri.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase) || downloadUri.Scheme.Equals("https", StringComparison.OrdinalIgnoreCase))
         {
