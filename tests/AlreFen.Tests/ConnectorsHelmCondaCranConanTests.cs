@@ -6,6 +6,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Helm;
 using Privobex.Serialization;
 using Xunit;
@@ -35,9 +36,9 @@ public class ConnectorsHelmCondaCranConanTests
     }
 
     /// <summary>A feed with a connector that caches what it pulls, the setting made as the web layer's feed settings make it.</summary>
-    private static T CachingFeed<T>(string type, string url) where T : Feed
+    private static T CachingFeed<T>(string type, string url, ConnectorConfig? config = null) where T : Feed
     {
-        using var feed = NewFeedWithConnector<T>(type, url);
+        using var feed = NewFeedWithConnector<T>(type, url, config);
         DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
         return (T)Feed.GetFeed(feed.FeedId)!;
     }
@@ -133,5 +134,74 @@ public class ConnectorsHelmCondaCranConanTests
         var stored = await ToListAsync(feed.GetLatestPackageVersionsAsync());
         Assert.Equal(["1.0.0", "2.0.0"], (await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Helm, "remchart"), null, false))).Select(p => p.PUrl.Version).Order());
         Assert.Empty(await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Helm, "other"), null, false)));
+    }
+
+    // ---- CRAN ----
+
+    private static byte[] CranSource(string name, string version) => Packages.TarGz(
+        ($"{name}/DESCRIPTION", $"Package: {name}\nVersion: {version}\nTitle: Package {name}\nLicense: MIT\nImports: stats\nNeedsCompilation: no\n"),
+        ($"{name}/R/f.R", "f <- 1\n"));
+
+    /// <summary>
+    /// Writes the source packages to src/contrib and PACKAGES/PACKAGES.gz computed from their DESCRIPTION files (as
+    /// tools::write_PACKAGES does), dated a minute on so that a rewritten index is newer than the one fetched before it.
+    /// </summary>
+    private static void CranRepository(string dir, params byte[][] packages)
+    {
+        var contrib = Directory.CreateDirectory(Path.Combine(dir, "src", "contrib")).FullName;
+        var index = new StringBuilder();
+        foreach (var package in packages)
+        {
+            var description = Encoding.UTF8.GetString(Packages.ReadTar(new GZipStream(new MemoryStream(package), CompressionMode.Decompress)).Single(e => e.Key.EndsWith("/DESCRIPTION")).Value);
+            var fields = description.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(": ", 2)).ToDictionary(f => f[0], f => f[1]);
+            File.WriteAllBytes(Path.Combine(contrib, $"{fields["Package"]}_{fields["Version"]}.tar.gz"), package);
+            index.Append(description).Append("MD5sum: ").Append(Convert.ToHexStringLower(MD5.HashData(package))).Append("\n\n");
+        }
+        var text = Encoding.UTF8.GetBytes(index.ToString());
+        File.WriteAllBytes(Path.Combine(contrib, "PACKAGES"), text);
+        File.WriteAllBytes(Path.Combine(contrib, "PACKAGES.gz"), Packages.Gzip(text));
+        File.SetLastWriteTimeUtc(Path.Combine(contrib, "PACKAGES.gz"), DateTime.UtcNow.AddMinutes(1));
+    }
+
+    [Fact]
+    public async Task Cran_ConnectorIndexListsSearchesDownloadsAndCaches()
+    {
+        var dir = NewDir("cran-remote-");
+        var remote = CranSource("rempkg", "1.2.3");
+        CranRepository(dir, remote, CranSource("other", "0.1"));
+        using var server = StandIn.StaticFiles(dir);
+        // CondaMinCachePeriod (minutes) is also the CRAN index's refresh period
+        using var feed = CachingFeed<CranFeed>("CRAN", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 });
+        await feed.AddPackageAsync(new MemoryStream(CranSource("mypkg", "0.1.2")));
+
+        var all = await feed.SearchLatestPackagesAsync(null, 100, true);
+        Assert.Empty(all.Errors);
+        Assert.Equal(["mypkg", "other", "rempkg"], all.Results.Select(g => g[0].Name).Order());
+        Assert.Equal("rempkg", Assert.Single((await feed.SearchLatestPackagesAsync("remp", 10, true)).Results)[0].Name);
+
+        var purl = CranFeed.GetPUrl("rempkg", "1.2.3");
+        var package = await feed.GetPackageAsync(purl);
+        Assert.Equal(FeedPackageState.Remote, package!.PackageState);
+        Assert.Equal("Package rempkg", package.Summary);
+
+        // the feed's PACKAGES lists the local package and the connector's
+        var index = new MemoryStream();
+        await feed.WritePackageIndexAsync(index);
+        var packagesText = Encoding.UTF8.GetString(index.ToArray());
+        Assert.Contains("Package: mypkg\n", packagesText);
+        Assert.Contains("Package: rempkg\n", packagesText);
+
+        Assert.Equal(remote, Download(await feed.DownloadPackageAsync(package, null)));
+        Assert.Equal(FeedPackageState.Cached, (await feed.GetPackageAsync(purl, false))!.PackageState);
+
+        // the connector's local index file is built from PACKAGES.gz and refreshed from it
+        var connector = (CranConnector)feed.Connectors.Single();
+        Assert.True(File.Exists(CachedIndexFileMan.GetIndexFilePath(connector.ConnectorId)));
+        CranRepository(dir, remote, CranSource("other", "0.1"), CranSource("newpkg", "2.0"));
+        await ((ILocalIndexFileConnector)connector).UpdateIndexAsync();
+        Assert.NotNull(await feed.GetPackageAsync(CranFeed.GetPUrl("newpkg", "2.0")));
+
+        using var broken = NewFeedWithConnector<CranFeed>("CRAN", Unreachable);
+        Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
     }
 }
