@@ -62,8 +62,9 @@ public abstract class CachedIndexFile : IDisposable
         {
             // The shared database lock is taken first, and only then is the local SQLite
             // transaction opened. If the lock is refused, no transaction exists, so LockTaken
-            // stays false.
-            if (DB.ConnectorIndexFiles_TryAcquireLock(this.connectorId, Environment.MachineName, reason, DateTime.UtcNow.Subtract(StaleLockPeriod)) == YNIndicator.Yes)
+            // stays false. A connector without a row (id 0, made from a feed download's connection
+            // information) has no lock row to take.
+            if (this.connectorId == 0 || DB.ConnectorIndexFiles_TryAcquireLock(this.connectorId, Environment.MachineName, reason, DateTime.UtcNow.Subtract(StaleLockPeriod)) == YNIndicator.Yes)
             {
                 this.transaction = this.Connection.BeginTransaction();
                 return true;

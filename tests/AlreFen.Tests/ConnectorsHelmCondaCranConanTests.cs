@@ -2,10 +2,12 @@ using System.Formats.Tar;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json.Nodes;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Conda;
 using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Helm;
 using Privobex.Serialization;
@@ -144,9 +146,9 @@ public class ConnectorsHelmCondaCranConanTests
 
     /// <summary>
     /// Writes the source packages to src/contrib and PACKAGES/PACKAGES.gz computed from their DESCRIPTION files (as
-    /// tools::write_PACKAGES does), dated a minute on so that a rewritten index is newer than the one fetched before it.
+    /// tools::write_PACKAGES does), PACKAGES.gz dated as given (the server answers If-Modified-Since by the file's date).
     /// </summary>
-    private static void CranRepository(string dir, params byte[][] packages)
+    private static void CranRepository(string dir, DateTime modified, params byte[][] packages)
     {
         var contrib = Directory.CreateDirectory(Path.Combine(dir, "src", "contrib")).FullName;
         var index = new StringBuilder();
@@ -160,7 +162,7 @@ public class ConnectorsHelmCondaCranConanTests
         var text = Encoding.UTF8.GetBytes(index.ToString());
         File.WriteAllBytes(Path.Combine(contrib, "PACKAGES"), text);
         File.WriteAllBytes(Path.Combine(contrib, "PACKAGES.gz"), Packages.Gzip(text));
-        File.SetLastWriteTimeUtc(Path.Combine(contrib, "PACKAGES.gz"), DateTime.UtcNow.AddMinutes(1));
+        File.SetLastWriteTimeUtc(Path.Combine(contrib, "PACKAGES.gz"), modified);
     }
 
     [Fact]
@@ -168,7 +170,7 @@ public class ConnectorsHelmCondaCranConanTests
     {
         var dir = NewDir("cran-remote-");
         var remote = CranSource("rempkg", "1.2.3");
-        CranRepository(dir, remote, CranSource("other", "0.1"));
+        CranRepository(dir, DateTime.UtcNow.AddMinutes(-10), remote, CranSource("other", "0.1"));
         using var server = StandIn.StaticFiles(dir);
         // CondaMinCachePeriod (minutes) is also the CRAN index's refresh period
         using var feed = CachingFeed<CranFeed>("CRAN", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 });
@@ -197,11 +199,127 @@ public class ConnectorsHelmCondaCranConanTests
         // the connector's local index file is built from PACKAGES.gz and refreshed from it
         var connector = (CranConnector)feed.Connectors.Single();
         Assert.True(File.Exists(CachedIndexFileMan.GetIndexFilePath(connector.ConnectorId)));
-        CranRepository(dir, remote, CranSource("other", "0.1"), CranSource("newpkg", "2.0"));
+        CranRepository(dir, DateTime.UtcNow, remote, CranSource("other", "0.1"), CranSource("newpkg", "2.0"));
         await ((ILocalIndexFileConnector)connector).UpdateIndexAsync();
         Assert.NotNull(await feed.GetPackageAsync(CranFeed.GetPUrl("newpkg", "2.0")));
 
         using var broken = NewFeedWithConnector<CranFeed>("CRAN", Unreachable);
         Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
+    }
+
+    // ---- Conda ----
+
+    /// <summary>info/index.json and info/about.json of a .tar.bz2 or .conda package.</summary>
+    private static (JsonObject Index, JsonObject About) CondaInfo(string fileName, byte[] package)
+    {
+        Dictionary<string, byte[]> info;
+        if (fileName.EndsWith(".tar.bz2"))
+        {
+            info = Packages.ReadTar(new SharpCompress.Compressors.BZip2.BZip2Stream(new MemoryStream(package), SharpCompress.Compressors.CompressionMode.Decompress, false));
+        }
+        else
+        {
+            using var zip = new ZipArchive(new MemoryStream(package));
+            using var zst = zip.Entries.Single(e => e.Name.StartsWith("info-")).Open();
+            info = Packages.ReadTar(new ZstdSharp.DecompressionStream(zst));
+        }
+        return ((JsonObject)JsonNode.Parse(info["info/index.json"])!, (JsonObject)JsonNode.Parse(info["info/about.json"])!);
+    }
+
+    /// <summary>
+    /// Writes the packages to their subdirs, each subdir's repodata.json and the channel's channeldata.json computed from
+    /// the packages' info (as conda-index lays a channel out), the index files dated as given.
+    /// </summary>
+    private static void CondaChannel(string dir, DateTime modified, params (string Name, string Version, string Build, string Type, byte[] Data)[] packages)
+    {
+        var channel = new JsonObject();
+        foreach (var subdir in packages.Select(p => CondaInfo(p.Type, p.Data).Index["subdir"]!.GetValue<string>()).Distinct())
+        {
+            var repodata = new JsonObject { ["info"] = new JsonObject { ["subdir"] = subdir }, ["packages"] = new JsonObject(), ["packages.conda"] = new JsonObject(), ["repodata_version"] = 1 };
+            foreach (var (name, version, build, type, data) in packages)
+            {
+                var (index, about) = CondaInfo(type, data);
+                if (index["subdir"]!.GetValue<string>() != subdir)
+                    continue;
+                var file = $"{name}-{version}-{build}{type}";
+                Directory.CreateDirectory(Path.Combine(dir, subdir));
+                File.WriteAllBytes(Path.Combine(dir, subdir, file), data);
+                var entry = (JsonObject)index.DeepClone();
+                entry["md5"] = Convert.ToHexStringLower(MD5.HashData(data));
+                entry["sha256"] = Convert.ToHexStringLower(SHA256.HashData(data));
+                entry["size"] = data.Length;
+                ((JsonObject)repodata[type == ".conda" ? "packages.conda" : "packages"]!)[file] = entry;
+
+                var latest = channel[name] as JsonObject;
+                if (latest == null || Privobex.AlreFen.Feeds.Pypi.PypiVersion.Parse(latest["version"]!.GetValue<string>()).CompareTo(Privobex.AlreFen.Feeds.Pypi.PypiVersion.Parse(version)) < 0)
+                    channel[name] = new JsonObject { ["version"] = version, ["license"] = index["license"]?.DeepClone(), ["summary"] = about["summary"]?.DeepClone(), ["timestamp"] = index["timestamp"]?.DeepClone(), ["subdirs"] = new JsonArray(subdir) };
+            }
+            File.WriteAllText(Path.Combine(dir, subdir, "repodata.json"), repodata.ToJsonString());
+            File.SetLastWriteTimeUtc(Path.Combine(dir, subdir, "repodata.json"), modified);
+        }
+        var subdirs = new JsonArray(packages.Select(p => (JsonNode)CondaInfo(p.Type, p.Data).Index["subdir"]!.GetValue<string>()).Distinct().ToArray());
+        File.WriteAllText(Path.Combine(dir, "channeldata.json"), new JsonObject { ["channeldata_version"] = 1, ["packages"] = channel, ["subdirs"] = subdirs }.ToJsonString());
+        File.SetLastWriteTimeUtc(Path.Combine(dir, "channeldata.json"), modified);
+    }
+
+    private static readonly (string, string, string, string, byte[])[] CondaRemote =
+    [
+        ("mycpkg", "1.0.1", "py_0", ".tar.bz2", Packages.CondaTarBz2("1.0.1", "py_0")),
+        ("mycpkg", "1.0.2", "py_1", ".conda", Packages.CondaV2("1.0.2", "py_1")),
+    ];
+
+    [Fact]
+    public async Task Conda_ConnectorIndexListsSearchesDownloadsAndCaches()
+    {
+        var dir = NewDir("conda-remote-");
+        CondaChannel(dir, DateTime.UtcNow.AddMinutes(-10), CondaRemote);
+        using var server = StandIn.StaticFiles(dir);
+        using var feed = CachingFeed<CondaFeed>("Conda", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 });
+        await feed.AddPackageAsync(new MemoryStream(Packages.CondaTarBz2("0.9", "py_0")));
+
+        var versions = await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Conda, "mycpkg")));
+        Assert.Equal([("0.9", FeedPackageState.Local), ("1.0.1", FeedPackageState.Remote), ("1.0.2", FeedPackageState.Remote)], versions.Select(p => (p.PUrl.Version, p.PackageState)).Order());
+        var found = await feed.SearchLatestPackagesAsync("cpk", 10, true);
+        Assert.Empty(found.Errors);
+        Assert.Contains(Assert.Single(found.Results), p => p.PackageState == FeedPackageState.Remote);
+
+        var remote = versions.Single(p => p.PUrl.Version == "1.0.2");
+        var package = await feed.GetPackageAsync(remote.PUrl);
+        Assert.Equal(("MIT", "py_1", CondaArchiveFormat.Conda), (package!.Manifest.License, package.Manifest.Build, package.Manifest.Format));
+
+        // the feed's repodata.json and channeldata merge the connector's packages
+        var repodata = new MemoryStream();
+        await feed.WriteRepoDataAsync("noarch", repodata, default);
+        var json = JsonNode.Parse(repodata.ToArray())!;
+        Assert.Equal(["mycpkg-0.9-py_0.tar.bz2", "mycpkg-1.0.1-py_0.tar.bz2"], ((JsonObject)json["packages"]!).Select(p => p.Key).Order());
+        Assert.Equal("mycpkg-1.0.2-py_1.conda", Assert.Single((JsonObject)json["packages.conda"]!).Key);
+        Assert.Equal("1.0.2", Assert.Single(await feed.GetChannelDataAsync(default)).Version);
+
+        Assert.Equal(CondaRemote[1].Item5, Download(await feed.DownloadPackageAsync(package, null)));
+        Assert.Equal(FeedPackageState.Cached, (await feed.GetPackageAsync(remote.PUrl, false))!.PackageState);
+
+        // the connector's local index file is built from channeldata/repodata and refreshed from them
+        var connector = (CondaConnector)feed.Connectors.Single();
+        Assert.True(File.Exists(CachedIndexFileMan.GetIndexFilePath(connector.ConnectorId)));
+        CondaChannel(dir, DateTime.UtcNow, [.. CondaRemote, ("mycpkg", "2.0", "py_0", ".tar.bz2", Packages.CondaTarBz2("2.0", "py_0"))]);
+        await ((ILocalIndexFileConnector)connector).UpdateIndexAsync();
+        Assert.Equal("2.0", Assert.Single(await feed.GetChannelDataAsync(default)).Version);
+
+        using var broken = NewFeedWithConnector<CondaFeed>("Conda", Unreachable);
+        Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
+    }
+
+    [Fact]
+    public async Task Conda_DownloadExecutionImportsTheChannelPackages()
+    {
+        var dir = NewDir("conda-download-");
+        CondaChannel(dir, DateTime.UtcNow, CondaRemote);
+        using var server = StandIn.StaticFiles(dir);
+        using var feed = NewFeed<CondaFeed>("Conda");
+
+        var (row, log) = await RunDownloadAsync(new CondaFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Conda, server.Url);
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log));
+        var stored = await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Conda, "mycpkg"), null, false));
+        Assert.Equal([("1.0.1", CondaArchiveFormat.TarBz2), ("1.0.2", CondaArchiveFormat.Conda)], stored.Select(p => (p.PUrl.Version, p.Manifest.Format)).Order());
     }
 }

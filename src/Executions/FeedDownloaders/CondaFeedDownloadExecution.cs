@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,10 +20,21 @@ public sealed class CondaFeedDownloadExecution : FeedDownloadExecution<CondaFeed
 	private protected override async Task ExecuteAsync(CondaFeed feed, CondaConnector connector, IManualExecutionContext context, string[] packageNames)
 	{
 		context.Log.LogDebug("Fetching list of subdirs from channeldata.json...");
-		List<string> subdirs = await GetSubdirsAsync(connector);
+		List<CondaChannelPackageInfo> channel = await GetChannelDataAsync(connector);
+		List<string> subdirs = channel.SelectMany(c => c.Subdirs).Distinct().ToList();
 		context.Log.LogDebug($"Found {subdirs.Count} subdirs.");
-		// Nothing in this method calls RecordPackageToFetch, so the list read back here holds only
-		// records buffered by other code; subdirs and packageNames are not used to build it.
+		// Every file that the subdirs' repodata lists for each package of the channel (or of the
+		// named packages, ignoring case) is recorded.
+		HashSet<string> filter = new HashSet<string>(packageNames ?? [], StringComparer.OrdinalIgnoreCase);
+		foreach (CondaChannelPackageInfo entry in channel.Where(c => filter.Count == 0 || filter.Contains(c.Name)))
+		{
+			await foreach (ICondaPackage package in connector.GetPackagesAsync(new PackageNameId(FeedType.Conda, entry.Name), null, context.CancellationToken))
+			{
+				CondaPackageManifest m = package.Manifest;
+				if (subdirs.Contains(m.Subdir))
+					RecordPackageToFetch(new CondaFetchInfo(m.Name, m.Version, m.Subdir, m.Build, m.Format));
+			}
+		}
 		foreach (CondaFetchInfo item in GetPackagesToDownload())
 		{
 			using Stream stream = await connector.DownloadPackageAsync(item.Subdir, item.Name, item.Version.OriginalString, item.Build, item.Format, default(CancellationToken));
@@ -71,12 +83,12 @@ public sealed class CondaFeedDownloadExecution : FeedDownloadExecution<CondaFeed
 	}
 
 	/// <summary>
-	/// Merges the subdirs from every channel entry and removes duplicates.
+	/// The channel's packages, one entry per name with the subdirs it is in.
 	/// </summary>
-	private static async Task<List<string>> GetSubdirsAsync(CondaConnector connector)
+	private static async Task<List<CondaChannelPackageInfo>> GetChannelDataAsync(CondaConnector connector)
 	{
 		ChannelDataBuilder channelBuilder = new ChannelDataBuilder();
 		await connector.GetChannelDataAsync(channelBuilder);
-		return channelBuilder.GetChannelData().SelectMany(c => c.Subdirs).Distinct().ToList();
+		return channelBuilder.GetChannelData().ToList();
 	}
 }
