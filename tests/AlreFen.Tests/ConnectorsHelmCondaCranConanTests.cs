@@ -7,6 +7,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Conda;
 using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Helm;
@@ -321,5 +322,84 @@ public class ConnectorsHelmCondaCranConanTests
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log));
         var stored = await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Conda, "mycpkg"), null, false));
         Assert.Equal([("1.0.1", CondaArchiveFormat.TarBz2), ("1.0.2", CondaArchiveFormat.Conda)], stored.Select(p => (p.PUrl.Version, p.Manifest.Format)).Order());
+    }
+
+    // ---- Conan ----
+
+    /// <summary>A stand-in of stubs/registries, found from the test's folder up to the repository's root.</summary>
+    private static string StandInScript(string name)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, "stubs", "registries", name);
+            if (File.Exists(path))
+                return path;
+        }
+        throw new FileNotFoundException(name);
+    }
+
+    private const string RRev = "0a1b2c3d4e5f60718293a4b5c6d7e8f9", OldRRev = "ffeeddccbbaa99887766554433221100", Pid = "4a5b6c7d8e9f00112233445566778899aabbccdd", PRev = "9f8e7d6c5b4a39281706f5e4d3c2b1a0";
+
+    /// <summary>Lays out a recipe revision (and optionally one package revision of it) as a Conan server stores them, dated as given.</summary>
+    private static void ConanRevision(string root, ConanPackageId id, string rrev, DateTime time, (string File, byte[] Data)[] recipeFiles, (string File, byte[] Data)[]? packageFiles = null)
+    {
+        var recipe = Path.Combine(root, id.User ?? "_", id.Channel ?? "_", id.Name, id.Version, rrev);
+        Directory.CreateDirectory(recipe);
+        foreach (var (file, data) in recipeFiles)
+            File.WriteAllBytes(Path.Combine(recipe, file), data);
+        if (packageFiles != null)
+        {
+            var package = Directory.CreateDirectory(Path.Combine(recipe, Pid, PRev)).FullName;
+            foreach (var (file, data) in packageFiles)
+                File.WriteAllBytes(Path.Combine(package, file), data);
+            Directory.SetLastWriteTimeUtc(package, time);
+        }
+        Directory.SetLastWriteTimeUtc(recipe, time);
+    }
+
+    private static byte[] ConanFile(string name, string license) => Encoding.UTF8.GetBytes($"from conan import ConanFile\n\nclass C(ConanFile):\n    name = \"{name}\"\n    license = \"{license}\"\n    description = \"The {name} library\"\n");
+
+    [Fact]
+    public async Task Conan_ConnectorRevisionsFilesSearchAndCachedDownload()
+    {
+        var root = NewDir("conan-remote-");
+        var id = new ConanPackageId("zlib", "1.3.1", "acme", "stable");
+        var binary = Packages.TarGz(("lib/libz.a", "!<arch>\n"));
+        ConanRevision(root, id, OldRRev, DateTime.UtcNow.AddDays(-2), [("conanfile.py", ConanFile("zlib", "MIT"))]);
+        ConanRevision(root, id, RRev, DateTime.UtcNow.AddDays(-1), [("conanfile.py", ConanFile("zlib", "Zlib")), ("conanmanifest.txt", "1\n"u8.ToArray())],
+            [("conaninfo.txt", "[settings]\n    arch=x86_64\n    os=Linux\n[options]\n    shared=False\n"u8.ToArray()), ("conan_package.tgz", binary)]);
+        var purl = ConanFeed.CreatePUrl(id, RRev, Pid, PRev, "conan_package.tgz");
+        int feedId;
+        using (var server = new StandIn("/usr/bin/python3", StandInScript("conan_server.py"), "{port}", root))
+        {
+            using var feed = CachingFeed<ConanFeed>("Conan", server.Url);
+            feedId = feed.FeedId;
+            var local = new ConanPackageId("fmt", "10.2.1");
+            await feed.AddPackageAsync(new MemoryStream(ConanFile("fmt", "MIT")), InstallPackageOptions.Default, new PackageInstallContext { PUrl = ConanFeed.CreatePUrl(local, RRev, "conanfile.py") });
+
+            Assert.Equal([local, id], await ToListAsync(feed.SearchRecipesAsync("", default)));
+            Assert.Equal([id], await ToListAsync(feed.SearchRecipesAsync("zlib", default)));
+            Assert.Equal([RRev, OldRRev], (await ToListAsync(feed.ListRecipeRevisionsAsync(id, default))).Select(r => r.Revision));
+            Assert.Equal(RRev, (await feed.GetLatestRecipeRevisionAsync(id, default)).Revision);
+            Assert.Equal(["conanfile.py", "conanmanifest.txt"], (await ToListAsync(feed.ListRecipeFilesAsync(id, RRev, default))).Order());
+            Assert.Equal(PRev, Assert.Single(await ToListAsync(feed.ListPackageRevisionsAsync(id, RRev, Pid, default))).Revision);
+            Assert.Equal(["conan_package.tgz", "conaninfo.txt"], (await ToListAsync(feed.ListPackageFilesAsync(id, RRev, Pid, PRev, default))).Order());
+            var packageInfo = Assert.Single(await ToListAsync(feed.GetRecipeSearchAsync(id, RRev, default)));
+            Assert.Equal((Pid, "Linux"), (packageInfo.Key, packageInfo.Value.GetProperty("settings").GetProperty("os").GetString()));
+            var connector = (ConanConnector)feed.Connectors.Single();
+            Assert.Equal(["Zlib"], Assert.IsType<Privobex.AlreFen.Licenses.PackageLicenseDeclaration.Spdx>(await connector.GetPackageLicenseAsync(id)).SpdxCodes);
+
+            var package = await feed.GetPackageAsync(purl);
+            Assert.Equal((FeedPackageState.Remote, binary.Length), (package!.PackageState, package.Size));
+            Assert.Equal(binary, Download(await feed.DownloadPackageAsync(package, null)));
+            Assert.Equal(FeedPackageState.Cached, (await feed.GetPackageAsync(purl, false))!.PackageState);
+        }
+
+        // the second download is served from the feed: the stand-in is gone
+        using (var cached = (ConanFeed)Feed.GetFeed(feedId)!)
+            Assert.Equal(binary, Download(await cached.DownloadPackageAsync((await cached.GetPackageAsync(purl))!, null)));
+
+        using var broken = NewFeedWithConnector<ConanFeed>("Conan", Unreachable);
+        await Assert.ThrowsAnyAsync<System.Net.WebException>(() => ToListAsync(broken.ListRecipeRevisionsAsync(id, default)));
     }
 }
