@@ -338,7 +338,7 @@ public class FeedTypes3JobTests
     }
 
     /// <summary>Packages and images built to their formats.</summary>
-    private static class Packages
+    internal static class Packages
     {
         public static DockerDigest Digest(byte[] b) => DockerDigest.Parse("sha256:" + Convert.ToHexStringLower(SHA256.HashData(b)));
 
@@ -398,7 +398,7 @@ public class FeedTypes3JobTests
             ("mychart/values.yaml", "image:\n  repository: library/nginx\n  tag: \"1.25\"\nsidecarImage:\n  repository: busybox\n  tag: latest\n"));
 
         /// <summary>An APK v2 package: signature, control (.PKGINFO, no end-of-archive blocks) and data gzip members.</summary>
-        public static (byte[] Apk, byte[] ControlSha1) Apk()
+        public static (byte[] Apk, byte[] ControlSha1) Apk(string name = "hello-apk", string version = "2.12.1-r0")
         {
             static byte[] Segment(byte[] tar)
             {
@@ -407,7 +407,7 @@ public class FeedTypes3JobTests
                     end -= 512;
                 return Gzip(tar[..end]);
             }
-            var pkginfo = "pkgname = hello-apk\npkgver = 2.12.1-r0\npkgdesc = A greeter\nurl = https://example.com\nbuilddate = 1700000000\nsize = 61440\narch = x86_64\nlicense = MIT\ndepend = musl\n"u8.ToArray();
+            var pkginfo = Encoding.UTF8.GetBytes($"pkgname = {name}\npkgver = {version}\npkgdesc = A greeter\nurl = https://example.com\nbuilddate = 1700000000\nsize = 61440\narch = x86_64\nlicense = MIT\ndepend = musl\n");
             var signature = Segment(Tar((".SIGN.RSA.test.rsa.pub", new byte[256])));
             var control = Segment(Tar((".PKGINFO", pkginfo)));
             var data = Gzip(Tar(("usr/bin/hello", "#!/bin/sh\n"u8.ToArray())));

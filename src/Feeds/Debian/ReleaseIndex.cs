@@ -41,10 +41,10 @@ public sealed class ReleaseIndex
         this.Suite = releaseFile.GetValueOrDefault("Suite");
         this.Version = releaseFile.GetValueOrDefault("Version");
         this.Codename = releaseFile.GetValueOrDefault("Codename");
-        // Release dates use "UTC" and may pad single-digit days with a space; rewriting to "GMT"
-        // and a zero-padded day lets the RFC1123 "r" pattern parse them. Example: "Sat,  3 Aug
-        // 2024 10:00:00 UTC" becomes "Sat, 03 Aug 2024 10:00:00 GMT".
-        this.Date = releaseFile.ContainsKey("Date") ? DateTimeOffset.ParseExact(releaseFile["Date"].Replace(" UTC", " GMT").Replace("  ", " 0"), "r", System.Globalization.CultureInfo.InvariantCulture) : null;
+        // Release dates use "UTC" (apt-ftparchive writes "+0000") and may pad single-digit days with a
+        // space; rewriting to "GMT" and a zero-padded day lets the RFC1123 "r" pattern parse them.
+        // Example: "Sat,  3 Aug 2024 10:00:00 UTC" becomes "Sat, 03 Aug 2024 10:00:00 GMT".
+        this.Date = releaseFile.ContainsKey("Date") ? DateTimeOffset.ParseExact(releaseFile["Date"].Replace(" UTC", " GMT").Replace(" +0000", " GMT").Replace("  ", " 0"), "r", System.Globalization.CultureInfo.InvariantCulture) : null;
         this.Architectures = releaseFile.GetValueOrDefault("Architectures")?.Split(' ') ?? [];
         this.Components = releaseFile.GetValueOrDefault("Components")?.Split(' ') ?? [];
         this.Description = releaseFile.GetValueOrDefault("Description");
