@@ -23,8 +23,13 @@ namespace AlreFen.Tests;
 /// import execution run by the dispatcher, and the Debian connector cleanup run from its ScheduledTasks row (issue 18).
 /// </summary>
 [Collection("AlreFenCore")]
-public class ConnectorsDebianRpmApkTests
+public sealed class ConnectorsDebianRpmApkTests : IDisposable
 {
+    /// <summary>The trees and packages a test lays out, removed when it ends.</summary>
+    private readonly string work = Directory.CreateTempSubdirectory("alrefen-dra-").FullName;
+
+    public void Dispose() => Directory.Delete(this.work, true);
+
     [Fact]
     public async Task Debian2_ConnectorServesRemotePackagesBesideLocalOnes()
     {
@@ -258,7 +263,7 @@ public class ConnectorsDebianRpmApkTests
         return (DebianFeed)Feed.GetFeed(feed.FeedId)!;
     }
 
-    private static string TempDir() => Directory.CreateTempSubdirectory("alrefen-dra-").FullName;
+    private string TempDir() => Directory.CreateDirectory(Path.Combine(this.work, Guid.NewGuid().ToString("N")[..8])).FullName;
 
     private static string Run(string file, string? cwd, params string[] args)
     {
@@ -275,7 +280,7 @@ public class ConnectorsDebianRpmApkTests
     }
 
     /// <summary>A .deb built by dpkg-deb into <paramref name="dir"/>.</summary>
-    private static string Deb(string dir, string name, string version)
+    private string Deb(string dir, string name, string version)
     {
         var tree = TempDir();
         Directory.CreateDirectory(Path.Combine(tree, "DEBIAN"));
@@ -311,7 +316,7 @@ public class ConnectorsDebianRpmApkTests
     /// <summary>A gpg signing key in a home of its own; its public key exported for the feed's trusted keys.</summary>
     private sealed class GpgKey : IDisposable
     {
-        private readonly string home = TempDir();
+        private readonly string home = Directory.CreateTempSubdirectory("alrefen-gpg-").FullName;
         public byte[] PublicKey { get; }
 
         public GpgKey()
@@ -332,7 +337,7 @@ public class ConnectorsDebianRpmApkTests
     }
 
     /// <summary>A noarch .rpm built by rpmbuild into <paramref name="dir"/>.</summary>
-    private static string Rpm(string dir, string name, string version)
+    private string Rpm(string dir, string name, string version)
     {
         var top = TempDir();
         var spec = Path.Combine(top, name + ".spec");
