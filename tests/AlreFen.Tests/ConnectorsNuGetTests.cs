@@ -1,0 +1,420 @@
+using System.IO.Compression;
+using System.Text;
+using System.Text.Json;
+using System.Xml.Linq;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Den;
+using Privobex.AlreFen.Executions;
+using Privobex.AlreFen.Executions.FeedDownloaders;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.NuGet;
+using Privobex.AlreFen.Feeds.Universal;
+using Privobex.AlreFen.Feeds.Vsix;
+using Privobex.AlreFen.Licensing;
+using Privobex.Serialization;
+using Xunit;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// Connectors and feed downloaders of NuGet (V3 static tree + search stand-in, V2 OData stand-in), Universal (universal feed
+/// API stand-in) and VSIX (gallery stand-in), from packages the tests build (issue 17); the extension feed client over the
+/// universal feed stand-in (issue 21).
+/// </summary>
+[Collection("AlreFenCore")]
+public sealed class ConnectorsNuGetTests : IDisposable
+{
+    private static readonly string Registries = FindRegistries();
+    private readonly List<string> tempDirs = [];
+
+    public void Dispose()
+    {
+        foreach (var dir in this.tempDirs)
+            Directory.Delete(dir, true);
+    }
+
+    private static string FindRegistries()
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, "stubs", "registries");
+            if (File.Exists(Path.Combine(dir.FullName, "AlreFen.sln")) && Directory.Exists(path))
+                return path;
+        }
+        throw new DirectoryNotFoundException("stubs/registries");
+    }
+
+    /// <summary>A stand-in of stubs/registries over a folder.</summary>
+    private static StandIn Registry(string script, string folder) => new("/usr/bin/python3", Path.Combine(Registries, script), "{port}", folder);
+
+    private string TempDir()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), Unique("alrefen-connector-"));
+        Directory.CreateDirectory(dir);
+        this.tempDirs.Add(dir);
+        return dir;
+    }
+
+    private static byte[] Nupkg(string id, string version, string description) => Zip(
+        ($"{id}.nuspec", $"""<?xml version="1.0"?><package xmlns="http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd"><metadata><id>{id}</id><version>{version}</version><authors>Acme</authors><description>{description}</description><releaseNotes>Notes of {version}</releaseNotes></metadata></package>"""),
+        ("lib/net8.0/readme.txt", $"{id} {version}"));
+
+    private static byte[] UPack(string group, string name, string version, params (string Key, object Value)[] extra)
+    {
+        var manifest = new Dictionary<string, object> { ["group"] = group, ["name"] = name, ["version"] = version, ["title"] = name + " title", ["description"] = $"{name} {version}" };
+        foreach (var (k, v) in extra)
+            manifest[k] = v;
+        return Zip(("upack.json", JsonSerializer.Serialize(manifest)), ("package/hello.txt", $"{name} {version}"));
+    }
+
+    private static byte[] Vsix(string id, string version) => Zip(
+        ("extension.vsixmanifest", $"<?xml version=\"1.0\" encoding=\"utf-8\"?><PackageManifest Version=\"2.0.0\" xmlns=\"http://schemas.microsoft.com/developer/vsx-schema/2011\"><Metadata><Identity Id=\"{id}\" Version=\"{version}\" Language=\"en-US\" Publisher=\"Acme\" /><DisplayName>{id} tools</DisplayName><Description>{id} {version}</Description></Metadata></PackageManifest>"),
+        ("hello.dll", "MZ"));
+
+    /// <summary>The remote NuGet packages: Acme.Hello 1.0.0 and 1.1.0, Acme.Other 2.0.0.</summary>
+    private string NuGetPackages()
+    {
+        var dir = TempDir();
+        foreach (var (id, version) in new[] { ("Acme.Hello", "1.0.0"), ("Acme.Hello", "1.1.0"), ("Acme.Other", "2.0.0") })
+            File.WriteAllBytes(Path.Combine(dir, $"{id}.{version}.nupkg"), Nupkg(id, version, $"{id} remote {version}"));
+        return dir;
+    }
+
+    /// <summary>
+    /// Lays out a NuGet V3 static tree under <paramref name="root"/> (served at <paramref name="baseUrl"/>) from the .nupkg
+    /// files of <paramref name="packageDir"/>: service index (search at <paramref name="searchUrl"/>), flat container
+    /// (versions, .nupkg, .nuspec) and registrations, each made from the packages' .nuspec.
+    /// </summary>
+    private static void LayOutNuGetV3(string root, string baseUrl, string packageDir, string searchUrl)
+    {
+        var packages = Directory.GetFiles(packageDir, "*.nupkg").Select(path =>
+        {
+            using var zip = ZipFile.OpenRead(path);
+            var entry = zip.Entries.First(e => !e.FullName.Contains('/') && e.FullName.EndsWith(".nuspec"));
+            using var s = entry.Open();
+            var metadata = XDocument.Load(s).Root!.Elements().First(e => e.Name.LocalName == "metadata").Elements().ToDictionary(e => e.Name.LocalName, e => e.Value);
+            var version = PackageVersion<NuGetVersion>.Parse(metadata["version"]).ToNormalizedUniqueString().ToLowerInvariant();
+            return (Path: path, Id: metadata["id"], Version: version, Metadata: metadata, Nuspec: entry.FullName);
+        }).ToList();
+
+        void Write(string relative, object json) { var p = Path.Combine(root, relative); Directory.CreateDirectory(Path.GetDirectoryName(p)!); File.WriteAllText(p, JsonSerializer.Serialize(json)); }
+
+        Write("v3/index.json", new
+        {
+            version = "3.0.0",
+            resources = new object[]
+            {
+                new Dictionary<string, string> { ["@id"] = searchUrl, ["@type"] = "SearchQueryService" },
+                new Dictionary<string, string> { ["@id"] = baseUrl + "v3/registration/", ["@type"] = "RegistrationsBaseUrl/3.6.0" },
+                new Dictionary<string, string> { ["@id"] = baseUrl + "v3/flatcontainer/", ["@type"] = "PackageBaseAddress/3.0.0" }
+            }
+        });
+        foreach (var group in packages.GroupBy(p => p.Id.ToLowerInvariant()))
+        {
+            var versions = group.OrderBy(p => PackageVersion<NuGetVersion>.Parse(p.Version)).ToList();
+            Write($"v3/flatcontainer/{group.Key}/index.json", new { versions = versions.Select(p => p.Version) });
+            var leaves = new List<object>();
+            foreach (var p in versions)
+            {
+                var dir = Path.Combine(root, "v3", "flatcontainer", group.Key, p.Version);
+                Directory.CreateDirectory(dir);
+                File.Copy(p.Path, Path.Combine(dir, $"{group.Key}.{p.Version}.nupkg"));
+                using (var zip = ZipFile.OpenRead(p.Path))
+                    zip.GetEntry(p.Nuspec)!.ExtractToFile(Path.Combine(dir, $"{group.Key}.{p.Version}.nuspec"));
+                var content = $"{baseUrl}v3/flatcontainer/{group.Key}/{p.Version}/{group.Key}.{p.Version}.nupkg";
+                leaves.Add(new Dictionary<string, object>
+                {
+                    ["@id"] = $"{baseUrl}v3/registration/{group.Key}/{p.Version}.json",
+                    ["packageContent"] = content,
+                    ["catalogEntry"] = new Dictionary<string, object>
+                    {
+                        ["id"] = p.Id, ["version"] = p.Version, ["description"] = p.Metadata["description"], ["authors"] = p.Metadata["authors"],
+                        ["listed"] = true, ["packageContent"] = content
+                    }
+                });
+            }
+            Write($"v3/registration/{group.Key}/index.json", new Dictionary<string, object>
+            {
+                ["count"] = 1,
+                ["items"] = new[] { new Dictionary<string, object> { ["@id"] = $"{baseUrl}v3/registration/{group.Key}/index.json#page", ["count"] = leaves.Count, ["lower"] = versions[0].Version, ["upper"] = versions[^1].Version, ["items"] = leaves } }
+            });
+        }
+    }
+
+    /// <summary>A feed with a connector whose packages it caches (the feed setting the web layer sets).</summary>
+    private static T CachingFeed<T>(string type, string url, ConnectorConfig? config = null) where T : Feed
+    {
+        var feedId = NewFeedWithConnector<T>(type, url, config).FeedId;
+        DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true);
+        return (T)Feed.GetFeed(feedId)!;
+    }
+
+    /// <summary>Writes the connection info to TemporaryFiles as the web layer does and runs the queued downloader.</summary>
+    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunDownloaderAsync(FeedDownloadExecution execution, FeedType type, string url, int maxCount = 0, bool overwrite = false, params string[] names)
+    {
+        execution.ConnectionInfoId = Unique("feed-download-");
+        execution.MaxCount = maxCount;
+        execution.Overwrite = overwrite;
+        var info = new FeedDownloadConnectionInfo { ConnectionType = ConnectionType.Other, ConnectorType = type, Url = url, PackageNames = names };
+        DB.TemporaryFiles_WriteFile(execution.ConnectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
+        return RunAsync(execution);
+    }
+
+    private static List<string> Versions(Feed feed) => DB.FeedPackageVersions_GetPackageVersions(feed.FeedId)
+        .Select(r => $"{(string.IsNullOrEmpty(r.PackageGroup_Name) ? "" : r.PackageGroup_Name + "/")}{r.Package_Name} {r.Package_Version}").OrderBy(s => s, StringComparer.Ordinal).ToList();
+
+    /// <summary>
+    /// The connector jobs on one feed, through the feed's own calls: list and search beside a local package, versions and
+    /// metadata, a download that is cached (the second one is served with the stand-ins stopped).
+    /// </summary>
+    private static async Task ConnectorJobsAsync<TPackage>(
+        Func<string?, Task<ResultSetWithErrors<IReadOnlyList<TPackage>>>> search, Func<PackageNameId, IAsyncEnumerable<TPackage>> versionsOf,
+        Func<PackageVersionId, Task<TPackage?>> get, Func<TPackage, Task<Stream?>> download,
+        PackageNameId remoteName, string remoteVersion, string localName, params StandIn[] standIns) where TPackage : class, IStandardCanonicalPackageMetadata
+    {
+        var stopped = false;
+        try
+        {
+            // list and search: the local package and the remote ones
+            var all = await search(null);
+            Assert.Empty(all.Errors);
+            var names = all.Results.Select(g => g[0].Name).ToList();
+            Assert.Contains(localName, names);
+            Assert.Contains(remoteName.ToReadableName(), names);
+            Assert.True(names.Count >= 3);
+            var found = (await search(remoteName.Name[..4])).Results.Select(g => g[0].Name).ToList();
+            Assert.Contains(remoteName.ToReadableName(), found);
+            Assert.DoesNotContain(localName, found);
+
+            // versions and metadata
+            var versions = await ToListAsync(versionsOf(remoteName));
+            Assert.Contains(remoteVersion, versions.Select(v => v.Version.ToString()));
+            Assert.All(versions, v => Assert.Equal(FeedPackageState.Remote, v.PackageState));
+
+            // download, then cached: the second download is served with the stand-ins stopped
+            var purl = versions.First(v => v.Version.ToString() == remoteVersion).PUrl;
+            var remote = await get(purl);
+            Assert.Equal(FeedPackageState.Remote, remote!.PackageState);
+            var first = new MemoryStream();
+            using (var s = await download(remote))
+                await s!.CopyToAsync(first);
+            Assert.True(first.Length > 0);
+
+            stopped = true;
+            foreach (var d in standIns)
+                d.Dispose();
+            var cached = await get(purl);
+            Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+            var second = new MemoryStream();
+            using (var s = await download(cached))
+                await s!.CopyToAsync(second);
+            Assert.Equal(first.ToArray(), second.ToArray());
+        }
+        finally
+        {
+            if (!stopped)
+            {
+                foreach (var d in standIns)
+                    d.Dispose();
+            }
+        }
+    }
+
+    // ---- NuGet ----
+
+    [Fact]
+    public async Task NuGet_V3Connector_ListsSearchesShowsAndCachesRemotePackages()
+    {
+        var packages = NuGetPackages();
+        var tree = TempDir();
+        var search = Registry("nuget_feed.py", packages);
+        var files = StandIn.StaticFiles(tree);
+        LayOutNuGetV3(tree, files.Url, packages, search.Url + "query");
+
+        using var feed = CachingFeed<NuGetFeed>("NuGet", files.Url + "v3/index.json");
+        await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
+
+        // the release notes come from the remote .nuspec
+        Assert.Equal("Notes of 1.1.0", (await feed.GetExtendedPackageInfoAsync("Acme.Hello", PackageVersion<NuGetVersion>.Parse("1.1.0")))!.ReleaseNotes);
+        Assert.Equal("Acme.Hello remote 1.1.0", (await feed.GetPackageAsync(PackageVersionId.Parse("pkg:nuget/Acme.Hello@1.1.0")))!.Description.Text);
+
+        await ConnectorJobsAsync(q => feed.SearchLatestPackagesAsync(q, null, true), n => feed.GetPackagesAsync(n), p => feed.GetPackageAsync(p), p => feed.DownloadPackageAsync(p, null), new PackageNameId(FeedType.NuGet, "Acme.Hello"), "1.1.0", "Local.Pkg", search, files);
+    }
+
+    [Fact]
+    public async Task Chocolatey_V2Connector_ListsSearchesShowsAndCachesRemotePackages()
+    {
+        var registry = Registry("nuget_feed.py", NuGetPackages());
+        using var feed = CachingFeed<NuGetFeed>("Chocolatey", registry.Url + "api/v2");
+        await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
+
+        Assert.Equal("Notes of 1.0.0", (await feed.GetExtendedPackageInfoAsync("Acme.Hello", PackageVersion<NuGetVersion>.Parse("1.0.0")))!.ReleaseNotes);
+        await ConnectorJobsAsync(q => feed.SearchLatestPackagesAsync(q, null, true), n => feed.GetPackagesAsync(n), p => feed.GetPackageAsync(p), p => feed.DownloadPackageAsync(p, null), new PackageNameId(FeedType.NuGet, "Acme.Hello"), "1.0.0", "Local.Pkg", registry);
+    }
+
+    /// <summary>
+    /// A connector where nothing listens: the feed's local results come back with the connector's error beside them. The
+    /// deny filter does not hide a package here: without a valid licence (the free edition) the filters are not enforced.
+    /// </summary>
+    [Fact]
+    public async Task NuGet_UnreachableConnectorReportsError_AndFreeEditionDoesNotEnforceFilters()
+    {
+        using (var feed = NewFeedWithConnector<NuGetFeed>("NuGet", $"http://127.0.0.1:{FreePort()}/v3/index.json"))
+        {
+            await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
+            var result = await feed.SearchLatestPackagesAsync(null, null, true);
+            Assert.Equal(["Local.Pkg"], result.Results.Select(g => g[0].Name));
+            Assert.Contains("Connection refused", Assert.Single(result.Errors));
+        }
+
+        using var registry = Registry("nuget_feed.py", NuGetPackages());
+        using var filtered = NewFeedWithConnector<NuGetFeed>("NuGet", registry.Url + "api/v2", new ConnectorConfig { DenyFilter = ["Acme.Other"] });
+        Assert.True(LicensingInformation.IsFreeEditionEdgeNodeOrInvalid);
+        Assert.Contains("Acme.Other", (await filtered.SearchLatestPackagesAsync(null, null, true)).Results.Select(g => g[0].Name));
+    }
+
+    [Fact]
+    public async Task NuGet_Downloader_ByName_WholeRegistryWithMaxCount_AndOverwrite()
+    {
+        var packages = NuGetPackages();
+        var tree = TempDir();
+        using var search = Registry("nuget_feed.py", packages);
+        using var files = StandIn.StaticFiles(tree);
+        LayOutNuGetV3(tree, files.Url, packages, search.Url + "query");
+        var url = files.Url + "v3/index.json";
+        using var feed = NewFeed<NuGetFeed>("NuGet");
+
+        var (row, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, names: "Acme.Hello");
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], Versions(feed));
+
+        (_, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, maxCount: 2);
+        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
+        Assert.Equal(2, Versions(feed).Count);
+
+        (_, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, maxCount: 3);
+        Assert.Contains("Acme.Hello 1.0.0 already exists.", log.Select(l => l.Text));
+        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"], Versions(feed));
+
+        (row, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, overwrite: true);
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.DoesNotContain(log, l => l.Text.Contains("already exists"));
+        Assert.Equal(3, Versions(feed).Count);
+    }
+
+    // ---- Universal ----
+
+    private string UPackPackages()
+    {
+        var dir = TempDir();
+        File.WriteAllBytes(Path.Combine(dir, "hello-1.0.0.upack"), UPack("acme/tools", "hello", "1.0.0"));
+        File.WriteAllBytes(Path.Combine(dir, "hello-1.1.0.upack"), UPack("acme/tools", "hello", "1.1.0"));
+        File.WriteAllBytes(Path.Combine(dir, "other-2.0.0.upack"), UPack("", "other", "2.0.0"));
+        return dir;
+    }
+
+    [Fact]
+    public async Task Universal_Connector_ListsSearchesShowsAndCachesRemotePackages()
+    {
+        var registry = Registry("upack_feed.py", UPackPackages());
+        using var feed = CachingFeed<UPackFeed>("Universal", registry.Url + "upack/Remote/");
+        await feed.AddPackageAsync(new MemoryStream(UPack("", "local", "1.0.0")));
+
+        Assert.Equal("hello 1.1.0", (await feed.GetPackageAsync(PackageVersionId.Parse("pkg:universal/acme%2Ftools/hello@1.1.0")))!.Summary);
+        await ConnectorJobsAsync(q => feed.SearchLatestPackagesAsync(q, null, true), n => feed.GetPackagesAsync(n), p => feed.GetPackageAsync(p), p => feed.DownloadPackageAsync(p, null), new PackageNameId(FeedType.Universal, "hello", "acme/tools"), "1.1.0", "local", registry);
+    }
+
+    [Fact]
+    public async Task Universal_Downloader_ByName_WholeRegistryWithMaxCount_AndOverwrite()
+    {
+        using var registry = Registry("upack_feed.py", UPackPackages());
+        var url = registry.Url + "upack/Remote/";
+        using var feed = NewFeed<UPackFeed>("Universal");
+
+        await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, names: "acme/tools/hello");
+        Assert.Equal(["acme/tools/hello 1.0.0", "acme/tools/hello 1.1.0"], Versions(feed));
+
+        var (_, log) = await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, maxCount: 2);
+        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
+        (_, log) = await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, maxCount: 3);
+        Assert.Contains("acme/tools/hello 1.0.0 already exists.", log.Select(l => l.Text));
+        Assert.Equal(["acme/tools/hello 1.0.0", "acme/tools/hello 1.1.0", "other 2.0.0"], Versions(feed));
+
+        var (row, log2) = await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, overwrite: true);
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.DoesNotContain(log2, l => l.Text.Contains("already exists"));
+    }
+
+    // ---- VSIX ----
+
+    private string VsixPackages()
+    {
+        var dir = TempDir();
+        File.WriteAllBytes(Path.Combine(dir, "Acme.Hello-1.0.0.vsix"), Vsix("Acme.Hello", "1.0.0"));
+        File.WriteAllBytes(Path.Combine(dir, "Acme.Hello-1.1.0.vsix"), Vsix("Acme.Hello", "1.1.0"));
+        File.WriteAllBytes(Path.Combine(dir, "Acme.Other-2.0.0.vsix"), Vsix("Acme.Other", "2.0.0"));
+        return dir;
+    }
+
+    [Fact]
+    public async Task Vsix_Connector_ListsSearchesShowsAndCachesRemotePackages()
+    {
+        var registry = Registry("vsix_gallery.py", VsixPackages());
+        using var feed = CachingFeed<VsixFeed>("VSIX", registry.Url + "atom.xml");
+        await feed.AddPackageAsync(new MemoryStream(Vsix("Local.Ext", "1.0.0")));
+
+        Assert.Equal("Acme.Hello 1.1.0", (await feed.GetPackageAsync(PackageVersionId.Parse("pkg:vsix/Acme.Hello@1.1.0")))!.Description!.Text);
+        await ConnectorJobsAsync(q => feed.SearchLatestPackagesAsync(q, null, true), n => feed.GetPackagesAsync(n), p => feed.GetPackageAsync(p), p => feed.DownloadPackageAsync(p, null), new PackageNameId(FeedType.Vsix, "Acme.Hello"), "1.1.0", "Local.Ext", registry);
+    }
+
+    [Fact]
+    public async Task Vsix_Downloader_ByName_WholeRegistryWithMaxCount_AndOverwrite()
+    {
+        using var registry = Registry("vsix_gallery.py", VsixPackages());
+        var url = registry.Url + "atom.xml";
+        using var feed = NewFeed<VsixFeed>("VSIX");
+
+        await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, names: "Acme.Hello");
+        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], Versions(feed));
+
+        var (_, log) = await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, maxCount: 2);
+        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
+        (_, log) = await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, maxCount: 3);
+        Assert.Contains("Acme.Hello 1.0.0 already exists.", log.Select(l => l.Text));
+        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"], Versions(feed));
+
+        var (row, log2) = await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, overwrite: true);
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.DoesNotContain(log2, l => l.Text.Contains("already exists"));
+    }
+
+    // ---- Extension feed (issue 21) ----
+
+    /// <summary>
+    /// The extension feed's "inedox" group: the newest version of each extension for this product, and one of them
+    /// downloaded into a directory, stamped with its publish date.
+    /// </summary>
+    [Fact]
+    public async Task ExtensionFeed_ListsExtensionsForThisProduct_AndDownloadsOne()
+    {
+        var dir = TempDir();
+        (string, object)[] For(string product) => [("_targetFrameworks", new[] { "net8.0" }), ("_privobexProducts", new[] { product }), ("_privobexSdkVersion", "1.0")];
+        File.WriteAllBytes(Path.Combine(dir, "Git-1.0.0.upack"), UPack("inedox", "Git", "1.0.0", For(Privobex.SDK.ProductName)));
+        File.WriteAllBytes(Path.Combine(dir, "Git-1.2.0.upack"), UPack("inedox", "Git", "1.2.0", For(Privobex.SDK.ProductName)));
+        File.WriteAllBytes(Path.Combine(dir, "Other-1.0.0.upack"), UPack("inedox", "Other", "1.0.0", For("AnotherProduct")));
+        File.WriteAllBytes(Path.Combine(dir, "NotAnExtension-1.0.0.upack"), UPack("acme", "NotAnExtension", "1.0.0", For(Privobex.SDK.ProductName)));
+        using var registry = Registry("upack_feed.py", dir);
+
+        var client = new ExtensionFeedClient(registry.Url + "upack/Extensions");
+        var extension = Assert.Single(await client.GetExtensionsAsync());
+        Assert.Equal(("Git", "1.2.0"), (extension.Name, extension.Version.ToString()));
+        Assert.Equal(["Git", "Git", "Other"], (await client.GetExtensionsAsync(allProducts: true, allVersions: true)).Select(e => e.Name).OrderBy(n => n));
+
+        var target = Path.Combine(TempDir(), "extensions");
+        await client.DownloadFileAsync(extension, target);
+        var file = Path.Combine(target, "Git.upack");
+        Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "Git-1.2.0.upack")), File.ReadAllBytes(file));
+        Assert.Equal(extension.Published.UtcDateTime, File.GetLastWriteTimeUtc(file));
+    }
+}
