@@ -135,8 +135,12 @@ class Handler(BaseHTTPRequestHandler):
                     return self.send(200, open(p['path'], 'rb').read(), 'application/zip')
             return self.send(404, b'Package not found.', 'text/plain')
         if resource == 'Search()':
+            # Without a $filter (IsLatestVersion), a V2 Search() answers every version that matches, newest first per id.
             prerelease = q.get('includePrerelease') == 'true'
-            return self.atom([p for p in latest(pkgs, prerelease) if is_hit(p, literal(q.get('searchTerm')))], pkgs, q, True)
+            hits = [p for p in pkgs if (prerelease or '-' not in p['version']) and is_hit(p, literal(q.get('searchTerm')))]
+            hits.sort(key=lambda p: version_key(p['version']), reverse=True)
+            hits.sort(key=lambda p: p['id'].lower())
+            return self.atom(hits, pkgs, q, True)
         if resource == 'FindPackagesById()':
             pid = literal(q.get('id')).lower()
             return self.atom([p for p in pkgs if p['id'].lower() == pid], pkgs, q, False)
