@@ -40,9 +40,9 @@ public class FeedTypes2Tests
         ("extension.vsixmanifest", $"<?xml version=\"1.0\" encoding=\"utf-8\"?><PackageManifest Version=\"2.0.0\" xmlns=\"http://schemas.microsoft.com/developer/vsx-schema/2011\"><Metadata><Identity Id=\"{id}\" Version=\"{version}\" Language=\"en-US\" Publisher=\"Acme\" /><DisplayName>Hello Tools</DisplayName><Description>Says hello</Description><Tags>hello, tools</Tags></Metadata></PackageManifest>"),
         ("hello.dll", "MZ"));
 
-    private static byte[] ComposerZip(string name) => Zip(("widget/composer.json", $"{{\"name\":\"{name}\",\"description\":\"A widget\",\"license\":\"MIT\",\"require\":{{\"php\":\">=8.1\"}}}}"), ("widget/src/Widget.php", "<?php"));
+    internal static byte[] ComposerZip(string name) => Zip(("widget/composer.json", $"{{\"name\":\"{name}\",\"description\":\"A widget\",\"license\":\"MIT\",\"require\":{{\"php\":\">=8.1\"}}}}"), ("widget/src/Widget.php", "<?php"));
 
-    private static byte[] Crate(string name, string version) => TarGz(
+    internal static byte[] Crate(string name, string version) => TarGz(
         ($"{name}-{version}/Cargo.toml", $"[package]\nname = \"{name}\"\nversion = \"{version}\"\nedition = \"2021\"\ndescription = \"A crate\"\nlicense = \"MIT\"\n\n[dependencies]\nserde = \"1.0\"\n"),
         ($"{name}-{version}/src/lib.rs", "pub fn hi() {}"));
 
@@ -60,7 +60,7 @@ public class FeedTypes2Tests
         return ms.ToArray();
     }
 
-    private static byte[] PubPackage(string version) => TarGz(
+    internal static byte[] PubPackage(string version) => TarGz(
         ("pubspec.yaml", $"name: hello_dart\nversion: {version}\ndescription: Says hello from Dart.\nenvironment:\n  sdk: '>=3.0.0 <4.0.0'\n"),
         ("lib/hello.dart", "void hi() {}"));
 

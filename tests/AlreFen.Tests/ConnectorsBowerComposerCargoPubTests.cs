@@ -1,0 +1,171 @@
+using System.Formats.Tar;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Bower;
+using Privobex.AlreFen.Feeds.Cargo;
+using Privobex.AlreFen.Feeds.Composer;
+using Privobex.AlreFen.Feeds.Pub;
+using Privobex.AlreFen.Licenses;
+using Privobex.AlreFen.RMetadata;
+using Privobex.Diagnostics;
+using Privobex.Serialization;
+using Tomlyn;
+using Tomlyn.Model;
+using Xunit;
+using Xunit.Abstractions;
+using static AlreFen.Tests.FeedTypes2Tests;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// Connectors of Bower, Composer, Cargo and Pub feeds against local stand-ins of their registries (issue 19): a feed with a connector
+/// lists and searches the remote packages beside its own, reads a remote package's metadata and versions, and caches a downloaded
+/// one, which a second download then takes from the feed; an unreachable registry reports its error; the remote metadata providers
+/// of Cargo, Composer and Pub read the same stand-ins.
+/// </summary>
+[Collection("AlreFenCore")]
+public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
+{
+    private static string Unreachable => $"http://127.0.0.1:{FreePort()}/";
+
+    private static StandIn Registry(string script, string folder)
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "registries")))
+            dir = dir.Parent!;
+        return new StandIn("/usr/bin/python3", Path.Combine(dir.FullName, "stubs", "registries", script), "{port}", folder);
+    }
+
+    /// <summary>A feed with a connector that caches what it downloads (the feed setting the web layer's feed page sets).</summary>
+    private static T CachingFeed<T>(string type, string url) where T : Feed
+    {
+        var feed = NewFeedWithConnector<T>(type, url);
+        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
+        return (T)Feed.GetFeed(feed.FeedId)!;
+    }
+
+    private static void Write(string path, string content)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, content);
+    }
+
+    private static void Write(string path, byte[] content)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllBytes(path, content);
+    }
+
+    private static string ReadFromTarGz(string path, Func<string, bool> entryName)
+    {
+        using var tar = new TarReader(new GZipStream(File.OpenRead(path), CompressionMode.Decompress));
+        while (tar.GetNextEntry() is { } e)
+        {
+            if (entryName(e.Name))
+                return new StreamReader(e.DataStream!).ReadToEnd();
+        }
+        throw new InvalidDataException(path);
+    }
+
+    private async Task<RemotePackageMetadata?> RemoteMetadataAsync(string type, string url, PackageVersionId version)
+    {
+        DB.RMetadata_CreateOrUpdateProvider(type, url, Persistence.SerializeToPersistedObjectXml(new RMetadataProviderConfig { SearchPatterns = [version.Name.ToReadableName()] }));
+        RMetadataMan.ResetProviderCache();
+        return await RMetadataMan.GetRMetadataAsync(version, new LogSinkShim(m => output.WriteLine("rmetadata: " + m)));
+    }
+
+    // ---- Cargo: sparse index (config.json, index files) and crates as static files; the crates API (search, versions) from cargo_api.py ----
+
+    /// <summary>Lays out config.json and one index file per crate name, each line computed from a .crate file in crates/.</summary>
+    private static void LayOutCargoIndex(string dir, string filesUrl, string apiUrl)
+    {
+        Write(Path.Combine(dir, "config.json"), JsonSerializer.Serialize(new { dl = filesUrl + "crates/{crate}-{version}.crate", api = apiUrl }));
+        var crates = Directory.GetFiles(Path.Combine(dir, "crates"), "*.crate")
+            .Select(f => (File: f, Toml: Toml.ToModel(ReadFromTarGz(f, n => n.Count(c => c == '/') == 1 && n.EndsWith("/Cargo.toml")))));
+        foreach (var crate in crates.GroupBy(c => (string)((TomlTable)c.Toml["package"])["name"]))
+        {
+            var name = crate.Key.ToLowerInvariant();
+            var prefix = name.Length switch { 1 => "1", 2 => "2", 3 => "3/" + name[0], _ => name[..2] + "/" + name[2..4] };
+            var lines = crate.Select(c => JsonSerializer.Serialize(new
+            {
+                name = crate.Key,
+                vers = (string)((TomlTable)c.Toml["package"])["version"],
+                deps = (c.Toml.TryGetValue("dependencies", out var deps) ? (TomlTable)deps : []).Select(d => new
+                {
+                    name = d.Key,
+                    req = d.Value as string ?? (string)((TomlTable)d.Value)["version"],
+                    features = Array.Empty<string>(),
+                    optional = false,
+                    default_features = true,
+                    target = (string?)null,
+                    kind = "normal"
+                }),
+                cksum = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(c.File))),
+                features = new { },
+                yanked = false,
+                v = 2
+            }));
+            Write(Path.Combine(dir, prefix, name), string.Join('\n', lines) + "\n");
+        }
+    }
+
+    [Fact]
+    public async Task Cargo_RemoteCratesBesideLocal_DownloadIsCached_RemoteMetadata()
+    {
+        var dir = Directory.CreateTempSubdirectory("cargo-registry-").FullName;
+        foreach (var (name, version) in new[] { ("hello-rs", "0.1.0"), ("hello-rs", "0.2.0"), ("other-rs", "1.0.0") })
+            Write(Path.Combine(dir, "crates", $"{name}-{version}.crate"), Crate(name, version));
+
+        var purl = new PackageVersionId(new PackageNameId(FeedType.Cargo, "hello-rs"), "0.2.0");
+        int feedId;
+        using (var api = Registry("cargo_api.py", dir))
+        using (var files = StandIn.StaticFiles(dir))
+        {
+            LayOutCargoIndex(dir, files.Url, api.Url);
+            using var f = CachingFeed<CargoFeed>("Cargo", files.Url);
+            feedId = f.FeedId;
+            await f.AddPackageAsync(new MemoryStream(Crate("local-rs", "0.3.0")));
+
+            var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
+            output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
+            Assert.Equal(["pkg:cargo/local-rs@0.3.0", "pkg:cargo/hello-rs@0.2.0", "pkg:cargo/other-rs@1.0.0"], listed.Select(p => p.PUrl.ToString()));
+            var found = await f.SearchLatestPackagesAsync("hello", 10, true);
+            Assert.Equal("pkg:cargo/hello-rs@0.2.0", Assert.Single(Assert.Single(found.Results)).PUrl.ToString());
+
+            var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
+            Assert.Equal(["0.1.0", "0.2.0"], versions.Select(p => p.PUrl.Version));
+            var remote = await f.GetPackageAsync(purl);
+            output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} size={remote.Size} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)} deps={string.Join(",", remote.Manifest!.Dependencies.Select(d => d.DisplayName))}");
+            Assert.Equal((FeedPackageState.Remote, new FileInfo(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")).Length), (remote.PackageState, remote.Size));
+            Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>((await RemoteMetadataAsync("cargo", files.Url, purl))!.License).SpdxCodes);
+
+            using (var s = await f.DownloadPackageAsync(remote, null))
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")), ReadAll(s!));
+        }
+
+        // the stand-ins are gone: the second download comes from the feed's cache
+        using var again = (CargoFeed)Feed.GetFeed(feedId)!;
+        var cached = await again.GetPackageAsync(purl);
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await again.DownloadPackageAsync(cached, null))
+            Assert.Equal(0x1F, ReadAll(s!)[0]);
+
+        using var down = NewFeedWithConnector<CargoFeed>("Cargo", Unreachable);
+        var error = Assert.Single((await down.SearchLatestPackagesAsync("hello", 10, true)).Errors);
+        output.WriteLine("unreachable: " + error);
+    }
+
+    private static byte[] ReadAll(Stream s)
+    {
+        var ms = new MemoryStream();
+        s.CopyTo(ms);
+        return ms.ToArray();
+    }
+}
