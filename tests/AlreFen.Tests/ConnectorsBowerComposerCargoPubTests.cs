@@ -78,7 +78,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
     {
         DB.RMetadata_CreateOrUpdateProvider(type, url, Persistence.SerializeToPersistedObjectXml(new RMetadataProviderConfig { SearchPatterns = [version.Name.ToReadableName()] }));
         RMetadataMan.ResetProviderCache();
-        return await RMetadataMan.GetRMetadataAsync(version, new LogSinkShim(m => output.WriteLine("rmetadata: " + m)));
+        return await RMetadataMan.GetRMetadataAsync(version, new LogSinkShim(m => output.WriteLine("rmetadata: " + m.Message)));
     }
 
     // ---- Cargo: sparse index (config.json, index files) and crates as static files; the crates API (search, versions) from cargo_api.py ----
@@ -140,7 +140,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
             Assert.Equal("pkg:cargo/hello-rs@0.2.0", Assert.Single(Assert.Single(found.Results)).PUrl.ToString());
 
             var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
-            Assert.Equal(["0.1.0", "0.2.0"], versions.Select(p => p.PUrl.Version));
+            Assert.Equal(["0.1.0", "0.2.0"], versions.Select(p => p.PUrl.Version).Order());
             var remote = await f.GetPackageAsync(purl);
             output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} size={remote.Size} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)} deps={string.Join(",", remote.Manifest!.Dependencies.Select(d => d.DisplayName))}");
             Assert.Equal((FeedPackageState.Remote, new FileInfo(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")).Length), (remote.PackageState, remote.Size));
@@ -160,6 +160,69 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
         using var down = NewFeedWithConnector<CargoFeed>("Cargo", Unreachable);
         var error = Assert.Single((await down.SearchLatestPackagesAsync("hello", 10, true)).Errors);
         output.WriteLine("unreachable: " + error);
+    }
+
+    // ---- Composer: packages.json, p2/<vendor>/<name>.json and dist zips as static files; search from composer_search.py ----
+
+    /// <summary>Lays out packages.json and one p2 file per package name, each version computed from a zip in dist/&lt;vendor&gt;/&lt;name&gt;-&lt;version&gt;.zip.</summary>
+    private static void LayOutComposerRepository(string dir, string filesUrl, string searchUrl)
+    {
+        Write(Path.Combine(dir, "packages.json"), JsonSerializer.Serialize(new Dictionary<string, string> { ["metadata-url"] = "/p2/%package%.json", ["search"] = searchUrl + "search.json?q=%query%" }));
+        var versions = Directory.GetFiles(Path.Combine(dir, "dist"), "*.zip", SearchOption.AllDirectories).Select(file =>
+        {
+            using var zip = ZipFile.OpenRead(file);
+            var manifest = JsonNode.Parse(zip.Entries.First(e => e.Name == "composer.json").Open())!.AsObject();
+            manifest["version"] = Regex.Match(Path.GetFileName(file), @"-(\d[^-]*)\.zip$").Groups[1].Value;
+            manifest["dist"] = new JsonObject { ["type"] = "zip", ["url"] = filesUrl + Path.GetRelativePath(dir, file), ["shasum"] = Convert.ToHexStringLower(SHA1.HashData(File.ReadAllBytes(file))) };
+            manifest["time"] = File.GetLastWriteTimeUtc(file).ToString("yyyy-MM-ddTHH:mm:ssZ");
+            return manifest;
+        });
+        foreach (var package in versions.GroupBy(v => (string)v["name"]!))
+            Write(Path.Combine(dir, "p2", package.Key + ".json"), new JsonObject { ["packages"] = new JsonObject { [package.Key] = new JsonArray([.. package]) } }.ToJsonString());
+    }
+
+    [Fact]
+    public async Task Composer_RemotePackagesBesideLocal_DownloadIsCached_RemoteMetadata()
+    {
+        var dir = Directory.CreateTempSubdirectory("composer-registry-").FullName;
+        foreach (var (name, version) in new[] { ("acme/widget", "1.0.0"), ("acme/widget", "1.1.0"), ("acme/gadget", "2.0.0") })
+            Write(Path.Combine(dir, "dist", $"{name}-{version}.zip"), ComposerZip(name));
+
+        var purl = new PackageVersionId(new PackageNameId(FeedType.Composer, "widget", "acme"), "1.1.0");
+        int feedId;
+        using (var search = Registry("composer_search.py", dir))
+        using (var files = StandIn.StaticFiles(dir))
+        {
+            LayOutComposerRepository(dir, files.Url, search.Url);
+            using var f = CachingFeed<ComposerFeed>("Composer", files.Url);
+            feedId = f.FeedId;
+            await f.AddPackageAsync(new MemoryStream(ComposerZip("acme/local")), InstallPackageOptions.Default, new PackageInstallContext { FileName = "local-0.1.0.zip" });
+
+            var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
+            output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
+            Assert.Equal(["pkg:composer/acme/local@0.1.0", "pkg:composer/acme/gadget@unspecified", "pkg:composer/acme/widget@unspecified"], listed.Select(p => p.PUrl.ToString()));
+            var found = await f.SearchLatestPackagesAsync("gadg", 10, true);
+            Assert.Equal("gadget", Assert.Single(Assert.Single(found.Results)).PUrl.Name.Name);
+
+            var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
+            Assert.Equal(["1.0.0", "1.1.0"], versions.Select(p => p.PUrl.Version).Order());
+            var remote = await f.GetPackageAsync(purl);
+            output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} {remote.Summary} published={remote.Published:O} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)}");
+            Assert.Equal((FeedPackageState.Remote, "A widget"), (remote.PackageState, remote.Summary));
+            Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>((await RemoteMetadataAsync("composer", files.Url, purl))!.License).SpdxCodes);
+
+            using (var s = await f.DownloadPackageAsync(remote, null))
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "dist", "acme", "widget-1.1.0.zip")), ReadAll(s!));
+        }
+
+        using var again = (ComposerFeed)Feed.GetFeed(feedId)!;
+        var cached = await again.GetPackageAsync(purl);
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await again.DownloadPackageAsync(cached, null))
+            Assert.Equal((byte)'P', ReadAll(s!)[0]);
+
+        using var down = NewFeedWithConnector<ComposerFeed>("Composer", Unreachable);
+        output.WriteLine("unreachable: " + Assert.Single((await down.SearchLatestPackagesAsync("widget", 10, true)).Errors));
     }
 
     private static byte[] ReadAll(Stream s)
