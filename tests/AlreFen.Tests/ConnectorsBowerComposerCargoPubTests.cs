@@ -19,6 +19,7 @@ using Privobex.Serialization;
 using Tomlyn;
 using Tomlyn.Model;
 using Xunit;
+using YamlDotNet.Serialization;
 using Xunit.Abstractions;
 using static AlreFen.Tests.FeedTypes2Tests;
 
@@ -223,6 +224,81 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
 
         using var down = NewFeedWithConnector<ComposerFeed>("Composer", Unreachable);
         output.WriteLine("unreachable: " + Assert.Single((await down.SearchLatestPackagesAsync("widget", 10, true)).Errors));
+    }
+
+    // ---- Pub: the package API (api/packages/<name>, the api/packages listing) and archives as static files ----
+
+    /// <summary>
+    /// Lays out api/packages/&lt;name&gt; per package and the api/packages listing (the static server answers api/packages by its
+    /// index.html), each version computed from an archive in packages/&lt;name&gt;/versions/&lt;version&gt;.tar.gz.
+    /// </summary>
+    private static void LayOutPubApi(string dir, string filesUrl)
+    {
+        var versions = Directory.GetFiles(Path.Combine(dir, "packages"), "*.tar.gz", SearchOption.AllDirectories).Select(file =>
+        {
+            var yaml = new DeserializerBuilder().Build().Deserialize<object>(ReadFromTarGz(file, n => n == "pubspec.yaml"));
+            var pubspec = JsonNode.Parse(new SerializerBuilder().JsonCompatible().Build().Serialize(yaml))!;
+            return new JsonObject
+            {
+                ["version"] = (string)pubspec["version"]!,
+                ["pubspec"] = pubspec,
+                ["archive_url"] = filesUrl + Path.GetRelativePath(dir, file),
+                ["archive_sha256"] = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(file))),
+                ["published"] = File.GetLastWriteTimeUtc(file).ToString("yyyy-MM-ddTHH:mm:ssZ")
+            };
+        });
+        var listing = new JsonArray();
+        foreach (var package in versions.GroupBy(v => (string)v["pubspec"]!["name"]!))
+        {
+            var latest = package.MaxBy(v => PackageVersion<SemanticVersion2Rc1>.Parse((string)v["version"]!))!;
+            Write(Path.Combine(dir, "api", "packages", package.Key), new JsonObject { ["name"] = package.Key, ["latest"] = latest.DeepClone(), ["versions"] = new JsonArray([.. package]) }.ToJsonString());
+            listing.Add(new JsonObject { ["name"] = package.Key, ["latest"] = latest.DeepClone() });
+        }
+        Write(Path.Combine(dir, "api", "packages", "index.html"), new JsonObject { ["next_url"] = null, ["packages"] = listing }.ToJsonString());
+    }
+
+    [Fact]
+    public async Task Pub_RemotePackagesBesideLocal_DownloadIsCached_RemoteMetadata()
+    {
+        var dir = Directory.CreateTempSubdirectory("pub-registry-").FullName;
+        foreach (var version in new[] { "1.0.0", "1.1.0" })
+            Write(Path.Combine(dir, "packages", "hello_dart", "versions", version + ".tar.gz"), PubPackage(version));
+
+        var purl = new PackageVersionId(new PackageNameId(FeedType.Pub, "hello_dart"), "1.1.0");
+        int feedId;
+        using (var files = StandIn.StaticFiles(dir))
+        {
+            LayOutPubApi(dir, files.Url);
+            using var f = CachingFeed<PubFeed>("Pub", files.Url);
+            feedId = f.FeedId;
+            await f.AddPackageAsync(new MemoryStream(PubPackage("0.9.0")));
+
+            var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
+            output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
+            Assert.Equal(["pkg:pub/hello_dart@0.9.0", "pkg:pub/hello_dart@1.1.0"], listed.Select(p => p.PUrl.ToString()));
+            var found = await f.SearchLatestPackagesAsync("hello_dart", 10, true);
+            Assert.Equal(["0.9.0", "1.1.0"], Assert.Single(found.Results).Select(p => p.PUrl.Version));
+
+            var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
+            Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], versions.Select(p => p.PUrl.Version).Order());
+            var remote = await f.GetPackageAsync(purl);
+            output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} {remote.Summary} published={remote.Published:O} sha256={Convert.ToHexStringLower(remote.SHA256)}");
+            Assert.Equal((FeedPackageState.Remote, "Says hello from Dart."), (remote.PackageState, remote.Summary));
+            var metadata = await RemoteMetadataAsync("pub", files.Url, purl);
+            Assert.Equal((true, false), (metadata!.Listed, metadata.Deprecated));
+
+            using (var s = await f.DownloadPackageAsync(remote, null))
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "packages", "hello_dart", "versions", "1.1.0.tar.gz")), ReadAll(s!));
+        }
+
+        using var again = (PubFeed)Feed.GetFeed(feedId)!;
+        var cached = await again.GetPackageAsync(purl);
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await again.DownloadPackageAsync(cached, null))
+            Assert.Equal(0x1F, ReadAll(s!)[0]);
+
+        using var down = NewFeedWithConnector<PubFeed>("Pub", Unreachable);
+        output.WriteLine("unreachable: " + Assert.Single((await down.SearchLatestPackagesAsync(null, 10, true)).Errors));
     }
 
     private static byte[] ReadAll(Stream s)
