@@ -82,6 +82,32 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
         return await RMetadataMan.GetRMetadataAsync(version, new LogSinkShim(m => output.WriteLine("rmetadata: " + m.Message)));
     }
 
+    // ---- Bower: the registry (list, search, lookup) and the source archives it names, from bower_registry.py ----
+
+    [Fact]
+    public void Bower_RemotePackagesBesideLocal_LookupNamesTheSourceArchive()
+    {
+        var dir = Directory.CreateTempSubdirectory("bower-registry-").FullName;
+        File.WriteAllBytes(Path.Combine(dir, "jquery-lite.zip"), Zip(("jquery-lite/bower.json", "{\"name\":\"jquery-lite\",\"main\":\"jquery.js\"}"), ("jquery-lite/jquery.js", "")));
+        File.WriteAllBytes(Path.Combine(dir, "moment-lite.tar.gz"), TarGz(("package/bower.json", "{\"name\":\"moment-lite\"}"), ("package/moment.js", "")));
+
+        using var registry = Registry("bower_registry.py", dir);
+        using var feed = NewFeedWithConnector<BowerFeed>("Bower", registry.Url);
+        DB.BowerPackages_CreateOrUpdatePackage(feed.FeedId, "local-lite", "https://git.example/local-lite.git");
+
+        var popular = feed.GetPopularPackages(null).ToList();
+        output.WriteLine("list: " + string.Join(", ", popular.Select(p => $"{p.Name} {p.RepositoryUrl} local={p.IsLocal}")));
+        Assert.Equal(["local-lite", "jquery-lite", "moment-lite"], popular.Select(p => p.Name));
+        Assert.Equal(["jquery-lite", "local-lite", "moment-lite"], feed.Search("lite", 10).Select(p => p.Name).Order());
+        Assert.Equal("moment-lite", Assert.Single(feed.Search("moment", 10)).Name);
+
+        var remote = feed.TryGetPackage("jquery-lite");
+        Assert.Equal((registry.Url + "jquery-lite.zip", false), (remote!.RepositoryUrl, remote.IsLocal));
+
+        using var down = NewFeedWithConnector<BowerFeed>("Bower", Unreachable);
+        output.WriteLine("unreachable: " + Assert.ThrowsAny<Exception>(() => down.Search("lite", 10).ToList()).Message);
+    }
+
     // ---- Cargo: sparse index (config.json, index files) and crates as static files; the crates API (search, versions) from cargo_api.py ----
 
     /// <summary>Lays out config.json and one index file per crate name, each line computed from a .crate file in crates/.</summary>
