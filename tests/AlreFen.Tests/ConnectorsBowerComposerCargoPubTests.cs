@@ -1,7 +1,6 @@
 using System.Formats.Tar;
 using System.IO.Compression;
 using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -19,8 +18,8 @@ using Privobex.Serialization;
 using Tomlyn;
 using Tomlyn.Model;
 using Xunit;
-using YamlDotNet.Serialization;
 using Xunit.Abstractions;
+using YamlDotNet.Serialization;
 using static AlreFen.Tests.FeedTypes2Tests;
 
 namespace AlreFen.Tests;
@@ -47,9 +46,11 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
     /// <summary>A feed with a connector that caches what it downloads (the feed setting the web layer's feed page sets).</summary>
     private static T CachingFeed<T>(string type, string url) where T : Feed
     {
-        var feed = NewFeedWithConnector<T>(type, url);
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
-        return (T)Feed.GetFeed(feed.FeedId)!;
+        int feedId;
+        using (var feed = NewFeedWithConnector<T>(type, url))
+            feedId = feed.FeedId;
+        DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true);
+        return (T)Feed.GetFeed(feedId)!;
     }
 
     private static void Write(string path, string content)
