@@ -86,7 +86,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
     // ---- Bower: the registry (list, search, lookup) and the source archives it names, from bower_registry.py ----
 
     [Fact]
-    public void Bower_RemotePackagesBesideLocal_LookupNamesTheSourceArchive()
+    public async Task Bower_RemotePackagesBesideLocal_LookupNamesTheSourceArchive()
     {
         var dir = Directory.CreateTempSubdirectory("bower-registry-").FullName;
         File.WriteAllBytes(Path.Combine(dir, "jquery-lite.zip"), Zip(("jquery-lite/bower.json", "{\"name\":\"jquery-lite\",\"main\":\"jquery.js\"}"), ("jquery-lite/jquery.js", "")));
@@ -101,6 +101,9 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
         Assert.Equal(["local-lite", "jquery-lite", "moment-lite"], popular.Select(p => p.Name));
         Assert.Equal(["jquery-lite", "local-lite", "moment-lite"], feed.Search("lite", 10).Select(p => p.Name).Order());
         Assert.Equal("moment-lite", Assert.Single(feed.Search("moment", 10)).Name);
+        // the browse list as the web layer reads it: a Bower package has no version to show
+        var browsed = Assert.Single((await ((IBrowsablePackageFeed)feed).SearchPackagesAsync("moment", 10, false)).Results);
+        Assert.Equal(("moment-lite", ""), (browsed.Id.FullName, browsed.DisplayVersion));
 
         var remote = feed.TryGetPackage("jquery-lite");
         Assert.Equal((registry.Url + "jquery-lite.zip", false), (remote!.RepositoryUrl, remote.IsLocal));

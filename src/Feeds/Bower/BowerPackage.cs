@@ -55,6 +55,7 @@ public sealed class BowerPackage : IBasicPackageInfo
         public static PackageVersion<ThisUsedToBe> AnEmptyString = new(new());
         public override bool Equals(object? obj) => true;
         public override int GetHashCode() => 1000;
+        public override string ToString() => string.Empty;
         static ThisUsedToBe IParsable<ThisUsedToBe>.Parse(string s, IFormatProvider? provider) => new();
         int IComparable<ThisUsedToBe>.CompareTo(ThisUsedToBe? other) => 0;
         bool IEquatable<ThisUsedToBe>.Equals(ThisUsedToBe? other) => true;
