@@ -76,13 +76,14 @@ public sealed class NpmFeedDownloadExecution : FeedDownloadExecution<NpmFeed, Np
             }
 
             // A version that cannot be cast to a semantic version throws here and is reported as
-            // not found; versions recorded before the failure stay recorded.
+            // not found; versions recorded before the failure stay recorded. The maximum-count stop
+            // that RecordPackageToFetch throws passes on and ends the import.
             try
             {
                 foreach (var result in results)
                     this.RecordPackageToFetch(new NpmFetchInfo(NpmPackageId.Parse(p), (PackageVersion<SemanticVersion2>)result.Version));
             }
-            catch
+            catch (InvalidCastException)
             {
                 context.Log.LogWarning("The package " + p + " could not be found.");
             }

@@ -174,16 +174,7 @@ public sealed class PypiConnector : StandardCanonicalConnector<PypiVersion>, ISt
         if (string.IsNullOrWhiteSpace(query) || !PypiFeed.IsValidName(query.Trim()))
             yield break;
 
-        List<IPypiPackage> packages;
-        try
-        {
-            packages = await this.GetPackagesAsync(new PackageNameId(FeedType.Pypi, query.Trim()), null, cancellationToken).ToListAsync(cancellationToken).ConfigureAwait(false);
-        }
-        catch (Exception ex) when (ex is not OperationCanceledException)
-        {
-            yield break;
-        }
-
+        var packages = await this.GetPackagesAsync(new PackageNameId(FeedType.Pypi, query.Trim()), null, cancellationToken).ToListAsync(cancellationToken).ConfigureAwait(false);
         if (packages.Count == 0)
             yield break;
 

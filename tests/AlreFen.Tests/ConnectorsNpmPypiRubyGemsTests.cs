@@ -1,0 +1,341 @@
+using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Text;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Executions.FeedDownloaders;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Npm;
+using Privobex.AlreFen.Feeds.Pypi;
+using Privobex.AlreFen.Feeds.RubyGems;
+using Privobex.Serialization;
+using Xunit;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// Issue 17 for npm, PyPI and RubyGems: a feed with a connector to a stand-in registry on a free loopback port (Verdaccio for npm,
+/// a static simple index for PyPI, `gem generate_index`'s tree with the JSON API for RubyGems), and each type's feed downloader run
+/// from its queued row by the dispatcher. The packages are built here.
+/// </summary>
+[Collection("AlreFenCore")]
+public class ConnectorsNpmPypiRubyGemsTests
+{
+    private static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Unique("alrefen-connector-"))).FullName;
+
+    private static void Run(string workDir, string file, params string[] args)
+    {
+        var psi = new ProcessStartInfo(file) { WorkingDirectory = workDir, RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var a in args)
+            psi.ArgumentList.Add(a);
+        using var p = Process.Start(psi)!;
+        var stdout = p.StandardOutput.ReadToEndAsync();
+        var stderr = p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        if (p.ExitCode != 0)
+            throw new InvalidOperationException($"{file} {string.Join(' ', args)}: {stdout.Result}{stderr}");
+    }
+
+    // ---- stand-ins ----
+
+    /// <summary>Verdaccio with its storage in a temporary folder and no uplinks; the packages are published with `npm publish`.</summary>
+    private static StandIn Verdaccio(params byte[][] tarballs)
+    {
+        var dir = TempDir();
+        File.WriteAllText(Path.Combine(dir, "config.yaml"), $"""
+            storage: {dir}/storage
+            auth:
+              htpasswd:
+                file: {dir}/htpasswd
+            web:
+              enable: false
+            packages:
+              '**':
+                access: $all
+                publish: $all
+            log: {"{"} type: stdout, format: pretty, level: warn {"}"}
+            """);
+        var standIn = new StandIn("/usr/bin/verdaccio", "--config", Path.Combine(dir, "config.yaml"), "--listen", "127.0.0.1:{port}");
+        for (int i = 0; i < tarballs.Length; i++)
+        {
+            var file = Path.Combine(dir, $"package{i}.tgz");
+            File.WriteAllBytes(file, tarballs[i]);
+            Run(dir, "npm", "publish", file, "--registry", standIn.Url, $"--//127.0.0.1:{standIn.Port}/:_authToken=anonymous", "--cache", Path.Combine(dir, "npm-cache"));
+        }
+        return standIn;
+    }
+
+    /// <summary>A PEP 503 simple index laid out over the given files (file name, content), served by python3 -m http.server.</summary>
+    private static StandIn PypiIndex(params (string Project, string FileName, byte[] Content)[] files)
+    {
+        var root = TempDir();
+        Directory.CreateDirectory(Path.Combine(root, "packages"));
+        var projects = files.GroupBy(f => PypiFeed.NormalizeName(f.Project)).ToList();
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "simple")).FullName, "index.html"),
+            "<!DOCTYPE html><html><body>\n" + string.Concat(projects.Select(p => $"<a href=\"{p.Key}/\">{p.Key}</a>\n")) + "</body></html>\n");
+        foreach (var project in projects)
+        {
+            var links = new StringBuilder("<!DOCTYPE html><html><body>\n");
+            foreach (var f in project)
+            {
+                File.WriteAllBytes(Path.Combine(root, "packages", f.FileName), f.Content);
+                links.Append($"<a href=\"../../packages/{f.FileName}#sha256={Convert.ToHexStringLower(SHA256.HashData(f.Content))}\" data-requires-python=\"&gt;=3.8\">{f.FileName}</a>\n");
+            }
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "simple", project.Key)).FullName, "index.html"), links + "</body></html>\n");
+        }
+        return StandIn.StaticFiles(root);
+    }
+
+    /// <summary>Builds a gem with `gem build` into <paramref name="outDir"/> and returns its path.</summary>
+    private static string BuildGem(string outDir, string name, string version)
+    {
+        var src = TempDir();
+        Directory.CreateDirectory(Path.Combine(src, "lib"));
+        File.WriteAllText(Path.Combine(src, "lib", name + ".rb"), "module Hello; end\n");
+        File.WriteAllText(Path.Combine(src, "g.gemspec"), $$"""
+            Gem::Specification.new do |s|
+              s.name = "{{name}}"
+              s.version = "{{version}}"
+              s.summary = "Gem {{name}} {{version}}"
+              s.authors = ["Alice"]
+              s.licenses = ["MIT"]
+              s.files = ["lib/{{name}}.rb"]
+            end
+            """);
+        var path = Path.Combine(outDir, $"{name}-{version}.gem");
+        Run(src, "gem", "build", "g.gemspec", "-o", path);
+        return path;
+    }
+
+    /// <summary>Gems built with `gem build`, laid out with `gem generate_index`, served by stubs/registries/rubygems_server.py.</summary>
+    private static StandIn RubyGemsRegistry(params (string Name, string Version)[] gems)
+    {
+        var repo = TempDir();
+        var dir = Directory.CreateDirectory(Path.Combine(repo, "gems")).FullName;
+        foreach (var (name, version) in gems)
+            BuildGem(dir, name, version);
+        Run(repo, "gem", "generate_index", "-d", repo);
+        return new StandIn("/usr/bin/python3", Path.Combine(RepoRoot(), "stubs", "registries", "rubygems_server.py"), "{port}", repo);
+    }
+
+    private static string RepoRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "AlreFen.sln")))
+            dir = dir.Parent!;
+        return dir.FullName;
+    }
+
+    // ---- packages ----
+
+    private static byte[] NpmTgz(string name, string version) => TarGz(
+        ("package/package.json", $$"""{"name":"{{name}}","version":"{{version}}","description":"npm {{name}} {{version}}","license":"MIT"}"""),
+        ("package/index.js", "module.exports = 1;"));
+
+    private static byte[] Wheel(string project, string version)
+    {
+        var dist = project.Replace('-', '_');
+        return Zip(
+            ($"{dist}/__init__.py", "x = 1\n"),
+            ($"{dist}-{version}.dist-info/METADATA", $"Metadata-Version: 2.1\nName: {project}\nVersion: {version}\nSummary: {project} summary\nRequires-Python: >=3.8\n\n"),
+            ($"{dist}-{version}.dist-info/WHEEL", "Wheel-Version: 1.0\nGenerator: test\nRoot-Is-Purelib: true\nTag: py3-none-any\n"),
+            ($"{dist}-{version}.dist-info/RECORD", ""));
+    }
+
+    private static string WheelName(string project, string version) => $"{project.Replace('-', '_')}-{version}-py3-none-any.whl";
+
+    // ---- job 1: the feed with a connector ----
+
+    /// <summary>
+    /// Versions of a remote package, search beside a local package, the download cached in the feed (a second download succeeds
+    /// with the stand-in stopped). The connector's deny filter names <paramref name="denied"/>; with no valid licence (the licence
+    /// check stays in force and refuses every key) Connector.IsPackageIncluded enforces no filter, so the package still shows.
+    /// </summary>
+    private static async Task ConnectorJobsAsync(dynamic feed, Stoppable standIn, PackageVersionId remote, string[] remoteVersions, PackageNameId local, PackageNameId denied, bool remoteInSearch)
+    {
+        var canonical = (IStandardCanonicalPackageFeed)feed;
+        var versions = await ToListAsync(canonical.GetPackagesAsync(remote.Name, null, true, default));
+        Assert.Equal(remoteVersions, versions.Select(v => v.Version.ToString()).Distinct().Order());
+        Assert.All(versions, v => Assert.Equal(FeedPackageState.Remote, v.PackageState));
+        Assert.True(Privobex.AlreFen.Licensing.LicensingInformation.IsFreeEditionEdgeNodeOrInvalid);
+        Assert.NotEmpty(await ToListAsync(canonical.GetPackagesAsync(denied, null, true, default)));
+
+        ResultSetWithErrors<BrowsablePackageInfo> search = await feed.SearchPackagesAsync(remoteInSearch ? remote.Name.Name : local.Name, 20, true);
+        Assert.Empty(search.Errors);
+        var names = search.Results.Select(r => r.Id.Name).ToList();
+        Assert.Contains(remoteInSearch ? remote.Name.Name : local.Name, names);
+
+        var package = await canonical.GetPackageAsync(remote, true, default);
+        Assert.NotNull(package);
+        Assert.Equal(FeedPackageState.Remote, package.PackageState);
+        byte[] first;
+        using (Stream stream = await feed.DownloadPackageAsync((dynamic)package, null, OpenPackageOptions.Default, null, default(CancellationToken)))
+            first = ReadAll(stream);
+        Assert.NotEmpty(first);
+
+        standIn.Dispose();
+        var cached = await canonical.GetPackageAsync(package.PUrl, true, default);
+        Assert.Equal(FeedPackageState.Cached, cached.PackageState);
+        using (Stream stream = await feed.DownloadPackageAsync((dynamic)cached, null, OpenPackageOptions.Default, null, default(CancellationToken)))
+            Assert.Equal(first, ReadAll(stream));
+    }
+
+    /// <summary>A connector to a port where nothing listens: the local package still comes back, and the search reports the error.</summary>
+    private static async Task DeadConnectorAsync<T>(string type, PackageNameId local, Func<T, Task> addLocal) where T : Feed
+    {
+        var feed = NewFeedWithConnector<T>(type, $"http://127.0.0.1:{FreePort()}/");
+        await addLocal(feed);
+        Assert.Single(await ToListAsync(((IStandardCanonicalPackageFeed)feed).GetPackagesAsync(local, null, true, default)));
+        var search = await ((IBrowsablePackageFeed)feed).SearchPackagesAsync(local.Name, 20, true);
+        Assert.Equal(local.Name, Assert.Single(search.Results).Id.Name);
+        Assert.Contains(search.Errors, e => e.StartsWith("Connector "));
+    }
+
+    /// <summary>Stops a stand-in once, whether the job stops it first or the test's end does.</summary>
+    private sealed class Stoppable(StandIn standIn) : IDisposable
+    {
+        private StandIn? standIn = standIn;
+        public string Url { get; } = standIn.Url;
+        public void Dispose() => Interlocked.Exchange(ref this.standIn, null)?.Dispose();
+    }
+
+    private static byte[] ReadAll(Stream stream)
+    {
+        var ms = new MemoryStream();
+        stream.CopyTo(ms);
+        return ms.ToArray();
+    }
+
+    private static T NewCachingFeed<T>(string type, string url, params string[] deny) where T : Feed
+    {
+        var feed = NewFeedWithConnector<T>(type, url, new ConnectorConfig { DenyFilter = deny });
+        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
+        return (T)Feed.GetFeed(feed.FeedId)!;
+    }
+
+    [Fact]
+    public async Task Npm_Connector()
+    {
+        using var verdaccio = new Stoppable(Verdaccio(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("denied-lib", "1.0.0")));
+        var feed = NewCachingFeed<NpmFeed>("npm", verdaccio.Url, "denied-*");
+        var local = NpmTgz("local-lib", "2.0.0");
+        await feed.AddPackageAsync(new MemoryStream(local));
+        var remote = new PackageVersionId(new PackageNameId(FeedType.Npm, "remote-lib"), "1.1.0");
+        Assert.Equal("npm remote-lib 1.1.0", (await feed.GetPackageAsync(remote))!.Summary);
+        Assert.Equal("1.1.0", (await feed.GetPackageTagsAsync(remote.Name))["latest"].ToString());
+
+        // Verdaccio 6.8.0's /-/v1/search takes each word of "text" as a literal substring and knows no "not:unstable", which the
+        // connector always sends, so it finds no remote package there; the search still gives the feed's local package.
+        await ConnectorJobsAsync(feed, verdaccio, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"), new PackageNameId(FeedType.Npm, "denied-lib"), remoteInSearch: false);
+        await DeadConnectorAsync<NpmFeed>("npm", new PackageNameId(FeedType.Npm, "local-lib"), f => f.AddPackageAsync(new MemoryStream(local)));
+    }
+
+    [Fact]
+    public async Task Pypi_Connector()
+    {
+        var wheel = Wheel("remote-pkg", "1.1.0");
+        using var index = new Stoppable(PypiIndex(
+            ("remote-pkg", WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
+            ("remote-pkg", WheelName("remote-pkg", "1.1.0"), wheel),
+            ("denied-pkg", WheelName("denied-pkg", "1.0.0"), Wheel("denied-pkg", "1.0.0"))));
+        var feed = NewCachingFeed<PypiFeed>("PyPI", index.Url, "denied-*");
+        var local = Wheel("local-pkg", "2.0.0");
+        var localContext = new PackageInstallContext { FileName = WheelName("local-pkg", "2.0.0") };
+        await feed.AddPackageAsync(new MemoryStream(local), context: localContext);
+        Assert.Equal(["denied-pkg", "local-pkg", "remote-pkg"], (await ToListAsync(feed.GetSimpleProjectNamesAsync(default))).Order());
+
+        var remote = new PackageVersionId(new PackageNameId(FeedType.Pypi, "remote-pkg"), "1.1.0", "file=" + WheelName("remote-pkg", "1.1.0"));
+        var metadata = await feed.GetPackageAsync(remote);
+        Assert.Equal(">=3.8", metadata!.RequiresPython);
+        Assert.Equal(SHA256.HashData(wheel), metadata.SHA256);
+
+        await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), new PackageNameId(FeedType.Pypi, "denied-pkg"), remoteInSearch: true);
+        await DeadConnectorAsync<PypiFeed>("PyPI", new PackageNameId(FeedType.Pypi, "local-pkg"), f => f.AddPackageAsync(new MemoryStream(local), context: localContext));
+    }
+
+    [Fact]
+    public async Task RubyGems_Connector()
+    {
+        using var registry = new Stoppable(RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("denied_gem", "1.0.0")));
+        var feed = NewCachingFeed<RubyGemsFeed>("RubyGems", registry.Url, "denied*");
+        var local = File.ReadAllBytes(BuildGem(TempDir(), "local_gem", "2.0.0"));
+        await feed.AddPackageAsync(new MemoryStream(local));
+        var remote = new PackageVersionId(new PackageNameId(FeedType.RubyGems, "remote_gem"), "1.1.0");
+        var metadata = await feed.GetPackageAsync(remote);
+        Assert.Equal("Gem remote_gem 1.1.0", metadata!.GemSpec?.Summary);
+        Assert.Equal("Alice", metadata.Authors);
+        Assert.Equal(["local_gem", "remote_gem"], (await ToListAsync(feed.SearchGemsAsync("_gem", 10))).Select(g => g.Name).Where(n => n != "denied_gem").Order());
+
+        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"), new PackageNameId(FeedType.RubyGems, "denied_gem"), remoteInSearch: true);
+        await DeadConnectorAsync<RubyGemsFeed>("RubyGems", new PackageNameId(FeedType.RubyGems, "local_gem"), f => f.AddPackageAsync(new MemoryStream(local)));
+    }
+
+    // ---- job 2: the feed downloaders from their queued rows ----
+
+    /// <summary>Writes the connection info to TemporaryFiles as the web layer does and runs the execution from its queued row.</summary>
+    private static async Task<(string Status, List<string> Log)> DownloadAsync(string executionType, int feedId, FeedType type, string url, string[]? names, int maxCount = 0, bool overwrite = false)
+    {
+        var connectionInfoId = Unique("feed-download-");
+        var info = new FeedDownloadConnectionInfo { ConnectionType = ConnectionType.Other, ConnectorType = type, Url = url, PackageNames = names };
+        DB.TemporaryFiles_WriteFile(connectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
+        var execution = (FeedDownloadExecution)Activator.CreateInstance(typeof(FeedDownloadExecution).Assembly.GetType("Privobex.AlreFen.Executions.FeedDownloaders." + executionType)!, true)!;
+        execution.FeedId = feedId;
+        execution.MaxCount = maxCount;
+        execution.Overwrite = overwrite;
+        execution.ConnectionInfoId = connectionInfoId;
+        var (row, log) = await RunAsync(execution);
+        return (row.ExecutionStatus_Code, log.Select(l => l.Text).ToList());
+    }
+
+    private static async Task DownloaderJobsAsync(string executionType, Feed feed, FeedType type, string url, PackageNameId named, int namedCount, int allCount, bool warnsOnExisting)
+    {
+        async Task<int> LocalCount() => (await ToListAsync(((IStandardCanonicalPackageFeed)Feed.GetFeed(feed.FeedId)!).GetPackagesAsync(named, null, false, default))).Count;
+
+        var (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, [named.Name], maxCount: namedCount - 1);
+        Assert.Contains($"The remote feed has more than the maximum configured number of packages ({namedCount - 1}).", log);
+        Assert.Equal(0, await LocalCount());
+
+        (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, [named.Name]);
+        Assert.Contains($"Found {namedCount} in remote feed.", log);
+        Assert.Contains("Import complete.", log);
+        Assert.Equal(namedCount, await LocalCount());
+
+        (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, null, maxCount: allCount);
+        Assert.Contains($"Found {allCount} in remote feed.", log);
+        Assert.Equal(warnsOnExisting, log.Any(l => l.EndsWith(" already exists.")));
+
+        (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, [named.Name], overwrite: true);
+        Assert.Equal("S", status);
+        Assert.DoesNotContain(log, l => l.EndsWith(" already exists."));
+        Assert.Equal(namedCount, await LocalCount());
+    }
+
+    [Fact]
+    public async Task Npm_FeedDownloader()
+    {
+        using var verdaccio = Verdaccio(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        // NpmFeedDownloadExecution pulls each version through the feed's own connectors, so the feed has one to the registry.
+        var feed = NewFeedWithConnector<NpmFeed>("npm", verdaccio.Url);
+        // The whole-registry run finds nothing on Verdaccio: its search does not know "not:unstable" (see Npm_Connector).
+        await DownloaderJobsAsync("NpmFeedDownloadExecution", feed, FeedType.Npm, verdaccio.Url, new PackageNameId(FeedType.Npm, "remote-lib"), 2, 0, false);
+    }
+
+    [Fact]
+    public async Task Pypi_FeedDownloader()
+    {
+        using var index = PypiIndex(
+            ("remote-pkg", WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
+            ("remote-pkg", WheelName("remote-pkg", "1.1.0"), Wheel("remote-pkg", "1.1.0")),
+            ("other-pkg", WheelName("other-pkg", "1.0.0"), Wheel("other-pkg", "1.0.0")));
+        var feed = NewFeed<PypiFeed>("PyPI");
+        await DownloaderJobsAsync("PypiFeedDownloadExecution", feed, FeedType.Pypi, index.Url, new PackageNameId(FeedType.Pypi, "remote-pkg"), 2, 3, true);
+    }
+
+    [Fact]
+    public async Task RubyGems_FeedDownloader()
+    {
+        using var registry = RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("other_gem", "1.0.0"));
+        var feed = NewFeed<RubyGemsFeed>("RubyGems");
+        await DownloaderJobsAsync("RubyGemsFeedDownloadExecution", feed, FeedType.RubyGems, registry.Url, new PackageNameId(FeedType.RubyGems, "remote_gem"), 2, 3, true);
+    }
+}
