@@ -291,8 +291,10 @@ public class ConnectorsNpmPypiRubyGemsTests
     {
         async Task<int> LocalCount() => (await ToListAsync(((IStandardCanonicalPackageFeed)Feed.GetFeed(feed.FeedId)!).GetPackagesAsync(named, null, false, default))).Count;
 
-        var (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, [named.Name], maxCount: namedCount - 1);
-        Assert.Contains($"The remote feed has more than the maximum configured number of packages ({namedCount - 1}).", log);
+        // MaxCount is honoured on the whole registry where the stand-in lists it, else on the named package's versions.
+        var limit = allCount > 0 ? allCount - 1 : namedCount - 1;
+        var (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, allCount > 0 ? null : [named.Name], maxCount: limit);
+        Assert.Contains($"The remote feed has more than the maximum configured number of packages ({limit}).", log);
         Assert.Equal(0, await LocalCount());
 
         (status, log) = await DownloadAsync(executionType, feed.FeedId, type, url, [named.Name]);
