@@ -65,25 +65,13 @@ public class ConnectorsNpmPypiRubyGemsTests
         return standIn;
     }
 
-    /// <summary>A PEP 503 simple index laid out over the given files (file name, content), served by python3 -m http.server.</summary>
-    private static StandIn PypiIndex(params (string Project, string FileName, byte[] Content)[] files)
+    /// <summary>The given wheels in a folder, laid out as a PEP 503 simple index and served by stubs/registries/pypi_simple_index.py.</summary>
+    private static StandIn PypiIndex(params (string FileName, byte[] Content)[] files)
     {
         var root = TempDir();
-        Directory.CreateDirectory(Path.Combine(root, "packages"));
-        var projects = files.GroupBy(f => PypiFeed.NormalizeName(f.Project)).ToList();
-        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "simple")).FullName, "index.html"),
-            "<!DOCTYPE html><html><body>\n" + string.Concat(projects.Select(p => $"<a href=\"{p.Key}/\">{p.Key}</a>\n")) + "</body></html>\n");
-        foreach (var project in projects)
-        {
-            var links = new StringBuilder("<!DOCTYPE html><html><body>\n");
-            foreach (var f in project)
-            {
-                File.WriteAllBytes(Path.Combine(root, "packages", f.FileName), f.Content);
-                links.Append($"<a href=\"../../packages/{f.FileName}#sha256={Convert.ToHexStringLower(SHA256.HashData(f.Content))}\" data-requires-python=\"&gt;=3.8\">{f.FileName}</a>\n");
-            }
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "simple", project.Key)).FullName, "index.html"), links + "</body></html>\n");
-        }
-        return StandIn.StaticFiles(root);
+        foreach (var (fileName, content) in files)
+            File.WriteAllBytes(Path.Combine(root, fileName), content);
+        return new StandIn("/usr/bin/python3", Path.Combine(RepoRoot(), "stubs", "registries", "pypi_simple_index.py"), "{port}", root);
     }
 
     /// <summary>Builds a gem with `gem build` into <paramref name="outDir"/> and returns its path.</summary>
@@ -235,9 +223,9 @@ public class ConnectorsNpmPypiRubyGemsTests
     {
         var wheel = Wheel("remote-pkg", "1.1.0");
         using var index = new Stoppable(PypiIndex(
-            ("remote-pkg", WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
-            ("remote-pkg", WheelName("remote-pkg", "1.1.0"), wheel),
-            ("denied-pkg", WheelName("denied-pkg", "1.0.0"), Wheel("denied-pkg", "1.0.0"))));
+            (WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
+            (WheelName("remote-pkg", "1.1.0"), wheel),
+            (WheelName("denied-pkg", "1.0.0"), Wheel("denied-pkg", "1.0.0"))));
         var feed = NewCachingFeed<PypiFeed>("PyPI", index.Url, "denied-*");
         var local = Wheel("local-pkg", "2.0.0");
         var localContext = new PackageInstallContext { FileName = WheelName("local-pkg", "2.0.0") };
@@ -326,9 +314,9 @@ public class ConnectorsNpmPypiRubyGemsTests
     public async Task Pypi_FeedDownloader()
     {
         using var index = PypiIndex(
-            ("remote-pkg", WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
-            ("remote-pkg", WheelName("remote-pkg", "1.1.0"), Wheel("remote-pkg", "1.1.0")),
-            ("other-pkg", WheelName("other-pkg", "1.0.0"), Wheel("other-pkg", "1.0.0")));
+            (WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
+            (WheelName("remote-pkg", "1.1.0"), Wheel("remote-pkg", "1.1.0")),
+            (WheelName("other-pkg", "1.0.0"), Wheel("other-pkg", "1.0.0")));
         var feed = NewFeed<PypiFeed>("PyPI");
         await DownloaderJobsAsync("PypiFeedDownloadExecution", feed, FeedType.Pypi, index.Url, new PackageNameId(FeedType.Pypi, "remote-pkg"), 2, 3, true);
     }
