@@ -56,13 +56,21 @@ public class ConnectorsNpmPypiRubyGemsTests
             log: {"{"} type: stdout, format: pretty, level: warn {"}"}
             """);
         var standIn = new StandIn("/usr/bin/verdaccio", "--config", Path.Combine(dir, "config.yaml"), "--listen", "127.0.0.1:{port}");
-        for (int i = 0; i < tarballs.Length; i++)
+        try
         {
-            var file = Path.Combine(dir, $"package{i}.tgz");
-            File.WriteAllBytes(file, tarballs[i]);
-            Run(dir, "npm", "publish", file, "--registry", standIn.Url, $"--//127.0.0.1:{standIn.Port}/:_authToken=anonymous", "--cache", Path.Combine(dir, "npm-cache"));
+            for (int i = 0; i < tarballs.Length; i++)
+            {
+                var file = Path.Combine(dir, $"package{i}.tgz");
+                File.WriteAllBytes(file, tarballs[i]);
+                Run(dir, "npm", "publish", file, "--registry", standIn.Url, $"--//127.0.0.1:{standIn.Port}/:_authToken=anonymous", "--cache", Path.Combine(dir, "npm-cache"));
+            }
+            return standIn;
         }
-        return standIn;
+        catch
+        {
+            standIn.Dispose();
+            throw;
+        }
     }
 
     /// <summary>The given wheels in a folder, laid out as a PEP 503 simple index and served by stubs/registries/pypi_simple_index.py.</summary>
