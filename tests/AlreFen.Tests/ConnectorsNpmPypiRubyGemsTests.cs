@@ -73,6 +73,25 @@ public class ConnectorsNpmPypiRubyGemsTests
         }
     }
 
+    /// <summary>
+    /// Verdaccio behind stubs/registries/npm_search_front.py, which answers the npm search API (Verdaccio's own search knows no
+    /// "not:unstable" and gives no package version) and passes every other request on to Verdaccio.
+    /// </summary>
+    private static Stoppable NpmRegistry(params byte[][] tarballs)
+    {
+        var verdaccio = Verdaccio(tarballs);
+        try
+        {
+            var front = new StandIn("/usr/bin/python3", Path.Combine(RepoRoot(), "stubs", "registries", "npm_search_front.py"), "{port}", verdaccio.Url);
+            return new Stoppable(front.Url, front, verdaccio);
+        }
+        catch
+        {
+            verdaccio.Dispose();
+            throw;
+        }
+    }
+
     /// <summary>The given wheels in a folder, laid out as a PEP 503 simple index and served by stubs/registries/pypi_simple_index.py.</summary>
     private static StandIn PypiIndex(params (string FileName, byte[] Content)[] files)
     {
@@ -143,11 +162,11 @@ public class ConnectorsNpmPypiRubyGemsTests
     // ---- job 1: the feed with a connector ----
 
     /// <summary>
-    /// Versions of a remote package, search beside a local package, the download cached in the feed (a second download succeeds
+    /// Versions of a remote package, list (an empty search: a PyPI simple index lists nothing there) and search beside a local package, the download cached in the feed (a second download succeeds
     /// with the stand-in stopped). The connector's deny filter names <paramref name="denied"/>; with no valid licence (the licence
     /// check stays in force and refuses every key) Connector.IsPackageIncluded enforces no filter, so the package still shows.
     /// </summary>
-    private static async Task ConnectorJobsAsync(dynamic feed, Stoppable standIn, PackageVersionId remote, string[] remoteVersions, PackageNameId local, PackageNameId denied, bool remoteInSearch)
+    private static async Task ConnectorJobsAsync(dynamic feed, Stoppable standIn, PackageVersionId remote, string[] remoteVersions, PackageNameId local, PackageNameId denied, bool connectorLists = true)
     {
         var canonical = (IStandardCanonicalPackageFeed)feed;
         var versions = await ToListAsync(canonical.GetPackagesAsync(remote.Name, null, true, default));
@@ -156,10 +175,13 @@ public class ConnectorsNpmPypiRubyGemsTests
         Assert.True(Privobex.AlreFen.Licensing.LicensingInformation.IsFreeEditionEdgeNodeOrInvalid);
         Assert.NotEmpty(await ToListAsync(canonical.GetPackagesAsync(denied, null, true, default)));
 
-        ResultSetWithErrors<BrowsablePackageInfo> search = await feed.SearchPackagesAsync(remoteInSearch ? remote.Name.Name : local.Name, 20, true);
+        ResultSetWithErrors<BrowsablePackageInfo> list = await feed.SearchPackagesAsync(string.Empty, 50, true);
+        var listed = list.Results.Select(r => r.Id.Name).ToList();
+        Assert.Contains(local.Name, listed);
+        Assert.Equal(connectorLists, listed.Contains(remote.Name.Name));
+        ResultSetWithErrors<BrowsablePackageInfo> search = await feed.SearchPackagesAsync(remote.Name.Name, 20, true);
         Assert.Empty(search.Errors);
-        var names = search.Results.Select(r => r.Id.Name).ToList();
-        Assert.Contains(remoteInSearch ? remote.Name.Name : local.Name, names);
+        Assert.Contains(remote.Name.Name, search.Results.Select(r => r.Id.Name));
 
         var package = await canonical.GetPackageAsync(remote, true, default);
         Assert.NotNull(package);
@@ -188,11 +210,16 @@ public class ConnectorsNpmPypiRubyGemsTests
     }
 
     /// <summary>Stops a stand-in once, whether the job stops it first or the test's end does.</summary>
-    private sealed class Stoppable(StandIn standIn) : IDisposable
+    private sealed class Stoppable(string url, params StandIn[] standIns) : IDisposable
     {
-        private StandIn? standIn = standIn;
-        public string Url { get; } = standIn.Url;
-        public void Dispose() => Interlocked.Exchange(ref this.standIn, null)?.Dispose();
+        private StandIn[]? standIns = standIns;
+        public Stoppable(StandIn standIn) : this(standIn.Url, standIn) { }
+        public string Url { get; } = url;
+        public void Dispose()
+        {
+            foreach (var s in Interlocked.Exchange(ref this.standIns, null) ?? [])
+                s.Dispose();
+        }
     }
 
     private static byte[] ReadAll(Stream stream)
@@ -212,17 +239,15 @@ public class ConnectorsNpmPypiRubyGemsTests
     [Fact]
     public async Task Npm_Connector()
     {
-        using var verdaccio = new Stoppable(Verdaccio(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("denied-lib", "1.0.0")));
-        var feed = NewCachingFeed<NpmFeed>("npm", verdaccio.Url, "denied-*");
+        using var registry = NpmRegistry(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("denied-lib", "1.0.0"));
+        var feed = NewCachingFeed<NpmFeed>("npm", registry.Url, "denied-*");
         var local = NpmTgz("local-lib", "2.0.0");
         await feed.AddPackageAsync(new MemoryStream(local));
         var remote = new PackageVersionId(new PackageNameId(FeedType.Npm, "remote-lib"), "1.1.0");
         Assert.Equal("npm remote-lib 1.1.0", (await feed.GetPackageAsync(remote))!.Summary);
         Assert.Equal("1.1.0", (await feed.GetPackageTagsAsync(remote.Name))["latest"].ToString());
 
-        // Verdaccio 6.8.0's /-/v1/search takes each word of "text" as a literal substring and knows no "not:unstable", which the
-        // connector always sends, so it finds no remote package there; the search still gives the feed's local package.
-        await ConnectorJobsAsync(feed, verdaccio, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"), new PackageNameId(FeedType.Npm, "denied-lib"), remoteInSearch: false);
+        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"), new PackageNameId(FeedType.Npm, "denied-lib"));
         await DeadConnectorAsync<NpmFeed>("npm", new PackageNameId(FeedType.Npm, "local-lib"), f => f.AddPackageAsync(new MemoryStream(local)));
     }
 
@@ -245,7 +270,7 @@ public class ConnectorsNpmPypiRubyGemsTests
         Assert.Equal(">=3.8", metadata!.RequiresPython);
         Assert.Equal(SHA256.HashData(wheel), metadata.SHA256);
 
-        await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), new PackageNameId(FeedType.Pypi, "denied-pkg"), remoteInSearch: true);
+        await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), new PackageNameId(FeedType.Pypi, "denied-pkg"), connectorLists: false);
         await DeadConnectorAsync<PypiFeed>("PyPI", new PackageNameId(FeedType.Pypi, "local-pkg"), f => f.AddPackageAsync(new MemoryStream(local), context: localContext));
     }
 
@@ -262,7 +287,7 @@ public class ConnectorsNpmPypiRubyGemsTests
         Assert.Equal("Alice", metadata.Authors);
         Assert.Equal(["local_gem", "remote_gem"], (await ToListAsync(feed.SearchGemsAsync("_gem", 10))).Select(g => g.Name).Where(n => n != "denied_gem").Order());
 
-        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"), new PackageNameId(FeedType.RubyGems, "denied_gem"), remoteInSearch: true);
+        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"), new PackageNameId(FeedType.RubyGems, "denied_gem"));
         await DeadConnectorAsync<RubyGemsFeed>("RubyGems", new PackageNameId(FeedType.RubyGems, "local_gem"), f => f.AddPackageAsync(new MemoryStream(local)));
     }
 
@@ -311,11 +336,11 @@ public class ConnectorsNpmPypiRubyGemsTests
     [Fact]
     public async Task Npm_FeedDownloader()
     {
-        using var verdaccio = Verdaccio(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
-        // NpmFeedDownloadExecution pulls each version through the feed's own connectors, so the feed has one to the registry.
-        var feed = NewFeedWithConnector<NpmFeed>("npm", verdaccio.Url);
-        // The whole-registry run finds nothing on Verdaccio: its search does not know "not:unstable" (see Npm_Connector).
-        await DownloaderJobsAsync("NpmFeedDownloadExecution", feed, FeedType.Npm, verdaccio.Url, new PackageNameId(FeedType.Npm, "remote-lib"), 2, 0, false);
+        using var registry = NpmRegistry(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        // NpmFeedDownloadExecution pulls each version through the feed's own connectors, so the feed has one to the registry; a
+        // pulled version already in the feed is updated, not reported.
+        var feed = NewFeedWithConnector<NpmFeed>("npm", registry.Url);
+        await DownloaderJobsAsync("NpmFeedDownloadExecution", feed, FeedType.Npm, registry.Url, new PackageNameId(FeedType.Npm, "remote-lib"), 2, 3, false);
     }
 
     [Fact]
