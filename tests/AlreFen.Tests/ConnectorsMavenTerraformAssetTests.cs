@@ -1,0 +1,109 @@
+using System.Diagnostics;
+using System.Text;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Executions.FeedDownloaders;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Maven;
+using Privobex.AlreFen.Feeds.Maven2;
+using Privobex.Serialization;
+using Xunit;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// Connectors and feed downloaders of Maven2 and legacy Maven (issue 17), and the Terraform and Asset connectors (issue 19),
+/// each against a stand-in on a free loopback port that serves packages built here.
+/// </summary>
+[Collection("AlreFenCore")]
+public class ConnectorsMavenTerraformAssetTests
+{
+    private static string StubFile(string name)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, "stubs", "registries", name);
+            if (File.Exists(path))
+                return path;
+        }
+        throw new FileNotFoundException(name);
+    }
+
+    private static string Pom(string group, string artifact, string version) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
+        <groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><packaging>jar</packaging>
+        <name>{artifact} library</name><description>The {artifact} library, version {version}</description></project>
+        """;
+
+    /// <summary>
+    /// A Maven repository laid out from artifacts built here (pom, jar, sources jar per version), with its maven-metadata.xml,
+    /// checksums and .index/nexus-maven-repository-index.gz computed from them by the stand-in's layout script.
+    /// </summary>
+    private static string MavenRepository(params (string Group, string Artifact, string Version)[] artifacts)
+    {
+        var root = Directory.CreateTempSubdirectory("alrefen-maven-").FullName;
+        foreach (var (g, a, v) in artifacts)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(root, g.Replace('.', '/'), a, v)).FullName;
+            File.WriteAllText(Path.Combine(dir, $"{a}-{v}.pom"), Pom(g, a, v));
+            File.WriteAllBytes(Path.Combine(dir, $"{a}-{v}.jar"), Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"), ($"{a}/Main.class", $"{a} {v}")));
+            File.WriteAllBytes(Path.Combine(dir, $"{a}-{v}-sources.jar"), Zip(($"{a}/Main.java", $"class Main {{ /* {v} */ }}")));
+        }
+        using var p = Process.Start("/usr/bin/python3", [StubFile("maven_layout.py"), root])!;
+        p.WaitForExit();
+        Assert.Equal(0, p.ExitCode);
+        return root;
+    }
+
+    private static T WithCache<T>(T feed) where T : Feed
+    {
+        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
+        return (T)Feed.GetFeed(feed.FeedId)!;
+    }
+
+    private static readonly PackageNameId Demo = new(FeedType.Maven2, "demo", "com.example");
+
+    [Fact]
+    public async Task Maven2_Connector_ListsSearchesDownloadsAndCaches()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
+        var standIn = StandIn.StaticFiles(repo);
+        var feed = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", standIn.Url));
+        var local = new PackageNameId(FeedType.Maven2, "locallib", "org.local");
+        await feed.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("org.local", "locallib", "2.0.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(local, "2.0.0") });
+
+        var search = await feed.SearchLatestPackagesAsync("com.example/demo", 100, true);
+        Assert.Empty(search.Errors);
+        Assert.Contains(search.Results.SelectMany(r => r), p => p.PUrl.Name == Demo && p.PackageState == FeedPackageState.Remote);
+        var versions = (await ToListAsync(feed.GetPackagesAsync(Demo))).Select(p => p.Version.ToString()).ToList();
+        Assert.Equal(["1.0.0", "1.1.0"], versions.Order());
+        var xml = await feed.GetMetadataXmlForReleaseAsync(Demo);
+        Assert.Equal(["1.0.0", "1.1.0"], xml.Descendants("version").Select(e => e.Value).Order());
+
+        var jarId = new PackageVersionId(Demo, "1.1.0", "type=.jar");
+        var pom = await feed.GetPackageAsync(new PackageVersionId(Demo, "1.1.0"));
+        Assert.Equal("The demo library, version 1.1.0", pom!.Description!.Text);
+        var jar = await feed.GetPackageAsync(jarId);
+        Assert.Equal(FeedPackageState.Remote, jar!.PackageState);
+        using (var s = await feed.DownloadPackageAsync(jar, null))
+            Assert.Equal(File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar")), ReadAll(s!));
+
+        standIn.Dispose(); // the second download must not need the stand-in
+        var cached = await feed.GetPackageAsync(jarId);
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await feed.DownloadPackageAsync(cached, null))
+            Assert.Equal(File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar")), ReadAll(s!));
+
+        // the remote cannot be reached now: a search reports the connector's error, local packages still come
+        Assert.NotEmpty((await feed.SearchLatestPackagesAsync("com.example/demo", 100, true)).Errors);
+        Assert.Equal("2.0.0", (await ToListAsync(feed.GetPackagesAsync(local))).Single().Version.ToString());
+    }
+
+    private static byte[] ReadAll(Stream s)
+    {
+        var ms = new MemoryStream();
+        s.CopyTo(ms);
+        return ms.ToArray();
+    }
+}
