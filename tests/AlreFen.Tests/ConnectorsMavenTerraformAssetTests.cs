@@ -100,6 +100,38 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Equal("2.0.0", (await ToListAsync(feed.GetPackagesAsync(local))).Single().Version.ToString());
     }
 
+    /// <summary>Connection info in TemporaryFiles as the web layer leaves it, then the downloader's queued row run by the dispatcher.</summary>
+    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> DownloadAsync(FeedDownloadExecution execution, FeedType type, string url, string[]? names)
+    {
+        execution.ConnectionInfoId = Unique("conn-");
+        var info = new FeedDownloadConnectionInfo { ConnectorType = type, Url = url, PackageNames = names! };
+        DB.TemporaryFiles_WriteFile(execution.ConnectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
+        return RunAsync(execution);
+    }
+
+    [Fact]
+    public async Task Maven2_Downloader_ByName_WholeIndex_MaxCount_Overwrite()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"), ("com.example", "tool", "1.0.0"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = NewFeed<Maven2Feed>("Maven2");
+        var tool = new PackageNameId(FeedType.Maven2, "tool", "com.example");
+        async Task<List<string>> Files(PackageNameId name) => (await ToListAsync(feed.GetPackagesAsync(name, includeConnectors: false))).Select(p => p.PUrl.ToString()).Order().ToList();
+
+        var (row, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven2, standIn.Url, ["com.example/demo"]);
+        Assert.Equal(6, (await Files(Demo)).Count); // pom, jar and sources jar of both versions
+        Assert.Empty(await Files(tool));
+
+        (row, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven2, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
+        Assert.Empty(await Files(tool));
+
+        (row, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven2, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("Import complete."));
+        Assert.Equal(3, (await Files(tool)).Count);
+        Assert.Equal(6, (await Files(Demo)).Count);
+    }
+
     private static byte[] ReadAll(Stream s)
     {
         var ms = new MemoryStream();

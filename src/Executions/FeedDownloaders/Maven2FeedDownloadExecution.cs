@@ -121,7 +121,9 @@ public sealed class Maven2FeedDownloadExecution : FeedDownloadExecution<Maven2Fe
             if (document.Valid && document.TryParseCoordinates(out var groupId, out var artifactId, out var version, out var classifier))
             {
                 var mavenFetchInfo = new Maven2FetchInfo(groupId, artifactId, version);
-                this.RecordPackageToFetch(mavenFetchInfo);
+                // An artifact has a document per file; it is recorded to fetch once, with its first document.
+                if (!files.ContainsKey(mavenFetchInfo))
+                    this.RecordPackageToFetch(mavenFetchInfo);
 
                 var fetch = files.GetOrAdd(mavenFetchInfo, info => []);
 

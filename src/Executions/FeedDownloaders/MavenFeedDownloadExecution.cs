@@ -194,7 +194,8 @@ public sealed class MavenFeedDownloadExecution : FeedDownloadExecution<MavenFeed
                     continue;
 
                 var info = new MavenFetchInfo(groupId, artifactId, MavenVersion.Parse(versionString));
-                this.RecordPackageToFetch(info);
+                if (!versionInfoFiles.ContainsKey(info))
+                    this.RecordPackageToFetch(info);
                 // Several index documents, one per classifier or packaging, can share the same
                 // coordinates. They are grouped under a single fetch entry so its POM is pulled
                 // only once.

@@ -107,6 +107,7 @@ public sealed class Maven2Connector : StandardCanonicalConnector<Maven2Version>,
     public async Task<IEnumerable<PackageVersionId>> ListFilesFromHtmlDirectoryListingAsync(PackageVersionId purl, CancellationToken cancellationToken)
     {
         string html = string.Empty;
+        string listingUrl = this.ConnectorUrl;
         
         try
         {
@@ -118,7 +119,8 @@ public sealed class Maven2Connector : StandardCanonicalConnector<Maven2Version>,
             // URL format is: groupId artifactId version filename
             string url = $"{name.Group?.Replace(".", "/")}/{name.Name}/{version}/";
 
-            using var response = await this.GetCachedResponseAsync(this.ResolveUrl(url)).ConfigureAwait(false);
+            listingUrl = this.ResolveUrl(url);
+            using var response = await this.GetCachedResponseAsync(listingUrl).ConfigureAwait(false);
             using var stream = response.GetContentStream();
             using var reader = new StreamReader(stream, PrivobexLib.UTF8Encoding);
             html = await reader.ReadToEndAsync(cancellationToken).ConfigureAwait(false);
@@ -148,8 +150,9 @@ public sealed class Maven2Connector : StandardCanonicalConnector<Maven2Version>,
                 if (file.Equals("../"))
                     continue;
 
-                // not all files in a maven repository are actually artifacts
-                var path = new ParsedMavenPath(url);
+                // not all files in a maven repository are actually artifacts; a link relative to the listing
+                // (as Maven Central's) is resolved, and the path under the connector URL is parsed
+                var path = new ParsedMavenPath(new Uri(new Uri(listingUrl), url).AbsoluteUri[this.ConnectorUrl.TrimEnd('/').Length..]);
                 // Hash sidecar files (.sha1, .md5 and so on) sit beside artifacts and are skipped;
                 // other links that don't parse to a PUrl are dropped.
                 if (path.HashExtension == null && path.TryGetPUrl(out var purl))
