@@ -100,6 +100,34 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Equal("2.0.0", (await ToListAsync(feed.GetPackagesAsync(local))).Single().Version.ToString());
     }
 
+    [Fact]
+    public async Task MavenLegacy_Connector_SearchesVersionsDownloadsAndCaches()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
+        var standIn = StandIn.StaticFiles(repo);
+        var feed = WithCache(NewFeedWithConnector<MavenFeed>("Maven", standIn.Url));
+        await feed.InstallPackageAsync("org.local", "locallib", "2.0.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("org.local", "locallib", "2.0.0"))));
+
+        var found = (await feed.SearchAsync("com.example/demo")).Single();
+        Assert.Equal(("com.example", "demo", "1.1.0", false), (found.GroupId, found.ArtifactId, found.LatestVersion!.ToString(), found.IsLocal));
+        Assert.Equal(["1.0.0", "1.1.0"], (await feed.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()).Order());
+        var info = await feed.GetArtifactVersionAsync("com.example", "demo", "1.1.0");
+        Assert.Equal(("demo library", "The demo library, version 1.1.0", false), (info!.Name, info.Description, info.IsLocal));
+
+        var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
+        Assert.Equal(System.Security.Cryptography.SHA1.HashData(jar), await feed.GetArtifactHashAsync("com.example", "demo", "1.1.0", ".jar", MavenArtifactHashAlgorithm.SHA1));
+        using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
+            Assert.Equal(jar, ReadAll(s!));
+
+        standIn.Dispose(); // the second download must not need the stand-in
+        using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
+            Assert.Equal(jar, ReadAll(s!));
+        Assert.True((await feed.GetArtifactVersionAsync("com.example", "demo", "1.1.0"))!.IsLocal);
+
+        // the remote cannot be reached now: the local artifact is still found
+        Assert.Equal("locallib", (await feed.SearchAsync("org.local")).Single().ArtifactId);
+    }
+
     /// <summary>Connection info in TemporaryFiles as the web layer leaves it, then the downloader's queued row run by the dispatcher.</summary>
     private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> DownloadAsync(FeedDownloadExecution execution, FeedType type, string url, string[]? names)
     {
@@ -130,6 +158,29 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Contains(log, l => l.Text.Contains("Import complete."));
         Assert.Equal(3, (await Files(tool)).Count);
         Assert.Equal(6, (await Files(Demo)).Count);
+    }
+
+    [Fact]
+    public async Task MavenLegacy_Downloader_ByName_WholeIndex_MaxCount_Overwrite()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"), ("com.example", "tool", "1.0.0"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = NewFeed<MavenFeed>("Maven");
+        List<string> Files(string artifact) => DB.Context.Default.MavenArtifacts_GetArtifactFiles(feed.FeedId, "com.example", artifact, null!)
+            .Select(f => $"{f.Version_Text}/{f.FileName_Text}{f.File_Type}").Order().ToList();
+
+        var (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven, standIn.Url, ["com.example:demo"]);
+        Assert.Equal(["1.0.0/demo-1.0.0-sources.jar", "1.0.0/demo-1.0.0.jar", "1.0.0/demo-1.0.0.pom", "1.1.0/demo-1.1.0-sources.jar", "1.1.0/demo-1.1.0.jar", "1.1.0/demo-1.1.0.pom"], Files("demo"));
+        Assert.Empty(Files("tool"));
+
+        (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
+        Assert.Empty(Files("tool"));
+
+        (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("Import complete."));
+        Assert.Equal(["1.0.0/tool-1.0.0-sources.jar", "1.0.0/tool-1.0.0.jar", "1.0.0/tool-1.0.0.pom"], Files("tool"));
+        Assert.Equal(6, Files("demo").Count);
     }
 
     private static byte[] ReadAll(Stream s)

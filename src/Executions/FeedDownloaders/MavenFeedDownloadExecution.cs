@@ -97,15 +97,14 @@ public sealed class MavenFeedDownloadExecution : FeedDownloadExecution<MavenFeed
                         context.Log.LogDebug($"Pulling Artifact {artifact.ArtifactId} file {s}.");
 
                         // The classifier and extension are taken as what remains of the file name
-                        // after removing the "artifact-version" prefix. For example,
-                        // "foo-1.0-sources.jar" gives "-sources.jar". The prefix comes from Clf,
-                        // so when a group is present the prefix contains a '/' and may not match
-                        // the bare file name.
-                        using var fileStream = await connector.OpenFileAsync(artifact.GroupId, artifact.ArtifactId, artifact.Version.ToString(), s.Replace($"{Clf(artifact)}-{artifact.Version}", string.Empty), s);
+                        // after removing the "artifact-version" prefix, which is the base file name. For
+                        // example, "foo-1.0-sources.jar" gives "-sources.jar" and "foo-1.0".
+                        var fileType = s.Replace($"{artifact.ArtifactId}-{artifact.Version}", string.Empty);
+                        using var fileStream = await connector.OpenFileAsync(artifact.GroupId, artifact.ArtifactId, artifact.Version.ToString(), fileType, s[..^fileType.Length]);
                         
                         if (fileStream is not null)
                         {
-                            await feed.InstallPackageAsync(artifact.GroupId, artifact.ArtifactId, artifact.Version.ToString(), s.Replace($"{Clf(artifact)}-{artifact.Version}", string.Empty), s, fileStream);
+                            await feed.InstallPackageAsync(artifact.GroupId, artifact.ArtifactId, artifact.Version.ToString(), fileType, s[..^fileType.Length], fileStream);
                         }
                     }
                     catch
@@ -247,10 +246,11 @@ public sealed class MavenFeedDownloadExecution : FeedDownloadExecution<MavenFeed
                 {
                     context.Log.LogDebug($"Pulling Artifact {info.ArtifactId} file {file.name}{filetype}.");
 
-                    using var fileStream = await connector.OpenFileAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), filetype, file.name);
+                    // The file is named artifact-version; the index's name ("n") is the POM's project name.
+                    using var fileStream = await connector.OpenFileAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), filetype, null);
                     if (fileStream is not null)
                     {
-                        await feed.InstallPackageAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), filetype, file.name, fileStream);
+                        await feed.InstallPackageAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), filetype, fileStream);
                     }
                 }
                 catch
