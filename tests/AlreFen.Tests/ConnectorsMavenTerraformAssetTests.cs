@@ -6,6 +6,7 @@ using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
+using Privobex.AlreFen.Feeds.Terraform;
 using Privobex.Serialization;
 using Xunit;
 
@@ -126,6 +127,51 @@ public class ConnectorsMavenTerraformAssetTests
 
         // the remote cannot be reached now: the local artifact is still found
         Assert.Equal("locallib", (await feed.SearchAsync("org.local")).Single().ArtifactId);
+    }
+
+    /// <summary>Module source archives as a registry keeps them: ROOT/namespace/name/provider/version.zip, one top folder each.</summary>
+    private static string TerraformModules(params (string Namespace, string Name, string Provider, string Version)[] modules)
+    {
+        var root = Directory.CreateTempSubdirectory("alrefen-terraform-").FullName;
+        foreach (var (ns, name, provider, v) in modules)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(root, ns, name, provider)).FullName;
+            File.WriteAllBytes(Path.Combine(dir, v + ".zip"), Zip(($"{name}-{v}/README.md", $"# {name} module for {provider}\nVersion {v}.\n"), ($"{name}-{v}/main.tf", $"variable \"{name}\" {{}}\n")));
+        }
+        return root;
+    }
+
+    [Fact]
+    public async Task Terraform_Connector_ListsSearchesVersionsDownloadsAndCaches()
+    {
+        var root = TerraformModules(("acme", "vpc", "aws", "1.0.0"), ("acme", "vpc", "aws", "1.2.0"), ("acme", "dns", "google", "1.0.0"));
+        var standIn = new StandIn("/usr/bin/python3", StubFile("terraform_registry.py"), "{port}", root);
+        var feed = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url));
+        await feed.AddPackageAsync(new MemoryStream(Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""))));
+
+        var all = await ToListAsync(feed.GetLatestPackageVersionsAsync());
+        Assert.Equal(["acme/dns.google 1.0.0 Remote", "acme/vpc.aws 1.2.0 Remote", "local/net.aws 0.1.0 Local"], all.Select(m => $"{m.PUrl.Name.Group}/{m.PUrl.Name.Name} {m.Version} {m.PackageState}").Order());
+        var search = await feed.SearchLatestPackagesAsync("vpc", 100, true);
+        Assert.Empty(search.Errors);
+        Assert.Equal("vpc.aws", search.Results.SelectMany(r => r).Single().PUrl.Name.Name);
+        Assert.Equal(["1.0.0", "1.2.0"], (await ToListAsync(feed.GetModuleVersionsAsync("acme", "vpc", "aws"))).Select(m => m.Version.ToString()).Order());
+        var module = await feed.GetModuleAsync("acme", "vpc", "aws", "1.2.0");
+        Assert.Equal(("vpc module for aws", FeedPackageState.Remote), (module!.Summary, module.PackageState));
+        Assert.Contains("Version 1.2.0.", module.Readme!.Text);
+
+        using (var s = await feed.DownloadPackageAsync(module, null))
+            Assert.Equal(["package/README.md", "package/main.tf", "upack.json"], new System.IO.Compression.ZipArchive(s!).Entries.Select(e => e.FullName).Order(StringComparer.Ordinal));
+
+        standIn.Dispose(); // the second download must not need the stand-in
+        var cached = await feed.GetModuleAsync("acme", "vpc", "aws", "1.2.0");
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await feed.DownloadPackageAsync(cached, null))
+            Assert.NotNull(new System.IO.Compression.ZipArchive(s!).GetEntry("package/main.tf"));
+
+        // the registry cannot be reached now: local modules still come, with the connector's error
+        var unreachable = await feed.SearchLatestPackagesAsync("net", 100, true);
+        Assert.Equal("net.aws", unreachable.Results.SelectMany(r => r).Single().PUrl.Name.Name);
+        Assert.NotEmpty(unreachable.Errors);
     }
 
     /// <summary>Connection info in TemporaryFiles as the web layer leaves it, then the downloader's queued row run by the dispatcher.</summary>
