@@ -13,8 +13,8 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Connectors and feed downloaders of Maven2 and legacy Maven (issue 17), and the Terraform and Asset connectors (issue 19),
-/// each against a stand-in on a free loopback port that serves packages built here.
+/// Connectors and feed downloaders of Maven2 and legacy Maven (issue 17), and the Terraform connector (issue 19), each against
+/// a stand-in on a free loopback port that serves packages built here. (AssetConnector has no remote calls to test.)
 /// </summary>
 [Collection("AlreFenCore")]
 public class ConnectorsMavenTerraformAssetTests
@@ -65,68 +65,67 @@ public class ConnectorsMavenTerraformAssetTests
 
     private static readonly PackageNameId Demo = new(FeedType.Maven2, "demo", "com.example");
 
+    /// <summary>A URL where nothing listens.</summary>
+    private static string Unreachable => $"http://127.0.0.1:{FreePort()}/";
+
     [Fact]
     public async Task Maven2_Connector_ListsSearchesDownloadsAndCaches()
     {
         var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
-        var standIn = StandIn.StaticFiles(repo);
+        var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
+        using var standIn = StandIn.StaticFiles(repo);
         var feed = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", standIn.Url));
-        var local = new PackageNameId(FeedType.Maven2, "locallib", "org.local");
-        await feed.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("org.local", "locallib", "2.0.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(local, "2.0.0") });
+        await feed.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
 
         var search = await feed.SearchLatestPackagesAsync("com.example/demo", 100, true);
         Assert.Empty(search.Errors);
-        Assert.Contains(search.Results.SelectMany(r => r), p => p.PUrl.Name == Demo && p.PackageState == FeedPackageState.Remote);
-        var versions = (await ToListAsync(feed.GetPackagesAsync(Demo))).Select(p => p.Version.ToString()).ToList();
-        Assert.Equal(["1.0.0", "1.1.0"], versions.Order());
-        var xml = await feed.GetMetadataXmlForReleaseAsync(Demo);
-        Assert.Equal(["1.0.0", "1.1.0"], xml.Descendants("version").Select(e => e.Value).Order());
+        Assert.Contains(search.Results.SelectMany(r => r), p => p.Version.ToString() == "1.1.0" && p.PackageState == FeedPackageState.Remote);
+        Assert.Equal(["0.9.0 Local", "1.0.0 Remote", "1.1.0 Remote"], (await ToListAsync(feed.GetPackagesAsync(Demo))).Select(p => $"{p.Version} {p.PackageState}").Order());
+        Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], (await feed.GetMetadataXmlForReleaseAsync(Demo)).Descendants("version").Select(e => e.Value).Order());
+        Assert.Equal("The demo library, version 1.1.0", (await feed.GetPackageAsync(new PackageVersionId(Demo, "1.1.0")))!.Description!.Text);
 
         var jarId = new PackageVersionId(Demo, "1.1.0", "type=.jar");
-        var pom = await feed.GetPackageAsync(new PackageVersionId(Demo, "1.1.0"));
-        Assert.Equal("The demo library, version 1.1.0", pom!.Description!.Text);
-        var jar = await feed.GetPackageAsync(jarId);
-        Assert.Equal(FeedPackageState.Remote, jar!.PackageState);
-        using (var s = await feed.DownloadPackageAsync(jar, null))
-            Assert.Equal(File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar")), ReadAll(s!));
-
-        standIn.Dispose(); // the second download must not need the stand-in
+        using (var s = await feed.DownloadPackageAsync((await feed.GetPackageAsync(jarId))!, null))
+            Assert.Equal(jar, ReadAll(s!));
+        Directory.Delete(repo, true); // the second download must not reach the stand-in
         var cached = await feed.GetPackageAsync(jarId);
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
         using (var s = await feed.DownloadPackageAsync(cached, null))
-            Assert.Equal(File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar")), ReadAll(s!));
+            Assert.Equal(jar, ReadAll(s!));
 
-        // the remote cannot be reached now: a search reports the connector's error, local packages still come
-        Assert.NotEmpty((await feed.SearchLatestPackagesAsync("com.example/demo", 100, true)).Errors);
-        Assert.Equal("2.0.0", (await ToListAsync(feed.GetPackagesAsync(local))).Single().Version.ToString());
+        // nothing listens: a search reports the connector's error, local packages still come
+        var down = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", Unreachable));
+        await down.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
+        Assert.NotEmpty((await down.SearchLatestPackagesAsync("com.example/demo", 100, true)).Errors);
+        Assert.Equal("0.9.0", (await ToListAsync(down.GetPackagesAsync(Demo))).Single().Version.ToString());
     }
 
     [Fact]
     public async Task MavenLegacy_Connector_SearchesVersionsDownloadsAndCaches()
     {
         var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
-        var standIn = StandIn.StaticFiles(repo);
+        var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
+        using var standIn = StandIn.StaticFiles(repo);
         var feed = WithCache(NewFeedWithConnector<MavenFeed>("Maven", standIn.Url));
-        await feed.InstallPackageAsync("org.local", "locallib", "2.0.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("org.local", "locallib", "2.0.0"))));
+        await feed.InstallPackageAsync("com.example", "demo", "0.9.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))));
 
         var found = (await feed.SearchAsync("com.example/demo")).Single();
         Assert.Equal(("com.example", "demo", "1.1.0", false), (found.GroupId, found.ArtifactId, found.LatestVersion!.ToString(), found.IsLocal));
-        Assert.Equal(["1.0.0", "1.1.0"], (await feed.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()).Order());
+        Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], (await feed.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()).Order());
         var info = await feed.GetArtifactVersionAsync("com.example", "demo", "1.1.0");
         Assert.Equal(("demo library", "The demo library, version 1.1.0", false), (info!.Name, info.Description, info.IsLocal));
-
-        var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
         Assert.Equal(System.Security.Cryptography.SHA1.HashData(jar), await feed.GetArtifactHashAsync("com.example", "demo", "1.1.0", ".jar", MavenArtifactHashAlgorithm.SHA1));
+
+        using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
+            Assert.Equal(jar, ReadAll(s!));
+        Directory.Delete(repo, true); // the second download must not reach the stand-in
         using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
             Assert.Equal(jar, ReadAll(s!));
 
-        standIn.Dispose(); // the second download must not need the stand-in
-        using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
-            Assert.Equal(jar, ReadAll(s!));
-        Assert.True((await feed.GetArtifactVersionAsync("com.example", "demo", "1.1.0"))!.IsLocal);
-
-        // the remote cannot be reached now: the local artifact is still found
-        Assert.Equal("locallib", (await feed.SearchAsync("org.local")).Single().ArtifactId);
+        // nothing listens: the feed's own artifact is still found (the connector reports no error of its own)
+        var down = WithCache(NewFeedWithConnector<MavenFeed>("Maven", Unreachable));
+        await down.InstallPackageAsync("com.example", "demo", "0.9.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))));
+        Assert.Equal(["0.9.0"], (await down.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()));
     }
 
     /// <summary>Module source archives as a registry keeps them: ROOT/namespace/name/provider/version.zip, one top folder each.</summary>
@@ -145,9 +144,10 @@ public class ConnectorsMavenTerraformAssetTests
     public async Task Terraform_Connector_ListsSearchesVersionsDownloadsAndCaches()
     {
         var root = TerraformModules(("acme", "vpc", "aws", "1.0.0"), ("acme", "vpc", "aws", "1.2.0"), ("acme", "dns", "google", "1.0.0"));
-        var standIn = new StandIn("/usr/bin/python3", StubFile("terraform_registry.py"), "{port}", root);
+        using var standIn = new StandIn("/usr/bin/python3", StubFile("terraform_registry.py"), "{port}", root);
         var feed = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url));
-        await feed.AddPackageAsync(new MemoryStream(Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""))));
+        var localModule = Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""));
+        await feed.AddPackageAsync(new MemoryStream(localModule));
 
         var all = await ToListAsync(feed.GetLatestPackageVersionsAsync());
         Assert.Equal(["acme/dns.google 1.0.0 Remote", "acme/vpc.aws 1.2.0 Remote", "local/net.aws 0.1.0 Local"], all.Select(m => $"{m.PUrl.Name.Group}/{m.PUrl.Name.Name} {m.Version} {m.PackageState}").Order());
@@ -161,15 +161,16 @@ public class ConnectorsMavenTerraformAssetTests
 
         using (var s = await feed.DownloadPackageAsync(module, null))
             Assert.Equal(["package/README.md", "package/main.tf", "upack.json"], new System.IO.Compression.ZipArchive(s!).Entries.Select(e => e.FullName).Order(StringComparer.Ordinal));
-
-        standIn.Dispose(); // the second download must not need the stand-in
+        Directory.Delete(root, true); // the second download must not reach the stand-in
         var cached = await feed.GetModuleAsync("acme", "vpc", "aws", "1.2.0");
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
         using (var s = await feed.DownloadPackageAsync(cached, null))
             Assert.NotNull(new System.IO.Compression.ZipArchive(s!).GetEntry("package/main.tf"));
 
-        // the registry cannot be reached now: local modules still come, with the connector's error
-        var unreachable = await feed.SearchLatestPackagesAsync("net", 100, true);
+        // nothing listens: local modules still come, with the connector's error
+        var down = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", Unreachable));
+        await down.AddPackageAsync(new MemoryStream(localModule));
+        var unreachable = await down.SearchLatestPackagesAsync("net", 100, true);
         Assert.Equal("net.aws", unreachable.Results.SelectMany(r => r).Single().PUrl.Name.Name);
         Assert.NotEmpty(unreachable.Errors);
     }
@@ -192,15 +193,15 @@ public class ConnectorsMavenTerraformAssetTests
         var tool = new PackageNameId(FeedType.Maven2, "tool", "com.example");
         async Task<List<string>> Files(PackageNameId name) => (await ToListAsync(feed.GetPackagesAsync(name, includeConnectors: false))).Select(p => p.PUrl.ToString()).Order().ToList();
 
-        var (row, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven2, standIn.Url, ["com.example/demo"]);
+        var (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven2, standIn.Url, ["com.example/demo"]);
         Assert.Equal(6, (await Files(Demo)).Count); // pom, jar and sources jar of both versions
         Assert.Empty(await Files(tool));
 
-        (row, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven2, standIn.Url, null);
+        (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven2, standIn.Url, null);
         Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
         Assert.Empty(await Files(tool));
 
-        (row, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven2, standIn.Url, null);
+        (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven2, standIn.Url, null);
         Assert.Contains(log, l => l.Text.Contains("Import complete."));
         Assert.Equal(3, (await Files(tool)).Count);
         Assert.Equal(6, (await Files(Demo)).Count);
