@@ -1,0 +1,239 @@
+using System.Diagnostics;
+using System.Text;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Executions.FeedDownloaders;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Maven;
+using Privobex.AlreFen.Feeds.Maven2;
+using Privobex.AlreFen.Feeds.Terraform;
+using Privobex.Serialization;
+using Xunit;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// Connectors and feed downloaders of Maven2 and legacy Maven (issue 17), and the Terraform connector (issue 19), each against
+/// a stand-in on a free loopback port that serves packages built here. (AssetConnector has no remote calls to test.)
+/// </summary>
+[Collection("AlreFenCore")]
+public class ConnectorsMavenTerraformAssetTests
+{
+    private static string StubFile(string name)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, "stubs", "registries", name);
+            if (File.Exists(path))
+                return path;
+        }
+        throw new FileNotFoundException(name);
+    }
+
+    private static string Pom(string group, string artifact, string version) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
+        <groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><packaging>jar</packaging>
+        <name>{artifact} library</name><description>The {artifact} library, version {version}</description></project>
+        """;
+
+    /// <summary>
+    /// A Maven repository laid out from artifacts built here (pom, jar, sources jar per version), with its maven-metadata.xml,
+    /// checksums and .index/nexus-maven-repository-index.gz computed from them by the stand-in's layout script.
+    /// </summary>
+    private static string MavenRepository(params (string Group, string Artifact, string Version)[] artifacts)
+    {
+        var root = Directory.CreateTempSubdirectory("alrefen-maven-").FullName;
+        foreach (var (g, a, v) in artifacts)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(root, g.Replace('.', '/'), a, v)).FullName;
+            File.WriteAllText(Path.Combine(dir, $"{a}-{v}.pom"), Pom(g, a, v));
+            File.WriteAllBytes(Path.Combine(dir, $"{a}-{v}.jar"), Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"), ($"{a}/Main.class", $"{a} {v}")));
+            File.WriteAllBytes(Path.Combine(dir, $"{a}-{v}-sources.jar"), Zip(($"{a}/Main.java", $"class Main {{ /* {v} */ }}")));
+        }
+        using var p = Process.Start("/usr/bin/python3", [StubFile("maven_layout.py"), root])!;
+        p.WaitForExit();
+        Assert.Equal(0, p.ExitCode);
+        return root;
+    }
+
+    private static T WithCache<T>(T feed) where T : Feed
+    {
+        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
+        return (T)Feed.GetFeed(feed.FeedId)!;
+    }
+
+    private static readonly PackageNameId Demo = new(FeedType.Maven2, "demo", "com.example");
+
+    /// <summary>A URL where nothing listens.</summary>
+    private static string Unreachable => $"http://127.0.0.1:{FreePort()}/";
+
+    [Fact]
+    public async Task Maven2_Connector_ListsSearchesDownloadsAndCaches()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
+        var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", standIn.Url));
+        await feed.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
+
+        var search = await feed.SearchLatestPackagesAsync("com.example/demo", 100, true);
+        Assert.Empty(search.Errors);
+        Assert.Contains(search.Results.SelectMany(r => r), p => p.Version.ToString() == "1.1.0" && p.PackageState == FeedPackageState.Remote);
+        Assert.Equal(["0.9.0 Local", "1.0.0 Remote", "1.1.0 Remote"], (await ToListAsync(feed.GetPackagesAsync(Demo))).Select(p => $"{p.Version} {p.PackageState}").Order());
+        Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], (await feed.GetMetadataXmlForReleaseAsync(Demo)).Descendants("version").Select(e => e.Value).Order());
+        Assert.Equal("The demo library, version 1.1.0", (await feed.GetPackageAsync(new PackageVersionId(Demo, "1.1.0")))!.Description!.Text);
+
+        var jarId = new PackageVersionId(Demo, "1.1.0", "type=.jar");
+        using (var s = await feed.DownloadPackageAsync((await feed.GetPackageAsync(jarId))!, null))
+            Assert.Equal(jar, ReadAll(s!));
+        Directory.Delete(repo, true); // the second download must not reach the stand-in
+        var cached = await feed.GetPackageAsync(jarId);
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await feed.DownloadPackageAsync(cached, null))
+            Assert.Equal(jar, ReadAll(s!));
+
+        // nothing listens: a search reports the connector's error, local packages still come
+        var down = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", Unreachable));
+        await down.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
+        Assert.NotEmpty((await down.SearchLatestPackagesAsync("com.example/demo", 100, true)).Errors);
+        Assert.Equal("0.9.0", (await ToListAsync(down.GetPackagesAsync(Demo))).Single().Version.ToString());
+    }
+
+    [Fact]
+    public async Task MavenLegacy_Connector_SearchesVersionsDownloadsAndCaches()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
+        var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = WithCache(NewFeedWithConnector<MavenFeed>("Maven", standIn.Url));
+        await feed.InstallPackageAsync("com.example", "demo", "0.9.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))));
+
+        var found = (await feed.SearchAsync("com.example/demo")).Single();
+        Assert.Equal(("com.example", "demo", "1.1.0", false), (found.GroupId, found.ArtifactId, found.LatestVersion!.ToString(), found.IsLocal));
+        Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], (await feed.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()).Order());
+        var info = await feed.GetArtifactVersionAsync("com.example", "demo", "1.1.0");
+        Assert.Equal(("demo library", "The demo library, version 1.1.0", false), (info!.Name, info.Description, info.IsLocal));
+        Assert.Equal(System.Security.Cryptography.SHA1.HashData(jar), await feed.GetArtifactHashAsync("com.example", "demo", "1.1.0", ".jar", MavenArtifactHashAlgorithm.SHA1));
+
+        using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
+            Assert.Equal(jar, ReadAll(s!));
+        Directory.Delete(repo, true); // the second download must not reach the stand-in
+        using (var s = await feed.OpenFileAsync("com.example", "demo", "1.1.0", ".jar"))
+            Assert.Equal(jar, ReadAll(s!));
+
+        // nothing listens: the feed's own artifact is still found (the connector reports no error of its own)
+        var down = WithCache(NewFeedWithConnector<MavenFeed>("Maven", Unreachable));
+        await down.InstallPackageAsync("com.example", "demo", "0.9.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))));
+        Assert.Equal(["0.9.0"], (await down.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()));
+    }
+
+    /// <summary>Module source archives as a registry keeps them: ROOT/namespace/name/provider/version.zip, one top folder each.</summary>
+    private static string TerraformModules(params (string Namespace, string Name, string Provider, string Version)[] modules)
+    {
+        var root = Directory.CreateTempSubdirectory("alrefen-terraform-").FullName;
+        foreach (var (ns, name, provider, v) in modules)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(root, ns, name, provider)).FullName;
+            File.WriteAllBytes(Path.Combine(dir, v + ".zip"), Zip(($"{name}-{v}/README.md", $"# {name} module for {provider}\nVersion {v}.\n"), ($"{name}-{v}/main.tf", $"variable \"{name}\" {{}}\n")));
+        }
+        return root;
+    }
+
+    [Fact]
+    public async Task Terraform_Connector_ListsSearchesVersionsDownloadsAndCaches()
+    {
+        var root = TerraformModules(("acme", "vpc", "aws", "1.0.0"), ("acme", "vpc", "aws", "1.2.0"), ("acme", "dns", "google", "1.0.0"));
+        using var standIn = new StandIn("/usr/bin/python3", StubFile("terraform_registry.py"), "{port}", root);
+        var feed = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url));
+        var localModule = Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""));
+        await feed.AddPackageAsync(new MemoryStream(localModule));
+
+        var all = await ToListAsync(feed.GetLatestPackageVersionsAsync());
+        Assert.Equal(["acme/dns.google 1.0.0 Remote", "acme/vpc.aws 1.2.0 Remote", "local/net.aws 0.1.0 Local"], all.Select(m => $"{m.PUrl.Name.Group}/{m.PUrl.Name.Name} {m.Version} {m.PackageState}").Order());
+        var search = await feed.SearchLatestPackagesAsync("vpc", 100, true);
+        Assert.Empty(search.Errors);
+        Assert.Equal("vpc.aws", search.Results.SelectMany(r => r).Single().PUrl.Name.Name);
+        Assert.Equal(["1.0.0", "1.2.0"], (await ToListAsync(feed.GetModuleVersionsAsync("acme", "vpc", "aws"))).Select(m => m.Version.ToString()).Order());
+        var module = await feed.GetModuleAsync("acme", "vpc", "aws", "1.2.0");
+        Assert.Equal(("vpc module for aws", FeedPackageState.Remote), (module!.Summary, module.PackageState));
+        Assert.Contains("Version 1.2.0.", module.Readme!.Text);
+
+        using (var s = await feed.DownloadPackageAsync(module, null))
+            Assert.Equal(["package/README.md", "package/main.tf", "upack.json"], new System.IO.Compression.ZipArchive(s!).Entries.Select(e => e.FullName).Order(StringComparer.Ordinal));
+        Directory.Delete(root, true); // the second download must not reach the stand-in
+        var cached = await feed.GetModuleAsync("acme", "vpc", "aws", "1.2.0");
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await feed.DownloadPackageAsync(cached, null))
+            Assert.NotNull(new System.IO.Compression.ZipArchive(s!).GetEntry("package/main.tf"));
+
+        // nothing listens: local modules still come, with the connector's error
+        var down = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", Unreachable));
+        await down.AddPackageAsync(new MemoryStream(localModule));
+        var unreachable = await down.SearchLatestPackagesAsync("net", 100, true);
+        Assert.Equal("net.aws", unreachable.Results.SelectMany(r => r).Single().PUrl.Name.Name);
+        Assert.NotEmpty(unreachable.Errors);
+    }
+
+    /// <summary>Connection info in TemporaryFiles as the web layer leaves it, then the downloader's queued row run by the dispatcher.</summary>
+    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> DownloadAsync(FeedDownloadExecution execution, FeedType type, string url, string[]? names)
+    {
+        execution.ConnectionInfoId = Unique("conn-");
+        var info = new FeedDownloadConnectionInfo { ConnectorType = type, Url = url, PackageNames = names! };
+        DB.TemporaryFiles_WriteFile(execution.ConnectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
+        return RunAsync(execution);
+    }
+
+    [Fact]
+    public async Task Maven2_Downloader_ByName_WholeIndex_MaxCount_Overwrite()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"), ("com.example", "tool", "1.0.0"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = NewFeed<Maven2Feed>("Maven2");
+        var tool = new PackageNameId(FeedType.Maven2, "tool", "com.example");
+        async Task<List<string>> Files(PackageNameId name) => (await ToListAsync(feed.GetPackagesAsync(name, includeConnectors: false))).Select(p => p.PUrl.ToString()).Order().ToList();
+
+        var (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven2, standIn.Url, ["com.example/demo"]);
+        Assert.Equal(6, (await Files(Demo)).Count); // pom, jar and sources jar of both versions
+        Assert.Empty(await Files(tool));
+
+        (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven2, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
+        Assert.Empty(await Files(tool));
+
+        (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven2, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("Import complete."));
+        Assert.Equal(3, (await Files(tool)).Count);
+        Assert.Equal(6, (await Files(Demo)).Count);
+    }
+
+    [Fact]
+    public async Task MavenLegacy_Downloader_ByName_WholeIndex_MaxCount_Overwrite()
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"), ("com.example", "tool", "1.0.0"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = NewFeed<MavenFeed>("Maven");
+        List<string> Files(string artifact) => DB.Context.Default.MavenArtifacts_GetArtifactFiles(feed.FeedId, "com.example", artifact, null!)
+            .Select(f => $"{f.Version_Text}/{f.FileName_Text}{f.File_Type}").Order().ToList();
+
+        var (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven, standIn.Url, ["com.example:demo"]);
+        Assert.Equal(["1.0.0/demo-1.0.0-sources.jar", "1.0.0/demo-1.0.0.jar", "1.0.0/demo-1.0.0.pom", "1.1.0/demo-1.1.0-sources.jar", "1.1.0/demo-1.1.0.jar", "1.1.0/demo-1.1.0.pom"], Files("demo"));
+        Assert.Empty(Files("tool"));
+
+        (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
+        Assert.Empty(Files("tool"));
+
+        (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven, standIn.Url, null);
+        Assert.Contains(log, l => l.Text.Contains("Import complete."));
+        Assert.Equal(["1.0.0/tool-1.0.0-sources.jar", "1.0.0/tool-1.0.0.jar", "1.0.0/tool-1.0.0.pom"], Files("tool"));
+        Assert.Equal(6, Files("demo").Count);
+    }
+
+    private static byte[] ReadAll(Stream s)
+    {
+        var ms = new MemoryStream();
+        s.CopyTo(ms);
+        return ms.ToArray();
+    }
+}
