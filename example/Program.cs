@@ -12,9 +12,13 @@ using Privobex.Serialization;
 //   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
 //   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
 //   running program (`AlreFen run`) dispatches.
+// Connector path: AlreFen.Example <feed type> <registry URL> <package name>
+//   creates a feed with a connector to that URL, lists and searches through it, downloads the package through the feed
+//   (which caches it) and shows the cached copy.
 if (args.Length < 2)
 {
     Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file> [more files of the same Maven artifact]");
+    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name>");
     return 2;
 }
 
@@ -23,6 +27,37 @@ AlreFenSdkConfig.Initialize(() => new HttpClient());
 
 var (feedType, path) = (args[0], args[1]);
 var suffix = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff");
+if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registry) && registry.Scheme is "http" or "https")
+{
+    var feedId = Feed.CreateNewFeed($"example-{suffix}", feedType);
+    DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true); // a new feed's row does not cache connector packages
+    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", args[1], new ConnectorConfig().ToXml()).Value);
+    var browsable = (IBrowsablePackageFeed)Feed.GetFeed(feedId)!;
+    Console.WriteLine($"Created feed example-{suffix} (#{feedId}) of type {feedType} with a connector to {args[1]}.");
+    var all = await browsable.SearchPackagesAsync(string.Empty, 10, true);
+    foreach (var package in all.Results)
+        Console.WriteLine($"Listed: {package.Id} ({(package.IsLocal ? "local" : "remote")})");
+    foreach (var error in all.Errors)
+        Console.WriteLine($"Connector error: {error}");
+    var hits = await browsable.SearchPackagesAsync(args[2], 10, true);
+    Console.WriteLine($"Search for \"{args[2]}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
+    var remote = (IStandardCanonicalPackageFeed)browsable; // a name is taken as [group/]name, as the web layer's routes have it
+    var (group, name) = args[2].LastIndexOf('/') is > 0 and var slash ? (args[2][..slash], args[2][(slash + 1)..]) : (null, args[2]);
+    var latest = (await remote.GetPackagesAsync(new PackageNameId(remote.FeedType, name, group), null, true, default).ToListAsync()).MaxBy(p => p.Version);
+    if (latest == null)
+    {
+        Console.WriteLine($"No version of {args[2]} found through the feed.");
+        return 1;
+    }
+    var versions = await remote.GetPackagesAsync(latest.PUrl.Name, latest.Version.ToString(), true, default).ToListAsync();
+    var copy = new MemoryStream();
+    foreach (var file in versions) // the web layer's download of each file of that version: from the connector, cached in the feed
+        using (Stream download = await ((dynamic)browsable).DownloadPackageAsync((dynamic)file, null, OpenPackageOptions.Default, null, CancellationToken.None))
+            await download.CopyToAsync(copy);
+    var cached = await remote.GetPackageAsync(versions[0].PUrl, false, default);
+    Console.WriteLine($"Downloaded {versions.Count} file(s) of {latest.PUrl} ({copy.Length} bytes); in the feed now: {cached?.PUrl.ToString() ?? "nothing"} ({cached?.PackageState.ToString() ?? "not cached"}).");
+    return cached?.PackageState == FeedPackageState.Cached ? 0 : 1;
+}
 var source = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}", feedType))!;
 var promoted = Feed.GetFeed(Feed.CreateNewFeed($"example-{suffix}-promoted", feedType))!;
 Console.WriteLine($"Created feeds {source.FeedName} (#{source.FeedId}) and {promoted.FeedName} (#{promoted.FeedId}) of type {feedType}.");
