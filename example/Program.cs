@@ -1,7 +1,10 @@
+using System.Formats.Tar;
+using System.Text.Json.Nodes;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.Serialization;
@@ -75,6 +78,38 @@ if (source is MavenFeed maven) // legacy Maven: the web layer PUTs each file to 
     Console.WriteLine($"Promoted it to {promoted.FeedName} and deleted it from {source.FeedName}: {(await ((IBrowsablePackageFeed)maven).SearchPackagesAsync(m.ArtifactId!, 10, true)).Results.Count()} package(s) left.");
     goto verify;
 }
+if (source is DockerFeed docker) // Docker: pushed as the registry API does it: each blob uploaded and verified, then the manifest under repository and tag
+{
+    var (repository, tag) = (args[2][..args[2].LastIndexOf(':')], args[2][(args[2].LastIndexOf(':') + 1)..]);
+    var layout = ReadImageLayout(path);
+    var manifestDigest = DockerDigest.Parse((string)JsonNode.Parse(layout["index.json"])!["manifests"]![0]!["digest"]!);
+    var manifest = new DockerManifest(layout["blobs/sha256/" + manifestDigest.ToHashString()]);
+    foreach (var blob in manifest.Layers!.Prepend(manifest.Config!))
+    {
+        var bytes = layout["blobs/sha256/" + blob.Digest.ToHashString()];
+        var upload = await docker.CreateUploadAsync(new MemoryStream(bytes[..(bytes.Length / 2)])); // POST with a first chunk, PATCH the rest, PUT ?digest=
+        await docker.WriteBlobChunkAsync(upload, new MemoryStream(bytes[(bytes.Length / 2)..]));
+        await docker.VerifyAndInstallBlobUpload(upload, blob.Digest, blob.MediaType!);
+    }
+    Console.WriteLine($"Uploaded {manifest.Layers.Count + 1} blob(s); missing for the manifest: {(await docker.GetMissingBlobsAsync(manifest)).Count}.");
+    Console.WriteLine($"Pushed {repository}:{tag} as {await docker.CreateManifestAsync(manifest, repository, tag, validateDigest: manifestDigest)}.");
+    foreach (var repo in (await docker.GetRepositoriesAsync(null)).Results)
+        Console.WriteLine($"Listed: {repo.Repository_Name}, tags {string.Join(", ", (await docker.GetRepositoryTagsAsync(repo.Repository_Name, false)).Select(t => t.Tag_Name))}");
+    Console.WriteLine($"Search for \"{repository}\" found {(await docker.GetRepositoriesAsync(repository)).Results.Count()} repository(ies).");
+    var image = (await docker.GetImageAsync(repository, tag))!;
+    Console.WriteLine($"Manifest {image.Image_Digest}: config {image.Manifest!.Config!.Digest}, {image.Manifest.Layers!.Count} layer(s).");
+    using (var layer = await docker.OpenBlobAsync(image.Manifest.Layers[^1].Digest))
+    {
+        var copy = new MemoryStream();
+        await layer.CopyToAsync(copy);
+        Console.WriteLine($"Downloaded layer {image.Manifest.Layers[^1].Digest}: {copy.Length} bytes (the manifest says {image.Manifest.Layers[^1].Size}).");
+    }
+    await docker.PromoteImageAsync(repository, tag, (DockerFeed)promoted, "example", "example");
+    Console.WriteLine($"Promoted it to {promoted.FeedName}: tags there {string.Join(", ", (await ((DockerFeed)promoted).GetRepositoryTagsAsync(repository, false)).Select(t => t.Tag_Name))}.");
+    await docker.DeleteTagsAsync(repository, [tag], true);
+    Console.WriteLine($"Deleted it from {source.FeedName}: {(await docker.GetRepositoryImagesAsync(repository)).Count} image(s) left.");
+    goto verify;
+}
 var (feed, target) = ((IStandardPackageFeed)source, (IStandardPackageFeed)promoted);
 
 PackageVersionId id = null!;
@@ -125,3 +160,18 @@ for (int i = 0; i < 60; i++)
 }
 Console.WriteLine($"Execution #{executionId} is still pending: is `AlreFen run` running against the same database?");
 return 1;
+
+static Dictionary<string, byte[]> ReadImageLayout(string path) // an OCI image layout: a folder, or a tar of one (what `docker save` writes)
+{
+    if (Directory.Exists(path))
+        return Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories).ToDictionary(f => Path.GetRelativePath(path, f).Replace('\\', '/'), File.ReadAllBytes);
+    var files = new Dictionary<string, byte[]>();
+    using var tar = new TarReader(File.OpenRead(path));
+    while (tar.GetNextEntry() is { DataStream: not null } entry)
+    {
+        var data = new MemoryStream();
+        entry.DataStream.CopyTo(data);
+        files[entry.Name.TrimStart('.', '/')] = data.ToArray();
+    }
+    return files;
+}
