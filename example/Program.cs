@@ -1,9 +1,12 @@
 using System.Formats.Tar;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Conan;
+using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
@@ -25,6 +28,14 @@ if (args.Length < 2)
     return 2;
 }
 
+AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input) are printed as messages
+{
+    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException)
+    {
+        Console.Error.WriteLine($"Error: {((Exception)e.ExceptionObject).Message}");
+        Environment.Exit(1);
+    }
+};
 SharedConfig.Initialize();
 AlreFenSdkConfig.Initialize(() => new HttpClient());
 
@@ -112,22 +123,21 @@ if (source is DockerFeed docker) // Docker: pushed as the registry API does it: 
 }
 var (feed, target) = ((IStandardPackageFeed)source, (IStandardPackageFeed)promoted);
 
-PackageVersionId id = null!;
-foreach (var one in args[1..]) // Maven2: each file's PUrl comes from its repository path, as the web layer's PUT has it
+var ids = new List<PackageVersionId>();
+foreach (var one in args[1..]) // Maven2 and Conan: each file's PUrl comes from its path, as the web layer's upload has it
     using (var file = File.OpenRead(one))
-    {
-        var added = await feed.AddPackageAsync(file, context: new PackageInstallContext { FileName = Path.GetFileName(one), Distribution = "stable", Component = "main", PUrl = source is Maven2Feed && new ParsedMavenPath(one).TryGetPUrl(out var purl) ? purl : null });
-        id ??= added;
-    }
-Console.WriteLine($"Added {id} from {Path.GetFileName(path)}.");
+        ids.Add(await feed.AddPackageAsync(file, context: new PackageInstallContext { FileName = Path.GetFileName(one), Distribution = "stable", Component = "main", PUrl = PUrlOf(source, one) }));
+var id = ids[0];
+Console.WriteLine($"Added {id} from {Path.GetFileName(path)}{(ids.Count > 1 ? $" and {ids.Count - 1} more file(s)" : "")}.");
 
 foreach (var package in (await feed.SearchPackagesAsync(string.Empty, 10, true)).Results)
     Console.WriteLine($"Listed: {package.Id}");
 var found = await feed.SearchPackagesAsync(id.Name.Name, 10, true);
 Console.WriteLine($"Search for \"{id.Name.Name}\" found {found.Results.Count()} package(s).");
 
-var canonical = (IStandardCanonicalPackageFeed)feed;
-using (var download = await canonical.OpenLocalPackageAsync(await canonical.GetPackageAsync(id, false, default), OpenPackageOptions.Default, default))
+using (var download = feed is IStandardCanonicalPackageFeed canonical // legacy Debian is not canonical: its apt pool download takes component, name, version, architecture
+    ? await canonical.OpenLocalPackageAsync(await canonical.GetPackageAsync(id, false, default), OpenPackageOptions.Default, default)
+    : (await ((DebianFeed)source).OpenPackageAsync(new ReplicationPackageId(id.Name.Group, id.Name.Name, id.Version, id.Qualifier["arch"]), OpenPackageOptions.Default))!)
 {
     feed.RecordDownload(id);
     var copy = new MemoryStream();
@@ -138,10 +148,12 @@ using (var download = await canonical.OpenLocalPackageAsync(await canonical.GetP
 await feed.SetPackageStatusAsync(id, new PackageStatus(Listed: false));
 Console.WriteLine("Unlisted it.");
 
-await feed.PromotePackageAsync(new PromotionOptions { PackageId = found.Results.First().Id, Comments = "example", PromotedBy = "example" }, promoted);
+var promotedId = found.Results.First().Id; // legacy Debian lists "name:arch" but promotes by package name
+await feed.PromotePackageAsync(new PromotionOptions { PackageId = source is DebianFeed ? new(id.Name.Group, id.Name.Name, promotedId.Version) : promotedId, Comments = "example", PromotedBy = "example" }, promoted);
 Console.WriteLine($"Promoted it to {promoted.FeedName}: {(await target.SearchPackagesAsync(id.Name.Name, 10, true)).Results.Count()} package(s) there.");
 
-await feed.DeletePackageAsync(id);
+foreach (var one in ids)
+    await feed.DeletePackageAsync(one);
 Console.WriteLine($"Deleted it from {source.FeedName}: {(await feed.SearchPackagesAsync(string.Empty, 10, true)).Results.Count()} package(s) left.");
 
 verify:
@@ -175,3 +187,13 @@ static Dictionary<string, byte[]> ReadImageLayout(string path) // an OCI image l
     }
     return files;
 }
+
+static PackageVersionId? PUrlOf(Feed feed, string path) => feed switch
+{
+    Maven2Feed when new ParsedMavenPath(path).TryGetPUrl(out var purl) => purl, // {group path}/{artifact}/{version}/{file}
+    ConanFeed when Regex.Match(path.Replace('\\', '/'), "(?<n>[^/]+)/(?<v>[^/]+)/(?<u>[^/]+)/(?<c>[^/]+)/revisions/(?<r>[^/]+)/(packages/(?<p>[^/]+)/revisions/(?<pr>[^/]+)/)?files/(?<f>[^/]+)$") is { Success: true } m
+        => m.Groups["p"].Success // {name}/{version}/{user}/{channel}/revisions/{rrev}[/packages/{pid}/revisions/{prev}]/files/{file}
+            ? ConanFeed.CreatePUrl(new(m.Groups["n"].Value, m.Groups["v"].Value, m.Groups["u"].Value, m.Groups["c"].Value), m.Groups["r"].Value, m.Groups["p"].Value, m.Groups["pr"].Value, m.Groups["f"].Value)
+            : ConanFeed.CreatePUrl(new(m.Groups["n"].Value, m.Groups["v"].Value, m.Groups["u"].Value, m.Groups["c"].Value), m.Groups["r"].Value, m.Groups["f"].Value),
+    _ => null
+};
