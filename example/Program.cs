@@ -45,9 +45,33 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
 {
     var feedId = Feed.CreateNewFeed($"example-{suffix}", feedType);
     DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true); // a new feed's row does not cache connector packages
-    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", args[1], new ConnectorConfig().ToXml()).Value);
-    var browsable = (IBrowsablePackageFeed)Feed.GetFeed(feedId)!;
+    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", args[1], new ConnectorConfig { AllowDockerRepositoryListing = true }.ToXml()).Value);
     Console.WriteLine($"Created feed example-{suffix} (#{feedId}) of type {feedType} with a connector to {args[1]}.");
+    if (Feed.GetFeed(feedId) is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
+    {
+        var (repository, tag) = SplitTag(args[2]);
+        foreach (var repo in (await remoteDocker.GetRepositoriesAsync(null)).Results)
+            Console.WriteLine($"Listed: {repo.Repository_Name}");
+        Console.WriteLine($"Search for \"{repository}\" found {(await remoteDocker.GetRepositoriesAsync(repository)).Results.Count()} repository(ies), tags {string.Join(", ", (await remoteDocker.GetRepositoryTagsAsync(repository)).Select(t => t.Tag_Name))}.");
+        var image = await remoteDocker.GetImageAsync(repository, tag, queryConnectors: true, cacheManifest: true);
+        if (image == null)
+        {
+            Console.WriteLine($"No image {args[2]} found through the feed.");
+            return 1;
+        }
+        var stored = 0;
+        foreach (var blob in image.Manifest!.Layers!.Prepend(image.Manifest.Config!))
+        {
+            if (!await remoteDocker.HasBlobAsync(blob.Digest))
+                using (var remoteBlob = await remoteDocker.Connectors.First().GetBlobAsync(DockerRepositoryName.Parse(repository), blob.Digest))
+                    await remoteDocker.CacheBlobAsync(blob.Digest, remoteBlob, blob.MediaType);
+            stored += await remoteDocker.HasBlobAsync(blob.Digest) ? 1 : 0;
+        }
+        var cachedImage = await remoteDocker.GetImageAsync(repository, tag);
+        Console.WriteLine($"Pulled {args[2]} ({image.Image_Digest}, {image.Manifest.Layers.Count} layer(s)); in the feed now: {(cachedImage?.Cached_Indicator == true ? "cached" : "not cached")}, {stored} blob(s) stored.");
+        return cachedImage?.Cached_Indicator == true ? 0 : 1;
+    }
+    var browsable = (IBrowsablePackageFeed)Feed.GetFeed(feedId)!;
     var all = await browsable.SearchPackagesAsync(string.Empty, 10, true);
     foreach (var package in all.Results)
         Console.WriteLine($"Listed: {package.Id} ({(package.IsLocal ? "local" : "remote")})");
@@ -91,7 +115,7 @@ if (source is MavenFeed maven) // legacy Maven: the web layer PUTs each file to 
 }
 if (source is DockerFeed docker) // Docker: pushed as the registry API does it: each blob uploaded and verified, then the manifest under repository and tag
 {
-    var (repository, tag) = (args[2][..args[2].LastIndexOf(':')], args[2][(args[2].LastIndexOf(':') + 1)..]);
+    var (repository, tag) = SplitTag(args[2]);
     var layout = ReadImageLayout(path);
     var manifestDigest = DockerDigest.Parse((string)JsonNode.Parse(layout["index.json"])!["manifests"]![0]!["digest"]!);
     var manifest = new DockerManifest(layout["blobs/sha256/" + manifestDigest.ToHashString()]);
@@ -197,3 +221,5 @@ static PackageVersionId? PUrlOf(Feed feed, string path) => feed switch
             : ConanFeed.CreatePUrl(new(m.Groups["n"].Value, m.Groups["v"].Value, m.Groups["u"].Value, m.Groups["c"].Value), m.Groups["r"].Value, m.Groups["f"].Value),
     _ => null
 };
+
+static (string Repository, string Tag) SplitTag(string image) => (image[..image.LastIndexOf(':')], image[(image.LastIndexOf(':') + 1)..]);

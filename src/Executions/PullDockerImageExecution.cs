@@ -94,8 +94,8 @@ public sealed class PullDockerImageExecution : ManualExecution
                 }
 
                 // The manifest is written only after all its blobs are installed; a repeat pull
-                // replaces an existing tag.
-                await feed.CreateManifestAsync(manifest, repositoryName.ToString(), tagOrDigest).ConfigureAwait(false);
+                // replaces an existing tag. One pulled by digest (an index's sub-image) gets no tag.
+                await feed.CreateManifestAsync(manifest, repositoryName.ToString(), ((DockerImageReference)tagOrDigest).IsTag ? tagOrDigest : null).ConfigureAwait(false);
 
                 return;
             }

@@ -114,6 +114,7 @@ public class ConnectorsDockerTests
         var list = (await feed.GetImageAsync("remote/multi", "1.0"))!;
         Assert.Equal(Digest(index), list.Image_Digest);
         Assert.Equal([amd64.Digest, arm64.Digest], list.Manifest!.SubImages!.Select(s => s.Digest.ToString()));
+        Assert.Equal(["1.0"], (await feed.GetRepositoryTagsAsync("remote/multi")).Select(t => t.Tag_Name)); // sub-images are pulled by digest, untagged
         var arm = (await feed.GetImageAsync("remote/multi", arm64.Digest))!;
         Assert.Equal(arm64.Blobs[1], await ReadAsync(await feed.OpenBlobAsync(arm.Manifest!.Layers![0].Digest)));
     }
