@@ -81,6 +81,23 @@ public class ConnectorsDockerTests
     }
 
     [Fact]
+    public async Task Connector_FetchesABearerTokenWithItsCredentials_WhereTheRegistryAsksForOne()
+    {
+        using var registry = new Registry();
+        var image = await registry.PushImageAsync("remote/app", "1.0", DockerManifestType, "amd64", "layer");
+        var script = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/registries/docker_token.py");
+        using var tokens = new StandIn("/usr/bin/python3", script, "{port}", registry.Root, "user:secret", "test-registry");
+        registry.RequireToken(tokens.Url + "token", "test-registry", Path.Combine(registry.Root, "token.crt"));
+
+        var feed = NewFeedWithConnector<DockerFeed>("Docker", registry.Url, new ConnectorConfig { UserName = "user", Password = "secret" });
+        Assert.Equal(image.Digest, (await feed.GetImageAsync("remote/app", "1.0", queryConnectors: true))!.Image_Digest);
+        Assert.Equal(["1.0"], (await feed.GetRepositoryTagsAsync("remote/app")).Select(t => t.Tag_Name));
+        var refused = NewFeedWithConnector<DockerFeed>("Docker", registry.Url, new ConnectorConfig { UserName = "user", Password = "wrong" });
+        Assert.Null(await refused.GetImageAsync("remote/app", "1.0", queryConnectors: true));
+        await Assert.ThrowsAsync<System.Net.WebException>(() => refused.Connectors.Single().GetTagsAsync(DockerRepositoryName.Parse("remote/app")));
+    }
+
+    [Fact]
     public async Task PullDockerImageExecution_PullsAMultiLayerImageAndAnIndex_WhichTheFeedThenServes()
     {
         using var registry = new Registry();
@@ -164,18 +181,28 @@ public class ConnectorsDockerTests
     private sealed class Registry : IDisposable
     {
         private readonly string root = Directory.CreateTempSubdirectory("docker-registry-").FullName;
-        private readonly StandIn server;
         private readonly HttpClient http = new();
+        private StandIn server;
         private bool disposed;
 
-        public Registry()
-        {
-            var config = Path.Combine(this.root, "config.yml");
-            File.WriteAllText(config, $"version: 0.1\nlog:\n  level: error\nstorage:\n  filesystem:\n    rootdirectory: {this.root}/data\n");
-            this.server = new StandIn("/usr/bin/env", "REGISTRY_HTTP_ADDR=127.0.0.1:{port}", "/usr/bin/docker-registry", "serve", config);
-        }
+        public Registry() => this.server = this.Start("");
 
         public string Url => this.server.Url;
+        public string Root => this.root;
+
+        /// <summary>Restarts the registry over the same storage with token auth: a bearer token from <paramref name="realm"/>, signed by the key of <paramref name="certificate"/>.</summary>
+        public void RequireToken(string realm, string service, string certificate)
+        {
+            this.server.Dispose();
+            this.server = this.Start($"auth:\n  token:\n    realm: {realm}\n    service: {service}\n    issuer: {service}\n    rootcertbundle: {certificate}\n");
+        }
+
+        private StandIn Start(string auth)
+        {
+            var config = Path.Combine(this.root, "config.yml");
+            File.WriteAllText(config, $"version: 0.1\nlog:\n  level: error\nstorage:\n  filesystem:\n    rootdirectory: {this.root}/data\n{auth}");
+            return new StandIn("/usr/bin/env", "REGISTRY_HTTP_ADDR=127.0.0.1:{port}", "/usr/bin/docker-registry", "serve", config);
+        }
 
         /// <summary>Builds an image and pushes it: each blob by POST and PUT ?digest=, then the manifest under the tag (or its digest).</summary>
         public async Task<(string Digest, byte[] Manifest, List<byte[]> Blobs)> PushImageAsync(string repository, string? tag, string manifestType, string architecture, params string[] layerTexts)

@@ -1,0 +1,59 @@
+# Stands in for a Docker registry's token service (the "Bearer realm" of docker-registry's token auth, as Docker Hub runs one):
+# answers GET /token?service=...&scope=repository:<name>:<actions> for the user and password it is given (HTTP basic auth)
+# with a JWT signed by a key of its own, whose certificate it writes to <dir>/token.crt for the registry's rootcertbundle.
+# Usage: docker_token.py <port> <dir> <user:password> <service/issuer name>
+import base64, datetime, hashlib, http.server, json, os, sys, time, urllib.parse
+from cryptography import x509
+from cryptography.hazmat.primitives import hashes, serialization
+from cryptography.hazmat.primitives.asymmetric import padding, rsa
+from cryptography.x509.oid import NameOID
+
+port, folder, credentials, service = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4]
+key = rsa.generate_private_key(public_exponent=65537, key_size=2048)
+name = x509.Name([x509.NameAttribute(NameOID.COMMON_NAME, service)])
+now = datetime.datetime.now(datetime.timezone.utc)
+cert = (x509.CertificateBuilder().subject_name(name).issuer_name(name).public_key(key.public_key()).serial_number(1)
+        .not_valid_before(now - datetime.timedelta(days=1)).not_valid_after(now + datetime.timedelta(days=1)).sign(key, hashes.SHA256()))
+with open(os.path.join(folder, 'token.crt'), 'wb') as f:
+    f.write(cert.public_bytes(serialization.Encoding.PEM))
+
+# the key id as docker-registry's libtrust computes it: base32 of the first 30 bytes of SHA-256 over the DER public key, in groups of 4
+der = key.public_key().public_bytes(serialization.Encoding.DER, serialization.PublicFormat.SubjectPublicKeyInfo)
+b32 = base64.b32encode(hashlib.sha256(der).digest()[:30]).decode().rstrip('=')
+kid = ':'.join(b32[i:i + 4] for i in range(0, len(b32), 4))
+
+def b64(data):
+    return base64.urlsafe_b64encode(data).rstrip(b'=').decode()
+
+class Handler(http.server.BaseHTTPRequestHandler):
+    def do_GET(self):
+        url = urllib.parse.urlparse(self.path)
+        query = urllib.parse.parse_qs(url.query)
+        if url.path != '/token':
+            return self.send_error(404)
+        if self.headers.get('Authorization') != 'Basic ' + base64.b64encode(credentials.encode()).decode():
+            self.send_response(401)
+            self.send_header('WWW-Authenticate', 'Basic realm="token"')
+            self.end_headers()
+            return
+        access = []
+        for scope in query.get('scope', []):
+            kind, _, rest = scope.partition(':')
+            repo, _, actions = rest.rpartition(':')
+            access.append({'type': kind, 'name': repo, 'actions': [a for a in actions.split(',') if a in ('pull', '*')]})
+        issued = int(time.time())
+        claims = {'iss': service, 'sub': credentials.split(':')[0], 'aud': query.get('service', [''])[0], 'iat': issued, 'nbf': issued - 60,
+                  'exp': issued + 300, 'jti': os.urandom(8).hex(), 'access': access}
+        signing_input = b64(json.dumps({'typ': 'JWT', 'alg': 'RS256', 'kid': kid}).encode()) + '.' + b64(json.dumps(claims).encode())
+        token = signing_input + '.' + b64(key.sign(signing_input.encode(), padding.PKCS1v15(), hashes.SHA256()))
+        body = json.dumps({'token': token, 'expires_in': 300}).encode()
+        self.send_response(200)
+        self.send_header('Content-Type', 'application/json')
+        self.send_header('Content-Length', str(len(body)))
+        self.end_headers()
+        self.wfile.write(body)
+
+    def log_message(self, *args):
+        pass
+
+http.server.HTTPServer(('127.0.0.1', port), Handler).serve_forever()
