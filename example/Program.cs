@@ -15,16 +15,20 @@ using Privobex.Serialization;
 // The README's example: does the web layer's part (which this project does not have) with the core's own classes.
 // Usage: AlreFen.Example <feed type> <package file>   (a .deb goes to distribution "stable", component "main")
 //   Maven2 and Maven take the artifact's files (.pom first) by their repository path, e.g. org/x/lib/1.0/lib-1.0.pom org/x/lib/1.0/lib-1.0.jar
+//   Conan takes the files of a recipe and its binary packages by their upload path, e.g. hello/1.0/_/_/revisions/<rrev>/files/conanfile.py
+//     and hello/1.0/_/_/revisions/<rrev>/packages/<pid>/revisions/<prev>/files/conan_package.tgz
+//   Docker takes an OCI image layout (a folder, or a tar such as `docker save` writes) and <repository>:<tag>
 //   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
 //   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
 //   running program (`AlreFen run`) dispatches.
-// Connector path: AlreFen.Example <feed type> <registry URL> <package name>
+// Connector path: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>>
 //   creates a feed with a connector to that URL, lists and searches through it, downloads the package through the feed
 //   (which caches it) and shows the cached copy.
-if (args.Length < 2)
+if (args.Length < 2 || args[0] == "Docker" && args.Length < 3)
 {
-    Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file> [more files of the same Maven artifact]");
-    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name>");
+    Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file> [more files of the same Maven artifact or Conan recipe]");
+    Console.Error.WriteLine("   or: AlreFen.Example Docker <OCI image layout folder or tar> <repository>:<tag>");
+    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>>");
     return 2;
 }
 
@@ -45,7 +49,7 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
 {
     var feedId = Feed.CreateNewFeed($"example-{suffix}", feedType);
     DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true); // a new feed's row does not cache connector packages
-    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", args[1], new ConnectorConfig { AllowDockerRepositoryListing = true }.ToXml()).Value);
+    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", args[1], new ConnectorConfig { AllowDockerRepositoryListing = true }.ToXml()).Value); // Docker: list the registry's _catalog
     Console.WriteLine($"Created feed example-{suffix} (#{feedId}) of type {feedType} with a connector to {args[1]}.");
     if (Feed.GetFeed(feedId) is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
     {
@@ -203,10 +207,10 @@ static Dictionary<string, byte[]> ReadImageLayout(string path) // an OCI image l
         return Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories).ToDictionary(f => Path.GetRelativePath(path, f).Replace('\\', '/'), File.ReadAllBytes);
     var files = new Dictionary<string, byte[]>();
     using var tar = new TarReader(File.OpenRead(path));
-    while (tar.GetNextEntry() is { DataStream: not null } entry)
+    while (tar.GetNextEntry() is { } entry)
     {
         var data = new MemoryStream();
-        entry.DataStream.CopyTo(data);
+        entry.DataStream?.CopyTo(data);
         files[entry.Name.TrimStart('.', '/')] = data.ToArray();
     }
     return files;
