@@ -75,6 +75,17 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         Console.WriteLine($"Pulled {args[2]} ({image.Image_Digest}, {image.Manifest.Layers.Count} layer(s)); in the feed now: {(cachedImage?.Cached_Indicator == true ? "cached" : "not cached")}, {stored} blob(s) stored.");
         return cachedImage?.Cached_Indicator == true ? 0 : 1;
     }
+    var (group, name) = args[2].LastIndexOf('/') is > 0 and var slash ? (args[2][..slash], args[2][(slash + 1)..]) : (null, args[2]); // [group/]name, as the web layer's routes have it
+    if (Feed.GetFeed(feedId) is MavenFeed remoteMaven) // legacy Maven: the web layer's GET of maven-metadata.xml, then of the latest version's .pom
+    {
+        Console.WriteLine($"Search for \"{name}\" found {(await remoteMaven.SearchAsync(name)).Count()} artifact(s).");
+        var latestVersion = (await remoteMaven.GetAllArtifactVersionsAsync(group!, name))?.Latest?.ToString();
+        using (var pom = latestVersion == null ? null : await remoteMaven.OpenFileAsync(group!, name, latestVersion, ".pom"))
+            Console.WriteLine($"Versions of {args[2]}: latest {latestVersion ?? "none"}; its .pom downloads as {pom?.Length.ToString() ?? "nothing"} bytes.");
+        var pomRow = latestVersion == null ? null : (await DB.MavenArtifacts_GetArtifactFilesAsync(feedId, group!, name, latestVersion, ".pom")).FirstOrDefault();
+        Console.WriteLine($"In the feed now: {(pomRow == null ? "nothing" : $"{pomRow.FileName_Text}{pomRow.File_Type} ({(pomRow.Cached_Indicator ? "cached" : "local")})")}.");
+        return pomRow?.Cached_Indicator == true ? 0 : 1;
+    }
     var browsable = (IBrowsablePackageFeed)Feed.GetFeed(feedId)!;
     var all = await browsable.SearchPackagesAsync(string.Empty, 10, true);
     foreach (var package in all.Results)
@@ -83,8 +94,7 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         Console.WriteLine($"Connector error: {error}");
     var hits = await browsable.SearchPackagesAsync(args[2], 10, true);
     Console.WriteLine($"Search for \"{args[2]}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
-    var remote = (IStandardCanonicalPackageFeed)browsable; // a name is taken as [group/]name, as the web layer's routes have it
-    var (group, name) = args[2].LastIndexOf('/') is > 0 and var slash ? (args[2][..slash], args[2][(slash + 1)..]) : (null, args[2]);
+    var remote = (IStandardCanonicalPackageFeed)browsable;
     var latest = (await remote.GetPackagesAsync(new PackageNameId(remote.FeedType, name, group), null, true, default).ToListAsync()).MaxBy(p => p.Version);
     if (latest == null)
     {
