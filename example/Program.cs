@@ -10,6 +10,7 @@ using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Docker;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
+using Privobex.Data;
 using Privobex.Serialization;
 
 // The README's example: does the web layer's part (which this project does not have) with the core's own classes.
@@ -94,6 +95,15 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         Console.WriteLine($"Connector error: {error}");
     var hits = await browsable.SearchPackagesAsync(args[2], 10, true);
     Console.WriteLine($"Search for \"{args[2]}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
+    if (browsable is DebianFeed remoteDebian) // legacy Debian (URL "<base> <distribution> <component>..."): the apt client's pool download, through the feed
+    {
+        var deb = (await remoteDebian.GetAllPackagesAsync()).FirstOrDefault(p => p.Name == name);
+        using (var pool = deb == null ? null : await remoteDebian.OpenPackageAsync(new ReplicationPackageId(deb.Component, name, deb.Version!, deb.Architecture), OpenPackageOptions.Default))
+            Console.WriteLine($"Downloaded {deb?.Component}/{name} {deb?.Version} ({deb?.Architecture}): {pool?.Length.ToString() ?? "nothing"} bytes.");
+        var row = deb == null ? null : (await remoteDebian.TryGetPackageVersionAsync(deb.Component, name, deb.Architecture!, deb.Version!))?.RawData;
+        Console.WriteLine($"In the feed now: {(row == null ? "nothing" : row.Cached_Indicator == YNIndicator.True ? "cached" : "local")}.");
+        return row?.Cached_Indicator == YNIndicator.True ? 0 : 1;
+    }
     var remote = (IStandardCanonicalPackageFeed)browsable;
     var latest = (await remote.GetPackagesAsync(new PackageNameId(remote.FeedType, name, group), null, true, default).ToListAsync()).MaxBy(p => p.Version);
     if (latest == null)
