@@ -50,7 +50,9 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
 {
     var feedId = Feed.CreateNewFeed($"example-{suffix}", feedType);
     DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true); // a new feed's row does not cache connector packages
-    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", args[1], new ConnectorConfig { AllowDockerRepositoryListing = true }.ToXml()).Value); // Docker: list the registry's _catalog
+    var parts = args[1].Split(' ', 3); // Debian2 keeps "<base URL> <distribution> <components>" as URL, Distro and Components; legacy Debian as its URL
+    var config = new ConnectorConfig { AllowDockerRepositoryListing = true, Distro = parts.ElementAtOrDefault(1)!, Components = parts.ElementAtOrDefault(2)! }; // Docker: list the registry's _catalog
+    DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", feedType == "Debian2" ? parts[0] : args[1], config.ToXml()).Value);
     Console.WriteLine($"Created feed example-{suffix} (#{feedId}) of type {feedType} with a connector to {args[1]}.");
     if (Feed.GetFeed(feedId) is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
     {
@@ -113,10 +115,10 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     }
     var versions = await remote.GetPackagesAsync(latest.PUrl.Name, latest.Version.ToString(), true, default).ToListAsync();
     var copy = new MemoryStream();
-    foreach (var file in versions) // the web layer's download of each file of that version: from the connector, cached in the feed
-        using (Stream download = await ((dynamic)browsable).DownloadPackageAsync((dynamic)file, null, OpenPackageOptions.Default, null, CancellationToken.None))
+    foreach (var file in versions) // the web layer's download of each file of that version: from the connector, cached in the feed (Debian2: under the apt route's distribution)
+        using (Stream download = await ((dynamic)browsable).DownloadPackageAsync((dynamic)file, null, OpenPackageOptions.Default, new PackageInstallContext { Distribution = config.Distro, Component = config.Components?.Split(' ')[0] }, CancellationToken.None))
             await download.CopyToAsync(copy);
-    var cached = await remote.GetPackageAsync(versions[0].PUrl, false, default);
+    var cached = (await remote.GetPackagesAsync(latest.PUrl.Name, latest.Version.ToString(), false, default).ToListAsync()).FirstOrDefault();
     Console.WriteLine($"Downloaded {versions.Count} file(s) of {latest.PUrl} ({copy.Length} bytes); in the feed now: {cached?.PUrl.ToString() ?? "nothing"} ({cached?.PackageState.ToString() ?? "not cached"}).");
     return cached?.PackageState == FeedPackageState.Cached ? 0 : 1;
 }
