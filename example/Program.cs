@@ -116,8 +116,8 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     var versions = await remote.GetPackagesAsync(latest.PUrl.Name, latest.Version.ToString(), true, default).ToListAsync();
     var copy = new MemoryStream();
     foreach (var file in versions) // the web layer's download of each file of that version: from the connector, cached in the feed (Debian2: under the apt route's distribution)
-        using (Stream download = await ((dynamic)browsable).DownloadPackageAsync((dynamic)file, null, OpenPackageOptions.Default, new PackageInstallContext { Distribution = config.Distro, Component = config.Components?.Split(' ')[0] }, CancellationToken.None))
-            await download.CopyToAsync(copy);
+        using (Stream? download = await ((dynamic)browsable).DownloadPackageAsync((dynamic)file, null, OpenPackageOptions.Default, new PackageInstallContext { Distribution = config.Distro, Component = config.Components?.Split(' ')[0] }, CancellationToken.None))
+            await (download?.CopyToAsync(copy) ?? Task.CompletedTask);
     var cached = (await remote.GetPackagesAsync(latest.PUrl.Name, latest.Version.ToString(), false, default).ToListAsync()).FirstOrDefault();
     Console.WriteLine($"Downloaded {versions.Count} file(s) of {latest.PUrl} ({copy.Length} bytes); in the feed now: {cached?.PUrl.ToString() ?? "nothing"} ({cached?.PackageState.ToString() ?? "not cached"}).");
     return cached?.PackageState == FeedPackageState.Cached ? 0 : 1;
