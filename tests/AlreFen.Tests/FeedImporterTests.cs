@@ -1,0 +1,79 @@
+using System.Text;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.FeedImporters;
+using Privobex.AlreFen.FeedImporters.AlreFen;
+using Privobex.AlreFen.Feeds;
+using Privobex.Serialization;
+using Xunit;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// Feed importers (issue 20): a credentials row holding the service's XML and a queued FeedImportExecution, run by the
+/// dispatcher against the service's stand-in in stubs/registries/ over a folder of package files that the test builds.
+/// </summary>
+[Collection("AlreFenCore")]
+public class FeedImporterTests
+{
+    private static string StandInPath(string file)
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            var path = Path.Combine(dir.FullName, "stubs", "registries", file);
+            if (File.Exists(path))
+                return path;
+        }
+        throw new FileNotFoundException(file);
+    }
+
+    private static StandIn StartStandIn(string file, string root, params string[] args)
+        => new("/usr/bin/python3", [StandInPath(file), "{port}", root, .. args]);
+
+    /// <summary>The credentials row as the web layer saves it, and the queued import of the feed, run to its end.</summary>
+    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> ImportAsync(Feed feed, FeedImportService service, object options)
+    {
+        var credentialId = DB.Credentials_CreateOrUpdateCredential(Unique("import-"), service.GetType().Name, Persistence.SerializeToPersistedObjectXml(service), "N")!.Value;
+        return RunAsync(new FeedImportExecution { FeedId = feed.FeedId, CredentialsId = credentialId, ImportOptions = options });
+    }
+
+    private static List<string> PackagesOf(Feed feed)
+        => DB.FeedPackageVersions_GetPackageVersions(feed.FeedId).Select(v => $"{v.PackageGroup_Name}/{v.Package_Name} {v.Package_Version}".TrimStart('/')).Order().ToList();
+
+    /// <summary>Writes the files into root/name (a new temporary root when null) and returns the root.</summary>
+    private static string Folder(string? root, string name, params (string File, byte[] Data)[] files)
+    {
+        var dir = root ?? Directory.CreateTempSubdirectory("alrefen-import-").FullName;
+        var folder = Path.Combine(dir, name);
+        foreach (var (file, data) in files)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file))!);
+            File.WriteAllBytes(Path.Combine(folder, file), data);
+        }
+        return dir;
+    }
+
+    private static byte[] UPack(string group, string name, string version) => Zip(("upack.json", $"{{\"group\":\"{group}\",\"name\":\"{name}\",\"version\":\"{version}\"}}"), ("content/readme.txt", name));
+
+    private static byte[] Nupkg(string id, string version) => Zip(
+        ($"{id}.nuspec", $"<?xml version=\"1.0\"?><package xmlns=\"http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd\"><metadata><id>{id}</id><version>{version}</version><authors>A</authors><description>{id}</description></metadata></package>"),
+        ("lib/net8.0/lib.dll", "MZ"));
+
+    [Fact]
+    public async Task AlreFenImport_CopiesTheSourceFeedsPackages()
+    {
+        var root = Folder(null, "apps", ("hello-1.0.0.upack", UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", UPack("acme", "tool", "2.0.0")));
+        Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("Acme.Lib.1.2.0.nupkg", Nupkg("Acme.Lib", "1.2.0")));
+        using var server = StartStandIn("alrefen_api.py", root, "--api-key", "secret");
+
+        var universal = NewFeed<Feed>("Universal");
+        var (row, log) = await ImportAsync(universal, new AlreFenImportService { ServiceUrl = server.Url, APIKey = "secret" }, new AlreFenImportOptions { FeedName = "apps" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+        Assert.Equal(["acme/hello 1.0.0", "acme/hello 1.1.0", "acme/tool 2.0.0"], PackagesOf(universal));
+
+        var nuget = NewFeed<Feed>("NuGet");
+        (row, log) = await ImportAsync(nuget, new AlreFenImportService { ServiceUrl = server.Url, APIKey = "secret" }, new AlreFenImportOptions { FeedName = "libs" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+        Assert.Equal(["Acme.Lib 1.0.0", "Acme.Lib 1.2.0"], PackagesOf(nuget));
+    }
+}
