@@ -3,6 +3,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.FeedImporters;
 using Privobex.AlreFen.FeedImporters.AlreFen;
+using Privobex.AlreFen.FeedImporters.Artifactory;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 using Xunit;
@@ -38,7 +39,7 @@ public class FeedImporterTests
     }
 
     private static List<string> PackagesOf(Feed feed)
-        => DB.FeedPackageVersions_GetPackageVersions(feed.FeedId).Select(v => $"{v.PackageGroup_Name}/{v.Package_Name} {v.Package_Version}".TrimStart('/')).Order().ToList();
+        => DB.FeedPackageVersions_GetPackageVersions(feed.FeedId).Select(v => $"{v.PackageGroup_Name}/{v.Package_Name} {v.Package_Version}{(string.IsNullOrEmpty(v.Qualifier_Text) ? "" : " " + v.Qualifier_Text)}".TrimStart('/')).Order().ToList();
 
     /// <summary>Writes the files into root/name (a new temporary root when null) and returns the root.</summary>
     private static string Folder(string? root, string name, params (string File, byte[] Data)[] files)
@@ -59,6 +60,31 @@ public class FeedImporterTests
         ($"{id}.nuspec", $"<?xml version=\"1.0\"?><package xmlns=\"http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd\"><metadata><id>{id}</id><version>{version}</version><authors>A</authors><description>{id}</description></metadata></package>"),
         ("lib/net8.0/lib.dll", "MZ"));
 
+    private static byte[] Deb(string name, string version, string arch)
+    {
+        var members = new (string Name, byte[] Data)[]
+        {
+            ("debian-binary", "2.0\n"u8.ToArray()),
+            ("control.tar.gz", TarGz(("./control", $"Package: {name}\nVersion: {version}\nArchitecture: {arch}\nMaintainer: T <t@example.com>\nDescription: {name}\n"))),
+            ("data.tar.gz", TarGz(($"./usr/share/doc/{name}/README", "hi\n"))),
+        };
+        var deb = new MemoryStream();
+        deb.Write("!<arch>\n"u8);
+        foreach (var (n, d) in members)
+        {
+            deb.Write(Encoding.ASCII.GetBytes($"{n,-16}{0,-12}{0,-6}{0,-6}{"100644",-8}{d.Length,-10}`\n"));
+            deb.Write(d);
+            if ((d.Length & 1) != 0)
+                deb.WriteByte((byte)'\n');
+        }
+        return deb.ToArray();
+    }
+
+    private static byte[] Pom(string group, string artifact, string version) => Encoding.UTF8.GetBytes(
+        $"<project xmlns=\"http://maven.apache.org/POM/4.0.0\"><modelVersion>4.0.0</modelVersion><groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><packaging>jar</packaging></project>");
+
+    private static byte[] ComposerZip(string name) => Zip(("composer.json", $"{{\"name\":\"{name}\",\"description\":\"A widget\",\"license\":\"MIT\"}}"), ("src/Widget.php", "<?php"));
+
     [Fact]
     public async Task AlreFenImport_CopiesTheSourceFeedsPackages()
     {
@@ -75,5 +101,37 @@ public class FeedImporterTests
         (row, log) = await ImportAsync(nuget, new AlreFenImportService { ServiceUrl = server.Url, APIKey = "secret" }, new AlreFenImportOptions { FeedName = "libs" });
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
         Assert.Equal(["Acme.Lib 1.0.0", "Acme.Lib 1.2.0"], PackagesOf(nuget));
+    }
+
+    [Fact]
+    public async Task ArtifactoryImport_DebianDropPathMaven2AndComposer()
+    {
+        var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", Deb("tool", "2.1", "all")));
+        Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("notes.txt", "x"u8.ToArray()));
+        Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
+            ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
+        Folder(root, "composer-local", ("acme/widget-1.2.0.zip", ComposerZip("acme/widget")));
+        using var server = StartStandIn("artifactory_api.py", root, "--user", "reader", "--password", "pw");
+        var service = new ArtifactoryImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
+
+        var debian = NewFeed<Feed>("Debian2");
+        var (row, log) = await ImportAsync(debian, service, new ArtifactoryImportOptions { FeedName = "debian-local" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+        Assert.Equal(["hello 1.0-1 arch=amd64&distro=bookworm", "tool 2.1 arch=all&component=contrib&distro=bookworm"], PackagesOf(debian));
+
+        var nuget = NewFeed<Feed>("NuGet");
+        (row, log) = await ImportAsync(nuget, service, new ArtifactoryImportOptions { FeedName = "nuget-local" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+        Assert.Equal(["Acme.Lib 1.0.0"], PackagesOf(nuget));
+
+        var maven = NewFeed<Feed>("Maven2");
+        (row, log) = await ImportAsync(maven, service, new ArtifactoryImportOptions { FeedName = "maven-local" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+        Assert.Equal(["com.example/demo 1.0.0", "com.example/demo 1.0.0 type=.jar"], PackagesOf(maven));
+
+        var composer = NewFeed<Feed>("Composer");
+        (row, log) = await ImportAsync(composer, service, new ArtifactoryImportOptions { FeedName = "composer-local" });
+        Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+        Assert.Equal(["acme/widget 1.2.0"], PackagesOf(composer));
     }
 }

@@ -318,7 +318,8 @@ public sealed partial class ArtifactoryImportService : FeedImportService
                     {
                         PUrl = packageId,
                         FileName = PathEx.GetFileName(file.uri),
-                        Distribution = distribution
+                        Distribution = distribution,
+                        Component = com
                     }, cancellationToken: context.CancellationToken).ConfigureAwait(false);
                     count++;
                 }

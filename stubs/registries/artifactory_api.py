@@ -1,0 +1,126 @@
+# Stand-in for a JFrog Artifactory server's REST API as ArtifactoryImportService (src/FeedImporters/Artifactory) and
+# ArtifactoryConnection (src/Executions/FeedDownloaders) call it: GET artifactory/api/repositories, GET
+# artifactory/api/storage/{repo}?list&deep=1, POST artifactory/api/search/aql (items.find by repo, name, path) and
+# GET artifactory/{repo}/{path}. Every answer is computed from the files under ROOT: each subfolder is a local repository,
+# its package type read from its files' extensions; a .deb's properties deb.name/version/architecture come from its control
+# file, deb.distribution and deb.component from its path (ROOT/repo/pool/<distribution>/<component>/<file>.deb).
+# Requests without the given API key (X-JFrog-Art-Api) or user and password (Basic) are refused with 401.
+# Usage: /usr/bin/python3 artifactory_api.py PORT ROOT [--api-key KEY] [--user NAME --password PASSWORD]
+import base64, io, json, os, re, sys, tarfile, time, urllib.parse
+from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+
+port, root = int(sys.argv[1]), sys.argv[2]
+opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
+layouts = [(".deb", "debian"), (".pom", "maven"), (".jar", "maven"), (".nupkg", "nuget"), (".whl", "pypi"), (".gem", "gems"),
+           (".crate", "cargo"), (".zip", "composer"), (".tgz", "npm")]
+
+
+def files_of(repo):
+    base = os.path.join(root, repo)
+    for d, _, fs in os.walk(base):
+        for f in sorted(fs):
+            full = os.path.join(d, f)
+            yield "/" + os.path.relpath(full, base).replace(os.sep, "/"), full
+
+
+def package_type(repo):
+    names = [u for u, _ in files_of(repo)]
+    return next((t for ext, t in layouts if any(n.endswith(ext) for n in names)), "generic")
+
+
+def deb_control(path):
+    """The fields of the control file in a .deb (an ar archive holding control.tar.*)."""
+    data = open(path, "rb").read()
+    pos = 8
+    while pos + 60 <= len(data):
+        name, size = data[pos:pos + 16].decode().strip().rstrip("/"), int(data[pos + 48:pos + 58])
+        body = data[pos + 60:pos + 60 + size]
+        if name.startswith("control.tar"):
+            with tarfile.open(fileobj=io.BytesIO(body)) as t:
+                member = next(m for m in t.getmembers() if m.name.lstrip("./") == "control")
+                text = t.extractfile(member).read().decode()
+            return dict(re.findall(r"^([A-Za-z-]+):\s*(.*)$", text, re.M))
+        pos += 60 + size + (size & 1)
+    return {}
+
+
+def properties(repo, path, name):
+    full = os.path.join(root, repo, path, name) if path != "." else os.path.join(root, repo, name)
+    props = []
+    if name.endswith(".deb") and os.path.isfile(full):
+        control = deb_control(full)
+        parts = path.split("/")
+        for key, value in (("deb.name", control.get("Package")), ("deb.version", control.get("Version")),
+                           ("deb.architecture", control.get("Architecture")),
+                           ("deb.distribution", parts[1] if len(parts) > 2 and parts[0] == "pool" else None),
+                           ("deb.component", parts[2] if len(parts) > 2 and parts[0] == "pool" else None)):
+            if value:
+                props.append({"key": key, "value": value})
+    return props
+
+
+class Handler(BaseHTTPRequestHandler):
+    def reply(self, code, body, ctype="application/json"):
+        data = body if isinstance(body, bytes) else json.dumps(body).encode()
+        self.send_response(code)
+        self.send_header("Content-Type", ctype)
+        self.send_header("Content-Length", str(len(data)))
+        self.end_headers()
+        self.wfile.write(data)
+
+    def allowed(self):
+        if "--api-key" in opts and self.headers.get("X-JFrog-Art-Api") == opts["--api-key"]:
+            return True
+        if "--user" in opts:
+            expected = "Basic " + base64.b64encode(f"{opts['--user']}:{opts['--password']}".encode()).decode()
+            return self.headers.get("Authorization", "").lower() == expected.lower()
+        return "--api-key" not in opts
+
+    def do_GET(self):
+        if not self.allowed():
+            return self.reply(401, {"errors": [{"status": 401, "message": "Bad credentials"}]})
+        url = urllib.parse.urlsplit(self.path)
+        path = [p for p in url.path.split("/") if p]
+        query = urllib.parse.parse_qs(url.query, keep_blank_values=True)
+        repos = sorted(r for r in os.listdir(root) if os.path.isdir(os.path.join(root, r)))
+        if path == ["artifactory", "api", "repositories"]:
+            kind = (query.get("type") or query.get("repositoryType") or ["local"])[0].lower()
+            wanted = query.get("packageType", [None])[0]
+            listed = [{"key": r, "type": "LOCAL", "url": f"http://127.0.0.1:{port}/artifactory/{r}", "packageType": package_type(r).capitalize(),
+                       "description": ""} for r in repos if kind == "local" and (wanted is None or package_type(r) == wanted.lower())]
+            return self.reply(200, listed)
+        if len(path) == 4 and path[:3] == ["artifactory", "api", "storage"] and path[3] in repos and "list" in query:
+            base = os.path.join(root, path[3])
+            files = [{"uri": u, "size": os.path.getsize(f), "folder": False,
+                      "lastModified": time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime(os.path.getmtime(f)))} for u, f in files_of(path[3])]
+            return self.reply(200, {"uri": f"http://127.0.0.1:{port}/artifactory/api/storage/{path[3]}",
+                                    "created": time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime(os.path.getctime(base))), "files": files})
+        if len(path) >= 3 and path[0] == "artifactory" and path[1] in repos:
+            full = os.path.join(root, path[1], *[urllib.parse.unquote(p) for p in path[2:]])
+            if os.path.isfile(full):
+                with open(full, "rb") as s:
+                    return self.reply(200, s.read(), "application/octet-stream")
+        return self.reply(404, {"errors": [{"status": 404, "message": "Not Found"}]})
+
+    def do_POST(self):
+        if not self.allowed():
+            return self.reply(401, {"errors": [{"status": 401, "message": "Bad credentials"}]})
+        body = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode()
+        if urllib.parse.urlsplit(self.path).path.rstrip("/") != "/artifactory/api/search/aql":
+            return self.reply(404, {"errors": [{"status": 404, "message": "Not Found"}]})
+        criteria = dict(re.findall(r'"(repo|name|path)"\s*:\s*"([^"]*)"', body.split(".include(")[0]))
+        results = []
+        for repo in sorted(r for r in os.listdir(root) if os.path.isdir(os.path.join(root, r))):
+            for uri, _ in files_of(repo):
+                d, _, n = uri.strip("/").rpartition("/")
+                item = {"repo": repo, "path": d or ".", "name": n}
+                if all(item[k] == v for k, v in criteria.items()):
+                    item["properties"] = properties(repo, item["path"], n)
+                    results.append(item)
+        return self.reply(200, {"results": results, "range": {"start_pos": 0, "end_pos": len(results), "total": len(results), "limit": len(results)}})
+
+    def log_message(self, *args):
+        pass
+
+
+ThreadingHTTPServer(("127.0.0.1", port), Handler).serve_forever()
