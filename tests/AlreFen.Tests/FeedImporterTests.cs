@@ -4,6 +4,7 @@ using Privobex.AlreFen.Data;
 using Privobex.AlreFen.FeedImporters;
 using Privobex.AlreFen.FeedImporters.AlreFen;
 using Privobex.AlreFen.FeedImporters.Artifactory;
+using Privobex.AlreFen.FeedImporters.Sona;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
 using Xunit;
@@ -85,6 +86,16 @@ public class FeedImporterTests
 
     private static byte[] ComposerZip(string name) => Zip(("composer.json", $"{{\"name\":\"{name}\",\"description\":\"A widget\",\"license\":\"MIT\"}}"), ("src/Widget.php", "<?php"));
 
+    private static byte[] Wheel(string name, string version) => Zip(
+        ($"{name}/__init__.py", "x = 1\n"),
+        ($"{name}-{version}.dist-info/METADATA", $"Metadata-Version: 2.1\nName: {name}\nVersion: {version}\nSummary: test\n"),
+        ($"{name}-{version}.dist-info/WHEEL", "Wheel-Version: 1.0\nGenerator: test\nRoot-Is-Purelib: true\nTag: py3-none-any\n"),
+        ($"{name}-{version}.dist-info/RECORD", ""));
+
+    private static byte[] Crate(string name, string version) => TarGz(
+        ($"{name}-{version}/Cargo.toml", $"[package]\nname = \"{name}\"\nversion = \"{version}\"\nedition = \"2021\"\ndescription = \"A crate\"\nlicense = \"MIT\"\n"),
+        ($"{name}-{version}/src/lib.rs", "pub fn hi() {}"));
+
     [Fact]
     public async Task AlreFenImport_CopiesTheSourceFeedsPackages()
     {
@@ -133,5 +144,35 @@ public class FeedImporterTests
         (row, log) = await ImportAsync(composer, service, new ArtifactoryImportOptions { FeedName = "composer-local" });
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
         Assert.Equal(["acme/widget 1.2.0"], PackagesOf(composer));
+    }
+
+    [Fact]
+    public async Task SonaImport_PagesThroughMaven2PypiDebianAndCargo()
+    {
+        var maven = Enumerable.Range(0, 3).SelectMany(i => new[]
+        {
+            ($"com/example/demo/1.{i}.0/demo-1.{i}.0.pom", Pom("com.example", "demo", $"1.{i}.0")),
+            ($"com/example/demo/1.{i}.0/demo-1.{i}.0.pom.sha1", "0000"u8.ToArray()),
+        }).ToArray();
+        var root = Folder(null, "maven-hosted", maven);
+        Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", Wheel("foo_bar", "1.0.0")), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", Wheel("foo_bar", "1.1.0")));
+        Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
+        Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", Crate("hello", "0.1.0")));
+        using var server = StartStandIn("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
+        var service = new SonaImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
+
+        foreach (var (type, repository, expected) in new (string, string, string[])[]
+        {
+            ("Maven2", "maven-hosted", ["com.example/demo 1.0.0", "com.example/demo 1.1.0", "com.example/demo 1.2.0"]),
+            ("PyPI", "pypi-hosted", ["foo-bar 1.0.0 file=foo_bar-1.0.0-py3-none-any.whl", "foo-bar 1.1.0 file=foo_bar-1.1.0-py3-none-any.whl"]),
+            ("Debian2", "apt-hosted", ["hello 1.0-1 arch=amd64&distro=bookworm"]),
+            ("Cargo", "cargo-hosted", ["hello 0.1.0"]),
+        })
+        {
+            var feed = NewFeed<Feed>(type);
+            var (row, log) = await ImportAsync(feed, service, new SonaImportOptions { RepositoryName = repository });
+            Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
+            Assert.Equal(expected, PackagesOf(feed));
+        }
     }
 }
