@@ -58,8 +58,9 @@ public sealed class AzureImportService : FeedImportService
         // user name.
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("basic", Convert.ToBase64String(PrivobexLib.UTF8Encoding.GetBytes($":{APIKey}")));
         // Validation only checks that listing feeds returns a success status. A rejected token or
-        // a wrong organization both show up as a failure.
-        return (await client.GetAsync(url)).IsSuccessStatusCode;   
+        // a wrong organization both show up as a failure, with the status as its message.
+        using var response = await client.GetAsync(url);
+        return response.IsSuccessStatusCode ? true : new Privobex.Web.ValidationResults(false, $"Azure DevOps answered the feeds list of {this.ServiceUrl} with {(int)response.StatusCode} ({response.ReasonPhrase}).");
     }
 
     public ValueTask<int> GetPackagesCountAsync(AzureImportOptions importOptions, FeedType feedType, CancellationToken cancellationToken)
