@@ -4,6 +4,7 @@ using Privobex.AlreFen.Data;
 using Privobex.AlreFen.FeedImporters;
 using Privobex.AlreFen.FeedImporters.AlreFen;
 using Privobex.AlreFen.FeedImporters.Artifactory;
+using Privobex.AlreFen.FeedImporters.Azure;
 using Privobex.AlreFen.FeedImporters.Sona;
 using Privobex.AlreFen.Feeds;
 using Privobex.Serialization;
@@ -32,12 +33,17 @@ public class FeedImporterTests
     private static StandIn StartStandIn(string file, string root, params string[] args)
         => new("/usr/bin/python3", [StandInPath(file), "{port}", root, .. args]);
 
-    /// <summary>The credentials row as the web layer saves it, and the queued import of the feed, run to its end.</summary>
-    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> ImportAsync(Feed feed, FeedImportService service, object options)
+    /// <summary>The credentials row as the web layer saves it, and the import of the feed, queued.</summary>
+    private static int QueueImport(Feed feed, FeedImportService service, object options)
     {
         var credentialId = DB.Credentials_CreateOrUpdateCredential(Unique("import-"), service.GetType().Name, Persistence.SerializeToPersistedObjectXml(service), "N")!.Value;
-        return RunAsync(new FeedImportExecution { FeedId = feed.FeedId, CredentialsId = credentialId, ImportOptions = options });
+        var execution = new FeedImportExecution { FeedId = feed.FeedId, CredentialsId = credentialId, ImportOptions = options };
+        return DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, "Import into " + feed.FeedName, Persistence.SerializeToPersistedObjectXml(execution))!.Value;
     }
+
+    /// <summary>The queued import run to its end by the dispatcher.</summary>
+    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> ImportAsync(Feed feed, FeedImportService service, object options)
+        => RunQueuedAsync(QueueImport(feed, service, options));
 
     private static List<string> PackagesOf(Feed feed)
         => DB.FeedPackageVersions_GetPackageVersions(feed.FeedId).Select(v => $"{v.PackageGroup_Name}/{v.Package_Name} {v.Package_Version}{(string.IsNullOrEmpty(v.Qualifier_Text) ? "" : " " + v.Qualifier_Text)}".TrimStart('/')).Order().ToList();
@@ -144,6 +150,43 @@ public class FeedImporterTests
         (row, log) = await ImportAsync(composer, service, new ArtifactoryImportOptions { FeedName = "composer-local" });
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
         Assert.Equal(["acme/widget 1.2.0"], PackagesOf(composer));
+
+        // Any other type ends with its error.
+        (row, log) = await ImportAsync(NewFeed<Feed>("Conan"), service, new ArtifactoryImportOptions { FeedName = "composer-local" });
+        Assert.Equal("E", row.ExecutionStatus_Code);
+        Assert.Contains(log, l => l.Level == 30 && l.Text == "Feed type Conan is not supported for import.");
+    }
+
+    [Fact]
+    public async Task WrongCredentials_EndTheImportWithTheErrorLogged()
+    {
+        var root = Folder(null, "repo", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")));
+        using var alrefen = StartStandIn("alrefen_api.py", root, "--api-key", "secret");
+        using var artifactory = StartStandIn("artifactory_api.py", root, "--user", "reader", "--password", "pw");
+        using var sona = StartStandIn("sona_api.py", root, "--user", "reader", "--password", "pw");
+        foreach (var (service, options) in new (FeedImportService, object)[]
+        {
+            (new AlreFenImportService { ServiceUrl = alrefen.Url, APIKey = "wrong" }, new AlreFenImportOptions { FeedName = "repo" }),
+            (new ArtifactoryImportService { ServiceUrl = artifactory.Url, UserName = "reader", Password = "wrong" }, new ArtifactoryImportOptions { FeedName = "repo" }),
+            (new SonaImportService { ServiceUrl = sona.Url, UserName = "reader", Password = "wrong" }, new SonaImportOptions { RepositoryName = "repo" }),
+        })
+        {
+            var feed = NewFeed<Feed>("NuGet");
+            var (row, log) = await ImportAsync(feed, service, options);
+            Assert.Equal("E", row.ExecutionStatus_Code);
+            Assert.Contains(log, l => l.Level == 30 && l.Text.Contains("401 (Unauthorized)"));
+            Assert.Empty(PackagesOf(feed));
+        }
+    }
+
+    [Fact]
+    public async Task AlreFenImport_NeedsRelease23OrLater()
+    {
+        var root = Folder(null, "apps", ("hello-1.0.0.upack", UPack("acme", "hello", "1.0.0")));
+        using var server = StartStandIn("alrefen_api.py", root, "--release", "22.3.5");
+        var (row, log) = await ImportAsync(NewFeed<Feed>("Universal"), new AlreFenImportService { ServiceUrl = server.Url }, new AlreFenImportOptions { FeedName = "apps" });
+        Assert.Equal("E", row.ExecutionStatus_Code);
+        Assert.Contains(log, l => l.Level == 30 && l.Text.StartsWith("AlreFen version 22.3.5 is not supported."));
     }
 
     [Fact]
@@ -174,5 +217,60 @@ public class FeedImporterTests
             Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log.Select(l => l.Text)));
             Assert.Equal(expected, PackagesOf(feed));
         }
+    }
+
+    /// <summary>
+    /// Azure's hosts are fixed in the code, so the program runs with its proxy setting at the stand-in, which answers CONNECT
+    /// for those hosts itself with a certificate of its own CA (trusted by the program through SSL_CERT_FILE).
+    /// </summary>
+    [Fact]
+    public async Task AzureImport_ThroughTheProxySetting_SkipsUpstreamPackages()
+    {
+        var root = Folder(null, "shared", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("_upstream/Newtonsoft.Json.13.0.1.nupkg", Nupkg("Newtonsoft.Json", "13.0.1")),
+            ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")));
+        var certs = Directory.CreateTempSubdirectory("alrefen-azure-certs-").FullName;
+        using var server = StartStandIn("azure_api.py", root, certs, "acme", "pat123");
+        var nuget = NewFeed<Feed>("NuGet");
+        var maven = NewFeed<Feed>("Maven2");
+        var options = new AzureImportOptions { FeedName = "shared", FeedId = "shared" };
+        int[] ids = [QueueImport(nuget, new AzureImportService { ServiceUrl = "acme", APIKey = "pat123" }, options),
+            QueueImport(maven, new AzureImportService { ServiceUrl = "acme", APIKey = "pat123" }, options),
+            QueueImport(nuget, new AzureImportService { ServiceUrl = "acme", APIKey = "wrong" }, options)];
+
+        AlreFenConfig.Proxy.Enabled = true;
+        AlreFenConfig.Proxy.UseDefault = false;
+        AlreFenConfig.Proxy.Host = "127.0.0.1";
+        AlreFenConfig.Proxy.Port = server.Port;
+        try
+        {
+            using var program = TestDatabase.StartProgram(new Dictionary<string, string>
+            {
+                ["ALREFEN_POSTGRES_CONNECTION_STRING"] = TestDatabase.Installed,
+                ["ASPNETCORE_URLS"] = "http://localhost:8624/",
+                ["ALREFEN_LOCALSTORAGEPATH"] = Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH")!,
+                ["SSL_CERT_FILE"] = Path.Combine(certs, "bundle.pem"),
+            }, "run");
+            try
+            {
+                var rows = new List<Tables.Executions_Extended>();
+                foreach (var id in ids)
+                    rows.Add(await WaitForCompletionAsync(id));
+                Assert.True(rows[0].ExecutionStatus_Code == "S", string.Join("\n", GetLog(ids[0]).Select(l => l.Text)));
+                Assert.True(rows[1].ExecutionStatus_Code == "S", string.Join("\n", GetLog(ids[1]).Select(l => l.Text)));
+                Assert.Equal("E", rows[2].ExecutionStatus_Code);
+                Assert.Contains(GetLog(ids[2]), l => l.Level == 30 && l.Text.Contains("401"));
+            }
+            finally
+            {
+                program.Kill(true);
+                program.WaitForExit();
+            }
+        }
+        finally
+        {
+            AlreFenConfig.Proxy.Enabled = false;
+        }
+        Assert.Equal(["Acme.Lib 1.0.0"], PackagesOf(nuget));
+        Assert.Equal(["com.example/demo 1.0.0"], PackagesOf(maven));
     }
 }
