@@ -43,6 +43,87 @@ public class OutsideServicesTests
         return ss;
     }
 
+    /// <summary>Queues the scheduled task of a ScheduledTasks row, as the scheduler does, and runs the dispatcher until it completes.</summary>
+    private static async Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunScheduledTaskAsync(string code)
+    {
+        var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, null, null).Value;
+        var id = Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
+        return await RunQueuedAsync(id);
+    }
+
+    private static MemoryStream Nupkg(string id, string version) => new(Zip(
+        ($"{id}.nuspec", $"""
+            <?xml version="1.0" encoding="utf-8"?>
+            <package xmlns="http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd"><metadata>
+              <id>{id}</id><version>{version}</version><authors>Alice</authors><description>Test {id}</description><license type="expression">MIT</license>
+            </metadata></package>
+            """),
+        ("lib/net8.0/lib.dll", "MZ")));
+
+    /// <summary>
+    /// Answers the OSV downloader's requests from local archives ({ecosystem}/all.zip under a folder): OsvDownloader fixes the
+    /// OSV root URL, which is not called here, and no setting points it elsewhere.
+    /// </summary>
+    private sealed class LocalArchives(string root) : HttpMessageHandler
+    {
+        public List<string> Requested { get; } = [];
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            this.Requested.Add(request.RequestUri!.AbsolutePath);
+            var path = Path.Combine(root, request.RequestUri.AbsolutePath.TrimStart('/'));
+            return Task.FromResult(File.Exists(path)
+                ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StreamContent(File.OpenRead(path)) }
+                : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
+        }
+    }
+
+    [Fact]
+    public async Task OsvDownloader_StoresTheArchiveAdvisories_AndThePackageAnalyzerMatchesTheFeedsPackages()
+    {
+        TestDatabase.InitCore();
+        var package = Unique("Osv.Test.");
+        var advisory = Unique("OSV-");
+        var dir = Directory.CreateTempSubdirectory("alrefen-osv-").FullName;
+        Directory.CreateDirectory(Path.Combine(dir, "NuGet"));
+        File.WriteAllBytes(Path.Combine(dir, "NuGet", "all.zip"), Zip(
+            (advisory + ".json", $$"""
+                {"schema_version": "1.6.0", "id": "{{advisory}}", "modified": "2026-03-01T10:00:00Z", "published": "2026-02-01T10:00:00Z",
+                 "summary": "Remote code execution in {{package}}", "details": "Versions before 1.2.0 run what they are sent.",
+                 "severity": [{"type": "CVSS_V3", "score": "CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H"}],
+                 "affected": [{"package": {"ecosystem": "NuGet", "name": "{{package}}", "purl": "pkg:nuget/{{package}}"},
+                               "ranges": [{"type": "ECOSYSTEM", "events": [{"introduced": "0"}, {"fixed": "1.2.0"}]}]}]}
+                """),
+            ("README.txt", "not an advisory")));
+
+        // OsvDownloader is internal to the core and fixes its root URL; its own download, parsing and storing run here on the local
+        // archive (the VulnerabilityDownloader task makes it with the SDK's HttpClient and runs the same call per ecosystem).
+        var handler = new LocalArchives(dir);
+        var downloader = Activator.CreateInstance(typeof(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan).Assembly.GetType("Privobex.AlreFen.Vulnerabilities.OsvDownloader", true)!, new HttpClient(handler))!;
+        await (Task)downloader.GetType().GetMethod("UpdateVulnerabilitiesAsync", [typeof(string), typeof(CancellationToken)])!.Invoke(downloader, ["NuGet", CancellationToken.None])!;
+        Assert.Equal(["/NuGet/all.zip"], handler.Requested);
+
+        var feed = NewFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", new Privobex.AlreFen.Feeds.NuGet.NuGetFeedConfig { VulnerabilitiesEnabled = true });
+        var vulnerable = await feed.AddPackageAsync(Nupkg(package, "1.1.0"));
+        var fixedOne = await feed.AddPackageAsync(Nupkg(package, "1.2.0"));
+        var found = Assert.Single(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(vulnerable));
+        Assert.Equal(advisory, found.PgvdId);
+        Assert.Equal($"Remote code execution in {package}", found.VulnerabilityInfo.Summary_Text);
+        Assert.Empty(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(fixedOne));
+
+        // Assessed as the web layer assesses it (an unassessed advisory counts as compliant by default), the PackageAnalyzer task
+        // then matches the feed's packages to the stored advisory.
+        var assessmentType = Unique("Must fix ");
+        DB.AssessmentTypes_CreateOrUpdateAssessmentType(assessmentType, true, null, "E", null, null);
+        DB.PgvdVulnerabilities_CreateAssessment(found.VulnerabilityInfo.Pgvd_Id, DB.AssessmentTypes_GetAssessmentTypes().Single(a => a.AssessmentType_Name == assessmentType).AssessmentType_Id, DateTime.UtcNow, null, "Admin");
+        var (row, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+        Assert.DoesNotContain(log, l => l.Text.Contains(package) && l.Level >= 30);
+        var analysis = DB.FeedPackageVersions_GetAnalysis(feed.FeedId, (await vulnerable.EnsureDatabaseIdAsync()).Id);
+        Assert.Equal("N", analysis.Result_Code);
+        Assert.Contains(advisory, analysis.Detail_Text);
+        Assert.Equal("C", DB.FeedPackageVersions_GetAnalysis(feed.FeedId, (await fixedOne.EnsureDatabaseIdAsync()).Id).Result_Code);
+    }
+
     [Fact]
     public async Task LicenceActivationAndKeyRequest_RefusedByTheService_LeaveTheFreeEdition()
     {
