@@ -1059,6 +1059,7 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
         public bool Deprecated => m.Deprecated;
         public string? DeprecationReason => m.DeprecationReason;
         public string? OriginUrl => m.OriginUrl;
+        public IPackageVersionTable? LocalPackageInfo => m.LocalPackageInfo;
         public Task<object?> GetPropertyAsync(string name, CancellationToken cancellationToken) => Task.FromResult(m.TryGetProperty(name, out var v) ? v : null);
 
         public bool MatchesRange(AffectedVersionRange range) => m.Version!.IsInRange(range);

@@ -5,7 +5,9 @@ using System.Text.Json;
 using Privobex;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
+using Privobex.Data;
 using Privobex.AlreFen.Executions;
+using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Extensions.PackageContainerScanners;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Licensing;
@@ -238,5 +240,245 @@ public class OutsideServicesTests
         Assert.Equal("Test Licence " + code, licence.Title);
         Assert.Contains(LicenseMan.TrimLicenseUrl("https://licences.example/" + code + "/"), licence.LicenseUrls);
         Assert.Equal(new HexString(LicenseMan.CalculateLicenseFileHash(new MemoryStream(Encoding.UTF8.GetBytes("Permission is granted, " + code + ".")))), Assert.Single(licence.FileHashes));
+    }
+
+    // ---- Remote metadata (job 6) ----
+
+    /// <summary>A feed with a connector that caches what it pulls, as the web layer's feed settings set it.</summary>
+    private static T CachingFeed<T>(string type, string url) where T : Privobex.AlreFen.Feeds.Feed
+    {
+        using var feed = NewFeedWithConnector<T>(type, url);
+        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
+        return (T)Privobex.AlreFen.Feeds.Feed.GetFeed(feed.FeedId)!;
+    }
+
+    /// <summary>
+    /// Pulls a version through the feed's connector, as a client's download does, so that it is cached with the connector's URL as
+    /// its origin; returns the package's purl.
+    /// </summary>
+    private static async Task<PackageVersionId> PullAsync(Feed feed, PackageNameId name, string version)
+    {
+        dynamic f = feed;
+        var remote = (await ToListAsync((IAsyncEnumerable<IStandardCanonicalPackageMetadata>)f.GetPackagesAsync(name, null, true, CancellationToken.None)))
+            .SingleOrDefault(p => p.PUrl.Version == version && p.PackageState == FeedPackageState.Remote);
+        Assert.True(remote != null, $"{name} {version} not found through the connector of feed {feed.FeedName}");
+        var package = await f.GetPackageAsync(remote.PUrl, true, CancellationToken.None);
+        using Stream stream = await f.DownloadPackageAsync(package, null, OpenPackageOptions.Default, null, CancellationToken.None);
+        Assert.NotNull(stream);
+        return remote.PUrl;
+    }
+
+    /// <summary>
+    /// A NuGet V3 source laid out from the packages as a static tree: service index, registration index with inlined leaves
+    /// (id, version, listed, licence expression and deprecation read from each .nuspec and the given state), flat container.
+    /// </summary>
+    private static void NuGetSource(string dir, string url, params (MemoryStream Nupkg, bool Listed, string? Deprecation)[] packages)
+    {
+        File.WriteAllText(Path.Combine(dir, "index.json"), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["version"] = "3.0.0",
+            ["resources"] = new[]
+            {
+                new Dictionary<string, string> { ["@id"] = url + "query", ["@type"] = "SearchQueryService" },
+                new Dictionary<string, string> { ["@id"] = url + "registration/", ["@type"] = "RegistrationsBaseUrl/3.6.0" },
+                new Dictionary<string, string> { ["@id"] = url + "flatcontainer/", ["@type"] = "PackageBaseAddress/3.0.0" },
+            }
+        }));
+        foreach (var group in packages.Select(p =>
+        {
+            using var zip = new ZipArchive(p.Nupkg, ZipArchiveMode.Read, true);
+            using var nuspec = zip.Entries.Single(e => e.FullName.EndsWith(".nuspec")).Open();
+            var m = System.Xml.Linq.XDocument.Load(nuspec).Root!.Elements().Single(e => e.Name.LocalName == "metadata");
+            string Get(string name) => m.Elements().Single(e => e.Name.LocalName == name).Value;
+            return (Id: Get("id"), Version: Get("version"), License: Get("license"), p.Nupkg, p.Listed, p.Deprecation);
+        }).GroupBy(p => p.Id.ToLowerInvariant()))
+        {
+            var lower = group.Key;
+            var leaves = group.Select(p =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "flatcontainer", lower, p.Version));
+                File.WriteAllBytes(Path.Combine(dir, "flatcontainer", lower, p.Version, $"{lower}.{p.Version}.nupkg"), p.Nupkg.ToArray());
+                var entry = new Dictionary<string, object> { ["@id"] = $"{url}catalog/{lower}.{p.Version}.json", ["id"] = p.Id, ["version"] = p.Version, ["listed"] = p.Listed, ["licenseExpression"] = p.License };
+                if (p.Deprecation != null)
+                    entry["deprecation"] = new Dictionary<string, object> { ["reasons"] = new[] { "Legacy" }, ["message"] = p.Deprecation };
+                return new Dictionary<string, object> { ["@id"] = $"{url}registration/{lower}/{p.Version}.json", ["catalogEntry"] = entry, ["packageContent"] = $"{url}flatcontainer/{lower}/{p.Version}/{lower}.{p.Version}.nupkg" };
+            }).ToList();
+            Directory.CreateDirectory(Path.Combine(dir, "registration", lower));
+            File.WriteAllText(Path.Combine(dir, "registration", lower, "index.json"), JsonSerializer.Serialize(new
+            {
+                count = 1,
+                items = new[] { new Dictionary<string, object> { ["@id"] = $"{url}registration/{lower}/index.json#page", ["lower"] = group.First().Version, ["upper"] = group.Last().Version, ["count"] = leaves.Count, ["items"] = leaves } }
+            }));
+            File.WriteAllText(Path.Combine(dir, "flatcontainer", lower, "index.json"), JsonSerializer.Serialize(new { versions = group.Select(p => p.Version) }));
+        }
+    }
+
+    private static string Sha(System.Security.Cryptography.HashAlgorithm h, byte[] data) => Convert.ToHexStringLower(h.ComputeHash(data));
+
+    /// <summary>An npm registry laid out as static files from the tarballs: one packument per name (versions read from each package.json).</summary>
+    private static void NpmRegistry(string dir, string url, string name, params (byte[] Tgz, string? Deprecated)[] packages)
+    {
+        var versions = new Dictionary<string, Dictionary<string, object>>();
+        foreach (var (tgz, deprecated) in packages)
+        {
+            using var gz = new GZipStream(new MemoryStream(tgz), CompressionMode.Decompress);
+            using var tar = new System.Formats.Tar.TarReader(gz);
+            var manifest = JsonSerializer.Deserialize<Dictionary<string, object>>(tar.GetNextEntry()!.DataStream!)!;
+            var version = manifest["version"].ToString()!;
+            var file = $"{name}-{version}.tgz";
+            Directory.CreateDirectory(Path.Combine(dir, "-"));
+            File.WriteAllBytes(Path.Combine(dir, "-", file), tgz);
+            manifest["_id"] = $"{name}@{version}";
+            manifest["dist"] = new Dictionary<string, string> { ["tarball"] = $"{url}-/{file}", ["shasum"] = Sha(System.Security.Cryptography.SHA1.Create(), tgz), ["integrity"] = "sha512-" + Convert.ToBase64String(System.Security.Cryptography.SHA512.HashData(tgz)) };
+            if (deprecated != null)
+                manifest["deprecated"] = deprecated;
+            versions[version] = manifest;
+        }
+        File.WriteAllText(Path.Combine(dir, name), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["_id"] = name, ["name"] = name, ["dist-tags"] = new { latest = versions.Keys.Last() }, ["versions"] = versions,
+            ["time"] = versions.Keys.ToDictionary(v => v, v => "2026-01-02T03:04:05.000Z")
+        }));
+    }
+
+    /// <summary>A PEP 503 simple index laid out from the sdists (name and version read from each PKG-INFO); a yanked file carries data-yanked.</summary>
+    private static void PypiSimpleIndex(string dir, params (byte[] Sdist, string FileName, string? Yanked)[] packages)
+    {
+        var html = new StringBuilder("<!DOCTYPE html><html><body>\n");
+        string? project = null;
+        foreach (var (sdist, fileName, yanked) in packages)
+        {
+            using var gz = new GZipStream(new MemoryStream(sdist), CompressionMode.Decompress);
+            using var tar = new System.Formats.Tar.TarReader(gz);
+            var pkgInfo = new StreamReader(tar.GetNextEntry()!.DataStream!).ReadToEnd();
+            project = pkgInfo.Split('\n').Single(l => l.StartsWith("Name: "))[6..].Trim().ToLowerInvariant().Replace('_', '-').Replace('.', '-');
+            Directory.CreateDirectory(Path.Combine(dir, "packages"));
+            File.WriteAllBytes(Path.Combine(dir, "packages", fileName), sdist);
+            html.Append($"<a href=\"../../packages/{fileName}#sha256={Sha(System.Security.Cryptography.SHA256.Create(), sdist)}\"{(yanked == null ? "" : $" data-yanked=\"{yanked}\"")}>{fileName}</a><br/>\n");
+        }
+        Directory.CreateDirectory(Path.Combine(dir, "simple", project!));
+        File.WriteAllText(Path.Combine(dir, "simple", project!, "index.html"), html.Append("</body></html>\n").ToString());
+    }
+
+    /// <summary>A Conda channel laid out from the packages: noarch/repodata.json and channeldata.json from each info/index.json.</summary>
+    private static void CondaChannel(string dir, params (string Version, byte[] Package)[] packages)
+    {
+        var entries = new Dictionary<string, object>();
+        Dictionary<string, object>? latest = null;
+        Directory.CreateDirectory(Path.Combine(dir, "noarch"));
+        foreach (var (version, package) in packages)
+        {
+            Dictionary<string, object> index;
+            using (var bz = new SharpCompress.Compressors.BZip2.BZip2Stream(new MemoryStream(package), SharpCompress.Compressors.CompressionMode.Decompress, false))
+            using (var tar = new System.Formats.Tar.TarReader(bz))
+            {
+                System.Formats.Tar.TarEntry? e;
+                while ((e = tar.GetNextEntry())!.Name != "info/index.json") { }
+                index = JsonSerializer.Deserialize<Dictionary<string, object>>(e.DataStream!)!;
+            }
+            var file = $"{index["name"]}-{index["version"]}-{index["build"]}.tar.bz2";
+            File.WriteAllBytes(Path.Combine(dir, "noarch", file), package);
+            index["md5"] = Sha(System.Security.Cryptography.MD5.Create(), package);
+            index["sha256"] = Sha(System.Security.Cryptography.SHA256.Create(), package);
+            index["size"] = package.Length;
+            entries[file] = index;
+            latest = index;
+        }
+        File.WriteAllText(Path.Combine(dir, "noarch", "repodata.json"), JsonSerializer.Serialize(new Dictionary<string, object> { ["info"] = new { subdir = "noarch" }, ["packages"] = entries, ["packages.conda"] = new { }, ["repodata_version"] = 1 }));
+        File.WriteAllText(Path.Combine(dir, "channeldata.json"), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["channeldata_version"] = 1, ["subdirs"] = new[] { "noarch" },
+            ["packages"] = new Dictionary<string, object> { [latest!["name"].ToString()!] = new { version = latest["version"].ToString(), license = latest["license"].ToString(), subdirs = new[] { "noarch" } } }
+        }));
+    }
+
+    private sealed record RemoteCase(string Type, Feed Feed, PackageVersionId Purl, string Url, Action<bool> LayOut, string? Deprecated = null, bool Listed = true);
+
+    [Fact]
+    public async Task RemoteMetadata_PackageAnalyzerTakesItFromTheProviderOfEachType_ThenFromTheCache()
+    {
+        TestDatabase.InitCore();
+        var servers = new List<StandIn>();
+        var cases = new List<RemoteCase>();
+        string NewServer(string prefix, out string dir)
+        {
+            dir = Directory.CreateTempSubdirectory(prefix).FullName;
+            var server = StandIn.StaticFiles(dir);
+            servers.Add(server);
+            return server.Url;
+        }
+        try
+        {
+            {
+                // NuGet V3: 1.0.0 is deprecated upstream
+                var root = NewServer("alrefen-rm-nuget-", out var dir);
+                var id = Unique("Rm.NuGet.");
+                cases.Add(new("nuget", CachingFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json"), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
+                    more => NuGetSource(Directory.CreateDirectory(Path.Combine(dir, "v3")).FullName, root + "v3/",
+                        [(Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
+                    Deprecated: "Use 2.0.0"));
+            }
+            {
+                // npm registry
+                var root = NewServer("alrefen-rm-npm-", out var dir);
+                var name = Unique("rm-npm-");
+                byte[] Tgz(string v) => TarGz(("package/package.json", $$"""{"name":"{{name}}","version":"{{v}}","description":"npm {{v}}","license":"Apache-2.0"}"""), ("package/index.js", "module.exports = 1;"));
+                cases.Add(new("npm", CachingFeed<Privobex.AlreFen.Feeds.Npm.NpmFeed>("npm", root), new(new(FeedType.Npm, name), "1.0.0"), root,
+                    more => NpmRegistry(dir, root, name, [(Tgz("1.0.0"), null), (Tgz("2.0.0"), null), .. more ? new[] { (Tgz("3.0.0"), (string?)null) } : []])));
+            }
+            {
+                // PyPI simple index: 1.0.0 is yanked upstream
+                var root = NewServer("alrefen-rm-pypi-", out var dir);
+                var name = Unique("rm-pypi-");
+                byte[] Sdist(string v) => TarGz(($"{name.Replace('-', '_')}-{v}/PKG-INFO", $"Metadata-Version: 2.1\nName: {name}\nVersion: {v}\nSummary: pypi test\nLicense: MIT\n\nText.\n"));
+                (byte[], string, string?) File(string v, string? yanked) => (Sdist(v), $"{name.Replace('-', '_')}-{v}.tar.gz", yanked);
+                cases.Add(new("pypi", CachingFeed<Privobex.AlreFen.Feeds.Pypi.PypiFeed>("PyPI", root), new(new(FeedType.Pypi, name), "1.0.0"), root,
+                    more => PypiSimpleIndex(dir, [File("1.0.0", "broken build"), File("2.0.0", null), .. more ? new[] { File("3.0.0", null) } : []]), Listed: false));
+            }
+            {
+                // Conda channel (the provider reads it through the connector that has its URL)
+                var root = NewServer("alrefen-rm-conda-", out var dir);
+                cases.Add(new("conda", CachingFeed<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
+                    more => CondaChannel(dir, [("1.0.1", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.1", "py_0")), ("1.0.2", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.2", "py_0")), .. more ? new[] { ("3.0.0", FeedTypes3JobTests.Packages.CondaTarBz2("3.0.0", "py_0")) } : []])));
+            }
+
+            for (int i = 0; i < cases.Count; i++)
+            {
+                cases[i].LayOut(false);
+                cases[i] = cases[i] with { Purl = await PullAsync(cases[i].Feed, cases[i].Purl.Name, cases[i].Purl.Version) };
+            }
+
+            // The providers, made as the web layer's remote-metadata settings make them.
+            var providerIds = cases.ToDictionary(c => c.Type, c => DB.RMetadata_CreateOrUpdateProvider(c.Type, c.Url, Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig())).Value);
+            Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
+
+            var (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+            var text = string.Join("\n", log.Select(l => l.Text));
+            var firstRows = new Dictionary<string, List<string>>();
+            foreach (var c in cases)
+            {
+                var local = DB.FeedPackageVersions_GetPackageVersion(c.Feed.FeedId, (await c.Purl.EnsureDatabaseIdAsync()).Id);
+                Assert.Equal(c.Url, local.Origin_Url);
+                var rows = DB.RMetadata_GetPackageVersions(providerIds[c.Type], (await c.Purl.Name.EnsureDatabaseIdAsync()).Id);
+                Assert.True(rows.Count >= 2, $"{c.Type}: {rows.Count} rows\n{text}");
+                var info = rows.Single(r => r.Package_Version == c.Purl.Version).PackageInfo_Configuration!.Value;
+                Assert.True(info.VersionOnly != true && info.Listed == c.Listed && info.Deprecated == (c.Deprecated != null), $"{c.Type}: {info.Listed} {info.Deprecated}\n{text}");
+                Assert.Equal((YNIndicator)c.Listed, local.Listed_Indicator);
+                Assert.Equal(c.Deprecated, local.DeprecationReason_Text);
+                firstRows[c.Type] = rows.Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}").ToList();
+            }
+
+            // A second run reads the cache: the upstream has a new version since, which no provider is asked for.
+            foreach (var c in cases)
+                c.LayOut(true);
+            (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+            foreach (var c in cases)
+                Assert.Equal(firstRows[c.Type], DB.RMetadata_GetPackageVersions(providerIds[c.Type], c.Purl.Name.EnsureDatabaseId().Id).Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}"));
+        }
+        finally
+        {
+            foreach (var server in servers)
+                server.Dispose();
+        }
     }
 }
