@@ -424,9 +424,8 @@ public static class RMetadataMan
         }
 
         // The POM gives full details only for the requested version. The metadata XML then lists
-        // every version with no details, and these become VersionOnly cache rows. The requested
-        // version can therefore appear twice, and the later null value does not replace the
-        // metadata already matched.
+        // every other version with no details, and these become VersionOnly cache rows; the POM's
+        // version is left out there, so its cached details are not overwritten by a VersionOnly row.
         var xml = await connector.GetMetadataXmlAsync(packageName.Group?.Replace('.', '/') + '/' + packageName.Name, CancellationToken.None);
         // If the metadata XML is missing, only the POM entry, if any, is produced.
         if (xml == null)
@@ -437,7 +436,8 @@ public static class RMetadataMan
             .Select(v => PackageVersion<Maven2Version>.Parse(v.Value, null));
         foreach (var v in versions)
         {
-            yield return new(v, null);
+            if (pom == null || v != pom.Version)
+                yield return new(v, null);
         }
     }
 

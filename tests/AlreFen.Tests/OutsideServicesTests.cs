@@ -392,7 +392,92 @@ public class OutsideServicesTests
         }));
     }
 
-    private sealed record RemoteCase(string Type, Feed Feed, PackageVersionId Purl, string Url, Action<bool> LayOut, string? Deprecated = null, bool Listed = true);
+    private static byte[] Gem(string name, string version, string licence)
+    {
+        static byte[] Tar(bool gzip, params (string Name, byte[] Data)[] entries)
+        {
+            var ms = new MemoryStream();
+            using (Stream outer = gzip ? new GZipStream(ms, CompressionLevel.Fastest, true) : ms)
+            using (var tar = new System.Formats.Tar.TarWriter(outer, System.Formats.Tar.TarEntryFormat.Ustar, true))
+            {
+                foreach (var (n, d) in entries)
+                    tar.WriteEntry(new System.Formats.Tar.UstarTarEntry(System.Formats.Tar.TarEntryType.RegularFile, n) { DataStream = new MemoryStream(d) });
+            }
+            return ms.ToArray();
+        }
+        var metadata = new MemoryStream();
+        using (var gz = new GZipStream(metadata, CompressionLevel.Fastest, true))
+            gz.Write(Encoding.UTF8.GetBytes($"""
+                --- !ruby/object:Gem::Specification
+                name: {name}
+                version: !ruby/object:Gem::Version
+                  version: {version}
+                platform: ruby
+                authors:
+                - Alice
+                dependencies: []
+                licenses:
+                - {licence}
+                summary: Test gem
+                rubygems_version: 3.4.10
+                specification_version: 4
+                """));
+        return Tar(false, ("metadata.gz", metadata.ToArray()), ("data.tar.gz", Tar(true, ($"lib/{name}.rb", "puts 1"u8.ToArray()))));
+    }
+
+    /// <summary>A RubyGems server's files laid out from the gems: gems/*.gem and api/v1/versions/{name}.json computed from each gem's metadata.</summary>
+    private static void RubyGemsServer(string dir, params byte[][] gems)
+    {
+        var versions = new List<Dictionary<string, object>>();
+        string? name = null;
+        Directory.CreateDirectory(Path.Combine(dir, "gems"));
+        foreach (var gem in gems)
+        {
+            using var tar = new System.Formats.Tar.TarReader(new MemoryStream(gem));
+            var yaml = new StreamReader(new GZipStream(tar.GetNextEntry()!.DataStream!, CompressionMode.Decompress)).ReadToEnd().Split('\n').Select(l => l.Trim()).ToList();
+            name = yaml.Single(l => l.StartsWith("name: "))[6..];
+            var version = yaml.Single(l => l.StartsWith("version: ") && !l.Contains('!'))[9..];
+            File.WriteAllBytes(Path.Combine(dir, "gems", $"{name}-{version}.gem"), gem);
+            versions.Insert(0, new Dictionary<string, object>
+            {
+                ["number"] = version, ["platform"] = "ruby", ["licenses"] = new[] { yaml[yaml.IndexOf("licenses:") + 1][2..] },
+                ["created_at"] = "2026-01-02T03:04:05.000Z", ["prerelease"] = false, ["sha"] = Sha(System.Security.Cryptography.SHA256.Create(), gem)
+            });
+        }
+        Directory.CreateDirectory(Path.Combine(dir, "api", "v1", "versions"));
+        File.WriteAllText(Path.Combine(dir, "api", "v1", "versions", name + ".json"), JsonSerializer.Serialize(versions));
+    }
+
+    private static string Pom(string group, string artifact, string version, string licence) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
+        <groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><name>Demo</name>
+        <licenses><license><name>{licence}</name><url>https://opensource.org/licenses/{licence}</url></license></licenses></project>
+        """;
+
+    /// <summary>A Maven repository laid out from the POMs: each under its path, and maven-metadata.xml listing the versions read from them.</summary>
+    private static void MavenRepository(string dir, params string[] poms)
+    {
+        var read = poms.Select(p =>
+        {
+            var x = System.Xml.Linq.XDocument.Parse(p).Root!;
+            string Get(string n) => x.Elements().Single(e => e.Name.LocalName == n).Value;
+            return (Group: Get("groupId"), Artifact: Get("artifactId"), Version: Get("version"), Pom: p);
+        }).ToList();
+        var (group, artifact, _, _) = read[0];
+        var path = Path.Combine(dir, Path.Combine(group.Split('.')), artifact);
+        foreach (var (_, _, version, pom) in read)
+        {
+            Directory.CreateDirectory(Path.Combine(path, version));
+            File.WriteAllText(Path.Combine(path, version, $"{artifact}-{version}.pom"), pom);
+        }
+        File.WriteAllText(Path.Combine(path, "maven-metadata.xml"), new System.Xml.Linq.XElement("metadata",
+            new System.Xml.Linq.XElement("groupId", group), new System.Xml.Linq.XElement("artifactId", artifact),
+            new System.Xml.Linq.XElement("versioning", new System.Xml.Linq.XElement("latest", read[^1].Version), new System.Xml.Linq.XElement("release", read[^1].Version),
+                new System.Xml.Linq.XElement("versions", read.Select(r => new System.Xml.Linq.XElement("version", r.Version))))).ToString());
+    }
+
+    private sealed record RemoteCase(string Type, Feed Feed, PackageVersionId Purl, string Url, Action<bool> LayOut, string? Licence, string? Deprecated = null, bool Listed = true);
 
     [Fact]
     public async Task RemoteMetadata_PackageAnalyzerTakesItFromTheProviderOfEachType_ThenFromTheCache()
@@ -416,7 +501,7 @@ public class OutsideServicesTests
                 cases.Add(new("nuget", CachingFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json"), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
                     more => NuGetSource(Directory.CreateDirectory(Path.Combine(dir, "v3")).FullName, root + "v3/",
                         [(Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
-                    Deprecated: "Use 2.0.0"));
+                    "MIT", Deprecated: "Use 2.0.0"));
             }
             {
                 // npm registry
@@ -424,7 +509,7 @@ public class OutsideServicesTests
                 var name = Unique("rm-npm-");
                 byte[] Tgz(string v) => TarGz(("package/package.json", $$"""{"name":"{{name}}","version":"{{v}}","description":"npm {{v}}","license":"Apache-2.0"}"""), ("package/index.js", "module.exports = 1;"));
                 cases.Add(new("npm", CachingFeed<Privobex.AlreFen.Feeds.Npm.NpmFeed>("npm", root), new(new(FeedType.Npm, name), "1.0.0"), root,
-                    more => NpmRegistry(dir, root, name, [(Tgz("1.0.0"), null), (Tgz("2.0.0"), null), .. more ? new[] { (Tgz("3.0.0"), (string?)null) } : []])));
+                    more => NpmRegistry(dir, root, name, [(Tgz("1.0.0"), null), (Tgz("2.0.0"), null), .. more ? new[] { (Tgz("3.0.0"), (string?)null) } : []]), "Apache-2.0"));
             }
             {
                 // PyPI simple index: 1.0.0 is yanked upstream
@@ -433,13 +518,29 @@ public class OutsideServicesTests
                 byte[] Sdist(string v) => TarGz(($"{name.Replace('-', '_')}-{v}/PKG-INFO", $"Metadata-Version: 2.1\nName: {name}\nVersion: {v}\nSummary: pypi test\nLicense: MIT\n\nText.\n"));
                 (byte[], string, string?) File(string v, string? yanked) => (Sdist(v), $"{name.Replace('-', '_')}-{v}.tar.gz", yanked);
                 cases.Add(new("pypi", CachingFeed<Privobex.AlreFen.Feeds.Pypi.PypiFeed>("PyPI", root), new(new(FeedType.Pypi, name), "1.0.0"), root,
-                    more => PypiSimpleIndex(dir, [File("1.0.0", "broken build"), File("2.0.0", null), .. more ? new[] { File("3.0.0", null) } : []]), Listed: false));
+                    more => PypiSimpleIndex(dir, [File("1.0.0", "broken build"), File("2.0.0", null), .. more ? new[] { File("3.0.0", null) } : []]), null, Listed: false));
             }
             {
                 // Conda channel (the provider reads it through the connector that has its URL)
                 var root = NewServer("alrefen-rm-conda-", out var dir);
                 cases.Add(new("conda", CachingFeed<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
-                    more => CondaChannel(dir, [("1.0.1", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.1", "py_0")), ("1.0.2", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.2", "py_0")), .. more ? new[] { ("3.0.0", FeedTypes3JobTests.Packages.CondaTarBz2("3.0.0", "py_0")) } : []])));
+                    more => CondaChannel(dir, [("1.0.1", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.1", "py_0")), ("1.0.2", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.2", "py_0")), .. more ? new[] { ("3.0.0", FeedTypes3JobTests.Packages.CondaTarBz2("3.0.0", "py_0")) } : []]), "MIT"));
+            }
+
+            {
+                // RubyGems API
+                var root = NewServer("alrefen-rm-gem-", out var dir);
+                var name = Unique("rm_gem_");
+                cases.Add(new("gem", CachingFeed<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root), new(new(FeedType.RubyGems, name), "1.0.0"), root,
+                    more => RubyGemsServer(dir, [Gem(name, "1.0.0", "BSD-3-Clause"), Gem(name, "2.0.0", "BSD-3-Clause"), .. more ? new[] { Gem(name, "3.0.0", "MIT") } : []]), "BSD-3-Clause"));
+            }
+
+            {
+                // Maven repository
+                var root = NewServer("alrefen-rm-maven-", out var dir);
+                var artifact = Unique("rm-maven-");
+                cases.Add(new("maven", CachingFeed<Privobex.AlreFen.Feeds.Maven2.Maven2Feed>("Maven2", root), new(new(FeedType.Maven2, artifact, "org.example.rm"), "1.0.0"), root,
+                    more => MavenRepository(dir, [Pom("org.example.rm", artifact, "1.0.0", "Apache-2.0"), Pom("org.example.rm", artifact, "2.0.0", "Apache-2.0"), .. more ? new[] { Pom("org.example.rm", artifact, "3.0.0", "MIT") } : []]), null));
             }
 
             for (int i = 0; i < cases.Count; i++)
@@ -463,6 +564,7 @@ public class OutsideServicesTests
                 Assert.True(rows.Count >= 2, $"{c.Type}: {rows.Count} rows\n{text}");
                 var info = rows.Single(r => r.Package_Version == c.Purl.Version).PackageInfo_Configuration!.Value;
                 Assert.True(info.VersionOnly != true && info.Listed == c.Listed && info.Deprecated == (c.Deprecated != null), $"{c.Type}: {info.Listed} {info.Deprecated}\n{text}");
+                Assert.True(c.Licence == info.Licenses?.Single(), $"{c.Type}: {string.Join(",", info.Licenses ?? [])}");
                 Assert.Equal((YNIndicator)c.Listed, local.Listed_Indicator);
                 Assert.Equal(c.Deprecated, local.DeprecationReason_Text);
                 firstRows[c.Type] = rows.Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}").ToList();
