@@ -485,6 +485,7 @@ public class OutsideServicesTests
         TestDatabase.InitCore();
         var servers = new List<StandIn>();
         var cases = new List<RemoteCase>();
+        var providerIds = new Dictionary<string, int>();
         string NewServer(string prefix, out string dir)
         {
             dir = Directory.CreateTempSubdirectory(prefix).FullName;
@@ -549,8 +550,9 @@ public class OutsideServicesTests
                 cases[i] = cases[i] with { Purl = await PullAsync(cases[i].Feed, cases[i].Purl.Name, cases[i].Purl.Version) };
             }
 
-            // The providers, made as the web layer's remote-metadata settings make them.
-            var providerIds = cases.ToDictionary(c => c.Type, c => DB.RMetadata_CreateOrUpdateProvider(c.Type, c.Url, Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig())).Value);
+            // The providers, made as the web layer's remote-metadata settings make them (each for its package's name only).
+            foreach (var c in cases)
+                providerIds[c.Type] = DB.RMetadata_CreateOrUpdateProvider(c.Type, c.Url, Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig { SearchPatterns = [c.Purl.Name.Name] })).Value;
             Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
 
             var (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
@@ -581,6 +583,9 @@ public class OutsideServicesTests
         {
             foreach (var server in servers)
                 server.Dispose();
+            foreach (var id in providerIds.Values)
+                DB.RMetadata_DeleteProvider(id);
+            Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
         }
     }
 }
