@@ -1,0 +1,591 @@
+using System.IO.Compression;
+using System.Security;
+using System.Text;
+using System.Text.Json;
+using Privobex;
+using Privobex.AlreFen;
+using Privobex.AlreFen.Data;
+using Privobex.Data;
+using Privobex.AlreFen.Executions;
+using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Extensions.PackageContainerScanners;
+using Privobex.AlreFen.Licenses;
+using Privobex.AlreFen.Licensing;
+using Privobex.AlreFen.Messaging;
+using Privobex.Extensibility.PackageContainerScanners;
+using Privobex.Serialization;
+using Privobex.ServiceMessaging;
+using Xunit;
+
+namespace AlreFen.Tests;
+
+/// <summary>
+/// The parts that talk to servers outside the product (issue 21): the OSV vulnerability download, licence activation and key
+/// request, the Otter package/container scanner, the licence catalogue import and remote metadata. Each runs against a stand-in on
+/// 127.0.0.1, or, where the code fixes the host, on local files made in the format it reads.
+/// </summary>
+[Collection("AlreFenCore")]
+public class OutsideServicesTests
+{
+    private static readonly string Registries = Path.Combine(FindRoot(), "stubs", "registries");
+
+    private static string FindRoot()
+    {
+        var dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "AlreFen.sln")))
+            dir = Path.GetDirectoryName(dir)!;
+        return dir;
+    }
+
+    private static SecureString Secure(string s)
+    {
+        var ss = new SecureString();
+        foreach (var c in s)
+            ss.AppendChar(c);
+        return ss;
+    }
+
+    /// <summary>Queues the scheduled task of a ScheduledTasks row, as the scheduler does, and runs the dispatcher until it completes.</summary>
+    private static async Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunScheduledTaskAsync(string code)
+    {
+        var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, null, null).Value;
+        var id = Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
+        return await RunQueuedAsync(id);
+    }
+
+    private static MemoryStream Nupkg(string id, string version) => new(Zip(
+        ($"{id}.nuspec", $"""
+            <?xml version="1.0" encoding="utf-8"?>
+            <package xmlns="http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd"><metadata>
+              <id>{id}</id><version>{version}</version><authors>Alice</authors><description>Test {id}</description><license type="expression">MIT</license>
+            </metadata></package>
+            """),
+        ("lib/net8.0/lib.dll", "MZ")));
+
+    /// <summary>
+    /// Answers the OSV downloader's requests from local archives ({ecosystem}/all.zip under a folder): OsvDownloader fixes the
+    /// OSV root URL, which is not called here, and no setting points it elsewhere.
+    /// </summary>
+    private sealed class LocalArchives(string root) : HttpMessageHandler
+    {
+        public List<string> Requested { get; } = [];
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            this.Requested.Add(request.RequestUri!.AbsolutePath);
+            var path = Path.Combine(root, request.RequestUri.AbsolutePath.TrimStart('/'));
+            return Task.FromResult(File.Exists(path)
+                ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StreamContent(File.OpenRead(path)) }
+                : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
+        }
+    }
+
+    [Fact]
+    public async Task OsvDownloader_StoresTheArchiveAdvisories_AndThePackageAnalyzerMatchesTheFeedsPackages()
+    {
+        TestDatabase.InitCore();
+        var package = Unique("Osv.Test.");
+        var advisory = Unique("OSV-");
+        var dir = Directory.CreateTempSubdirectory("alrefen-osv-").FullName;
+        Directory.CreateDirectory(Path.Combine(dir, "NuGet"));
+        File.WriteAllBytes(Path.Combine(dir, "NuGet", "all.zip"), Zip(
+            (advisory + ".json", $$"""
+                {"schema_version": "1.6.0", "id": "{{advisory}}", "modified": "2026-03-01T10:00:00Z", "published": "2026-02-01T10:00:00Z",
+                 "summary": "Remote code execution in {{package}}", "details": "Versions before 1.2.0 run what they are sent.",
+                 "severity": [{"type": "CVSS_V3", "score": "CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H"}],
+                 "affected": [{"package": {"ecosystem": "NuGet", "name": "{{package}}", "purl": "pkg:nuget/{{package}}"},
+                               "ranges": [{"type": "ECOSYSTEM", "events": [{"introduced": "0"}, {"fixed": "1.2.0"}]}]}]}
+                """),
+            ("README.txt", "not an advisory")));
+
+        // OsvDownloader is internal to the core and fixes its root URL; its own download, parsing and storing run here on the local
+        // archive (the VulnerabilityDownloader task makes it with the SDK's HttpClient and runs the same call per ecosystem).
+        var handler = new LocalArchives(dir);
+        var downloader = Activator.CreateInstance(typeof(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan).Assembly.GetType("Privobex.AlreFen.Vulnerabilities.OsvDownloader", true)!, new HttpClient(handler))!;
+        await (Task)downloader.GetType().GetMethod("UpdateVulnerabilitiesAsync", [typeof(string), typeof(CancellationToken)])!.Invoke(downloader, ["NuGet", CancellationToken.None])!;
+        Assert.Equal(["/NuGet/all.zip"], handler.Requested);
+
+        var feed = NewFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", new Privobex.AlreFen.Feeds.NuGet.NuGetFeedConfig { VulnerabilitiesEnabled = true });
+        var vulnerable = await feed.AddPackageAsync(Nupkg(package, "1.1.0"));
+        var fixedOne = await feed.AddPackageAsync(Nupkg(package, "1.2.0"));
+        var found = Assert.Single(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(vulnerable));
+        Assert.Equal(advisory, found.PgvdId);
+        Assert.Equal($"Remote code execution in {package}", found.VulnerabilityInfo.Summary_Text);
+        Assert.Empty(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(fixedOne));
+
+        // Assessed as the web layer assesses it (an unassessed advisory counts as compliant by default), the PackageAnalyzer task
+        // then matches the feed's packages to the stored advisory.
+        var assessmentType = Unique("Must fix ");
+        DB.AssessmentTypes_CreateOrUpdateAssessmentType(assessmentType, true, null, "E", null, null);
+        DB.PgvdVulnerabilities_CreateAssessment(found.VulnerabilityInfo.Pgvd_Id, DB.AssessmentTypes_GetAssessmentTypes().Single(a => a.AssessmentType_Name == assessmentType).AssessmentType_Id, DateTime.UtcNow, null, "Admin");
+        var (row, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+        Assert.DoesNotContain(log, l => l.Text.Contains(package) && l.Level >= 30);
+        var analysis = DB.FeedPackageVersions_GetAnalysis(feed.FeedId, (await vulnerable.EnsureDatabaseIdAsync()).Id);
+        Assert.Equal("N", analysis.Result_Code);
+        Assert.Contains(advisory, analysis.Detail_Text);
+        Assert.Equal("C", DB.FeedPackageVersions_GetAnalysis(feed.FeedId, (await fixedOne.EnsureDatabaseIdAsync()).Id).Result_Code);
+    }
+
+    [Fact]
+    public async Task LicenceActivationAndKeyRequest_RefusedByTheService_LeaveTheFreeEdition()
+    {
+        TestDatabase.InitCore();
+        using var server = new StandIn("/usr/bin/python3", Path.Combine(Registries, "licensing_server.py"), "{port}");
+        AlreFenConfig.ServiceUrls.LicenseActivation = server.Url + "services/v1/activate";
+        AlreFenConfig.ServiceUrls.LicenseRequest = server.Url + "services/v1/request-keys";
+        try
+        {
+            var activation = await Assert.ThrowsAsync<HttpRequestException>(LicensingInformation.AutoActivateAsync);
+            Assert.Contains("403 (Activation refused", activation.Message);
+            var request = await Assert.ThrowsAsync<HttpRequestException>(() => LicensingInformation.RequestTrialKeyAsync("dev@example.test", "A Developer", Privobex.Licensing.AlreFenLicenseType.Trial));
+            Assert.Contains("403 (Key request refused for dev@example.test (Trial edition))", request.Message);
+
+            // The web layer then tells the service to re-read the licence (RefreshLicense), and nothing has changed.
+            using var service = ServiceMessenger.CreateInternalServer();
+            ExecutionDispatcher.RegisterHandlers(service);
+            var handled = new TaskCompletionSource();
+            service.AddHandler<RefreshLicenseMessage>(_ => handled.TrySetResult());
+            service.Start();
+            using var web = ServiceMessenger.CreateInternalServer();
+            web.SendMessage(new RefreshLicenseMessage());
+            await handled.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Null(AlreFenConfig.Licensing.ActivationCode);
+            Assert.False(LicensingInformation.Current!.IsValid);
+            Assert.True(LicensingInformation.IsFreeEditionOrInvalid);
+            Assert.False(LicensingInformation.IsTrialEdition);
+        }
+        finally
+        {
+            AlreFenConfig.ServiceUrls.LicenseActivation = null;
+            AlreFenConfig.ServiceUrls.LicenseRequest = null;
+        }
+    }
+
+    [Fact]
+    public async Task OtterScanner_ReadsUsageFromOtter_AndTheResultsAreRecorded()
+    {
+        TestDatabase.InitCore();
+        var dir = Directory.CreateTempSubdirectory("alrefen-otter-").FullName;
+        File.WriteAllText(Path.Combine(dir, "api-key"), "otter-key-1");
+        File.WriteAllText(Path.Combine(dir, "web01.json"), """
+            {"packages": [{"type": "NuGet", "name": "Newtonsoft.Json", "version": "13.0.3"}, {"type": "UPack", "name": "tools/deployer", "version": "2.1.0"}, {"type": "Chocolatey", "name": "git", "version": "2.40.0"}],
+             "containers": [{"name": "web", "imageId": "sha256:aaa", "state": "running", "created": "2026-01-02T03:04:05Z"}]}
+            """);
+        File.WriteAllText(Path.Combine(dir, "db01.json"), """
+            {"packages": [{"type": "DSC Module", "name": "xWebAdministration", "version": "3.2.0"}, {"type": "Windows Update", "name": "KB5034441", "version": "1"}],
+             "containers": [{"name": "postgres", "imageId": "sha256:bbb", "state": "unhealthy"}]}
+            """);
+        using var otter = new StandIn("/usr/bin/python3", Path.Combine(Registries, "otter_server.py"), "{port}", dir);
+
+        // The scanner is stored as its persisted configuration and read back from its row, as its caller does.
+        var scannerId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("otter-key-1") })).Value;
+        var scanner = (OtterScanner)Persistence.DeserializeFromPersistedObjectXml<PackageContainerScanner>(DB.PackageContainerScanners_GetScanners().Single(s => s.PackageContainerScanner_Id == scannerId).Configuration_Xml);
+        var results = await scanner.ScanAsync(CancellationToken.None);
+        Assert.NotNull(results);
+
+        var packages = results.Packages.ToList();
+        Assert.Equal(["db01 PowerShell xWebAdministration 3.2.0", "web01 Chocolatey git 2.40.0", "web01 NuGet Newtonsoft.Json 13.0.3", "web01 Universal tools/deployer 2.1.0"],
+            packages.Select(p => $"{p.Server} {p.Type} {(p.GroupId == null ? "" : p.GroupId + "/")}{p.Name} {p.Version}").Order());
+        var usage = packages.Select(p => new TableTypes.PackageUsageEntry
+        {
+            Server_Name = p.Server,
+            PackageVersion_Id = new PackageVersionId(new PackageNameId(p.Type, p.Name, p.GroupId), p.Version).EnsureDatabaseId().Id!.Value,
+            Details_Url = p.DetailsUrl,
+            Installed_Date = p.Installed?.UtcDateTime
+        }).ToList();
+        DB.PackageUsage_RecordPackages(scannerId, usage);
+        DB.ContainerUsage_RecordContainers(scannerId, results.Containers.Select(c => new TableTypes.ContainerUsageEntry
+        {
+            Server_Name = c.Server,
+            Container_Name = c.Name,
+            Image_Id = c.ImageId,
+            Details_Url = c.DetailsUrl,
+            ContainerStatus_Code = c.State?.ToString()!,
+            Created_Date = c.Created?.UtcDateTime ?? DateTime.UtcNow
+        }).ToList());
+        DB.PackageContainerScanners_UpdateScanInfo(scannerId, DateTime.UtcNow, "S", null);
+
+        Assert.Equal("web01", Assert.Single(DB.PackageUsage_GetUsage(null, "nuget", null, "Newtonsoft.Json", "13.0.3")).Server_Name);
+        Assert.Equal(["db01 postgres Unhealthy", "web01 web Running"], DB.ContainerUsage_GetUsage(null, null).Where(c => c.PackageContainerScanner_Id == scannerId)
+            .Select(c => $"{c.Server_Name} {c.Container_Name} {c.ContainerStatus_Code}"));
+
+        // A wrong key is refused by Otter and logged; without a base URL the scanner says so.
+        var wrong = new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("wrong") };
+        var logged = new List<string>();
+        wrong.MessageLogged += (_, e) => logged.Add(e.Message);
+        Assert.Null(await wrong.ScanAsync(CancellationToken.None));
+        Assert.Contains("Otter replied with 403 Forbidden: The API key is not valid for the Package/Container Usage API.", logged);
+        var noUrl = await Assert.ThrowsAsync<InvalidOperationException>(() => new OtterScanner { ApiKey = Secure("otter-key-1") }.ScanAsync(CancellationToken.None));
+        Assert.Equal("Otter base URL has not been configured.", noUrl.Message);
+    }
+
+    [Fact]
+    public async Task LicenseCatalogueImport_ReadsTheBrotliJsonCatalogue()
+    {
+        TestDatabase.InitCore();
+        var code = Unique("TESTLIC-");
+        var json = JsonSerializer.Serialize(new[]
+        {
+            new { id = code, altIds = new[] { code + "-alt" }, name = "Test Licence " + code, urls = new[] { "https://licences.example/" + code + "/" }, text = "Permission is granted, " + code + "." }
+        });
+        var file = new MemoryStream();
+        using (var brotli = new BrotliStream(file, CompressionLevel.Optimal, true))
+            brotli.Write(Encoding.UTF8.GetBytes(json));
+        file.Position = 0;
+
+        await LicenseImporter.ImportLicenseDatabaseAsync(file);
+
+        Assert.True(LicenseMan.TryGetLicenseDefinition(code, out var licence));
+        Assert.Equal("Test Licence " + code, licence.Title);
+        Assert.Contains(LicenseMan.TrimLicenseUrl("https://licences.example/" + code + "/"), licence.LicenseUrls);
+        Assert.Equal(new HexString(LicenseMan.CalculateLicenseFileHash(new MemoryStream(Encoding.UTF8.GetBytes("Permission is granted, " + code + ".")))), Assert.Single(licence.FileHashes));
+    }
+
+    // ---- Remote metadata (job 6) ----
+
+    /// <summary>A feed with a connector that caches what it pulls, as the web layer's feed settings set it.</summary>
+    private static T CachingFeed<T>(string type, string url) where T : Privobex.AlreFen.Feeds.Feed
+    {
+        using var feed = NewFeedWithConnector<T>(type, url);
+        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
+        return (T)Privobex.AlreFen.Feeds.Feed.GetFeed(feed.FeedId)!;
+    }
+
+    /// <summary>
+    /// Pulls a version through the feed's connector, as a client's download does, so that it is cached with the connector's URL as
+    /// its origin; returns the package's purl.
+    /// </summary>
+    private static async Task<PackageVersionId> PullAsync(Feed feed, PackageNameId name, string version)
+    {
+        dynamic f = feed;
+        var remote = (await ToListAsync((IAsyncEnumerable<IStandardCanonicalPackageMetadata>)f.GetPackagesAsync(name, null, true, CancellationToken.None)))
+            .SingleOrDefault(p => p.PUrl.Version == version && p.PackageState == FeedPackageState.Remote);
+        Assert.True(remote != null, $"{name} {version} not found through the connector of feed {feed.FeedName}");
+        var package = await f.GetPackageAsync(remote.PUrl, true, CancellationToken.None);
+        using Stream stream = await f.DownloadPackageAsync(package, null, OpenPackageOptions.Default, null, CancellationToken.None);
+        Assert.NotNull(stream);
+        return remote.PUrl;
+    }
+
+    /// <summary>
+    /// A NuGet V3 source laid out from the packages as a static tree: service index, registration index with inlined leaves
+    /// (id, version, listed, licence expression and deprecation read from each .nuspec and the given state), flat container.
+    /// </summary>
+    private static void NuGetSource(string dir, string url, params (MemoryStream Nupkg, bool Listed, string? Deprecation)[] packages)
+    {
+        File.WriteAllText(Path.Combine(dir, "index.json"), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["version"] = "3.0.0",
+            ["resources"] = new[]
+            {
+                new Dictionary<string, string> { ["@id"] = url + "query", ["@type"] = "SearchQueryService" },
+                new Dictionary<string, string> { ["@id"] = url + "registration/", ["@type"] = "RegistrationsBaseUrl/3.6.0" },
+                new Dictionary<string, string> { ["@id"] = url + "flatcontainer/", ["@type"] = "PackageBaseAddress/3.0.0" },
+            }
+        }));
+        foreach (var group in packages.Select(p =>
+        {
+            using var zip = new ZipArchive(p.Nupkg, ZipArchiveMode.Read, true);
+            using var nuspec = zip.Entries.Single(e => e.FullName.EndsWith(".nuspec")).Open();
+            var m = System.Xml.Linq.XDocument.Load(nuspec).Root!.Elements().Single(e => e.Name.LocalName == "metadata");
+            string Get(string name) => m.Elements().Single(e => e.Name.LocalName == name).Value;
+            return (Id: Get("id"), Version: Get("version"), License: Get("license"), p.Nupkg, p.Listed, p.Deprecation);
+        }).GroupBy(p => p.Id.ToLowerInvariant()))
+        {
+            var lower = group.Key;
+            var leaves = group.Select(p =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "flatcontainer", lower, p.Version));
+                File.WriteAllBytes(Path.Combine(dir, "flatcontainer", lower, p.Version, $"{lower}.{p.Version}.nupkg"), p.Nupkg.ToArray());
+                var entry = new Dictionary<string, object> { ["@id"] = $"{url}catalog/{lower}.{p.Version}.json", ["id"] = p.Id, ["version"] = p.Version, ["listed"] = p.Listed, ["licenseExpression"] = p.License };
+                if (p.Deprecation != null)
+                    entry["deprecation"] = new Dictionary<string, object> { ["reasons"] = new[] { "Legacy" }, ["message"] = p.Deprecation };
+                return new Dictionary<string, object> { ["@id"] = $"{url}registration/{lower}/{p.Version}.json", ["catalogEntry"] = entry, ["packageContent"] = $"{url}flatcontainer/{lower}/{p.Version}/{lower}.{p.Version}.nupkg" };
+            }).ToList();
+            Directory.CreateDirectory(Path.Combine(dir, "registration", lower));
+            File.WriteAllText(Path.Combine(dir, "registration", lower, "index.json"), JsonSerializer.Serialize(new
+            {
+                count = 1,
+                items = new[] { new Dictionary<string, object> { ["@id"] = $"{url}registration/{lower}/index.json#page", ["lower"] = group.First().Version, ["upper"] = group.Last().Version, ["count"] = leaves.Count, ["items"] = leaves } }
+            }));
+            File.WriteAllText(Path.Combine(dir, "flatcontainer", lower, "index.json"), JsonSerializer.Serialize(new { versions = group.Select(p => p.Version) }));
+        }
+    }
+
+    private static string Sha(System.Security.Cryptography.HashAlgorithm h, byte[] data) => Convert.ToHexStringLower(h.ComputeHash(data));
+
+    /// <summary>An npm registry laid out as static files from the tarballs: one packument per name (versions read from each package.json).</summary>
+    private static void NpmRegistry(string dir, string url, string name, params (byte[] Tgz, string? Deprecated)[] packages)
+    {
+        var versions = new Dictionary<string, Dictionary<string, object>>();
+        foreach (var (tgz, deprecated) in packages)
+        {
+            using var gz = new GZipStream(new MemoryStream(tgz), CompressionMode.Decompress);
+            using var tar = new System.Formats.Tar.TarReader(gz);
+            var manifest = JsonSerializer.Deserialize<Dictionary<string, object>>(tar.GetNextEntry()!.DataStream!)!;
+            var version = manifest["version"].ToString()!;
+            var file = $"{name}-{version}.tgz";
+            Directory.CreateDirectory(Path.Combine(dir, "-"));
+            File.WriteAllBytes(Path.Combine(dir, "-", file), tgz);
+            manifest["_id"] = $"{name}@{version}";
+            manifest["dist"] = new Dictionary<string, string> { ["tarball"] = $"{url}-/{file}", ["shasum"] = Sha(System.Security.Cryptography.SHA1.Create(), tgz), ["integrity"] = "sha512-" + Convert.ToBase64String(System.Security.Cryptography.SHA512.HashData(tgz)) };
+            if (deprecated != null)
+                manifest["deprecated"] = deprecated;
+            versions[version] = manifest;
+        }
+        File.WriteAllText(Path.Combine(dir, name), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["_id"] = name, ["name"] = name, ["dist-tags"] = new { latest = versions.Keys.Last() }, ["versions"] = versions,
+            ["time"] = versions.Keys.ToDictionary(v => v, v => "2026-01-02T03:04:05.000Z")
+        }));
+    }
+
+    /// <summary>A PEP 503 simple index laid out from the sdists (name and version read from each PKG-INFO); a yanked file carries data-yanked.</summary>
+    private static void PypiSimpleIndex(string dir, params (byte[] Sdist, string FileName, string? Yanked)[] packages)
+    {
+        var html = new StringBuilder("<!DOCTYPE html><html><body>\n");
+        string? project = null;
+        foreach (var (sdist, fileName, yanked) in packages)
+        {
+            using var gz = new GZipStream(new MemoryStream(sdist), CompressionMode.Decompress);
+            using var tar = new System.Formats.Tar.TarReader(gz);
+            var pkgInfo = new StreamReader(tar.GetNextEntry()!.DataStream!).ReadToEnd();
+            project = pkgInfo.Split('\n').Single(l => l.StartsWith("Name: "))[6..].Trim().ToLowerInvariant().Replace('_', '-').Replace('.', '-');
+            Directory.CreateDirectory(Path.Combine(dir, "packages"));
+            File.WriteAllBytes(Path.Combine(dir, "packages", fileName), sdist);
+            html.Append($"<a href=\"../../packages/{fileName}#sha256={Sha(System.Security.Cryptography.SHA256.Create(), sdist)}\"{(yanked == null ? "" : $" data-yanked=\"{yanked}\"")}>{fileName}</a><br/>\n");
+        }
+        Directory.CreateDirectory(Path.Combine(dir, "simple", project!));
+        File.WriteAllText(Path.Combine(dir, "simple", project!, "index.html"), html.Append("</body></html>\n").ToString());
+    }
+
+    /// <summary>A Conda channel laid out from the packages: noarch/repodata.json and channeldata.json from each info/index.json.</summary>
+    private static void CondaChannel(string dir, params (string Version, byte[] Package)[] packages)
+    {
+        var entries = new Dictionary<string, object>();
+        Dictionary<string, object>? latest = null;
+        Directory.CreateDirectory(Path.Combine(dir, "noarch"));
+        foreach (var (version, package) in packages)
+        {
+            Dictionary<string, object> index;
+            using (var bz = new SharpCompress.Compressors.BZip2.BZip2Stream(new MemoryStream(package), SharpCompress.Compressors.CompressionMode.Decompress, false))
+            using (var tar = new System.Formats.Tar.TarReader(bz))
+            {
+                System.Formats.Tar.TarEntry? e;
+                while ((e = tar.GetNextEntry())!.Name != "info/index.json") { }
+                index = JsonSerializer.Deserialize<Dictionary<string, object>>(e.DataStream!)!;
+            }
+            var file = $"{index["name"]}-{index["version"]}-{index["build"]}.tar.bz2";
+            File.WriteAllBytes(Path.Combine(dir, "noarch", file), package);
+            index["md5"] = Sha(System.Security.Cryptography.MD5.Create(), package);
+            index["sha256"] = Sha(System.Security.Cryptography.SHA256.Create(), package);
+            index["size"] = package.Length;
+            entries[file] = index;
+            latest = index;
+        }
+        File.WriteAllText(Path.Combine(dir, "noarch", "repodata.json"), JsonSerializer.Serialize(new Dictionary<string, object> { ["info"] = new { subdir = "noarch" }, ["packages"] = entries, ["packages.conda"] = new { }, ["repodata_version"] = 1 }));
+        File.WriteAllText(Path.Combine(dir, "channeldata.json"), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["channeldata_version"] = 1, ["subdirs"] = new[] { "noarch" },
+            ["packages"] = new Dictionary<string, object> { [latest!["name"].ToString()!] = new { version = latest["version"].ToString(), license = latest["license"].ToString(), subdirs = new[] { "noarch" } } }
+        }));
+    }
+
+    private static byte[] Gem(string name, string version, string licence)
+    {
+        static byte[] Tar(bool gzip, params (string Name, byte[] Data)[] entries)
+        {
+            var ms = new MemoryStream();
+            using (Stream outer = gzip ? new GZipStream(ms, CompressionLevel.Fastest, true) : ms)
+            using (var tar = new System.Formats.Tar.TarWriter(outer, System.Formats.Tar.TarEntryFormat.Ustar, true))
+            {
+                foreach (var (n, d) in entries)
+                    tar.WriteEntry(new System.Formats.Tar.UstarTarEntry(System.Formats.Tar.TarEntryType.RegularFile, n) { DataStream = new MemoryStream(d) });
+            }
+            return ms.ToArray();
+        }
+        var metadata = new MemoryStream();
+        using (var gz = new GZipStream(metadata, CompressionLevel.Fastest, true))
+            gz.Write(Encoding.UTF8.GetBytes($"""
+                --- !ruby/object:Gem::Specification
+                name: {name}
+                version: !ruby/object:Gem::Version
+                  version: {version}
+                platform: ruby
+                authors:
+                - Alice
+                dependencies: []
+                licenses:
+                - {licence}
+                summary: Test gem
+                rubygems_version: 3.4.10
+                specification_version: 4
+                """));
+        return Tar(false, ("metadata.gz", metadata.ToArray()), ("data.tar.gz", Tar(true, ($"lib/{name}.rb", "puts 1"u8.ToArray()))));
+    }
+
+    /// <summary>A RubyGems server's files laid out from the gems: gems/*.gem and api/v1/versions/{name}.json computed from each gem's metadata.</summary>
+    private static void RubyGemsServer(string dir, params byte[][] gems)
+    {
+        var versions = new List<Dictionary<string, object>>();
+        string? name = null;
+        Directory.CreateDirectory(Path.Combine(dir, "gems"));
+        foreach (var gem in gems)
+        {
+            using var tar = new System.Formats.Tar.TarReader(new MemoryStream(gem));
+            var yaml = new StreamReader(new GZipStream(tar.GetNextEntry()!.DataStream!, CompressionMode.Decompress)).ReadToEnd().Split('\n').Select(l => l.Trim()).ToList();
+            name = yaml.Single(l => l.StartsWith("name: "))[6..];
+            var version = yaml.Single(l => l.StartsWith("version: ") && !l.Contains('!'))[9..];
+            File.WriteAllBytes(Path.Combine(dir, "gems", $"{name}-{version}.gem"), gem);
+            versions.Insert(0, new Dictionary<string, object>
+            {
+                ["number"] = version, ["platform"] = "ruby", ["licenses"] = new[] { yaml[yaml.IndexOf("licenses:") + 1][2..] },
+                ["created_at"] = "2026-01-02T03:04:05.000Z", ["prerelease"] = false, ["sha"] = Sha(System.Security.Cryptography.SHA256.Create(), gem)
+            });
+        }
+        Directory.CreateDirectory(Path.Combine(dir, "api", "v1", "versions"));
+        File.WriteAllText(Path.Combine(dir, "api", "v1", "versions", name + ".json"), JsonSerializer.Serialize(versions));
+    }
+
+    private static string Pom(string group, string artifact, string version, string licence) => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
+        <groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><name>Demo</name>
+        <licenses><license><name>{licence}</name><url>https://opensource.org/licenses/{licence}</url></license></licenses></project>
+        """;
+
+    /// <summary>A Maven repository laid out from the POMs: each under its path, and maven-metadata.xml listing the versions read from them.</summary>
+    private static void MavenRepository(string dir, params string[] poms)
+    {
+        var read = poms.Select(p =>
+        {
+            var x = System.Xml.Linq.XDocument.Parse(p).Root!;
+            string Get(string n) => x.Elements().Single(e => e.Name.LocalName == n).Value;
+            return (Group: Get("groupId"), Artifact: Get("artifactId"), Version: Get("version"), Pom: p);
+        }).ToList();
+        var (group, artifact, _, _) = read[0];
+        var path = Path.Combine(dir, Path.Combine(group.Split('.')), artifact);
+        foreach (var (_, _, version, pom) in read)
+        {
+            Directory.CreateDirectory(Path.Combine(path, version));
+            File.WriteAllText(Path.Combine(path, version, $"{artifact}-{version}.pom"), pom);
+        }
+        File.WriteAllText(Path.Combine(path, "maven-metadata.xml"), new System.Xml.Linq.XElement("metadata",
+            new System.Xml.Linq.XElement("groupId", group), new System.Xml.Linq.XElement("artifactId", artifact),
+            new System.Xml.Linq.XElement("versioning", new System.Xml.Linq.XElement("latest", read[^1].Version), new System.Xml.Linq.XElement("release", read[^1].Version),
+                new System.Xml.Linq.XElement("versions", read.Select(r => new System.Xml.Linq.XElement("version", r.Version))))).ToString());
+    }
+
+    private sealed record RemoteCase(string Type, Feed Feed, PackageVersionId Purl, string Url, Action<bool> LayOut, string? Licence, string? Deprecated = null, bool Listed = true);
+
+    [Fact]
+    public async Task RemoteMetadata_PackageAnalyzerTakesItFromTheProviderOfEachType_ThenFromTheCache()
+    {
+        TestDatabase.InitCore();
+        var servers = new List<StandIn>();
+        var cases = new List<RemoteCase>();
+        var providerIds = new Dictionary<string, int>();
+        string NewServer(string prefix, out string dir)
+        {
+            dir = Directory.CreateTempSubdirectory(prefix).FullName;
+            var server = StandIn.StaticFiles(dir);
+            servers.Add(server);
+            return server.Url;
+        }
+        try
+        {
+            {
+                // NuGet V3: 1.0.0 is deprecated upstream
+                var root = NewServer("alrefen-rm-nuget-", out var dir);
+                var id = Unique("Rm.NuGet.");
+                cases.Add(new("nuget", CachingFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json"), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
+                    more => NuGetSource(Directory.CreateDirectory(Path.Combine(dir, "v3")).FullName, root + "v3/",
+                        [(Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
+                    "MIT", Deprecated: "Use 2.0.0"));
+            }
+            {
+                // npm registry
+                var root = NewServer("alrefen-rm-npm-", out var dir);
+                var name = Unique("rm-npm-");
+                byte[] Tgz(string v) => TarGz(("package/package.json", $$"""{"name":"{{name}}","version":"{{v}}","description":"npm {{v}}","license":"Apache-2.0"}"""), ("package/index.js", "module.exports = 1;"));
+                cases.Add(new("npm", CachingFeed<Privobex.AlreFen.Feeds.Npm.NpmFeed>("npm", root), new(new(FeedType.Npm, name), "1.0.0"), root,
+                    more => NpmRegistry(dir, root, name, [(Tgz("1.0.0"), null), (Tgz("2.0.0"), null), .. more ? new[] { (Tgz("3.0.0"), (string?)null) } : []]), "Apache-2.0"));
+            }
+            {
+                // PyPI simple index: 1.0.0 is yanked upstream
+                var root = NewServer("alrefen-rm-pypi-", out var dir);
+                var name = Unique("rm-pypi-");
+                byte[] Sdist(string v) => TarGz(($"{name.Replace('-', '_')}-{v}/PKG-INFO", $"Metadata-Version: 2.1\nName: {name}\nVersion: {v}\nSummary: pypi test\nLicense: MIT\n\nText.\n"));
+                (byte[], string, string?) File(string v, string? yanked) => (Sdist(v), $"{name.Replace('-', '_')}-{v}.tar.gz", yanked);
+                cases.Add(new("pypi", CachingFeed<Privobex.AlreFen.Feeds.Pypi.PypiFeed>("PyPI", root), new(new(FeedType.Pypi, name), "1.0.0"), root,
+                    more => PypiSimpleIndex(dir, [File("1.0.0", "broken build"), File("2.0.0", null), .. more ? new[] { File("3.0.0", null) } : []]), null, Listed: false));
+            }
+            {
+                // Conda channel (the provider reads it through the connector that has its URL)
+                var root = NewServer("alrefen-rm-conda-", out var dir);
+                cases.Add(new("conda", CachingFeed<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
+                    more => CondaChannel(dir, [("1.0.1", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.1", "py_0")), ("1.0.2", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.2", "py_0")), .. more ? new[] { ("3.0.0", FeedTypes3JobTests.Packages.CondaTarBz2("3.0.0", "py_0")) } : []]), "MIT"));
+            }
+
+            {
+                // RubyGems API
+                var root = NewServer("alrefen-rm-gem-", out var dir);
+                var name = Unique("rm_gem_");
+                cases.Add(new("gem", CachingFeed<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root), new(new(FeedType.RubyGems, name), "1.0.0"), root,
+                    more => RubyGemsServer(dir, [Gem(name, "1.0.0", "BSD-3-Clause"), Gem(name, "2.0.0", "BSD-3-Clause"), .. more ? new[] { Gem(name, "3.0.0", "MIT") } : []]), "BSD-3-Clause"));
+            }
+
+            {
+                // Maven repository
+                var root = NewServer("alrefen-rm-maven-", out var dir);
+                var artifact = Unique("rm-maven-");
+                cases.Add(new("maven", CachingFeed<Privobex.AlreFen.Feeds.Maven2.Maven2Feed>("Maven2", root), new(new(FeedType.Maven2, artifact, "org.example.rm"), "1.0.0"), root,
+                    more => MavenRepository(dir, [Pom("org.example.rm", artifact, "1.0.0", "Apache-2.0"), Pom("org.example.rm", artifact, "2.0.0", "Apache-2.0"), .. more ? new[] { Pom("org.example.rm", artifact, "3.0.0", "MIT") } : []]), null));
+            }
+
+            for (int i = 0; i < cases.Count; i++)
+            {
+                cases[i].LayOut(false);
+                cases[i] = cases[i] with { Purl = await PullAsync(cases[i].Feed, cases[i].Purl.Name, cases[i].Purl.Version) };
+            }
+
+            // The providers, made as the web layer's remote-metadata settings make them (each for its package's name only).
+            foreach (var c in cases)
+                providerIds[c.Type] = DB.RMetadata_CreateOrUpdateProvider(c.Type, c.Url, Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig { SearchPatterns = [c.Purl.Name.Name] })).Value;
+            Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
+
+            var (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+            var text = string.Join("\n", log.Select(l => l.Text));
+            var firstRows = new Dictionary<string, List<string>>();
+            foreach (var c in cases)
+            {
+                var local = DB.FeedPackageVersions_GetPackageVersion(c.Feed.FeedId, (await c.Purl.EnsureDatabaseIdAsync()).Id);
+                Assert.Equal(c.Url, local.Origin_Url);
+                var rows = DB.RMetadata_GetPackageVersions(providerIds[c.Type], (await c.Purl.Name.EnsureDatabaseIdAsync()).Id);
+                Assert.True(rows.Count >= 2, $"{c.Type}: {rows.Count} rows\n{text}");
+                var info = rows.Single(r => r.Package_Version == c.Purl.Version).PackageInfo_Configuration!.Value;
+                Assert.True(info.VersionOnly != true && info.Listed == c.Listed && info.Deprecated == (c.Deprecated != null), $"{c.Type}: {info.Listed} {info.Deprecated}\n{text}");
+                Assert.True(c.Licence == info.Licenses?.Single(), $"{c.Type}: {string.Join(",", info.Licenses ?? [])}");
+                Assert.Equal((YNIndicator)c.Listed, local.Listed_Indicator);
+                Assert.Equal(c.Deprecated, local.DeprecationReason_Text);
+                firstRows[c.Type] = rows.Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}").ToList();
+            }
+
+            // A second run reads the cache: the upstream has a new version since, which no provider is asked for.
+            foreach (var c in cases)
+                c.LayOut(true);
+            (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+            foreach (var c in cases)
+                Assert.Equal(firstRows[c.Type], DB.RMetadata_GetPackageVersions(providerIds[c.Type], c.Purl.Name.EnsureDatabaseId().Id).Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}"));
+        }
+        finally
+        {
+            foreach (var server in servers)
+                server.Dispose();
+            foreach (var id in providerIds.Values)
+                DB.RMetadata_DeleteProvider(id);
+            Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
+        }
+    }
+}
