@@ -33,26 +33,6 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
 {
-    private static string Unreachable => $"http://127.0.0.1:{FreePort()}/";
-
-    private static StandIn Registry(string script, string folder)
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "registries")))
-            dir = dir.Parent!;
-        return new StandIn("/usr/bin/python3", Path.Combine(dir.FullName, "stubs", "registries", script), "{port}", folder);
-    }
-
-    /// <summary>A feed with a connector that caches what it downloads (the feed setting the web layer's feed page sets).</summary>
-    private static T CachingFeed<T>(string type, string url) where T : Feed
-    {
-        int feedId;
-        using (var feed = NewFeedWithConnector<T>(type, url))
-            feedId = feed.FeedId;
-        DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true);
-        return (T)Feed.GetFeed(feedId)!;
-    }
-
     private static void Write(string path, string content)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
@@ -92,7 +72,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
         File.WriteAllBytes(Path.Combine(dir, "jquery-lite.zip"), Zip(("jquery-lite/bower.json", "{\"name\":\"jquery-lite\",\"main\":\"jquery.js\"}"), ("jquery-lite/jquery.js", "")));
         File.WriteAllBytes(Path.Combine(dir, "moment-lite.tar.gz"), TarGz(("package/bower.json", "{\"name\":\"moment-lite\"}"), ("package/moment.js", "")));
 
-        using var registry = Registry("bower_registry.py", dir);
+        using var registry = StandIn.Registry("bower_registry.py", dir);
         using var feed = NewFeedWithConnector<BowerFeed>("Bower", registry.Url);
         DB.BowerPackages_CreateOrUpdatePackage(feed.FeedId, "local-lite", "https://git.example/local-lite.git");
 
@@ -156,11 +136,11 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
 
         var purl = new PackageVersionId(new PackageNameId(FeedType.Cargo, "hello-rs"), "0.2.0");
         int feedId;
-        using (var api = Registry("cargo_api.py", dir))
+        using (var api = StandIn.Registry("cargo_api.py", dir))
         using (var files = StandIn.StaticFiles(dir))
         {
             LayOutCargoIndex(dir, files.Url, api.Url);
-            using var f = CachingFeed<CargoFeed>("Cargo", files.Url);
+            using var f = NewFeedWithConnector<CargoFeed>("Cargo", files.Url, cacheConnectors: true);
             feedId = f.FeedId;
             await f.AddPackageAsync(new MemoryStream(Crate("local-rs", "0.3.0")));
 
@@ -221,11 +201,11 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
 
         var purl = new PackageVersionId(new PackageNameId(FeedType.Composer, "widget", "acme"), "1.1.0");
         int feedId;
-        using (var search = Registry("composer_search.py", dir))
+        using (var search = StandIn.Registry("composer_search.py", dir))
         using (var files = StandIn.StaticFiles(dir))
         {
             LayOutComposerRepository(dir, files.Url, search.Url);
-            using var f = CachingFeed<ComposerFeed>("Composer", files.Url);
+            using var f = NewFeedWithConnector<ComposerFeed>("Composer", files.Url, cacheConnectors: true);
             feedId = f.FeedId;
             await f.AddPackageAsync(new MemoryStream(ComposerZip("acme/local")), InstallPackageOptions.Default, new PackageInstallContext { FileName = "local-0.1.0.zip" });
 
@@ -299,7 +279,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
         using (var files = StandIn.StaticFiles(dir))
         {
             LayOutPubApi(dir, files.Url);
-            using var f = CachingFeed<PubFeed>("Pub", files.Url);
+            using var f = NewFeedWithConnector<PubFeed>("Pub", files.Url, cacheConnectors: true);
             feedId = f.FeedId;
             await f.AddPackageAsync(new MemoryStream(PubPackage("0.9.0")));
 
@@ -329,12 +309,5 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
 
         using var down = NewFeedWithConnector<PubFeed>("Pub", Unreachable);
         output.WriteLine("unreachable: " + Assert.Single((await down.SearchLatestPackagesAsync(null, 10, true)).Errors));
-    }
-
-    private static byte[] ReadAll(Stream s)
-    {
-        var ms = new MemoryStream();
-        s.CopyTo(ms);
-        return ms.ToArray();
     }
 }

@@ -1,5 +1,4 @@
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -12,7 +11,6 @@ using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Debian2;
 using Privobex.AlreFen.Feeds.Rpm;
 using Privobex.AlreFen.ScheduledTasks;
-using Privobex.Data;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -38,7 +36,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         Deb(root + "/pool/main", "remote-other", "2.0-1");
         DebianRepo(root, null);
         using var server = StandIn.StaticFiles(root);
-        var feed = CachingConnectors(NewFeedWithConnector<Debian2Feed>("Debian2", server.Url, new ConnectorConfig { Distro = "stable", Components = "main" }));
+        var feed = NewFeedWithConnector<Debian2Feed>("Debian2", server.Url, new ConnectorConfig { Distro = "stable", Components = "main" }, cacheConnectors: true);
         var install = new PackageInstallContext { Distribution = "stable", Component = "main" };
         await feed.AddPackageAsync(new MemoryStream(File.ReadAllBytes(Deb(TempDir(), "local-hello", "3.0-1"))), InstallPackageOptions.Default, install);
 
@@ -110,7 +108,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         Rpm(root, "remote-other", "2.0");
         Run("createrepo_c", null, root);
         using var server = StandIn.StaticFiles(root);
-        var feed = CachingConnectors(NewFeedWithConnector<RpmFeed>("RPM", server.Url));
+        var feed = NewFeedWithConnector<RpmFeed>("RPM", server.Url, cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(File.ReadAllBytes(Rpm(TempDir(), "local-rpm", "3.0"))));
 
         var all = await feed.SearchLatestPackagesAsync(null, 100, true);
@@ -157,7 +155,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         using (var index = File.Create(Path.Combine(root, "APKINDEX.tar.gz")))
             await upstream.WriteApkIndexBinaryAsync("x86_64", index);
         using var server = StandIn.StaticFiles(root);
-        var feed = CachingConnectors(NewFeedWithConnector<ApkFeed>("APK", server.Url));
+        var feed = NewFeedWithConnector<ApkFeed>("APK", server.Url, cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(FeedTypes3JobTests.Packages.Apk("local-apk", "3.0-r0").Apk));
 
         var all = await feed.SearchLatestPackagesAsync(null, 100, true);
@@ -186,7 +184,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
     [InlineData("APK")]
     public async Task Connector_UnreachableUrlReportsItsError(string type)
     {
-        var url = $"http://127.0.0.1:{FreePort()}/";
+        var url = Unreachable;
         var config = new ConnectorConfig { Distro = "stable" };
         var result = type switch
         {
@@ -244,13 +242,6 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         Assert.Equal([newHash, newHash + ".notfound"], Directory.GetFileSystemEntries(cache).Select(Path.GetFileName).Order());
     }
 
-    private static T CachingConnectors<T>(T feed) where T : Feed
-    {
-        // The feed's "cache connector packages" setting, as the web layer saves it.
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: YNIndicator.Yes);
-        return (T)Feed.GetFeed(feed.FeedId)!;
-    }
-
     // ---- the stand-ins' trees, laid out from packages built here
 
     /// <summary>A legacy Debian feed that trusts <paramref name="trustedKeys"/>, with a connector made as the web layer makes it.</summary>
@@ -262,20 +253,6 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
     }
 
     private string TempDir() => Directory.CreateDirectory(Path.Combine(this.work, Guid.NewGuid().ToString("N")[..8])).FullName;
-
-    private static string Run(string file, string? cwd, params string[] args)
-    {
-        var psi = new ProcessStartInfo(file) { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = cwd ?? "" };
-        foreach (var a in args)
-            psi.ArgumentList.Add(a);
-        using var p = Process.Start(psi)!;
-        var stderr = p.StandardError.ReadToEndAsync();
-        var stdout = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        if (p.ExitCode != 0)
-            throw new InvalidOperationException($"{file} {string.Join(' ', args)}: {stderr.Result}");
-        return stdout;
-    }
 
     /// <summary>A .deb built by dpkg-deb into <paramref name="dir"/>.</summary>
     private string Deb(string dir, string name, string version)
@@ -325,11 +302,11 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
             this.PublicKey = File.ReadAllBytes(file);
         }
 
-        public void Run(string? cwd, params string[] args) => ConnectorsDebianRpmApkTests.Run("gpg", cwd, ["--homedir", this.home, "--batch", "--yes", "--pinentry-mode", "loopback", .. args]);
+        public void Run(string? cwd, params string[] args) => TestHelpers.Run("gpg", cwd, ["--homedir", this.home, "--batch", "--yes", "--pinentry-mode", "loopback", .. args]);
 
         public void Dispose()
         {
-            ConnectorsDebianRpmApkTests.Run("gpgconf", null, "--homedir", this.home, "--kill", "gpg-agent");
+            TestHelpers.Run("gpgconf", null, "--homedir", this.home, "--kill", "gpg-agent");
             Directory.Delete(this.home, true);
         }
     }
@@ -345,13 +322,6 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         var rpm = Path.Combine(dir, $"{name}-{version}-1.noarch.rpm");
         File.Copy(Path.Combine(top, "RPMS/noarch", Path.GetFileName(rpm)), rpm);
         return rpm;
-    }
-
-    private static byte[] ReadAll(Stream s)
-    {
-        var m = new MemoryStream();
-        s.CopyTo(m);
-        return m.ToArray();
     }
 
     /// <summary>The package names in a connector's local index file (Debian2 and RPM both keep a Packages table).</summary>

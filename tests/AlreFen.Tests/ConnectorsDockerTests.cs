@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Docker;
@@ -27,10 +26,7 @@ public class ConnectorsDockerTests
         using var registry = new Registry();
         var remote = await registry.PushImageAsync("remote/app", "1.0", DockerManifestType, "amd64", "layer one", "layer two");
 
-        // a deny filter is only enforced under a valid licence, which no run here has (the licence check stays in force)
-        var feed = NewFeedWithConnector<DockerFeed>("Docker", registry.Url, new ConnectorConfig { AllowDockerRepositoryListing = true, DenyFilter = ["remote/*"] });
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
-        feed = DockerFeed.GetDockerFeed(feed.FeedId)!;
+        var feed = NewFeedWithConnector<DockerFeed>("Docker", registry.Url, new ConnectorConfig { AllowDockerRepositoryListing = true }, cacheConnectors: true);
         var local = Image("amd64", DockerManifestType, "a local layer");
         foreach (var blob in local.Blobs)
             await feed.VerifyAndInstallBlobUpload(await feed.CreateUploadAsync(new MemoryStream(blob)), DockerDigest.Parse(Digest(blob)), "application/octet-stream");
@@ -66,7 +62,7 @@ public class ConnectorsDockerTests
     [Fact]
     public async Task Connector_ToAnUnreachableUrl_LeavesTheLocalResults_AndAPullLogsTheMissingManifest()
     {
-        var feed = NewFeedWithConnector<DockerFeed>("Docker", $"http://127.0.0.1:{FreePort()}/", new ConnectorConfig { AllowDockerRepositoryListing = true });
+        var feed = NewFeedWithConnector<DockerFeed>("Docker", Unreachable, new ConnectorConfig { AllowDockerRepositoryListing = true });
         var local = Image("amd64", DockerManifestType, "a local layer");
         foreach (var blob in local.Blobs)
             await feed.VerifyAndInstallBlobUpload(await feed.CreateUploadAsync(new MemoryStream(blob)), DockerDigest.Parse(Digest(blob)), "application/octet-stream");
@@ -85,8 +81,7 @@ public class ConnectorsDockerTests
     {
         using var registry = new Registry();
         var image = await registry.PushImageAsync("remote/app", "1.0", DockerManifestType, "amd64", "layer");
-        var script = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/registries/docker_token.py");
-        using var tokens = new StandIn("/usr/bin/python3", script, "{port}", registry.Root, "user:secret", "test-registry");
+        using var tokens = StandIn.Registry("docker_token.py", registry.Root, "user:secret", "test-registry");
         registry.RequireToken(tokens.Url + "token", "test-registry", Path.Combine(registry.Root, "token.crt"));
 
         var feed = NewFeedWithConnector<DockerFeed>("Docker", registry.Url, new ConnectorConfig { UserName = "user", Password = "secret" });

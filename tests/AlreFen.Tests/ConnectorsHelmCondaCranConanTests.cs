@@ -11,7 +11,6 @@ using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Conda;
 using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Helm;
-using Privobex.Serialization;
 using Xunit;
 using YamlDotNet.RepresentationModel;
 using Packages = AlreFen.Tests.FeedTypes3JobTests.Packages;
@@ -37,17 +36,6 @@ public class ConnectorsHelmCondaCranConanTests
             return m.ToArray();
         }
     }
-
-    /// <summary>A feed with a connector that caches what it pulls, the setting made as the web layer's feed settings make it.</summary>
-    private static T CachingFeed<T>(string type, string url, ConnectorConfig? config = null) where T : Feed
-    {
-        using var feed = NewFeedWithConnector<T>(type, url, config);
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
-        return (T)Feed.GetFeed(feed.FeedId)!;
-    }
-
-    /// <summary>An unreachable connector URL: a free loopback port that nothing listens on.</summary>
-    private static string Unreachable => $"http://127.0.0.1:{FreePort()}/";
 
     // ---- Helm ----
 
@@ -87,7 +75,7 @@ public class ConnectorsHelmCondaCranConanTests
         var remote = Chart("remchart", "2.0.0");
         HelmRepository(dir, remote, Chart("remchart", "1.0.0"));
         using var server = StandIn.StaticFiles(dir);
-        using var feed = CachingFeed<HelmFeed>("Helm", server.Url);
+        using var feed = NewFeedWithConnector<HelmFeed>("Helm", server.Url, cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Packages.HelmChart()));
 
         var all = await feed.SearchLatestPackagesAsync(null, 100, true);
@@ -114,15 +102,6 @@ public class ConnectorsHelmCondaCranConanTests
         Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
     }
 
-    /// <summary>Queues a feed download as the web layer does: its connection information in a temporary file.</summary>
-    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunDownloadAsync(FeedDownloadExecution execution, FeedType type, string url, params string[] names)
-    {
-        execution.ConnectionInfoId = Unique("download-");
-        var info = new FeedDownloadConnectionInfo { ConnectorType = type, Url = url, PackageNames = names };
-        DB.TemporaryFiles_WriteFile(execution.ConnectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
-        return RunAsync(execution);
-    }
-
     [Fact]
     public async Task Helm_DownloadExecutionImportsTheRepositoryCharts()
     {
@@ -131,7 +110,7 @@ public class ConnectorsHelmCondaCranConanTests
         using var server = StandIn.StaticFiles(dir);
         using var feed = NewFeed<HelmFeed>("Helm");
 
-        var (row, log) = await RunDownloadAsync(new HelmFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Helm, server.Url, "remchart");
+        var (row, log) = await RunFeedDownloadAsync(new HelmFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Helm, server.Url, "remchart");
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log));
         Assert.Contains(log, l => l.Text == "Import complete.");
         var stored = await ToListAsync(feed.GetLatestPackageVersionsAsync());
@@ -174,7 +153,7 @@ public class ConnectorsHelmCondaCranConanTests
         CranRepository(dir, DateTime.UtcNow.AddMinutes(-10), remote, CranSource("other", "0.1"));
         using var server = StandIn.StaticFiles(dir);
         // CondaMinCachePeriod (minutes) is also the CRAN index's refresh period
-        using var feed = CachingFeed<CranFeed>("CRAN", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 });
+        using var feed = NewFeedWithConnector<CranFeed>("CRAN", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 }, cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(CranSource("mypkg", "0.1.2")));
 
         var all = await feed.SearchLatestPackagesAsync(null, 100, true);
@@ -275,7 +254,7 @@ public class ConnectorsHelmCondaCranConanTests
         var dir = NewDir("conda-remote-");
         CondaChannel(dir, DateTime.UtcNow.AddMinutes(-10), CondaRemote);
         using var server = StandIn.StaticFiles(dir);
-        using var feed = CachingFeed<CondaFeed>("Conda", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 });
+        using var feed = NewFeedWithConnector<CondaFeed>("Conda", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 }, cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Packages.CondaTarBz2("0.9", "py_0")));
 
         var versions = await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Conda, "mycpkg")));
@@ -318,25 +297,13 @@ public class ConnectorsHelmCondaCranConanTests
         using var server = StandIn.StaticFiles(dir);
         using var feed = NewFeed<CondaFeed>("Conda");
 
-        var (row, log) = await RunDownloadAsync(new CondaFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Conda, server.Url);
+        var (row, log) = await RunFeedDownloadAsync(new CondaFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Conda, server.Url);
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log));
         var stored = await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Conda, "mycpkg"), null, false));
         Assert.Equal([("1.0.1", CondaArchiveFormat.TarBz2), ("1.0.2", CondaArchiveFormat.Conda)], stored.Select(p => (p.PUrl.Version, p.Manifest.Format)).Order());
     }
 
     // ---- Conan ----
-
-    /// <summary>A stand-in of stubs/registries, found from the test's folder up to the repository's root.</summary>
-    private static string StandInScript(string name)
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            var path = Path.Combine(dir.FullName, "stubs", "registries", name);
-            if (File.Exists(path))
-                return path;
-        }
-        throw new FileNotFoundException(name);
-    }
 
     private const string RRev = "0a1b2c3d4e5f60718293a4b5c6d7e8f9", OldRRev = "ffeeddccbbaa99887766554433221100", Pid = "4a5b6c7d8e9f00112233445566778899aabbccdd", PRev = "9f8e7d6c5b4a39281706f5e4d3c2b1a0";
 
@@ -370,9 +337,9 @@ public class ConnectorsHelmCondaCranConanTests
             [("conaninfo.txt", "[settings]\n    arch=x86_64\n    os=Linux\n[options]\n    shared=False\n"u8.ToArray()), ("conan_package.tgz", binary)]);
         var purl = ConanFeed.CreatePUrl(id, RRev, Pid, PRev, "conan_package.tgz");
         int feedId;
-        using (var server = new StandIn("/usr/bin/python3", StandInScript("conan_server.py"), "{port}", root))
+        using (var server = StandIn.Registry("conan_server.py", root))
         {
-            using var feed = CachingFeed<ConanFeed>("Conan", server.Url);
+            using var feed = NewFeedWithConnector<ConanFeed>("Conan", server.Url, cacheConnectors: true);
             feedId = feed.FeedId;
             var local = new ConanPackageId("fmt", "10.2.1");
             await feed.AddPackageAsync(new MemoryStream(ConanFile("fmt", "MIT")), InstallPackageOptions.Default, new PackageInstallContext { PUrl = ConanFeed.CreatePUrl(local, RRev, "conanfile.py") });

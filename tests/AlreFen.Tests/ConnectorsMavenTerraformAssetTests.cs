@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Text;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
@@ -7,7 +6,6 @@ using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.AlreFen.Feeds.Terraform;
-using Privobex.Serialization;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -19,17 +17,6 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class ConnectorsMavenTerraformAssetTests
 {
-    private static string StubFile(string name)
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            var path = Path.Combine(dir.FullName, "stubs", "registries", name);
-            if (File.Exists(path))
-                return path;
-        }
-        throw new FileNotFoundException(name);
-    }
-
     private static string Pom(string group, string artifact, string version) => $"""
         <?xml version="1.0" encoding="UTF-8"?>
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
@@ -51,22 +38,11 @@ public class ConnectorsMavenTerraformAssetTests
             File.WriteAllBytes(Path.Combine(dir, $"{a}-{v}.jar"), Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"), ($"{a}/Main.class", $"{a} {v}")));
             File.WriteAllBytes(Path.Combine(dir, $"{a}-{v}-sources.jar"), Zip(($"{a}/Main.java", $"class Main {{ /* {v} */ }}")));
         }
-        using var p = Process.Start("/usr/bin/python3", [StubFile("maven_layout.py"), root])!;
-        p.WaitForExit();
-        Assert.Equal(0, p.ExitCode);
+        Run("/usr/bin/python3", null, StandInScript("maven_layout.py"), root);
         return root;
     }
 
-    private static T WithCache<T>(T feed) where T : Feed
-    {
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
-        return (T)Feed.GetFeed(feed.FeedId)!;
-    }
-
     private static readonly PackageNameId Demo = new(FeedType.Maven2, "demo", "com.example");
-
-    /// <summary>A URL where nothing listens.</summary>
-    private static string Unreachable => $"http://127.0.0.1:{FreePort()}/";
 
     [Fact]
     public async Task Maven2_Connector_ListsSearchesDownloadsAndCaches()
@@ -74,7 +50,7 @@ public class ConnectorsMavenTerraformAssetTests
         var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
         var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
         using var standIn = StandIn.StaticFiles(repo);
-        var feed = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", standIn.Url));
+        var feed = NewFeedWithConnector<Maven2Feed>("Maven2", standIn.Url, cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
 
         var search = await feed.SearchLatestPackagesAsync("com.example/demo", 100, true);
@@ -94,7 +70,7 @@ public class ConnectorsMavenTerraformAssetTests
             Assert.Equal(jar, ReadAll(s!));
 
         // nothing listens: a search reports the connector's error, local packages still come
-        var down = WithCache(NewFeedWithConnector<Maven2Feed>("Maven2", Unreachable));
+        var down = NewFeedWithConnector<Maven2Feed>("Maven2", Unreachable, cacheConnectors: true);
         await down.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
         Assert.NotEmpty((await down.SearchLatestPackagesAsync("com.example/demo", 100, true)).Errors);
         Assert.Equal("0.9.0", (await ToListAsync(down.GetPackagesAsync(Demo))).Single().Version.ToString());
@@ -106,7 +82,7 @@ public class ConnectorsMavenTerraformAssetTests
         var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"));
         var jar = File.ReadAllBytes(Path.Combine(repo, "com/example/demo/1.1.0/demo-1.1.0.jar"));
         using var standIn = StandIn.StaticFiles(repo);
-        var feed = WithCache(NewFeedWithConnector<MavenFeed>("Maven", standIn.Url));
+        var feed = NewFeedWithConnector<MavenFeed>("Maven", standIn.Url, cacheConnectors: true);
         await feed.InstallPackageAsync("com.example", "demo", "0.9.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))));
 
         var found = (await feed.SearchAsync("com.example/demo")).Single();
@@ -123,7 +99,7 @@ public class ConnectorsMavenTerraformAssetTests
             Assert.Equal(jar, ReadAll(s!));
 
         // nothing listens: the feed's own artifact is still found (the connector reports no error of its own)
-        var down = WithCache(NewFeedWithConnector<MavenFeed>("Maven", Unreachable));
+        var down = NewFeedWithConnector<MavenFeed>("Maven", Unreachable, cacheConnectors: true);
         await down.InstallPackageAsync("com.example", "demo", "0.9.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))));
         Assert.Equal(["0.9.0"], (await down.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()));
     }
@@ -144,8 +120,8 @@ public class ConnectorsMavenTerraformAssetTests
     public async Task Terraform_Connector_ListsSearchesVersionsDownloadsAndCaches()
     {
         var root = TerraformModules(("acme", "vpc", "aws", "1.0.0"), ("acme", "vpc", "aws", "1.2.0"), ("acme", "dns", "google", "1.0.0"));
-        using var standIn = new StandIn("/usr/bin/python3", StubFile("terraform_registry.py"), "{port}", root);
-        var feed = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url));
+        using var standIn = StandIn.Registry("terraform_registry.py", root);
+        var feed = NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url, cacheConnectors: true);
         var localModule = Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""));
         await feed.AddPackageAsync(new MemoryStream(localModule));
 
@@ -168,20 +144,11 @@ public class ConnectorsMavenTerraformAssetTests
             Assert.NotNull(new System.IO.Compression.ZipArchive(s!).GetEntry("package/main.tf"));
 
         // nothing listens: local modules still come, with the connector's error
-        var down = WithCache(NewFeedWithConnector<TerraformFeed>("Terraform", Unreachable));
+        var down = NewFeedWithConnector<TerraformFeed>("Terraform", Unreachable, cacheConnectors: true);
         await down.AddPackageAsync(new MemoryStream(localModule));
         var unreachable = await down.SearchLatestPackagesAsync("net", 100, true);
         Assert.Equal("net.aws", unreachable.Results.SelectMany(r => r).Single().PUrl.Name.Name);
         Assert.NotEmpty(unreachable.Errors);
-    }
-
-    /// <summary>Connection info in TemporaryFiles as the web layer leaves it, then the downloader's queued row run by the dispatcher.</summary>
-    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> DownloadAsync(FeedDownloadExecution execution, FeedType type, string url, string[]? names)
-    {
-        execution.ConnectionInfoId = Unique("conn-");
-        var info = new FeedDownloadConnectionInfo { ConnectorType = type, Url = url, PackageNames = names! };
-        DB.TemporaryFiles_WriteFile(execution.ConnectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
-        return RunAsync(execution);
     }
 
     [Fact]
@@ -193,15 +160,15 @@ public class ConnectorsMavenTerraformAssetTests
         var tool = new PackageNameId(FeedType.Maven2, "tool", "com.example");
         async Task<List<string>> Files(PackageNameId name) => (await ToListAsync(feed.GetPackagesAsync(name, includeConnectors: false))).Select(p => p.PUrl.ToString()).Order().ToList();
 
-        var (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven2, standIn.Url, ["com.example/demo"]);
+        var (_, log) = await RunFeedDownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven2, standIn.Url, ["com.example/demo"]);
         Assert.Equal(6, (await Files(Demo)).Count); // pom, jar and sources jar of both versions
         Assert.Empty(await Files(tool));
 
-        (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven2, standIn.Url, null);
+        (_, log) = await RunFeedDownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven2, standIn.Url, null);
         Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
         Assert.Empty(await Files(tool));
 
-        (_, log) = await DownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven2, standIn.Url, null);
+        (_, log) = await RunFeedDownloadAsync(new Maven2FeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven2, standIn.Url, null);
         Assert.Contains(log, l => l.Text.Contains("Import complete."));
         Assert.Equal(3, (await Files(tool)).Count);
         Assert.Equal(6, (await Files(Demo)).Count);
@@ -216,24 +183,17 @@ public class ConnectorsMavenTerraformAssetTests
         List<string> Files(string artifact) => DB.Context.Default.MavenArtifacts_GetArtifactFiles(feed.FeedId, "com.example", artifact, null!)
             .Select(f => $"{f.Version_Text}/{f.FileName_Text}{f.File_Type}").Order().ToList();
 
-        var (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven, standIn.Url, ["com.example:demo"]);
+        var (_, log) = await RunFeedDownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven, standIn.Url, ["com.example:demo"]);
         Assert.Equal(["1.0.0/demo-1.0.0-sources.jar", "1.0.0/demo-1.0.0.jar", "1.0.0/demo-1.0.0.pom", "1.1.0/demo-1.1.0-sources.jar", "1.1.0/demo-1.1.0.jar", "1.1.0/demo-1.1.0.pom"], Files("demo"));
         Assert.Empty(Files("tool"));
 
-        (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven, standIn.Url, null);
+        (_, log) = await RunFeedDownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 2 }, FeedType.Maven, standIn.Url, null);
         Assert.Contains(log, l => l.Text.Contains("more than the maximum configured number of packages (2)"));
         Assert.Empty(Files("tool"));
 
-        (_, log) = await DownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven, standIn.Url, null);
+        (_, log) = await RunFeedDownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = 3, Overwrite = true }, FeedType.Maven, standIn.Url, null);
         Assert.Contains(log, l => l.Text.Contains("Import complete."));
         Assert.Equal(["1.0.0/tool-1.0.0-sources.jar", "1.0.0/tool-1.0.0.jar", "1.0.0/tool-1.0.0.pom"], Files("tool"));
         Assert.Equal(6, Files("demo").Count);
-    }
-
-    private static byte[] ReadAll(Stream s)
-    {
-        var ms = new MemoryStream();
-        s.CopyTo(ms);
-        return ms.ToArray();
     }
 }

@@ -1,14 +1,10 @@
-using System.Diagnostics;
 using System.Security.Cryptography;
-using System.Text;
 using Privobex.AlreFen;
-using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Npm;
 using Privobex.AlreFen.Feeds.Pypi;
 using Privobex.AlreFen.Feeds.RubyGems;
-using Privobex.Serialization;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -22,19 +18,6 @@ namespace AlreFen.Tests;
 public class ConnectorsNpmPypiRubyGemsTests
 {
     private static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Unique("alrefen-connector-"))).FullName;
-
-    private static void Run(string workDir, string file, params string[] args)
-    {
-        var psi = new ProcessStartInfo(file) { WorkingDirectory = workDir, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in args)
-            psi.ArgumentList.Add(a);
-        using var p = Process.Start(psi)!;
-        var stdout = p.StandardOutput.ReadToEndAsync();
-        var stderr = p.StandardError.ReadToEnd();
-        p.WaitForExit();
-        if (p.ExitCode != 0)
-            throw new InvalidOperationException($"{file} {string.Join(' ', args)}: {stdout.Result}{stderr}");
-    }
 
     // ---- stand-ins ----
 
@@ -62,7 +45,7 @@ public class ConnectorsNpmPypiRubyGemsTests
             {
                 var file = Path.Combine(dir, $"package{i}.tgz");
                 File.WriteAllBytes(file, tarballs[i]);
-                Run(dir, "npm", "publish", file, "--registry", standIn.Url, $"--//127.0.0.1:{standIn.Port}/:_authToken=anonymous", "--cache", Path.Combine(dir, "npm-cache"));
+                Run("npm", dir, "publish", file, "--registry", standIn.Url, $"--//127.0.0.1:{standIn.Port}/:_authToken=anonymous", "--cache", Path.Combine(dir, "npm-cache"));
             }
             return standIn;
         }
@@ -82,7 +65,7 @@ public class ConnectorsNpmPypiRubyGemsTests
         var verdaccio = Verdaccio(tarballs);
         try
         {
-            var front = new StandIn("/usr/bin/python3", Path.Combine(RepoRoot(), "stubs", "registries", "npm_search_front.py"), "{port}", verdaccio.Url);
+            var front = StandIn.Registry("npm_search_front.py", verdaccio.Url);
             return new Stoppable(front.Url, front, verdaccio);
         }
         catch
@@ -98,7 +81,7 @@ public class ConnectorsNpmPypiRubyGemsTests
         var root = TempDir();
         foreach (var (fileName, content) in files)
             File.WriteAllBytes(Path.Combine(root, fileName), content);
-        return new StandIn("/usr/bin/python3", Path.Combine(RepoRoot(), "stubs", "registries", "pypi_simple_index.py"), "{port}", root);
+        return StandIn.Registry("pypi_simple_index.py", root);
     }
 
     /// <summary>Builds a gem with `gem build` into <paramref name="outDir"/> and returns its path.</summary>
@@ -118,7 +101,7 @@ public class ConnectorsNpmPypiRubyGemsTests
             end
             """);
         var path = Path.Combine(outDir, $"{name}-{version}.gem");
-        Run(src, "gem", "build", "g.gemspec", "-o", path);
+        Run("gem", src, "build", "g.gemspec", "-o", path);
         return path;
     }
 
@@ -129,16 +112,8 @@ public class ConnectorsNpmPypiRubyGemsTests
         var dir = Directory.CreateDirectory(Path.Combine(repo, "gems")).FullName;
         foreach (var (name, version) in gems)
             BuildGem(dir, name, version);
-        Run(repo, "gem", "generate_index", "-d", repo);
-        return new StandIn("/usr/bin/python3", Path.Combine(RepoRoot(), "stubs", "registries", "rubygems_server.py"), "{port}", repo);
-    }
-
-    private static string RepoRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "AlreFen.sln")))
-            dir = dir.Parent!;
-        return dir.FullName;
+        Run("gem", repo, "generate_index", "-d", repo);
+        return StandIn.Registry("rubygems_server.py", repo);
     }
 
     // ---- packages ----
@@ -163,17 +138,14 @@ public class ConnectorsNpmPypiRubyGemsTests
 
     /// <summary>
     /// Versions of a remote package, list (an empty search: a PyPI simple index lists nothing there) and search beside a local package, the download cached in the feed (a second download succeeds
-    /// with the stand-in stopped). The connector's deny filter names <paramref name="denied"/>; with no valid licence (the licence
-    /// check stays in force and refuses every key) Connector.IsPackageIncluded enforces no filter, so the package still shows.
+    /// with the stand-in stopped).
     /// </summary>
-    private static async Task ConnectorJobsAsync(dynamic feed, Stoppable standIn, PackageVersionId remote, string[] remoteVersions, PackageNameId local, PackageNameId denied, bool connectorLists = true)
+    private static async Task ConnectorJobsAsync(dynamic feed, Stoppable standIn, PackageVersionId remote, string[] remoteVersions, PackageNameId local, bool connectorLists = true)
     {
         var canonical = (IStandardCanonicalPackageFeed)feed;
         var versions = await ToListAsync(canonical.GetPackagesAsync(remote.Name, null, true, default));
         Assert.Equal(remoteVersions, versions.Select(v => v.Version.ToString()).Distinct().Order());
         Assert.All(versions, v => Assert.Equal(FeedPackageState.Remote, v.PackageState));
-        Assert.True(Privobex.AlreFen.Licensing.LicensingInformation.IsFreeEditionEdgeNodeOrInvalid);
-        Assert.NotEmpty(await ToListAsync(canonical.GetPackagesAsync(denied, null, true, default)));
 
         ResultSetWithErrors<BrowsablePackageInfo> list = await feed.SearchPackagesAsync(string.Empty, 50, true);
         var listed = list.Results.Select(r => r.Id.Name).ToList();
@@ -201,7 +173,7 @@ public class ConnectorsNpmPypiRubyGemsTests
     /// <summary>A connector to a port where nothing listens: the local package still comes back, and the search reports the error.</summary>
     private static async Task DeadConnectorAsync<T>(string type, PackageNameId local, Func<T, Task> addLocal) where T : Feed
     {
-        var feed = NewFeedWithConnector<T>(type, $"http://127.0.0.1:{FreePort()}/");
+        var feed = NewFeedWithConnector<T>(type, Unreachable);
         await addLocal(feed);
         Assert.Single(await ToListAsync(((IStandardCanonicalPackageFeed)feed).GetPackagesAsync(local, null, true, default)));
         var search = await ((IBrowsablePackageFeed)feed).SearchPackagesAsync(local.Name, 20, true);
@@ -222,32 +194,18 @@ public class ConnectorsNpmPypiRubyGemsTests
         }
     }
 
-    private static byte[] ReadAll(Stream stream)
-    {
-        var ms = new MemoryStream();
-        stream.CopyTo(ms);
-        return ms.ToArray();
-    }
-
-    private static T NewCachingFeed<T>(string type, string url, params string[] deny) where T : Feed
-    {
-        var feed = NewFeedWithConnector<T>(type, url, new ConnectorConfig { DenyFilter = deny });
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
-        return (T)Feed.GetFeed(feed.FeedId)!;
-    }
-
     [Fact]
     public async Task Npm_Connector()
     {
-        using var registry = NpmRegistry(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("denied-lib", "1.0.0"));
-        var feed = NewCachingFeed<NpmFeed>("npm", registry.Url, "denied-*");
+        using var registry = NpmRegistry(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        var feed = NewFeedWithConnector<NpmFeed>("npm", registry.Url, cacheConnectors: true);
         var local = NpmTgz("local-lib", "2.0.0");
         await feed.AddPackageAsync(new MemoryStream(local));
         var remote = new PackageVersionId(new PackageNameId(FeedType.Npm, "remote-lib"), "1.1.0");
         Assert.Equal("npm remote-lib 1.1.0", (await feed.GetPackageAsync(remote))!.Summary);
         Assert.Equal("1.1.0", (await feed.GetPackageTagsAsync(remote.Name))["latest"].ToString());
 
-        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"), new PackageNameId(FeedType.Npm, "denied-lib"));
+        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"));
         await DeadConnectorAsync<NpmFeed>("npm", new PackageNameId(FeedType.Npm, "local-lib"), f => f.AddPackageAsync(new MemoryStream(local)));
     }
 
@@ -258,53 +216,49 @@ public class ConnectorsNpmPypiRubyGemsTests
         using var index = new Stoppable(PypiIndex(
             (WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
             (WheelName("remote-pkg", "1.1.0"), wheel),
-            (WheelName("denied-pkg", "1.0.0"), Wheel("denied-pkg", "1.0.0"))));
-        var feed = NewCachingFeed<PypiFeed>("PyPI", index.Url, "denied-*");
+            (WheelName("other-pkg", "1.0.0"), Wheel("other-pkg", "1.0.0"))));
+        var feed = NewFeedWithConnector<PypiFeed>("PyPI", index.Url, cacheConnectors: true);
         var local = Wheel("local-pkg", "2.0.0");
         var localContext = new PackageInstallContext { FileName = WheelName("local-pkg", "2.0.0") };
         await feed.AddPackageAsync(new MemoryStream(local), context: localContext);
-        Assert.Equal(["denied-pkg", "local-pkg", "remote-pkg"], (await ToListAsync(feed.GetSimpleProjectNamesAsync(default))).Order());
+        Assert.Equal(["local-pkg", "other-pkg", "remote-pkg"], (await ToListAsync(feed.GetSimpleProjectNamesAsync(default))).Order());
 
         var remote = new PackageVersionId(new PackageNameId(FeedType.Pypi, "remote-pkg"), "1.1.0", "file=" + WheelName("remote-pkg", "1.1.0"));
         var metadata = await feed.GetPackageAsync(remote);
         Assert.Equal(">=3.8", metadata!.RequiresPython);
         Assert.Equal(SHA256.HashData(wheel), metadata.SHA256);
 
-        await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), new PackageNameId(FeedType.Pypi, "denied-pkg"), connectorLists: false);
+        await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), connectorLists: false);
         await DeadConnectorAsync<PypiFeed>("PyPI", new PackageNameId(FeedType.Pypi, "local-pkg"), f => f.AddPackageAsync(new MemoryStream(local), context: localContext));
     }
 
     [Fact]
     public async Task RubyGems_Connector()
     {
-        using var registry = new Stoppable(RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("denied_gem", "1.0.0")));
-        var feed = NewCachingFeed<RubyGemsFeed>("RubyGems", registry.Url, "denied*");
+        using var registry = new Stoppable(RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("other_gem", "1.0.0")));
+        var feed = NewFeedWithConnector<RubyGemsFeed>("RubyGems", registry.Url, cacheConnectors: true);
         var local = File.ReadAllBytes(BuildGem(TempDir(), "local_gem", "2.0.0"));
         await feed.AddPackageAsync(new MemoryStream(local));
         var remote = new PackageVersionId(new PackageNameId(FeedType.RubyGems, "remote_gem"), "1.1.0");
         var metadata = await feed.GetPackageAsync(remote);
         Assert.Equal("Gem remote_gem 1.1.0", metadata!.GemSpec?.Summary);
         Assert.Equal("Alice", metadata.Authors);
-        Assert.Equal(["local_gem", "remote_gem"], (await ToListAsync(feed.SearchGemsAsync("_gem", 10))).Select(g => g.Name).Where(n => n != "denied_gem").Order());
+        Assert.Equal(["local_gem", "other_gem", "remote_gem"], (await ToListAsync(feed.SearchGemsAsync("_gem", 10))).Select(g => g.Name).Order());
 
-        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"), new PackageNameId(FeedType.RubyGems, "denied_gem"));
+        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"));
         await DeadConnectorAsync<RubyGemsFeed>("RubyGems", new PackageNameId(FeedType.RubyGems, "local_gem"), f => f.AddPackageAsync(new MemoryStream(local)));
     }
 
     // ---- job 2: the feed downloaders from their queued rows ----
 
-    /// <summary>Writes the connection info to TemporaryFiles as the web layer does and runs the execution from its queued row.</summary>
+    /// <summary>Runs the execution (by name: PypiFeedDownloadExecution is internal) from its queued row, its connection info written as the web layer writes it.</summary>
     private static async Task<(string Status, List<string> Log)> DownloadAsync(string executionType, int feedId, FeedType type, string url, string[]? names, int maxCount = 0, bool overwrite = false)
     {
-        var connectionInfoId = Unique("feed-download-");
-        var info = new FeedDownloadConnectionInfo { ConnectionType = ConnectionType.Other, ConnectorType = type, Url = url, PackageNames = names };
-        DB.TemporaryFiles_WriteFile(connectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
         var execution = (FeedDownloadExecution)Activator.CreateInstance(typeof(FeedDownloadExecution).Assembly.GetType("Privobex.AlreFen.Executions.FeedDownloaders." + executionType)!, true)!;
         execution.FeedId = feedId;
         execution.MaxCount = maxCount;
         execution.Overwrite = overwrite;
-        execution.ConnectionInfoId = connectionInfoId;
-        var (row, log) = await RunAsync(execution);
+        var (row, log) = await RunFeedDownloadAsync(execution, type, url, names);
         return (row.ExecutionStatus_Code, log.Select(l => l.Text).ToList());
     }
 

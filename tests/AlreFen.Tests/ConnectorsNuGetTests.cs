@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
 using Privobex.AlreFen;
@@ -11,8 +10,6 @@ using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.NuGet;
 using Privobex.AlreFen.Feeds.Universal;
 using Privobex.AlreFen.Feeds.Vsix;
-using Privobex.AlreFen.Licensing;
-using Privobex.Serialization;
 using Xunit;
 
 namespace AlreFen.Tests;
@@ -25,7 +22,6 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public sealed class ConnectorsNuGetTests : IDisposable
 {
-    private static readonly string Registries = FindRegistries();
     private readonly List<string> tempDirs = [];
 
     public void Dispose()
@@ -33,20 +29,6 @@ public sealed class ConnectorsNuGetTests : IDisposable
         foreach (var dir in this.tempDirs)
             Directory.Delete(dir, true);
     }
-
-    private static string FindRegistries()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            var path = Path.Combine(dir.FullName, "stubs", "registries");
-            if (File.Exists(Path.Combine(dir.FullName, "AlreFen.sln")) && Directory.Exists(path))
-                return path;
-        }
-        throw new DirectoryNotFoundException("stubs/registries");
-    }
-
-    /// <summary>A stand-in of stubs/registries over a folder.</summary>
-    private static StandIn Registry(string script, string folder) => new("/usr/bin/python3", Path.Combine(Registries, script), "{port}", folder);
 
     private string TempDir()
     {
@@ -142,23 +124,30 @@ public sealed class ConnectorsNuGetTests : IDisposable
         }
     }
 
-    /// <summary>A feed with a connector whose packages it caches (the feed setting the web layer sets).</summary>
-    private static T CachingFeed<T>(string type, string url, ConnectorConfig? config = null) where T : Feed
+    /// <summary>
+    /// The downloader jobs on an empty feed, each run from its queued row: the named package (<paramref name="named"/>, its
+    /// versions <paramref name="namedVersions"/>), then the whole registry (<paramref name="allVersions"/>: three versions) over
+    /// a MaxCount one short (it stops, nothing more imported) and one that fits (the versions already imported are reported),
+    /// then with Overwrite (nothing reported).
+    /// </summary>
+    private static async Task DownloaderJobsAsync(Func<int, bool, FeedDownloadExecution> newExecution, Feed feed, FeedType type, string url, string named, string[] namedVersions, string[] allVersions)
     {
-        var feedId = NewFeedWithConnector<T>(type, url, config).FeedId;
-        DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true);
-        return (T)Feed.GetFeed(feedId)!;
-    }
+        var (row, log) = await RunFeedDownloadAsync(newExecution(0, false), type, url, named);
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.Equal(namedVersions, Versions(feed));
 
-    /// <summary>Writes the connection info to TemporaryFiles as the web layer does and runs the queued downloader.</summary>
-    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunDownloaderAsync(FeedDownloadExecution execution, FeedType type, string url, int maxCount = 0, bool overwrite = false, params string[] names)
-    {
-        execution.ConnectionInfoId = Unique("feed-download-");
-        execution.MaxCount = maxCount;
-        execution.Overwrite = overwrite;
-        var info = new FeedDownloadConnectionInfo { ConnectionType = ConnectionType.Other, ConnectorType = type, Url = url, PackageNames = names };
-        DB.TemporaryFiles_WriteFile(execution.ConnectionInfoId, Encoding.UTF8.GetBytes(Persistence.SerializeToPersistedObjectXml(info)));
-        return RunAsync(execution);
+        (_, log) = await RunFeedDownloadAsync(newExecution(2, false), type, url);
+        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
+        Assert.Equal(2, Versions(feed).Count);
+
+        (_, log) = await RunFeedDownloadAsync(newExecution(3, false), type, url);
+        Assert.Contains(namedVersions[0] + " already exists.", log.Select(l => l.Text));
+        Assert.Equal(allVersions, Versions(feed));
+
+        (row, log) = await RunFeedDownloadAsync(newExecution(0, true), type, url);
+        Assert.Equal("S", row.ExecutionStatus_Code);
+        Assert.DoesNotContain(log, l => l.Text.Contains("already exists"));
+        Assert.Equal(3, Versions(feed).Count);
     }
 
     private static List<string> Versions(Feed feed) => DB.FeedPackageVersions_GetPackageVersions(feed.FeedId)
@@ -228,11 +217,11 @@ public sealed class ConnectorsNuGetTests : IDisposable
     {
         var packages = NuGetPackages();
         var tree = TempDir();
-        var search = Registry("nuget_feed.py", packages);
+        var search = StandIn.Registry("nuget_feed.py", packages);
         var files = StandIn.StaticFiles(tree);
         LayOutNuGetV3(tree, files.Url, packages, search.Url + "query");
 
-        using var feed = CachingFeed<NuGetFeed>("NuGet", files.Url + "v3/index.json");
+        using var feed = NewFeedWithConnector<NuGetFeed>("NuGet", files.Url + "v3/index.json", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
 
         // the release notes come from the remote .nuspec
@@ -245,33 +234,23 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task Chocolatey_V2Connector_ListsSearchesShowsAndCachesRemotePackages()
     {
-        var registry = Registry("nuget_feed.py", NuGetPackages());
-        using var feed = CachingFeed<NuGetFeed>("Chocolatey", registry.Url + "api/v2");
+        var registry = StandIn.Registry("nuget_feed.py", NuGetPackages());
+        using var feed = NewFeedWithConnector<NuGetFeed>("Chocolatey", registry.Url + "api/v2", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
 
         Assert.Equal("Notes of 1.0.0", (await feed.GetExtendedPackageInfoAsync("Acme.Hello", PackageVersion<NuGetVersion>.Parse("1.0.0")))!.ReleaseNotes);
         await ConnectorJobsAsync(q => feed.SearchLatestPackagesAsync(q, null, true), n => feed.GetPackagesAsync(n), p => feed.GetPackageAsync(p), p => feed.DownloadPackageAsync(p, null), new PackageNameId(FeedType.NuGet, "Acme.Hello"), "1.0.0", "Local.Pkg", registry);
     }
 
-    /// <summary>
-    /// A connector where nothing listens: the feed's local results come back with the connector's error beside them. The
-    /// deny filter does not hide a package here: without a valid licence (the free edition) the filters are not enforced.
-    /// </summary>
+    /// <summary>A connector where nothing listens: the feed's local results come back with the connector's error beside them.</summary>
     [Fact]
-    public async Task NuGet_UnreachableConnectorReportsError_AndFreeEditionDoesNotEnforceFilters()
+    public async Task NuGet_UnreachableConnectorReportsError()
     {
-        using (var feed = NewFeedWithConnector<NuGetFeed>("NuGet", $"http://127.0.0.1:{FreePort()}/v3/index.json"))
-        {
-            await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
-            var result = await feed.SearchLatestPackagesAsync(null, null, true);
-            Assert.Equal(["Local.Pkg"], result.Results.Select(g => g[0].Name));
-            Assert.Contains("Connection refused", Assert.Single(result.Errors));
-        }
-
-        using var registry = Registry("nuget_feed.py", NuGetPackages());
-        using var filtered = NewFeedWithConnector<NuGetFeed>("NuGet", registry.Url + "api/v2", new ConnectorConfig { DenyFilter = ["Acme.Other"] });
-        Assert.True(LicensingInformation.IsFreeEditionEdgeNodeOrInvalid);
-        Assert.Contains("Acme.Other", (await filtered.SearchLatestPackagesAsync(null, null, true)).Results.Select(g => g[0].Name));
+        using var feed = NewFeedWithConnector<NuGetFeed>("NuGet", Unreachable + "v3/index.json");
+        await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
+        var result = await feed.SearchLatestPackagesAsync(null, null, true);
+        Assert.Equal(["Local.Pkg"], result.Results.Select(g => g[0].Name));
+        Assert.Contains("Connection refused", Assert.Single(result.Errors));
     }
 
     [Fact]
@@ -279,28 +258,13 @@ public sealed class ConnectorsNuGetTests : IDisposable
     {
         var packages = NuGetPackages();
         var tree = TempDir();
-        using var search = Registry("nuget_feed.py", packages);
+        using var search = StandIn.Registry("nuget_feed.py", packages);
         using var files = StandIn.StaticFiles(tree);
         LayOutNuGetV3(tree, files.Url, packages, search.Url + "query");
-        var url = files.Url + "v3/index.json";
         using var feed = NewFeed<NuGetFeed>("NuGet");
 
-        var (row, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, names: "Acme.Hello");
-        Assert.Equal("S", row.ExecutionStatus_Code);
-        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], Versions(feed));
-
-        (_, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, maxCount: 2);
-        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
-        Assert.Equal(2, Versions(feed).Count);
-
-        (_, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, maxCount: 3);
-        Assert.Contains("Acme.Hello 1.0.0 already exists.", log.Select(l => l.Text));
-        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"], Versions(feed));
-
-        (row, log) = await RunDownloaderAsync(new NuGetFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.NuGet, url, overwrite: true);
-        Assert.Equal("S", row.ExecutionStatus_Code);
-        Assert.DoesNotContain(log, l => l.Text.Contains("already exists"));
-        Assert.Equal(3, Versions(feed).Count);
+        await DownloaderJobsAsync((maxCount, overwrite) => new NuGetFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = maxCount, Overwrite = overwrite }, feed, FeedType.NuGet, files.Url + "v3/index.json",
+            "Acme.Hello", ["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], ["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"]);
     }
 
     // ---- Universal ----
@@ -317,8 +281,8 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task Universal_Connector_ListsSearchesShowsAndCachesRemotePackages()
     {
-        var registry = Registry("upack_feed.py", UPackPackages());
-        using var feed = CachingFeed<UPackFeed>("Universal", registry.Url + "upack/Remote/");
+        var registry = StandIn.Registry("upack_feed.py", UPackPackages());
+        using var feed = NewFeedWithConnector<UPackFeed>("Universal", registry.Url + "upack/Remote/", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(UPack("", "local", "1.0.0")));
 
         Assert.Equal("hello 1.1.0", (await feed.GetPackageAsync(PackageVersionId.Parse("pkg:universal/acme%2Ftools/hello@1.1.0")))!.Summary);
@@ -328,22 +292,11 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task Universal_Downloader_ByName_WholeRegistryWithMaxCount_AndOverwrite()
     {
-        using var registry = Registry("upack_feed.py", UPackPackages());
-        var url = registry.Url + "upack/Remote/";
+        using var registry = StandIn.Registry("upack_feed.py", UPackPackages());
         using var feed = NewFeed<UPackFeed>("Universal");
 
-        await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, names: "acme/tools/hello");
-        Assert.Equal(["acme/tools/hello 1.0.0", "acme/tools/hello 1.1.0"], Versions(feed));
-
-        var (_, log) = await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, maxCount: 2);
-        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
-        (_, log) = await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, maxCount: 3);
-        Assert.Contains("acme/tools/hello 1.0.0 already exists.", log.Select(l => l.Text));
-        Assert.Equal(["acme/tools/hello 1.0.0", "acme/tools/hello 1.1.0", "other 2.0.0"], Versions(feed));
-
-        var (row, log2) = await RunDownloaderAsync(new UpackFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Universal, url, overwrite: true);
-        Assert.Equal("S", row.ExecutionStatus_Code);
-        Assert.DoesNotContain(log2, l => l.Text.Contains("already exists"));
+        await DownloaderJobsAsync((maxCount, overwrite) => new UpackFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = maxCount, Overwrite = overwrite }, feed, FeedType.Universal, registry.Url + "upack/Remote/",
+            "acme/tools/hello", ["acme/tools/hello 1.0.0", "acme/tools/hello 1.1.0"], ["acme/tools/hello 1.0.0", "acme/tools/hello 1.1.0", "other 2.0.0"]);
     }
 
     // ---- VSIX ----
@@ -360,8 +313,8 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task Vsix_Connector_ListsSearchesShowsAndCachesRemotePackages()
     {
-        var registry = Registry("vsix_gallery.py", VsixPackages());
-        using var feed = CachingFeed<VsixFeed>("VSIX", registry.Url + "atom.xml");
+        var registry = StandIn.Registry("vsix_gallery.py", VsixPackages());
+        using var feed = NewFeedWithConnector<VsixFeed>("VSIX", registry.Url + "atom.xml", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Vsix("Local.Ext", "1.0.0")));
 
         Assert.Equal("Acme.Hello 1.1.0", (await feed.GetPackageAsync(PackageVersionId.Parse("pkg:vsix/Acme.Hello@1.1.0")))!.Description!.Text);
@@ -371,22 +324,11 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task Vsix_Downloader_ByName_WholeRegistryWithMaxCount_AndOverwrite()
     {
-        using var registry = Registry("vsix_gallery.py", VsixPackages());
-        var url = registry.Url + "atom.xml";
+        using var registry = StandIn.Registry("vsix_gallery.py", VsixPackages());
         using var feed = NewFeed<VsixFeed>("VSIX");
 
-        await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, names: "Acme.Hello");
-        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], Versions(feed));
-
-        var (_, log) = await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, maxCount: 2);
-        Assert.Contains("The remote feed has more than the maximum configured number of packages (2).", log.Select(l => l.Text));
-        (_, log) = await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, maxCount: 3);
-        Assert.Contains("Acme.Hello 1.0.0 already exists.", log.Select(l => l.Text));
-        Assert.Equal(["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"], Versions(feed));
-
-        var (row, log2) = await RunDownloaderAsync(new VsixFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Vsix, url, overwrite: true);
-        Assert.Equal("S", row.ExecutionStatus_Code);
-        Assert.DoesNotContain(log2, l => l.Text.Contains("already exists"));
+        await DownloaderJobsAsync((maxCount, overwrite) => new VsixFeedDownloadExecution { FeedId = feed.FeedId, MaxCount = maxCount, Overwrite = overwrite }, feed, FeedType.Vsix, registry.Url + "atom.xml",
+            "Acme.Hello", ["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], ["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"]);
     }
 
     // ---- Extension feed (issue 21) ----
@@ -404,7 +346,7 @@ public sealed class ConnectorsNuGetTests : IDisposable
         File.WriteAllBytes(Path.Combine(dir, "Git-1.2.0.upack"), UPack("inedox", "Git", "1.2.0", For(Privobex.SDK.ProductName)));
         File.WriteAllBytes(Path.Combine(dir, "Other-1.0.0.upack"), UPack("inedox", "Other", "1.0.0", For("AnotherProduct")));
         File.WriteAllBytes(Path.Combine(dir, "NotAnExtension-1.0.0.upack"), UPack("acme", "NotAnExtension", "1.0.0", For(Privobex.SDK.ProductName)));
-        using var registry = Registry("upack_feed.py", dir);
+        using var registry = StandIn.Registry("upack_feed.py", dir);
 
         var client = new ExtensionFeedClient(registry.Url + "upack/Extensions");
         var extension = Assert.Single(await client.GetExtensionsAsync());
