@@ -19,20 +19,6 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class FeedImporterTests
 {
-    private static string StandInPath(string file)
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            var path = Path.Combine(dir.FullName, "stubs", "registries", file);
-            if (File.Exists(path))
-                return path;
-        }
-        throw new FileNotFoundException(file);
-    }
-
-    private static StandIn StartStandIn(string file, string root, params string[] args)
-        => new("/usr/bin/python3", [StandInPath(file), "{port}", root, .. args]);
-
     /// <summary>The credentials row as the web layer saves it, and the import of the feed, queued.</summary>
     private static int QueueImport(Feed feed, FeedImportService service, object options)
     {
@@ -107,7 +93,7 @@ public class FeedImporterTests
     {
         var root = Folder(null, "apps", ("hello-1.0.0.upack", UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", UPack("acme", "tool", "2.0.0")));
         Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("Acme.Lib.1.2.0.nupkg", Nupkg("Acme.Lib", "1.2.0")));
-        using var server = StartStandIn("alrefen_api.py", root, "--api-key", "secret");
+        using var server = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
 
         var universal = NewFeed<Feed>("Universal");
         var (row, log) = await ImportAsync(universal, new AlreFenImportService { ServiceUrl = server.Url, APIKey = "secret" }, new AlreFenImportOptions { FeedName = "apps" });
@@ -128,7 +114,7 @@ public class FeedImporterTests
         Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
             ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
         Folder(root, "composer-local", ("acme/widget-1.2.0.zip", ComposerZip("acme/widget")));
-        using var server = StartStandIn("artifactory_api.py", root, "--user", "reader", "--password", "pw");
+        using var server = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
         var service = new ArtifactoryImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
 
         var debian = NewFeed<Feed>("Debian2");
@@ -161,9 +147,9 @@ public class FeedImporterTests
     public async Task WrongCredentials_EndTheImportWithTheErrorLogged()
     {
         var root = Folder(null, "repo", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")));
-        using var alrefen = StartStandIn("alrefen_api.py", root, "--api-key", "secret");
-        using var artifactory = StartStandIn("artifactory_api.py", root, "--user", "reader", "--password", "pw");
-        using var sona = StartStandIn("sona_api.py", root, "--user", "reader", "--password", "pw");
+        using var alrefen = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
+        using var artifactory = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
+        using var sona = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw");
         foreach (var (service, options) in new (FeedImportService, object)[]
         {
             (new AlreFenImportService { ServiceUrl = alrefen.Url, APIKey = "wrong" }, new AlreFenImportOptions { FeedName = "repo" }),
@@ -183,7 +169,7 @@ public class FeedImporterTests
     public async Task AlreFenImport_NeedsRelease23OrLater()
     {
         var root = Folder(null, "apps", ("hello-1.0.0.upack", UPack("acme", "hello", "1.0.0")));
-        using var server = StartStandIn("alrefen_api.py", root, "--release", "22.3.5");
+        using var server = StandIn.Registry("alrefen_api.py", root, "--release", "22.3.5");
         var (row, log) = await ImportAsync(NewFeed<Feed>("Universal"), new AlreFenImportService { ServiceUrl = server.Url }, new AlreFenImportOptions { FeedName = "apps" });
         Assert.Equal("E", row.ExecutionStatus_Code);
         Assert.Contains(log, l => l.Level == 30 && l.Text.StartsWith("AlreFen version 22.3.5 is not supported."));
@@ -201,7 +187,7 @@ public class FeedImporterTests
         Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", Wheel("foo_bar", "1.0.0")), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", Wheel("foo_bar", "1.1.0")));
         Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
         Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", Crate("hello", "0.1.0")));
-        using var server = StartStandIn("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
+        using var server = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
         var service = new SonaImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
 
         foreach (var (type, repository, expected) in new (string, string, string[])[]
@@ -229,7 +215,7 @@ public class FeedImporterTests
         var root = Folder(null, "shared", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("_upstream/Newtonsoft.Json.13.0.1.nupkg", Nupkg("Newtonsoft.Json", "13.0.1")),
             ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")));
         var certs = Directory.CreateTempSubdirectory("alrefen-azure-certs-").FullName;
-        using var server = StartStandIn("azure_api.py", root, certs, "acme", "pat123");
+        using var server = StandIn.Registry("azure_api.py", root, certs, "acme", "pat123");
         var nuget = NewFeed<Feed>("NuGet");
         var maven = NewFeed<Feed>("Maven2");
         var options = new AzureImportOptions { FeedName = "shared", FeedId = "shared" };
