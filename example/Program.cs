@@ -5,6 +5,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Bower;
 using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Docker;
@@ -95,8 +96,39 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         Console.WriteLine($"Listed: {package.Id} ({(package.IsLocal ? "local" : "remote")})");
     foreach (var error in all.Errors)
         Console.WriteLine($"Connector error: {error}");
-    var hits = await browsable.SearchPackagesAsync(args[2], 10, true);
-    Console.WriteLine($"Search for \"{args[2]}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
+    var term = feedType switch { "Universal" => name, "Terraform" => name.Split('.')[0], _ => args[2] }; // these search by the name alone (Terraform: the module's, without ".provider")
+    var hits = await browsable.SearchPackagesAsync(term, 10, true);
+    Console.WriteLine($"Search for \"{term}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
+    if (browsable is BowerFeed bower) // Bower: the registry's lookup names the source that the bower client fetches itself; the feed serves no files
+    {
+        var lookup = bower.TryGetPackage(args[2]);
+        Console.WriteLine($"Looked up {args[2]}: {lookup?.RepositoryUrl ?? "nothing"} ({(lookup == null ? "not found" : lookup.IsLocal ? "local" : "remote")}); a Bower feed has no download to cache.");
+        return lookup == null ? 1 : 0;
+    }
+    if (browsable is ConanFeed conan) // Conan ("name/version[@user/channel]"): the conan client's v2 calls: search, latest recipe revision, its files and its binary packages' files, each downloaded through the feed
+    {
+        var reference = ConanPackageId.Parse(args[2]);
+        Console.WriteLine($"Recipe search for \"{reference.Name}\" found: {string.Join(", ", await conan.SearchRecipesAsync(reference.Name, default).ToListAsync())}");
+        var rrev = (await conan.GetLatestRecipeRevisionAsync(reference, default)).Revision;
+        var purls = await conan.ListRecipeFilesAsync(reference, rrev, default).Select(f => ConanFeed.CreatePUrl(reference, rrev, f)).ToListAsync();
+        await foreach (var (pid, _) in conan.GetRecipeSearchAsync(reference, rrev, default))
+        {
+            var prev = (await conan.GetLatestPackageRevisionAsync(reference, rrev, pid, default)).Revision;
+            purls.AddRange(await conan.ListPackageFilesAsync(reference, rrev, pid, prev, default).Select(f => ConanFeed.CreatePUrl(reference, rrev, pid, prev, f)).ToListAsync());
+        }
+        var cachedFiles = 0;
+        foreach (var purl in purls)
+        {
+            var file = new MemoryStream();
+            using (var download = await conan.DownloadPackageAsync((await conan.GetPackageAsync(purl))!, null))
+                await (download?.CopyToAsync(file) ?? Task.CompletedTask);
+            var state = (await conan.GetPackageAsync(purl, false))?.PackageState;
+            cachedFiles += state == FeedPackageState.Cached ? 1 : 0;
+            Console.WriteLine($"Downloaded {purl} ({file.Length} bytes); in the feed now: {state?.ToString() ?? "not cached"}.");
+        }
+        Console.WriteLine($"{cachedFiles} of {purls.Count} file(s) of {reference}#{rrev} cached.");
+        return cachedFiles == purls.Count && purls.Count > 0 ? 0 : 1;
+    }
     if (browsable is DebianFeed remoteDebian) // legacy Debian (URL "<base> <distribution> <component>..."): the apt client's pool download, through the feed
     {
         var deb = (await remoteDebian.GetAllPackagesAsync()).FirstOrDefault(p => p.Name == name);

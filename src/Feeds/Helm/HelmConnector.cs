@@ -372,9 +372,9 @@ public sealed class HelmConnector : StandardCanonicalConnector<SemanticVersion2>
             // technically name is the YamlNode Key, not the contents of the "name:" entry within the chart.
             foreach (var c in chart)
             {
-                // query, when given, must equal the chart name exactly and case-sensitively; it is
-                // not a substring search.
-                if (query != null && !string.Equals(query, c.Name))
+                // query, when given (not null or empty), must equal the chart name exactly and
+                // case-sensitively; it is not a substring search.
+                if (!string.IsNullOrEmpty(query) && !string.Equals(query, c.Name))
                     continue;
 
                 // maxCount limits distinct chart names, not entries: every version of an already
