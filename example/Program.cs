@@ -5,6 +5,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Assets;
 using Privobex.AlreFen.Feeds.Bower;
 using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Debian;
@@ -51,6 +52,11 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
 {
     var feedId = Feed.CreateNewFeed($"example-{suffix}", feedType);
     DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true); // a new feed's row does not cache connector packages
+    if (Feed.GetFeed(feedId) is AssetFeed) // the web layer offers no connector for an asset directory
+    {
+        Console.WriteLine($"Created asset directory example-{suffix} (#{feedId}); it takes no connector (AssetFeed.SupportsConnectors is false).");
+        return 1;
+    }
     var parts = args[1].Split(' ', 3); // Debian2 keeps "<base URL> <distribution> <components>" as URL, Distro and Components; legacy Debian as its URL
     var config = new ConnectorConfig { AllowDockerRepositoryListing = true, Distro = parts.ElementAtOrDefault(1)!, Components = parts.ElementAtOrDefault(2)! }; // Docker: list the registry's _catalog
     DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", feedType == "Debian2" ? parts[0] : args[1], config.ToXml()).Value);
