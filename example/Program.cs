@@ -35,9 +35,9 @@ if (args.Length < 2 || args[0] == "Docker" && args.Length < 3)
     return 2;
 }
 
-AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input) are printed as messages
+AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input; a Conan or Bower connector's error, which those feeds pass on) are printed as messages
 {
-    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException)
+    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException or System.Net.WebException or AggregateException { InnerException: System.Net.WebException })
     {
         Console.Error.WriteLine($"Error: {((Exception)e.ExceptionObject).Message}");
         Environment.Exit(1);
