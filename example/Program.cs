@@ -24,14 +24,14 @@ using Privobex.Serialization;
 //   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
 //   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
 //   running program (`AlreFen run`) dispatches.
-// Connector path: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>>
+// Connector path: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>, for Conan <name>/<version>[@<user>/<channel>]>
 //   creates a feed with a connector to that URL, lists and searches through it, downloads the package through the feed
-//   (which caches it) and shows the cached copy.
+//   (which caches it) and shows the cached copy (Bower: the registry's lookup; it has no download).
 if (args.Length < 2 || args[0] == "Docker" && args.Length < 3)
 {
     Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file> [more files of the same Maven artifact or Conan recipe]");
     Console.Error.WriteLine("   or: AlreFen.Example Docker <OCI image layout folder or tar> <repository>:<tag>");
-    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>>");
+    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>, for Conan <name>/<version>[@<user>/<channel>]>");
     return 2;
 }
 
