@@ -5,6 +5,8 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Assets;
+using Privobex.AlreFen.Feeds.Bower;
 using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Docker;
@@ -22,20 +24,20 @@ using Privobex.Serialization;
 //   creates two feeds of that type, adds the package to the first, lists, searches, downloads, unlists it,
 //   promotes it to the second feed, deletes it from the first, and queues a VerifyFeed execution that the
 //   running program (`AlreFen run`) dispatches.
-// Connector path: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>>
+// Connector path: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>, for Conan <name>/<version>[@<user>/<channel>]>
 //   creates a feed with a connector to that URL, lists and searches through it, downloads the package through the feed
-//   (which caches it) and shows the cached copy.
+//   (which caches it) and shows the cached copy (Bower: the registry's lookup; it has no download).
 if (args.Length < 2 || args[0] == "Docker" && args.Length < 3)
 {
     Console.Error.WriteLine("Usage: AlreFen.Example <feed type, e.g. Universal, NuGet, npm, PyPI, Debian2, RPM, ...> <package file> [more files of the same Maven artifact or Conan recipe]");
     Console.Error.WriteLine("   or: AlreFen.Example Docker <OCI image layout folder or tar> <repository>:<tag>");
-    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>>");
+    Console.Error.WriteLine("   or: AlreFen.Example <feed type> <registry URL> <package name, or for Docker <repository>:<tag>, for Conan <name>/<version>[@<user>/<channel>]>");
     return 2;
 }
 
-AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input) are printed as messages
+AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input; a Conan or Bower connector's error, which those feeds pass on) are printed as messages
 {
-    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException)
+    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException or System.Net.WebException or AggregateException { InnerException: System.Net.WebException })
     {
         Console.Error.WriteLine($"Error: {((Exception)e.ExceptionObject).Message}");
         Environment.Exit(1);
@@ -50,6 +52,11 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
 {
     var feedId = Feed.CreateNewFeed($"example-{suffix}", feedType);
     DB.Feeds_SetFeedProperty(feedId, Cache_Connectors_Indicator: true); // a new feed's row does not cache connector packages
+    if (Feed.GetFeed(feedId) is AssetFeed) // the web layer offers no connector for an asset directory
+    {
+        Console.WriteLine($"Created asset directory example-{suffix} (#{feedId}); it takes no connector (AssetFeed.SupportsConnectors is false).");
+        return 1;
+    }
     var parts = args[1].Split(' ', 3); // Debian2 keeps "<base URL> <distribution> <components>" as URL, Distro and Components; legacy Debian as its URL
     var config = new ConnectorConfig { AllowDockerRepositoryListing = true, Distro = parts.ElementAtOrDefault(1)!, Components = parts.ElementAtOrDefault(2)! }; // Docker: list the registry's _catalog
     DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", feedType == "Debian2" ? parts[0] : args[1], config.ToXml()).Value);
@@ -95,8 +102,39 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         Console.WriteLine($"Listed: {package.Id} ({(package.IsLocal ? "local" : "remote")})");
     foreach (var error in all.Errors)
         Console.WriteLine($"Connector error: {error}");
-    var hits = await browsable.SearchPackagesAsync(args[2], 10, true);
-    Console.WriteLine($"Search for \"{args[2]}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
+    var term = feedType switch { "Universal" => name, "Terraform" => name.Split('.')[0], _ => args[2] }; // these search by the name alone (Terraform: the module's, without ".provider")
+    var hits = await browsable.SearchPackagesAsync(term, 10, true);
+    Console.WriteLine($"Search for \"{term}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
+    if (browsable is BowerFeed bower) // Bower: the registry's lookup names the source that the bower client fetches itself; the feed serves no files
+    {
+        var lookup = bower.TryGetPackage(args[2]);
+        Console.WriteLine($"Looked up {args[2]}: {lookup?.RepositoryUrl ?? "nothing"} ({(lookup == null ? "not found" : lookup.IsLocal ? "local" : "remote")}); a Bower feed has no download to cache.");
+        return lookup == null ? 1 : 0;
+    }
+    if (browsable is ConanFeed conan) // Conan ("name/version[@user/channel]"): the conan client's v2 calls: search, latest recipe revision, its files and its binary packages' files, each downloaded through the feed
+    {
+        var reference = ConanPackageId.Parse(args[2]);
+        Console.WriteLine($"Recipe search for \"{reference.Name}\" found: {string.Join(", ", await conan.SearchRecipesAsync(reference.Name, default).ToListAsync())}");
+        var rrev = (await conan.GetLatestRecipeRevisionAsync(reference, default)).Revision;
+        var purls = await conan.ListRecipeFilesAsync(reference, rrev, default).Select(f => ConanFeed.CreatePUrl(reference, rrev, f)).ToListAsync();
+        await foreach (var (pid, _) in conan.GetRecipeSearchAsync(reference, rrev, default))
+        {
+            var prev = (await conan.GetLatestPackageRevisionAsync(reference, rrev, pid, default)).Revision;
+            purls.AddRange(await conan.ListPackageFilesAsync(reference, rrev, pid, prev, default).Select(f => ConanFeed.CreatePUrl(reference, rrev, pid, prev, f)).ToListAsync());
+        }
+        var cachedFiles = 0;
+        foreach (var purl in purls)
+        {
+            var file = new MemoryStream();
+            using (var download = await conan.DownloadPackageAsync((await conan.GetPackageAsync(purl))!, null))
+                await (download?.CopyToAsync(file) ?? Task.CompletedTask);
+            var state = (await conan.GetPackageAsync(purl, false))?.PackageState;
+            cachedFiles += state == FeedPackageState.Cached ? 1 : 0;
+            Console.WriteLine($"Downloaded {purl} ({file.Length} bytes); in the feed now: {state?.ToString() ?? "not cached"}.");
+        }
+        Console.WriteLine($"{cachedFiles} of {purls.Count} file(s) of {reference}#{rrev} cached.");
+        return cachedFiles == purls.Count && purls.Count > 0 ? 0 : 1;
+    }
     if (browsable is DebianFeed remoteDebian) // legacy Debian (URL "<base> <distribution> <component>..."): the apt client's pool download, through the feed
     {
         var deb = (await remoteDebian.GetAllPackagesAsync()).FirstOrDefault(p => p.Name == name);
