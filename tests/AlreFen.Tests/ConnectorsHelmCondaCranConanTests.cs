@@ -82,6 +82,8 @@ public class ConnectorsHelmCondaCranConanTests
         Assert.Empty(all.Errors);
         Assert.Equal(["mychart", "remchart"], all.Results.Select(g => g[0].Name).Order());
         Assert.Equal("remchart", Assert.Single((await feed.SearchLatestPackagesAsync("remchart", 10, true)).Results)[0].Name);
+        // the browse list's empty query is no query for the connector either
+        Assert.Contains("remchart", (await ((IBrowsablePackageFeed)feed).SearchPackagesAsync(string.Empty, 10, true)).Results.Select(r => r.Id.Name));
         Assert.Equal(["1.0.0", "2.0.0"], (await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Helm, "remchart")))).Select(p => p.PUrl.Version).Order());
 
         // the generated index.yaml merges the connector's charts
