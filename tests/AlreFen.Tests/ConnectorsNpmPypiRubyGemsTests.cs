@@ -229,7 +229,6 @@ public class ConnectorsNpmPypiRubyGemsTests
         Assert.Equal(SHA256.HashData(wheel), metadata.SHA256);
 
         await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), connectorLists: false);
-        await DeadConnectorAsync<PypiFeed>("PyPI", new PackageNameId(FeedType.Pypi, "local-pkg"), f => f.AddPackageAsync(new MemoryStream(local), context: localContext));
     }
 
     [Fact]

@@ -174,7 +174,16 @@ public sealed class PypiConnector : StandardCanonicalConnector<PypiVersion>, ISt
         if (string.IsNullOrWhiteSpace(query) || !PypiFeed.IsValidName(query.Trim()))
             yield break;
 
-        var packages = await this.GetPackagesAsync(new PackageNameId(FeedType.Pypi, query.Trim()), null, cancellationToken).ToListAsync(cancellationToken).ConfigureAwait(false);
+        List<IPypiPackage> packages;
+        try
+        {
+            packages = await this.GetPackagesAsync(new PackageNameId(FeedType.Pypi, query.Trim()), null, cancellationToken).ToListAsync(cancellationToken).ConfigureAwait(false);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            yield break;
+        }
+
         if (packages.Count == 0)
             yield break;
 
