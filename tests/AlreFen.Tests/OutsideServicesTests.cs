@@ -22,7 +22,7 @@ namespace AlreFen.Tests;
 /// <summary>
 /// The parts that talk to servers outside the product (issue 21): the OSV vulnerability download, licence activation and key
 /// request, the Otter package/container scanner, the licence catalogue import and remote metadata. Each runs against a stand-in on
-/// 127.0.0.1, or, where the code fixes the host, on local files made in the format it reads.
+/// 127.0.0.1; where the code fixes the host (OSV, the licence catalogue), the product's proxy setting names the stand-in.
 /// </summary>
 [Collection("AlreFenCore")]
 public class OutsideServicesTests
@@ -46,11 +46,14 @@ public class OutsideServicesTests
     }
 
     /// <summary>Queues the scheduled task of a ScheduledTasks row, as the scheduler does, and runs the dispatcher until it completes.</summary>
-    private static async Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunScheduledTaskAsync(string code)
+    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunScheduledTaskAsync(string code)
+        => RunQueuedAsync(QueueScheduledTask(code));
+
+    /// <summary>A ScheduledTasks row of the task, and its execution queued as the scheduler queues it.</summary>
+    private static int QueueScheduledTask(string code)
     {
         var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, null, null).Value;
-        var id = Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
-        return await RunQueuedAsync(id);
+        return Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
     }
 
     private static MemoryStream Nupkg(string id, string version) => new(Zip(
@@ -62,67 +65,119 @@ public class OutsideServicesTests
             """),
         ("lib/net8.0/lib.dll", "MZ")));
 
-    /// <summary>
-    /// Answers the OSV downloader's requests from local archives ({ecosystem}/all.zip under a folder): OsvDownloader fixes the
-    /// OSV root URL, which is not called here, and no setting points it elsewhere.
-    /// </summary>
-    private sealed class LocalArchives(string root) : HttpMessageHandler
-    {
-        public List<string> Requested { get; } = [];
+    private const string OsvHost = "osv-vulnerabilities.storage.googleapis.com";
+    private const string CatalogueHost = "cdn.example";
 
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    /// <summary>
+    /// The stand-in of hosts that the code fixes (stubs/registries/fixed_host_proxy.py over a folder of ROOT/host/path files), named by
+    /// the product's proxy setting as the web layer's proxy settings save it; the setting is cleared and the stand-in stopped on dispose.
+    /// Child processes trust its CA through SSL_CERT_FILE (a running process cannot be made to trust a new CA).
+    /// </summary>
+    private sealed class FixedHostProxy : IDisposable
+    {
+        private readonly string root = Directory.CreateTempSubdirectory("alrefen-fixed-hosts-").FullName;
+        private readonly string certs = Directory.CreateTempSubdirectory("alrefen-fixed-hosts-certs-").FullName;
+        private readonly StandIn server;
+
+        public FixedHostProxy(params string[] hosts)
         {
-            this.Requested.Add(request.RequestUri!.AbsolutePath);
-            var path = Path.Combine(root, request.RequestUri.AbsolutePath.TrimStart('/'));
-            return Task.FromResult(File.Exists(path)
-                ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StreamContent(File.OpenRead(path)) }
-                : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
+            this.server = new StandIn("/usr/bin/python3", [Path.Combine(Registries, "fixed_host_proxy.py"), "{port}", this.root, this.certs, .. hosts]);
+            AlreFenConfig.Proxy.Enabled = true;
+            AlreFenConfig.Proxy.UseDefault = false;
+            AlreFenConfig.Proxy.Host = "127.0.0.1";
+            AlreFenConfig.Proxy.Port = this.server.Port;
+        }
+
+        public void Write(string host, string path, byte[] data)
+        {
+            var file = Path.Combine(this.root, host, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+            File.WriteAllBytes(file, data);
+        }
+
+        /// <summary>Starts `dotnet dll args` against the test database, trusting the stand-in's CA; its output is collected.</summary>
+        public System.Diagnostics.Process Start(string dll, List<string> output, params string[] args)
+        {
+            var psi = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.ArgumentList.Add(dll);
+            foreach (var a in args)
+                psi.ArgumentList.Add(a);
+            psi.Environment["ALREFEN_POSTGRES_CONNECTION_STRING"] = TestDatabase.Installed;
+            psi.Environment["ASPNETCORE_URLS"] = "http://localhost:8624/";
+            psi.Environment["ALREFEN_LOCALSTORAGEPATH"] = Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH")!;
+            psi.Environment["SSL_CERT_FILE"] = Path.Combine(this.certs, "bundle.pem");
+            var process = System.Diagnostics.Process.Start(psi)!;
+            process.OutputDataReceived += (_, e) => { lock (output) if (e.Data != null) output.Add(e.Data); };
+            process.ErrorDataReceived += (_, e) => { lock (output) if (e.Data != null) output.Add(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        public void Dispose()
+        {
+            AlreFenConfig.Proxy.Enabled = false;
+            this.server.Dispose();
         }
     }
 
     [Fact]
-    public async Task OsvDownloader_StoresTheArchiveAdvisories_AndThePackageAnalyzerMatchesTheFeedsPackages()
+    public async Task VulnerabilityDownloader_ThroughTheProxySetting_StoresEachEcosystemsArchive_AndThePackageAnalyzerMatchesTheFeedsPackages()
     {
         TestDatabase.InitCore();
-        var package = Unique("Osv.Test.");
         var advisory = Unique("OSV-");
-        var dir = Directory.CreateTempSubdirectory("alrefen-osv-").FullName;
-        Directory.CreateDirectory(Path.Combine(dir, "NuGet"));
-        File.WriteAllBytes(Path.Combine(dir, "NuGet", "all.zip"), Zip(
-            (advisory + ".json", $$"""
-                {"schema_version": "1.6.0", "id": "{{advisory}}", "modified": "2026-03-01T10:00:00Z", "published": "2026-02-01T10:00:00Z",
-                 "summary": "Remote code execution in {{package}}", "details": "Versions before 1.2.0 run what they are sent.",
-                 "severity": [{"type": "CVSS_V3", "score": "CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H"}],
-                 "affected": [{"package": {"ecosystem": "NuGet", "name": "{{package}}", "purl": "pkg:nuget/{{package}}"},
-                               "ranges": [{"type": "ECOSYSTEM", "events": [{"introduced": "0"}, {"fixed": "1.2.0"}]}]}]}
-                """),
-            ("README.txt", "not an advisory")));
-
-        // OsvDownloader is internal to the core and fixes its root URL; its own download, parsing and storing run here on the local
-        // archive (the VulnerabilityDownloader task makes it with the SDK's HttpClient and runs the same call per ecosystem).
-        var handler = new LocalArchives(dir);
-        var downloader = Activator.CreateInstance(typeof(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan).Assembly.GetType("Privobex.AlreFen.Vulnerabilities.OsvDownloader", true)!, new HttpClient(handler))!;
-        await (Task)downloader.GetType().GetMethod("UpdateVulnerabilitiesAsync", [typeof(string), typeof(CancellationToken)])!.Invoke(downloader, ["NuGet", CancellationToken.None])!;
-        Assert.Equal(["/NuGet/all.zip"], handler.Requested);
-
+        var name = Unique("osv-test-");
         var feed = NewFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", new Privobex.AlreFen.Feeds.NuGet.NuGetFeedConfig { VulnerabilitiesEnabled = true });
-        var vulnerable = await feed.AddPackageAsync(Nupkg(package, "1.1.0"));
-        var fixedOne = await feed.AddPackageAsync(Nupkg(package, "1.2.0"));
-        var found = Assert.Single(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(vulnerable));
-        Assert.Equal(advisory, found.PgvdId);
-        Assert.Equal($"Remote code execution in {package}", found.VulnerabilityInfo.Summary_Text);
-        Assert.Empty(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(fixedOne));
+        var vulnerable = await feed.AddPackageAsync(Nupkg(name, "1.1.0"));
+        var fixedOne = await feed.AddPackageAsync(Nupkg(name, "1.2.0"));
 
-        // Assessed as the web layer assesses it (an unassessed advisory counts as compliant by default), the PackageAnalyzer task
-        // then matches the feed's packages to the stored advisory.
-        var assessmentType = Unique("Must fix ");
-        DB.AssessmentTypes_CreateOrUpdateAssessmentType(assessmentType, true, null, "E", null, null);
-        DB.PgvdVulnerabilities_CreateAssessment(found.VulnerabilityInfo.Pgvd_Id, DB.AssessmentTypes_GetAssessmentTypes().Single(a => a.AssessmentType_Name == assessmentType).AssessmentType_Id, DateTime.UtcNow, null, "Admin");
-        var (row, log) = await RunScheduledTaskAsync("PackageAnalyzer");
-        Assert.DoesNotContain(log, l => l.Text.Contains(package) && l.Level >= 30);
+        // The archive of each ecosystem that the task asks OSV's storage for, made from an advisory written here: versions before
+        // 1.2.0 of one package (Maven's as group:artifact).
+        (string Ecosystem, string OsvName, PackageNameId Name)[] packages = [("Maven", "org.example.osv:" + name, new("maven", name, "org.example.osv")),
+            ("npm", name, new("npm", name)), ("NuGet", name, new("nuget", name)), ("PyPI", name, new("pypi", name)), ("RubyGems", name, new("gem", name))];
+        using var proxy = new FixedHostProxy(OsvHost);
+        for (int i = 0; i < packages.Length; i++)
+            proxy.Write(OsvHost, packages[i].Ecosystem + "/all.zip", Zip(
+                ($"{advisory}-{i}.json", $$"""
+                    {"schema_version": "1.6.0", "id": "{{advisory}}-{{i}}", "modified": "2026-03-01T10:00:00Z", "published": "2026-02-01T10:00:00Z",
+                     "summary": "Remote code execution in {{packages[i].OsvName}}", "details": "Versions before 1.2.0 run what they are sent.",
+                     "severity": [{"type": "CVSS_V3", "score": "CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H"}],
+                     "affected": [{"package": {"ecosystem": "{{packages[i].Ecosystem}}", "name": "{{packages[i].OsvName}}"},
+                                   "ranges": [{"type": "ECOSYSTEM", "events": [{"introduced": "0"}, {"fixed": "1.2.0"}]}]}]}
+                    """),
+                ("README.txt", "not an advisory")));
+
+        // The task from its ScheduledTasks row, run by the program with the proxy setting; then, assessed as the web layer assesses
+        // an advisory (an unassessed one counts as compliant by default), the PackageAnalyzer task matches the feed's packages.
+        var output = new List<string>();
+        using var program = proxy.Start(TestDatabase.ProgramPath, output, "run");
+        try
+        {
+            var download = await WaitForCompletionAsync(QueueScheduledTask("VulnerabilityDownloader"));
+            Assert.True(download.ExecutionStatus_Code == "S", string.Join("\n", GetLog(download.Execution_Id).Select(l => l.Text).Concat(output)));
+            for (int i = 0; i < packages.Length; i++)
+            {
+                var found = Assert.Single(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(new(packages[i].Name, "1.1.0")));
+                Assert.Equal($"{advisory}-{i}", found.PgvdId);
+                Assert.Equal("Remote code execution in " + packages[i].OsvName, found.VulnerabilityInfo.Summary_Text);
+                Assert.Empty(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(new(packages[i].Name, "1.2.0")));
+            }
+
+            var assessmentType = Unique("Must fix ");
+            DB.AssessmentTypes_CreateOrUpdateAssessmentType(assessmentType, true, null, "E", null, null);
+            DB.PgvdVulnerabilities_CreateAssessment(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(vulnerable).Single().VulnerabilityInfo.Pgvd_Id,
+                DB.AssessmentTypes_GetAssessmentTypes().Single(a => a.AssessmentType_Name == assessmentType).AssessmentType_Id, DateTime.UtcNow, null, "Admin");
+            var analyzer = await WaitForCompletionAsync(QueueScheduledTask("PackageAnalyzer"));
+            Assert.DoesNotContain(GetLog(analyzer.Execution_Id), l => l.Text.Contains(name) && l.Level >= 30);
+        }
+        finally
+        {
+            program.Kill(true);
+            program.WaitForExit();
+        }
         var analysis = DB.FeedPackageVersions_GetAnalysis(feed.FeedId, (await vulnerable.EnsureDatabaseIdAsync()).Id);
         Assert.Equal("N", analysis.Result_Code);
-        Assert.Contains(advisory, analysis.Detail_Text);
+        Assert.Contains(advisory + "-2", analysis.Detail_Text);
         Assert.Equal("C", DB.FeedPackageVersions_GetAnalysis(feed.FeedId, (await fixedOne.EnsureDatabaseIdAsync()).Id).Result_Code);
     }
 
@@ -221,21 +276,25 @@ public class OutsideServicesTests
     }
 
     [Fact]
-    public async Task LicenseCatalogueImport_ReadsTheBrotliJsonCatalogue()
+    public async Task LicenceCatalogueImport_ThroughTheProxySetting_ReadsTheCatalogueFromItsHost()
     {
         TestDatabase.InitCore();
         var code = Unique("TESTLIC-");
-        var json = JsonSerializer.Serialize(new[]
-        {
-            new { id = code, altIds = new[] { code + "-alt" }, name = "Test Licence " + code, urls = new[] { "https://licences.example/" + code + "/" }, text = "Permission is granted, " + code + "." }
-        });
         var file = new MemoryStream();
         using (var brotli = new BrotliStream(file, CompressionLevel.Optimal, true))
-            brotli.Write(Encoding.UTF8.GetBytes(json));
-        file.Position = 0;
+            JsonSerializer.Serialize(brotli, new[] { new { id = code, altIds = new[] { code + "-alt" }, name = "Test Licence " + code, urls = new[] { "https://licences.example/" + code + "/" }, text = "Permission is granted, " + code + "." } });
+        using var proxy = new FixedHostProxy(CatalogueHost);
+        proxy.Write(CatalogueHost, "pgdb/pgld.ah", file.ToArray());
 
-        await LicenseImporter.ImportLicenseDatabaseAsync(file);
+        // Only the web layer starts the import: a child process (ChildProcess.Main) calls it as the web layer would.
+        var output = new List<string>();
+        using (var child = proxy.Start(typeof(OutsideServicesTests).Assembly.Location, output, ChildProcess.ImportLicenceCatalogue))
+        {
+            await child.WaitForExitAsync().WaitAsync(TimeSpan.FromMinutes(2));
+            Assert.True(child.ExitCode == 0, string.Join("\n", output));
+        }
 
+        LicenseMan.InvalidateCache();
         Assert.True(LicenseMan.TryGetLicenseDefinition(code, out var licence));
         Assert.Equal("Test Licence " + code, licence.Title);
         Assert.Contains(LicenseMan.TrimLicenseUrl("https://licences.example/" + code + "/"), licence.LicenseUrls);
@@ -587,5 +646,25 @@ public class OutsideServicesTests
                 DB.RMetadata_DeleteProvider(id);
             Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
         }
+    }
+}
+
+/// <summary>
+/// The test assembly run as a program by a test, for a call that only the web layer makes: it starts as the program does
+/// (configuration, SDK, proxy setting) and makes the call in a process that trusts the stand-in's CA from its start.
+/// </summary>
+public static class ChildProcess
+{
+    public const string ImportLicenceCatalogue = "import-licence-catalogue";
+
+    public static async Task<int> Main(string[] args)
+    {
+        if (args is not [ImportLicenceCatalogue])
+            return 2;
+        SharedConfig.Initialize();
+        AlreFenSdkConfig.Initialize(() => new HttpClient());
+        AlreFenConfig.Proxy.EnsureConfigured();
+        await LicenseImporter.ImportLicenseDatabaseFromWebAsync();
+        return 0;
     }
 }

@@ -1,0 +1,72 @@
+# Stand-in for HTTPS hosts that the code fixes and that serve plain files: OSV's archive storage
+# (osv-vulnerabilities.storage.googleapis.com, <ecosystem>/all.zip, read by OsvDownloader in src/Vulnerabilities) and the licence
+# catalogue host (cdn.example, pgdb/pgld.ah, read by LicenseImporter in src/Licenses). No setting names those hosts, so this runs
+# as the HTTP proxy that the product's proxy setting (AlreFenConfig.Proxy: Enabled, Host 127.0.0.1, Port) names: it takes CONNECT
+# for the hosts given on its command line only, never connects anywhere, and answers inside the tunnel itself with TLS, using a
+# certificate for those hosts from a CA it makes at start (CERTDIR/ca.pem; CERTDIR/bundle.pem is the system bundle plus that CA,
+# for the program's SSL_CERT_FILE). A GET of https://HOST/PATH answers the file ROOT/HOST/PATH as it is, or 404.
+# Usage: /usr/bin/python3 fixed_host_proxy.py PORT ROOT CERTDIR HOST [HOST...]
+import os, ssl, subprocess, sys, urllib.parse
+from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+
+port, root, certdir, hosts = int(sys.argv[1]), os.path.realpath(sys.argv[2]), sys.argv[3], sys.argv[4:]
+
+
+def make_certificates():
+    os.makedirs(certdir, exist_ok=True)
+    run = lambda *a: subprocess.run(["openssl", *a], check=True, capture_output=True, cwd=certdir)
+    run("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", "ca.key", "-out", "ca.pem", "-days", "2", "-subj", "/CN=Fixed hosts stand-in CA",
+        "-addext", "basicConstraints=critical,CA:TRUE", "-addext", "keyUsage=critical,keyCertSign,cRLSign")
+    run("req", "-newkey", "rsa:2048", "-nodes", "-keyout", "server.key", "-out", "server.csr", "-subj", "/CN=" + hosts[0])
+    with open(os.path.join(certdir, "server.ext"), "w") as f:
+        f.write("subjectAltName=" + ",".join("DNS:" + h for h in hosts) + "\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n")
+    run("x509", "-req", "-in", "server.csr", "-CA", "ca.pem", "-CAkey", "ca.key", "-CAcreateserial", "-out", "server.pem", "-days", "2", "-extfile", "server.ext")
+    system = "/etc/ssl/certs/ca-certificates.crt"
+    with open(os.path.join(certdir, "bundle.pem"), "w") as f:
+        f.write((open(system).read() if os.path.exists(system) else "") + open(os.path.join(certdir, "ca.pem")).read())
+    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    ctx.load_cert_chain(os.path.join(certdir, "server.pem"), os.path.join(certdir, "server.key"))
+    return ctx
+
+
+class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+    host = None
+
+    def reply(self, code, body, ctype="text/plain"):
+        self.send_response(code)
+        self.send_header("Content-Type", ctype)
+        self.send_header("Content-Length", str(len(body)))
+        self.end_headers()
+        self.wfile.write(body)
+
+    def do_CONNECT(self):
+        host, _, p = self.path.partition(":")
+        if host not in hosts or p != "443":
+            self.send_error(403, "This stand-in answers for " + ", ".join(hosts) + " only")
+            return
+        self.send_response(200, "Connection established")
+        self.send_header("Content-Length", "0")
+        self.end_headers()
+        self.wfile.flush()
+        tls = context.wrap_socket(self.connection, server_side=True)
+        inner = type("TunnelHandler", (Handler,), {"host": host})
+        inner(tls, self.client_address, self.server)
+        self.close_connection = True
+
+    def do_GET(self):
+        if self.host is None:
+            return self.reply(403, b"Only CONNECT to " + ", ".join(hosts).encode() + b" is served")
+        base = os.path.join(root, self.host)
+        path = os.path.realpath(os.path.join(base, urllib.parse.unquote(urllib.parse.urlsplit(self.path).path).lstrip("/")))
+        if not path.startswith(base + os.sep) or not os.path.isfile(path):
+            return self.reply(404, b"not found")
+        with open(path, "rb") as f:
+            self.reply(200, f.read(), "application/octet-stream")
+
+    def log_message(self, *args):
+        pass
+
+
+context = make_certificates()
+ThreadingHTTPServer(("127.0.0.1", port), Handler).serve_forever()
