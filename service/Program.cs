@@ -3,6 +3,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Data.Embedded;
 using Privobex.AlreFen.Executions;
+using Privobex.AlreFen.Extensions.PackageContainerScanners;
 using Privobex.AlreFen.Messaging;
 using Privobex.AlreFen.ScheduledTasks;
 using Privobex.DbUpdater;
@@ -75,7 +76,7 @@ try
 
     DB.Executions_FailRunningExecutions();
     Console.WriteLine("AlreFen service is ready and waiting for executions (Ctrl+C to stop).");
-    await Task.WhenAll(ExecutionDispatcher.RunAsync(stop.Token), ScheduledTaskScheduler.RunAsync(stop.Token));
+    await Task.WhenAll(ExecutionDispatcher.RunAsync(stop.Token), ScheduledTaskScheduler.RunAsync(stop.Token), PackageContainerScanRunner.RunAsync(stop.Token));
 }
 catch (OperationCanceledException) when (stop.IsCancellationRequested)
 {

@@ -233,44 +233,24 @@ public class OutsideServicesTests
             """);
         using var otter = new StandIn("/usr/bin/python3", Path.Combine(Registries, "otter_server.py"), "{port}", dir);
 
-        // The scanner is stored as its persisted configuration and read back from its row, as its caller does.
+        // The scanner is stored as its persisted configuration; the program's scan runner reads it back and records what it found.
         var scannerId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("otter-key-1") })).Value;
-        var scanner = (OtterScanner)Persistence.DeserializeFromPersistedObjectXml<PackageContainerScanner>(DB.PackageContainerScanners_GetScanners().Single(s => s.PackageContainerScanner_Id == scannerId).Configuration_Xml);
-        var results = await scanner.ScanAsync(CancellationToken.None);
-        Assert.NotNull(results);
+        var wrongId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("wrong") })).Value;
+        await PackageContainerScanRunner.ScanAllAsync(CancellationToken.None);
+        var rows = DB.PackageContainerScanners_GetScanners();
+        Assert.Equal("S", rows.Single(s => s.PackageContainerScanner_Id == scannerId).LastScan_Status);
+        Assert.Equal(("E", "Otter replied with 403 Forbidden: The API key is not valid for the Package/Container Usage API."),
+            rows.Where(s => s.PackageContainerScanner_Id == wrongId).Select(s => (s.LastScan_Status, s.LastScan_Error_Text)).Single());
+        DB.PackageContainerScanners_DeleteScanner(wrongId);
 
-        var packages = results.Packages.ToList();
-        Assert.Equal(["db01 PowerShell xWebAdministration 3.2.0", "web01 Chocolatey git 2.40.0", "web01 NuGet Newtonsoft.Json 13.0.3", "web01 Universal tools/deployer 2.1.0"],
-            packages.Select(p => $"{p.Server} {p.Type} {(p.GroupId == null ? "" : p.GroupId + "/")}{p.Name} {p.Version}").Order());
-        var usage = packages.Select(p => new TableTypes.PackageUsageEntry
-        {
-            Server_Name = p.Server,
-            PackageVersion_Id = new PackageVersionId(new PackageNameId(p.Type, p.Name, p.GroupId), p.Version).EnsureDatabaseId().Id!.Value,
-            Details_Url = p.DetailsUrl,
-            Installed_Date = p.Installed?.UtcDateTime
-        }).ToList();
-        DB.PackageUsage_RecordPackages(scannerId, usage);
-        DB.ContainerUsage_RecordContainers(scannerId, results.Containers.Select(c => new TableTypes.ContainerUsageEntry
-        {
-            Server_Name = c.Server,
-            Container_Name = c.Name,
-            Image_Id = c.ImageId,
-            Details_Url = c.DetailsUrl,
-            ContainerStatus_Code = c.State?.ToString()!,
-            Created_Date = c.Created?.UtcDateTime ?? DateTime.UtcNow
-        }).ToList());
-        DB.PackageContainerScanners_UpdateScanInfo(scannerId, DateTime.UtcNow, "S", null);
-
+        // Chocolatey and PowerShell (Otter's "DSC Module") packages are NuGet packages; an unknown type ("Windows Update") is left out.
+        Assert.Equal(["db01 nuget xWebAdministration 3.2.0", "web01 nuget git 2.40.0", "web01 nuget Newtonsoft.Json 13.0.3", "web01 upack tools/deployer 2.1.0"],
+            DB.PackageUsage_GetUsage(null, null, null, null).Where(u => u.PackageContainerScanner_Id == scannerId).Select(u => $"{u.Server_Name} {u.PackageType_Name} {(u.PackageGroup_Name == null ? "" : u.PackageGroup_Name + "/")}{u.Package_Name} {u.Package_Version}").Order());
         Assert.Equal("web01", Assert.Single(DB.PackageUsage_GetUsage(null, "nuget", null, "Newtonsoft.Json", "13.0.3")).Server_Name);
         Assert.Equal(["db01 postgres Unhealthy", "web01 web Running"], DB.ContainerUsage_GetUsage(null, null).Where(c => c.PackageContainerScanner_Id == scannerId)
             .Select(c => $"{c.Server_Name} {c.Container_Name} {c.ContainerStatus_Code}"));
 
-        // A wrong key is refused by Otter and logged; without a base URL the scanner says so.
-        var wrong = new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("wrong") };
-        var logged = new List<string>();
-        wrong.MessageLogged += (_, e) => logged.Add(e.Message);
-        Assert.Null(await wrong.ScanAsync(CancellationToken.None));
-        Assert.Contains("Otter replied with 403 Forbidden: The API key is not valid for the Package/Container Usage API.", logged);
+        // Without a base URL the scanner says so.
         var noUrl = await Assert.ThrowsAsync<InvalidOperationException>(() => new OtterScanner { ApiKey = Secure("otter-key-1") }.ScanAsync(CancellationToken.None));
         Assert.Equal("Otter base URL has not been configured.", noUrl.Message);
     }
