@@ -5,7 +5,8 @@
 # (upack.json, the .nuspec, package/package.json). Requests without the X-ApiKey given here are refused with 401.
 # Usage: /usr/bin/python3 alrefen_api.py PORT ROOT [--api-key KEY] [--release NUMBER]
 import io, json, os, sys, tarfile, zipfile, urllib.parse, xml.etree.ElementTree as ET
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+from http.server import ThreadingHTTPServer
+from fixed_host_proxy import ReplyHandler
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -52,15 +53,7 @@ def parse_purl(s):
     return tuple(x.lower() for x in (parts[0], "/".join(parts[1:-1]), parts[-1], urllib.parse.unquote(version)))
 
 
-class Handler(BaseHTTPRequestHandler):
-    def reply(self, code, body, ctype="application/json"):
-        data = body if isinstance(body, bytes) else json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", ctype)
-        self.send_header("Content-Length", str(len(data)))
-        self.end_headers()
-        self.wfile.write(data)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         url = urllib.parse.urlsplit(self.path)
         path, query = url.path.strip("/").split("/"), urllib.parse.parse_qs(url.query, keep_blank_values=True)
@@ -88,8 +81,7 @@ class Handler(BaseHTTPRequestHandler):
                 wanted = parse_purl(query.get("purl", ["pkg:"])[0])
                 for f, (t, g, n, v) in packages(feed):
                     if (t, (g or "").lower(), n.lower(), v.lower()) == wanted:
-                        with open(f, "rb") as s:
-                            return self.reply(200, s.read(), "application/octet-stream")
+                        return self.send_file(f)
         return self.reply(404, {"error": "not found"})
 
     def log_message(self, *args):

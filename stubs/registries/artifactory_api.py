@@ -6,8 +6,9 @@
 # file, deb.distribution and deb.component from its path (ROOT/repo/pool/<distribution>/<component>/<file>.deb).
 # Requests without the given API key (X-JFrog-Art-Api) or user and password (Basic) are refused with 401.
 # Usage: /usr/bin/python3 artifactory_api.py PORT ROOT [--api-key KEY] [--user NAME --password PASSWORD]
-import base64, io, json, os, re, sys, tarfile, time, urllib.parse
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+import base64, io, os, re, sys, tarfile, time, urllib.parse
+from http.server import ThreadingHTTPServer
+from fixed_host_proxy import ReplyHandler
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -59,15 +60,7 @@ def properties(repo, path, name):
     return props
 
 
-class Handler(BaseHTTPRequestHandler):
-    def reply(self, code, body, ctype="application/json"):
-        data = body if isinstance(body, bytes) else json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", ctype)
-        self.send_header("Content-Length", str(len(data)))
-        self.end_headers()
-        self.wfile.write(data)
-
+class Handler(ReplyHandler):
     def allowed(self):
         if "--api-key" in opts and self.headers.get("X-JFrog-Art-Api") == opts["--api-key"]:
             return True
@@ -98,8 +91,7 @@ class Handler(BaseHTTPRequestHandler):
         if len(path) >= 3 and path[0] == "artifactory" and path[1] in repos:
             full = os.path.join(root, path[1], *[urllib.parse.unquote(p) for p in path[2:]])
             if os.path.isfile(full):
-                with open(full, "rb") as s:
-                    return self.reply(200, s.read(), "application/octet-stream")
+                return self.send_file(full)
         return self.reply(404, {"errors": [{"status": 404, "message": "Not Found"}]})
 
     def do_POST(self):

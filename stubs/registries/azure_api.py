@@ -9,28 +9,12 @@
 # (.nupkg nuspec, npm package/package.json, wheel/sdist/crate file name, Maven path group/artifact/version/file); files
 # under a feed's _upstream/ folder are versions cached from an upstream source. Basic auth whose password is not PAT gets 401.
 # Usage: /usr/bin/python3 azure_api.py PORT ROOT CERTDIR ORG PAT
-import base64, json, os, re, ssl, subprocess, sys, tarfile, uuid, zipfile, urllib.parse, xml.etree.ElementTree as ET
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+import base64, json, os, re, sys, tarfile, uuid, zipfile, urllib.parse, xml.etree.ElementTree as ET
+from http.server import ThreadingHTTPServer
+from fixed_host_proxy import TunnelHandler, make_certificates
 
 port, root, certdir, org, pat = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4], sys.argv[5]
 hosts = ("feeds.dev.azure.com", "pkgs.dev.azure.com")
-
-
-def make_certificates():
-    os.makedirs(certdir, exist_ok=True)
-    run = lambda *a: subprocess.run(["openssl", *a], check=True, capture_output=True, cwd=certdir)
-    run("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", "ca.key", "-out", "ca.pem", "-days", "2", "-subj", "/CN=Azure Artifacts stand-in CA",
-        "-addext", "basicConstraints=critical,CA:TRUE", "-addext", "keyUsage=critical,keyCertSign,cRLSign")
-    run("req", "-newkey", "rsa:2048", "-nodes", "-keyout", "server.key", "-out", "server.csr", "-subj", "/CN=dev.azure.com")
-    with open(os.path.join(certdir, "server.ext"), "w") as f:
-        f.write("subjectAltName=" + ",".join("DNS:" + h for h in hosts) + "\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n")
-    run("x509", "-req", "-in", "server.csr", "-CA", "ca.pem", "-CAkey", "ca.key", "-CAcreateserial", "-out", "server.pem", "-days", "2", "-extfile", "server.ext")
-    system = "/etc/ssl/certs/ca-certificates.crt"
-    with open(os.path.join(certdir, "bundle.pem"), "w") as f:
-        f.write((open(system).read() if os.path.exists(system) else "") + open(os.path.join(certdir, "ca.pem")).read())
-    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    ctx.load_cert_chain(os.path.join(certdir, "server.pem"), os.path.join(certdir, "server.key"))
-    return ctx
 
 
 def gid(*parts):
@@ -83,35 +67,10 @@ def packages(feed, protocol):
     return found
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-    host = None
-
-    def reply(self, code, body, ctype="application/json"):
-        data = body if isinstance(body, bytes) else json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", ctype)
-        self.send_header("Content-Length", str(len(data)))
-        self.end_headers()
-        self.wfile.write(data)
-
-    def do_CONNECT(self):
-        host, _, p = self.path.partition(":")
-        if host not in hosts or p != "443":
-            self.send_error(403, "This stand-in answers for " + " and ".join(hosts) + " only")
-            return
-        self.send_response(200, "Connection established")
-        self.send_header("Content-Length", "0")
-        self.end_headers()
-        self.wfile.flush()
-        tls = context.wrap_socket(self.connection, server_side=True)
-        inner = type("TunnelHandler", (Handler,), {"host": host})
-        inner(tls, self.client_address, self.server)
-        self.close_connection = True
-
+class Handler(TunnelHandler):
     def do_GET(self):
         if self.host is None:
-            return self.reply(403, {"message": "Only CONNECT to " + " and ".join(hosts) + " is served"})
+            return self.reply(403, {"message": "Only CONNECT to " + self.hosts_text + " is served"})
         auth = self.headers.get("Authorization", "")
         secret = base64.b64decode(auth[6:]).decode().partition(":")[2] if auth.lower().startswith("basic ") else None
         if secret != pat:
@@ -164,13 +123,10 @@ class Handler(BaseHTTPRequestHandler):
                     if n.lower() == name.lower() and version in vs:
                         for f, full in vs[version][1]:
                             if file is None or f == file:
-                                with open(full, "rb") as s:
-                                    return self.reply(200, s.read(), "application/octet-stream")
+                                return self.send_file(full)
         return self.reply(404, {"message": "not found"})
 
-    def log_message(self, *args):
-        pass
 
-
-context = make_certificates()
+Handler.hosts, Handler.hosts_text = hosts, " and ".join(hosts)
+Handler.context = make_certificates(certdir, hosts, "Azure Artifacts stand-in CA", "dev.azure.com")
 ThreadingHTTPServer(("127.0.0.1", port), Handler).serve_forever()

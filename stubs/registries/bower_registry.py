@@ -4,8 +4,9 @@
 # found in the folder given on the command line; a package's url is that archive, served by this same server at
 # GET /<file name>. hits counts the archive downloads since the start. Usage: /usr/bin/python3 bower_registry.py <port> <folder>
 import json, os, sys, tarfile, zipfile
-from http.server import HTTPServer, BaseHTTPRequestHandler
+from http.server import HTTPServer
 from urllib.parse import unquote
+from fixed_host_proxy import ReplyHandler
 
 PORT, ROOT = int(sys.argv[1]), sys.argv[2]
 hits = {}
@@ -25,30 +26,22 @@ def packages():
             yield {'name': bower_json(os.path.join(ROOT, f))['name'], 'url': f'http://127.0.0.1:{PORT}/{f}', 'hits': hits.get(f, 0)}
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send_body(self, status, body, content_type):
-        self.send_response(status)
-        self.send_header('Content-Type', content_type)
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         parts = [unquote(p) for p in self.path.split('?')[0].split('/') if p]
         if parts == ['packages']:
-            return self.send_body(200, json.dumps(list(packages())).encode(), 'application/json')
+            return self.reply(200, list(packages()))
         if len(parts) == 3 and parts[:2] == ['packages', 'search']:
             found = [p for p in packages() if parts[2].lower() in p['name'].lower()]
-            return self.send_body(200, json.dumps(found).encode(), 'application/json')
+            return self.reply(200, found)
         if len(parts) == 2 and parts[0] == 'packages':
             found = [p for p in packages() if p['name'] == parts[1]]
             if found:
-                return self.send_body(200, json.dumps(found[0]).encode(), 'application/json')
+                return self.reply(200, found[0])
         if len(parts) == 1 and '/' not in parts[0] and os.path.isfile(os.path.join(ROOT, parts[0])):
             hits[parts[0]] = hits.get(parts[0], 0) + 1
-            with open(os.path.join(ROOT, parts[0]), 'rb') as f:
-                return self.send_body(200, f.read(), 'application/octet-stream')
-        self.send_body(404, b'Not Found', 'text/plain')
+            return self.send_file(os.path.join(ROOT, parts[0]))
+        self.reply(404, b'Not Found', 'text/plain')
 
 
 HTTPServer(('127.0.0.1', PORT), Handler).serve_forever()

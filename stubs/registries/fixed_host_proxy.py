@@ -6,18 +6,19 @@
 # certificate for those hosts from a CA it makes at start (CERTDIR/ca.pem; CERTDIR/bundle.pem is the system bundle plus that CA,
 # for the program's SSL_CERT_FILE). A GET of https://HOST/PATH answers the file ROOT/HOST/PATH as it is, or 404.
 # Usage: /usr/bin/python3 fixed_host_proxy.py PORT ROOT CERTDIR HOST [HOST...]
-import os, ssl, subprocess, sys, urllib.parse
+# The other stand-ins here import from this file (it starts no server then): ReplyHandler (reply, send_file), and for
+# azure_api.py the CA (make_certificates) and the CONNECT tunnel (TunnelHandler).
+import json, os, ssl, subprocess, sys, urllib.parse
 from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 
-port, root, certdir, hosts = int(sys.argv[1]), os.path.realpath(sys.argv[2]), sys.argv[3], sys.argv[4:]
 
-
-def make_certificates():
+def make_certificates(certdir, hosts, ca_name, common_name):
+    """The CA (CERTDIR/ca.pem, CERTDIR/bundle.pem) and a TLS server context with a certificate for the hosts."""
     os.makedirs(certdir, exist_ok=True)
     run = lambda *a: subprocess.run(["openssl", *a], check=True, capture_output=True, cwd=certdir)
-    run("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", "ca.key", "-out", "ca.pem", "-days", "2", "-subj", "/CN=Fixed hosts stand-in CA",
+    run("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", "ca.key", "-out", "ca.pem", "-days", "2", "-subj", "/CN=" + ca_name,
         "-addext", "basicConstraints=critical,CA:TRUE", "-addext", "keyUsage=critical,keyCertSign,cRLSign")
-    run("req", "-newkey", "rsa:2048", "-nodes", "-keyout", "server.key", "-out", "server.csr", "-subj", "/CN=" + hosts[0])
+    run("req", "-newkey", "rsa:2048", "-nodes", "-keyout", "server.key", "-out", "server.csr", "-subj", "/CN=" + common_name)
     with open(os.path.join(certdir, "server.ext"), "w") as f:
         f.write("subjectAltName=" + ",".join("DNS:" + h for h in hosts) + "\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n")
     run("x509", "-req", "-in", "server.csr", "-CA", "ca.pem", "-CAkey", "ca.key", "-CAcreateserial", "-out", "server.pem", "-days", "2", "-extfile", "server.ext")
@@ -29,44 +30,59 @@ def make_certificates():
     return ctx
 
 
-class Handler(BaseHTTPRequestHandler):
-    protocol_version = "HTTP/1.1"
-    host = None
-
-    def reply(self, code, body, ctype="text/plain"):
+class ReplyHandler(BaseHTTPRequestHandler):
+    def reply(self, code, body, ctype="application/json"):
+        """Answers the body: bytes as they are, anything else as JSON."""
+        data = body if isinstance(body, bytes) else json.dumps(body).encode()
         self.send_response(code)
         self.send_header("Content-Type", ctype)
-        self.send_header("Content-Length", str(len(body)))
+        self.send_header("Content-Length", str(len(data)))
         self.end_headers()
-        self.wfile.write(body)
+        self.wfile.write(data)
+
+    def send_file(self, path, ctype="application/octet-stream"):
+        with open(path, "rb") as f:
+            return self.reply(200, f.read(), ctype)
+
+
+class TunnelHandler(ReplyHandler):
+    """Takes CONNECT to one of `hosts` (port 443) and answers inside the tunnel itself with TLS from `context`; there,
+    self.host is the tunnel's host (None outside a tunnel). `hosts_text` names the hosts in the refusal."""
+    protocol_version = "HTTP/1.1"
+    host = None
+    hosts, hosts_text, context = (), "", None
 
     def do_CONNECT(self):
         host, _, p = self.path.partition(":")
-        if host not in hosts or p != "443":
-            self.send_error(403, "This stand-in answers for " + ", ".join(hosts) + " only")
+        if host not in self.hosts or p != "443":
+            self.send_error(403, "This stand-in answers for " + self.hosts_text + " only")
             return
         self.send_response(200, "Connection established")
         self.send_header("Content-Length", "0")
         self.end_headers()
         self.wfile.flush()
-        tls = context.wrap_socket(self.connection, server_side=True)
-        inner = type("TunnelHandler", (Handler,), {"host": host})
+        tls = self.context.wrap_socket(self.connection, server_side=True)
+        inner = type("TunnelHandler", (type(self),), {"host": host})
         inner(tls, self.client_address, self.server)
         self.close_connection = True
-
-    def do_GET(self):
-        if self.host is None:
-            return self.reply(403, b"Only CONNECT to " + ", ".join(hosts).encode() + b" is served")
-        base = os.path.join(root, self.host)
-        path = os.path.realpath(os.path.join(base, urllib.parse.unquote(urllib.parse.urlsplit(self.path).path).lstrip("/")))
-        if not path.startswith(base + os.sep) or not os.path.isfile(path):
-            return self.reply(404, b"not found")
-        with open(path, "rb") as f:
-            self.reply(200, f.read(), "application/octet-stream")
 
     def log_message(self, *args):
         pass
 
 
-context = make_certificates()
-ThreadingHTTPServer(("127.0.0.1", port), Handler).serve_forever()
+class Handler(TunnelHandler):
+    def do_GET(self):
+        if self.host is None:
+            return self.reply(403, b"Only CONNECT to " + ", ".join(hosts).encode() + b" is served", "text/plain")
+        base = os.path.join(root, self.host)
+        path = os.path.realpath(os.path.join(base, urllib.parse.unquote(urllib.parse.urlsplit(self.path).path).lstrip("/")))
+        if not path.startswith(base + os.sep) or not os.path.isfile(path):
+            return self.reply(404, b"not found", "text/plain")
+        self.send_file(path)
+
+
+if __name__ == "__main__":
+    port, root, certdir, hosts = int(sys.argv[1]), os.path.realpath(sys.argv[2]), sys.argv[3], sys.argv[4:]
+    Handler.hosts, Handler.hosts_text = hosts, ", ".join(hosts)
+    Handler.context = make_certificates(certdir, hosts, "Fixed hosts stand-in CA", hosts[0])
+    ThreadingHTTPServer(("127.0.0.1", port), Handler).serve_forever()

@@ -5,11 +5,12 @@
 # and the package download .../package/{id}/{version}. Every answer is computed from the .nupkg files in the folder it is
 # given (each file's .nuspec), nothing canned.
 # Usage: nuget_feed.py PORT FOLDER   (V3 search: http://127.0.0.1:PORT/query; V2 feed URL: http://127.0.0.1:PORT/api/v2)
-import base64, datetime, hashlib, json, os, re, sys, zipfile
+import base64, datetime, hashlib, os, re, sys, zipfile
 import xml.etree.ElementTree as ET
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+from http.server import ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs, unquote, quote
 from xml.sax.saxutils import escape
+from fixed_host_proxy import ReplyHandler
 
 FOLDER = sys.argv[2]
 
@@ -62,14 +63,7 @@ def literal(value):
     return value[1:-1].replace("''", "'") if value.startswith("'") and value.endswith("'") else value
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send(self, status, body, ctype):
-        self.send_response(status)
-        self.send_header('Content-Type', ctype)
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(ReplyHandler):
     def base(self):
         return 'http://' + self.headers['Host']
 
@@ -101,7 +95,7 @@ class Handler(BaseHTTPRequestHandler):
                 f'xmlns:d="http://schemas.microsoft.com/ado/2007/08/dataservices" xmlns:m="http://schemas.microsoft.com/ado/2007/08/dataservices/metadata">'
                 f'<title type="text">Packages</title><id>{self.base()}/api/v2/Packages</id>{count}'
                 + ''.join(self.entry_xml(p, pkgs) for p in page) + '</feed>')
-        self.send(200, body.encode(), 'application/atom+xml;charset=utf-8')
+        self.reply(200, body.encode(), 'application/atom+xml;charset=utf-8')
 
     def do_GET(self):
         url = urlsplit(self.path)
@@ -121,19 +115,19 @@ class Handler(BaseHTTPRequestHandler):
                              'summary': p.get('summary', ''), 'authors': [a.strip() for a in p.get('authors', '').split(',') if a.strip()],
                              'tags': p.get('tags', '').split(), 'totalDownloads': 0,
                              'versions': [{'version': v, 'downloads': 0} for v in versions]})
-            return self.send(200, json.dumps({'totalHits': len(hits), 'data': data}).encode(), 'application/json')
+            return self.reply(200, {'totalHits': len(hits), 'data': data})
 
         if '/api/v2/' not in path:
-            return self.send(404, b'Not found.', 'text/plain')
+            return self.reply(404, b'Not found.', 'text/plain')
         if '$filter' in q:
-            return self.send(400, b'$filter is not supported by this stand-in.', 'text/plain')
+            return self.reply(400, b'$filter is not supported by this stand-in.', 'text/plain')
         resource = path[path.index('/api/v2/') + len('/api/v2/'):]
         if resource.startswith('package/'):
             parts = resource.split('/')
             for p in pkgs:
                 if len(parts) == 3 and p['id'].lower() == parts[1].lower() and version_key(p['version']) == version_key(parts[2]):
-                    return self.send(200, open(p['path'], 'rb').read(), 'application/zip')
-            return self.send(404, b'Package not found.', 'text/plain')
+                    return self.send_file(p['path'], 'application/zip')
+            return self.reply(404, b'Package not found.', 'text/plain')
         if resource == 'Search()':
             # Without a $filter (IsLatestVersion), a V2 Search() answers every version that matches, newest first per id.
             prerelease = q.get('includePrerelease') == 'true'
@@ -149,11 +143,11 @@ class Handler(BaseHTTPRequestHandler):
             pid, version = m.group(1).replace("''", "'").lower(), m.group(2).replace("''", "'")
             one = [p for p in pkgs if p['id'].lower() == pid and version_key(p['version']) == version_key(version)]
             if not one:
-                return self.send(404, b'Package not found.', 'text/plain')
-            return self.send(200, ('<?xml version="1.0" encoding="utf-8"?>' + self.entry_xml(one[0], pkgs, True)).encode(), 'application/atom+xml;charset=utf-8')
+                return self.reply(404, b'Package not found.', 'text/plain')
+            return self.reply(200, ('<?xml version="1.0" encoding="utf-8"?>' + self.entry_xml(one[0], pkgs, True)).encode(), 'application/atom+xml;charset=utf-8')
         if m:
             return self.atom(pkgs, pkgs, q, False)
-        self.send(404, b'Not found.', 'text/plain')
+        self.reply(404, b'Not found.', 'text/plain')
 
 
 ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()

@@ -6,8 +6,9 @@
 # wheel's or sdist's or gem's or crate's file name, a .deb's control file (group = architecture). An apt repository's
 # distribution is the folder name under its dists/. Requests without the given user and password (Basic) get 401.
 # Usage: /usr/bin/python3 sona_api.py PORT ROOT [--user NAME --password PASSWORD] [--page-size N]
-import base64, io, json, os, re, sys, tarfile, urllib.parse
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+import base64, io, os, re, sys, tarfile, urllib.parse
+from http.server import ThreadingHTTPServer
+from fixed_host_proxy import ReplyHandler
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -77,15 +78,7 @@ def components(repo):
     return result
 
 
-class Handler(BaseHTTPRequestHandler):
-    def reply(self, code, body, ctype="application/json"):
-        data = body if isinstance(body, bytes) else json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", ctype)
-        self.send_header("Content-Length", str(len(data)))
-        self.end_headers()
-        self.wfile.write(data)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         if "--user" in opts:
             expected = "basic " + base64.b64encode(f"{opts['--user']}:{opts['--password']}".encode()).decode().lower()
@@ -113,8 +106,7 @@ class Handler(BaseHTTPRequestHandler):
         if len(path) >= 3 and path[0] == "repository" and path[1] in repos():
             full = os.path.join(root, path[1], *[urllib.parse.unquote(p) for p in path[2:]])
             if os.path.isfile(full):
-                with open(full, "rb") as s:
-                    return self.reply(200, s.read(), "application/octet-stream")
+                return self.send_file(full)
         return self.reply(404, b"", "text/plain")
 
     def log_message(self, *args):

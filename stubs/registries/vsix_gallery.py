@@ -5,9 +5,10 @@
 # Usage: vsix_gallery.py PORT FOLDER   (the connector URL is then http://127.0.0.1:PORT/atom.xml)
 import datetime, os, sys, zipfile
 import xml.etree.ElementTree as ET
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+from http.server import ThreadingHTTPServer
 from urllib.parse import urlsplit, unquote, quote
 from xml.sax.saxutils import escape
+from fixed_host_proxy import ReplyHandler
 
 FOLDER = sys.argv[2]
 ATOM = 'http://www.w3.org/2005/Atom'
@@ -45,22 +46,15 @@ def atom_feed():
             f'<id>vsix-gallery</id><updated>{now}</updated>{"".join(entries)}</feed>').encode()
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send(self, status, body, ctype):
-        self.send_response(status)
-        self.send_header('Content-Type', ctype)
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         name = unquote(urlsplit(self.path).path.strip('/'))
         if name.endswith('.vsix'):
             path = os.path.join(FOLDER, os.path.basename(name))
             if os.path.isfile(path):
-                return self.send(200, open(path, 'rb').read(), 'application/octet-stream')
-            return self.send(404, b'Not found.', 'text/plain')
-        self.send(200, atom_feed(), 'application/atom+xml')
+                return self.send_file(path)
+            return self.reply(404, b'Not found.', 'text/plain')
+        self.reply(200, atom_feed(), 'application/atom+xml')
 
 
 ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()
