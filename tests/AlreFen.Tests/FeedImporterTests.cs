@@ -53,26 +53,6 @@ public class FeedImporterTests
         ($"{id}.nuspec", $"<?xml version=\"1.0\"?><package xmlns=\"http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd\"><metadata><id>{id}</id><version>{version}</version><authors>A</authors><description>{id}</description></metadata></package>"),
         ("lib/net8.0/lib.dll", "MZ"));
 
-    private static byte[] Deb(string name, string version, string arch)
-    {
-        var members = new (string Name, byte[] Data)[]
-        {
-            ("debian-binary", "2.0\n"u8.ToArray()),
-            ("control.tar.gz", TarGz(("./control", $"Package: {name}\nVersion: {version}\nArchitecture: {arch}\nMaintainer: T <t@example.com>\nDescription: {name}\n"))),
-            ("data.tar.gz", TarGz(($"./usr/share/doc/{name}/README", "hi\n"))),
-        };
-        var deb = new MemoryStream();
-        deb.Write("!<arch>\n"u8);
-        foreach (var (n, d) in members)
-        {
-            deb.Write(Encoding.ASCII.GetBytes($"{n,-16}{0,-12}{0,-6}{0,-6}{"100644",-8}{d.Length,-10}`\n"));
-            deb.Write(d);
-            if ((d.Length & 1) != 0)
-                deb.WriteByte((byte)'\n');
-        }
-        return deb.ToArray();
-    }
-
     private static byte[] Pom(string group, string artifact, string version) => Encoding.UTF8.GetBytes(
         $"<project xmlns=\"http://maven.apache.org/POM/4.0.0\"><modelVersion>4.0.0</modelVersion><groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><packaging>jar</packaging></project>");
 
@@ -109,7 +89,7 @@ public class FeedImporterTests
     [Fact]
     public async Task ArtifactoryImport_DebianDropPathMaven2AndComposer()
     {
-        var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", Deb("tool", "2.1", "all")));
+        var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", FeedTypes3JobTests.Packages.Deb("tool", "2.1", "all")));
         Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("notes.txt", "x"u8.ToArray()));
         Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
             ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
@@ -185,7 +165,7 @@ public class FeedImporterTests
         }).ToArray();
         var root = Folder(null, "maven-hosted", maven);
         Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", Wheel("foo_bar", "1.0.0")), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", Wheel("foo_bar", "1.1.0")));
-        Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
+        Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
         Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", Crate("hello", "0.1.0")));
         using var server = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
         var service = new SonaImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };

@@ -75,7 +75,7 @@ public partial class FeedTypes1Tests
         ("package/index.js", "module.exports = 1;"u8.ToArray())));
     private const string PkgInfo = "Metadata-Version: 2.1\nName: Foo_Bar\nVersion: {0}\nSummary: pypi test\nLicense: MIT\nRequires-Python: >=3.8\n\nText.\n";
     private static MemoryStream Sdist(string version) => new(Tar(true, ($"foo_bar-{version}/PKG-INFO", Encoding.UTF8.GetBytes(string.Format(PkgInfo, version)))));
-    private static MemoryStream Gem(string name, string version) => new(Tar(false,
+    internal static MemoryStream Gem(string name, string version, string licence = "MIT") => new(Tar(false,
         ("metadata.gz", Gzip($"""
             --- !ruby/object:Gem::Specification
             name: {name}
@@ -86,7 +86,7 @@ public partial class FeedTypes1Tests
             - Alice
             dependencies: []
             licenses:
-            - MIT
+            - {licence}
             summary: Test gem
             rubygems_version: 3.4.10
             specification_version: 4

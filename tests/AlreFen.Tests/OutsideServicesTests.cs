@@ -451,39 +451,6 @@ public class OutsideServicesTests
         }));
     }
 
-    private static byte[] Gem(string name, string version, string licence)
-    {
-        static byte[] Tar(bool gzip, params (string Name, byte[] Data)[] entries)
-        {
-            var ms = new MemoryStream();
-            using (Stream outer = gzip ? new GZipStream(ms, CompressionLevel.Fastest, true) : ms)
-            using (var tar = new System.Formats.Tar.TarWriter(outer, System.Formats.Tar.TarEntryFormat.Ustar, true))
-            {
-                foreach (var (n, d) in entries)
-                    tar.WriteEntry(new System.Formats.Tar.UstarTarEntry(System.Formats.Tar.TarEntryType.RegularFile, n) { DataStream = new MemoryStream(d) });
-            }
-            return ms.ToArray();
-        }
-        var metadata = new MemoryStream();
-        using (var gz = new GZipStream(metadata, CompressionLevel.Fastest, true))
-            gz.Write(Encoding.UTF8.GetBytes($"""
-                --- !ruby/object:Gem::Specification
-                name: {name}
-                version: !ruby/object:Gem::Version
-                  version: {version}
-                platform: ruby
-                authors:
-                - Alice
-                dependencies: []
-                licenses:
-                - {licence}
-                summary: Test gem
-                rubygems_version: 3.4.10
-                specification_version: 4
-                """));
-        return Tar(false, ("metadata.gz", metadata.ToArray()), ("data.tar.gz", Tar(true, ($"lib/{name}.rb", "puts 1"u8.ToArray()))));
-    }
-
     /// <summary>A RubyGems server's files laid out from the gems: gems/*.gem and api/v1/versions/{name}.json computed from each gem's metadata.</summary>
     private static void RubyGemsServer(string dir, params byte[][] gems)
     {
@@ -592,7 +559,7 @@ public class OutsideServicesTests
                 var root = NewServer("alrefen-rm-gem-", out var dir);
                 var name = Unique("rm_gem_");
                 cases.Add(new("gem", CachingFeed<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root), new(new(FeedType.RubyGems, name), "1.0.0"), root,
-                    more => RubyGemsServer(dir, [Gem(name, "1.0.0", "BSD-3-Clause"), Gem(name, "2.0.0", "BSD-3-Clause"), .. more ? new[] { Gem(name, "3.0.0", "MIT") } : []]), "BSD-3-Clause"));
+                    more => RubyGemsServer(dir, [FeedTypes1Tests.Gem(name, "1.0.0", "BSD-3-Clause").ToArray(), FeedTypes1Tests.Gem(name, "2.0.0", "BSD-3-Clause").ToArray(), .. more ? new[] { FeedTypes1Tests.Gem(name, "3.0.0", "MIT").ToArray() } : []]), "BSD-3-Clause"));
             }
 
             {
