@@ -6,9 +6,9 @@
 # file, deb.distribution and deb.component from its path (ROOT/repo/pool/<distribution>/<component>/<file>.deb).
 # Requests without the given API key (X-JFrog-Art-Api) or user and password (Basic) are refused with 401.
 # Usage: /usr/bin/python3 artifactory_api.py PORT ROOT [--api-key KEY] [--user NAME --password PASSWORD]
-import base64, io, os, re, sys, tarfile, time, urllib.parse
+import base64, os, re, sys, time, urllib.parse
 from http.server import ThreadingHTTPServer
-from fixed_host_proxy import ReplyHandler
+from fixed_host_proxy import ReplyHandler, deb_control
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -27,22 +27,6 @@ def files_of(repo):
 def package_type(repo):
     names = [u for u, _ in files_of(repo)]
     return next((t for ext, t in layouts if any(n.endswith(ext) for n in names)), "generic")
-
-
-def deb_control(path):
-    """The fields of the control file in a .deb (an ar archive holding control.tar.*)."""
-    data = open(path, "rb").read()
-    pos = 8
-    while pos + 60 <= len(data):
-        name, size = data[pos:pos + 16].decode().strip().rstrip("/"), int(data[pos + 48:pos + 58])
-        body = data[pos + 60:pos + 60 + size]
-        if name.startswith("control.tar"):
-            with tarfile.open(fileobj=io.BytesIO(body)) as t:
-                member = next(m for m in t.getmembers() if m.name.lstrip("./") == "control")
-                text = t.extractfile(member).read().decode()
-            return dict(re.findall(r"^([A-Za-z-]+):\s*(.*)$", text, re.M))
-        pos += 60 + size + (size & 1)
-    return {}
 
 
 def properties(repo, path, name):

@@ -6,9 +6,9 @@
 # certificate for those hosts from a CA it makes at start (CERTDIR/ca.pem; CERTDIR/bundle.pem is the system bundle plus that CA,
 # for the program's SSL_CERT_FILE). A GET of https://HOST/PATH answers the file ROOT/HOST/PATH as it is, or 404.
 # Usage: /usr/bin/python3 fixed_host_proxy.py PORT ROOT CERTDIR HOST [HOST...]
-# The other stand-ins here import from this file (it starts no server then): ReplyHandler (reply, send_file), and for
-# azure_api.py the CA (make_certificates) and the CONNECT tunnel (TunnelHandler).
-import json, os, ssl, subprocess, sys, urllib.parse
+# The other stand-ins here import from this file (it starts no server then): ReplyHandler (reply, send_file), deb_control
+# (artifactory_api.py, sona_api.py), and for azure_api.py the CA (make_certificates) and the CONNECT tunnel (TunnelHandler).
+import io, json, os, re, ssl, subprocess, sys, tarfile, urllib.parse
 from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 
 
@@ -28,6 +28,22 @@ def make_certificates(certdir, hosts, ca_name, common_name):
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     ctx.load_cert_chain(os.path.join(certdir, "server.pem"), os.path.join(certdir, "server.key"))
     return ctx
+
+
+def deb_control(path):
+    """The fields of the control file in a .deb (an ar archive holding control.tar.*)."""
+    data = open(path, "rb").read()
+    pos = 8
+    while pos + 60 <= len(data):
+        name, size = data[pos:pos + 16].decode().strip().rstrip("/"), int(data[pos + 48:pos + 58])
+        body = data[pos + 60:pos + 60 + size]
+        if name.startswith("control.tar"):
+            with tarfile.open(fileobj=io.BytesIO(body)) as t:
+                member = next(m for m in t.getmembers() if m.name.lstrip("./") == "control")
+                text = t.extractfile(member).read().decode()
+            return dict(re.findall(r"^([A-Za-z-]+):\s*(.*)$", text, re.M))
+        pos += 60 + size + (size & 1)
+    return {}
 
 
 class ReplyHandler(BaseHTTPRequestHandler):

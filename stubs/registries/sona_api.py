@@ -6,9 +6,9 @@
 # wheel's or sdist's or gem's or crate's file name, a .deb's control file (group = architecture). An apt repository's
 # distribution is the folder name under its dists/. Requests without the given user and password (Basic) get 401.
 # Usage: /usr/bin/python3 sona_api.py PORT ROOT [--user NAME --password PASSWORD] [--page-size N]
-import base64, io, os, re, sys, tarfile, urllib.parse
+import base64, os, re, sys, urllib.parse
 from http.server import ThreadingHTTPServer
-from fixed_host_proxy import ReplyHandler
+from fixed_host_proxy import ReplyHandler, deb_control
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -34,19 +34,6 @@ def files_of(repo):
 def repo_format(repo):
     names = [p for p, _ in files_of(repo)]
     return next((t for ext, t in formats if any(n.endswith(ext) for n in names)), "raw")
-
-
-def deb_control(path):
-    data = open(path, "rb").read()
-    pos = 8
-    while pos + 60 <= len(data):
-        name, size = data[pos:pos + 16].decode().strip().rstrip("/"), int(data[pos + 48:pos + 58])
-        if name.startswith("control.tar"):
-            with tarfile.open(fileobj=io.BytesIO(data[pos + 60:pos + 60 + size])) as t:
-                text = t.extractfile(next(m for m in t.getmembers() if m.name.lstrip("./") == "control")).read().decode()
-            return dict(re.findall(r"^([A-Za-z-]+):\s*(.*)$", text, re.M))
-        pos += 60 + size + (size & 1)
-    return {}
 
 
 def identity(fmt, path, full):
