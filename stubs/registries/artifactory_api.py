@@ -6,8 +6,9 @@
 # file, deb.distribution and deb.component from its path (ROOT/repo/pool/<distribution>/<component>/<file>.deb).
 # Requests without the given API key (X-JFrog-Art-Api) or user and password (Basic) are refused with 401.
 # Usage: /usr/bin/python3 artifactory_api.py PORT ROOT [--api-key KEY] [--user NAME --password PASSWORD]
-import base64, io, json, os, re, sys, tarfile, time, urllib.parse
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+import base64, os, re, sys, time, urllib.parse
+from http.server import ThreadingHTTPServer
+from fixed_host_proxy import ReplyHandler, deb_control
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -28,22 +29,6 @@ def package_type(repo):
     return next((t for ext, t in layouts if any(n.endswith(ext) for n in names)), "generic")
 
 
-def deb_control(path):
-    """The fields of the control file in a .deb (an ar archive holding control.tar.*)."""
-    data = open(path, "rb").read()
-    pos = 8
-    while pos + 60 <= len(data):
-        name, size = data[pos:pos + 16].decode().strip().rstrip("/"), int(data[pos + 48:pos + 58])
-        body = data[pos + 60:pos + 60 + size]
-        if name.startswith("control.tar"):
-            with tarfile.open(fileobj=io.BytesIO(body)) as t:
-                member = next(m for m in t.getmembers() if m.name.lstrip("./") == "control")
-                text = t.extractfile(member).read().decode()
-            return dict(re.findall(r"^([A-Za-z-]+):\s*(.*)$", text, re.M))
-        pos += 60 + size + (size & 1)
-    return {}
-
-
 def properties(repo, path, name):
     full = os.path.join(root, repo, path, name) if path != "." else os.path.join(root, repo, name)
     props = []
@@ -59,15 +44,7 @@ def properties(repo, path, name):
     return props
 
 
-class Handler(BaseHTTPRequestHandler):
-    def reply(self, code, body, ctype="application/json"):
-        data = body if isinstance(body, bytes) else json.dumps(body).encode()
-        self.send_response(code)
-        self.send_header("Content-Type", ctype)
-        self.send_header("Content-Length", str(len(data)))
-        self.end_headers()
-        self.wfile.write(data)
-
+class Handler(ReplyHandler):
     def allowed(self):
         if "--api-key" in opts and self.headers.get("X-JFrog-Art-Api") == opts["--api-key"]:
             return True
@@ -98,8 +75,7 @@ class Handler(BaseHTTPRequestHandler):
         if len(path) >= 3 and path[0] == "artifactory" and path[1] in repos:
             full = os.path.join(root, path[1], *[urllib.parse.unquote(p) for p in path[2:]])
             if os.path.isfile(full):
-                with open(full, "rb") as s:
-                    return self.reply(200, s.read(), "application/octet-stream")
+                return self.send_file(full)
         return self.reply(404, {"errors": [{"status": 404, "message": "Not Found"}]})
 
     def do_POST(self):
