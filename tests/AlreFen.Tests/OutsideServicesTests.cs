@@ -250,6 +250,8 @@ public class OutsideServicesTests
         Assert.Equal(["db01 postgres Unhealthy", "web01 web Running"], DB.ContainerUsage_GetUsage(null, null).Where(c => c.PackageContainerScanner_Id == scannerId)
             .Select(c => $"{c.Server_Name} {c.Container_Name} {c.ContainerStatus_Code}"));
 
+        DB.PackageContainerScanners_DeleteScanner(scannerId); // no program of a later test scans a stopped stand-in
+
         // Without a base URL the scanner says so.
         var noUrl = await Assert.ThrowsAsync<InvalidOperationException>(() => new OtterScanner { ApiKey = Secure("otter-key-1") }.ScanAsync(CancellationToken.None));
         Assert.Equal("Otter base URL has not been configured.", noUrl.Message);

@@ -47,7 +47,10 @@ public class ProgramStartTests
         Assert.True(ready.Found, ready.Output);
 
         Process.Start("kill", ["-INT", p.Id.ToString()])!.WaitForExit();
-        Assert.True(p.WaitForExit(30_000), "did not stop on SIGINT");
+        var stopped = p.WaitForExit(30_000);
+        if (!stopped)
+            p.Kill(true); // leave no program behind to take the other tests' queued rows
+        Assert.True(stopped, "did not stop on SIGINT");
         Assert.Equal(0, p.ExitCode);
     }
 
