@@ -61,7 +61,8 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     var config = new ConnectorConfig { AllowDockerRepositoryListing = true, Distro = parts.ElementAtOrDefault(1)!, Components = parts.ElementAtOrDefault(2)! }; // Docker: list the registry's _catalog
     DB.Feeds_AddFeedConnector(feedId, DB.Connectors_CreateOrUpdateConnector(feedType, $"example-{suffix}", feedType == "Debian2" ? parts[0] : args[1], config.ToXml()).Value);
     Console.WriteLine($"Created feed example-{suffix} (#{feedId}) of type {feedType} with a connector to {args[1]}.");
-    if (Feed.GetFeed(feedId) is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
+    var remoteFeed = Feed.GetFeed(feedId)!;
+    if (remoteFeed is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
     {
         var (repository, tag) = SplitTag(args[2]);
         foreach (var repo in (await remoteDocker.GetRepositoriesAsync(null)).Results)
@@ -86,17 +87,7 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         return cachedImage?.Cached_Indicator == true ? 0 : 1;
     }
     var (group, name) = args[2].LastIndexOf('/') is > 0 and var slash ? (args[2][..slash], args[2][(slash + 1)..]) : (null, args[2]); // [group/]name, as the web layer's routes have it
-    if (Feed.GetFeed(feedId) is MavenFeed remoteMaven) // legacy Maven: the web layer's GET of maven-metadata.xml, then of the latest version's .pom
-    {
-        Console.WriteLine($"Search for \"{name}\" found {(await remoteMaven.SearchAsync(name)).Count()} artifact(s).");
-        var latestVersion = (await remoteMaven.GetAllArtifactVersionsAsync(group!, name))?.Latest?.ToString();
-        using (var pom = latestVersion == null ? null : await remoteMaven.OpenFileAsync(group!, name, latestVersion, ".pom"))
-            Console.WriteLine($"Versions of {args[2]}: latest {latestVersion ?? "none"}; its .pom downloads as {pom?.Length.ToString() ?? "nothing"} bytes.");
-        var pomRow = latestVersion == null ? null : (await DB.MavenArtifacts_GetArtifactFilesAsync(feedId, group!, name, latestVersion, ".pom")).FirstOrDefault();
-        Console.WriteLine($"In the feed now: {(pomRow == null ? "nothing" : $"{pomRow.FileName_Text}{pomRow.File_Type} ({(pomRow.Cached_Indicator ? "cached" : "local")})")}.");
-        return pomRow?.Cached_Indicator == true ? 0 : 1;
-    }
-    var browsable = (IBrowsablePackageFeed)Feed.GetFeed(feedId)!;
+    var browsable = (IBrowsablePackageFeed)remoteFeed;
     var all = await browsable.SearchPackagesAsync(string.Empty, 10, true);
     foreach (var package in all.Results)
         Console.WriteLine($"Listed: {package.Id} ({(package.IsLocal ? "local" : "remote")})");
@@ -134,6 +125,15 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         }
         Console.WriteLine($"{cachedFiles} of {purls.Count} file(s) of {reference}#{rrev} cached.");
         return cachedFiles == purls.Count && purls.Count > 0 ? 0 : 1;
+    }
+    if (browsable is MavenFeed remoteMaven) // legacy Maven: the web layer's GET of maven-metadata.xml, then of the latest version's .pom
+    {
+        var latestVersion = (await remoteMaven.GetAllArtifactVersionsAsync(group!, name))?.Latest?.ToString();
+        using (var pom = latestVersion == null ? null : await remoteMaven.OpenFileAsync(group!, name, latestVersion, ".pom"))
+            Console.WriteLine($"Versions of {args[2]}: latest {latestVersion ?? "none"}; its .pom downloads as {pom?.Length.ToString() ?? "nothing"} bytes.");
+        var pomRow = latestVersion == null ? null : (await DB.MavenArtifacts_GetArtifactFilesAsync(feedId, group!, name, latestVersion, ".pom")).FirstOrDefault();
+        Console.WriteLine($"In the feed now: {(pomRow == null ? "nothing" : $"{pomRow.FileName_Text}{pomRow.File_Type} ({(pomRow.Cached_Indicator ? "cached" : "local")})")}.");
+        return pomRow?.Cached_Indicator == true ? 0 : 1;
     }
     if (browsable is DebianFeed remoteDebian) // legacy Debian (URL "<base> <distribution> <component>..."): the apt client's pool download, through the feed
     {
@@ -279,10 +279,9 @@ static Dictionary<string, byte[]> ReadImageLayout(string path) // an OCI image l
 static PackageVersionId? PUrlOf(Feed feed, string path) => feed switch
 {
     Maven2Feed when new ParsedMavenPath(path).TryGetPUrl(out var purl) => purl, // {group path}/{artifact}/{version}/{file}
-    ConanFeed when Regex.Match(path.Replace('\\', '/'), "(?<n>[^/]+)/(?<v>[^/]+)/(?<u>[^/]+)/(?<c>[^/]+)/revisions/(?<r>[^/]+)/(packages/(?<p>[^/]+)/revisions/(?<pr>[^/]+)/)?files/(?<f>[^/]+)$") is { Success: true } m
-        => m.Groups["p"].Success // {name}/{version}/{user}/{channel}/revisions/{rrev}[/packages/{pid}/revisions/{prev}]/files/{file}
-            ? ConanFeed.CreatePUrl(new(m.Groups["n"].Value, m.Groups["v"].Value, m.Groups["u"].Value, m.Groups["c"].Value), m.Groups["r"].Value, m.Groups["p"].Value, m.Groups["pr"].Value, m.Groups["f"].Value)
-            : ConanFeed.CreatePUrl(new(m.Groups["n"].Value, m.Groups["v"].Value, m.Groups["u"].Value, m.Groups["c"].Value), m.Groups["r"].Value, m.Groups["f"].Value),
+    ConanFeed when Regex.Match(path.Replace('\\', '/'), "(?<n>[^/]+)/(?<v>[^/]+)/(?<u>[^/]+)/(?<c>[^/]+)/revisions/(?<r>[^/]+)/(packages/(?<p>[^/]+)/revisions/(?<pr>[^/]+)/)?files/(?<f>[^/]+)$").Groups is var g
+        && g[0].Success && new ConanPackageId(g["n"].Value, g["v"].Value, g["u"].Value, g["c"].Value) is var id // {name}/{version}/{user}/{channel}/revisions/{rrev}[/packages/{pid}/revisions/{prev}]/files/{file}
+        => g["p"].Success ? ConanFeed.CreatePUrl(id, g["r"].Value, g["p"].Value, g["pr"].Value, g["f"].Value) : ConanFeed.CreatePUrl(id, g["r"].Value, g["f"].Value),
     _ => null
 };
 
