@@ -1,6 +1,6 @@
-using System.Formats.Tar;
 using System.IO.Compression;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -27,7 +27,7 @@ namespace AlreFen.Tests;
 /// <summary>
 /// Connectors of Bower, Composer, Cargo and Pub feeds against local stand-ins of their registries (issue 19): a feed with a connector
 /// lists and searches the remote packages beside its own, reads a remote package's metadata and versions, and caches a downloaded
-/// one, which a second download then takes from the feed; an unreachable registry reports its error; the remote metadata providers
+/// one, which a second download then takes from the feed; an unreachable Bower registry reports its error; the remote metadata providers
 /// of Cargo, Composer and Pub read the same stand-ins.
 /// </summary>
 [Collection("AlreFenCore")]
@@ -46,15 +46,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
     }
 
     private static string ReadFromTarGz(string path, Func<string, bool> entryName)
-    {
-        using var tar = new TarReader(new GZipStream(File.OpenRead(path), CompressionMode.Decompress));
-        while (tar.GetNextEntry() is { } e)
-        {
-            if (entryName(e.Name))
-                return new StreamReader(e.DataStream!).ReadToEnd();
-        }
-        throw new InvalidDataException(path);
-    }
+        => Encoding.UTF8.GetString(FeedTypes3JobTests.Packages.ReadTar(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)).First(e => entryName(e.Key)).Value);
 
     private async Task<RemotePackageMetadata?> RemoteMetadataAsync(string type, string url, PackageVersionId version)
     {
@@ -135,42 +127,35 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
             Write(Path.Combine(dir, "crates", $"{name}-{version}.crate"), Crate(name, version));
 
         var purl = new PackageVersionId(new PackageNameId(FeedType.Cargo, "hello-rs"), "0.2.0");
-        int feedId;
-        using (var api = StandIn.Registry("cargo_api.py", dir))
-        using (var files = StandIn.StaticFiles(dir))
-        {
-            LayOutCargoIndex(dir, files.Url, api.Url);
-            using var f = NewFeedWithConnector<CargoFeed>("Cargo", files.Url, cacheConnectors: true);
-            feedId = f.FeedId;
-            await f.AddPackageAsync(new MemoryStream(Crate("local-rs", "0.3.0")));
+        using var api = StandIn.Registry("cargo_api.py", dir);
+        using var files = StandIn.StaticFiles(dir);
+        LayOutCargoIndex(dir, files.Url, api.Url);
+        using var f = NewFeedWithConnector<CargoFeed>("Cargo", files.Url, cacheConnectors: true);
+        await f.AddPackageAsync(new MemoryStream(Crate("local-rs", "0.3.0")));
 
-            var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
-            output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
-            Assert.Equal(["pkg:cargo/local-rs@0.3.0", "pkg:cargo/hello-rs@0.2.0", "pkg:cargo/other-rs@1.0.0"], listed.Select(p => p.PUrl.ToString()));
-            var found = await f.SearchLatestPackagesAsync("hello", 10, true);
-            Assert.Equal("pkg:cargo/hello-rs@0.2.0", Assert.Single(Assert.Single(found.Results)).PUrl.ToString());
+        var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
+        output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
+        Assert.Equal(["pkg:cargo/local-rs@0.3.0", "pkg:cargo/hello-rs@0.2.0", "pkg:cargo/other-rs@1.0.0"], listed.Select(p => p.PUrl.ToString()));
+        var found = await f.SearchLatestPackagesAsync("hello", 10, true);
+        Assert.Equal("pkg:cargo/hello-rs@0.2.0", Assert.Single(Assert.Single(found.Results)).PUrl.ToString());
 
-            var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
-            Assert.Equal(["0.1.0", "0.2.0"], versions.Select(p => p.PUrl.Version).Order());
-            var remote = await f.GetPackageAsync(purl);
-            output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} size={remote.Size} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)} deps={string.Join(",", remote.Manifest!.Dependencies.Select(d => d.DisplayName))}");
-            Assert.Equal((FeedPackageState.Remote, new FileInfo(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")).Length), (remote.PackageState, remote.Size));
-            Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>((await RemoteMetadataAsync("cargo", files.Url, purl))!.License).SpdxCodes);
+        var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
+        Assert.Equal(["0.1.0", "0.2.0"], versions.Select(p => p.PUrl.Version).Order());
+        var remote = await f.GetPackageAsync(purl);
+        output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} size={remote.Size} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)} deps={string.Join(",", remote.Manifest!.Dependencies.Select(d => d.DisplayName))}");
+        Assert.Equal((FeedPackageState.Remote, new FileInfo(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")).Length), (remote.PackageState, remote.Size));
+        Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>((await RemoteMetadataAsync("cargo", files.Url, purl))!.License).SpdxCodes);
 
-            using (var s = await f.DownloadPackageAsync(remote, null))
-                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")), ReadAll(s!));
-        }
+        using (var s = await f.DownloadPackageAsync(remote, null))
+            Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "crates", "hello-rs-0.2.0.crate")), ReadAll(s!));
 
-        // the stand-ins are gone: the second download comes from the feed's cache
-        using var again = (CargoFeed)Feed.GetFeed(feedId)!;
-        var cached = await again.GetPackageAsync(purl);
+        // the stand-ins are stopped: the second download comes from the feed's cache
+        api.Dispose();
+        files.Dispose();
+        var cached = await f.GetPackageAsync(purl);
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
-        using (var s = await again.DownloadPackageAsync(cached, null))
+        using (var s = await f.DownloadPackageAsync(cached, null))
             Assert.Equal(0x1F, ReadAll(s!)[0]);
-
-        using var down = NewFeedWithConnector<CargoFeed>("Cargo", Unreachable);
-        var error = Assert.Single((await down.SearchLatestPackagesAsync("hello", 10, true)).Errors);
-        output.WriteLine("unreachable: " + error);
     }
 
     // ---- Composer: packages.json, p2/<vendor>/<name>.json and dist zips as static files; search from composer_search.py ----
@@ -200,40 +185,34 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
             Write(Path.Combine(dir, "dist", $"{name}-{version}.zip"), ComposerZip(name));
 
         var purl = new PackageVersionId(new PackageNameId(FeedType.Composer, "widget", "acme"), "1.1.0");
-        int feedId;
-        using (var search = StandIn.Registry("composer_search.py", dir))
-        using (var files = StandIn.StaticFiles(dir))
-        {
-            LayOutComposerRepository(dir, files.Url, search.Url);
-            using var f = NewFeedWithConnector<ComposerFeed>("Composer", files.Url, cacheConnectors: true);
-            feedId = f.FeedId;
-            await f.AddPackageAsync(new MemoryStream(ComposerZip("acme/local")), InstallPackageOptions.Default, new PackageInstallContext { FileName = "local-0.1.0.zip" });
+        using var search = StandIn.Registry("composer_search.py", dir);
+        using var files = StandIn.StaticFiles(dir);
+        LayOutComposerRepository(dir, files.Url, search.Url);
+        using var f = NewFeedWithConnector<ComposerFeed>("Composer", files.Url, cacheConnectors: true);
+        await f.AddPackageAsync(new MemoryStream(ComposerZip("acme/local")), InstallPackageOptions.Default, new PackageInstallContext { FileName = "local-0.1.0.zip" });
 
-            var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
-            output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
-            Assert.Equal(["pkg:composer/acme/local@0.1.0", "pkg:composer/acme/gadget@unspecified", "pkg:composer/acme/widget@unspecified"], listed.Select(p => p.PUrl.ToString()));
-            var found = await f.SearchLatestPackagesAsync("gadg", 10, true);
-            Assert.Equal("gadget", Assert.Single(Assert.Single(found.Results)).PUrl.Name.Name);
+        var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
+        output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
+        Assert.Equal(["pkg:composer/acme/local@0.1.0", "pkg:composer/acme/gadget@unspecified", "pkg:composer/acme/widget@unspecified"], listed.Select(p => p.PUrl.ToString()));
+        var found = await f.SearchLatestPackagesAsync("gadg", 10, true);
+        Assert.Equal("gadget", Assert.Single(Assert.Single(found.Results)).PUrl.Name.Name);
 
-            var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
-            Assert.Equal(["1.0.0", "1.1.0"], versions.Select(p => p.PUrl.Version).Order());
-            var remote = await f.GetPackageAsync(purl);
-            output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} {remote.Summary} published={remote.Published:O} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)}");
-            Assert.Equal((FeedPackageState.Remote, "A widget"), (remote.PackageState, remote.Summary));
-            Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>((await RemoteMetadataAsync("composer", files.Url, purl))!.License).SpdxCodes);
+        var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
+        Assert.Equal(["1.0.0", "1.1.0"], versions.Select(p => p.PUrl.Version).Order());
+        var remote = await f.GetPackageAsync(purl);
+        output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} {remote.Summary} published={remote.Published:O} license={string.Join(",", ((PackageLicenseDeclaration.Spdx)remote.LicenseDeclaration).SpdxCodes)}");
+        Assert.Equal((FeedPackageState.Remote, "A widget"), (remote.PackageState, remote.Summary));
+        Assert.Equal(new[] { "MIT" }, Assert.IsType<PackageLicenseDeclaration.Spdx>((await RemoteMetadataAsync("composer", files.Url, purl))!.License).SpdxCodes);
 
-            using (var s = await f.DownloadPackageAsync(remote, null))
-                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "dist", "acme", "widget-1.1.0.zip")), ReadAll(s!));
-        }
+        using (var s = await f.DownloadPackageAsync(remote, null))
+            Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "dist", "acme", "widget-1.1.0.zip")), ReadAll(s!));
 
-        using var again = (ComposerFeed)Feed.GetFeed(feedId)!;
-        var cached = await again.GetPackageAsync(purl);
+        search.Dispose();
+        files.Dispose();
+        var cached = await f.GetPackageAsync(purl);
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
-        using (var s = await again.DownloadPackageAsync(cached, null))
+        using (var s = await f.DownloadPackageAsync(cached, null))
             Assert.Equal((byte)'P', ReadAll(s!)[0]);
-
-        using var down = NewFeedWithConnector<ComposerFeed>("Composer", Unreachable);
-        output.WriteLine("unreachable: " + Assert.Single((await down.SearchLatestPackagesAsync("widget", 10, true)).Errors));
     }
 
     // ---- Pub: the package API (api/packages/<name>, the api/packages listing) and archives as static files ----
@@ -275,39 +254,32 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
             Write(Path.Combine(dir, "packages", "hello_dart", "versions", version + ".tar.gz"), PubPackage(version));
 
         var purl = new PackageVersionId(new PackageNameId(FeedType.Pub, "hello_dart"), "1.1.0");
-        int feedId;
-        using (var files = StandIn.StaticFiles(dir))
-        {
-            LayOutPubApi(dir, files.Url);
-            using var f = NewFeedWithConnector<PubFeed>("Pub", files.Url, cacheConnectors: true);
-            feedId = f.FeedId;
-            await f.AddPackageAsync(new MemoryStream(PubPackage("0.9.0")));
+        using var files = StandIn.StaticFiles(dir);
+        LayOutPubApi(dir, files.Url);
+        using var f = NewFeedWithConnector<PubFeed>("Pub", files.Url, cacheConnectors: true);
+        await f.AddPackageAsync(new MemoryStream(PubPackage("0.9.0")));
 
-            var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
-            output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
-            Assert.Equal(["pkg:pub/hello_dart@0.9.0", "pkg:pub/hello_dart@1.1.0"], listed.Select(p => p.PUrl.ToString()));
-            var found = await f.SearchLatestPackagesAsync("hello_dart", 10, true);
-            Assert.Equal(["0.9.0", "1.1.0"], Assert.Single(found.Results).Select(p => p.PUrl.Version));
+        var listed = await ToListAsync(f.GetLatestPackageVersionsAsync());
+        output.WriteLine("list: " + string.Join(", ", listed.Select(p => $"{p.PUrl} {p.PackageState}")));
+        Assert.Equal(["pkg:pub/hello_dart@0.9.0", "pkg:pub/hello_dart@1.1.0"], listed.Select(p => p.PUrl.ToString()));
+        var found = await f.SearchLatestPackagesAsync("hello_dart", 10, true);
+        Assert.Equal(["0.9.0", "1.1.0"], Assert.Single(found.Results).Select(p => p.PUrl.Version));
 
-            var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
-            Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], versions.Select(p => p.PUrl.Version).Order());
-            var remote = await f.GetPackageAsync(purl);
-            output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} {remote.Summary} published={remote.Published:O} sha256={Convert.ToHexStringLower(remote.SHA256)}");
-            Assert.Equal((FeedPackageState.Remote, "Says hello from Dart."), (remote.PackageState, remote.Summary));
-            var metadata = await RemoteMetadataAsync("pub", files.Url, purl);
-            Assert.Equal((true, false), (metadata!.Listed, metadata.Deprecated));
+        var versions = await ToListAsync(f.GetPackagesAsync(purl.Name));
+        Assert.Equal(["0.9.0", "1.0.0", "1.1.0"], versions.Select(p => p.PUrl.Version).Order());
+        var remote = await f.GetPackageAsync(purl);
+        output.WriteLine($"metadata: {remote!.PUrl} {remote.PackageState} {remote.Summary} published={remote.Published:O} sha256={Convert.ToHexStringLower(remote.SHA256)}");
+        Assert.Equal((FeedPackageState.Remote, "Says hello from Dart."), (remote.PackageState, remote.Summary));
+        var metadata = await RemoteMetadataAsync("pub", files.Url, purl);
+        Assert.Equal((true, false), (metadata!.Listed, metadata.Deprecated));
 
-            using (var s = await f.DownloadPackageAsync(remote, null))
-                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "packages", "hello_dart", "versions", "1.1.0.tar.gz")), ReadAll(s!));
-        }
+        using (var s = await f.DownloadPackageAsync(remote, null))
+            Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "packages", "hello_dart", "versions", "1.1.0.tar.gz")), ReadAll(s!));
 
-        using var again = (PubFeed)Feed.GetFeed(feedId)!;
-        var cached = await again.GetPackageAsync(purl);
+        files.Dispose();
+        var cached = await f.GetPackageAsync(purl);
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
-        using (var s = await again.DownloadPackageAsync(cached, null))
+        using (var s = await f.DownloadPackageAsync(cached, null))
             Assert.Equal(0x1F, ReadAll(s!)[0]);
-
-        using var down = NewFeedWithConnector<PubFeed>("Pub", Unreachable);
-        output.WriteLine("unreachable: " + Assert.Single((await down.SearchLatestPackagesAsync(null, 10, true)).Errors));
     }
 }

@@ -57,23 +57,10 @@ public class ConnectorsNpmPypiRubyGemsTests
     }
 
     /// <summary>
-    /// Verdaccio behind stubs/registries/npm_search_front.py, which answers the npm search API (Verdaccio's own search knows no
+    /// stubs/registries/npm_search_front.py before Verdaccio: it answers the npm search API (Verdaccio's own search knows no
     /// "not:unstable" and gives no package version) and passes every other request on to Verdaccio.
     /// </summary>
-    private static Stoppable NpmRegistry(params byte[][] tarballs)
-    {
-        var verdaccio = Verdaccio(tarballs);
-        try
-        {
-            var front = StandIn.Registry("npm_search_front.py", verdaccio.Url);
-            return new Stoppable(front.Url, front, verdaccio);
-        }
-        catch
-        {
-            verdaccio.Dispose();
-            throw;
-        }
-    }
+    private static StandIn NpmSearchFront(StandIn verdaccio) => StandIn.Registry("npm_search_front.py", verdaccio.Url);
 
     /// <summary>The given wheels in a folder, laid out as a PEP 503 simple index and served by stubs/registries/pypi_simple_index.py.</summary>
     private static StandIn PypiIndex(params (string FileName, byte[] Content)[] files)
@@ -140,7 +127,7 @@ public class ConnectorsNpmPypiRubyGemsTests
     /// Versions of a remote package, list (an empty search: a PyPI simple index lists nothing there) and search beside a local package, the download cached in the feed (a second download succeeds
     /// with the stand-in stopped).
     /// </summary>
-    private static async Task ConnectorJobsAsync(dynamic feed, Stoppable standIn, PackageVersionId remote, string[] remoteVersions, PackageNameId local, bool connectorLists = true)
+    private static async Task ConnectorJobsAsync(dynamic feed, PackageVersionId remote, string[] remoteVersions, PackageNameId local, bool connectorLists, params StandIn[] standIns)
     {
         var canonical = (IStandardCanonicalPackageFeed)feed;
         var versions = await ToListAsync(canonical.GetPackagesAsync(remote.Name, null, true, default));
@@ -163,64 +150,38 @@ public class ConnectorsNpmPypiRubyGemsTests
             first = ReadAll(stream);
         Assert.NotEmpty(first);
 
-        standIn.Dispose();
+        foreach (var standIn in standIns)
+            standIn.Dispose();
         var cached = await canonical.GetPackageAsync(package.PUrl, true, default);
         Assert.Equal(FeedPackageState.Cached, cached.PackageState);
         using (Stream stream = await feed.DownloadPackageAsync((dynamic)cached, null, OpenPackageOptions.Default, null, default(CancellationToken)))
             Assert.Equal(first, ReadAll(stream));
     }
 
-    /// <summary>A connector to a port where nothing listens: the local package still comes back, and the search reports the error.</summary>
-    private static async Task DeadConnectorAsync<T>(string type, PackageNameId local, Func<T, Task> addLocal) where T : Feed
-    {
-        var feed = NewFeedWithConnector<T>(type, Unreachable);
-        await addLocal(feed);
-        Assert.Single(await ToListAsync(((IStandardCanonicalPackageFeed)feed).GetPackagesAsync(local, null, true, default)));
-        var search = await ((IBrowsablePackageFeed)feed).SearchPackagesAsync(local.Name, 20, true);
-        Assert.Equal(local.Name, Assert.Single(search.Results).Id.Name);
-        Assert.Contains(search.Errors, e => e.StartsWith("Connector "));
-    }
-
-    /// <summary>Stops a stand-in once, whether the job stops it first or the test's end does.</summary>
-    private sealed class Stoppable(string url, params StandIn[] standIns) : IDisposable
-    {
-        private StandIn[]? standIns = standIns;
-        public Stoppable(StandIn standIn) : this(standIn.Url, standIn) { }
-        public string Url { get; } = url;
-        public void Dispose()
-        {
-            foreach (var s in Interlocked.Exchange(ref this.standIns, null) ?? [])
-                s.Dispose();
-        }
-    }
-
     [Fact]
     public async Task Npm_Connector()
     {
-        using var registry = NpmRegistry(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        using var verdaccio = Verdaccio(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        using var registry = NpmSearchFront(verdaccio);
         var feed = NewFeedWithConnector<NpmFeed>("npm", registry.Url, cacheConnectors: true);
-        var local = NpmTgz("local-lib", "2.0.0");
-        await feed.AddPackageAsync(new MemoryStream(local));
+        await feed.AddPackageAsync(new MemoryStream(NpmTgz("local-lib", "2.0.0")));
         var remote = new PackageVersionId(new PackageNameId(FeedType.Npm, "remote-lib"), "1.1.0");
         Assert.Equal("npm remote-lib 1.1.0", (await feed.GetPackageAsync(remote))!.Summary);
         Assert.Equal("1.1.0", (await feed.GetPackageTagsAsync(remote.Name))["latest"].ToString());
 
-        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"));
-        await DeadConnectorAsync<NpmFeed>("npm", new PackageNameId(FeedType.Npm, "local-lib"), f => f.AddPackageAsync(new MemoryStream(local)));
+        await ConnectorJobsAsync(feed, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Npm, "local-lib"), true, registry, verdaccio);
     }
 
     [Fact]
     public async Task Pypi_Connector()
     {
         var wheel = Wheel("remote-pkg", "1.1.0");
-        using var index = new Stoppable(PypiIndex(
+        using var index = PypiIndex(
             (WheelName("remote-pkg", "1.0.0"), Wheel("remote-pkg", "1.0.0")),
             (WheelName("remote-pkg", "1.1.0"), wheel),
-            (WheelName("other-pkg", "1.0.0"), Wheel("other-pkg", "1.0.0"))));
+            (WheelName("other-pkg", "1.0.0"), Wheel("other-pkg", "1.0.0")));
         var feed = NewFeedWithConnector<PypiFeed>("PyPI", index.Url, cacheConnectors: true);
-        var local = Wheel("local-pkg", "2.0.0");
-        var localContext = new PackageInstallContext { FileName = WheelName("local-pkg", "2.0.0") };
-        await feed.AddPackageAsync(new MemoryStream(local), context: localContext);
+        await feed.AddPackageAsync(new MemoryStream(Wheel("local-pkg", "2.0.0")), context: new PackageInstallContext { FileName = WheelName("local-pkg", "2.0.0") });
         Assert.Equal(["local-pkg", "other-pkg", "remote-pkg"], (await ToListAsync(feed.GetSimpleProjectNamesAsync(default))).Order());
 
         var remote = new PackageVersionId(new PackageNameId(FeedType.Pypi, "remote-pkg"), "1.1.0", "file=" + WheelName("remote-pkg", "1.1.0"));
@@ -228,24 +189,22 @@ public class ConnectorsNpmPypiRubyGemsTests
         Assert.Equal(">=3.8", metadata!.RequiresPython);
         Assert.Equal(SHA256.HashData(wheel), metadata.SHA256);
 
-        await ConnectorJobsAsync(feed, index, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), connectorLists: false);
+        await ConnectorJobsAsync(feed, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.Pypi, "local-pkg"), false, index);
     }
 
     [Fact]
     public async Task RubyGems_Connector()
     {
-        using var registry = new Stoppable(RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("other_gem", "1.0.0")));
+        using var registry = RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("other_gem", "1.0.0"));
         var feed = NewFeedWithConnector<RubyGemsFeed>("RubyGems", registry.Url, cacheConnectors: true);
-        var local = File.ReadAllBytes(BuildGem(TempDir(), "local_gem", "2.0.0"));
-        await feed.AddPackageAsync(new MemoryStream(local));
+        await feed.AddPackageAsync(new MemoryStream(File.ReadAllBytes(BuildGem(TempDir(), "local_gem", "2.0.0"))));
         var remote = new PackageVersionId(new PackageNameId(FeedType.RubyGems, "remote_gem"), "1.1.0");
         var metadata = await feed.GetPackageAsync(remote);
         Assert.Equal("Gem remote_gem 1.1.0", metadata!.GemSpec?.Summary);
         Assert.Equal("Alice", metadata.Authors);
         Assert.Equal(["local_gem", "other_gem", "remote_gem"], (await ToListAsync(feed.SearchGemsAsync("_gem", 10))).Select(g => g.Name).Order());
 
-        await ConnectorJobsAsync(feed, registry, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"));
-        await DeadConnectorAsync<RubyGemsFeed>("RubyGems", new PackageNameId(FeedType.RubyGems, "local_gem"), f => f.AddPackageAsync(new MemoryStream(local)));
+        await ConnectorJobsAsync(feed, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"), true, registry);
     }
 
     // ---- job 2: the feed downloaders from their queued rows ----
@@ -289,7 +248,8 @@ public class ConnectorsNpmPypiRubyGemsTests
     [Fact]
     public async Task Npm_FeedDownloader()
     {
-        using var registry = NpmRegistry(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        using var verdaccio = Verdaccio(NpmTgz("remote-lib", "1.0.0"), NpmTgz("remote-lib", "1.1.0"), NpmTgz("other-lib", "1.0.0"));
+        using var registry = NpmSearchFront(verdaccio);
         // NpmFeedDownloadExecution pulls each version through the feed's own connectors, so the feed has one to the registry; a
         // pulled version already in the feed is updated, not reported.
         var feed = NewFeedWithConnector<NpmFeed>("npm", registry.Url);

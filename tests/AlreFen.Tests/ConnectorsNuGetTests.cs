@@ -38,6 +38,15 @@ public sealed class ConnectorsNuGetTests : IDisposable
         return dir;
     }
 
+    /// <summary>A folder of its own holding the given files.</summary>
+    private string Folder(params (string File, byte[] Data)[] files)
+    {
+        var dir = TempDir();
+        foreach (var (file, data) in files)
+            File.WriteAllBytes(Path.Combine(dir, file), data);
+        return dir;
+    }
+
     private static byte[] Nupkg(string id, string version, string description) => Zip(
         ($"{id}.nuspec", $"""<?xml version="1.0"?><package xmlns="http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd"><metadata><id>{id}</id><version>{version}</version><authors>Acme</authors><description>{description}</description><releaseNotes>Notes of {version}</releaseNotes></metadata></package>"""),
         ("lib/net8.0/readme.txt", $"{id} {version}"));
@@ -57,10 +66,8 @@ public sealed class ConnectorsNuGetTests : IDisposable
     /// <summary>The remote NuGet packages: Acme.Hello 1.0.0 and 1.1.0, Acme.Other 2.0.0.</summary>
     private string NuGetPackages()
     {
-        var dir = TempDir();
-        foreach (var (id, version) in new[] { ("Acme.Hello", "1.0.0"), ("Acme.Hello", "1.1.0"), ("Acme.Other", "2.0.0") })
-            File.WriteAllBytes(Path.Combine(dir, $"{id}.{version}.nupkg"), Nupkg(id, version, $"{id} remote {version}"));
-        return dir;
+        (string, byte[]) Remote(string id, string version) => ($"{id}.{version}.nupkg", Nupkg(id, version, $"{id} remote {version}"));
+        return Folder(Remote("Acme.Hello", "1.0.0"), Remote("Acme.Hello", "1.1.0"), Remote("Acme.Other", "2.0.0"));
     }
 
     /// <summary>
@@ -162,52 +169,37 @@ public sealed class ConnectorsNuGetTests : IDisposable
         Func<PackageVersionId, Task<TPackage?>> get, Func<TPackage, Task<Stream?>> download,
         PackageNameId remoteName, string remoteVersion, string localName, params StandIn[] standIns) where TPackage : class, IStandardCanonicalPackageMetadata
     {
-        var stopped = false;
-        try
-        {
-            // list and search: the local package and the remote ones
-            var all = await search(null);
-            Assert.Empty(all.Errors);
-            var names = all.Results.Select(g => g[0].Name).ToList();
-            Assert.Contains(localName, names);
-            Assert.Contains(remoteName.ToReadableName(), names);
-            Assert.True(names.Count >= 3);
-            var found = (await search(remoteName.Name[..4])).Results.Select(g => g[0].Name).ToList();
-            Assert.Contains(remoteName.ToReadableName(), found);
-            Assert.DoesNotContain(localName, found);
+        // list and search: the local package and the remote ones
+        var all = await search(null);
+        Assert.Empty(all.Errors);
+        var names = all.Results.Select(g => g[0].Name).ToList();
+        Assert.Contains(localName, names);
+        Assert.Contains(remoteName.ToReadableName(), names);
+        Assert.True(names.Count >= 3);
+        var found = (await search(remoteName.Name[..4])).Results.Select(g => g[0].Name).ToList();
+        Assert.Contains(remoteName.ToReadableName(), found);
+        Assert.DoesNotContain(localName, found);
 
-            // versions and metadata
-            var versions = await ToListAsync(versionsOf(remoteName));
-            Assert.Contains(remoteVersion, versions.Select(v => v.Version.ToString()));
-            Assert.All(versions, v => Assert.Equal(FeedPackageState.Remote, v.PackageState));
+        // versions and metadata
+        var versions = await ToListAsync(versionsOf(remoteName));
+        Assert.Contains(remoteVersion, versions.Select(v => v.Version.ToString()));
+        Assert.All(versions, v => Assert.Equal(FeedPackageState.Remote, v.PackageState));
 
-            // download, then cached: the second download is served with the stand-ins stopped
-            var purl = versions.First(v => v.Version.ToString() == remoteVersion).PUrl;
-            var remote = await get(purl);
-            Assert.Equal(FeedPackageState.Remote, remote!.PackageState);
-            var first = new MemoryStream();
-            using (var s = await download(remote))
-                await s!.CopyToAsync(first);
-            Assert.True(first.Length > 0);
+        // download, then cached: the second download is served with the stand-ins stopped
+        var purl = versions.First(v => v.Version.ToString() == remoteVersion).PUrl;
+        var remote = await get(purl);
+        Assert.Equal(FeedPackageState.Remote, remote!.PackageState);
+        byte[] first;
+        using (var s = await download(remote))
+            first = ReadAll(s!);
+        Assert.NotEmpty(first);
 
-            stopped = true;
-            foreach (var d in standIns)
-                d.Dispose();
-            var cached = await get(purl);
-            Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
-            var second = new MemoryStream();
-            using (var s = await download(cached))
-                await s!.CopyToAsync(second);
-            Assert.Equal(first.ToArray(), second.ToArray());
-        }
-        finally
-        {
-            if (!stopped)
-            {
-                foreach (var d in standIns)
-                    d.Dispose();
-            }
-        }
+        foreach (var d in standIns)
+            d.Dispose();
+        var cached = await get(purl);
+        Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
+        using (var s = await download(cached))
+            Assert.Equal(first, ReadAll(s!));
     }
 
     // ---- NuGet ----
@@ -217,8 +209,8 @@ public sealed class ConnectorsNuGetTests : IDisposable
     {
         var packages = NuGetPackages();
         var tree = TempDir();
-        var search = StandIn.Registry("nuget_feed.py", packages);
-        var files = StandIn.StaticFiles(tree);
+        using var search = StandIn.Registry("nuget_feed.py", packages);
+        using var files = StandIn.StaticFiles(tree);
         LayOutNuGetV3(tree, files.Url, packages, search.Url + "query");
 
         using var feed = NewFeedWithConnector<NuGetFeed>("NuGet", files.Url + "v3/index.json", cacheConnectors: true);
@@ -234,7 +226,7 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task Chocolatey_V2Connector_ListsSearchesShowsAndCachesRemotePackages()
     {
-        var registry = StandIn.Registry("nuget_feed.py", NuGetPackages());
+        using var registry = StandIn.Registry("nuget_feed.py", NuGetPackages());
         using var feed = NewFeedWithConnector<NuGetFeed>("Chocolatey", registry.Url + "api/v2", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
 
@@ -242,7 +234,12 @@ public sealed class ConnectorsNuGetTests : IDisposable
         await ConnectorJobsAsync(q => feed.SearchLatestPackagesAsync(q, null, true), n => feed.GetPackagesAsync(n), p => feed.GetPackageAsync(p), p => feed.DownloadPackageAsync(p, null), new PackageNameId(FeedType.NuGet, "Acme.Hello"), "1.0.0", "Local.Pkg", registry);
     }
 
-    /// <summary>A connector where nothing listens: the feed's local results come back with the connector's error beside them.</summary>
+    /// <summary>
+    /// A connector where nothing listens: the feed's local results come back with the connector's error beside them, and its
+    /// versions without one. This is the path of every connector whose failed request reaches the feed's aggregation of connector
+    /// results as it is (also Cargo, Composer, Pub, npm, RubyGems, Maven2, Terraform, Helm, CRAN); the connectors that handle the
+    /// failure on a path of their own keep their own check (Bower, Conan, Docker, legacy Maven, Debian2, RPM, APK, Conda).
+    /// </summary>
     [Fact]
     public async Task NuGet_UnreachableConnectorReportsError()
     {
@@ -250,7 +247,10 @@ public sealed class ConnectorsNuGetTests : IDisposable
         await feed.AddPackageAsync(new MemoryStream(Nupkg("Local.Pkg", "1.0.0", "local")));
         var result = await feed.SearchLatestPackagesAsync(null, null, true);
         Assert.Equal(["Local.Pkg"], result.Results.Select(g => g[0].Name));
-        Assert.Contains("Connection refused", Assert.Single(result.Errors));
+        var error = Assert.Single(result.Errors);
+        Assert.StartsWith("Connector ", error);
+        Assert.Contains("Connection refused", error);
+        Assert.Single(await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.NuGet, "Local.Pkg"))));
     }
 
     [Fact]
@@ -269,19 +269,13 @@ public sealed class ConnectorsNuGetTests : IDisposable
 
     // ---- Universal ----
 
-    private string UPackPackages()
-    {
-        var dir = TempDir();
-        File.WriteAllBytes(Path.Combine(dir, "hello-1.0.0.upack"), UPack("acme/tools", "hello", "1.0.0"));
-        File.WriteAllBytes(Path.Combine(dir, "hello-1.1.0.upack"), UPack("acme/tools", "hello", "1.1.0"));
-        File.WriteAllBytes(Path.Combine(dir, "other-2.0.0.upack"), UPack("", "other", "2.0.0"));
-        return dir;
-    }
+    private string UPackPackages() => Folder(
+        ("hello-1.0.0.upack", UPack("acme/tools", "hello", "1.0.0")), ("hello-1.1.0.upack", UPack("acme/tools", "hello", "1.1.0")), ("other-2.0.0.upack", UPack("", "other", "2.0.0")));
 
     [Fact]
     public async Task Universal_Connector_ListsSearchesShowsAndCachesRemotePackages()
     {
-        var registry = StandIn.Registry("upack_feed.py", UPackPackages());
+        using var registry = StandIn.Registry("upack_feed.py", UPackPackages());
         using var feed = NewFeedWithConnector<UPackFeed>("Universal", registry.Url + "upack/Remote/", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(UPack("", "local", "1.0.0")));
 
@@ -301,19 +295,13 @@ public sealed class ConnectorsNuGetTests : IDisposable
 
     // ---- VSIX ----
 
-    private string VsixPackages()
-    {
-        var dir = TempDir();
-        File.WriteAllBytes(Path.Combine(dir, "Acme.Hello-1.0.0.vsix"), Vsix("Acme.Hello", "1.0.0"));
-        File.WriteAllBytes(Path.Combine(dir, "Acme.Hello-1.1.0.vsix"), Vsix("Acme.Hello", "1.1.0"));
-        File.WriteAllBytes(Path.Combine(dir, "Acme.Other-2.0.0.vsix"), Vsix("Acme.Other", "2.0.0"));
-        return dir;
-    }
+    private string VsixPackages() => Folder(
+        ("Acme.Hello-1.0.0.vsix", Vsix("Acme.Hello", "1.0.0")), ("Acme.Hello-1.1.0.vsix", Vsix("Acme.Hello", "1.1.0")), ("Acme.Other-2.0.0.vsix", Vsix("Acme.Other", "2.0.0")));
 
     [Fact]
     public async Task Vsix_Connector_ListsSearchesShowsAndCachesRemotePackages()
     {
-        var registry = StandIn.Registry("vsix_gallery.py", VsixPackages());
+        using var registry = StandIn.Registry("vsix_gallery.py", VsixPackages());
         using var feed = NewFeedWithConnector<VsixFeed>("VSIX", registry.Url + "atom.xml", cacheConnectors: true);
         await feed.AddPackageAsync(new MemoryStream(Vsix("Local.Ext", "1.0.0")));
 
@@ -340,12 +328,12 @@ public sealed class ConnectorsNuGetTests : IDisposable
     [Fact]
     public async Task ExtensionFeed_ListsExtensionsForThisProduct_AndDownloadsOne()
     {
-        var dir = TempDir();
         (string, object)[] For(string product) => [("_targetFrameworks", new[] { "net8.0" }), ("_privobexProducts", new[] { product }), ("_privobexSdkVersion", "1.0")];
-        File.WriteAllBytes(Path.Combine(dir, "Git-1.0.0.upack"), UPack("inedox", "Git", "1.0.0", For(Privobex.SDK.ProductName)));
-        File.WriteAllBytes(Path.Combine(dir, "Git-1.2.0.upack"), UPack("inedox", "Git", "1.2.0", For(Privobex.SDK.ProductName)));
-        File.WriteAllBytes(Path.Combine(dir, "Other-1.0.0.upack"), UPack("inedox", "Other", "1.0.0", For("AnotherProduct")));
-        File.WriteAllBytes(Path.Combine(dir, "NotAnExtension-1.0.0.upack"), UPack("acme", "NotAnExtension", "1.0.0", For(Privobex.SDK.ProductName)));
+        var dir = Folder(
+            ("Git-1.0.0.upack", UPack("inedox", "Git", "1.0.0", For(Privobex.SDK.ProductName))),
+            ("Git-1.2.0.upack", UPack("inedox", "Git", "1.2.0", For(Privobex.SDK.ProductName))),
+            ("Other-1.0.0.upack", UPack("inedox", "Other", "1.0.0", For("AnotherProduct"))),
+            ("NotAnExtension-1.0.0.upack", UPack("acme", "NotAnExtension", "1.0.0", For(Privobex.SDK.ProductName))));
         using var registry = StandIn.Registry("upack_feed.py", dir);
 
         var client = new ExtensionFeedClient(registry.Url + "upack/Extensions");
