@@ -178,21 +178,15 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         Assert.Contains("P:remote-other\n", apkIndex);
     }
 
+    /// <summary>A failed index update takes each of these connectors' own error path (the index disposed, the error rethrown) to the feed's search.</summary>
     [Theory]
     [InlineData("Debian2")]
     [InlineData("RPM")]
     [InlineData("APK")]
     public async Task Connector_UnreachableUrlReportsItsError(string type)
     {
-        var url = Unreachable;
-        var config = new ConnectorConfig { Distro = "stable" };
-        var result = type switch
-        {
-            "Debian2" => (await NewFeedWithConnector<Debian2Feed>(type, url, config).SearchPackagesAsync("x", 10, true)).Errors,
-            "RPM" => (await NewFeedWithConnector<RpmFeed>(type, url, config).SearchPackagesAsync("x", 10, true)).Errors,
-            _ => (await NewFeedWithConnector<ApkFeed>(type, url, config).SearchPackagesAsync("x", 10, true)).Errors,
-        };
-        Assert.Contains("Connection refused", Assert.Single(result));
+        var feed = NewFeedWithConnector<Feed>(type, Unreachable, new ConnectorConfig { Distro = "stable" });
+        Assert.Contains("Connection refused", Assert.Single((await ((IBrowsablePackageFeed)feed).SearchPackagesAsync("x", 10, true)).Errors));
     }
 
     [Fact]

@@ -55,8 +55,8 @@ public class ConnectorsDockerTests
 
         registry.Dispose(); // served from the feed from now on
         Assert.True((await feed.GetImageAsync("remote/app", "1.0"))!.Cached_Indicator);
-        Assert.Equal(remote.Blobs[0], await ReadAsync(await feed.OpenBlobAsync(config)));
-        Assert.Equal(remote.Blobs[2], await ReadAsync(await feed.OpenBlobAsync(layers[1].Digest)));
+        Assert.Equal(remote.Blobs[0], Read(await feed.OpenBlobAsync(config)));
+        Assert.Equal(remote.Blobs[2], Read(await feed.OpenBlobAsync(layers[1].Digest)));
     }
 
     [Fact]
@@ -121,14 +121,14 @@ public class ConnectorsDockerTests
         Assert.Equal(image.Digest, pulled.Image_Digest);
         Assert.False(pulled.Cached_Indicator);
         foreach (var (layer, i) in pulled.Manifest!.Layers!.Select((l, i) => (l, i)))
-            Assert.Equal(image.Blobs[i + 1], await ReadAsync(await feed.OpenBlobAsync(layer.Digest)));
+            Assert.Equal(image.Blobs[i + 1], Read(await feed.OpenBlobAsync(layer.Digest)));
 
         var list = (await feed.GetImageAsync("remote/multi", "1.0"))!;
         Assert.Equal(Digest(index), list.Image_Digest);
         Assert.Equal([amd64.Digest, arm64.Digest], list.Manifest!.SubImages!.Select(s => s.Digest.ToString()));
         Assert.Equal(["1.0"], (await feed.GetRepositoryTagsAsync("remote/multi")).Select(t => t.Tag_Name)); // sub-images are pulled by digest, untagged
         var arm = (await feed.GetImageAsync("remote/multi", arm64.Digest))!;
-        Assert.Equal(arm64.Blobs[1], await ReadAsync(await feed.OpenBlobAsync(arm.Manifest!.Layers![0].Digest)));
+        Assert.Equal(arm64.Blobs[1], Read(await feed.OpenBlobAsync(arm.Manifest!.Layers![0].Digest)));
     }
 
     private static JsonObject Descriptor(string mediaType, byte[] content, JsonObject? platform = null)
@@ -141,14 +141,10 @@ public class ConnectorsDockerTests
 
     private static string Digest(byte[] data) => "sha256:" + Convert.ToHexStringLower(SHA256.HashData(data));
 
-    private static async Task<byte[]> ReadAsync(Stream stream)
+    private static byte[] Read(Stream stream)
     {
         using (stream)
-        {
-            var copy = new MemoryStream();
-            await stream.CopyToAsync(copy);
-            return copy.ToArray();
-        }
+            return ReadAll(stream);
     }
 
     /// <summary>An image: its config blob first, then one .tar.gz layer per text, and the manifest over them.</summary>

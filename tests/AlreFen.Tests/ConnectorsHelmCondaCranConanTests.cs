@@ -30,11 +30,7 @@ public class ConnectorsHelmCondaCranConanTests
     {
         Assert.NotNull(s);
         using (s)
-        {
-            var m = new MemoryStream();
-            s.CopyTo(m);
-            return m.ToArray();
-        }
+            return ReadAll(s);
     }
 
     // ---- Helm ----
@@ -99,9 +95,6 @@ public class ConnectorsHelmCondaCranConanTests
 
         Assert.Equal(remote, Download(await feed.DownloadPackageAsync(chart, null)));
         Assert.Equal(FeedPackageState.Cached, (await feed.GetPackageAsync(purl, false))!.PackageState);
-
-        using var broken = NewFeedWithConnector<HelmFeed>("Helm", Unreachable);
-        Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
     }
 
     [Fact]
@@ -115,7 +108,6 @@ public class ConnectorsHelmCondaCranConanTests
         var (row, log) = await RunFeedDownloadAsync(new HelmFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Helm, server.Url, "remchart");
         Assert.True(row.ExecutionStatus_Code == "S", string.Join("\n", log));
         Assert.Contains(log, l => l.Text == "Import complete.");
-        var stored = await ToListAsync(feed.GetLatestPackageVersionsAsync());
         Assert.Equal(["1.0.0", "2.0.0"], (await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Helm, "remchart"), null, false))).Select(p => p.PUrl.Version).Order());
         Assert.Empty(await ToListAsync(feed.GetPackagesAsync(new PackageNameId(FeedType.Helm, "other"), null, false)));
     }
@@ -184,9 +176,6 @@ public class ConnectorsHelmCondaCranConanTests
         CranRepository(dir, DateTime.UtcNow, remote, CranSource("other", "0.1"), CranSource("newpkg", "2.0"));
         await ((ILocalIndexFileConnector)connector).UpdateIndexAsync();
         Assert.NotNull(await feed.GetPackageAsync(CranFeed.GetPUrl("newpkg", "2.0")));
-
-        using var broken = NewFeedWithConnector<CranFeed>("CRAN", Unreachable);
-        Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
     }
 
     // ---- Conda ----
@@ -286,9 +275,6 @@ public class ConnectorsHelmCondaCranConanTests
         CondaChannel(dir, DateTime.UtcNow, [.. CondaRemote, ("mycpkg", "2.0", "py_0", ".tar.bz2", Packages.CondaTarBz2("2.0", "py_0"))]);
         await ((ILocalIndexFileConnector)connector).UpdateIndexAsync();
         Assert.Equal("2.0", Assert.Single(await feed.GetChannelDataAsync(default)).Version);
-
-        using var broken = NewFeedWithConnector<CondaFeed>("Conda", Unreachable);
-        Assert.NotEmpty((await broken.SearchLatestPackagesAsync(null, 10, true)).Errors);
     }
 
     [Fact]

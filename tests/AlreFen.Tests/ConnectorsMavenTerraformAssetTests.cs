@@ -68,12 +68,6 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
         using (var s = await feed.DownloadPackageAsync(cached, null))
             Assert.Equal(jar, ReadAll(s!));
-
-        // nothing listens: a search reports the connector's error, local packages still come
-        var down = NewFeedWithConnector<Maven2Feed>("Maven2", Unreachable, cacheConnectors: true);
-        await down.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("com.example", "demo", "0.9.0"))), context: new PackageInstallContext { PUrl = new PackageVersionId(Demo, "0.9.0") });
-        Assert.NotEmpty((await down.SearchLatestPackagesAsync("com.example/demo", 100, true)).Errors);
-        Assert.Equal("0.9.0", (await ToListAsync(down.GetPackagesAsync(Demo))).Single().Version.ToString());
     }
 
     [Fact]
@@ -122,8 +116,7 @@ public class ConnectorsMavenTerraformAssetTests
         var root = TerraformModules(("acme", "vpc", "aws", "1.0.0"), ("acme", "vpc", "aws", "1.2.0"), ("acme", "dns", "google", "1.0.0"));
         using var standIn = StandIn.Registry("terraform_registry.py", root);
         var feed = NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url, cacheConnectors: true);
-        var localModule = Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""));
-        await feed.AddPackageAsync(new MemoryStream(localModule));
+        await feed.AddPackageAsync(new MemoryStream(Zip(("upack.json", """{"group":"local","name":"net.aws","version":"0.1.0","summary":"local module"}"""), ("package/main.tf", ""))));
 
         var all = await ToListAsync(feed.GetLatestPackageVersionsAsync());
         Assert.Equal(["acme/dns.google 1.0.0 Remote", "acme/vpc.aws 1.2.0 Remote", "local/net.aws 0.1.0 Local"], all.Select(m => $"{m.PUrl.Name.Group}/{m.PUrl.Name.Name} {m.Version} {m.PackageState}").Order());
@@ -142,13 +135,6 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Equal(FeedPackageState.Cached, cached!.PackageState);
         using (var s = await feed.DownloadPackageAsync(cached, null))
             Assert.NotNull(new System.IO.Compression.ZipArchive(s!).GetEntry("package/main.tf"));
-
-        // nothing listens: local modules still come, with the connector's error
-        var down = NewFeedWithConnector<TerraformFeed>("Terraform", Unreachable, cacheConnectors: true);
-        await down.AddPackageAsync(new MemoryStream(localModule));
-        var unreachable = await down.SearchLatestPackagesAsync("net", 100, true);
-        Assert.Equal("net.aws", unreachable.Results.SelectMany(r => r).Single().PUrl.Name.Name);
-        Assert.NotEmpty(unreachable.Errors);
     }
 
     [Fact]

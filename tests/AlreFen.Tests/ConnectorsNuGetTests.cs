@@ -237,8 +237,8 @@ public sealed class ConnectorsNuGetTests : IDisposable
     /// <summary>
     /// A connector where nothing listens: the feed's local results come back with the connector's error beside them, and its
     /// versions without one. This is the path of every connector whose failed request reaches the feed's aggregation of connector
-    /// results as it is (also Cargo, Composer, Pub, npm, RubyGems, Maven2, Terraform, Helm, CRAN); the connectors that handle the
-    /// failure on a path of their own keep their own check (Bower, Conan, Docker, legacy Maven, Debian2, RPM, APK, Conda).
+    /// results as it is (also Cargo, Composer, Pub, npm, RubyGems, Maven2, Terraform, Helm, CRAN, Conda); the connectors that handle
+    /// the failure on a path of their own keep their own check (Bower, Conan, Docker, legacy Maven, Debian2, RPM, APK).
     /// </summary>
     [Fact]
     public async Task NuGet_UnreachableConnectorReportsError()
