@@ -77,7 +77,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         var remoteDeb = File.ReadAllBytes(Deb(root + "/pool/main", "remote-hello", "1.0-1"));
         DebianRepo(root, gpg);
         using var server = StandIn.StaticFiles(root);
-        var feed = NewLegacyDebianFeed(server.Url + " stable main", gpg.PublicKey, new ConnectorConfig());
+        var feed = NewLegacyDebianFeed(server.Url + " stable main", gpg.PublicKey);
         await feed.InstallPackageAsync("main", new MemoryStream(File.ReadAllBytes(Deb(TempDir(), "local-hello", "3.0-1"))), InstallPackageOptions.Default);
 
         Assert.Equal(["local-hello", "remote-hello"], (await feed.GetAllPackagesAsync()).Select(p => p.Name).Order());
@@ -95,7 +95,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
 
         // A Release signed by a key the feed does not trust is refused.
         using var other = new GpgKey();
-        var untrusted = NewLegacyDebianFeed(server.Url + " stable main", other.PublicKey, new ConnectorConfig());
+        var untrusted = NewLegacyDebianFeed(server.Url + " stable main", other.PublicKey);
         var ex = await Assert.ThrowsAsync<PartialDebianResultException>(() => untrusted.GetAllPackagesAsync());
         Assert.Contains("No trusted signatures", ex.InnerExceptions.Single().Message);
     }
@@ -220,7 +220,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         DebianRepo(root, gpg);
         var newHash = Convert.ToHexStringLower(SHA512.HashData(File.ReadAllBytes(Path.Combine(root, "dists/stable/main/binary-amd64/Packages"))));
         using var server = StandIn.StaticFiles(root);
-        var feed = NewLegacyDebianFeed(server.Url + " stable main", gpg.PublicKey, new ConnectorConfig());
+        var feed = NewLegacyDebianFeed(server.Url + " stable main", gpg.PublicKey);
         var connectorId = feed.Connectors.Single().ConnectorId;
 
         // The cache as the connector's ReleaseIndex.ReadFileAsync leaves it (it writes it only under a licence that enables
@@ -239,10 +239,10 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
     // ---- the stand-ins' trees, laid out from packages built here
 
     /// <summary>A legacy Debian feed that trusts <paramref name="trustedKeys"/>, with a connector made as the web layer makes it.</summary>
-    private static DebianFeed NewLegacyDebianFeed(string url, byte[] trustedKeys, ConnectorConfig config)
+    private static DebianFeed NewLegacyDebianFeed(string url, byte[] trustedKeys)
     {
         var feed = NewFeed<DebianFeed>("Debian", new Privobex.AlreFen.Feeds.Debian.DebianFeedConfig { TrustedKeys = trustedKeys });
-        DB.Feeds_AddFeedConnector(feed.FeedId, DB.Connectors_CreateOrUpdateConnector("Debian", Unique("connector-"), url, config.ToXml()).Value);
+        DB.Feeds_AddFeedConnector(feed.FeedId, DB.Connectors_CreateOrUpdateConnector("Debian", Unique("connector-"), url, new ConnectorConfig().ToXml()).Value);
         return (DebianFeed)Feed.GetFeed(feed.FeedId)!;
     }
 

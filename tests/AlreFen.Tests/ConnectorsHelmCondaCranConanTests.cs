@@ -1,10 +1,8 @@
-using System.Formats.Tar;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using Privobex.AlreFen;
-using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Conan;

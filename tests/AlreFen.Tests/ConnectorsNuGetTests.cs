@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Den;
-using Privobex.AlreFen.Executions;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.NuGet;
