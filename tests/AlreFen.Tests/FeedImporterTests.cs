@@ -47,16 +47,8 @@ public class FeedImporterTests
         return dir;
     }
 
-    private static byte[] UPack(string group, string name, string version) => Zip(("upack.json", $"{{\"group\":\"{group}\",\"name\":\"{name}\",\"version\":\"{version}\"}}"), ("content/readme.txt", name));
-
-    private static byte[] Nupkg(string id, string version) => Zip(
-        ($"{id}.nuspec", $"<?xml version=\"1.0\"?><package xmlns=\"http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd\"><metadata><id>{id}</id><version>{version}</version><authors>A</authors><description>{id}</description></metadata></package>"),
-        ("lib/net8.0/lib.dll", "MZ"));
-
     private static byte[] Pom(string group, string artifact, string version) => Encoding.UTF8.GetBytes(
         $"<project xmlns=\"http://maven.apache.org/POM/4.0.0\"><modelVersion>4.0.0</modelVersion><groupId>{group}</groupId><artifactId>{artifact}</artifactId><version>{version}</version><packaging>jar</packaging></project>");
-
-    private static byte[] ComposerZip(string name) => Zip(("composer.json", $"{{\"name\":\"{name}\",\"description\":\"A widget\",\"license\":\"MIT\"}}"), ("src/Widget.php", "<?php"));
 
     private static byte[] Wheel(string name, string version) => Zip(
         ($"{name}/__init__.py", "x = 1\n"),
@@ -64,15 +56,11 @@ public class FeedImporterTests
         ($"{name}-{version}.dist-info/WHEEL", "Wheel-Version: 1.0\nGenerator: test\nRoot-Is-Purelib: true\nTag: py3-none-any\n"),
         ($"{name}-{version}.dist-info/RECORD", ""));
 
-    private static byte[] Crate(string name, string version) => TarGz(
-        ($"{name}-{version}/Cargo.toml", $"[package]\nname = \"{name}\"\nversion = \"{version}\"\nedition = \"2021\"\ndescription = \"A crate\"\nlicense = \"MIT\"\n"),
-        ($"{name}-{version}/src/lib.rs", "pub fn hi() {}"));
-
     [Fact]
     public async Task AlreFenImport_CopiesTheSourceFeedsPackages()
     {
-        var root = Folder(null, "apps", ("hello-1.0.0.upack", UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", UPack("acme", "tool", "2.0.0")));
-        Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("Acme.Lib.1.2.0.nupkg", Nupkg("Acme.Lib", "1.2.0")));
+        var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", FeedTypes2Tests.UPack("acme", "tool", "2.0.0")));
+        Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("Acme.Lib.1.2.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.2.0").ToArray()));
         using var server = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
 
         var universal = NewFeed<Feed>("Universal");
@@ -90,10 +78,10 @@ public class FeedImporterTests
     public async Task ArtifactoryImport_DebianDropPathMaven2AndComposer()
     {
         var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", FeedTypes3JobTests.Packages.Deb("tool", "2.1", "all")));
-        Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("notes.txt", "x"u8.ToArray()));
+        Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("notes.txt", "x"u8.ToArray()));
         Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
             ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
-        Folder(root, "composer-local", ("acme/widget-1.2.0.zip", ComposerZip("acme/widget")));
+        Folder(root, "composer-local", ("acme/widget-1.2.0.zip", FeedTypes2Tests.ComposerZip("acme/widget")));
         using var server = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
         var service = new ArtifactoryImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
 
@@ -126,7 +114,7 @@ public class FeedImporterTests
     [Fact]
     public async Task WrongCredentials_EndTheImportWithTheErrorLogged()
     {
-        var root = Folder(null, "repo", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")));
+        var root = Folder(null, "repo", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()));
         using var alrefen = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
         using var artifactory = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
         using var sona = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw");
@@ -148,7 +136,7 @@ public class FeedImporterTests
     [Fact]
     public async Task AlreFenImport_NeedsRelease23OrLater()
     {
-        var root = Folder(null, "apps", ("hello-1.0.0.upack", UPack("acme", "hello", "1.0.0")));
+        var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.0.0")));
         using var server = StandIn.Registry("alrefen_api.py", root, "--release", "22.3.5");
         var (row, log) = await ImportAsync(NewFeed<Feed>("Universal"), new AlreFenImportService { ServiceUrl = server.Url }, new AlreFenImportOptions { FeedName = "apps" });
         Assert.Equal("E", row.ExecutionStatus_Code);
@@ -166,7 +154,7 @@ public class FeedImporterTests
         var root = Folder(null, "maven-hosted", maven);
         Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", Wheel("foo_bar", "1.0.0")), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", Wheel("foo_bar", "1.1.0")));
         Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
-        Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", Crate("hello", "0.1.0")));
+        Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", FeedTypes2Tests.Crate("hello", "0.1.0")));
         using var server = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
         var service = new SonaImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
 
@@ -192,10 +180,9 @@ public class FeedImporterTests
     [Fact]
     public async Task AzureImport_ThroughTheProxySetting_SkipsUpstreamPackages()
     {
-        var root = Folder(null, "shared", ("Acme.Lib.1.0.0.nupkg", Nupkg("Acme.Lib", "1.0.0")), ("_upstream/Newtonsoft.Json.13.0.1.nupkg", Nupkg("Newtonsoft.Json", "13.0.1")),
+        var root = Folder(null, "shared", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("_upstream/Newtonsoft.Json.13.0.1.nupkg", FeedTypes1Tests.Nupkg("Newtonsoft.Json", "13.0.1").ToArray()),
             ("com/example/demo/1.0.0/demo-1.0.0.pom", Pom("com.example", "demo", "1.0.0")));
-        var certs = Directory.CreateTempSubdirectory("alrefen-azure-certs-").FullName;
-        using var server = StandIn.Registry("azure_api.py", root, certs, "acme", "pat123");
+        using var proxy = new FixedHostProxy("azure_api.py", root, "acme", "pat123");
         var nuget = NewFeed<Feed>("NuGet");
         var maven = NewFeed<Feed>("Maven2");
         var options = new AzureImportOptions { FeedName = "shared", FeedId = "shared" };
@@ -203,38 +190,21 @@ public class FeedImporterTests
             QueueImport(maven, new AzureImportService { ServiceUrl = "acme", APIKey = "pat123" }, options),
             QueueImport(nuget, new AzureImportService { ServiceUrl = "acme", APIKey = "wrong" }, options)];
 
-        AlreFenConfig.Proxy.Enabled = true;
-        AlreFenConfig.Proxy.UseDefault = false;
-        AlreFenConfig.Proxy.Host = "127.0.0.1";
-        AlreFenConfig.Proxy.Port = server.Port;
+        using var program = proxy.Start(TestDatabase.ProgramPath, [], "run");
         try
         {
-            using var program = TestDatabase.StartProgram(new Dictionary<string, string>
-            {
-                ["ALREFEN_POSTGRES_CONNECTION_STRING"] = TestDatabase.Installed,
-                ["ASPNETCORE_URLS"] = "http://localhost:8624/",
-                ["ALREFEN_LOCALSTORAGEPATH"] = Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH")!,
-                ["SSL_CERT_FILE"] = Path.Combine(certs, "bundle.pem"),
-            }, "run");
-            try
-            {
-                var rows = new List<Tables.Executions_Extended>();
-                foreach (var id in ids)
-                    rows.Add(await WaitForCompletionAsync(id));
-                Assert.True(rows[0].ExecutionStatus_Code == "S", string.Join("\n", GetLog(ids[0]).Select(l => l.Text)));
-                Assert.True(rows[1].ExecutionStatus_Code == "S", string.Join("\n", GetLog(ids[1]).Select(l => l.Text)));
-                Assert.Equal("E", rows[2].ExecutionStatus_Code);
-                Assert.Contains(GetLog(ids[2]), l => l.Level == 30 && l.Text.Contains("401"));
-            }
-            finally
-            {
-                program.Kill(true);
-                program.WaitForExit();
-            }
+            var rows = new List<Tables.Executions_Extended>();
+            foreach (var id in ids)
+                rows.Add(await WaitForCompletionAsync(id));
+            Assert.True(rows[0].ExecutionStatus_Code == "S", string.Join("\n", GetLog(ids[0]).Select(l => l.Text)));
+            Assert.True(rows[1].ExecutionStatus_Code == "S", string.Join("\n", GetLog(ids[1]).Select(l => l.Text)));
+            Assert.Equal("E", rows[2].ExecutionStatus_Code);
+            Assert.Contains(GetLog(ids[2]), l => l.Level == 30 && l.Text.Contains("401"));
         }
         finally
         {
-            AlreFenConfig.Proxy.Enabled = false;
+            program.Kill(true);
+            program.WaitForExit();
         }
         Assert.Equal(["Acme.Lib 1.0.0"], PackagesOf(nuget));
         Assert.Equal(["com.example/demo 1.0.0"], PackagesOf(maven));

@@ -59,7 +59,7 @@ public partial class FeedTypes1Tests
         return ms.ToArray();
     }
 
-    private static MemoryStream Nupkg(string id, string version) => Zip(
+    internal static MemoryStream Nupkg(string id, string version) => Zip(
         ($"{id}.nuspec", $"""
             <?xml version="1.0" encoding="utf-8"?>
             <package xmlns="http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd"><metadata>

@@ -33,7 +33,7 @@ public class FeedTypes2Tests
 
     // ---- packages the tests build ----
 
-    private static byte[] UPack(string group, string name, string version, params (string, string)[] files)
+    internal static byte[] UPack(string group, string name, string version, params (string, string)[] files)
         => Zip([("upack.json", $"{{\"group\":\"{group}\",\"name\":\"{name}\",\"version\":\"{version}\",\"description\":\"{name} package\"}}"), .. files]);
 
     private static byte[] Vsix(string id, string version) => Zip(

@@ -1,5 +1,5 @@
 using System.IO.Compression;
-using System.Security;
+using System.Net;
 using System.Text;
 using System.Text.Json;
 using Privobex;
@@ -27,24 +27,6 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class OutsideServicesTests
 {
-    private static readonly string Registries = Path.Combine(FindRoot(), "stubs", "registries");
-
-    private static string FindRoot()
-    {
-        var dir = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(dir, "AlreFen.sln")))
-            dir = Path.GetDirectoryName(dir)!;
-        return dir;
-    }
-
-    private static SecureString Secure(string s)
-    {
-        var ss = new SecureString();
-        foreach (var c in s)
-            ss.AppendChar(c);
-        return ss;
-    }
-
     /// <summary>Queues the scheduled task of a ScheduledTasks row, as the scheduler does, and runs the dispatcher until it completes.</summary>
     private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunScheduledTaskAsync(string code)
         => RunQueuedAsync(QueueScheduledTask(code));
@@ -56,70 +38,8 @@ public class OutsideServicesTests
         return Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
     }
 
-    private static MemoryStream Nupkg(string id, string version) => new(Zip(
-        ($"{id}.nuspec", $"""
-            <?xml version="1.0" encoding="utf-8"?>
-            <package xmlns="http://schemas.microsoft.com/packaging/2013/05/nuspec.xsd"><metadata>
-              <id>{id}</id><version>{version}</version><authors>Alice</authors><description>Test {id}</description><license type="expression">MIT</license>
-            </metadata></package>
-            """),
-        ("lib/net8.0/lib.dll", "MZ")));
-
     private const string OsvHost = "osv-vulnerabilities.storage.googleapis.com";
     private const string CatalogueHost = "cdn.example";
-
-    /// <summary>
-    /// The stand-in of hosts that the code fixes (stubs/registries/fixed_host_proxy.py over a folder of ROOT/host/path files), named by
-    /// the product's proxy setting as the web layer's proxy settings save it; the setting is cleared and the stand-in stopped on dispose.
-    /// Child processes trust its CA through SSL_CERT_FILE (a running process cannot be made to trust a new CA).
-    /// </summary>
-    private sealed class FixedHostProxy : IDisposable
-    {
-        private readonly string root = Directory.CreateTempSubdirectory("alrefen-fixed-hosts-").FullName;
-        private readonly string certs = Directory.CreateTempSubdirectory("alrefen-fixed-hosts-certs-").FullName;
-        private readonly StandIn server;
-
-        public FixedHostProxy(params string[] hosts)
-        {
-            this.server = new StandIn("/usr/bin/python3", [Path.Combine(Registries, "fixed_host_proxy.py"), "{port}", this.root, this.certs, .. hosts]);
-            AlreFenConfig.Proxy.Enabled = true;
-            AlreFenConfig.Proxy.UseDefault = false;
-            AlreFenConfig.Proxy.Host = "127.0.0.1";
-            AlreFenConfig.Proxy.Port = this.server.Port;
-        }
-
-        public void Write(string host, string path, byte[] data)
-        {
-            var file = Path.Combine(this.root, host, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file)!);
-            File.WriteAllBytes(file, data);
-        }
-
-        /// <summary>Starts `dotnet dll args` against the test database, trusting the stand-in's CA; its output is collected.</summary>
-        public System.Diagnostics.Process Start(string dll, List<string> output, params string[] args)
-        {
-            var psi = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            psi.ArgumentList.Add(dll);
-            foreach (var a in args)
-                psi.ArgumentList.Add(a);
-            psi.Environment["ALREFEN_POSTGRES_CONNECTION_STRING"] = TestDatabase.Installed;
-            psi.Environment["ASPNETCORE_URLS"] = "http://localhost:8624/";
-            psi.Environment["ALREFEN_LOCALSTORAGEPATH"] = Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH")!;
-            psi.Environment["SSL_CERT_FILE"] = Path.Combine(this.certs, "bundle.pem");
-            var process = System.Diagnostics.Process.Start(psi)!;
-            process.OutputDataReceived += (_, e) => { lock (output) if (e.Data != null) output.Add(e.Data); };
-            process.ErrorDataReceived += (_, e) => { lock (output) if (e.Data != null) output.Add(e.Data); };
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            return process;
-        }
-
-        public void Dispose()
-        {
-            AlreFenConfig.Proxy.Enabled = false;
-            this.server.Dispose();
-        }
-    }
 
     [Fact]
     public async Task VulnerabilityDownloader_ThroughTheProxySetting_StoresEachEcosystemsArchive_AndThePackageAnalyzerMatchesTheFeedsPackages()
@@ -128,8 +48,8 @@ public class OutsideServicesTests
         var advisory = Unique("OSV-");
         var name = Unique("osv-test-");
         var feed = NewFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", new Privobex.AlreFen.Feeds.NuGet.NuGetFeedConfig { VulnerabilitiesEnabled = true });
-        var vulnerable = await feed.AddPackageAsync(Nupkg(name, "1.1.0"));
-        var fixedOne = await feed.AddPackageAsync(Nupkg(name, "1.2.0"));
+        var vulnerable = await feed.AddPackageAsync(FeedTypes1Tests.Nupkg(name, "1.1.0"));
+        var fixedOne = await feed.AddPackageAsync(FeedTypes1Tests.Nupkg(name, "1.2.0"));
 
         // The archive of each ecosystem that the task asks OSV's storage for, made from an advisory written here: versions before
         // 1.2.0 of one package (Maven's as group:artifact).
@@ -185,7 +105,7 @@ public class OutsideServicesTests
     public async Task LicenceActivationAndKeyRequest_RefusedByTheService_LeaveTheFreeEdition()
     {
         TestDatabase.InitCore();
-        using var server = new StandIn("/usr/bin/python3", Path.Combine(Registries, "licensing_server.py"), "{port}");
+        using var server = StandIn.Registry("licensing_server.py");
         AlreFenConfig.ServiceUrls.LicenseActivation = server.Url + "services/v1/activate";
         AlreFenConfig.ServiceUrls.LicenseRequest = server.Url + "services/v1/request-keys";
         try
@@ -231,11 +151,11 @@ public class OutsideServicesTests
             {"packages": [{"type": "DSC Module", "name": "xWebAdministration", "version": "3.2.0"}, {"type": "Windows Update", "name": "KB5034441", "version": "1"}],
              "containers": [{"name": "postgres", "imageId": "sha256:bbb", "state": "unhealthy"}]}
             """);
-        using var otter = new StandIn("/usr/bin/python3", Path.Combine(Registries, "otter_server.py"), "{port}", dir);
+        using var otter = StandIn.Registry("otter_server.py", dir);
 
         // The scanner is stored as its persisted configuration; the program's scan runner reads it back and records what it found.
-        var scannerId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("otter-key-1") })).Value;
-        var wrongId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = Secure("wrong") })).Value;
+        var scannerId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = new NetworkCredential("", "otter-key-1").SecurePassword })).Value;
+        var wrongId = DB.PackageContainerScanners_CreateOrUpdateScanner(Persistence.SerializeToPersistedObjectXml(new OtterScanner { OtterBaseUrl = otter.Url, ApiKey = new NetworkCredential("", "wrong").SecurePassword })).Value;
         await PackageContainerScanRunner.ScanAllAsync(CancellationToken.None);
         var rows = DB.PackageContainerScanners_GetScanners();
         Assert.Equal("S", rows.Single(s => s.PackageContainerScanner_Id == scannerId).LastScan_Status);
@@ -253,7 +173,7 @@ public class OutsideServicesTests
         DB.PackageContainerScanners_DeleteScanner(scannerId); // no program of a later test scans a stopped stand-in
 
         // Without a base URL the scanner says so.
-        var noUrl = await Assert.ThrowsAsync<InvalidOperationException>(() => new OtterScanner { ApiKey = Secure("otter-key-1") }.ScanAsync(CancellationToken.None));
+        var noUrl = await Assert.ThrowsAsync<InvalidOperationException>(() => new OtterScanner { ApiKey = new NetworkCredential("", "otter-key-1").SecurePassword }.ScanAsync(CancellationToken.None));
         Assert.Equal("Otter base URL has not been configured.", noUrl.Message);
     }
 
@@ -284,14 +204,6 @@ public class OutsideServicesTests
     }
 
     // ---- Remote metadata (job 6) ----
-
-    /// <summary>A feed with a connector that caches what it pulls, as the web layer's feed settings set it.</summary>
-    private static T CachingFeed<T>(string type, string url) where T : Privobex.AlreFen.Feeds.Feed
-    {
-        using var feed = NewFeedWithConnector<T>(type, url);
-        DB.Feeds_SetFeedProperty(feed.FeedId, Cache_Connectors_Indicator: true);
-        return (T)Privobex.AlreFen.Feeds.Feed.GetFeed(feed.FeedId)!;
-    }
 
     /// <summary>
     /// Pulls a version through the feed's connector, as a client's download does, so that it is cached with the connector's URL as
@@ -357,10 +269,10 @@ public class OutsideServicesTests
     private static string Sha(System.Security.Cryptography.HashAlgorithm h, byte[] data) => Convert.ToHexStringLower(h.ComputeHash(data));
 
     /// <summary>An npm registry laid out as static files from the tarballs: one packument per name (versions read from each package.json).</summary>
-    private static void NpmRegistry(string dir, string url, string name, params (byte[] Tgz, string? Deprecated)[] packages)
+    private static void NpmRegistry(string dir, string url, string name, params byte[][] packages)
     {
         var versions = new Dictionary<string, Dictionary<string, object>>();
-        foreach (var (tgz, deprecated) in packages)
+        foreach (var tgz in packages)
         {
             using var gz = new GZipStream(new MemoryStream(tgz), CompressionMode.Decompress);
             using var tar = new System.Formats.Tar.TarReader(gz);
@@ -371,8 +283,6 @@ public class OutsideServicesTests
             File.WriteAllBytes(Path.Combine(dir, "-", file), tgz);
             manifest["_id"] = $"{name}@{version}";
             manifest["dist"] = new Dictionary<string, string> { ["tarball"] = $"{url}-/{file}", ["shasum"] = Sha(System.Security.Cryptography.SHA1.Create(), tgz), ["integrity"] = "sha512-" + Convert.ToBase64String(System.Security.Cryptography.SHA512.HashData(tgz)) };
-            if (deprecated != null)
-                manifest["deprecated"] = deprecated;
             versions[version] = manifest;
         }
         File.WriteAllText(Path.Combine(dir, name), JsonSerializer.Serialize(new Dictionary<string, object>
@@ -433,29 +343,6 @@ public class OutsideServicesTests
         }));
     }
 
-    /// <summary>A RubyGems server's files laid out from the gems: gems/*.gem and api/v1/versions/{name}.json computed from each gem's metadata.</summary>
-    private static void RubyGemsServer(string dir, params byte[][] gems)
-    {
-        var versions = new List<Dictionary<string, object>>();
-        string? name = null;
-        Directory.CreateDirectory(Path.Combine(dir, "gems"));
-        foreach (var gem in gems)
-        {
-            using var tar = new System.Formats.Tar.TarReader(new MemoryStream(gem));
-            var yaml = new StreamReader(new GZipStream(tar.GetNextEntry()!.DataStream!, CompressionMode.Decompress)).ReadToEnd().Split('\n').Select(l => l.Trim()).ToList();
-            name = yaml.Single(l => l.StartsWith("name: "))[6..];
-            var version = yaml.Single(l => l.StartsWith("version: ") && !l.Contains('!'))[9..];
-            File.WriteAllBytes(Path.Combine(dir, "gems", $"{name}-{version}.gem"), gem);
-            versions.Insert(0, new Dictionary<string, object>
-            {
-                ["number"] = version, ["platform"] = "ruby", ["licenses"] = new[] { yaml[yaml.IndexOf("licenses:") + 1][2..] },
-                ["created_at"] = "2026-01-02T03:04:05.000Z", ["prerelease"] = false, ["sha"] = Sha(System.Security.Cryptography.SHA256.Create(), gem)
-            });
-        }
-        Directory.CreateDirectory(Path.Combine(dir, "api", "v1", "versions"));
-        File.WriteAllText(Path.Combine(dir, "api", "v1", "versions", name + ".json"), JsonSerializer.Serialize(versions));
-    }
-
     private static string Pom(string group, string artifact, string version, string licence) => $"""
         <?xml version="1.0" encoding="UTF-8"?>
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
@@ -463,26 +350,15 @@ public class OutsideServicesTests
         <licenses><license><name>{licence}</name><url>https://opensource.org/licenses/{licence}</url></license></licenses></project>
         """;
 
-    /// <summary>A Maven repository laid out from the POMs: each under its path, and maven-metadata.xml listing the versions read from them.</summary>
-    private static void MavenRepository(string dir, params string[] poms)
+    /// <summary>A Maven repository laid out from the POMs (each under its path), its generated files by stubs/registries/maven_layout.py.</summary>
+    private static void MavenRepository(string dir, string group, string artifact, params (string Version, string Licence)[] versions)
     {
-        var read = poms.Select(p =>
+        foreach (var (version, licence) in versions)
         {
-            var x = System.Xml.Linq.XDocument.Parse(p).Root!;
-            string Get(string n) => x.Elements().Single(e => e.Name.LocalName == n).Value;
-            return (Group: Get("groupId"), Artifact: Get("artifactId"), Version: Get("version"), Pom: p);
-        }).ToList();
-        var (group, artifact, _, _) = read[0];
-        var path = Path.Combine(dir, Path.Combine(group.Split('.')), artifact);
-        foreach (var (_, _, version, pom) in read)
-        {
-            Directory.CreateDirectory(Path.Combine(path, version));
-            File.WriteAllText(Path.Combine(path, version, $"{artifact}-{version}.pom"), pom);
+            var path = Directory.CreateDirectory(Path.Combine(dir, Path.Combine(group.Split('.')), artifact, version)).FullName;
+            File.WriteAllText(Path.Combine(path, $"{artifact}-{version}.pom"), Pom(group, artifact, version, licence));
         }
-        File.WriteAllText(Path.Combine(path, "maven-metadata.xml"), new System.Xml.Linq.XElement("metadata",
-            new System.Xml.Linq.XElement("groupId", group), new System.Xml.Linq.XElement("artifactId", artifact),
-            new System.Xml.Linq.XElement("versioning", new System.Xml.Linq.XElement("latest", read[^1].Version), new System.Xml.Linq.XElement("release", read[^1].Version),
-                new System.Xml.Linq.XElement("versions", read.Select(r => new System.Xml.Linq.XElement("version", r.Version))))).ToString());
+        Run("/usr/bin/python3", null, StandInScript("maven_layout.py"), dir);
     }
 
     private sealed record RemoteCase(string Type, Feed Feed, PackageVersionId Purl, string Url, Action<bool> LayOut, string? Licence, string? Deprecated = null, bool Listed = true);
@@ -494,10 +370,10 @@ public class OutsideServicesTests
         var servers = new List<StandIn>();
         var cases = new List<RemoteCase>();
         var providerIds = new Dictionary<string, int>();
-        string NewServer(string prefix, out string dir)
+        string NewServer(string prefix, out string dir, string? script = null)
         {
             dir = Directory.CreateTempSubdirectory(prefix).FullName;
-            var server = StandIn.StaticFiles(dir);
+            var server = script == null ? StandIn.StaticFiles(dir) : StandIn.Registry(script, dir);
             servers.Add(server);
             return server.Url;
         }
@@ -507,9 +383,9 @@ public class OutsideServicesTests
                 // NuGet V3: 1.0.0 is deprecated upstream
                 var root = NewServer("alrefen-rm-nuget-", out var dir);
                 var id = Unique("Rm.NuGet.");
-                cases.Add(new("nuget", CachingFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json"), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
+                cases.Add(new("nuget", NewFeedWithConnector<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json", cacheConnectors: true), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
                     more => NuGetSource(Directory.CreateDirectory(Path.Combine(dir, "v3")).FullName, root + "v3/",
-                        [(Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
+                        [(FeedTypes1Tests.Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (FeedTypes1Tests.Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (FeedTypes1Tests.Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
                     "MIT", Deprecated: "Use 2.0.0"));
             }
             {
@@ -517,8 +393,8 @@ public class OutsideServicesTests
                 var root = NewServer("alrefen-rm-npm-", out var dir);
                 var name = Unique("rm-npm-");
                 byte[] Tgz(string v) => TarGz(("package/package.json", $$"""{"name":"{{name}}","version":"{{v}}","description":"npm {{v}}","license":"Apache-2.0"}"""), ("package/index.js", "module.exports = 1;"));
-                cases.Add(new("npm", CachingFeed<Privobex.AlreFen.Feeds.Npm.NpmFeed>("npm", root), new(new(FeedType.Npm, name), "1.0.0"), root,
-                    more => NpmRegistry(dir, root, name, [(Tgz("1.0.0"), null), (Tgz("2.0.0"), null), .. more ? new[] { (Tgz("3.0.0"), (string?)null) } : []]), "Apache-2.0"));
+                cases.Add(new("npm", NewFeedWithConnector<Privobex.AlreFen.Feeds.Npm.NpmFeed>("npm", root, cacheConnectors: true), new(new(FeedType.Npm, name), "1.0.0"), root,
+                    more => NpmRegistry(dir, root, name, [Tgz("1.0.0"), Tgz("2.0.0"), .. more ? new[] { Tgz("3.0.0") } : []]), "Apache-2.0"));
             }
             {
                 // PyPI simple index: 1.0.0 is yanked upstream
@@ -526,30 +402,32 @@ public class OutsideServicesTests
                 var name = Unique("rm-pypi-");
                 byte[] Sdist(string v) => TarGz(($"{name.Replace('-', '_')}-{v}/PKG-INFO", $"Metadata-Version: 2.1\nName: {name}\nVersion: {v}\nSummary: pypi test\nLicense: MIT\n\nText.\n"));
                 (byte[], string, string?) File(string v, string? yanked) => (Sdist(v), $"{name.Replace('-', '_')}-{v}.tar.gz", yanked);
-                cases.Add(new("pypi", CachingFeed<Privobex.AlreFen.Feeds.Pypi.PypiFeed>("PyPI", root), new(new(FeedType.Pypi, name), "1.0.0"), root,
+                cases.Add(new("pypi", NewFeedWithConnector<Privobex.AlreFen.Feeds.Pypi.PypiFeed>("PyPI", root, cacheConnectors: true), new(new(FeedType.Pypi, name), "1.0.0"), root,
                     more => PypiSimpleIndex(dir, [File("1.0.0", "broken build"), File("2.0.0", null), .. more ? new[] { File("3.0.0", null) } : []]), null, Listed: false));
             }
             {
                 // Conda channel (the provider reads it through the connector that has its URL)
                 var root = NewServer("alrefen-rm-conda-", out var dir);
-                cases.Add(new("conda", CachingFeed<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
+                cases.Add(new("conda", NewFeedWithConnector<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root, cacheConnectors: true), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
                     more => CondaChannel(dir, [("1.0.1", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.1", "py_0")), ("1.0.2", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.2", "py_0")), .. more ? new[] { ("3.0.0", FeedTypes3JobTests.Packages.CondaTarBz2("3.0.0", "py_0")) } : []]), "MIT"));
             }
 
             {
-                // RubyGems API
-                var root = NewServer("alrefen-rm-gem-", out var dir);
+                // RubyGems API (stubs/registries/rubygems_server.py over the gems)
+                var root = NewServer("alrefen-rm-gem-", out var dir, "rubygems_server.py");
                 var name = Unique("rm_gem_");
-                cases.Add(new("gem", CachingFeed<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root), new(new(FeedType.RubyGems, name), "1.0.0"), root,
-                    more => RubyGemsServer(dir, [FeedTypes1Tests.Gem(name, "1.0.0", "BSD-3-Clause").ToArray(), FeedTypes1Tests.Gem(name, "2.0.0", "BSD-3-Clause").ToArray(), .. more ? new[] { FeedTypes1Tests.Gem(name, "3.0.0", "MIT").ToArray() } : []]), "BSD-3-Clause"));
+                var gems = Directory.CreateDirectory(Path.Combine(dir, "gems")).FullName;
+                void Gem(string version, string licence) => File.WriteAllBytes(Path.Combine(gems, $"{name}-{version}.gem"), FeedTypes1Tests.Gem(name, version, licence).ToArray());
+                cases.Add(new("gem", NewFeedWithConnector<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root, cacheConnectors: true), new(new(FeedType.RubyGems, name), "1.0.0"), root,
+                    more => { Gem("1.0.0", "BSD-3-Clause"); Gem("2.0.0", "BSD-3-Clause"); if (more) Gem("3.0.0", "MIT"); }, "BSD-3-Clause"));
             }
 
             {
                 // Maven repository
                 var root = NewServer("alrefen-rm-maven-", out var dir);
                 var artifact = Unique("rm-maven-");
-                cases.Add(new("maven", CachingFeed<Privobex.AlreFen.Feeds.Maven2.Maven2Feed>("Maven2", root), new(new(FeedType.Maven2, artifact, "org.example.rm"), "1.0.0"), root,
-                    more => MavenRepository(dir, [Pom("org.example.rm", artifact, "1.0.0", "Apache-2.0"), Pom("org.example.rm", artifact, "2.0.0", "Apache-2.0"), .. more ? new[] { Pom("org.example.rm", artifact, "3.0.0", "MIT") } : []]), null));
+                cases.Add(new("maven", NewFeedWithConnector<Privobex.AlreFen.Feeds.Maven2.Maven2Feed>("Maven2", root, cacheConnectors: true), new(new(FeedType.Maven2, artifact, "org.example.rm"), "1.0.0"), root,
+                    more => MavenRepository(dir, "org.example.rm", artifact, [("1.0.0", "Apache-2.0"), ("2.0.0", "Apache-2.0"), .. more ? new[] { ("3.0.0", "MIT") } : []]), null));
             }
 
             for (int i = 0; i < cases.Count; i++)
@@ -615,5 +493,62 @@ public static class ChildProcess
         AlreFenConfig.Proxy.EnsureConfigured();
         await LicenseImporter.ImportLicenseDatabaseFromWebAsync();
         return 0;
+    }
+}
+
+/// <summary>
+/// A stand-in of HTTPS hosts that the code fixes, run as the HTTP proxy that the product's proxy setting names (set as the web
+/// layer's proxy settings save it): stubs/registries/fixed_host_proxy.py over a folder of ROOT/host/path files, or another stand-in
+/// there that takes the same PORT ROOT CERTDIR arguments (azure_api.py). The setting is cleared and the stand-in stopped on dispose.
+/// Child processes trust its CA through SSL_CERT_FILE (a running process cannot be made to trust a new CA).
+/// </summary>
+internal sealed class FixedHostProxy : IDisposable
+{
+    private readonly string root;
+    private readonly string certs = Directory.CreateTempSubdirectory("alrefen-fixed-hosts-certs-").FullName;
+    private readonly StandIn server;
+
+    public FixedHostProxy(string host) : this("fixed_host_proxy.py", Directory.CreateTempSubdirectory("alrefen-fixed-hosts-").FullName, host)
+    {
+    }
+
+    public FixedHostProxy(string script, string root, params string[] args)
+    {
+        this.root = root;
+        this.server = StandIn.Registry(script, [root, this.certs, .. args]);
+        AlreFenConfig.Proxy.Enabled = true;
+        AlreFenConfig.Proxy.UseDefault = false;
+        AlreFenConfig.Proxy.Host = "127.0.0.1";
+        AlreFenConfig.Proxy.Port = this.server.Port;
+    }
+
+    public void Write(string host, string path, byte[] data)
+    {
+        var file = Path.Combine(this.root, host, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        File.WriteAllBytes(file, data);
+    }
+
+    /// <summary>Starts `dotnet dll args` against the test database, trusting the stand-in's CA; its output is collected.</summary>
+    public System.Diagnostics.Process Start(string dll, List<string> output, params string[] args)
+    {
+        var process = TestDatabase.Start(dll, new Dictionary<string, string>
+        {
+            ["ALREFEN_POSTGRES_CONNECTION_STRING"] = TestDatabase.Installed,
+            ["ASPNETCORE_URLS"] = "http://localhost:8624/",
+            ["ALREFEN_LOCALSTORAGEPATH"] = Environment.GetEnvironmentVariable("ALREFEN_LOCALSTORAGEPATH")!,
+            ["SSL_CERT_FILE"] = Path.Combine(this.certs, "bundle.pem"),
+        }, args);
+        process.OutputDataReceived += (_, e) => { lock (output) if (e.Data != null) output.Add(e.Data); };
+        process.ErrorDataReceived += (_, e) => { lock (output) if (e.Data != null) output.Add(e.Data); };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        return process;
+    }
+
+    public void Dispose()
+    {
+        AlreFenConfig.Proxy.Enabled = false;
+        this.server.Dispose();
     }
 }

@@ -84,10 +84,13 @@ public static class TestDatabase
         return (p.ExitCode, output.Result + error.Result);
     }
 
-    public static Process StartProgram(IDictionary<string, string>? env, params string[] args)
+    public static Process StartProgram(IDictionary<string, string>? env, params string[] args) => Start(ProgramPath, env, args);
+
+    /// <summary>Starts `dotnet <paramref name="dll"/> args` with the environment variables given, its output redirected.</summary>
+    public static Process Start(string dll, IDictionary<string, string>? env, params string[] args)
     {
         var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        psi.ArgumentList.Add(ProgramPath);
+        psi.ArgumentList.Add(dll);
         foreach (var a in args)
             psi.ArgumentList.Add(a);
         foreach (var (k, v) in env ?? new Dictionary<string, string>())
