@@ -28,9 +28,16 @@ public class ExecutionTests
     private static int Queue(TestExecution execution, string name)
         => DB.Executions_CreateExecution(DateTime.UtcNow, "O", null, name, Persistence.SerializeToPersistedObjectXml(execution)).Value;
 
+    /// <summary>A ScheduledTasks row of the task (for the feed, if given), and its execution queued as the scheduler queues it.</summary>
+    internal static int QueueScheduledTask(string code, int? feedId = null)
+    {
+        var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, feedId, null).Value;
+        return ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks(feedId).Single(t => t.ScheduledTask_Id == taskId));
+    }
+
     private static int NewFeed(string type, bool active = true)
     {
-        var feedId = Feed.CreateNewFeed(type.ToLowerInvariant() + Guid.NewGuid().ToString("N")[..8], type);
+        var feedId = NewFeed<Feed>(type).FeedId;
         if (!active)
             DB.Feeds_SetFeedProperty(feedId, Active_Indicator: false);
         return feedId;
@@ -155,22 +162,10 @@ public class ExecutionTests
         foreach (var (code, type) in new[] { ("FeedCleanup", "Universal"), ("DockerGarbageCollection", "Docker") })
         {
             var feedId = NewFeed(type);
-            var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, feedId, null).Value;
-            var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks(feedId).Single(t => t.ScheduledTask_Id == taskId));
-            using var cts = new CancellationTokenSource();
-            var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-            try
-            {
-                var row = await WaitForCompletionAsync(id);
-                Assert.True(row.ExecutionStatus_Code is "S" or "W", $"{code}: {row.ExecutionStatus_Code} {string.Join(" | ", GetLog(id).Select(l => l.Text))}");
-                Assert.Equal(feedId, row.Feed_Id);
-                Assert.Equal(code, row.ScheduledTaskType_Code);
-            }
-            finally
-            {
-                cts.Cancel();
-                await dispatcher;
-            }
+            var (row, log) = await RunQueuedAsync(QueueScheduledTask(code, feedId));
+            Assert.True(row.ExecutionStatus_Code is "S" or "W", $"{code}: {row.ExecutionStatus_Code} {string.Join(" | ", log.Select(l => l.Text))}");
+            Assert.Equal(feedId, row.Feed_Id);
+            Assert.Equal(code, row.ScheduledTaskType_Code);
         }
     }
 
@@ -178,8 +173,7 @@ public class ExecutionTests
     public async Task DummyTask_RunsUntilCanceled()
     {
         Init();
-        var taskId = DB.ScheduledTasks_CreateScheduledTask("Dummy", "0 3 * * *", false, null, null).Value;
-        var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
+        var id = QueueScheduledTask("Dummy");
         using var cts = new CancellationTokenSource();
         var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
         try
@@ -222,21 +216,10 @@ public class ExecutionTests
     public async Task PackageAnalyzerTask_RunsOverEveryFeed()
     {
         Init();
-        var taskId = DB.ScheduledTasks_CreateScheduledTask("PackageAnalyzer", "0 3 * * *", false, null, null).Value;
-        var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
-        using var cts = new CancellationTokenSource();
-        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-        try
-        {
-            // Feeds that other tests left behind are analyzed too, so only completion is checked.
-            Assert.Equal("C", (await WaitForCompletionAsync(id)).ExecutionRunState_Code);
-            Assert.DoesNotContain(GetLog(id), l => l.Text.StartsWith("Unhandled exception"));
-        }
-        finally
-        {
-            cts.Cancel();
-            await dispatcher;
-        }
+        // Feeds that other tests left behind are analyzed too, so only completion is checked.
+        var (row, log) = await RunQueuedAsync(QueueScheduledTask("PackageAnalyzer"));
+        Assert.Equal("C", row.ExecutionRunState_Code);
+        Assert.DoesNotContain(log, l => l.Text.StartsWith("Unhandled exception"));
     }
 
     [Fact]
@@ -249,17 +232,7 @@ public class ExecutionTests
         var old = Enumerable.Range(0, 4).Select(i => DB.Executions_CreateExecution(DateTime.UtcNow.AddDays(-100 + i), "T", "C", "old run", null, taskId, null, null).Value).ToList();
 
         var id = ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
-        using var cts = new CancellationTokenSource();
-        var dispatcher = ExecutionDispatcher.RunAsync(cts.Token);
-        try
-        {
-            Assert.Equal("S", (await WaitForCompletionAsync(id)).ExecutionStatus_Code);
-        }
-        finally
-        {
-            cts.Cancel();
-            await dispatcher;
-        }
+        Assert.Equal("S", (await RunQueuedAsync(id)).Row.ExecutionStatus_Code);
 
         // The run itself and the newest old one are the latest two; the three before them were older than 30 days.
         var left = DB.Executions_GetExecutions(null, taskId, null, null, null, null, null).Select(e => e.Execution_Id).Order().ToList();

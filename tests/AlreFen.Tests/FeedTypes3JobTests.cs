@@ -304,8 +304,7 @@ public class FeedTypes3JobTests
         })
             executions.Add((await RunAsync(e)).Row);
         // the scheduled task, as the scheduler queues it (mode "T")
-        var gcTaskId = DB.ScheduledTasks_CreateScheduledTask("DockerGarbageCollection", "0 3 * * *", false)!.Value;
-        executions.Add((await RunQueuedAsync(Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == gcTaskId)))).Row);
+        executions.Add((await RunQueuedAsync(ExecutionTests.QueueScheduledTask("DockerGarbageCollection"))).Row);
 
         foreach (var e in executions)
             Assert.Contains(e.ExecutionStatus_Code, new[] { "S", "W" });

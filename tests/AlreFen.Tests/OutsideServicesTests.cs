@@ -27,17 +27,6 @@ namespace AlreFen.Tests;
 [Collection("AlreFenCore")]
 public class OutsideServicesTests
 {
-    /// <summary>Queues the scheduled task of a ScheduledTasks row, as the scheduler does, and runs the dispatcher until it completes.</summary>
-    private static Task<(Tables.Executions_Extended Row, List<(int Level, string Text)> Log)> RunScheduledTaskAsync(string code)
-        => RunQueuedAsync(QueueScheduledTask(code));
-
-    /// <summary>A ScheduledTasks row of the task, and its execution queued as the scheduler queues it.</summary>
-    private static int QueueScheduledTask(string code)
-    {
-        var taskId = DB.ScheduledTasks_CreateScheduledTask(code, "0 3 * * *", false, null, null).Value;
-        return Privobex.AlreFen.ScheduledTasks.ScheduledTaskScheduler.QueueExecution(DB.ScheduledTasks_GetScheduledTasks().Single(t => t.ScheduledTask_Id == taskId));
-    }
-
     private const string OsvHost = "osv-vulnerabilities.storage.googleapis.com";
     private const string CatalogueHost = "cdn.example";
 
@@ -73,7 +62,7 @@ public class OutsideServicesTests
         using var program = proxy.Start(TestDatabase.ProgramPath, output, "run");
         try
         {
-            var download = await WaitForCompletionAsync(QueueScheduledTask("VulnerabilityDownloader"));
+            var download = await WaitForCompletionAsync(ExecutionTests.QueueScheduledTask("VulnerabilityDownloader"));
             Assert.True(download.ExecutionStatus_Code == "S", string.Join("\n", GetLog(download.Execution_Id).Select(l => l.Text).Concat(output)));
             for (int i = 0; i < packages.Length; i++)
             {
@@ -87,7 +76,7 @@ public class OutsideServicesTests
             DB.AssessmentTypes_CreateOrUpdateAssessmentType(assessmentType, true, null, "E", null, null);
             DB.PgvdVulnerabilities_CreateAssessment(Privobex.AlreFen.Vulnerabilities.VulnerabilityMan.GetVulnerabilitiesForPackageVersion(vulnerable).Single().VulnerabilityInfo.Pgvd_Id,
                 DB.AssessmentTypes_GetAssessmentTypes().Single(a => a.AssessmentType_Name == assessmentType).AssessmentType_Id, DateTime.UtcNow, null, "Admin");
-            var analyzer = await WaitForCompletionAsync(QueueScheduledTask("PackageAnalyzer"));
+            var analyzer = await WaitForCompletionAsync(ExecutionTests.QueueScheduledTask("PackageAnalyzer"));
             Assert.DoesNotContain(GetLog(analyzer.Execution_Id), l => l.Text.Contains(name) && l.Level >= 30);
         }
         finally
@@ -441,7 +430,7 @@ public class OutsideServicesTests
                 providerIds[c.Type] = DB.RMetadata_CreateOrUpdateProvider(c.Type, c.Url, Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig { SearchPatterns = [c.Purl.Name.Name] })).Value;
             Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
 
-            var (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+            var (_, log) = await RunQueuedAsync(ExecutionTests.QueueScheduledTask("PackageAnalyzer"));
             var text = string.Join("\n", log.Select(l => l.Text));
             var firstRows = new Dictionary<string, List<string>>();
             foreach (var c in cases)
@@ -461,7 +450,7 @@ public class OutsideServicesTests
             // A second run reads the cache: the upstream has a new version since, which no provider is asked for.
             foreach (var c in cases)
                 c.LayOut(true);
-            (_, log) = await RunScheduledTaskAsync("PackageAnalyzer");
+            (_, log) = await RunQueuedAsync(ExecutionTests.QueueScheduledTask("PackageAnalyzer"));
             foreach (var c in cases)
                 Assert.Equal(firstRows[c.Type], DB.RMetadata_GetPackageVersions(providerIds[c.Type], c.Purl.Name.EnsureDatabaseId().Id).Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}"));
         }
