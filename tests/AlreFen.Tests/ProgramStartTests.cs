@@ -42,16 +42,7 @@ public class ProgramStartTests
     [Fact]
     public async Task Run_StartsAgainstDatabase_AndStopsOnCtrlC()
     {
-        using var p = TestDatabase.StartProgram(Env(TestDatabase.Installed), "run");
-        var ready = await ReadUntilAsync(p, "ready and waiting for executions", TimeSpan.FromSeconds(90));
-        Assert.True(ready.Found, ready.Output);
-
-        Process.Start("kill", ["-INT", p.Id.ToString()])!.WaitForExit();
-        var stopped = p.WaitForExit(30_000);
-        if (!stopped)
-            p.Kill(true); // leave no program behind to take the other tests' queued rows
-        Assert.True(stopped, "did not stop on SIGINT");
-        Assert.Equal(0, p.ExitCode);
+        await RunUntilReadyAsync(TestDatabase.Installed);
     }
 
     [Fact]
@@ -94,17 +85,24 @@ public class ProgramStartTests
                 Directory.Delete(EmbeddedDatabaseMan.DataDirectory, true);
             File.Delete("/var/alrefen/packages/.pgsqlconn");
         }
+    }
 
-        // The embedded database is chosen by a connection string naming 127.0.0.1 port 5728.
-        static async Task<string> RunUntilReadyAsync(string connectionString)
-        {
-            using var p = TestDatabase.StartProgram(Env(connectionString), "run");
-            var ready = await ReadUntilAsync(p, "ready and waiting for executions", TimeSpan.FromSeconds(90));
-            Process.Start("kill", ["-INT", p.Id.ToString()])!.WaitForExit();
-            p.WaitForExit(30_000);
-            Assert.True(ready.Found, ready.Output);
-            return ready.Output;
-        }
+    /// <summary>
+    /// `AlreFen run` against the connection string (the embedded database where it names 127.0.0.1 port 5728), until it is ready;
+    /// then SIGINT, which stops it with exit code 0. Returns its output.
+    /// </summary>
+    private static async Task<string> RunUntilReadyAsync(string connectionString)
+    {
+        using var p = TestDatabase.StartProgram(Env(connectionString), "run");
+        var ready = await ReadUntilAsync(p, "ready and waiting for executions", TimeSpan.FromSeconds(90));
+        Process.Start("kill", ["-INT", p.Id.ToString()])!.WaitForExit();
+        var stopped = p.WaitForExit(30_000);
+        if (!stopped)
+            p.Kill(true); // leave no program behind to take the other tests' queued rows
+        Assert.True(ready.Found, ready.Output);
+        Assert.True(stopped, "did not stop on SIGINT");
+        Assert.Equal(0, p.ExitCode);
+        return ready.Output;
     }
 
     private static async Task<(bool Found, string Output)> ReadUntilAsync(Process p, string text, TimeSpan timeout)
