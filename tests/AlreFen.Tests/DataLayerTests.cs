@@ -1,4 +1,3 @@
-using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.Data;
 using Xunit;

@@ -12,7 +12,6 @@ using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Policies;
 using Privobex.AlreFen.Vulnerabilities;
 using Privobex.Diagnostics;
-using Privobex.ExecutionEngine.Executer;
 using Privobex.Serialization;
 using Xunit;
 
@@ -27,13 +26,11 @@ public class FeedCoreTests
 {
     private static void Init() => TestDatabase.InitCore();
 
-    private static byte[] UPack(string name, string version) => Zip(("upack.json", $"{{\"group\":\"acme\",\"name\":\"{name}\",\"version\":\"{version}\"}}"), ("package/a.txt", name + version));
-
     private static async Task<UPackFeed> UniversalFeedAsync(params (string Name, string Version)[] packages)
     {
         var feed = NewFeed<UPackFeed>("Universal");
         foreach (var (n, v) in packages)
-            await feed.AddPackageAsync(new MemoryStream(UPack(n, v)));
+            await feed.AddPackageAsync(new MemoryStream(FeedTypes2Tests.UPack("acme", n, v, ("package/a.txt", n + v))));
         return feed;
     }
 

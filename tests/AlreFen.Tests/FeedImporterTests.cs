@@ -1,5 +1,4 @@
 using System.Text;
-using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.FeedImporters;
 using Privobex.AlreFen.FeedImporters.AlreFen;

@@ -10,7 +10,6 @@ using Privobex.AlreFen.Feeds.Npm;
 using Privobex.AlreFen.Feeds.NuGet;
 using Privobex.AlreFen.Feeds.Pypi;
 using Privobex.AlreFen.Feeds.RubyGems;
-using Privobex.Configuration;
 using Xunit;
 
 namespace AlreFen.Tests;

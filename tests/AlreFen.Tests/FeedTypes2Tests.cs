@@ -1,4 +1,3 @@
-using System.Formats.Tar;
 using System.IO.Compression;
 using System.Text;
 using Privobex.AlreFen;
@@ -12,7 +11,6 @@ using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Pub;
 using Privobex.AlreFen.Feeds.Terraform;
 using Privobex.AlreFen.Feeds.Universal;
-using Privobex.AlreFen.Feeds.Universal.JsonModels;
 using Privobex.AlreFen.Feeds.Vsix;
 using Xunit;
 

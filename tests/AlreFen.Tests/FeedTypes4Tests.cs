@@ -1,16 +1,12 @@
-using System.Formats.Tar;
 using System.IO.Compression;
 using System.Text;
-using System.Xml.Linq;
 using Privobex.AlreFen;
-using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.AlreFen.Feeds.Npm;
 using Privobex.AlreFen.Feeds.Pypi;
 using Privobex.AlreFen.Feeds.RubyGems;
-using Privobex.Configuration;
 using Xunit;
 
 namespace AlreFen.Tests;

@@ -6,7 +6,6 @@ using System.Text;
 using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions;
-using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.NuGet;
 using Privobex.AlreFen.Symbols;
 using Xunit;
@@ -79,7 +78,7 @@ public class NuGetSymbolsTests
     }
 
     private static NuGetFeed NewFeed(SymbolServerSupport support)
-        => (NuGetFeed)Feed.GetFeed(Feed.CreateNewFeed("nuget-sym-" + Guid.NewGuid().ToString("N")[..8], "NuGet", new NuGetFeedConfig { SymbolServerSupport = support }))!;
+        => NewFeed<NuGetFeed>("NuGet", new NuGetFeedConfig { SymbolServerSupport = support });
 
     private static Tables.NuGetFeedPackageVersions_Extended Row(NuGetFeed feed, string version)
         => DB.NuGet_GetPackages(feed.FeedId).Single(r => r.Package_Version == version);

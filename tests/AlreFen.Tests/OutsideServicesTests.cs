@@ -12,7 +12,6 @@ using Privobex.AlreFen.Extensions.PackageContainerScanners;
 using Privobex.AlreFen.Licenses;
 using Privobex.AlreFen.Licensing;
 using Privobex.AlreFen.Messaging;
-using Privobex.Extensibility.PackageContainerScanners;
 using Privobex.Serialization;
 using Privobex.ServiceMessaging;
 using Xunit;
