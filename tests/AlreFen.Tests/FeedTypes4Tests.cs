@@ -18,12 +18,12 @@ namespace AlreFen.Tests;
 /// </summary>
 public partial class FeedTypes1Tests
 {
-    private static MemoryStream Wheel(string version) => Zip(
+    internal static MemoryStream Wheel(string version) => Zip(
         ("foo_bar/__init__.py", "x = 1\n"),
         ($"foo_bar-{version}.dist-info/METADATA", string.Format(PkgInfo, version)),
         ($"foo_bar-{version}.dist-info/WHEEL", "Wheel-Version: 1.0\nGenerator: test\nRoot-Is-Purelib: true\nTag: py3-none-any\n"),
         ($"foo_bar-{version}.dist-info/RECORD", ""));
-    private static string Pom(string artifactId, string version, string packaging = "jar", string name = "Demo") => $"""
+    internal static string Pom(string artifactId, string version, string packaging = "jar", string name = "Demo") => $"""
         <?xml version="1.0" encoding="UTF-8"?>
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
         <groupId>com.example</groupId><artifactId>{artifactId}</artifactId><version>{version}</version><packaging>{packaging}</packaging><name>{name}</name></project>
