@@ -449,7 +449,7 @@ public class OutsideServicesTests
             // A second run reads the cache: the upstream has a new version since, which no provider is asked for.
             foreach (var c in cases)
                 c.LayOut(true);
-            (_, log) = await RunQueuedAsync(ExecutionTests.QueueScheduledTask("PackageAnalyzer"));
+            await RunQueuedAsync(ExecutionTests.QueueScheduledTask("PackageAnalyzer"));
             foreach (var c in cases)
                 Assert.Equal(firstRows[c.Type], DB.RMetadata_GetPackageVersions(providerIds[c.Type], c.Purl.Name.EnsureDatabaseId().Id).Select(r => $"{r.Package_Version} {r.LastSearch_Date:O}"));
         }
