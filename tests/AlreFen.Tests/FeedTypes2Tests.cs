@@ -1,4 +1,3 @@
-using System.Formats.Tar;
 using System.IO.Compression;
 using System.Text;
 using Privobex.AlreFen;
@@ -12,7 +11,6 @@ using Privobex.AlreFen.Feeds.Conan;
 using Privobex.AlreFen.Feeds.Pub;
 using Privobex.AlreFen.Feeds.Terraform;
 using Privobex.AlreFen.Feeds.Universal;
-using Privobex.AlreFen.Feeds.Universal.JsonModels;
 using Privobex.AlreFen.Feeds.Vsix;
 using Xunit;
 
@@ -33,7 +31,7 @@ public class FeedTypes2Tests
 
     // ---- packages the tests build ----
 
-    private static byte[] UPack(string group, string name, string version, params (string, string)[] files)
+    internal static byte[] UPack(string group, string name, string version, params (string, string)[] files)
         => Zip([("upack.json", $"{{\"group\":\"{group}\",\"name\":\"{name}\",\"version\":\"{version}\",\"description\":\"{name} package\"}}"), .. files]);
 
     private static byte[] Vsix(string id, string version) => Zip(
