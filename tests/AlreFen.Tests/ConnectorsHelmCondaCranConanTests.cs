@@ -199,7 +199,7 @@ public class ConnectorsHelmCondaCranConanTests
     /// Writes the packages to their subdirs, each subdir's repodata.json and the channel's channeldata.json computed from
     /// the packages' info (as conda-index lays a channel out), the index files dated as given.
     /// </summary>
-    private static void CondaChannel(string dir, DateTime modified, params (string Name, string Version, string Build, string Type, byte[] Data)[] packages)
+    internal static void CondaChannel(string dir, DateTime modified, params (string Name, string Version, string Build, string Type, byte[] Data)[] packages)
     {
         var channel = new JsonObject();
         foreach (var subdir in packages.Select(p => CondaInfo(p.Type, p.Data).Index["subdir"]!.GetValue<string>()).Distinct())

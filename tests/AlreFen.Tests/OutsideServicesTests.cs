@@ -299,38 +299,6 @@ public class OutsideServicesTests
         File.WriteAllText(Path.Combine(dir, "simple", project!, "index.html"), html.Append("</body></html>\n").ToString());
     }
 
-    /// <summary>A Conda channel laid out from the packages: noarch/repodata.json and channeldata.json from each info/index.json.</summary>
-    private static void CondaChannel(string dir, params (string Version, byte[] Package)[] packages)
-    {
-        var entries = new Dictionary<string, object>();
-        Dictionary<string, object>? latest = null;
-        Directory.CreateDirectory(Path.Combine(dir, "noarch"));
-        foreach (var (version, package) in packages)
-        {
-            Dictionary<string, object> index;
-            using (var bz = new SharpCompress.Compressors.BZip2.BZip2Stream(new MemoryStream(package), SharpCompress.Compressors.CompressionMode.Decompress, false))
-            using (var tar = new System.Formats.Tar.TarReader(bz))
-            {
-                System.Formats.Tar.TarEntry? e;
-                while ((e = tar.GetNextEntry())!.Name != "info/index.json") { }
-                index = JsonSerializer.Deserialize<Dictionary<string, object>>(e.DataStream!)!;
-            }
-            var file = $"{index["name"]}-{index["version"]}-{index["build"]}.tar.bz2";
-            File.WriteAllBytes(Path.Combine(dir, "noarch", file), package);
-            index["md5"] = Sha(System.Security.Cryptography.MD5.Create(), package);
-            index["sha256"] = Sha(System.Security.Cryptography.SHA256.Create(), package);
-            index["size"] = package.Length;
-            entries[file] = index;
-            latest = index;
-        }
-        File.WriteAllText(Path.Combine(dir, "noarch", "repodata.json"), JsonSerializer.Serialize(new Dictionary<string, object> { ["info"] = new { subdir = "noarch" }, ["packages"] = entries, ["packages.conda"] = new { }, ["repodata_version"] = 1 }));
-        File.WriteAllText(Path.Combine(dir, "channeldata.json"), JsonSerializer.Serialize(new Dictionary<string, object>
-        {
-            ["channeldata_version"] = 1, ["subdirs"] = new[] { "noarch" },
-            ["packages"] = new Dictionary<string, object> { [latest!["name"].ToString()!] = new { version = latest["version"].ToString(), license = latest["license"].ToString(), subdirs = new[] { "noarch" } } }
-        }));
-    }
-
     private static string Pom(string group, string artifact, string version, string licence) => $"""
         <?xml version="1.0" encoding="UTF-8"?>
         <project xmlns="http://maven.apache.org/POM/4.0.0"><modelVersion>4.0.0</modelVersion>
@@ -397,7 +365,7 @@ public class OutsideServicesTests
                 // Conda channel (the provider reads it through the connector that has its URL)
                 var root = NewServer("alrefen-rm-conda-", out var dir);
                 cases.Add(new("conda", NewFeedWithConnector<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root, cacheConnectors: true), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
-                    more => CondaChannel(dir, [("1.0.1", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.1", "py_0")), ("1.0.2", FeedTypes3JobTests.Packages.CondaTarBz2("1.0.2", "py_0")), .. more ? new[] { ("3.0.0", FeedTypes3JobTests.Packages.CondaTarBz2("3.0.0", "py_0")) } : []]), "MIT"));
+                    more => ConnectorsHelmCondaCranConanTests.CondaChannel(dir, DateTime.UtcNow, [.. new[] { "1.0.1", "1.0.2" }.Concat(more ? ["3.0.0"] : []).Select(v => ("mycpkg", v, "py_0", ".tar.bz2", FeedTypes3JobTests.Packages.CondaTarBz2(v, "py_0")))]), "MIT"));
             }
 
             {
