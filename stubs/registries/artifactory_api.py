@@ -4,8 +4,8 @@
 # GET artifactory/{repo}/{path}. Every answer is computed from the files under ROOT: each subfolder is a local repository,
 # its package type read from its files' extensions; a .deb's properties deb.name/version/architecture come from its control
 # file, deb.distribution and deb.component from its path (ROOT/repo/pool/<distribution>/<component>/<file>.deb).
-# Requests without the given API key (X-JFrog-Art-Api) or user and password (Basic) are refused with 401.
-# Usage: /usr/bin/python3 artifactory_api.py PORT ROOT [--api-key KEY] [--user NAME --password PASSWORD]
+# Requests without the given user and password (Basic) are refused with 401.
+# Usage: /usr/bin/python3 artifactory_api.py PORT ROOT --user NAME --password PASSWORD
 import base64, os, re, sys, time, urllib.parse
 from http.server import ThreadingHTTPServer
 from fixed_host_proxy import ReplyHandler, deb_control
@@ -46,12 +46,8 @@ def properties(repo, path, name):
 
 class Handler(ReplyHandler):
     def allowed(self):
-        if "--api-key" in opts and self.headers.get("X-JFrog-Art-Api") == opts["--api-key"]:
-            return True
-        if "--user" in opts:
-            expected = "Basic " + base64.b64encode(f"{opts['--user']}:{opts['--password']}".encode()).decode()
-            return self.headers.get("Authorization", "").lower() == expected.lower()
-        return "--api-key" not in opts
+        expected = "Basic " + base64.b64encode(f"{opts['--user']}:{opts['--password']}".encode()).decode()
+        return self.headers.get("Authorization", "").lower() == expected.lower()
 
     def do_GET(self):
         if not self.allowed():

@@ -2,9 +2,10 @@
 # GET /api/v1/crates?q=<text>[&per_page=<n>][&sort=...] (search) and GET /api/v1/crates/<name>/versions (a crate's versions).
 # Every answer is computed from the .crate files (gzipped tars holding <name>-<version>/Cargo.toml) found under the folder
 # given on the command line. Usage: /usr/bin/python3 cargo_api.py <port> <folder>
-import json, os, sys, tarfile, tomllib, datetime
-from http.server import HTTPServer, BaseHTTPRequestHandler
+import os, sys, tarfile, tomllib, datetime
+from http.server import HTTPServer
 from urllib.parse import urlsplit, parse_qs
+from fixed_host_proxy import ReplyHandler
 
 PORT, ROOT = int(sys.argv[1]), sys.argv[2]
 
@@ -25,15 +26,7 @@ def vkey(v):
     return tuple(int(x) for x in core.split('.')), pre == '', pre
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send_json(self, status, doc):
-        body = json.dumps(doc).encode()
-        self.send_response(status)
-        self.send_header('Content-Type', 'application/json')
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         url = urlsplit(self.path)
         parts = [p for p in url.path.split('/') if p]
@@ -46,17 +39,17 @@ class Handler(BaseHTTPRequestHandler):
                     best = latest.get(package['name'])
                     if best is None or vkey(package['version']) > vkey(best['version']):
                         latest[package['name']] = package
-            found = [{'name': p['name'], 'max_version': p['version'], 'description': p.get('description'), 'exact_match': p['name'].lower() == text}
+            found = [{'name': p['name'], 'max_version': p['version'], 'description': p.get('description')}
                      for p in sorted(latest.values(), key=lambda p: p['name'])]
             per_page = int(query.get('per_page', ['10'])[0])
-            return self.send_json(200, {'crates': found[:per_page], 'meta': {'total': len(found), 'next_page': None, 'prev_page': None}})
+            return self.reply(200, {'crates': found[:per_page]})
         if len(parts) == 5 and parts[:3] == ['api', 'v1', 'crates'] and parts[4] == 'versions':
-            versions = [{'crate': p['name'], 'num': p['version'], 'license': p.get('license'), 'crate_size': os.path.getsize(path), 'yanked': False,
+            versions = [{'num': p['version'], 'license': p.get('license'), 'crate_size': os.path.getsize(path),
                          'updated_at': datetime.datetime.fromtimestamp(os.path.getmtime(path), datetime.timezone.utc).strftime('%Y-%m-%dT%H:%M:%SZ')}
                         for p, path in crates() if p['name'] == parts[3]]
             if versions:
-                return self.send_json(200, {'versions': sorted(versions, key=lambda v: vkey(v['num']), reverse=True)})
-        self.send_json(404, {'errors': [{'detail': 'Not Found'}]})
+                return self.reply(200, {'versions': sorted(versions, key=lambda v: vkey(v['num']), reverse=True)})
+        self.reply(404, {'errors': [{'detail': 'Not Found'}]})
 
 
 HTTPServer(('127.0.0.1', PORT), Handler).serve_forever()

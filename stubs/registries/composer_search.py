@@ -1,10 +1,11 @@
 # Stands in for a Composer repository's search endpoint (Packagist's search.json, named by packages.json "search"):
-# GET /search.json?q=<text> answers {"results": [{"name", "description", "url", "repository", "downloads", "favers"}], "total"}.
+# GET /search.json?q=<text> answers {"results": [{"name", "description", "downloads"}]} (what ComposerConnector reads).
 # Every answer is computed from the package zips (each holding a composer.json) found under the folder given on the
 # command line; downloads counts nothing here and is 0. Usage: /usr/bin/python3 composer_search.py <port> <folder>
 import json, os, sys, zipfile
-from http.server import HTTPServer, BaseHTTPRequestHandler
+from http.server import HTTPServer
 from urllib.parse import urlsplit, parse_qs
+from fixed_host_proxy import ReplyHandler
 
 PORT, ROOT = int(sys.argv[1]), sys.argv[2]
 
@@ -18,24 +19,17 @@ def manifests():
                     yield json.loads(z.read(entry))
 
 
-class Handler(BaseHTTPRequestHandler):
+class Handler(ReplyHandler):
     def do_GET(self):
         url = urlsplit(self.path)
         if url.path != '/search.json':
-            self.send_response(404)
-            self.end_headers()
-            return
+            return self.reply(404, b'', 'text/plain')
         text = parse_qs(url.query).get('q', [''])[0].lower()
         found = {}
         for m in manifests():
             if text in ('', '*') or text in m['name'].lower() or text in m.get('description', '').lower():
-                found[m['name']] = {'name': m['name'], 'description': m.get('description', ''), 'url': '', 'repository': '', 'downloads': 0, 'favers': 0}
-        body = json.dumps({'results': [found[n] for n in sorted(found)], 'total': len(found)}).encode()
-        self.send_response(200)
-        self.send_header('Content-Type', 'application/json')
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
+                found[m['name']] = {'name': m['name'], 'description': m.get('description', ''), 'downloads': 0}
+        self.reply(200, {'results': [found[n] for n in sorted(found)]})
 
 
 HTTPServer(('127.0.0.1', PORT), Handler).serve_forever()

@@ -7,6 +7,7 @@ from cryptography import x509
 from cryptography.hazmat.primitives import hashes, serialization
 from cryptography.hazmat.primitives.asymmetric import padding, rsa
 from cryptography.x509.oid import NameOID
+from fixed_host_proxy import ReplyHandler
 
 port, folder, credentials, service = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4]
 key = rsa.generate_private_key(public_exponent=65537, key_size=2048)
@@ -25,7 +26,7 @@ kid = ':'.join(b32[i:i + 4] for i in range(0, len(b32), 4))
 def b64(data):
     return base64.urlsafe_b64encode(data).rstrip(b'=').decode()
 
-class Handler(http.server.BaseHTTPRequestHandler):
+class Handler(ReplyHandler):
     def do_GET(self):
         url = urllib.parse.urlparse(self.path)
         query = urllib.parse.parse_qs(url.query)
@@ -46,12 +47,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
                   'exp': issued + 300, 'jti': os.urandom(8).hex(), 'access': access}
         signing_input = b64(json.dumps({'typ': 'JWT', 'alg': 'RS256', 'kid': kid}).encode()) + '.' + b64(json.dumps(claims).encode())
         token = signing_input + '.' + b64(key.sign(signing_input.encode(), padding.PKCS1v15(), hashes.SHA256()))
-        body = json.dumps({'token': token, 'expires_in': 300}).encode()
-        self.send_response(200)
-        self.send_header('Content-Type', 'application/json')
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
+        self.reply(200, {'token': token, 'expires_in': 300})
 
     def log_message(self, *args):
         pass

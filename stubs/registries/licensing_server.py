@@ -16,14 +16,8 @@ class Handler(BaseHTTPRequestHandler):
         elif self.path.rstrip("/").endswith("/request-keys"):
             reason = "Key request refused for %s (%s edition)" % (form.get("email", [""])[0], form.get("edition", [""])[0])
         else:
-            self.send_error(404)
-            return
-        body = reason.encode("utf-8")
-        self.send_response(403, reason)
-        self.send_header("Content-Type", "text/plain")
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
+            return self.send_error(404)
+        self.send_error(403, reason)
 
 
 ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()

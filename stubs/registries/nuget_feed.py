@@ -119,8 +119,6 @@ class Handler(ReplyHandler):
 
         if '/api/v2/' not in path:
             return self.reply(404, b'Not found.', 'text/plain')
-        if '$filter' in q:
-            return self.reply(400, b'$filter is not supported by this stand-in.', 'text/plain')
         resource = path[path.index('/api/v2/') + len('/api/v2/'):]
         if resource.startswith('package/'):
             parts = resource.split('/')

@@ -7,26 +7,19 @@
 import json
 import os
 import sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import ThreadingHTTPServer
+from fixed_host_proxy import ReplyHandler
 
 folder = sys.argv[2]
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send_text(self, status, text):
-        body = text.encode("utf-8")
-        self.send_response(status)
-        self.send_header("Content-Type", "text/plain")
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         if self.path.split("?")[0] != "/api/package-container-usage":
-            return self.send_text(404, "Not found.")
+            return self.reply(404, b"Not found.", "text/plain")
         with open(os.path.join(folder, "api-key"), encoding="utf-8") as f:
             if self.headers.get("X-ApiKey") != f.read().strip():
-                return self.send_text(403, "The API key is not valid for the Package/Container Usage API.")
+                return self.reply(403, b"The API key is not valid for the Package/Container Usage API.", "text/plain")
         usage = {}
         for name in sorted(os.listdir(folder)):
             if not name.endswith(".json"):
@@ -38,12 +31,7 @@ class Handler(BaseHTTPRequestHandler):
                 server.setdefault("packages-" + p["type"], []).append({"name": p["name"], "version": p["version"]})
             if inventory.get("containers"):
                 server["containers"] = inventory["containers"]
-        body = json.dumps(usage).encode("utf-8")
-        self.send_response(200)
-        self.send_header("Content-Type", "application/json")
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
+        self.reply(200, usage)
 
 
 ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()

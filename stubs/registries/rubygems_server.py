@@ -3,9 +3,10 @@
 # gems/*.gem) and answers the JSON API calls RubyGemsConnector sends, computed from those .gem files:
 # api/v1/versions/<name>.json, api/v1/search.json?query=, api/v1/activity/just_updated.json.
 # Usage: python3 rubygems_server.py <port> <folder>
-import gzip, hashlib, io, json, os, re, sys, tarfile, urllib.parse
+import gzip, hashlib, io, os, re, sys, tarfile, urllib.parse
 from datetime import datetime, timezone
 from http.server import SimpleHTTPRequestHandler, ThreadingHTTPServer
+from fixed_host_proxy import ReplyHandler
 
 ROOT = os.path.abspath(sys.argv[2])
 
@@ -66,7 +67,7 @@ def public(g):
     return {k: v for k, v in g.items() if not k.startswith("_")}
 
 
-class Handler(SimpleHTTPRequestHandler):
+class Handler(ReplyHandler, SimpleHTTPRequestHandler):
     def __init__(self, *args, **kwargs):
         super().__init__(*args, directory=ROOT, **kwargs)
 
@@ -78,22 +79,14 @@ class Handler(SimpleHTTPRequestHandler):
             name = urllib.parse.unquote(m.group(1))
             found = [public(g) for g in all_gems() if g["name"] == name]
             found.sort(key=lambda g: version_key(g["number"]), reverse=True)
-            return self.send_json(found) if found else self.send_error(404, "This rubygem could not be found.")
+            return self.reply(200, found) if found else self.send_error(404, "This rubygem could not be found.")
         if url.path == "/api/v1/search.json":
             q = (query.get("query") or [""])[0].lower()
-            return self.send_json([public(g) for g in latest_per_name(all_gems()) if q in g["name"].lower()])
+            return self.reply(200, [public(g) for g in latest_per_name(all_gems()) if q in g["name"].lower()])
         if url.path == "/api/v1/activity/just_updated.json":
             gems = sorted(latest_per_name(all_gems()), key=lambda g: g["_mtime"], reverse=True)
-            return self.send_json([public(g) for g in gems[:50]])
+            return self.reply(200, [public(g) for g in gems[:50]])
         return super().do_GET()
-
-    def send_json(self, value):
-        body = json.dumps(value).encode("utf-8")
-        self.send_response(200)
-        self.send_header("Content-Type", "application/json; charset=utf-8")
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
 
 
 ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()

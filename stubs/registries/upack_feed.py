@@ -4,8 +4,9 @@
 # answered from the .upack files in the folder it is given (each file's upack.json), nothing canned.
 # Usage: upack_feed.py PORT FOLDER   (the feed URL is then http://127.0.0.1:PORT/ or any path under it, e.g. /upack/Feed/)
 import hashlib, json, os, re, sys, zipfile, datetime
-from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
+from http.server import ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs, unquote
+from fixed_host_proxy import ReplyHandler
 
 FOLDER = sys.argv[2]
 
@@ -68,17 +69,7 @@ def package_entries(pkgs):
     return result
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send(self, status, body=b'', ctype='application/json'):
-        self.send_response(status)
-        self.send_header('Content-Type', ctype)
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
-    def json(self, value):
-        self.send(200, json.dumps(value).encode())
-
+class Handler(ReplyHandler):
     def do_GET(self):
         url = urlsplit(self.path)
         q = {k: v[0] for k, v in parse_qs(url.query, keep_blank_values=True).items()}
@@ -97,18 +88,18 @@ class Handler(BaseHTTPRequestHandler):
             entries = package_entries([p for p in pkgs if matches(p)])
             if q.get('count'):
                 entries = entries[:int(q['count'])]
-            return self.json(entries)
+            return self.reply(200, entries)
         if path == 'versions':
             selected = sorted((p for p in pkgs if matches(p)), key=lambda p: version_key(p['manifest']['version']), reverse=True)
             file_list = q.get('includeFileList') == 'true'
             if q.get('version'):
                 one = [p for p in selected if p['manifest']['version'] == q['version']]
-                return self.json(version_entry(one[0], file_list)) if one else self.send(404, b'Package version not found.', 'text/plain')
-            return self.json([version_entry(p, file_list) for p in selected])
+                return self.reply(200, version_entry(one[0], file_list)) if one else self.reply(404, b'Package version not found.', 'text/plain')
+            return self.reply(200, [version_entry(p, file_list) for p in selected])
         if path == 'search':
             term = q.get('term', '').lower()
             hit = lambda e: any(term in (e.get(k) or '').lower() for k in ('group', 'name', 'title', 'description'))
-            return self.json([e for e in package_entries(pkgs) if hit(e)])
+            return self.reply(200, [e for e in package_entries(pkgs) if hit(e)])
         if path.startswith('download/'):
             parts = [unquote(s) for s in path[len('download/'):].split('/')]
             if len(parts) >= 2:
@@ -116,9 +107,9 @@ class Handler(BaseHTTPRequestHandler):
                 for p in pkgs:
                     m = p['manifest']
                     if m['group'] == group and m['name'].lower() == name.lower() and m['version'] == version:
-                        return self.send(200, open(p['path'], 'rb').read(), 'application/zip')
-            return self.send(404, b'Package not found.', 'text/plain')
-        self.send(404, b'Not found.', 'text/plain')
+                        return self.send_file(p['path'], 'application/zip')
+            return self.reply(404, b'Package not found.', 'text/plain')
+        self.reply(404, b'Not found.', 'text/plain')
 
 
 ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()
