@@ -11,7 +11,7 @@ from fixed_host_proxy import ReplyHandler
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
 api_key, release = opts.get("--api-key"), opts.get("--release", "2024.1")
-types = {".upack": ("Universal", "upack"), ".nupkg": ("NuGet", "nuget"), ".tgz": ("npm", "npm")}
+types = {".upack": "Universal", ".nupkg": "NuGet", ".tgz": "npm"}
 
 
 def read_package(path):
@@ -58,7 +58,7 @@ class Handler(ReplyHandler):
         url = urllib.parse.urlsplit(self.path)
         path, query = url.path.strip("/").split("/"), urllib.parse.parse_qs(url.query, keep_blank_values=True)
         if path == ["health"]:
-            return self.reply(200, {"releaseNumber": release, "applicationName": "AlreFen"})
+            return self.reply(200, {"releaseNumber": release})
         if api_key is not None and self.headers.get("X-ApiKey") != api_key:
             return self.reply(401, {"error": "An API key with permission to view feeds is required."})
         if path == ["api", "management", "feeds", "list"]:
@@ -66,13 +66,13 @@ class Handler(ReplyHandler):
             for name in sorted(os.listdir(root)):
                 exts = {os.path.splitext(f)[1] for f in os.listdir(os.path.join(root, name))} & types.keys()
                 if exts:
-                    feeds.append({"name": name, "feedType": types[exts.pop()][0], "active": True})
+                    feeds.append({"name": name, "feedType": types[exts.pop()]})
             return self.reply(200, feeds)
         if len(path) == 4 and path[:2] == ["api", "packages"] and os.path.isdir(os.path.join(root, path[2])):
             feed, call = path[2], path[3]
             if call == "latest":
                 names = sorted({(g or "", n) for _, (t, g, n, v) in packages(feed)})
-                return self.reply(200, [dict({"name": n}, **({"group": g} if g else {})) for g, n in names])
+                return self.reply(200, [{"name": n, "group": g or None} for g, n in names])
             if call == "versions":
                 group, name = query.get("group", [""])[0], query.get("name", [""])[0]
                 return self.reply(200, [{"purl": purl(*p)} for _, p in packages(feed)

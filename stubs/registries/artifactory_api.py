@@ -29,19 +29,12 @@ def package_type(repo):
     return next((t for ext, t in layouts if any(n.endswith(ext) for n in names)), "generic")
 
 
-def properties(repo, path, name):
-    full = os.path.join(root, repo, path, name) if path != "." else os.path.join(root, repo, name)
-    props = []
-    if name.endswith(".deb") and os.path.isfile(full):
-        control = deb_control(full)
-        parts = path.split("/")
-        for key, value in (("deb.name", control.get("Package")), ("deb.version", control.get("Version")),
-                           ("deb.architecture", control.get("Architecture")),
-                           ("deb.distribution", parts[1] if len(parts) > 2 and parts[0] == "pool" else None),
-                           ("deb.component", parts[2] if len(parts) > 2 and parts[0] == "pool" else None)):
-            if value:
-                props.append({"key": key, "value": value})
-    return props
+def properties(full, path):
+    """The deb.* properties of a .deb (the code asks only for those) at pool/<distribution>/<component>/."""
+    control, parts = deb_control(full), path.split("/")
+    return [{"key": "deb.name", "value": control["Package"]}, {"key": "deb.version", "value": control["Version"]},
+            {"key": "deb.architecture", "value": control["Architecture"]}, {"key": "deb.distribution", "value": parts[1]},
+            {"key": "deb.component", "value": parts[2]}]
 
 
 class Handler(ReplyHandler):
@@ -57,17 +50,15 @@ class Handler(ReplyHandler):
         query = urllib.parse.parse_qs(url.query, keep_blank_values=True)
         repos = sorted(r for r in os.listdir(root) if os.path.isdir(os.path.join(root, r)))
         if path == ["artifactory", "api", "repositories"]:
-            kind = (query.get("type") or query.get("repositoryType") or ["local"])[0].lower()
+            # Every repository here is local; the code drops any of another type (type/repositoryType) itself.
             wanted = query.get("packageType", [None])[0]
-            listed = [{"key": r, "type": "LOCAL", "url": f"http://127.0.0.1:{port}/artifactory/{r}", "packageType": package_type(r).capitalize(),
-                       "description": ""} for r in repos if kind == "local" and (wanted is None or package_type(r) == wanted.lower())]
+            listed = [{"key": r, "type": "LOCAL", "url": f"http://127.0.0.1:{port}/artifactory/{r}", "packageType": package_type(r).capitalize()}
+                      for r in repos if (wanted is None or package_type(r) == wanted.lower())]
             return self.reply(200, listed)
         if len(path) == 4 and path[:3] == ["artifactory", "api", "storage"] and path[3] in repos and "list" in query:
-            base = os.path.join(root, path[3])
-            files = [{"uri": u, "size": os.path.getsize(f), "folder": False,
-                      "lastModified": time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime(os.path.getmtime(f)))} for u, f in files_of(path[3])]
-            return self.reply(200, {"uri": f"http://127.0.0.1:{port}/artifactory/api/storage/{path[3]}",
-                                    "created": time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime(os.path.getctime(base))), "files": files})
+            created = time.strftime("%Y-%m-%dT%H:%M:%S.000Z", time.gmtime(os.path.getctime(os.path.join(root, path[3]))))
+            return self.reply(200, {"uri": f"http://127.0.0.1:{port}/artifactory/api/storage/{path[3]}", "created": created,
+                                    "files": [{"uri": u} for u, _ in files_of(path[3])]})
         if len(path) >= 3 and path[0] == "artifactory" and path[1] in repos:
             full = os.path.join(root, path[1], *[urllib.parse.unquote(p) for p in path[2:]])
             if os.path.isfile(full):
@@ -80,16 +71,11 @@ class Handler(ReplyHandler):
         body = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode()
         if urllib.parse.urlsplit(self.path).path.rstrip("/") != "/artifactory/api/search/aql":
             return self.reply(404, {"errors": [{"status": 404, "message": "Not Found"}]})
-        criteria = dict(re.findall(r'"(repo|name|path)"\s*:\s*"([^"]*)"', body.split(".include(")[0]))
-        results = []
-        for repo in sorted(r for r in os.listdir(root) if os.path.isdir(os.path.join(root, r))):
-            for uri, _ in files_of(repo):
-                d, _, n = uri.strip("/").rpartition("/")
-                item = {"repo": repo, "path": d or ".", "name": n}
-                if all(item[k] == v for k, v in criteria.items()):
-                    item["properties"] = properties(repo, item["path"], n)
-                    results.append(item)
-        return self.reply(200, {"results": results, "range": {"start_pos": 0, "end_pos": len(results), "total": len(results), "limit": len(results)}})
+        # The code asks for one file: items.find({"repo": R, "name": N, "path": P}), P "." for the repository's root.
+        item = dict(re.findall(r'"(repo|name|path)"\s*:\s*"([^"]*)"', body.split(".include(")[0]))
+        full = os.path.join(root, item["repo"], *([] if item["path"] == "." else item["path"].split("/")), item["name"])
+        results = [dict(item, properties=properties(full, item["path"]))] if os.path.isfile(full) else []
+        return self.reply(200, {"results": results, "range": {"total": len(results)}})
 
     def log_message(self, *args):
         pass
