@@ -1,5 +1,5 @@
-# Stand-in for a JFrog Artifactory server's REST API as ArtifactoryImportService (src/FeedImporters/Artifactory) and
-# ArtifactoryConnection (src/Executions/FeedDownloaders) call it: GET artifactory/api/repositories, GET
+# Stand-in for a JFrog Artifactory server's REST API as ArtifactoryImportService (src/FeedImporters/Artifactory) calls
+# it: GET artifactory/api/repositories, GET
 # artifactory/api/storage/{repo}?list&deep=1, POST artifactory/api/search/aql (items.find by repo, name, path) and
 # GET artifactory/{repo}/{path}. Every answer is computed from the files under ROOT: each subfolder is a local repository,
 # its package type read from its files' extensions; a .deb's properties deb.name/version/architecture come from its control
@@ -50,7 +50,7 @@ class Handler(ReplyHandler):
         query = urllib.parse.parse_qs(url.query, keep_blank_values=True)
         repos = sorted(r for r in os.listdir(root) if os.path.isdir(os.path.join(root, r)))
         if path == ["artifactory", "api", "repositories"]:
-            # Every repository here is local; the code drops any of another type (type/repositoryType) itself.
+            # Every repository here is local, as the code asks (type=local).
             wanted = query.get("packageType", [None])[0]
             listed = [{"key": r, "type": "LOCAL", "url": f"http://127.0.0.1:{port}/artifactory/{r}", "packageType": package_type(r).capitalize()}
                       for r in repos if (wanted is None or package_type(r) == wanted.lower())]

@@ -1,5 +1,5 @@
 # Stand-in for Azure DevOps Artifacts (feeds.dev.azure.com and pkgs.dev.azure.com) as AzureImportService
-# (src/FeedImporters/Azure) and AzureConnection (src/Executions/FeedDownloaders) call them. The code fixes those hosts, so
+# (src/FeedImporters/Azure) calls them. The code fixes those hosts, so
 # this runs as the HTTP proxy that the product's proxy setting (AlreFenConfig.Proxy: Enabled, Host 127.0.0.1, Port) names:
 # it takes CONNECT for the two hosts only, never connects anywhere, and answers inside the tunnel itself with TLS, using a
 # certificate for the two hosts from a CA it makes at start (CERTDIR/ca.pem; CERTDIR/bundle.pem is the system bundle plus
@@ -83,27 +83,24 @@ class Handler(TunnelHandler):
         path = path[1:]
         if self.host == "feeds.dev.azure.com":
             if path == ["_apis", "packaging", "feeds"]:
-                value = [{"id": gid(org, f), "name": f, "url": f"https://feeds.dev.azure.com/{org}/_apis/Packaging/Feeds/{gid(org, f)}",
-                          "isReadOnly": False, "upstreamSources": []} for f in feeds()]
-                return self.reply(200, {"count": len(value), "value": value})
+                value = [{"id": gid(org, f), "name": f} for f in feeds()]
+                return self.reply(200, {"value": value})
             if len(path) >= 5 and path[:3] == ["_apis", "packaging", "feeds"] and path[4] == "packages" and find_feed(path[3]):
                 feed = find_feed(path[3])
                 if len(path) == 5:
                     protocol = query.get("protocolType", [""])[0]
                     found = packages(feed, protocol)
-                    value = [{"id": gid(feed, protocol, n), "name": n, "normalizedName": n.lower(), "protocolType": protocol,
-                              "versions": [{"id": gid(feed, protocol, n, v), "version": v, "normalizedVersion": v, "isLatest": False, "isListed": True,
-                                            "isDeleted": False, "directUpstreamSourceId": gid(feed, "upstream") if up else None}
+                    value = [{"id": gid(feed, protocol, n), "name": n,
+                              "versions": [{"id": gid(feed, protocol, n, v), "version": v, "directUpstreamSourceId": gid(feed, "upstream") if up else None}
                                            for v, (up, _) in sorted(vs.items())]} for n, vs in sorted(found.items())]
-                    return self.reply(200, {"count": len(value), "value": value})
+                    return self.reply(200, {"value": value})
                 # The version-details call carries no protocolType: the ids are looked up in every protocol.
                 if len(path) == 8 and path[6] == "versions":
                     for protocol in ("pypi", "maven", "nuget", "npm", "cargo"):
                         for n, vs in packages(feed, protocol).items():
                             for v, (up, files) in vs.items():
                                 if gid(feed, protocol, n) == path[5] and gid(feed, protocol, n, v) == path[7]:
-                                    return self.reply(200, {"id": path[7], "version": v, "normalizedVersion": v, "isDeleted": False,
-                                                            "files": [{"name": f} for f, _ in files]})
+                                    return self.reply(200, {"id": path[7], "version": v, "files": [{"name": f} for f, _ in files]})
         else:
             download = None
             if len(path) >= 6 and path[:3] == ["_apis", "packaging", "feeds"] and find_feed(path[3]) and path[-1] == "content":

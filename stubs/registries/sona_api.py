@@ -5,7 +5,7 @@
 # extensions; each file's component (group, name, version) is read from it: a Maven path group/artifact/version/file, a
 # wheel's or sdist's or gem's or crate's file name, a .deb's control file (group = architecture). An apt repository's
 # distribution is the folder name under its dists/. Requests without the given user and password (Basic) get 401.
-# Usage: /usr/bin/python3 sona_api.py PORT ROOT [--user NAME --password PASSWORD] [--page-size N]
+# Usage: /usr/bin/python3 sona_api.py PORT ROOT --user NAME --password PASSWORD [--page-size N]
 import base64, os, re, sys, urllib.parse
 from http.server import ThreadingHTTPServer
 from fixed_host_proxy import ReplyHandler, deb_control
@@ -14,8 +14,6 @@ port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
 page_size = int(opts.get("--page-size", "2"))
 formats = [(".deb", "apt"), (".pom", "maven2"), (".jar", "maven2"), (".whl", "pypi"), (".gem", "rubygems"), (".crate", "cargo"), (".nupkg", "nuget")]
-content_types = {".deb": "application/x-debian-package", ".pom": "application/xml", ".jar": "application/java-archive",
-                 ".whl": "application/zip", ".gem": "application/x-tar", ".crate": "application/x-tar", ".json": "application/json"}
 
 
 def repos():
@@ -59,24 +57,22 @@ def components(repo):
     for (group, name, version), paths in sorted(found.items(), key=lambda kv: tuple(x or "" for x in kv[0])):
         cid = base64.b64encode(f"{repo}:{group}:{name}:{version}".encode()).decode()
         assets = [{"downloadUrl": f"http://127.0.0.1:{port}/repository/{repo}/{urllib.parse.quote(p)}", "path": p,
-                   "id": base64.b64encode(f"{repo}:{p}".encode()).decode(), "repository": repo, "format": fmt,
-                   "contentType": next((v for k, v in content_types.items() if p.endswith(k)), "application/octet-stream")} for p in paths]
+                   "id": base64.b64encode(f"{repo}:{p}".encode()).decode(), "repository": repo, "format": fmt} for p in paths]
         result.append({"id": cid, "repository": repo, "format": fmt, "group": group, "name": name, "version": version, "assets": assets})
     return result
 
 
 class Handler(ReplyHandler):
     def do_GET(self):
-        if "--user" in opts:
-            expected = "basic " + base64.b64encode(f"{opts['--user']}:{opts['--password']}".encode()).decode().lower()
-            if self.headers.get("Authorization", "").lower() != expected:
-                return self.reply(401, b"", "text/plain")
+        expected = "basic " + base64.b64encode(f"{opts['--user']}:{opts['--password']}".encode()).decode().lower()
+        if self.headers.get("Authorization", "").lower() != expected:
+            return self.reply(401, b"", "text/plain")
         url = urllib.parse.urlsplit(self.path)
         path = [p for p in url.path.split("/") if p]
         query = urllib.parse.parse_qs(url.query)
         if path == ["service", "rest", "v1", "repositories"]:
-            return self.reply(200, [{"name": r, "format": repo_format(r), "type": "hosted", "url": f"http://127.0.0.1:{port}/repository/{r}",
-                                     "size": sum(os.path.getsize(f) for _, f in files_of(r))} for r in repos()])
+            return self.reply(200, [{"name": r, "format": repo_format(r), "type": "hosted", "url": f"http://127.0.0.1:{port}/repository/{r}"}
+                                    for r in repos()])
         if path == ["service", "rest", "v1", "components"] and query.get("repository", [""])[0] in repos():
             everything = components(query["repository"][0])
             start = int(query.get("continuationToken", ["0"])[0], 16)
@@ -84,12 +80,7 @@ class Handler(ReplyHandler):
             more = start + page_size < len(everything)
             return self.reply(200, {"items": page, "continuationToken": format(start + page_size, "x") if more else None})
         if path[:5] == ["service", "rest", "v1", "repositories", "apt"] and len(path) == 7 and path[6] in repos():
-            dists = os.path.join(root, path[6], "dists")
-            distribution = sorted(os.listdir(dists))[0] if os.path.isdir(dists) and os.listdir(dists) else None
-            if distribution is None or repo_format(path[6]) != "apt":
-                return self.reply(404, b"", "text/plain")
-            return self.reply(200, {"name": path[6], "format": "apt", "type": "hosted", "online": True,
-                                    "apt": {"distribution": distribution}})
+            return self.reply(200, {"name": path[6], "apt": {"distribution": sorted(os.listdir(os.path.join(root, path[6], "dists")))[0]}})
         if len(path) >= 3 and path[0] == "repository" and path[1] in repos():
             full = os.path.join(root, path[1], *[urllib.parse.unquote(p) for p in path[2:]])
             if os.path.isfile(full):
