@@ -1,15 +1,14 @@
 # Stands in for a Bower registry (registry.bower.io) as BowerConnector calls it: GET /packages (all packages),
 # GET /packages/search/<text> (names containing the text) and GET /packages/<name> (one package), each package as
-# {"name", "url", "hits"}. The packages are the source archives (.zip or .tar.gz holding a bower.json with a "name")
-# found in the folder given on the command line; a package's url is that archive, served by this same server at
-# GET /<file name>. hits counts the archive downloads since the start. Usage: /usr/bin/python3 bower_registry.py <port> <folder>
+# {"name", "url"}. The packages are the source archives (.zip or .tar.gz holding a bower.json with a "name") found in the
+# folder given on the command line; a package's url is http://127.0.0.1:<port>/<file name> (the code only passes it on to
+# the Bower client; it fetches nothing from it). Usage: /usr/bin/python3 bower_registry.py <port> <folder>
 import json, os, sys, tarfile, zipfile
 from http.server import HTTPServer
 from urllib.parse import unquote
 from fixed_host_proxy import ReplyHandler
 
 PORT, ROOT = int(sys.argv[1]), sys.argv[2]
-hits = {}
 
 
 def bower_json(path):
@@ -23,7 +22,7 @@ def bower_json(path):
 def packages():
     for f in sorted(os.listdir(ROOT)):
         if f.endswith('.zip') or f.endswith('.tar.gz'):
-            yield {'name': bower_json(os.path.join(ROOT, f))['name'], 'url': f'http://127.0.0.1:{PORT}/{f}', 'hits': hits.get(f, 0)}
+            yield {'name': bower_json(os.path.join(ROOT, f))['name'], 'url': f'http://127.0.0.1:{PORT}/{f}'}
 
 
 class Handler(ReplyHandler):
@@ -38,9 +37,6 @@ class Handler(ReplyHandler):
             found = [p for p in packages() if p['name'] == parts[1]]
             if found:
                 return self.reply(200, found[0])
-        if len(parts) == 1 and '/' not in parts[0] and os.path.isfile(os.path.join(ROOT, parts[0])):
-            hits[parts[0]] = hits.get(parts[0], 0) + 1
-            return self.send_file(os.path.join(ROOT, parts[0]))
         self.reply(404, b'Not Found', 'text/plain')
 
 

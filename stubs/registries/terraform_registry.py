@@ -4,14 +4,14 @@
 #     ROOT/<namespace>/<name>/<provider>/<version>.zip   (a README.md in the archive gives the readme and, by its first line,
 #                                                          the description)
 # Usage: /usr/bin/python3 terraform_registry.py PORT ROOT
-import json
 import os
 import re
 import sys
 import zipfile
 from datetime import datetime, timezone
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from http.server import ThreadingHTTPServer
 from urllib.parse import parse_qs, urlparse
+from fixed_host_proxy import ReplyHandler
 
 ROOT = sys.argv[2]
 
@@ -38,16 +38,13 @@ def readme(path):
     return ''
 
 
-def module_json(ns, name, provider, version, path, base):
+def module_json(ns, name, provider, version, path):
+    """What TerraformConnector reads of a module version."""
     text = readme(path)
-    mid = f'{ns}/{name}/{provider}'
-    versions = sorted((m[3] for m in modules() if m[:3] == (ns, name, provider)), key=version_key)
     return {
-        'id': f'{mid}/{version}', 'owner': ns, 'namespace': ns, 'name': name, 'version': version, 'provider': provider,
-        'description': text.splitlines()[0].lstrip('# ').strip() if text else '', 'source': f'{base}/archive/{mid}',
-        'published_at': datetime.fromtimestamp(os.path.getmtime(path), timezone.utc).isoformat(), 'downloads': 0,
-        'verified': False, 'root': {'path': '', 'name': name, 'readme': text, 'empty': False},
-        'submodules': [], 'providers': [provider], 'versions': versions,
+        'namespace': ns, 'name': name, 'version': version, 'provider': provider,
+        'description': text.splitlines()[0].lstrip('# ').strip() if text else '',
+        'published_at': datetime.fromtimestamp(os.path.getmtime(path), timezone.utc).isoformat(), 'root': {'readme': text},
     }
 
 
@@ -59,27 +56,18 @@ def latest(items):
     return [by_module[k] for k in sorted(by_module)]
 
 
-class Handler(BaseHTTPRequestHandler):
-    def send(self, status, body=b'', content_type='application/json', headers=()):
-        self.send_response(status)
-        self.send_header('Content-Type', content_type)
-        self.send_header('Content-Length', str(len(body)))
-        for k, v in headers:
-            self.send_header(k, v)
-        self.end_headers()
-        self.wfile.write(body)
-
+class Handler(ReplyHandler):
     def do_GET(self):
         url = urlparse(self.path)
         query = parse_qs(url.query)
         base = f'http://{self.headers["Host"]}'
         parts = [p for p in url.path.split('/') if p]
         if url.path == '/.well-known/terraform.json':
-            return self.send(200, json.dumps({'modules.v1': '/v1/modules/'}).encode())
+            return self.reply(200, {'modules.v1': '/v1/modules/'})
         if parts[:1] == ['archive'] and len(parts) == 5:
             path = os.path.join(ROOT, *parts[1:4], parts[4])
             if os.path.isfile(path):
-                return self.send(200, open(path, 'rb').read(), 'application/zip')
+                return self.send_file(path, 'application/zip')
         if parts[:2] == ['v1', 'modules']:
             rest = parts[2:]
             items = modules()
@@ -89,25 +77,23 @@ class Handler(BaseHTTPRequestHandler):
                     items = [m for m in items if q in '/'.join(m[:3]).lower() or q in readme(m[4]).lower()]
                 items = latest(items)
                 limit, offset = int(query.get('limit', ['15'])[0]), int(query.get('offset', ['0'])[0])
-                page = items[offset:offset + limit]
-                meta = {'limit': limit, 'current_offset': offset}
+                meta = {}
                 if offset + limit < len(items):
-                    meta['next_offset'] = offset + limit
                     meta['next_url'] = f'{url.path}?{"q=" + q + "&" if rest else ""}limit={limit}&offset={offset + limit}'
-                return self.send(200, json.dumps({'meta': meta, 'modules': [module_json(*m, base) for m in page]}).encode())
+                return self.reply(200, {'meta': meta, 'modules': [module_json(*m) for m in items[offset:offset + limit]]})
             if len(rest) == 4 and rest[3] == 'versions':
                 versions = sorted((m for m in items if list(m[:3]) == rest[:3]), key=lambda m: version_key(m[3]))
                 if versions:
-                    body = {'modules': [{'source': f'{base}/archive/{"/".join(rest[:3])}',
-                                         'versions': [{'version': m[3], 'root': {'providers': [], 'dependencies': []}, 'submodules': []} for m in versions]}]}
-                    return self.send(200, json.dumps(body).encode())
+                    return self.reply(200, {'modules': [{'versions': [{'version': m[3]} for m in versions]}]})
             if len(rest) in (4, 5) and (len(rest) == 4 or rest[4] == 'download'):
                 match = [m for m in items if list(m[:4]) == rest[:4]]
                 if match and len(rest) == 4:
-                    return self.send(200, json.dumps(module_json(*match[0], base)).encode())
+                    return self.reply(200, module_json(*match[0]))
                 if match:
-                    return self.send(204, headers=[('X-Terraform-Get', f'{base}/archive/{"/".join(rest[:4])}.zip')])
-        self.send(404, json.dumps({'errors': ['Not Found']}).encode())
+                    self.send_response(204)
+                    self.send_header('X-Terraform-Get', f'{base}/archive/{"/".join(rest[:4])}.zip')
+                    return self.end_headers()
+        self.reply(404, {'errors': ['Not Found']})
 
 
 ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()
