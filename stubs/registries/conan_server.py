@@ -109,11 +109,10 @@ class Handler(http.server.BaseHTTPRequestHandler):
         name, version, user, channel = parts[:4]
         recipe = os.path.join(ROOT, user, channel, name, version)
         rest = parts[4:]
-        reference = f"{name}/{version}@{user}/{channel}"
 
         if rest == ["revisions"]:
             revs = revisions(recipe)
-            return self.json(None if revs is None else {"reference": reference, "revisions": revs}, head)
+            return self.json(None if revs is None else {"revisions": revs}, head)
         if rest == ["latest"]:
             revs = revisions(recipe)
             return self.json(revs[0] if revs else None, head)
@@ -143,7 +142,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
 
         if rest == ["revisions"]:
             revs = revisions(pid_folder)
-            return self.json(None if revs is None else {"reference": f"{reference}#{parts[5]}:{parts[7]}", "revisions": revs}, head)
+            return self.json(None if revs is None else {"revisions": revs}, head)
         if rest == ["latest"]:
             revs = revisions(pid_folder)
             return self.json(revs[0] if revs else None, head)

@@ -37,10 +37,8 @@ def read_spec(path):
     built = datetime.fromtimestamp(os.path.getmtime(path), timezone.utc).strftime("%Y-%m-%dT%H:%M:%S.000Z")
     platform = spec.get("platform") or "ruby"
     return {
-        "name": spec.get("name"), "number": spec.get("version"), "version": spec.get("version"), "platform": platform,
-        "summary": spec.get("summary"), "info": spec.get("description") or spec.get("summary"),
-        "authors": ", ".join(spec.get("authors") or []), "licenses": spec.get("licenses") or [],
-        "prerelease": bool(re.search(r"[a-zA-Z]", spec.get("version") or "")), "sha": sha,
+        "name": spec.get("name"), "version": spec.get("version"), "platform": platform,
+        "authors": ", ".join(spec.get("authors") or []), "licenses": spec.get("licenses") or [], "sha": sha,
         "created_at": built, "built_at": built, "_mtime": os.path.getmtime(path),
     }
 
@@ -58,7 +56,7 @@ def version_key(v):
 def latest_per_name(gems):
     best = {}
     for g in gems:
-        if g["name"] not in best or version_key(g["number"]) > version_key(best[g["name"]]["number"]):
+        if g["name"] not in best or version_key(g["version"]) > version_key(best[g["name"]]["version"]):
             best[g["name"]] = g
     return list(best.values())
 
@@ -78,7 +76,7 @@ class Handler(ReplyHandler, SimpleHTTPRequestHandler):
         if m:
             name = urllib.parse.unquote(m.group(1))
             found = [public(g) for g in all_gems() if g["name"] == name]
-            found.sort(key=lambda g: version_key(g["number"]), reverse=True)
+            found.sort(key=lambda g: version_key(g["version"]), reverse=True)
             return self.reply(200, found) if found else self.send_error(404, "This rubygem could not be found.")
         if url.path == "/api/v1/search.json":
             q = (query.get("query") or [""])[0].lower()
