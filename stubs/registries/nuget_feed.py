@@ -113,8 +113,7 @@ class Handler(ReplyHandler):
                 versions = [x['version'] for x in pkgs if x['id'].lower() == p['id'].lower() and (prerelease or '-' not in x['version'])]
                 data.append({'id': p['id'], 'version': p['version'], 'title': p.get('title', ''), 'description': p.get('description', ''),
                              'summary': p.get('summary', ''), 'authors': [a.strip() for a in p.get('authors', '').split(',') if a.strip()],
-                             'tags': p.get('tags', '').split(), 'totalDownloads': 0,
-                             'versions': [{'version': v, 'downloads': 0} for v in versions]})
+                             'tags': p.get('tags', '').split(), 'versions': [{'version': v} for v in versions]})
             return self.reply(200, {'totalHits': len(hits), 'data': data})
 
         if '/api/v2/' not in path:

@@ -42,7 +42,7 @@ def version_entry(p, file_list):
     e = dict(p['manifest'])
     if not e['group']:
         del e['group']
-    e.update({'published': p['published'], 'sha1': p['sha1'], 'size': p['size'], 'downloads': 0})
+    e.update({'published': p['published'], 'sha1': p['sha1'], 'size': p['size']})
     if file_list:
         e['fileList'] = [{'name': f.filename[len('package/'):], 'size': None if f.is_dir() else f.file_size,
                           'date': datetime.datetime(*f.date_time).strftime('%Y-%m-%dT%H:%M:%S')} for f in p['files']]
@@ -59,7 +59,7 @@ def package_entries(pkgs):
     for (group, name), versions in sorted(by_name.items()):
         versions.sort(key=lambda p: version_key(p['manifest']['version']), reverse=True)
         latest = versions[0]['manifest']
-        e = {'name': name, 'latestVersion': latest['version'], 'versions': [p['manifest']['version'] for p in versions], 'downloads': 0}
+        e = {'name': name, 'latestVersion': latest['version'], 'versions': [p['manifest']['version'] for p in versions]}
         if group:
             e['group'] = group
         for k in ('title', 'description', 'shortDescription', 'icon'):
