@@ -1,25 +1,17 @@
 # Stands in for a Docker registry's token service (the "Bearer realm" of docker-registry's token auth, as Docker Hub runs one):
 # answers GET /token?service=...&scope=repository:<name>:<actions> for the user and password it is given (HTTP basic auth)
-# with a JWT signed by a key of its own, whose certificate it writes to <dir>/token.crt for the registry's rootcertbundle.
+# with a JWT signed by a key of its own (<dir>/token.key, made with openssl as fixed_host_proxy.py makes its CA), whose
+# certificate it writes to <dir>/token.crt for the registry's rootcertbundle.
 # Usage: docker_token.py <port> <dir> <user:password> <service/issuer name>
-import base64, datetime, hashlib, http.server, json, os, sys, time, urllib.parse
-from cryptography import x509
-from cryptography.hazmat.primitives import hashes, serialization
-from cryptography.hazmat.primitives.asymmetric import padding, rsa
-from cryptography.x509.oid import NameOID
+import base64, hashlib, http.server, json, os, subprocess, sys, time, urllib.parse
 from fixed_host_proxy import ReplyHandler
 
 port, folder, credentials, service = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4]
-key = rsa.generate_private_key(public_exponent=65537, key_size=2048)
-name = x509.Name([x509.NameAttribute(NameOID.COMMON_NAME, service)])
-now = datetime.datetime.now(datetime.timezone.utc)
-cert = (x509.CertificateBuilder().subject_name(name).issuer_name(name).public_key(key.public_key()).serial_number(1)
-        .not_valid_before(now - datetime.timedelta(days=1)).not_valid_after(now + datetime.timedelta(days=1)).sign(key, hashes.SHA256()))
-with open(os.path.join(folder, 'token.crt'), 'wb') as f:
-    f.write(cert.public_bytes(serialization.Encoding.PEM))
+openssl = lambda *a, **kw: subprocess.run(["openssl", *a], check=True, capture_output=True, cwd=folder, **kw).stdout
+openssl("req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", "token.key", "-out", "token.crt", "-days", "2", "-subj", "/CN=" + service)
 
 # the key id as docker-registry's libtrust computes it: base32 of the first 30 bytes of SHA-256 over the DER public key, in groups of 4
-der = key.public_key().public_bytes(serialization.Encoding.DER, serialization.PublicFormat.SubjectPublicKeyInfo)
+der = base64.b64decode(b"".join(openssl("x509", "-in", "token.crt", "-pubkey", "-noout").splitlines()[1:-1]))
 b32 = base64.b32encode(hashlib.sha256(der).digest()[:30]).decode().rstrip('=')
 kid = ':'.join(b32[i:i + 4] for i in range(0, len(b32), 4))
 
@@ -46,7 +38,7 @@ class Handler(ReplyHandler):
         claims = {'iss': service, 'sub': credentials.split(':')[0], 'aud': query.get('service', [''])[0], 'iat': issued, 'nbf': issued - 60,
                   'exp': issued + 300, 'jti': os.urandom(8).hex(), 'access': access}
         signing_input = b64(json.dumps({'typ': 'JWT', 'alg': 'RS256', 'kid': kid}).encode()) + '.' + b64(json.dumps(claims).encode())
-        token = signing_input + '.' + b64(key.sign(signing_input.encode(), padding.PKCS1v15(), hashes.SHA256()))
+        token = signing_input + '.' + b64(openssl('dgst', '-sha256', '-sign', 'token.key', input=signing_input.encode()))
         self.reply(200, {'token': token, 'expires_in': 300})
 
     def log_message(self, *args):
