@@ -44,8 +44,7 @@ def main(root):
         if f'{artifact}-{version}.pom' in files:
             artifacts.setdefault((group, artifact), {})[version] = folder
 
-    records = [record({'DESCRIPTOR': 'NexusIndex', 'IDXINFO': '1.0|stand-in'})]
-    now = str(int(time.time() * 1000))
+    records = []  # one a file, with the fields the downloaders read (u, i, n, d, 1)
     for (group, artifact), versions in sorted(artifacts.items()):
         ordered = sorted(versions, key=version_key)
         releases = [v for v in ordered if not v.endswith('-SNAPSHOT')]
@@ -85,7 +84,6 @@ def main(root):
                 fields = {
                     'u': f'{group}|{artifact}|{v}|{classifier}|{ext}',
                     'i': f'{packaging if classifier == "NA" else ext}|{int(os.path.getmtime(path) * 1000)}|{len(data)}|0|0|0|{ext}',
-                    'm': now,
                 }
                 if name:
                     fields['n'] = name
@@ -94,9 +92,6 @@ def main(root):
                 fields['1'] = hashlib.sha1(data).hexdigest()
                 records.append(record(fields))
 
-    groups = '|'.join(sorted({g for g, _ in artifacts}))
-    records.append(record({'allGroups': 'allGroups', 'allGroupsList': groups}))
-    records.append(record({'rootGroups': 'rootGroups', 'rootGroupsList': '|'.join(sorted({g.split('.')[0] for g, _ in artifacts}))}))
     os.makedirs(os.path.join(root, '.index'), exist_ok=True)
     with gzip.open(os.path.join(root, '.index', 'nexus-maven-repository-index.gz'), 'wb') as out:
         out.write(b'\x01' + struct.pack('>q', int(time.time() * 1000)) + b''.join(records))
