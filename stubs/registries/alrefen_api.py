@@ -4,9 +4,9 @@
 # extensions (.upack Universal, .nupkg NuGet, .tgz npm), each package's group, name and version read from the file itself
 # (upack.json, the .nuspec, package/package.json). Requests without the X-ApiKey given here are refused with 401.
 # Usage: /usr/bin/python3 alrefen_api.py PORT ROOT [--api-key KEY] [--release NUMBER]
-import io, json, os, sys, tarfile, zipfile, urllib.parse, xml.etree.ElementTree as ET
+import json, os, sys, tarfile, zipfile, urllib.parse
 from http.server import ThreadingHTTPServer
-from fixed_host_proxy import ReplyHandler
+from fixed_host_proxy import ReplyHandler, nuspec_metadata
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
@@ -22,11 +22,8 @@ def read_package(path):
             m = json.loads(z.read("upack.json"))
         return "upack", m.get("group") or None, m["name"], m["version"]
     if ext == ".nupkg":
-        with zipfile.ZipFile(path) as z:
-            spec = ET.fromstring(z.read(next(n for n in z.namelist() if n.endswith(".nuspec") and "/" not in n)))
-        meta = next(e for e in spec if e.tag.endswith("metadata"))
-        get = lambda t: next(e.text for e in meta if e.tag.split("}")[-1] == t)
-        return "nuget", None, get("id"), get("version")
+        meta = nuspec_metadata(path)
+        return "nuget", None, meta["id"], meta["version"]
     with tarfile.open(path) as t:
         m = json.load(t.extractfile("package/package.json"))
     group, _, name = m["name"].rpartition("/")

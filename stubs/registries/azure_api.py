@@ -9,9 +9,9 @@
 # (.nupkg nuspec, npm package/package.json, wheel/sdist/crate file name, Maven path group/artifact/version/file); files
 # under a feed's _upstream/ folder are versions cached from an upstream source. Basic auth whose password is not PAT gets 401.
 # Usage: /usr/bin/python3 azure_api.py PORT ROOT CERTDIR ORG PAT
-import base64, json, os, re, sys, tarfile, uuid, zipfile, urllib.parse, xml.etree.ElementTree as ET
+import base64, json, os, re, sys, tarfile, uuid, urllib.parse
 from http.server import ThreadingHTTPServer
-from fixed_host_proxy import TunnelHandler, make_certificates
+from fixed_host_proxy import TunnelHandler, make_certificates, nuspec_metadata
 
 port, root, certdir, org, pat = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4], sys.argv[5]
 hosts = ("feeds.dev.azure.com", "pkgs.dev.azure.com")
@@ -25,11 +25,8 @@ def read_package(rel, full):
     """(protocol, name, version, file name) of a package file, or None."""
     name = rel.rsplit("/", 1)[-1]
     if name.endswith(".nupkg"):
-        with zipfile.ZipFile(full) as z:
-            spec = ET.fromstring(z.read(next(n for n in z.namelist() if n.endswith(".nuspec") and "/" not in n)))
-        meta = next(e for e in spec if e.tag.endswith("metadata"))
-        get = lambda t: next(e.text for e in meta if e.tag.split("}")[-1] == t)
-        return "nuget", get("id"), get("version"), name
+        meta = nuspec_metadata(full)
+        return "nuget", meta["id"], meta["version"], name
     if name.endswith(".tgz"):
         with tarfile.open(full) as t:
             m = json.load(t.extractfile("package/package.json"))

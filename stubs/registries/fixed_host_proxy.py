@@ -7,8 +7,9 @@
 # for the program's SSL_CERT_FILE). A GET of https://HOST/PATH answers the file ROOT/HOST/PATH as it is, or 404.
 # Usage: /usr/bin/python3 fixed_host_proxy.py PORT ROOT CERTDIR HOST [HOST...]
 # The other stand-ins here import from this file (it starts no server then): ReplyHandler (reply, send_file), deb_control
-# (artifactory_api.py, sona_api.py), and for azure_api.py the CA (make_certificates) and the CONNECT tunnel (TunnelHandler).
-import io, json, os, re, ssl, subprocess, sys, tarfile, urllib.parse
+# (artifactory_api.py, sona_api.py), nuspec_metadata (alrefen_api.py, azure_api.py, nuget_feed.py), and for azure_api.py
+# the CA (make_certificates) and the CONNECT tunnel (TunnelHandler).
+import io, json, os, re, ssl, subprocess, sys, tarfile, urllib.parse, zipfile, xml.etree.ElementTree as ET
 from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 
 
@@ -44,6 +45,13 @@ def deb_control(path):
             return dict(re.findall(r"^([A-Za-z-]+):\s*(.*)$", text, re.M))
         pos += 60 + size + (size & 1)
     return {}
+
+
+def nuspec_metadata(path):
+    """The metadata fields of the .nuspec in a .nupkg, by element name."""
+    with zipfile.ZipFile(path) as z:
+        spec = ET.fromstring(z.read(next(n for n in z.namelist() if n.endswith(".nuspec") and "/" not in n)))
+    return {e.tag.split("}")[-1]: (e.text or "").strip() for e in next(e for e in spec if e.tag.endswith("metadata"))}
 
 
 class ReplyHandler(BaseHTTPRequestHandler):

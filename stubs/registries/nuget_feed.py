@@ -5,12 +5,11 @@
 # and the package download .../package/{id}/{version}. Every answer is computed from the .nupkg files in the folder it is
 # given (each file's .nuspec), nothing canned.
 # Usage: nuget_feed.py PORT FOLDER   (V3 search: http://127.0.0.1:PORT/query; V2 feed URL: http://127.0.0.1:PORT/api/v2)
-import base64, datetime, hashlib, os, re, sys, zipfile
-import xml.etree.ElementTree as ET
+import base64, datetime, hashlib, os, re, sys
 from http.server import ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs, unquote, quote
 from xml.sax.saxutils import escape
-from fixed_host_proxy import ReplyHandler
+from fixed_host_proxy import ReplyHandler, nuspec_metadata
 
 FOLDER = sys.argv[2]
 
@@ -31,11 +30,7 @@ def read_packages():
         path = os.path.join(FOLDER, fn)
         if not fn.endswith('.nupkg') or not os.path.isfile(path):
             continue
-        with zipfile.ZipFile(path) as z:
-            nuspec = next(n for n in z.namelist() if '/' not in n and n.endswith('.nuspec'))
-            root = ET.fromstring(z.read(nuspec))
-        ns = root.tag[:root.tag.index('}') + 1] if root.tag.startswith('{') else ''
-        meta = {c.tag[len(ns):]: (c.text or '').strip() for c in root.find(ns + 'metadata') if isinstance(c.tag, str)}
+        meta = nuspec_metadata(path)
         data = open(path, 'rb').read()
         meta.update({'path': path, 'size': len(data), 'hash': base64.b64encode(hashlib.sha512(data).digest()).decode(),
                      'published': datetime.datetime.fromtimestamp(os.path.getmtime(path), datetime.timezone.utc)})

@@ -3,7 +3,7 @@
 # gems/*.gem) and answers the JSON API calls RubyGemsConnector sends, computed from those .gem files:
 # api/v1/versions/<name>.json, api/v1/search.json?query=, api/v1/activity/just_updated.json.
 # Usage: python3 rubygems_server.py <port> <folder>
-import gzip, hashlib, io, os, re, sys, tarfile, urllib.parse
+import gzip, hashlib, os, re, sys, tarfile, urllib.parse
 from datetime import datetime, timezone
 from http.server import SimpleHTTPRequestHandler, ThreadingHTTPServer
 from fixed_host_proxy import ReplyHandler
