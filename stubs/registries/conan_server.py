@@ -10,10 +10,10 @@ import email.utils
 import fnmatch
 import hashlib
 import http.server
-import json
 import os
 import sys
 import urllib.parse
+from fixed_host_proxy import ReplyHandler
 
 ROOT = os.path.abspath(sys.argv[2])
 
@@ -65,34 +65,24 @@ def references():
                     yield name, version, user, channel
 
 
-class Handler(http.server.BaseHTTPRequestHandler):
+class Handler(ReplyHandler):
     def do_HEAD(self):
+        # The code sends HEAD for a package file only (its size, date and checksums).
         self.answer(head=True)
 
     def do_GET(self):
         self.answer(head=False)
 
-    def send(self, status, body, content_type="application/json", headers=None, head=False):
-        self.send_response(status)
-        self.send_header("Content-Type", content_type)
-        self.send_header("Content-Length", str(len(body)))
-        for k, v in (headers or {}).items():
-            self.send_header(k, v)
-        self.end_headers()
-        if not head:
-            self.wfile.write(body)
-
-    def json(self, value, head):
+    def json(self, value):
         if value is None:
-            self.send(404, json.dumps({"errors": [{"status": 404, "message": "Not found"}]}).encode(), head=head)
-        else:
-            self.send(200, json.dumps(value).encode(), head=head)
+            return self.reply(404, {"errors": [{"status": 404, "message": "Not found"}]})
+        self.reply(200, value)
 
     def answer(self, head):
         url = urllib.parse.urlsplit(self.path)
         parts = [urllib.parse.unquote(p) for p in url.path.strip("/").split("/")]
         if parts[:2] != ["v2", "conans"] or ".." in parts:
-            return self.json(None, head)
+            return self.json(None)
         parts = parts[2:]
 
         if parts == ["search"]:
@@ -102,69 +92,71 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 ref = f"{name}/{version}" if (user, channel) == ("_", "_") else f"{name}/{version}@{user}/{channel}"
                 if fnmatch.fnmatch(name, q) or fnmatch.fnmatch(ref, q):
                     results.append(ref)
-            return self.json({"results": results}, head)
+            return self.json({"results": results})
 
         if len(parts) < 5:
-            return self.json(None, head)
+            return self.json(None)
         name, version, user, channel = parts[:4]
         recipe = os.path.join(ROOT, user, channel, name, version)
         rest = parts[4:]
 
         if rest == ["revisions"]:
             revs = revisions(recipe)
-            return self.json(None if revs is None else {"revisions": revs}, head)
+            return self.json(None if revs is None else {"revisions": revs})
         if rest == ["latest"]:
             revs = revisions(recipe)
-            return self.json(revs[0] if revs else None, head)
+            return self.json(revs[0] if revs else None)
         if len(rest) < 3 or rest[0] != "revisions":
-            return self.json(None, head)
+            return self.json(None)
         rrev_folder = os.path.join(recipe, rest[1])
         rest = rest[2:]
 
         if rest == ["files"]:
-            return self.json(files(rrev_folder), head)
+            return self.json(files(rrev_folder))
         if len(rest) == 2 and rest[0] == "files":
             return self.file(os.path.join(rrev_folder, rest[1]), head)
         if rest == ["search"]:
             if not os.path.isdir(rrev_folder):
-                return self.json(None, head)
+                return self.json(None)
             result = {}
             for pid in sorted(os.listdir(rrev_folder)):
                 prevs = revisions(os.path.join(rrev_folder, pid)) if os.path.isdir(os.path.join(rrev_folder, pid)) else None
                 info = os.path.join(rrev_folder, pid, prevs[0]["revision"], "conaninfo.txt") if prevs else None
                 if info and os.path.isfile(info):
                     result[pid] = conaninfo(info)
-            return self.json(result, head)
+            return self.json(result)
         if len(rest) < 3 or rest[0] != "packages":
-            return self.json(None, head)
+            return self.json(None)
         pid_folder = os.path.join(rrev_folder, rest[1])
         rest = rest[2:]
 
         if rest == ["revisions"]:
             revs = revisions(pid_folder)
-            return self.json(None if revs is None else {"revisions": revs}, head)
+            return self.json(None if revs is None else {"revisions": revs})
         if rest == ["latest"]:
             revs = revisions(pid_folder)
-            return self.json(revs[0] if revs else None, head)
+            return self.json(revs[0] if revs else None)
         if len(rest) >= 3 and rest[0] == "revisions":
             prev_folder = os.path.join(pid_folder, rest[1])
             if rest[2:] == ["files"]:
-                return self.json(files(prev_folder), head)
+                return self.json(files(prev_folder))
             if len(rest) == 4 and rest[2] == "files":
                 return self.file(os.path.join(prev_folder, rest[3]), head)
-        return self.json(None, head)
+        return self.json(None)
 
     def file(self, path, head):
         if not os.path.isfile(path):
-            return self.json(None, head)
+            return self.json(None)
         with open(path, "rb") as f:
             data = f.read()
-        headers = {
-            "Last-Modified": email.utils.formatdate(os.stat(path).st_mtime, usegmt=True),
-            "X-Checksum-Sha1": hashlib.sha1(data).hexdigest(),
-            "X-Checksum-Sha256": hashlib.sha256(data).hexdigest(),
-        }
-        self.send(200, data, "application/octet-stream", headers, head)
+        self.send_response(200)
+        self.send_header("Content-Length", str(len(data)))
+        self.send_header("Last-Modified", email.utils.formatdate(os.stat(path).st_mtime, usegmt=True))
+        self.send_header("X-Checksum-Sha1", hashlib.sha1(data).hexdigest())
+        self.send_header("X-Checksum-Sha256", hashlib.sha256(data).hexdigest())
+        self.end_headers()
+        if not head:
+            self.wfile.write(data)
 
 
 http.server.ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()
