@@ -38,12 +38,10 @@ def atom_feed():
         published = datetime.datetime.fromtimestamp(os.path.getmtime(path), datetime.timezone.utc).strftime('%Y-%m-%dT%H:%M:%SZ')
         entries.append(
             f'<entry><id>{escape(ext_id)}</id><title type="text">{escape(name or ext_id)}</title>'
-            f'<summary type="text">{escape(description or "")}</summary><published>{published}</published><updated>{published}</updated>'
+            f'<summary type="text">{escape(description or "")}</summary><published>{published}</published>'
             f'<author><name>{escape(publisher or "")}</name></author><content type="application/octet-stream" src="{escape(quote(fn))}" />'
-            f'<Vsix xmlns="{VSX}"><Id>{escape(ext_id)}</Id><Version>{escape(version)}</Version></Vsix></entry>')
-    now = datetime.datetime.now(datetime.timezone.utc).strftime('%Y-%m-%dT%H:%M:%SZ')
-    return (f'<?xml version="1.0" encoding="utf-8"?><feed xmlns="{ATOM}"><title type="text">VSIX gallery</title>'
-            f'<id>vsix-gallery</id><updated>{now}</updated>{"".join(entries)}</feed>').encode()
+            f'<Vsix xmlns="{VSX}"><Version>{escape(version)}</Version></Vsix></entry>')
+    return f'<?xml version="1.0" encoding="utf-8"?><feed xmlns="{ATOM}">{"".join(entries)}</feed>'.encode()
 
 
 class Handler(ReplyHandler):
