@@ -4,14 +4,14 @@
 # extensions (.upack Universal, .nupkg NuGet, .tgz npm), each package's group, name and version read from the file itself
 # (upack.json, the .nuspec, package/package.json). Requests without the X-ApiKey given here are refused with 401.
 # Usage: /usr/bin/python3 alrefen_api.py PORT ROOT [--api-key KEY] [--release NUMBER]
-import io, json, os, sys, tarfile, zipfile, urllib.parse, xml.etree.ElementTree as ET
+import json, os, sys, tarfile, zipfile, urllib.parse
 from http.server import ThreadingHTTPServer
-from fixed_host_proxy import ReplyHandler
+from fixed_host_proxy import ReplyHandler, nuspec_metadata
 
 port, root = int(sys.argv[1]), sys.argv[2]
 opts = dict(zip(sys.argv[3::2], sys.argv[4::2]))
 api_key, release = opts.get("--api-key"), opts.get("--release", "2024.1")
-types = {".upack": ("Universal", "upack"), ".nupkg": ("NuGet", "nuget"), ".tgz": ("npm", "npm")}
+types = {".upack": "Universal", ".nupkg": "NuGet", ".tgz": "npm"}
 
 
 def read_package(path):
@@ -22,11 +22,8 @@ def read_package(path):
             m = json.loads(z.read("upack.json"))
         return "upack", m.get("group") or None, m["name"], m["version"]
     if ext == ".nupkg":
-        with zipfile.ZipFile(path) as z:
-            spec = ET.fromstring(z.read(next(n for n in z.namelist() if n.endswith(".nuspec") and "/" not in n)))
-        meta = next(e for e in spec if e.tag.endswith("metadata"))
-        get = lambda t: next(e.text for e in meta if e.tag.split("}")[-1] == t)
-        return "nuget", None, get("id"), get("version")
+        meta = nuspec_metadata(path)
+        return "nuget", None, meta["id"], meta["version"]
     with tarfile.open(path) as t:
         m = json.load(t.extractfile("package/package.json"))
     group, _, name = m["name"].rpartition("/")
@@ -58,7 +55,7 @@ class Handler(ReplyHandler):
         url = urllib.parse.urlsplit(self.path)
         path, query = url.path.strip("/").split("/"), urllib.parse.parse_qs(url.query, keep_blank_values=True)
         if path == ["health"]:
-            return self.reply(200, {"releaseNumber": release, "applicationName": "AlreFen"})
+            return self.reply(200, {"releaseNumber": release})
         if api_key is not None and self.headers.get("X-ApiKey") != api_key:
             return self.reply(401, {"error": "An API key with permission to view feeds is required."})
         if path == ["api", "management", "feeds", "list"]:
@@ -66,13 +63,13 @@ class Handler(ReplyHandler):
             for name in sorted(os.listdir(root)):
                 exts = {os.path.splitext(f)[1] for f in os.listdir(os.path.join(root, name))} & types.keys()
                 if exts:
-                    feeds.append({"name": name, "feedType": types[exts.pop()][0], "active": True})
+                    feeds.append({"name": name, "feedType": types[exts.pop()]})
             return self.reply(200, feeds)
         if len(path) == 4 and path[:2] == ["api", "packages"] and os.path.isdir(os.path.join(root, path[2])):
             feed, call = path[2], path[3]
             if call == "latest":
                 names = sorted({(g or "", n) for _, (t, g, n, v) in packages(feed)})
-                return self.reply(200, [dict({"name": n}, **({"group": g} if g else {})) for g, n in names])
+                return self.reply(200, [{"name": n, "group": g or None} for g, n in names])
             if call == "versions":
                 group, name = query.get("group", [""])[0], query.get("name", [""])[0]
                 return self.reply(200, [{"purl": purl(*p)} for _, p in packages(feed)

@@ -1,5 +1,5 @@
 # Stand-in for Azure DevOps Artifacts (feeds.dev.azure.com and pkgs.dev.azure.com) as AzureImportService
-# (src/FeedImporters/Azure) and AzureConnection (src/Executions/FeedDownloaders) call them. The code fixes those hosts, so
+# (src/FeedImporters/Azure) calls them. The code fixes those hosts, so
 # this runs as the HTTP proxy that the product's proxy setting (AlreFenConfig.Proxy: Enabled, Host 127.0.0.1, Port) names:
 # it takes CONNECT for the two hosts only, never connects anywhere, and answers inside the tunnel itself with TLS, using a
 # certificate for the two hosts from a CA it makes at start (CERTDIR/ca.pem; CERTDIR/bundle.pem is the system bundle plus
@@ -9,9 +9,9 @@
 # (.nupkg nuspec, npm package/package.json, wheel/sdist/crate file name, Maven path group/artifact/version/file); files
 # under a feed's _upstream/ folder are versions cached from an upstream source. Basic auth whose password is not PAT gets 401.
 # Usage: /usr/bin/python3 azure_api.py PORT ROOT CERTDIR ORG PAT
-import base64, json, os, re, sys, tarfile, uuid, zipfile, urllib.parse, xml.etree.ElementTree as ET
+import base64, json, os, re, sys, tarfile, uuid, urllib.parse
 from http.server import ThreadingHTTPServer
-from fixed_host_proxy import TunnelHandler, make_certificates
+from fixed_host_proxy import TunnelHandler, make_certificates, nuspec_metadata
 
 port, root, certdir, org, pat = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4], sys.argv[5]
 hosts = ("feeds.dev.azure.com", "pkgs.dev.azure.com")
@@ -25,11 +25,8 @@ def read_package(rel, full):
     """(protocol, name, version, file name) of a package file, or None."""
     name = rel.rsplit("/", 1)[-1]
     if name.endswith(".nupkg"):
-        with zipfile.ZipFile(full) as z:
-            spec = ET.fromstring(z.read(next(n for n in z.namelist() if n.endswith(".nuspec") and "/" not in n)))
-        meta = next(e for e in spec if e.tag.endswith("metadata"))
-        get = lambda t: next(e.text for e in meta if e.tag.split("}")[-1] == t)
-        return "nuget", get("id"), get("version"), name
+        meta = nuspec_metadata(full)
+        return "nuget", meta["id"], meta["version"], name
     if name.endswith(".tgz"):
         with tarfile.open(full) as t:
             m = json.load(t.extractfile("package/package.json"))
@@ -83,27 +80,24 @@ class Handler(TunnelHandler):
         path = path[1:]
         if self.host == "feeds.dev.azure.com":
             if path == ["_apis", "packaging", "feeds"]:
-                value = [{"id": gid(org, f), "name": f, "url": f"https://feeds.dev.azure.com/{org}/_apis/Packaging/Feeds/{gid(org, f)}",
-                          "isReadOnly": False, "upstreamSources": []} for f in feeds()]
-                return self.reply(200, {"count": len(value), "value": value})
+                value = [{"id": gid(org, f), "name": f} for f in feeds()]
+                return self.reply(200, {"value": value})
             if len(path) >= 5 and path[:3] == ["_apis", "packaging", "feeds"] and path[4] == "packages" and find_feed(path[3]):
                 feed = find_feed(path[3])
                 if len(path) == 5:
                     protocol = query.get("protocolType", [""])[0]
                     found = packages(feed, protocol)
-                    value = [{"id": gid(feed, protocol, n), "name": n, "normalizedName": n.lower(), "protocolType": protocol,
-                              "versions": [{"id": gid(feed, protocol, n, v), "version": v, "normalizedVersion": v, "isLatest": False, "isListed": True,
-                                            "isDeleted": False, "directUpstreamSourceId": gid(feed, "upstream") if up else None}
+                    value = [{"id": gid(feed, protocol, n), "name": n,
+                              "versions": [{"id": gid(feed, protocol, n, v), "version": v, "directUpstreamSourceId": gid(feed, "upstream") if up else None}
                                            for v, (up, _) in sorted(vs.items())]} for n, vs in sorted(found.items())]
-                    return self.reply(200, {"count": len(value), "value": value})
+                    return self.reply(200, {"value": value})
                 # The version-details call carries no protocolType: the ids are looked up in every protocol.
                 if len(path) == 8 and path[6] == "versions":
                     for protocol in ("pypi", "maven", "nuget", "npm", "cargo"):
                         for n, vs in packages(feed, protocol).items():
                             for v, (up, files) in vs.items():
                                 if gid(feed, protocol, n) == path[5] and gid(feed, protocol, n, v) == path[7]:
-                                    return self.reply(200, {"id": path[7], "version": v, "normalizedVersion": v, "isDeleted": False,
-                                                            "files": [{"name": f} for f, _ in files]})
+                                    return self.reply(200, {"id": path[7], "version": v, "files": [{"name": f} for f, _ in files]})
         else:
             download = None
             if len(path) >= 6 and path[:3] == ["_apis", "packaging", "feeds"] and find_feed(path[3]) and path[-1] == "content":
