@@ -34,6 +34,7 @@ public partial class PostgresDatabaseContext : DatabaseContext
         { "Projects_GetProjectInfo", Projects_GetProjectInfo },
         { "ApiKeys_GetApiKeys", ApiKeys_GetApiKeys },
         { "Dashboards_GetDashboardInfo", Dashboards_GetDashboardInfo },
+        { "Legacy_GetUniversalPackages", Legacy_GetUniversalPackages },
     }
     .ToFrozenDictionary();
 
@@ -605,6 +606,20 @@ public partial class PostgresDatabaseContext : DatabaseContext
         """SELECT * FROM "Projects" WHERE "Project_Id" = "@Project_Id";""",
         """SELECT * FROM "ProjectFeeds" WHERE "Project_Id" = "@Project_Id";""",
         """SELECT * FROM "ProjectPolicies" WHERE "Project_Id" = "@Project_Id";"""
+    ];
+
+    /// <summary>
+    /// The feed's legacy packages, then the versions of those packages; the caller joins the two sets.
+    /// </summary>
+    private static string[] Legacy_GetUniversalPackages =>
+    [
+        """
+        SELECT * FROM "Legacy_GetUniversalPackages"("@Feed_Id");
+        """,
+        """
+        SELECT * FROM "AlreFenPackageVersions"
+         WHERE "AlreFenPackage_Id" IN (SELECT "AlreFenPackage_Id" FROM "Legacy_GetUniversalPackages"("@Feed_Id"));
+        """
     ];
 
     private static string[] ApiKeys_GetApiKeys =>

@@ -7,6 +7,7 @@ using Privobex.AlreFen.Executions.Security;
 using Privobex.AlreFen.Extensions.FileSystems;
 using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Assets;
+using Privobex.AlreFen.Feeds.Universal;
 using Privobex.AlreFen.ScheduledTasks;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine.Executer;
@@ -153,6 +154,41 @@ public class ExecutionTests
         Assert.Equal("S", migration.ExecutionStatus_Code);
         Assert.Equal("S" + migration.Execution_Id, AlreFenConfig.Feeds.AlreFen23FeedMigrationState);
         Assert.False(DB.Feeds_GetFeed(inactive)!.Active_Indicator);
+    }
+
+    [Fact]
+    public async Task MigrateFeedsForAlreFen23Execution_ImportsLegacyUniversalPackagesWithTheirVersions()
+    {
+        Init();
+        using var feed = NewFeed<UPackFeed>("Universal");
+        var ids = new[] { Random.Shared.Next(1, int.MaxValue / 2), Random.Shared.Next(int.MaxValue / 2, int.MaxValue) };
+        using (var conn = new Npgsql.NpgsqlConnection(SharedConfig.PostgresConnectionString))
+        {
+            conn.Open();
+            foreach (var (id, name, versions) in new[] { (ids[0], "hello", new[] { "1.0.0", "2.0.0" }), (ids[1], "world", new[] { "0.1.0" }) })
+            {
+                using var pkg = new Npgsql.NpgsqlCommand("INSERT INTO \"AlreFenPackages\" (\"AlreFenPackage_Id\", \"Feed_Id\", \"Group_Name\", \"Package_Name\", \"LatestVersion_Text\", \"Listed_Indicator\", \"Download_Count\") VALUES (@id, @feed, 'acme', @name, @latest, TRUE, 0)", conn);
+                pkg.Parameters.AddWithValue("id", id);
+                pkg.Parameters.AddWithValue("feed", feed.FeedId);
+                pkg.Parameters.AddWithValue("name", name);
+                pkg.Parameters.AddWithValue("latest", versions[^1]);
+                pkg.ExecuteNonQuery();
+                foreach (var version in versions)
+                {
+                    using var ver = new Npgsql.NpgsqlCommand("INSERT INTO \"AlreFenPackageVersions\" (\"AlreFenPackage_Id\", \"Version_Text\", \"Published_Date\", \"Package_Size\", \"PackageHash_Bytes\", \"PackageMetadata_Bytes\", \"Download_Count\", \"Cached_Indicator\", \"Listed_Indicator\", \"Virtual_Indicator\") VALUES (@id, @version, now(), 10, @hash, @manifest, 1, FALSE, TRUE, FALSE)", conn);
+                    ver.Parameters.AddWithValue("id", id);
+                    ver.Parameters.AddWithValue("version", version);
+                    ver.Parameters.AddWithValue("hash", new byte[20]);
+                    ver.Parameters.AddWithValue("manifest", Encoding.UTF8.GetBytes($$"""{"group":"acme","name":"{{name}}","version":"{{version}}"}"""));
+                    ver.ExecuteNonQuery();
+                }
+            }
+        }
+
+        var (_, log) = await RunAsync(new MigrateFeedsForAlreFen23Execution { FeedsToMigrate = [feed.FeedName], VerboseLogging = true });
+        Assert.Contains((0, "Read 3 rows into 2 packages."), log);
+        Assert.Equal(["2.0.0", "1.0.0"], (await ToListAsync(feed.GetVersionsAsync("acme", "hello", default))).Select(p => p.PUrl.Version));
+        Assert.Equal(["0.1.0"], (await ToListAsync(feed.GetVersionsAsync("acme", "world", default))).Select(p => p.PUrl.Version));
     }
 
     [Fact]
