@@ -273,5 +273,13 @@ public class ConnectorsNpmPypiRubyGemsTests
         using var registry = RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("other_gem", "1.0.0"));
         var feed = NewFeed<RubyGemsFeed>("RubyGems");
         await DownloaderJobsAsync("RubyGemsFeedDownloadExecution", feed, FeedType.RubyGems, registry.Url, new PackageNameId(FeedType.RubyGems, "remote_gem"), 2, 3, true);
+
+        // Issue 25: a name the registry does not have (its 404) is warned of, and the other names are still downloaded.
+        var fresh = NewFeed<RubyGemsFeed>("RubyGems");
+        var (status, log) = await DownloadAsync("RubyGemsFeedDownloadExecution", fresh.FeedId, FeedType.RubyGems, registry.Url, ["remote_gem", "no_such_gem"]);
+        Assert.Equal("W", status);
+        Assert.Contains("The package no_such_gem could not be found.", log);
+        var local = await ToListAsync(((IStandardCanonicalPackageFeed)Feed.GetFeed(fresh.FeedId)!).GetPackagesAsync(new PackageNameId(FeedType.RubyGems, "remote_gem"), null, false, default));
+        Assert.Equal(["1.0.0", "1.1.0"], local.Select(p => p.Version.ToString()).Order());
     }
 }

@@ -95,7 +95,10 @@ public sealed class RubyGemsConnector : StandardCanonicalConnector<RubyGemVersio
         ArgumentNullException.ThrowIfNull(name);
 
         var url = this.ResolveUrl($"api/v1/versions/{Uri.EscapeDataString(name.Name)}.json");
-        using var response = await this.GetCachedResponseAsync(url).ConfigureAwait(false);
+        // A gem the registry does not have (404) yields nothing; any other failure still throws.
+        using var response = await this.GetCachedResponseWith404Async(url, cancellationToken).ConfigureAwait(false);
+        if (response == null)
+            yield break;
         var stream = response.GetContentStream();
 
         using var document = await System.Text.Json.JsonDocument.ParseAsync(stream, cancellationToken: cancellationToken).ConfigureAwait(false);
@@ -133,6 +136,17 @@ public sealed class RubyGemsConnector : StandardCanonicalConnector<RubyGemVersio
                     gemSpec
                 );
             }
+        }
+    }
+    private async Task<Connector.Response?> GetCachedResponseWith404Async(string url, CancellationToken cancellationToken)
+    {
+        try
+        {
+            return await this.GetCachedResponseAsync(url, cancellationToken).ConfigureAwait(false);
+        }
+        catch (WebException wex) when (wex.Response is HttpWebResponse webResponse && webResponse.StatusCode == HttpStatusCode.NotFound)
+        {
+            return null;
         }
     }
     public async IAsyncEnumerable<IRubyGemPackage> SearchPackagesAsync(string? query = null, int? maxCount = default, int? skip = default, [EnumeratorCancellation] CancellationToken cancellationToken = default)
