@@ -274,7 +274,7 @@ public class ConnectorsNpmPypiRubyGemsTests
         var feed = NewFeed<RubyGemsFeed>("RubyGems");
         await DownloaderJobsAsync("RubyGemsFeedDownloadExecution", feed, FeedType.RubyGems, registry.Url, new PackageNameId(FeedType.RubyGems, "remote_gem"), 2, 3, true);
 
-        // Issue 25: a name the registry does not have (its 404) is warned of, and the other names are still downloaded.
+        // A name the registry does not have (its 404) is warned of, and the other names are still downloaded.
         var fresh = NewFeed<RubyGemsFeed>("RubyGems");
         var (status, log) = await DownloadAsync("RubyGemsFeedDownloadExecution", fresh.FeedId, FeedType.RubyGems, registry.Url, ["remote_gem", "no_such_gem"]);
         Assert.Equal("W", status);
