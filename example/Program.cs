@@ -35,9 +35,9 @@ if (args.Length < 2 || args[0] == "Docker" && args.Length < 3)
     return 2;
 }
 
-AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input; a Conan or Bower connector's error, which those feeds pass on) are printed as messages
+AppDomain.CurrentDomain.UnhandledException += (_, e) => // the core's checked errors (a wrong input; a Conan, Bower or legacy Debian connector's error, which those feeds pass on) are printed as messages
 {
-    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException or System.Net.WebException or AggregateException { InnerException: System.Net.WebException })
+    if (e.ExceptionObject is ArgumentException or InvalidDataException or InvalidPackageException or DockerException or System.Net.WebException or AggregateException { InnerException: System.Net.WebException } or PartialDebianResultException)
     {
         Console.Error.WriteLine($"Error: {((Exception)e.ExceptionObject).Message}");
         Environment.Exit(1);
@@ -65,8 +65,11 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     if (remoteFeed is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
     {
         var (repository, tag) = SplitTag(args[2]);
-        foreach (var repo in (await remoteDocker.GetRepositoriesAsync(null)).Results)
+        var listing = await remoteDocker.GetRepositoriesAsync(null);
+        foreach (var repo in listing.Results)
             Console.WriteLine($"Listed: {repo.Repository_Name}");
+        foreach (var error in listing.Errors)
+            Console.WriteLine($"Connector error: {error}");
         Console.WriteLine($"Search for \"{repository}\" found {(await remoteDocker.GetRepositoriesAsync(repository)).Results.Count()} repository(ies), tags {string.Join(", ", (await remoteDocker.GetRepositoryTagsAsync(repository)).Select(t => t.Tag_Name))}.");
         var image = await remoteDocker.GetImageAsync(repository, tag, queryConnectors: true, cacheManifest: true);
         if (image == null)
@@ -106,7 +109,12 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     {
         var reference = ConanPackageId.Parse(args[2]);
         Console.WriteLine($"Recipe search for \"{reference.Name}\" found: {string.Join(", ", await conan.SearchRecipesAsync(reference.Name, default).ToListAsync())}");
-        var rrev = (await conan.GetLatestRecipeRevisionAsync(reference, default)).Revision;
+        var rrev = (await conan.GetLatestRecipeRevisionAsync(reference, default))?.Revision; // null when neither the feed nor a connector has the recipe
+        if (rrev == null)
+        {
+            Console.WriteLine($"No revision of {args[2]} found through the feed.");
+            return 1;
+        }
         var purls = await conan.ListRecipeFilesAsync(reference, rrev, default).Select(f => ConanFeed.CreatePUrl(reference, rrev, f)).ToListAsync();
         await foreach (var (pid, _) in conan.GetRecipeSearchAsync(reference, rrev, default))
         {
@@ -138,9 +146,14 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     if (browsable is DebianFeed remoteDebian) // legacy Debian (URL "<base> <distribution> <component>..."): the apt client's pool download, through the feed
     {
         var deb = (await remoteDebian.GetAllPackagesAsync()).FirstOrDefault(p => p.Name == name);
-        using (var pool = deb == null ? null : await remoteDebian.OpenPackageAsync(new ReplicationPackageId(deb.Component, name, deb.Version!, deb.Architecture), OpenPackageOptions.Default))
-            Console.WriteLine($"Downloaded {deb?.Component}/{name} {deb?.Version} ({deb?.Architecture}): {pool?.Length.ToString() ?? "nothing"} bytes.");
-        var row = deb == null ? null : (await remoteDebian.TryGetPackageVersionAsync(deb.Component, name, deb.Architecture!, deb.Version!))?.RawData;
+        if (deb == null)
+        {
+            Console.WriteLine($"No version of {args[2]} found through the feed.");
+            return 1;
+        }
+        using (var pool = await remoteDebian.OpenPackageAsync(new ReplicationPackageId(deb.Component, name, deb.Version!, deb.Architecture), OpenPackageOptions.Default))
+            Console.WriteLine($"Downloaded {deb.Component}/{name} {deb.Version} ({deb.Architecture}): {pool?.Length.ToString() ?? "nothing"} bytes.");
+        var row = (await remoteDebian.TryGetPackageVersionAsync(deb.Component, name, deb.Architecture!, deb.Version!))?.RawData;
         Console.WriteLine($"In the feed now: {(row == null ? "nothing" : row.Cached_Indicator == YNIndicator.True ? "cached" : "local")}.");
         return row?.Cached_Indicator == YNIndicator.True ? 0 : 1;
     }
@@ -181,7 +194,7 @@ if (source is DockerFeed docker) // Docker: pushed as the registry API does it: 
 {
     var (repository, tag) = SplitTag(args[2]);
     var layout = ReadImageLayout(path);
-    var manifestDigest = DockerDigest.Parse((string)JsonNode.Parse(layout["index.json"])!["manifests"]![0]!["digest"]!);
+    var manifestDigest = DockerDigest.Parse((string)JsonNode.Parse(layout.GetValueOrDefault("index.json") ?? throw new InvalidDataException($"{path} is not an OCI image layout: it has no index.json."))!["manifests"]![0]!["digest"]!);
     var manifest = new DockerManifest(layout["blobs/sha256/" + manifestDigest.ToHashString()]);
     foreach (var blob in manifest.Layers!.Prepend(manifest.Config!))
     {
