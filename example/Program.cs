@@ -65,11 +65,8 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
     if (remoteFeed is DockerFeed remoteDocker) // Docker: `docker pull` through the feed: the manifest by tag, then each blob, cached as it passes
     {
         var (repository, tag) = SplitTag(args[2]);
-        var listing = await remoteDocker.GetRepositoriesAsync(null);
-        foreach (var repo in listing.Results)
+        foreach (var repo in (await remoteDocker.GetRepositoriesAsync(null)).Results)
             Console.WriteLine($"Listed: {repo.Repository_Name}");
-        foreach (var error in listing.Errors)
-            Console.WriteLine($"Connector error: {error}");
         Console.WriteLine($"Search for \"{repository}\" found {(await remoteDocker.GetRepositoriesAsync(repository)).Results.Count()} repository(ies), tags {string.Join(", ", (await remoteDocker.GetRepositoryTagsAsync(repository)).Select(t => t.Tag_Name))}.");
         var image = await remoteDocker.GetImageAsync(repository, tag, queryConnectors: true, cacheManifest: true);
         if (image == null)
