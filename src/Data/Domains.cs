@@ -147,9 +147,9 @@ public static class Domains
         public static string ToPUrlPackageType(Privobex.AlreFen.Feeds.FeedType feedType) => ToPUrlPackageType(FromFeedType(feedType));
         /// <summary>
         /// Maps several feed types onto one package-URL type. Chocolatey, PowerShell and NuGet all
-        /// give "nuget"; Debian and Debian2 give "deb"; Maven and Maven2 give "maven". Bower,
-        /// Docker, Asset and Romp have no entry and return null. The Npm arm returns the constant
-        /// itself, which is already the lowercase "npm".
+        /// give "nuget"; Debian and Debian2 give "deb"; Maven and Maven2 give "maven"; Universal and
+        /// Romp give "upack". Bower, Docker and Asset have no entry and return null. The Npm arm
+        /// returns the constant itself, which is already the lowercase "npm".
         /// </summary>
         public static string ToPUrlPackageType(string feedType) => feedType switch
         {
@@ -164,7 +164,7 @@ public static class Domains
             Pypi => "pypi",
             Rpm => "rpm",
             RubyGems => "gem",
-            Universal => "upack",
+            Universal or Romp => "upack",
             Vsix => "vsix",
             Pub => "pub",
             Terraform => "terraform",
