@@ -313,8 +313,9 @@ public class FeedTypes3JobTests
         Assert.NotNull(await drop.GetPackageAsync(new PackageVersionId(new PackageNameId(FeedType.Cran, "mypkg"), "0.1.2"), true, default));
     }
 
-    // Promotion and verification are shared by the canonical feeds; RPM (own storage path of a row) and Debian2 (own install context) branch off.
-    public static TheoryData<string> CanonicalTypes => new() { "Helm", "RPM", "Debian2" };
+    // Promotion and verification are shared by the canonical feeds; RPM (own storage path of a row) and Debian2 (own install context) branch off,
+    // and Romp is a Universal feed under its own type name (its packages are pkg:upack).
+    public static TheoryData<string> CanonicalTypes => new() { "Helm", "RPM", "Debian2", "Romp" };
 
     [Theory]
     [MemberData(nameof(CanonicalTypes))]
@@ -325,6 +326,7 @@ public class FeedTypes3JobTests
         {
             "Helm" => Packages.HelmChart(),
             "RPM" => Packages.Rpm(0),
+            "Romp" => FeedTypes2Tests.UPack("acme", "hello", "1.0.0"),
             _ => Packages.Deb("hello3", "1.0-1", "amd64"),
         };
         dynamic feed = NewFeed<Feed>(type);
