@@ -93,7 +93,7 @@ if (args.Length == 3 && Uri.TryCreate(args[1], UriKind.Absolute, out var registr
         Console.WriteLine($"Listed: {package.Id} ({(package.IsLocal ? "local" : "remote")})");
     foreach (var error in all.Errors)
         Console.WriteLine($"Connector error: {error}");
-    var term = feedType switch { "Universal" => name, "Terraform" => name.Split('.')[0], _ => args[2] }; // these search by the name alone (Terraform: the module's, without ".provider")
+    var term = feedType switch { "Universal" or "Romp" => name, "Terraform" => name.Split('.')[0], _ => args[2] }; // these search by the name alone (Terraform: the module's, without ".provider")
     var hits = await browsable.SearchPackagesAsync(term, 10, true);
     Console.WriteLine($"Search for \"{term}\" found {hits.Results.Count()} package(s): {string.Join(", ", hits.Results.Select(p => p.Id))}");
     if (browsable is BowerFeed bower) // Bower: the registry's lookup names the source that the bower client fetches itself; the feed serves no files
