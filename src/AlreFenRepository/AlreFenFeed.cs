@@ -65,6 +65,7 @@ namespace Privobex.AlreFen.AlreFenRepository
                     return db.AlreFenPackages_GetPackages(FeedId, null)
                         .Where(p => !string.IsNullOrEmpty(p.Group_Name))
                         .Select(p => GetFirstGroup(p.Group_Name, parentGroup))
+                        .Where(g => g != null)
                         .Distinct(StringComparer.OrdinalIgnoreCase)
                         .ToList();
                 }
