@@ -58,9 +58,9 @@ namespace Privobex.AlreFen
 
                             var outHost = AH.CoalesceString(xHost, uri.Host);
                             var outScheme = AH.CoalesceString(xProto, uri.Scheme);
-                            // Without X-Forwarded-Port, the request's own port is used even when
-                            // the host or scheme came from forwarded headers.
-                            int outPort = xPort ?? uri.Port;
+                            // Without X-Forwarded-Port, a forwarded host or the request's default
+                            // port gets the scheme's default port; otherwise the request's own port.
+                            int outPort = xPort ?? (string.IsNullOrEmpty(xHost) && !uri.IsDefaultPort ? uri.Port : -1);
 
                             var builder = new UriBuilder(outScheme, outHost, outPort);
                             if (builder.Uri.IsDefaultPort)
