@@ -70,11 +70,26 @@ namespace Privobex.AlreFen.Feeds.Bower
                 url += "/";
             url += Uri.EscapeUriString(packageName);
 
-            // A failing HTTP status, including not found, makes GetResponse throw a WebException
-            // rather than return null.
+            // A not found status returns null; any other failing HTTP status still makes
+            // GetResponse throw a WebException.
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.AutomaticDecompression = DecompressionMethods.GZip;
-            using (var response = (HttpWebResponse)request.GetResponse())
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex)
+            {
+                var errorResponse = ex.Response as HttpWebResponse;
+                if (errorResponse != null && errorResponse.StatusCode == HttpStatusCode.NotFound)
+                {
+                    errorResponse.Close();
+                    return null;
+                }
+                throw;
+            }
+            using (response)
             using (var responseStream = response.GetResponseStream())
             using (var textReader = new StreamReader(responseStream, Encoding.UTF8))
             using (var jsonReader = new JsonTextReader(textReader))
