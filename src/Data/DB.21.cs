@@ -179,8 +179,8 @@ namespace Privobex.AlreFen.Data
                     // This array mixes Unicode (DbType.String) text parameters with binary and
                     // numeric ones. Each text size is a character limit: 200 for group, version
                     // and latest version, 100 for artifact id and file name, 50 for file type and
-                    // name. The hash parameters are Binary with explicit sizes, 20 for the SHA
-                    // columns and 16 for MD5. @Description_Text is sent as Binary with size -1
+                    // name. The hash parameters are Binary with explicit sizes, 20 for SHA-1, 32
+                    // for SHA-256, 64 for SHA-512 and 16 for MD5. @Description_Text is sent as Binary with size -1
                     // through ToSqlValue(), so that value is not capped here. @File_Size is Int64,
                     // so sizes above Int32.MaxValue (2,147,483,647) fit. Every entry is Input;
                     // nothing is read back.
@@ -193,8 +193,8 @@ namespace Privobex.AlreFen.Data
                         new Privobex.Data.GenericDbParameter("@File_Type", global::System.Data.DbType.String, 50, global::System.Data.ParameterDirection.Input, File_Type),
                         new Privobex.Data.GenericDbParameter("@FileName_Text", global::System.Data.DbType.String, 100, global::System.Data.ParameterDirection.Input, FileName_Text),
                         new Privobex.Data.GenericDbParameter("@File_SHA1_Bytes", global::System.Data.DbType.Binary, 20, global::System.Data.ParameterDirection.Input, File_SHA1_Bytes),
-                        new Privobex.Data.GenericDbParameter("@File_SHA256_Bytes", global::System.Data.DbType.Binary, 20, global::System.Data.ParameterDirection.Input, File_SHA256_Bytes),
-                        new Privobex.Data.GenericDbParameter("@File_SHA512_Bytes", global::System.Data.DbType.Binary, 20, global::System.Data.ParameterDirection.Input, File_SHA512_Bytes),
+                        new Privobex.Data.GenericDbParameter("@File_SHA256_Bytes", global::System.Data.DbType.Binary, 32, global::System.Data.ParameterDirection.Input, File_SHA256_Bytes),
+                        new Privobex.Data.GenericDbParameter("@File_SHA512_Bytes", global::System.Data.DbType.Binary, 64, global::System.Data.ParameterDirection.Input, File_SHA512_Bytes),
                         new Privobex.Data.GenericDbParameter("@File_MD5_Bytes", global::System.Data.DbType.Binary, 16, global::System.Data.ParameterDirection.Input, File_MD5_Bytes),
                         new Privobex.Data.GenericDbParameter("@File_Size", global::System.Data.DbType.Int64, -1, global::System.Data.ParameterDirection.Input, File_Size),
                         new Privobex.Data.GenericDbParameter("@Updated_Date", global::System.Data.DbType.DateTime, -1, global::System.Data.ParameterDirection.Input, Updated_Date),
