@@ -183,7 +183,7 @@ public static partial class DB
                 {
                     new GenericDbParameter("@Feed_Id", DbType.Int32, -1, ParameterDirection.Input, Feed_Id),
                     new GenericDbParameter("@Group_Name", DbType.AnsiString, 200, ParameterDirection.Input, Group_Name),
-                    new GenericDbParameter("@Package_Name", DbType.AnsiString, 100, ParameterDirection.Input, Package_Name),
+                    new GenericDbParameter("@Package_Name", DbType.AnsiString, 200, ParameterDirection.Input, Package_Name),
                     new GenericDbParameter("@Version_Text", DbType.AnsiString, 200, ParameterDirection.Input, Version_Text),
                 };
             }
