@@ -68,7 +68,14 @@ namespace Privobex.AlreFen.Docker
         /// <summary>
         /// Gets the container configuration.
         /// </summary>
-        public DockerContainerConfig ContainerConfig => new DockerContainerConfig(this.json.Property("container_config").Value as JObject);
+        public DockerContainerConfig ContainerConfig
+        {
+            get
+            {
+                var config = this.json.Property("container_config")?.Value as JObject;
+                return config != null ? new DockerContainerConfig(config) : null;
+            }
+        }
         /// <summary>
         /// Gets the size of the image.
         /// </summary>
