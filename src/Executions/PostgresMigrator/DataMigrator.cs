@@ -32,8 +32,8 @@ internal sealed partial class DataMigrator(SqlClient.SqlConnection sqlConnection
 
         var copyMethods = srcColumns.Select(GetCopyMethod).ToArray();
 
-        // Triggers are paused so the bulk load does not fire them for every row. If the copy
-        // throws, the ENABLE below is never reached and the triggers stay disabled.
+        // Triggers are paused so the bulk load does not fire them for every row. The finally
+        // block below turns them back on whether or not the copy succeeds.
         await ExecuteNonQueryAsync("ALTER TABLE " + QuotePgIdentifier(table) + " DISABLE TRIGGER ALL");
 
         var writer = await this.nconn.BeginBinaryImportAsync($"COPY {QuotePgIdentifier(table)} ({string.Join(',', srcColumnNames.Select(QuotePgIdentifier))}) FROM STDIN (FORMAT BINARY)");
@@ -58,9 +58,8 @@ internal sealed partial class DataMigrator(SqlClient.SqlConnection sqlConnection
         finally
         {
             await writer.DisposeAsync();
+            await ExecuteNonQueryAsync("ALTER TABLE " + QuotePgIdentifier(table) + " ENABLE TRIGGER ALL");
         }
-
-        await ExecuteNonQueryAsync("ALTER TABLE " + QuotePgIdentifier(table) + " ENABLE TRIGGER ALL");
     }
 
     /// <summary>
@@ -76,8 +75,8 @@ internal sealed partial class DataMigrator(SqlClient.SqlConnection sqlConnection
         foreach (var (table, column) in columns)
         {
             var current = await GetCurrentValueAsync(table, column);
-            // MAX returns null for an empty table, so that column's counter is left as it was. A
-            // MAX that is not an int, such as a bigint, also yields null here and is skipped.
+            // MAX returns null for an empty table, so that column's counter is left as it was. An
+            // int or bigint MAX is read as a long.
             if (current is null)
             {
                 continue;
@@ -249,7 +248,7 @@ internal sealed partial class DataMigrator(SqlClient.SqlConnection sqlConnection
         await cmd.ExecuteNonQueryAsync();
     }
 
-    private async Task RestartSequenceAsync(string table, string column, int next)
+    private async Task RestartSequenceAsync(string table, string column, long next)
     {
         using var cmd = new NpgsqlCommand(
             $"""
@@ -261,10 +260,11 @@ internal sealed partial class DataMigrator(SqlClient.SqlConnection sqlConnection
         await cmd.ExecuteNonQueryAsync();
     }
 
-    private async Task<int?> GetCurrentValueAsync(string table, string column)
+    private async Task<long?> GetCurrentValueAsync(string table, string column)
     {
         using var cmd = new NpgsqlCommand($"SELECT MAX({QuotePgIdentifier(column)}) FROM {QuotePgIdentifier(table)} ", this.nconn);
-        return await cmd.ExecuteScalarAsync() as int?;
+        var result = await cmd.ExecuteScalarAsync();
+        return result is null or DBNull ? null : Convert.ToInt64(result);
     }
 
     private async IAsyncEnumerable<(string table, string column)> GetIdentityColumns()
