@@ -381,9 +381,9 @@ public sealed class AlreFenImportService : FeedImportService
         public async IAsyncEnumerable<PUrl> GetVersionsAsync(string feed, string group, string name, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             // group may be null despite its declared type; the ?? sends an empty group= value
-            // rather than the text "null". Feed, group and name go into the URL unescaped, so a
-            // name containing & or # changes the query.
-            using var stream = await this.http.Value.GetStreamAsync($"api/packages/{feed}/versions?group={group ?? string.Empty}&name={name}", cancellationToken).ConfigureAwait(false);
+            // rather than the text "null". Feed goes into the URL unescaped; group and name are
+            // escaped so that characters such as & or # do not change the query.
+            using var stream = await this.http.Value.GetStreamAsync($"api/packages/{feed}/versions?group={Uri.EscapeDataString(group ?? string.Empty)}&name={Uri.EscapeDataString(name)}", cancellationToken).ConfigureAwait(false);
             using var json = await JsonDocument.ParseAsync(stream, default, cancellationToken).ConfigureAwait(false);
 
             foreach (var item in json.RootElement.EnumerateArray())
