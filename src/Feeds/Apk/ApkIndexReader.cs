@@ -68,7 +68,7 @@ internal static class ApkIndexReader
                 // are buffered and then trimmed, so they do not produce empty entries.
                 if (next is -1 || (next is '\n' && c is '\n'))
                 {
-                    if (i > 0)
+                    if (!reusableBuffer.AsSpan(0, i).Trim((byte)'\n').IsEmpty)
                     {
                         // The bytes are copied out because the pooled buffer is returned in the
                         // finally block.
@@ -77,7 +77,7 @@ internal static class ApkIndexReader
                         entry.CopyTo(entryBytes);
                         return true;
                     }
-                    else
+                    else if (next is -1)
                     {
                         entryBytes = null;
                         return false;
