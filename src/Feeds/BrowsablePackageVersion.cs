@@ -68,6 +68,6 @@ public readonly struct BrowsablePackageVersion : IEquatable<BrowsablePackageVers
     public override string ToString() => this.RawVersion?.ToString() ?? string.Empty;
     public string ToNormalizedUniqueString() => this.RawVersion?.ToNormalizedUniqueString() ?? string.Empty;
 
-    public int CompareTo(IComparablePackageVersion? other) => this.RawVersion.CompareTo(other);
-    public bool Equals(IComparablePackageVersion? other) => this.RawVersion.Equals(other);
+    public int CompareTo(IComparablePackageVersion? other) => other is BrowsablePackageVersion b ? Compare(this, b) : this.RawVersion?.CompareTo(other) ?? (other == null ? 0 : -1);
+    public bool Equals(IComparablePackageVersion? other) => other is BrowsablePackageVersion b ? Equals(this, b) : this.RawVersion?.Equals(other) ?? (other == null);
 }
