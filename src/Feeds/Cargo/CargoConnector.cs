@@ -212,9 +212,8 @@ namespace Privobex.AlreFen.Feeds.Cargo
 
                 foreach (var crate in response!.Crates)
                 {
-                    // Later pages yield null metadata, so description is missing for results past
-                    // the first page.
-                    yield return new RemotePackage(this, null, null, crate.Name, crate.MaxVersion, null);
+                    // Later pages carry the same description-only metadata as the first page.
+                    yield return new RemotePackage(this, null, null, crate.Name, crate.MaxVersion, new CargoMetadata(crate.Name, crate.MaxVersion, crate.Description));
 
                     processed++;
                 }
