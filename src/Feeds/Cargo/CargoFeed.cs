@@ -74,6 +74,7 @@ public sealed class CargoFeed : StandardCanonicalPackageFeed<FeedPackageVersions
             return null;
         }
 
+        await using var tempCopy = stream.CanSeek ? null : new TemporaryStream();
         Stream source;
         // A seekable stream is used as given, so its position must be at the start of the crate.
         if (stream.CanSeek)
@@ -83,7 +84,7 @@ public sealed class CargoFeed : StandardCanonicalPackageFeed<FeedPackageVersions
         else
         {
             // if we can't seek, we can't remove the header, so make a temp stream
-            source = new TemporaryStream();
+            source = tempCopy!;
             await stream.CopyToAsync(source, cancellationToken).ConfigureAwait(false);
             source.Position = 0;
         }
