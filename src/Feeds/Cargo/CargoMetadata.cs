@@ -78,7 +78,7 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
                     {
                         DefaultFeatures = dep.TryGetProperty("default_features", out var df) ? df.GetBoolean() : false,
                         Features = dep.TryGetProperty("features", out var features) ? features.EnumerateArray().Select(p => p.GetString()!).ToArray() : null,
-                        Git = dep.GetOptionalString("registry"),
+                        Registry = dep.GetOptionalString("registry"),
                     });
                 else if (kind == nameof(CargoFeed.CargoDependencyKind.dev))
                     devDependencies.Add(new CargoDependency(
@@ -95,7 +95,7 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
                     {
                         DefaultFeatures = dep.TryGetProperty("default_features", out var df) ? df.GetBoolean() : false,
                         Features = dep.TryGetProperty("features", out var features) ? features.EnumerateArray().Select(p => p.GetString()!).ToArray() : null,
-                        Git = dep.GetOptionalString("registry"),
+                        Registry = dep.GetOptionalString("registry"),
                     });
                 else if (kind == nameof(CargoFeed.CargoDependencyKind.build))
                     buildDependencies.Add(new CargoDependency(
@@ -112,7 +112,7 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
                     {
                         DefaultFeatures = dep.TryGetProperty("default_features", out var df) ? df.GetBoolean() : false,
                         Features = dep.TryGetProperty("features", out var features) ? features.EnumerateArray().Select(p => p.GetString()!).ToArray() : null,
-                        Git = dep.GetOptionalString("registry"),
+                        Registry = dep.GetOptionalString("registry"),
                     });
                 else
                     dependencies.Add(new CargoDependency(
@@ -129,7 +129,7 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
                     {
                         DefaultFeatures = dep.TryGetProperty("default_features", out var df) ? df.GetBoolean() : false,
                         Features = dep.TryGetProperty("features", out var features) ? features.EnumerateArray().Select(p => p.GetString()!).ToArray() : null,
-                        Git = dep.GetOptionalString("registry"),
+                        Registry = dep.GetOptionalString("registry"),
                     });
             }
         }
