@@ -30,6 +30,8 @@ public interface ICargoPackage : IStandardCanonicalPackageMetadata
         {
             TitledItem<FormattedText> url(string name, string value)
             {
+                if (!Uri.TryCreate(value, UriKind.Absolute, out var uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+                    return new(name, new(value, TextFormat.Text));
                 var encoded = HtmlEncoder.Default.Encode(value);
                 return new(name, new($"<a href=\"{encoded}\" target=\"_blank_\">{encoded}</a>", TextFormat.Html));
             }
