@@ -200,9 +200,9 @@ public sealed class ComposerConnector : StandardCanonicalConnector<ComposerVersi
 
         // A "%query%" placeholder takes the escaped query in place; otherwise "q=" is appended
         // with '&' or '?' depending on whether the URL already has a query string.
-        var url = registry.Search.Contains("%query%")
+        var url = this.ResolveUrl(registry.Search.Contains("%query%")
             ? registry.Search.Replace("%query%", Uri.EscapeDataString(query))
-            : registry.Search + (registry.Search.Contains('?') ? '&' : '?') + "q=" + Uri.EscapeDataString(query);
+            : registry.Search + (registry.Search.Contains('?') ? '&' : '?') + "q=" + Uri.EscapeDataString(query));
 
         using var response = await this.GetCachedResponseAsync(url.ToString(), cancellationToken).ConfigureAwait(false);
         using var responseData = await JsonDocument.ParseAsync(response.GetContentStream(), default, cancellationToken).ConfigureAwait(false);
