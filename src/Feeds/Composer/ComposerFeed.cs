@@ -131,9 +131,9 @@ public sealed partial class ComposerFeed : StandardCanonicalPackageFeed<FeedPack
                     
                     var parent = dir.Parent;
                     // Walks up removing parents that became empty, stopping at the drop folder so
-                    // the drop folder itself is never deleted. The comparison is an exact string
-                    // match, so a dropPath with a trailing separator will not stop the walk there.
-                    while (parent != null && parent.FullName != dropPath)
+                    // the drop folder itself is never deleted. Both paths are made full and have
+                    // any trailing separator trimmed before they are compared.
+                    while (parent != null && Path.TrimEndingDirectorySeparator(parent.FullName) != Path.TrimEndingDirectorySeparator(Path.GetFullPath(dropPath)))
                     {
                         if (parent.EnumerateFiles().Any() || parent.EnumerateDirectories().Any())
                             break;
