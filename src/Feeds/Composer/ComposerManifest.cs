@@ -324,7 +324,7 @@ public sealed partial class ComposerManifest : IPackageManifest<ComposerManifest
             JsonValueKind.Number => property.GetDouble(),
             JsonValueKind.True => true,
             JsonValueKind.False => false,
-            JsonValueKind.Array => property.EnumerateArray().Select(p => p.GetString()).ToArray(),
+            JsonValueKind.Array => property.EnumerateArray().Select(p => p.ValueKind == JsonValueKind.String ? p.GetString() : p.ValueKind == JsonValueKind.Null ? null : p.GetRawText()).ToArray(),
             _ => null
         };
 
