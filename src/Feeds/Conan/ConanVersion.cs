@@ -206,12 +206,12 @@ public sealed partial class ConanVersion : IComparable<ConanVersion>, IEquatable
         if (comp != 0)
             return comp;
 
-        // A release without a prerelease sorts before one with a prerelease, the reverse of the
-        // usual semantic version order.
+        // A release without a prerelease sorts after one with a prerelease, as in the usual
+        // semantic version order.
         if (this.prereleaseParts is null && other.prereleaseParts is not null)
-            return -1;
-        if (this.prereleaseParts is not null && other.prereleaseParts is null)
             return 1;
+        if (this.prereleaseParts is not null && other.prereleaseParts is null)
+            return -1;
         
         if (this.prereleaseParts is not null && other.prereleaseParts is not null)
         {
@@ -219,11 +219,11 @@ public sealed partial class ConanVersion : IComparable<ConanVersion>, IEquatable
             if (comp != 0)
                 return comp;
 
-            // Negated, so with equal common parts the longer prerelease sorts first: 1.0-a.b is
-            // less than 1.0-a.
+            // With equal common parts the shorter prerelease sorts first: 1.0-a is less than
+            // 1.0-a.b.
             comp = this.prereleaseParts.Length.CompareTo(other.prereleaseParts.Length);
             if (comp != 0)
-                return -comp;
+                return comp;
         }
         
         // A version without a build part sorts after one that has it.
