@@ -308,7 +308,10 @@ public sealed class CondaConnector : StandardCanonicalConnector<Pypi.PypiVersion
             // A null result means the subdirectory is unchanged and its index entry is left
             // untouched.
             if (response.StatusCode == HttpStatusCode.NotModified)
+            {
+                response.Dispose();
                 return null;
+            }
 
             var stream = response.GetResponseStream();
 
