@@ -97,7 +97,8 @@ internal sealed partial class IndexedCondaRepository : CachedIndexFile, ICachedI
     /// </summary>
     public void BeginRepoDataUpdate(string subdir)
     {
-        this.RequestExclusiveLock("Updating repo data for " + subdir);
+        if (!this.RequestExclusiveLock("Updating repo data for " + subdir))
+            throw new InvalidOperationException("The index file could not be locked to update repo data for " + subdir + ".");
 
         // Only this subdir's rows are removed, so other subdirs stay readable while this one is
         // reloaded. The insert in UpdateRepoIndex relies on this, because RepoData's primary key
