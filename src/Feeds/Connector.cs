@@ -358,7 +358,7 @@ namespace Privobex.AlreFen.Feeds
             // Otherwise ties go to allow: with allow "Foo*" and deny "*", both score 1, so
             // "FooBar" is included. When only a deny list exists, allowMatches is 0, so any deny
             // match of 1 excludes the package.
-            return (allowMatches == 0 && denyMatches == 0) || allowMatches >= denyMatches;
+            return (allow == null || allowMatches > 0) && allowMatches >= denyMatches;
         }
 
         public async Task<Response> GetCachedResponseAsync(string url, CancellationToken cancellationToken = default)
