@@ -6,9 +6,8 @@ namespace Privobex.AlreFen.Feeds.Cran;
 internal sealed class IndexedCranIndex : CachedIndexFile, ICachedIndexFile<IndexedCranIndex, CranConnector>
 {
     /// <summary>
-    /// The primary key is (Package_Name, Package_Version) alone, so the same name and version under
-    /// a second path hits the conflict and only refreshes Header_Bytes, leaving the row attached to
-    /// the path that added it first.
+    /// The primary key is (CranPath_Id, Package_Name, Package_Version), so the same name and version
+    /// under a second path gets its own row; a repeat within one path only refreshes Header_Bytes.
     /// </summary>
     private const string AddPackageScript =
 """
@@ -52,7 +51,7 @@ UPDATE CranPaths
     {
     }
 
-    public static int CurrentSchemaVersion => 1;
+    public static int CurrentSchemaVersion => 2;
 
     public static string InitializeScript
         =>
@@ -76,7 +75,7 @@ CREATE TABLE CranPackages
     Package_Version TEXT NOT NULL,
     Header_Bytes BLOB NOT NULL,
 
-    PRIMARY KEY (Package_Name, Package_Version),
+    PRIMARY KEY (CranPath_Id, Package_Name, Package_Version),
     CONSTRAINT FK__CranPackages__CranPath
         FOREIGN KEY (CranPath_Id)
         REFERENCES CranPaths (CranPath_Id)
@@ -202,7 +201,7 @@ SELECT P.Package_Name,
     );
 
     /// <summary>
-    /// Returns null when no row matches; the primary key allows at most one row per name and
+    /// Returns null when no row matches; the primary key allows at most one row per path, name and
     /// version.
     /// </summary>
     public CranPackageStanza? GetStanza(string path, string name, string version) => this.ReadStanzas(
