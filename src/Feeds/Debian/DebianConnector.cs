@@ -286,11 +286,11 @@ namespace Privobex.AlreFen.Feeds.Debian
                     .Select(f => new { f, data = ParseFeedConfig(f.FeedConfiguration_Xml) })
                     .Where(a => a.data.TrustedKeys != null)
                     .Select(a => new PgpPublicKeyRingBundle(a.data.TrustedKeys))
-                    .Aggregate(MergePgpPublicKeyRings);
+                    .Aggregate((PgpPublicKeyRingBundle)null, (a, b) => a == null ? b : MergePgpPublicKeyRings(a, b));
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                throw new InvalidDataException("Invalid trusted keys in Debian feed configuration: " + ex.Message, ex);
             }
         }
 
