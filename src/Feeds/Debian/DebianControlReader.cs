@@ -140,6 +140,9 @@ namespace Privobex.AlreFen.Feeds.Debian
                 if (this.reader.Peek() == ' ')
                 {
                     this.reader.Read();
+                    // if an embedded blank line, skip the dot
+                    if (this.reader.Peek() == '.')
+                        this.reader.Read();
                     first = this.reader.Read();
                 }
                 else
