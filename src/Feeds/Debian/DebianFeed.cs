@@ -257,9 +257,9 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
                 {
                     if (!stream.CanSeek)
                     {
-                        // The copy is sized from stream.Length, which is read on a non-seekable
-                        // stream.
-                        var temp = TemporaryStream.Create(stream.Length);
+                        // The copy is not sized up front, since Length cannot be read on a
+                        // non-seekable stream.
+                        var temp = new TemporaryStream();
                         await stream.CopyToAsync(temp).ConfigureAwait(false);
                         stream.Dispose(); // likely an HTTP response, clear that away
                         stream = temp;
@@ -393,7 +393,8 @@ public sealed class DebianFeed : StandardPackageFeed<DebianVersion, DebianConnec
         else
         {
             var purl = CreatePUrl(id.Group!, nameParts[0], nameParts[1], id.Version.ToNormalizedUniqueString());
-            packages = [this.GetPackageVersion(purl)];
+            if (this.GetPackageVersion(purl) is { } version)
+                packages = [version];
         }
 
         foreach (var package in packages)
