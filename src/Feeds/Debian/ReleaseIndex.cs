@@ -371,7 +371,12 @@ public sealed class ReleaseIndex
         }
         catch (IOException ex) when (ex.HResult == unchecked((int)0x80070020))
         {
-            return stream;
+            // The stream cannot be rewound once copied, so the copy is read back instead; the
+            // cache file is named by its hash, so an existing one holds the same data.
+            if (stream.Position == 0)
+                return stream;
+            try { stream.Dispose(); } catch { }
+            return File.OpenRead(File.Exists(cachePath) ? cachePath : cachePath + ".tmp");
         }
         catch (Exception ex)
         {
