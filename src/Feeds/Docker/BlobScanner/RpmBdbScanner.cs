@@ -122,7 +122,7 @@ namespace Privobex.AlreFen.Feeds.Docker.BlobScanner
                             // array.
                             var block = page.AsSpan(0, (int)(
                                 morePage.NextPageNumber == 0
-                                  ? pageSize
+                                  ? offpage.Length - memory.Length
                                   : pageSize - 26));
 
                             ReadBlock(source, block);
