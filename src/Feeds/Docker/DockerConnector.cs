@@ -46,7 +46,7 @@ namespace Privobex.AlreFen.Feeds.Docker
         /// <summary>
         /// Gets a value indicating whether the external registry expects "library/" to be the namespace of non-namespaced repositories.
         /// </summary>
-        public bool NoLibraryPrefix => this.Config.NoLibraryPrefix ?? true;
+        public bool NoLibraryPrefix => this.Config.NoLibraryPrefix ?? false;
 
         internal string BaseUrl { get; }
         /// <summary>
