@@ -93,13 +93,23 @@ namespace Privobex.AlreFen.Feeds.Docker
             var hash = new byte[parts[1].Length / 2];
             for (var i = 0; i < hash.Length; i++)
             {
-                // An invalid hex character throws FormatException even in try-parse mode.
-                int hi = ParseHex(parts[1][i * 2]);
-                int lo = ParseHex(parts[1][i * 2 + 1]);
+                // An invalid hex character fails the parse.
+                int hi, lo;
+                try
+                {
+                    hi = ParseHex(parts[1][i * 2]);
+                    lo = ParseHex(parts[1][i * 2 + 1]);
+                }
+                catch (FormatException ex)
+                {
+                    return err(ex);
+                }
                 hash[i] = (byte)((hi << 4) | lo);
             }
 
-            // The algorithm name is not checked, and an empty hash such as "sha256:" is accepted.
+            // The algorithm name is only checked for being empty, and an empty hash such as "sha256:" is accepted.
+            if (string.IsNullOrEmpty(parts[0]))
+                return err(new ArgumentNullException("algorithm"));
             return new DockerDigest(parts[0], hash);
         }
 
