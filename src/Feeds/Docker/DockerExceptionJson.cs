@@ -30,7 +30,7 @@ namespace Privobex.AlreFen.Feeds.Docker
             catch (JsonException)
             {
             }
-            catch
+            catch (Exception caught) when (!(caught is DockerException) && !(caught is AggregateException))
             {
                 // Any failure other than a JSON error, such as a body with no "errors" member,
                 // rethrows the original exception.

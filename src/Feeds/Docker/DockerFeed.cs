@@ -623,7 +623,7 @@ public sealed class DockerFeed : Feed<DockerConnector>, IPackageReplicationFeed,
                         }
                     }
                 }
-                catch (WebException wex) when (wex.Response is HttpWebResponse { StatusCode: HttpStatusCode.NotFound })
+                catch (Exception ex) when (ex is WebException { Response: HttpWebResponse { StatusCode: HttpStatusCode.NotFound } } or DockerException { StatusCode: 404 })
                 {
                     errors.Add("The \"" + AH.CoalesceString(connector.ConnectorName, connector.ConnectorUrl) + "\" connector does not support listing/searching.");
                 }
