@@ -292,8 +292,8 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
 
     private protected virtual FeedConfig CreateFeedConfig(Tables.Feeds f)
     {
-        // A missing or unreadable configuration quietly gives defaults. A later save will then
-        // overwrite the stored XML with those defaults.
+        // A missing configuration gives defaults. An unreadable one is logged and the error is
+        // raised, so the stored XML is not replaced with defaults.
         if (string.IsNullOrEmpty(f?.FeedConfiguration_Xml))
             return new FeedConfig();
 
@@ -301,9 +301,13 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
         {
             return (FeedConfig)Persistence.DeserializeFromPersistedObjectXml(f.FeedConfiguration_Xml);
         }
-        catch
+        catch (Exception ex)
         {
-            return new FeedConfig();
+            this.LogWarning(
+                $"Error loading configuration for Feed {f.Feed_Name}",
+                $"There was an error loading persisted configuration on feed {f.Feed_Name} (ID={f.Feed_Id}): \"{ex.Message}\""
+            );
+            throw;
         }
     }
 
