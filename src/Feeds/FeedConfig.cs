@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Privobex.AlreFen.Feeds;
@@ -65,8 +66,8 @@ namespace Privobex.AlreFen.Feeds
             {
                 var value = property.GetValue(this);
                 // A value is copied only when it is non-null and its runtime type equals the
-                // declared property type. Anything else is left at its default.
-                if (value != null && value.GetType() == property.PropertyType)
+                // declared property type, or its underlying type when nullable. Anything else is left at its default.
+                if (value != null && value.GetType() == (Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType))
                 {
                     property.SetValue(cfg, property.GetValue(this));
                 }
