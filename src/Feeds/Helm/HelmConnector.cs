@@ -492,15 +492,14 @@ public sealed class HelmConnector : StandardCanonicalConnector<SemanticVersion2>
         public ArtifactHubChart(Connector connector, ArtifactHubChart2 packageObj, ArtifactHubChartVersion? versionObj = null)
         {
             this.Connector = connector;
-            // Without a separate version object, the publish time comes from the package itself.
+            // Without a separate version object, the version and publish time come from the package itself.
             versionObj ??= packageObj;
 
             if (packageObj.Repository.Name == null || packageObj.Repository.Url == null)
                 throw new InvalidPackageException("ArtifactHub package missing required repository name and url properties.");
 
-            // The purl version always comes from packageObj, even when versionObj differs; only
-            // the publish time comes from versionObj.
-            this.PUrl = new PackageVersionId(new PackageNameId(FeedType.Helm, packageObj.Name, packageObj.Repository.Name), packageObj.Version);
+            // The purl version and the publish time come from versionObj.
+            this.PUrl = new PackageVersionId(new PackageNameId(FeedType.Helm, packageObj.Name, packageObj.Repository.Name), versionObj.Version);
             this.RepositoryUrl = packageObj.Repository.Url;
 
             // A readme is preferred over the short description and is treated as Markdown.
