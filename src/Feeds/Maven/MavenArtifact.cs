@@ -45,9 +45,9 @@ namespace Privobex.AlreFen.Feeds.Maven
             // Takes the later of the two dates, falling back to whichever one is present.
             this.Updated = (a.Updated != null && b.Updated != null) ? (a.Updated > b.Updated ? a.Updated : b.Updated) : (a.Updated ?? b.Updated);
             this.IsLocal = a.IsLocal || b.IsLocal;
-            // The total is reported only when both sides have a count. For example, 5 and 3 give
-            // 8, while 5 and null give null.
-            this.Downloads = (a.Downloads != null && b.Downloads != null) ? a.Downloads + b.Downloads : null;
+            // The counts are added, and when one side has none the other's count is used. For example,
+            // 5 and 3 give 8, while 5 and null give 5.
+            this.Downloads = (a.Downloads != null && b.Downloads != null) ? a.Downloads + b.Downloads : (a.Downloads ?? b.Downloads);
             // The name and description of a are preferred, and b only fills in when a has none.
             this.Name = AH.CoalesceString(a.Name, b.Name);
             this.Description = AH.CoalesceString(a.Description, b.Description);
