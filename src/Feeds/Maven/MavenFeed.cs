@@ -534,11 +534,10 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 }
             }
 
-            // The versions are read before this file is recorded, so the new version counts only
-            // when it already has a row. With no rows at all, the version being installed becomes
-            // the latest.
+            // The versions are read before this file is recorded, so the version being installed
+            // is added to them before the latest is picked.
             var versions = await db.MavenArtifacts_GetArtifactVersionsAsync(this.FeedId, groupId, artifactId).ConfigureAwait(false);
-            var latestVersion = versions.Select(v => MavenVersion.Parse(v.Version_Text)).OrderByDescending(v => v).FirstOrDefault() ?? MavenVersion.Parse(version);
+            var latestVersion = versions.Select(v => MavenVersion.Parse(v.Version_Text)).Append(MavenVersion.Parse(version)).OrderByDescending(v => v).First();
             await db.MavenArtifacts_CreateOrUpdateArtifactAsync(
                 this.FeedId,
                 groupId,
@@ -863,7 +862,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                         // This mirrors the writer: it reads the length, then the metadata, and
                         // leaves the entry stream at the start of the file bytes for the install.
                         var dataBytes = new byte[SlimBinaryFormatter.ReadLength(fileStream)];
-                        await fileStream.ReadAsync(dataBytes, 0, dataBytes.Length).ConfigureAwait(false);
+                        await fileStream.ReadExactlyAsync(dataBytes, cancellationToken).ConfigureAwait(false);
                         data = (FeedSyncData)SlimBinaryFormatter.DeserializeFromByteArray(dataBytes);
 
                         // Entries without a stored FileType are split at the last dot. For
