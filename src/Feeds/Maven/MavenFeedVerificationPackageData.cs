@@ -48,9 +48,10 @@ internal sealed class MavenFeedVerificationPackageData : FeedVerificationPackage
 
         // Group ID and version may be inherited from the parent element when the pom omits them;
         // artifact ID has no such fallback.
-        string groupId = AH.CoalesceString(pom.Root.Element("groupId")?.Value, pom.Root.Element("parent")?.Element("groupId")?.Value);
-        string artifactId = pom.Root.Element("artifactId").Value;
-        string version = AH.CoalesceString(pom.Root.Element("version")?.Value, pom.Root.Element("parent")?.Element("version")?.Value);
+        XNamespace ns = pom.Root.Name.Namespace;
+        string groupId = AH.CoalesceString(pom.Root.Element(ns + "groupId")?.Value, pom.Root.Element(ns + "parent")?.Element(ns + "groupId")?.Value);
+        string artifactId = pom.Root.Element(ns + "artifactId").Value;
+        string version = AH.CoalesceString(pom.Root.Element(ns + "version")?.Value, pom.Root.Element(ns + "parent")?.Element(ns + "version")?.Value);
 
         // Comparisons ignore case, so a pom whose IDs differ only in case from the recorded values
         // is accepted.
