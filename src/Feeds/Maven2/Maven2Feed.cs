@@ -571,12 +571,12 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
 
         // Invalid versions sort first, then valid ones in version order. Grouping by the
         // unresolved snapshot form keeps the builds of one snapshot next to each other.
-        versionsElem.Add(versions.OrderBy(v => v.Valid).ThenBy(v => v).GroupBy(v => v.ParsedVersion?.GetUnresolvedSnapshot() ?? v.OriginalString).SelectMany(distinctVers => distinctVers, (distinctVers, ver) => new XElement("version", ver)));
+        versionsElem.Add(versions.OrderBy(v => v.Valid).ThenBy(v => v).GroupBy(v => v.ParsedVersion?.GetUnresolvedSnapshot() ?? v.OriginalString).Select(distinctVers => new XElement("version", distinctVers.Key)));
     }
     private async Task<XDocument?> GetLocalMetadataXmlForSnapshotsAsync(PackageNameId nameId, string versionPrefix, CancellationToken cancellationToken)
     {
-        // Keeps only snapshot artifacts whose original version string starts with the prefix.
-        var artifacts = await this.GetPackagesAsync(nameId, null, false, cancellationToken).Where(p => p.Version.OriginalString.StartsWith(versionPrefix) && (p.Version as PackageVersion<Maven2Version>)?.ParsedVersion?.IsSnapshot == true).ToListAsync(cancellationToken);
+        // Keeps only snapshot artifacts of this version, e.g. "1.0-20240115.093000-7" for the prefix "1.0".
+        var artifacts = await this.GetPackagesAsync(nameId, null, false, cancellationToken).Where(p => (p.Version as PackageVersion<Maven2Version>)?.ParsedVersion?.GetUnresolvedSnapshot() == versionPrefix + "-SNAPSHOT").ToListAsync(cancellationToken);
         if (artifacts.Count == 0)
         {
             return null;
