@@ -67,7 +67,7 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
         {
             // Swaps the timestamp part for "SNAPSHOT", e.g. "1.0-20240115.093000-7" becomes
             // "1.0-SNAPSHOT"; any earlier qualifier text captured by group 1 stays in place.
-            return this.OriginalString.Replace(this.snapsHitMatch.Value.Value, "SNAPSHOT");
+            return this.OriginalString.Replace(this.snapsHitMatch.Value.Value, this.snapsHitMatch.Value.Groups[1].Value + "SNAPSHOT");
         }
 
         return null;
