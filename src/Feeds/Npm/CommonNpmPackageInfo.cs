@@ -76,9 +76,9 @@ namespace Privobex.AlreFen.Feeds.Npm
                 }
                 else
                 {
-                    // Scoped form puts "@" before the escaped group, so a group that already
-                    // starts with "@" gets its "@" escaped after the added one.
-                    baseUrl += string.Format("@{0}/{1}/-/{1}-{2}.tgz", Uri.EscapeDataString(this.Group), Uri.EscapeDataString(this.Name), Uri.EscapeDataString(this.Version.ToNormalizedUniqueString()));
+                    // Scoped form puts "@" before the escaped group, with any leading "@" of the
+                    // group removed first so it appears only once.
+                    baseUrl += string.Format("@{0}/{1}/-/{1}-{2}.tgz", Uri.EscapeDataString(this.Group.TrimStart('@')), Uri.EscapeDataString(this.Name), Uri.EscapeDataString(this.Version.ToNormalizedUniqueString()));
                 }
 
                 return baseUrl;
