@@ -113,6 +113,7 @@ public sealed class NpmConnector : StandardCanonicalConnector<SemanticVersion2>,
         req.Referer = context.Request.Headers["Referer"];
         req.Accept = context.Request.Headers["Accept"];
         req.Headers["Accept-Encoding"] = context.Request.Headers["Accept-Encoding"];
+        req.AutomaticDecompression = DecompressionMethods.All;
         req.Headers["Content-Encoding"] = context.Request.Headers["Content-Encoding"];
 
         // Headers starting with "npm-", matched case-insensitively, are copied so
@@ -123,9 +124,9 @@ public sealed class NpmConnector : StandardCanonicalConnector<SemanticVersion2>,
                 req.Headers[key] = context.Request.Headers[key];
         }
 
-        if (context.Request.HttpMethod == "POST")
+        if (context.Request.HttpMethod == "POST" || context.Request.HttpMethod == "PUT")
         {
-            // The POST body must be written before GetResponseAsync. Other methods are forwarded
+            // The POST or PUT body must be written before GetResponseAsync. Other methods are forwarded
             // without a body.
             using var requestOutputStream = await req.GetRequestStreamAsync();
             using var requestInputStream = context.Request.GetBufferlessInputStream();
