@@ -53,7 +53,7 @@ namespace Privobex.AlreFen.Feeds.Npm
         /// the other fields come from the row columns.
         /// </summary>
         public NpmPackage(Privobex.AlreFen.Data.Tables.FeedPackageVersions_Extended packageVersion)
-          : this(packageVersion.Manifest_Bytes)
+          : this(packageVersion.Manifest_Bytes, true)
         {
             this.IsLocal = true;
             this.IsCached = (bool) packageVersion.Cached_Indicator;
