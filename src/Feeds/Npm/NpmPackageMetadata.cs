@@ -26,6 +26,7 @@ public sealed class NpmPackageMetadata : NpmPackageBase
         this.Name = other.Name;
         this.Scope = other.Scope;
         this.allVersions = other.allVersions;
+        this.distTags = other.distTags;
 
         this.AllVersions = other.AllVersions;
         this.CurrentVersion = currentVersion;
