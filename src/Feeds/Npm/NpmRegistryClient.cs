@@ -85,7 +85,9 @@ namespace Privobex.AlreFen.Feeds.Npm
                 var withoutScopeUrl = registryUrl;
                 if (!withoutScopeUrl.EndsWith("/"))
                     withoutScopeUrl += "/";
-                withoutScopeUrl += Uri.EscapeUriString(packageName) + "/" + Uri.EscapeUriString(packageVersion);
+                withoutScopeUrl += Uri.EscapeUriString(packageName);
+                if (packageVersion != null)
+                    withoutScopeUrl += "/" + Uri.EscapeUriString(packageVersion);
 
                 try
                 {
