@@ -155,7 +155,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                     table.Rows.Add(new StyledTableRow(new B("Type"), extraData.Repository.Type));
 
                 if (!string.IsNullOrEmpty(extraData.Repository.Url))
-                    table.Rows.Add(new StyledTableRow(new B("URL"), new A(extraData.Repository.Url, extraData.Repository.Url)));
+                    table.Rows.Add(IsWebUrl(extraData.Repository.Url) ? new StyledTableRow(new B("URL"), new A(extraData.Repository.Url, extraData.Repository.Url)) : new StyledTableRow(new B("URL"), extraData.Repository.Url));
 
                 if (!string.IsNullOrEmpty(extraData.Repository.Branch))
                     table.Rows.Add(new StyledTableRow(new B("Branch"), extraData.Repository.Branch));
@@ -172,6 +172,9 @@ namespace Privobex.AlreFen.Feeds.NuGet
             if (!string.IsNullOrWhiteSpace(extraData?.ReleaseNotes))
                 yield return TitledText("Release Notes", extraData.ReleaseNotes, TextFormat.PreserveLinebreaks);
         }
+
+        private static bool IsWebUrl(string url) =>
+            Uri.TryCreate(url, UriKind.Absolute, out var u) && (u.Scheme == Uri.UriSchemeHttp || u.Scheme == Uri.UriSchemeHttps);
 
         private IReadOnlyCollection<CommonPackageDependencyGroup> ReadDependencies()
         {
