@@ -173,9 +173,9 @@ public class NuGetPackageMetadata : IPackageManifest<NuGetPackageMetadata>
         if (string.IsNullOrWhiteSpace(value))
             return [];
 
-        // Authors and owners are split on commas; entries are not trimmed individually, so "a, b"
-        // gives "a" and " b".
-        return value.Trim().Split(',').Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+        // Authors and owners are split on commas and each entry is trimmed, so "a, b"
+        // gives "a" and "b".
+        return value.Trim().Split(',', StringSplitOptions.TrimEntries).Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
     }
     private string[] ReadTagList(string name)
     {
