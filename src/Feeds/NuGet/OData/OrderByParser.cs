@@ -90,13 +90,19 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData
             foreach (string seg in SplitOrderBy(orderBy))
             {
                 bool isDescending = false;
-                // Anything after the second word is ignored; any word other than "desc", including
-                // "asc", sorts ascending.
-                var parts = seg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (parts.Length >= 2 && parts[1].Equals("desc", StringComparison.OrdinalIgnoreCase))
-                    isDescending = true;
+                // A trailing "asc" or "desc" word sets the direction; the text before it is the
+                // expression, which may itself contain spaces.
+                string exprText = seg.Trim();
+                int lastSpace = exprText.LastIndexOf(' ');
+                if (lastSpace > 0)
+                {
+                    string direction = exprText.Substring(lastSpace + 1);
+                    isDescending = direction.Equals("desc", StringComparison.OrdinalIgnoreCase);
+                    if (isDescending || direction.Equals("asc", StringComparison.OrdinalIgnoreCase))
+                        exprText = exprText.Substring(0, lastSpace).TrimEnd();
+                }
 
-                var expression = ExpressionBuilder.Parse(parts[0]);
+                var expression = ExpressionBuilder.Parse(exprText);
 
                 var param = Expression.Parameter(typeof(T));
                 Expression body = expression.ConvertToExpression(param, false);
@@ -154,9 +160,8 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData
                     }
                     else
                     {
-                        // Skips past the quoted string; the loop's increment then moves one
-                        // further.
-                        i += quotedStringMatch.Length;
+                        // Moves to the closing quote; the loop's increment then moves past it.
+                        i += quotedStringMatch.Length - 1;
                     }
                 }
                 else if (m[i] == '(')
