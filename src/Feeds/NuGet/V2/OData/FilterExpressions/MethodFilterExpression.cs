@@ -123,10 +123,10 @@ internal abstract class MethodFilterExpression : FilterExpression
     public sealed class IndexOf(IEnumerable<FilterExpression> parameters) : MethodFilterExpression(parameters)
     {
         /// <summary>
-        /// The declared result type is bool, while the built call returns the int position, with -1
+        /// The declared result type is int, matching the built call, which returns the int position, with -1
         /// when not found.
         /// </summary>
-        public override Type GetResultType(Type contextType) => typeof(bool);
+        public override Type GetResultType(Type contextType) => typeof(int);
 
         protected override Expression ConvertToMethodExpression(IList<Expression> parameters)
         {
