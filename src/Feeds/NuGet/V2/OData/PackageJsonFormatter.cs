@@ -14,20 +14,26 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData
             string feedName,
             string propertyName)
         {
-            // This opens the results array and object but never closes them, and entries are
-            // written with no separating comma.
+            // This opens the results array and object, writes comma-separated entries and closes them.
             writer.Write(@"{""d"":{""results"":[");
 
+            var first = true;
             foreach (var package in packages)
             {
                 var property = package.TryGetProperty(propertyName);
                 if (property != null)
                 {
+                    if (!first)
+                        writer.Write(',');
+                    else
+                        first = false;
+
                     writer.Write('{');
                     WriteProperty(writer, property.Value);
                     writer.Write('}');
                 }
             }
+            writer.Write(@"]}}");
         }
         public void WriteQuery(
             ISequenceSubset<TPackage> packages,
@@ -118,8 +124,8 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData
             {
                 // Uses the "\/Date(ms+0)\/" form. The value is the millisecond offset from the
                 // Unix epoch, with no kind conversion, so 1970-01-02 becomes \/Date(86400000+0)\/.
-                // The encoder keeps the backslashes so the escaped slashes survive.
-                writer.Write(HttpUtility.JavaScriptStringEncode(string.Format(@"\/Date({0}+0)\/", (long)((DateTime)property.PropertyValue - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds), true));
+                // The value is written without the encoder so the escaped slashes survive.
+                writer.Write(string.Format(@"""\/Date({0}+0)\/""", (long)((DateTime)property.PropertyValue - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds));
                 return;
             }
             else if (property.PropertyValue is NuGetVersion)
