@@ -169,13 +169,20 @@ public sealed class PubConnector : StandardCanonicalConnector<SemanticVersion2Rc
         }
 
         int count = 0;
+        int skipped = 0;
         await foreach (var package in this.ListLatestAsync(cancellationToken).ConfigureAwait(false))
         {
+            if (skipped < skip)
+            {
+                skipped++;
+                continue;
+            }
+
             count++;
             yield return package;
 
             // A null maxCount makes this comparison false, so the listing runs through every page.
-            // skip is never applied here.
+            // The first skip packages are passed over before counting.
             if (count >= maxCount)
                 break;
         }
