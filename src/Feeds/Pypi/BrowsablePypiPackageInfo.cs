@@ -133,8 +133,8 @@ namespace Privobex.AlreFen.Feeds.Pypi
         #region Helpers
 
         /// <summary>
-        /// Lazily yields only the fields that have content. The homepage is emitted as an HTML
-        /// link.
+        /// Lazily yields only the fields that have content. An http or https homepage is emitted as
+        /// an HTML link, any other as plain text.
         /// </summary>
         private static IEnumerable<TitledItem<FormattedText>> GetProperties(FullPypiPackageInfo info)
         {
@@ -144,8 +144,12 @@ namespace Privobex.AlreFen.Feeds.Pypi
                 yield return TitledText("Maintainer", info.Maintainer, TextFormat.Text);
             if (!string.IsNullOrWhiteSpace(info.Keywords))
                 yield return TitledText("Keywords", info.Keywords, TextFormat.Text);
-            if (!string.IsNullOrWhiteSpace(info.Homepage))
+            if (!string.IsNullOrWhiteSpace(info.Homepage)
+                && Uri.TryCreate(info.Homepage, UriKind.Absolute, out var homepageUri)
+                && (homepageUri.Scheme == Uri.UriSchemeHttp || homepageUri.Scheme == Uri.UriSchemeHttps))
                 yield return TitledText("Homepage", new A(info.Homepage, info.Homepage).ToString(), TextFormat.Html);
+            else if (!string.IsNullOrWhiteSpace(info.Homepage))
+                yield return TitledText("Homepage", info.Homepage, TextFormat.Text);
         }
 
         private sealed class Dependency : CommonPackageDependency
@@ -168,12 +172,26 @@ namespace Privobex.AlreFen.Feeds.Pypi
             {
                 get
                 {
-                    if (DisplayVersion is null)
+                    // Links only when the version part names a single exact version (plain or
+                    // pinned with "=="); a range or marker such as ">=2.0" gives no link.
+                    if (GetExactVersion(DisplayVersion) is not string v)
                         return null;
-                    // The version text must parse as a PypiVersion, so specifiers like ">=2.0"
-                    // reach Parse as-is.
-                    return new BrowsablePackageId(this.DisplayName, PypiVersion.Parse(this.DisplayVersion));
+                    return new BrowsablePackageId(this.DisplayName, PypiVersion.Parse(v));
                 }
+            }
+
+            private static string GetExactVersion(string spec)
+            {
+                if (spec == null)
+                    return null;
+                var v = spec.Trim().TrimStart('(').TrimEnd(')').Trim();
+                if (v.StartsWith("=="))
+                    v = v.Substring(2).Trim();
+                else if (v.Length == 0 || !char.IsDigit(v[0]))
+                    return null;
+                if (v.Length == 0 || v.IndexOfAny([',', ';', ' ', '*', '<', '>', '=', '!', '~', '[']) >= 0)
+                    return null;
+                return v;
             }
         }
 
