@@ -115,11 +115,24 @@ namespace Privobex.AlreFen.Feeds.Pypi
             public override string DisplayName { get; }
             public override string DisplayVersion { get; }
             /// <summary>
-            /// Links only when a version part exists; the whole remainder is handed to
-            /// PypiVersion.Parse, so a range or marker rather than a plain version reaches the
-            /// parser as is.
+            /// Links only when the version part names a single exact version (plain or pinned with
+            /// "=="); a range or marker gives no link.
             /// </summary>
-            public override CommonPackageId LinkedPackage => this.DisplayVersion == null ? null : new CommonPackageId(this.DisplayName, PypiVersion.Parse(this.DisplayVersion));
+            public override CommonPackageId LinkedPackage => GetExactVersion(this.DisplayVersion) is not string v ? null : new CommonPackageId(this.DisplayName, PypiVersion.Parse(v));
+
+            private static string GetExactVersion(string spec)
+            {
+                if (spec == null)
+                    return null;
+                var v = spec.Trim().TrimStart('(').TrimEnd(')').Trim();
+                if (v.StartsWith("=="))
+                    v = v.Substring(2).Trim();
+                else if (v.Length == 0 || !char.IsDigit(v[0]))
+                    return null;
+                if (v.Length == 0 || v.IndexOfAny([',', ';', ' ', '*', '<', '>', '=', '!', '~', '[']) >= 0)
+                    return null;
+                return v;
+            }
         }
         /// <summary>
         /// Gets metadata about the package.
