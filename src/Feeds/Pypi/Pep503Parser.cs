@@ -111,7 +111,8 @@ internal static class Pep503Parser
         }
     }
     /// <summary>
-    /// Yields only quoted name="value" pairs. Anything else, such as an unquoted value or a bare
+    /// Yields quoted name="value" pairs, and a bare attribute at the very end with an empty value.
+    /// Anything else, such as an unquoted value or a bare
     /// attribute followed by another name, ends parsing, and the attributes after it are lost.
     /// </summary>
     private static IEnumerable<HtmlAttribute> ParseAttributes(ReadOnlyMemory<byte> data)
@@ -196,6 +197,11 @@ internal static class Pep503Parser
                     break;
             }
         }
+
+        if (state == 2)
+            yield return new(nameStartIndex, data.Length - nameStartIndex, data.Length, 0);
+        else if (state == 1)
+            yield return new(nameStartIndex, nameLength, data.Length, 0);
     }
 
     public readonly record struct Anchor(string Href, string Content, string? RequiresPython = null, string? Yanked = null);
