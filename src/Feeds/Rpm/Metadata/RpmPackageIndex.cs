@@ -171,14 +171,15 @@ internal sealed class RpmPackageIndex
         if (this.index.TryGetValue(tag, out var entry))
         {
             var entryData = this.GetEntryData(entry);
+            var elementSize = entry.Type == IndexEntryType.Int16 ? 2 : 4;
             // Checked in ulong so a count near uint.MaxValue cannot overflow. This runs before the
             // type check, so an oversized Null entry throws instead of returning null.
-            if ((ulong)entry.Count * 4 > (ulong)entryData.Length)
+            if ((ulong)entry.Count * (ulong)elementSize > (ulong)entryData.Length)
             {
                 throw new InvalidDataException("RPM header array count exceeds the available data.");
             }
 
-            var buffer = entryData[..((int)entry.Count * 4)];
+            var buffer = entryData[..((int)entry.Count * elementSize)];
             if (entry.Type == IndexEntryType.Null)
             {
                 return null;
@@ -191,7 +192,14 @@ internal sealed class RpmPackageIndex
             var results = new uint[(int)entry.Count];
             // Stored values are big-endian, so only a big-endian host can reinterpret the bytes
             // directly.
-            if (BitConverter.IsLittleEndian)
+            if (entry.Type == IndexEntryType.Int16)
+            {
+                for (int i = 0; i < results.Length; i++)
+                {
+                    results[i] = BinaryPrimitives.ReadUInt16BigEndian(buffer[(i * 2)..]);
+                }
+            }
+            else if (BitConverter.IsLittleEndian)
             {
                 for (int i = 0; i < results.Length; i++)
                 {
