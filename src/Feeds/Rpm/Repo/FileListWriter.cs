@@ -10,7 +10,7 @@ namespace Privobex.AlreFen.Feeds.Rpm.Repo
         private const string FileListsNS = "http://linux.duke.edu/metadata/filelists";
 
         public FileListWriter(int packageCount)
-            : base(packageCount * 16 * 10124)
+            : base(packageCount * 16 * 1024)
         {
             this.WriteRoot(packageCount);
         }
