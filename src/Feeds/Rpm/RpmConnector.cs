@@ -87,9 +87,11 @@ public sealed class RpmConnector : StandardCanonicalConnector<FullRpmVersion>, I
         RpmConnectorIndex? index = await this.GetAndUpdateIndexAsync().ConfigureAwait(false);
         try
         {
-            // A null maxCount means no limit and is passed as int.MaxValue; skip is not applied
-            // here.
-            foreach (var p in index.SearchPackages(query!, maxCount ?? int.MaxValue))
+            // A null maxCount means no limit and is passed as int.MaxValue; skipped results are
+            // fetched and then dropped.
+            int toSkip = skip ?? 0;
+            int limit = maxCount.HasValue ? (int)Math.Min((long)maxCount.Value + toSkip, int.MaxValue) : int.MaxValue;
+            foreach (var p in index.SearchPackages(query!, limit).Skip(toSkip))
                 yield return new XmlPackageData(p, this);
         }
         finally
@@ -302,11 +304,11 @@ public sealed class RpmConnector : StandardCanonicalConnector<FullRpmVersion>, I
 
                 string? version = (string?)entry.Attribute("ver");
                 string? release = (string?)entry.Attribute("rel");
-                // A dependency gets a version only when both ver and rel are present, and its
-                // epoch is always 0 here; otherwise it stays unversioned.
+                // A dependency gets a version whenever ver is present, with rel optional and a
+                // missing epoch treated as 0; otherwise it stays unversioned.
                 FullRpmVersion? evr = null;
-                if (!string.IsNullOrEmpty(version) && !string.IsNullOrEmpty(release))
-                    evr = new FullRpmVersion(version, release, 0);
+                if (!string.IsNullOrEmpty(version))
+                    evr = new FullRpmVersion(version, release, (uint?)entry.Attribute("epoch") ?? 0);
 
                 yield return new RpmItemInfo((string?)entry.Attribute("name")!, itemFlag, false, evr);
             }
