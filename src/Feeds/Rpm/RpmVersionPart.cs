@@ -138,8 +138,17 @@ namespace Privobex.AlreFen.Feeds.Rpm
             // The integer comparison applies only when both segments are numeric. A null segment
             // fails to parse, so it falls through to the ordinal comparison, where null sorts
             // lowest.
-            if (BigInteger.TryParse(s1, out var bi1) && BigInteger.TryParse(s2, out var bi2))
+            var isNumeric1 = BigInteger.TryParse(s1, out var bi1);
+            var isNumeric2 = BigInteger.TryParse(s2, out var bi2);
+            if (isNumeric1 && isNumeric2)
                 return bi1.CompareTo(bi2);
+
+            // A numeric segment sorts above an alphabetic one.
+            if (isNumeric1 && s2 is not null)
+                return 1;
+
+            if (isNumeric2 && s1 is not null)
+                return -1;
 
             // Math.Sign normalizes the result to -1, 0 or 1, because CompareOrdinal can return any
             // magnitude.
