@@ -55,6 +55,8 @@ namespace Privobex.AlreFen.Feeds.RubyGems
             // Uses the given version if there is one, otherwise looks up the version that matches
             // the gem's name, version and platform.
             var version = this.gemVersion ?? await this.Feed.TryGetGemVersionAsync(this.gem.Name, this.gem.Version, this.gem.Platform).ConfigureAwait(false);
+            if (version == null)
+                return new CommonPackageMetadata { AdditionalProperties = this.GetProperties() };
             return new CommonPackageMetadata
             {
                 Downloads = version.DownloadCount,
