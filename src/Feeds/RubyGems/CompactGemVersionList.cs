@@ -61,12 +61,19 @@ public sealed class CompactGemVersionList(string name, ImmutableSortedSet<RubyGe
             return false;
 
         var builder = ImmutableSortedSet.CreateBuilder<RubyGemVersion>();
-        // A version that fails to parse throws instead of returning false, and so does a checksum
-        // that is not hex.
-        foreach (var v in tokens[1].Split(','))
-            builder.Add(RubyGemVersion.Parse(v));
+        // A version that fails to parse, or a checksum that is not hex, gives false.
+        try
+        {
+            foreach (var v in tokens[1].Split(','))
+                builder.Add(RubyGemVersion.Parse(v));
 
-        value = new CompactGemVersionList(tokens[0], builder.ToImmutable(), Convert.FromHexString(tokens[2]));
+            value = new CompactGemVersionList(tokens[0], builder.ToImmutable(), Convert.FromHexString(tokens[2]));
+        }
+        catch (Exception e) when (e is FormatException or ArgumentException or OverflowException)
+        {
+            value = null;
+            return false;
+        }
         return true;
     }
 
