@@ -38,8 +38,8 @@ public interface ISlimRubyGemVersionInfo : IStandardPackageMetadata
     PackageLicenseDeclaration IStandardPackageMetadata.GetLicenseDeclaration()
         => this.Licenses.Any() ? new PackageLicenseDeclaration.Spdx([.. this.Licenses]) : new PackageLicenseDeclaration.None();
     /// <summary>
-    /// The "!" hides a null Platform. Uri.EscapeDataString throws ArgumentNullException when
-    /// Platform is null, which LocalRubyGemVersionInfo allows when the qualifier has no platform.
+    /// The platform qualifier is left empty when Platform is null, which LocalRubyGemVersionInfo
+    /// allows when the qualifier has no platform.
     /// </summary>
-    PackageVersionId IStandardPackageMetadata.PUrl => new(new PackageNameId("gem", this.Name), this.Version.ToString(), "platform=" + Uri.EscapeDataString(this.Platform!));
+    PackageVersionId IStandardPackageMetadata.PUrl => new(new PackageNameId("gem", this.Name), this.Version.ToString(), this.Platform is null ? string.Empty : "platform=" + Uri.EscapeDataString(this.Platform));
 }
