@@ -36,8 +36,8 @@ namespace Privobex.AlreFen.Feeds.RubyGems
                 throw new ArgumentNullException(nameof(s));
 
             // Splits into at most three parts, so any further hyphens stay inside the last
-            // segment. A string with no hyphen leaves one segment, and segments[0] below then
-            // throws.
+            // segment. A string with no hyphen leaves one segment, which is then taken as the OS
+            // with no cpu.
             var segments = s.Split(['-'], 3).ToList();
             var cpu = segments[0];
             segments.RemoveAt(0);
@@ -52,7 +52,9 @@ namespace Privobex.AlreFen.Feeds.RubyGems
             if (segments.Count == 2 && CommandLine.IsMatch(segments[1]))
                 return new RubyGemPlatform(cpu, segments[0], segments[1]);
 
-            var os = segments[0];
+            var os = segments.Count > 0 ? segments[0] : cpu;
+            if (segments.Count == 0)
+                cpu = null!;
             string? version = null;
             // Otherwise the second part names both the OS and its version, as in "darwin10".
             ParseOS(ref os, ref version, ref cpu!);
