@@ -68,6 +68,7 @@ namespace Privobex.AlreFen.Feeds.RubyGems
             // give different dates.
             this.CreatedDate = string.IsNullOrWhiteSpace(document.Scalar("date")) ? DateTimeOffset.Now : DateTimeOffset.Parse(document.Scalar("date")!);
             this.Description = document.Scalar("description");
+            this.Homepage = document.Scalar("homepage");
             this.Summary = document.Scalar("summary") ?? "";
             this.RubyForgeProject = document.Scalar("rubyforge_project");
             this.RubyGemsVersion = document.Scalar("rubygems_version");
