@@ -332,7 +332,7 @@ internal static class RubyMarshal
 			if (n == 1) return reader.ReadByte();
 			if (n == 0xFF) return -(byte)(-reader.ReadByte());
 			if (n == 2) return reader.ReadUInt16();
-			if (n == 0xFE) return reader.ReadInt16();
+			if (n == 0xFE) return reader.ReadUInt16() - 0x10000;
 
 			if (n == 3)
 			{
@@ -346,14 +346,14 @@ internal static class RubyMarshal
 				n = reader.ReadByte();
 				var n1 = reader.ReadByte();
 				var n2 = reader.ReadByte();
-				return -(((n2 << 16) | (n1 << 8) | n) + 1);
+				return ((n2 << 16) | (n1 << 8) | n) - (1 << 24);
 			}
 
 			if (n == 4)
 				return reader.ReadInt32();
 
 			if (n == 0xFC)
-				return -(reader.ReadInt32() + 1);
+				return reader.ReadInt32();
 
 			// Single-byte forms hold the value offset by 5. For example, 0x0A reads as 10 - 5 = 5,
 			// and 0xF6 (sbyte -10) reads as -10 + 5 = -5. Bytes 1 to 4 and -1 to -4 are length
@@ -523,10 +523,10 @@ internal static class RubyMarshal
 		}
 		private Dictionary<string, object?> ReadVariables(BinaryReader reader)
 		{
-			// The negative and remaining-length checks in ReadLength also cap the dictionary's
-			// initial capacity.
+			// The dictionary grows as entries are read instead of allocating the declared count
+			// up front.
 			var count = ReadLength(reader);
-			var list = new Dictionary<string, object?>(count);
+			var list = new Dictionary<string, object?>();
 
 			for (int i = 0; i < count; i++)
 			{
@@ -670,7 +670,7 @@ internal static class RubyMarshal
 				this.writer.Write(bytes);
 			}
 
-			if (variables.Count > 0)
+			if (variables.Count > 0 || type == 'o')
 			{
 				this.WriteLong(variables.Count);
 
@@ -751,8 +751,9 @@ internal static class RubyMarshal
 			this.symbols.Add(symbol, this.symbols.Count);
 
 			this.WriteByte(':');
-			this.WriteLong(symbol.Length);
-			this.writer.Write(PrivobexLib.UTF8Encoding.GetBytes(symbol));
+			var symbolBytes = PrivobexLib.UTF8Encoding.GetBytes(symbol);
+			this.WriteLong(symbolBytes.Length);
+			this.writer.Write(symbolBytes);
 		}
 		/// <summary>
 		/// Small values are one byte: 0 is 0x00, 5 is 0x0A, and -5 is 0xF6. 200 becomes 01 C8, and
@@ -808,6 +809,7 @@ internal static class RubyMarshal
 			}
 			else
 			{
+				this.WriteByte(252);
 				this.writer.Write(value);
 			}
 		}
