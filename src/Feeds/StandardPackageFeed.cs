@@ -241,6 +241,9 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
         ArgumentNullException.ThrowIfNull(packageId);
         ArgumentNullException.ThrowIfNull(status);
 
+        if (status.DoNothing)
+            return;
+
         var version = packageId.Version;
         using var db = new DB.Context();
         await db.BeginTransactionAsync(IsolationLevel.ReadCommitted, cancellationToken).ConfigureAwait(false);
