@@ -79,6 +79,8 @@ namespace Privobex.AlreFen.Feeds
                     // All sources share a single 30-second budget through this token; a
                     // cancellation is swallowed below so the stored vulnerabilities are still
                     // read.
+                    try
+                    {
                     using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
                     {
                         var vulnerabilityContext = new VulnerabilitySourceContext(this.FeedType, packageGroup, packageName, packageVersion, cts.Token);
@@ -109,9 +111,13 @@ namespace Privobex.AlreFen.Feeds
                         {
                         }
                     }
-                    // This must run on every path out of the block above, including cancellation,
-                    // or callers awaiting the cached task would wait until the entry expires.
-                    tcs.SetResult(null);
+                    }
+                    finally
+                    {
+                        // This must run on every path out of the block above, including cancellation,
+                        // or callers awaiting the cached task would wait until the entry expires.
+                        tcs.SetResult(null);
+                    }
                 }
                 else
                 {
