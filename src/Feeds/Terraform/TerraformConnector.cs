@@ -313,12 +313,12 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
                 break;
 
             var nextUrlStr = nextUrlEl.GetString();
-            if (string.IsNullOrEmpty(nextUrlStr) || !nextUrlStr.StartsWith(this.ConnectorUrl))
+            if (string.IsNullOrEmpty(nextUrlStr) || !Uri.TryCreate(new Uri(resolvedUrl), nextUrlStr, out var nextUri) || !nextUri.AbsoluteUri.StartsWith(this.ConnectorUrl))
                 break;
 
-            // Paging only follows next_url values under the connector URL; the remainder is made
-            // relative again so ResolveModuleUrlAsync prefixes the discovered module base.
-            url = nextUrlStr[this.ConnectorUrl.Length..].TrimStart('/');
+            // Paging only follows next_url values under the connector URL; relative values are
+            // resolved against the current page URL and passed on as absolute URLs.
+            url = nextUri.AbsoluteUri;
         }
     }
 
