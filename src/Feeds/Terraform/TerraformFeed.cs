@@ -82,8 +82,8 @@ public sealed class TerraformFeed(Data.Tables.Feeds f, Data.DB.Context? external
         string? IStandardCanonicalPackageMetadata.Summary => this.Manifest.Summary;
         FormattedText? IStandardCanonicalPackageMetadata.Description => null;
         /// <summary>
-        /// Wraps the readme as Markdown even when the manifest holds no readme.
+        /// Wraps the readme as Markdown, or gives null when the manifest holds no readme.
         /// </summary>
-        FormattedText? ITerraformModule.Readme => new(this.Manifest.Readme, TextFormat.Markdown);
+        FormattedText? ITerraformModule.Readme => this.Manifest.Readme is null ? null : new FormattedText(this.Manifest.Readme, TextFormat.Markdown);
     }
 }
