@@ -246,7 +246,7 @@ namespace Privobex.AlreFen.Feeds.Universal
                 {
                     try
                     {
-                        searchTasks.Add(connector.SearchAsync(searchTerm));
+                        searchTasks.Add(IgnoreConnectorFailureAsync(connector.SearchAsync(searchTerm)));
                     }
                     catch { }
                 }
@@ -614,7 +614,10 @@ namespace Privobex.AlreFen.Feeds.Universal
         public async Task<UniversalPackageMetadata?> GetPackageMetadataAsync(string packageId, string packageVersion, string packageGroup)
         {
             var packages = await Universal_GetPackageVersionsAsync(this.FeedId, packageGroup, packageId, packageVersion).ConfigureAwait(false);
-            return new UniversalPackageMetadata(packages.FirstOrDefault());
+            var row = packages.FirstOrDefault();
+            if (row == null)
+                return null;
+            return new UniversalPackageMetadata(row);
         }
         public override async Task<PackageFileInfo?> GetPackageFileAsync(string packageId, string packageVersion, string packageGroup, string filePath)
         {
@@ -646,6 +649,18 @@ namespace Privobex.AlreFen.Feeds.Universal
                 return null;
 
             return new UniversalFeed(f);
+        }
+
+        private static async Task<IList<UniversalPackageInfo>> IgnoreConnectorFailureAsync(Task<IList<UniversalPackageInfo>> task)
+        {
+            try
+            {
+                return await task.ConfigureAwait(false);
+            }
+            catch
+            {
+                return Array.Empty<UniversalPackageInfo>();
+            }
         }
 
         private static bool HasParentSegment(string? value)
