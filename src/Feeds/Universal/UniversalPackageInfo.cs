@@ -220,6 +220,7 @@ namespace Privobex.AlreFen.Feeds.Universal
                 this.Name = p1.Name;
                 this.Title = p1.Title;
                 this.Description = p1.Description;
+                this.ShortDescription = p1.ShortDescription;
                 // When the versions compare equal, or p1 is not greater, p2's latest version is
                 // taken.
                 this.LatestVersion = p1.LatestVersion > p2.LatestVersion ? p1.LatestVersion : p2.LatestVersion;
