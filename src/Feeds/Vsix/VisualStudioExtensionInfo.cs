@@ -116,7 +116,7 @@ public sealed class VisualStudioExtensionInfo : IStandardPackageMetadata, IWebho
     public Task<object?> GetPropertyAsync(string name, CancellationToken cancellationToken)
     {
         if (string.Equals(name, "Tags", StringComparison.OrdinalIgnoreCase))
-            return Task.FromResult<object?>(string.Join(", ", this.Tags));
+            return Task.FromResult<object?>(string.Join(", ", this.Tags ?? Enumerable.Empty<string>()));
 
         // Other names are resolved by reflection over public properties. An unknown name yields
         // null, and values are returned as strings.
