@@ -133,6 +133,7 @@ public sealed class VsixConnector : StandardCanonicalConnector<VsixVersion>, ISt
     public async IAsyncEnumerable<IVsixPackage> SearchPackagesAsync(string? query = null, int? maxCount = null, int? skip = null, [EnumeratorCancellation]CancellationToken cancellationToken = default)
     {
         var xml = await this.GetAtomFeedAsync().ConfigureAwait(false);
+        int skipped = 0, returned = 0;
 
         foreach (var entry in xml.Descendants(AtomNamespace + "entry"))
         {
@@ -146,6 +147,16 @@ public sealed class VsixConnector : StandardCanonicalConnector<VsixVersion>, ISt
             if (!this.IsPackageIncluded(package.Name))
                 continue;
 
+            if (skipped < (skip ?? 0))
+            {
+                skipped++;
+                continue;
+            }
+
+            if (maxCount.HasValue && returned >= maxCount.Value)
+                yield break;
+
+            returned++;
             yield return package;
         }
     }
