@@ -185,12 +185,25 @@ namespace Privobex.AlreFen.Maven
             }
         }
 
+        private int ReadFully(byte[] buffer, int count)
+        {
+            int total = 0;
+            while (total < count)
+            {
+                int read = this.stream.Read(buffer, total, count - total);
+                if (read <= 0)
+                    break;
+                total += read;
+            }
+            return total;
+        }
+
         private ushort ReadUInt16()
         {
             // The shared 8-byte buffer makes these readers unsafe for use from several threads at
             // once.
             byte[] buffer = this.buffer;
-            int num = this.stream.Read(buffer, 0, 2);
+            int num = this.ReadFully(buffer, 2);
             if (num < 2)
                 throw new EndOfStreamException();
             // All integers are big-endian. For example, the bytes 0x01 0x02 give 258.
@@ -200,7 +213,7 @@ namespace Privobex.AlreFen.Maven
         private int ReadInt32()
         {
             byte[] buffer = this.buffer;
-            int num = this.stream.Read(buffer, 0, 4);
+            int num = this.ReadFully(buffer, 4);
             if (num < 4)
                 throw new EndOfStreamException();
             return (int)buffer[0] << 24 | (int)buffer[1] << 16 | (int)buffer[2] << 8 | (int)buffer[3];
