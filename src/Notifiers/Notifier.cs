@@ -178,7 +178,7 @@ public abstract class Notifier : ILogSink
             return this.ConditionAdvanced;
 
         if (this.ConditionVulnScore is not null)
-            return $"$Compare($VulnerabilityScore,>=,{this.ConditionVulnScore})";
+            return $"$Compare($VulnerabilityScore,>=,{this.ConditionVulnScore.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)})";
 
         // Both patterns must match; each wildcard is anchored, so "1.*" matches "1.0" but not
         // "11.0".
