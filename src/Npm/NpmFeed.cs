@@ -80,8 +80,9 @@ namespace Privobex.AlreFen.Npm
             if (string.IsNullOrEmpty(registryUrl))
             {
                 // With no registry given, each connector is tried in order and the first one that
-                // succeeds wins. Every failure is swallowed, so if all connectors fail the method
-                // returns without installing anything and without reporting an error.
+                // succeeds wins. If no connector succeeds, an exception carrying the last failure
+                // is thrown.
+                Exception lastError = null;
                 foreach (var c in this.Connectors)
                 {
                     try
@@ -89,12 +90,13 @@ namespace Privobex.AlreFen.Npm
                         this.PullPackage(packageName, packageVersion, c.RegistryUrl);
                         return;
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        lastError = ex;
                     }
                 }
 
-                return;
+                throw new InvalidOperationException("Package could not be pulled from any connector.", lastError);
             }
 
             var metadata = NpmRegistryClient.DownloadPackageMetadata(registryUrl, packageName, packageVersion);
@@ -280,16 +282,21 @@ namespace Privobex.AlreFen.Npm
             {
                 var allows = connector.AllowFilters;
                 // The search term is added as an extra allow pattern matching any name that
-                // contains it, so the database does the filtering for connector packages.
+                // contains it; because that can widen existing allow filters, names are also
+                // checked against the term below.
                 if (!string.IsNullOrWhiteSpace(searchTerm))
                     allows = allows.Union(new[] { "*" + searchTerm + "*" });
 
-                // maxResults limits each connector query separately; the overall limit is applied
-                // again after the merge.
-                var connectedPackages = StoredProcs.NpmConnectors_GetPackages(connector.NpmConnectorId, GetFilterCsv(allows), GetFilterCsv(connector.DenyFilters), since, maxResults).Enumerate();
+                // Without a search term, maxResults limits each connector query separately; the
+                // overall limit is applied again after the merge.
+                var connectedPackages = StoredProcs.NpmConnectors_GetPackages(connector.NpmConnectorId, GetFilterCsv(allows), GetFilterCsv(connector.DenyFilters), since, string.IsNullOrWhiteSpace(searchTerm) ? maxResults : null).Enumerate();
 
                 foreach (var p in connectedPackages)
-                    packages.Add(new NpmPackage(p));
+                {
+                    var np = new NpmPackage(p);
+                    if (string.IsNullOrWhiteSpace(searchTerm) || np.Name.IndexOf(searchTerm, StringComparison.OrdinalIgnoreCase) >= 0)
+                        packages.Add(np);
+                }
             }
 
             return packages
