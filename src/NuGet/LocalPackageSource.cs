@@ -58,6 +58,7 @@ namespace Privobex.AlreFen.NuGet
             if (options.OrderBy != null && options.OrderBy.Length > 0)
                 query = query.ApplyODataOrderBy(options.OrderBy);
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? query.Count() : 0;
             if (options.Skip != null)
                 query = query.Skip(options.Skip.Value);
 
@@ -65,7 +66,7 @@ namespace Privobex.AlreFen.NuGet
                 query = query.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return new CheckedQueryResults<AlreFenFeedPackage>(query, query.Count());
+                return new CheckedQueryResults<AlreFenFeedPackage>(query, options.InlineCount == InlineCountMode.AllPages ? totalCount : query.Count());
             else
                 return new CheckedQueryResults<AlreFenFeedPackage>(query);
         }
@@ -100,11 +101,12 @@ namespace Privobex.AlreFen.NuGet
             if (options.OrderBy != null && options.OrderBy.Length > 0)
                 query = query.ApplyODataOrderBy(options.OrderBy);
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? query.Count() : 0;
             if (options.Skip != null) query = query.Skip(options.Skip.Value);
             if (options.Top != null) query = query.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return new CheckedQueryResults<AlreFenFeedPackage>(query, query.Count());
+                return new CheckedQueryResults<AlreFenFeedPackage>(query, options.InlineCount == InlineCountMode.AllPages ? totalCount : query.Count());
             else
                 return new CheckedQueryResults<AlreFenFeedPackage>(query);
         }
@@ -185,13 +187,14 @@ namespace Privobex.AlreFen.NuGet
 
             // Skip and Take come after filtering and ordering, so paging counts only rows that
             // passed every filter.
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? filteredPackages.Count() : 0;
             if (options.Skip.HasValue) filteredPackages = filteredPackages.Skip(options.Skip.Value);
             if (options.Top.HasValue) filteredPackages = filteredPackages.Take(options.Top.Value);
 
-            // With AllPages or CountOnly the count is taken after Skip and Take, so it counts the
-            // current page, not the whole result.
+            // With AllPages the count is taken before Skip and Take, so it counts the whole
+            // result; with CountOnly alone it counts the current page.
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return new CheckedQueryResults<AlreFenFeedPackage>(filteredPackages, filteredPackages.Count());
+                return new CheckedQueryResults<AlreFenFeedPackage>(filteredPackages, options.InlineCount == InlineCountMode.AllPages ? totalCount : filteredPackages.Count());
             else
                 return new CheckedQueryResults<AlreFenFeedPackage>(filteredPackages);
         }
@@ -210,11 +213,12 @@ namespace Privobex.AlreFen.NuGet
             if (!string.IsNullOrEmpty(options.OrderBy))
                 query = query.ApplyODataOrderBy(options.OrderBy);
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? query.Count() : 0;
             if (options.Skip.HasValue) query = query.Skip(options.Skip.Value);
             if (options.Top.HasValue) query = query.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return new CheckedQueryResults<AlreFenFeedPackage>(query, query.Count());
+                return new CheckedQueryResults<AlreFenFeedPackage>(query, options.InlineCount == InlineCountMode.AllPages ? totalCount : query.Count());
             else
                 return new CheckedQueryResults<AlreFenFeedPackage>(query);
         }
@@ -305,8 +309,8 @@ namespace Privobex.AlreFen.NuGet
                     if (string.Equals(prop, "Version", StringComparison.OrdinalIgnoreCase))
                     {
                         // Only * is a wildcard; every other character is escaped. The pattern is
-                        // not anchored, so "1.*" also matches "11.0".
-                        if (Regex.IsMatch(p.Version.ToString(), Regex.Escape(quotedVal).Replace("\\*", ".*")))
+                        // anchored, so "1.*" does not match "11.0".
+                        if (Regex.IsMatch(p.Version.ToString(), "^" + Regex.Escape(quotedVal).Replace("\\*", ".*") + "$"))
                             continue;
 
                         return false;
