@@ -116,7 +116,7 @@ namespace Privobex.AlreFen.OData
             else if (property.PropertyValue is bool)
                 writer.Write((bool)property.PropertyValue ? "true" : "false");
             else if (property.PropertyValue is DateTime)
-                writer.Write(HttpUtility.JavaScriptStringEncode(string.Format("\\/Date({0}+0)\\/", ((DateTime)property.PropertyValue).Ticks), true));
+                writer.Write(string.Format("\"\\/Date({0}+0)\\/\"", ((DateTime)property.PropertyValue - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerMillisecond));
             else if (property.PropertyValue is SemanticVersion)
                 writer.Write(HttpUtility.JavaScriptStringEncode(((SemanticVersion)property.PropertyValue).OriginalString, true));
             else
