@@ -215,10 +215,9 @@ public sealed partial class PackageNameId : IEquatable<PackageNameId>
         }
         else
         {
-            // Without a group the name is kept unescaped-as-is, unlike the grouped branch which
-            // unescapes both parts.
+            // Without a group only the name is unescaped.
             group = null;
-            name = pathAndQuery.ToString();
+            name = Uri.UnescapeDataString(pathAndQuery.ToString());
         }
 
         namid = new PackageNameId(type, name, group);
