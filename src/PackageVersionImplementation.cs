@@ -115,7 +115,11 @@ public sealed partial class PackageVersion<TVersion> : PackageVersion, IParsable
     public int CompareTo(PackageVersion<TVersion>? other)
     {
         // An unspecified other always sorts lower, so real versions rank above it.
-        if(other is null || other.IsUnspecified)
+        if(other is null)
+            return 1;
+        if(this.IsUnspecified)
+            return other.IsUnspecified ? 0 : -1;
+        if(other.IsUnspecified)
             return 1;
 
         // When either side failed to parse, both fall back to case-insensitive text order, e.g.
@@ -168,7 +172,7 @@ public sealed partial class PackageVersion<TVersion> : PackageVersion, IParsable
 
     public override int CompareTo(PackageVersion? other)
     {
-        if(other is null || other.IsUnspecified)
+        if(other is null || other.IsUnspecified && !this.IsUnspecified)
             return 1;
 
         // Versions of different ecosystems cannot be ordered against each other.
