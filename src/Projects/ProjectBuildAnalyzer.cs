@@ -68,7 +68,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
 
             if (packageFeed != null)
             {
-                feed = Feed.GetFeed(packageFeed.Feed_Id);
+                feed = this.GetFeed(packageFeed.Feed_Id.Value);
                 // don't bother with vulnerabilities if disabled on feed
                 vulnsEnabled = feed?.SupportsVulnerabilities == true && feed.FeedConfig.VulnerabilitiesEnabled;
                 
