@@ -35,9 +35,9 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
                 // enumeration.
                 var semver = SemanticVersion2.Parse(package.Version_Text);
                 var packageUsages = this.Feed.GetPackageUsage(null, package.Chart_Name, package.Version_Text);
-                // Any usage whose status code is not "R" marks the chart; this flag is passed as
-                // isUnreferenced.
-                var usageIndicator = packageUsages.Any(u => u.PackageStatus_Code != "R");
+                // The chart is marked only when no usage has a status code other than "R"; this
+                // flag is passed as isUnreferenced.
+                var usageIndicator = !packageUsages.Any(u => u.PackageStatus_Code != "R");
 
                 yield return new TinyPackageInfo(
                     id: package.Chart_Name,
