@@ -27,6 +27,7 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
         private InstancePool<string> groups = new InstancePool<string>();
         private InstancePool<string> names = new InstancePool<string>();
         private InstancePool<string> versions = new InstancePool<string>();
+        private readonly object syncLock = new object();
         /// <summary>
         /// Keyed by package identity with case-insensitive comparison. A package seen twice
         /// overwrites its own entry rather than adding a second one.
@@ -52,9 +53,12 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
                 var package = await this.ValidateMetadataAsync(packageStream).ConfigureAwait(false);
                 this.LogDebug($"Package validated as {package.ToString()}.");
 
-                // The indexer assignment tolerates duplicates. Unlike the NuGet index, this
-                // dictionary is written without a lock.
-                this.validatedPackages[package] = package;
+                // The indexer assignment tolerates duplicates. As in the NuGet index, this
+                // dictionary is written under a lock.
+                lock (this.syncLock)
+                {
+                    this.validatedPackages[package] = package;
+                }
 
                 Interlocked.Increment(ref this.packagesProcessed);
 
@@ -167,11 +171,14 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
                 PackageHash_Length: packageStream.Length
             ).ConfigureAwait(false);
 
-            return new ValidatedPackage(
-                this.groups.Intern(id.Scope),
-                this.names.Intern(id.Name),
-                this.versions.Intern(version.ToString())
-            );
+            lock (this.syncLock)
+            {
+                return new ValidatedPackage(
+                    this.groups.Intern(id.Scope),
+                    this.names.Intern(id.Name),
+                    this.versions.Intern(version.ToString())
+                );
+            }
         }
 
         /// <summary>
