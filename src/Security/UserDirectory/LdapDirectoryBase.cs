@@ -117,14 +117,15 @@ namespace Privobex.AlreFen.Security.UserDirectory
                 string[] strEntries = LdapSplitRegex.Split(strLine);
                 foreach (string strEntry in strEntries)
                 {
-                    // Only parts whose key is exactly "CN" are kept; a name with '=' in it keeps
-                    // just the text before the next '='.
+                    // Only the first part is read, and kept when its key is exactly "CN"; a name
+                    // with '=' in it keeps just the text before the next '='.
                     string[] strKeyValue = strEntry.Split('=');
                     if (strKeyValue[0] == "CN")
                     {
                         var val = Unescape(strKeyValue[1]);
                         groups.Add(val);
                     }
+                    break;
                 }
             }
 
