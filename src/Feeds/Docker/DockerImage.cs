@@ -44,10 +44,9 @@ namespace Privobex.AlreFen.Feeds.Docker
         public DockerImageId ContainerId { get; private set; }
         public string DockerVersion { get { return (string)this.json.Property("docker_version"); } }
         /// <summary>
-        /// Throws if "container_config" is absent, since the property is dereferenced; a non-object
-        /// value gives a null argument, which throws too.
+        /// Null if "container_config" is absent or is not an object.
         /// </summary>
-        public DockerContainerConfig ContainerConfig { get { return new DockerContainerConfig(this.json.Property("container_config").Value as JObject); } }
+        public DockerContainerConfig ContainerConfig { get { return this.json.Property("container_config")?.Value is JObject config ? new DockerContainerConfig(config) : null; } }
         public long? Size { get; private set; }
 
         private static ArgumentException GetBadPropertyException(string propertyName)
