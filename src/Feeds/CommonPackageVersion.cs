@@ -60,10 +60,9 @@ namespace Privobex.AlreFen.Feeds
         public string ToNormalizedUniqueString() => this.RawVersion?.ToNormalizedUniqueString() ?? string.Empty;
 
         /// <summary>
-        /// These interface members go straight to the raw version without the null checks above, so
-        /// they throw on an invalid instance.
+        /// An invalid instance follows the null rules above instead of going to the raw version.
         /// </summary>
-        public int CompareTo(IComparablePackageVersion other) => this.RawVersion.CompareTo(other);
-        public bool Equals(IComparablePackageVersion other) => this.RawVersion.Equals(other);
+        public int CompareTo(IComparablePackageVersion other) => other is CommonPackageVersion c ? Compare(this, c) : this.RawVersion?.CompareTo(other) ?? (other == null ? 0 : -1);
+        public bool Equals(IComparablePackageVersion other) => other is CommonPackageVersion c ? Equals(this, c) : this.RawVersion?.Equals(other) ?? (other == null);
     }
 }
