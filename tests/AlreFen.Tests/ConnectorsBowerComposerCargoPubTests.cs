@@ -79,6 +79,8 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
 
         var remote = feed.TryGetPackage("jquery-lite");
         Assert.Equal((registry.Url + "jquery-lite.zip", false), (remote!.RepositoryUrl, remote.IsLocal));
+        // a name the registry answers with 404 is no package, not an error
+        Assert.Null(feed.TryGetPackage("missing-lite"));
 
         using var down = NewFeedWithConnector<BowerFeed>("Bower", Unreachable);
         output.WriteLine("unreachable: " + Assert.ThrowsAny<Exception>(() => down.Search("lite", 10).ToList()).Message);
