@@ -178,6 +178,26 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         Assert.Contains("P:remote-other\n", apkIndex);
     }
 
+    /// <summary>Blank lines past the one that ends an APKINDEX entry (or opening the index) do not end the reading.</summary>
+    [Fact]
+    public async Task Apk_ConnectorReadsEveryEntryOfAnIndexWithExtraBlankLines()
+    {
+        var root = TempDir();
+        var upstream = NewFeed<ApkFeed>("APK");
+        foreach (var (name, version) in new[] { ("remote-apk", "1.0-r0"), ("remote-other", "2.0-r0") })
+            await upstream.AddPackageAsync(new MemoryStream(FeedTypes3JobTests.Packages.Apk(name, version).Apk));
+        var index = new MemoryStream();
+        await upstream.WriteApkIndexBinaryAsync("x86_64", index);
+        var text = "\n\n" + ReadApkIndex(index.ToArray()).Replace("\n\n", "\n\n\n");
+        File.WriteAllBytes(Path.Combine(root, "APKINDEX.tar.gz"), FeedTypes3JobTests.Packages.TarGz(("APKINDEX", text)));
+        using var server = StandIn.StaticFiles(root);
+        var feed = NewFeedWithConnector<ApkFeed>("APK", server.Url);
+
+        var all = await feed.SearchLatestPackagesAsync(null, 100, true);
+        Assert.Empty(all.Errors);
+        Assert.Equal(["remote-apk", "remote-other"], all.Results.Select(g => g[0].Name).Order());
+    }
+
     /// <summary>A failed index update takes each of these connectors' own error path (the index disposed, the error rethrown) to the feed's search.</summary>
     [Theory]
     [InlineData("Debian2")]
