@@ -35,7 +35,7 @@ internal static class CargoMetadataHelpers
 
     /// <summary>
     /// Turns a JSON value into a plain CLR object for TryGetProperty. Numbers always become double,
-    /// and arrays are read as strings only.
+    /// and array items that are not strings are given as their JSON text.
     /// </summary>
     public static bool TryGetJsonProperty(this JsonElement element, string name, [MaybeNullWhen(false)] out object value)
     {
@@ -51,7 +51,7 @@ internal static class CargoMetadataHelpers
             JsonValueKind.Number => property.GetDouble(),
             JsonValueKind.True => true,
             JsonValueKind.False => false,
-            JsonValueKind.Array => property.EnumerateArray().Select(p => p.GetString()!).ToArray(),
+            JsonValueKind.Array => property.EnumerateArray().Select(p => p.ValueKind == JsonValueKind.String ? p.GetString() : p.ValueKind == JsonValueKind.Null ? null : p.GetRawText()).ToArray(),
             _ => null
         };
 
