@@ -385,6 +385,8 @@ public class FeedTypes2Tests
 
     [Theory]
     [InlineData("1.2", "1.10")]
+    [InlineData("1.0-pre", "1.0")]
+    [InlineData("1.0-a", "1.0-a.b")]
     public void ConanVersion_Orders(string lower, string higher)
         => Assert.True(PackageVersion<ConanVersion>.Parse(lower) < PackageVersion<ConanVersion>.Parse(higher));
 
