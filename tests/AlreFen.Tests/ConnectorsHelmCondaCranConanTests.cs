@@ -176,6 +176,22 @@ public class ConnectorsHelmCondaCranConanTests
         Assert.NotNull(await feed.GetPackageAsync(CranFeed.GetPUrl("newpkg", "2.0")));
     }
 
+    [Fact]
+    public async Task Cran_ConnectorIndexKeepsTheSameVersionUnderEachPath()
+    {
+        var dir = NewDir("cran-paths-");
+        CranRepository(dir, DateTime.UtcNow.AddMinutes(-10), CranSource("rempkg", "1.2.3"));
+        // a binary path lists the same name and version as src/contrib
+        var bin = Directory.CreateDirectory(Path.Combine(dir, "bin", "windows", "contrib", "4.4")).FullName;
+        File.Copy(Path.Combine(dir, "src", "contrib", "PACKAGES.gz"), Path.Combine(bin, "PACKAGES.gz"));
+        using var server = StandIn.StaticFiles(dir);
+        using var feed = NewFeedWithConnector<CranFeed>("CRAN", server.Url, new ConnectorConfig { CondaMinCachePeriod = 0 }, cacheConnectors: true);
+        var connector = (CranConnector)feed.Connectors.Single();
+
+        Assert.Equal("rempkg", Assert.Single(await ToListAsync(connector.GetPackageIndexAsync("src/contrib"))).Name);
+        Assert.Equal("rempkg", Assert.Single(await ToListAsync(connector.GetPackageIndexAsync("bin/windows/contrib/4.4"))).Name);
+    }
+
     // ---- Conda ----
 
     /// <summary>info/index.json and info/about.json of a .tar.bz2 or .conda package.</summary>
