@@ -106,6 +106,9 @@ public class FeedTypes3JobTests
         Assert.Equal("hello3", Assert.Single(all).Name);
         Assert.NotNull(await feed.TryGetPackageVersionAsync("main", "hello3", "amd64", "2.0-1"));
         Assert.Contains("main", feed.ListComponents());
+        // a version that is not stored locally: nothing to delete
+        await ((IBrowsablePackageFeed)feed).DeletePackageAsync(new BrowsablePackageId("main", "hello3:amd64", PackageVersion<DebianVersion>.Parse("9.9-1")), false);
+        Assert.NotNull(await feed.TryGetPackageVersionAsync("main", "hello3", "amd64", "2.0-1"));
 
         var signed = Encoding.ASCII.GetString(feed.Sign(Encoding.UTF8.GetBytes("Suite: stable\n-dash line\n"), false));
         Assert.StartsWith("-----BEGIN PGP SIGNED MESSAGE-----\nHash: SHA512\n\nSuite: stable\n- -dash line\n", signed);
