@@ -285,6 +285,17 @@ public class FeedCoreTests
         Assert.Equal(PolicyRule.Noncompliant, PolicyMan.AnalyzeLicense(licenseId).compliance);
     }
 
+    [Fact]
+    public void Job12_BaseFeedConfigOfATypedFeed_KeepsItsNullableSettings()
+    {
+        Init();
+        var feedId = Feed.CreateNewFeed("npm" + Guid.NewGuid().ToString("N")[..8], "npm");
+        DB.Feeds_SetFeedProperty(feedId, FeedConfiguration_Xml: Persistence.SerializeToPersistedObjectXml(new FeedConfig { LicensesEnabled = true, DeletionRecordRetentionPeriod = 30 }));
+        using var feed = Feed.GetFeed(feedId)!;
+        Assert.True(feed.FeedConfig.LicensesEnabled);
+        Assert.Equal(30, feed.FeedConfig.DeletionRecordRetentionPeriod);
+    }
+
     // ---- job 13: connector core ----
 
     [Fact]
