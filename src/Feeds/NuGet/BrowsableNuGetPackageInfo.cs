@@ -124,7 +124,7 @@ public sealed class BrowsableNuGetPackageInfo : BrowsablePackageInfo<NuGetFeed>
             if (!string.IsNullOrEmpty(extraData.Repository.Type))
                 table.Rows.Add(new StyledTableRow(new B("Type"), extraData.Repository.Type));
             if (!string.IsNullOrEmpty(extraData.Repository.Url))
-                table.Rows.Add(new StyledTableRow(new B("URL"), new A(extraData.Repository.Url, extraData.Repository.Url)));
+                table.Rows.Add(IsWebUrl(extraData.Repository.Url) ? new StyledTableRow(new B("URL"), new A(extraData.Repository.Url, extraData.Repository.Url)) : new StyledTableRow(new B("URL"), extraData.Repository.Url));
             if (!string.IsNullOrEmpty(extraData.Repository.Branch))
                 table.Rows.Add(new StyledTableRow(new B("Branch"), extraData.Repository.Branch));
             if (!string.IsNullOrEmpty(extraData.Repository.Commit))
@@ -138,6 +138,9 @@ public sealed class BrowsableNuGetPackageInfo : BrowsablePackageInfo<NuGetFeed>
         if (!string.IsNullOrWhiteSpace(extraData?.ReleaseNotes))
             yield return TitledText("Release Notes", extraData.ReleaseNotes, TextFormat.PreserveLinebreaks);
     }
+
+    private static bool IsWebUrl(string url) =>
+        Uri.TryCreate(url, UriKind.Absolute, out var u) && (u.Scheme == Uri.UriSchemeHttp || u.Scheme == Uri.UriSchemeHttps);
 
     private IReadOnlyCollection<CommonPackageDependencyGroup> ReadDependencies()
     {
