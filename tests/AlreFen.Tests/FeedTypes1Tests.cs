@@ -238,6 +238,9 @@ public partial class FeedTypes1Tests
         Assert.Equal(System.Security.Cryptography.SHA1.HashData("jar"u8), await feed.GetArtifactHashAsync("com.example", "demo", "1.0.0", ".jar", MavenArtifactHashAlgorithm.SHA1));
         await feed.DeleteArtifactVersionAsync("com.example", "demo", "1.0.0");
         Assert.Equal(["1.1.0"], (await feed.GetAllArtifactVersionsAsync("com.example", "demo"))!.Versions.Select(v => v.ToString()));
+        // a higher version's first file makes it the latest
+        await feed.InstallPackageAsync("com.example", "demo", "1.2.0", ".pom", new MemoryStream(Encoding.UTF8.GetBytes(Pom("1.2.0"))));
+        Assert.Equal("1.2.0", (await feed.GetArtifactAsync("com.example", "demo"))!.LatestVersion!.ToString());
     }
 
     // ---- rules ----
