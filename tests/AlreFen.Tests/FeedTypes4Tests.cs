@@ -100,6 +100,18 @@ public partial class FeedTypes1Tests
     }
 
     [Fact]
+    public async Task Maven2_SnapshotMetadata_LeavesOutLongerVersions()
+    {
+        Init();
+        var feed = NewFeed<Maven2Feed>("Maven2");
+        var name = new PackageNameId(FeedType.Maven2, "demo", "com.example");
+        foreach (var (v, build) in new[] { ("1.2", "1.2-20261201.101010-1"), ("1.2.1", "1.2.1-20261213.111111-2") })
+            await feed.AddPackageAsync(new MemoryStream(Encoding.UTF8.GetBytes(Pom("demo", v + "-SNAPSHOT"))), InstallPackageOptions.Default, new PackageInstallContext { FileName = $"demo-{build}.pom", PUrl = new PackageVersionId(name, build) });
+        var snap = (await feed.GetMetadataXmlForSnapshotsAsync(name, "1.2", includeConnectors: false))!;
+        Assert.Equal("1.2-20261201.101010-1", snap.Descendants("value").Single().Value);
+    }
+
+    [Fact]
     public async Task Pypi_WheelRepackage_StatusAndFileRule()
     {
         Init();
