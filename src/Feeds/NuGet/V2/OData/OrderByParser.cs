@@ -99,15 +99,20 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData
             foreach (var item in SplitOrderBy(orderBy))
             {
                 var isDesc = false;
-                // Only the second word is checked: "Id desc" sorts descending, while any other or
-                // extra word is ignored and the sort stays ascending.
-                var itemParts = item.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (itemParts.Length >= 2 && string.Equals(itemParts[1], "desc", StringComparison.OrdinalIgnoreCase))
-                    isDesc = true;
+                // A trailing "asc" or "desc" word sets the direction; the text before it is the
+                // expression, which may itself contain spaces.
+                var itemText = item;
+                int lastSpace = itemText.LastIndexOf(' ');
+                if (lastSpace > 0)
+                {
+                    var direction = itemText.Substring(lastSpace + 1);
+                    isDesc = string.Equals(direction, "desc", StringComparison.OrdinalIgnoreCase);
+                    if (isDesc || string.Equals(direction, "asc", StringComparison.OrdinalIgnoreCase))
+                        itemText = itemText.Substring(0, lastSpace).TrimEnd();
+                }
 
-                // itemParts[0] fails on an empty item, for example from a trailing comma as in
-                // "Id,".
-                FilterExpression filterExpression = ExpressionBuilder.Parse(itemParts[0]);
+                // An empty item, for example from a trailing comma as in "Id,", fails to parse.
+                FilterExpression filterExpression = ExpressionBuilder.Parse(itemText);
                 var innerParameter = Expression.Parameter(typeof(T));
                 var fieldExpression = filterExpression.ConvertToExpression(innerParameter);
 
