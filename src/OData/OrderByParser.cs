@@ -83,13 +83,19 @@ namespace Privobex.AlreFen.OData
             foreach (var s in SplitOrderBy(orderBy))
             {
                 bool descending = false;
-                // "Version desc" gives ["Version", "desc"]; any second word other than desc sorts
-                // ascending, and later words are ignored.
-                var pair = s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (pair.Length >= 2 && string.Equals(pair[1], "desc", StringComparison.OrdinalIgnoreCase))
-                    descending = true;
+                // A trailing "asc" or "desc" word sets the direction; the text before it is the
+                // expression, which may itself contain spaces.
+                var text = s;
+                int lastSpace = text.LastIndexOf(' ');
+                if (lastSpace > 0)
+                {
+                    var direction = text.Substring(lastSpace + 1);
+                    descending = string.Equals(direction, "desc", StringComparison.OrdinalIgnoreCase);
+                    if (descending || string.Equals(direction, "asc", StringComparison.OrdinalIgnoreCase))
+                        text = text.Substring(0, lastSpace).TrimEnd();
+                }
 
-                var filter = ExpressionBuilder.Parse(pair[0]);
+                var filter = ExpressionBuilder.Parse(text);
                 var parameter = Expression.Parameter(typeof(T));
                 var ordering = filter.ConvertToExpression(parameter);
 
