@@ -122,7 +122,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData
             else if (property.PropertyValue is bool)
                 writer.Write((bool)property.PropertyValue ? "true" : "false");
             else if (property.PropertyValue is DateTime)
-                writer.Write(HttpUtility.JavaScriptStringEncode(string.Format(@"\/Date({0}+0)\/", (long)((DateTime)property.PropertyValue - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds), true));
+                writer.Write(string.Format(@"""\/Date({0}+0)\/""", (long)((DateTime)property.PropertyValue - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds));
             else if (property.PropertyValue is NuGetVersion)
                 writer.Write(HttpUtility.JavaScriptStringEncode(((NuGetVersion)property.PropertyValue).OriginalString, true));
             else
