@@ -58,6 +58,13 @@ public class FeedTypes3RulesTests
     }
 
     [Fact]
+    public void RpmVersions_NumericSegmentOrdersAboveAlphabetic()
+    {
+        Assert.True(new FullRpmVersion("1.0.1", "1").CompareTo(new FullRpmVersion("1.0.beta", "1")) > 0);
+        Assert.True(new FullRpmVersion("1.0.beta", "1").CompareTo(new FullRpmVersion("1.0.1", "1")) < 0);
+    }
+
+    [Fact]
     public void CranVersions_Order()
     {
         Assert.True(CranVersion.Parse("1.0-2") < CranVersion.Parse("1.0-10"));
