@@ -80,9 +80,11 @@ public sealed class BrowsableRubyGemPackageInfo : BrowsablePackageInfo<RubyGemsF
     }
     public override async ValueTask<CommonPackageMetadata> GetMetadataAsync()
     {
-        // The fetched version is dereferenced without a null check, so a failed lookup throws a
-        // NullReferenceException.
+        // Without a given version, the one matching the gem's name, version and platform is
+        // looked up; when none is found only the gem's own properties are shown.
         var version = this.gemVersion ?? await this.Feed.TryGetGemVersionAsync(this.gem.Name, this.gem.Version, this.gem.Platform).ConfigureAwait(false);
+        if (version == null)
+            return new CommonPackageMetadata { AdditionalProperties = GetProperties() };
 
         return new CommonPackageMetadata
         {
