@@ -138,6 +138,17 @@ public class ConnectorsMavenTerraformAssetTests
     }
 
     [Fact]
+    public async Task Terraform_Connector_FollowsTheNextPageLink()
+    {
+        // the registry pages by 100 and gives next_url as a path on its host
+        var root = TerraformModules(Enumerable.Range(0, 101).Select(i => ("acme", $"m{i}", "aws", "1.0.0")).ToArray());
+        using var standIn = StandIn.Registry("terraform_registry.py", root);
+        var feed = NewFeedWithConnector<TerraformFeed>("Terraform", standIn.Url);
+        Assert.Equal(101, (await ToListAsync(feed.GetLatestPackageVersionsAsync())).Count);
+        Directory.Delete(root, true);
+    }
+
+    [Fact]
     public async Task Maven2_Downloader_ByName_WholeIndex_MaxCount_Overwrite()
     {
         var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "demo", "1.1.0"), ("com.example", "tool", "1.0.0"));
