@@ -62,6 +62,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 packages = OrderByParser.ApplyODataOrderBy(packages, options.OrderBy);
             }
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? packages.Count() : 0;
             // Skip runs before Take, so Top counts from after the skipped items. For example, Skip
             // 20 with Top 10 gives items 21–30 of the ordered sequence.
             if (options.Skip != null)
@@ -71,7 +72,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 packages = packages.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages, packages.Count()));
+                return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages, options.InlineCount == InlineCountMode.AllPages ? totalCount : packages.Count()));
 
             return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages));
         }
@@ -95,6 +96,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 packages = OrderByParser.ApplyODataOrderBy(packages, options.OrderBy);
             }
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? packages.Count() : 0;
             if (options.Skip != null)
                 packages = packages.Skip(options.Skip.Value);
 
@@ -102,7 +104,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 packages = packages.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages, packages.Count()));
+                return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages, options.InlineCount == InlineCountMode.AllPages ? totalCount : packages.Count()));
 
             return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages));
         }
@@ -178,6 +180,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
             if (!string.IsNullOrEmpty(options.OrderBy))
                 packages = OrderByParser.ApplyODataOrderBy(packages, options.OrderBy);
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? packages.Count() : 0;
             if (options.Skip != null)
                 packages = packages.Skip(options.Skip.Value);
 
@@ -185,7 +188,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 packages = packages.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages, packages.Count()));
+                return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages, options.InlineCount == InlineCountMode.AllPages ? totalCount : packages.Count()));
 
             return Task.FromResult<IPackageQueryResults<AlreFenFeedPackage>>(new CheckedQueryResults<AlreFenFeedPackage>(packages));
         }
@@ -211,6 +214,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
             if (!string.IsNullOrEmpty(options.OrderBy))
                 packages = OrderByParser.ApplyODataOrderBy(packages, options.OrderBy);
 
+            int totalCount = options.InlineCount == InlineCountMode.AllPages ? packages.Count() : 0;
             if (options.Skip != null)
                 packages = packages.Skip(options.Skip.Value);
 
@@ -218,7 +222,7 @@ namespace Privobex.AlreFen.Feeds.NuGet
                 packages = packages.Take(options.Top.Value);
 
             if (options.InlineCount == InlineCountMode.AllPages || options.CountOnly)
-                return new CheckedQueryResults<AlreFenFeedPackage>(packages, packages.Count());
+                return new CheckedQueryResults<AlreFenFeedPackage>(packages, options.InlineCount == InlineCountMode.AllPages ? totalCount : packages.Count());
 
             return new CheckedQueryResults<AlreFenFeedPackage>(packages);
         }
@@ -308,9 +312,9 @@ namespace Privobex.AlreFen.Feeds.NuGet
                     {
                         // Regex.Escape turns "*" into "\*", and that is then widened to ".*". All
                         // other characters stay literal. For example, "1.*" becomes the pattern
-                        // "1\..*". The pattern has no anchors, so it may match anywhere in the
-                        // version string.
-                        if (Regex.IsMatch(p.Version.ToString(), Regex.Escape(value).Replace("\\*", ".*")))
+                        // "^1\..*$". The pattern is anchored, so it must match the whole version
+                        // string.
+                        if (Regex.IsMatch(p.Version.ToString(), "^" + Regex.Escape(value).Replace("\\*", ".*") + "$"))
                             continue;
                         else
                             return false;
