@@ -41,16 +41,19 @@ namespace Privobex.AlreFen.ScheduledTasks.Feed
                 var id = GetId(package.Group, package.Name);
                 this.LogDebug($"Package validated as {id}:{package.Version}.");
 
-                // This dictionary and its sets are unsynchronized, so concurrent validation calls
-                // are not guarded here.
-                var versions = this.validatedPackages.GetValueOrDefault(id);
-                if (versions == null)
+                // This dictionary and its sets are mutated under this lock, because validation
+                // calls may run concurrently.
+                lock (this.validatedPackages)
                 {
-                    versions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                    this.validatedPackages.Add(id, versions);
-                }
+                    var versions = this.validatedPackages.GetValueOrDefault(id);
+                    if (versions == null)
+                    {
+                        versions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                        this.validatedPackages.Add(id, versions);
+                    }
 
-                versions.Add(package.Version.ToString());
+                    versions.Add(package.Version.ToString());
+                }
 
                 Interlocked.Increment(ref this.packagesProcessed);
                 this.OnPackageProcessed(new PackageProcessedEventArgs(id, package.Version));
