@@ -503,6 +503,7 @@ public class FeedCoreTests
     [InlineData("pkg:upack/acme/tools/hello@1.0.0%2Bbuild.5", "upack", "acme/tools", "hello", "1.0.0+build.5", "")]
     [InlineData("pkg:upack/acme%2Ftools/hello@2.0.0", "upack", "acme/tools", "hello", "2.0.0", "")]
     [InlineData("pkg:rpm/bash@5.1-2?arch=x86_64", "rpm", null, "bash", "5.1-2", "arch=x86_64")]
+    [InlineData("pkg:deb/libstdc%2B%2B6@12.2.0-14", "deb", null, "libstdc++6", "12.2.0-14", "")]
     public void Rules_PUrlRoundTrips(string text, string type, string? group, string name, string version, string qualifier)
     {
         var id = PackageVersionId.Parse(text);
