@@ -583,6 +583,21 @@ public class CoreTests
     }
 
     [Fact]
+    public void Notifiers_VulnerabilityScoreConditionIgnoresTheServerCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal("$Compare($VulnerabilityScore,>=,7.5)", new NewVulnerabilityNotifier { ConditionVulnScore = 7.5m }.CreateConditional());
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public async Task Notifiers_TemplatesSeeTheActivity_AndTheFreeEditionGateHoldsDispatch()
     {
         Init();
