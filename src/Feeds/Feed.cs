@@ -485,8 +485,9 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
                 // extract http request values
                 var requestUrl = httpRequest.Url;
                 // Proxy headers take priority over the request's own URL, so a reverse proxy can
-                // set the host, port and scheme that clients see. Any header that is missing falls
-                // back to the value from the request URL.
+                // set the host, port and scheme that clients see. A missing host or scheme falls
+                // back to the request URL's; without X-Forwarded-Port, a forwarded host or the
+                // request's default port gets the scheme's default port.
                 var proxyHost = httpRequest.Headers["X-Forwarded-Host"];
                 var proxyPort = AH.ParseInt(httpRequest.Headers["X-Forwarded-Port"]);
                 var proxyProtocol = httpRequest.Headers["X-Forwarded-Proto"];
@@ -494,7 +495,7 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
                 // determine coalesced values
                 var serverName = AH.CoalesceString(proxyHost, requestUrl.Host);
                 var protocol = AH.CoalesceString(proxyProtocol, requestUrl.Scheme);
-                var portNumber = proxyPort ?? requestUrl.Port;
+                var portNumber = proxyPort ?? (string.IsNullOrEmpty(proxyHost) && !requestUrl.IsDefaultPort ? requestUrl.Port : -1);
 
                 // override
                 var uriBuilder = new UriBuilder(protocol, serverName, portNumber);
@@ -548,7 +549,7 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
                 // determine coalesced values
                 var serverName = AH.CoalesceString(proxyHost, requestUrl.Host);
                 var protocol = AH.CoalesceString(proxyProtocol, requestUrl.Scheme);
-                var portNumber = proxyPort ?? requestUrl.Port;
+                var portNumber = proxyPort ?? (string.IsNullOrEmpty(proxyHost) && !requestUrl.IsDefaultPort ? requestUrl.Port : -1);
 
                 // override
                 var uriBuilder = new UriBuilder(protocol, serverName, portNumber);
