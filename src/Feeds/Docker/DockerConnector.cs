@@ -313,7 +313,7 @@ namespace Privobex.AlreFen.Feeds.Docker
                     var port = AH.ParseInt(request.Headers["X-Forwarded-Port"]);
                     var scheme = request.Headers["X-Forwarded-Proto"];
 
-                    var uri = new UriBuilder(AH.CoalesceString(scheme, url.Scheme), AH.CoalesceString(hostname, url.Host), port ?? url.Port);
+                    var uri = new UriBuilder(AH.CoalesceString(scheme, url.Scheme), AH.CoalesceString(hostname, url.Host), port ?? (string.IsNullOrEmpty(hostname) && !url.IsDefaultPort ? url.Port : -1));
                     if (uri.Uri.IsDefaultPort) uri.Port = -1;
                     baseUrl = uri.ToString();
 
