@@ -200,7 +200,8 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
                     var parentDir = directory.Parent;
                     // Walks upward, stopping at the drop folder, so the drop folder itself is
                     // never deleted. It also stops at the first ancestor that still has content.
-                    while (parentDir != null && parentDir.FullName != dropPath)
+                    // Both paths are made full and have any trailing separator trimmed before they are compared.
+                    while (parentDir != null && Path.TrimEndingDirectorySeparator(parentDir.FullName) != Path.TrimEndingDirectorySeparator(Path.GetFullPath(dropPath)))
                     {
                         // if parent directory is empty, try to clean that up too
                         if (!parentDir.EnumerateFiles().Any() && !parentDir.EnumerateDirectories().Any())
