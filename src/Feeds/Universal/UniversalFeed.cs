@@ -275,7 +275,7 @@ namespace Privobex.AlreFen.Feeds.Universal
                 {
                     try
                     {
-                        searchTasks.Add(connector.GetPopularPackagesAsync(count));
+                        searchTasks.Add(IgnoreConnectorFailureAsync(connector.GetPopularPackagesAsync(count)));
                     }
                     catch { }
                 }
@@ -321,7 +321,7 @@ namespace Privobex.AlreFen.Feeds.Universal
                 {
                     try
                     {
-                        searchTasks.Add(connector.GetPackagesByGroupAsync(groupName, count));
+                        searchTasks.Add(IgnoreConnectorFailureAsync(connector.GetPackagesByGroupAsync(groupName, count)));
                     }
                     catch { }
                 }
@@ -714,17 +714,23 @@ namespace Privobex.AlreFen.Feeds.Universal
             }
             else
             {
+                Exception? lastError = null;
                 foreach (var c in this.Connectors)
                 {
                     // The first connector that installs without error ends the loop. If every one
-                    // fails, the method returns without an error.
+                    // fails, an exception carrying the last failure is thrown.
                     try
                     {
                         await this.PullPackageAsync(groupName, packageName, packageVersion, c).ConfigureAwait(false);
                         return;
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        lastError = ex;
+                    }
                 }
+
+                throw new InvalidOperationException("Package could not be pulled from any connector.", lastError);
             }
         }
 
