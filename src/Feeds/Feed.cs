@@ -292,8 +292,8 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
 
     private protected virtual FeedConfig CreateFeedConfig(Tables.Feeds f)
     {
-        // A missing or unreadable configuration quietly gives defaults. A later save will then
-        // overwrite the stored XML with those defaults.
+        // A missing configuration gives defaults. An unreadable one is logged and the error is
+        // raised, so the stored XML is not replaced with defaults.
         if (string.IsNullOrEmpty(f?.FeedConfiguration_Xml))
             return new FeedConfig();
 
@@ -301,9 +301,13 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
         {
             return (FeedConfig)Persistence.DeserializeFromPersistedObjectXml(f.FeedConfiguration_Xml);
         }
-        catch
+        catch (Exception ex)
         {
-            return new FeedConfig();
+            this.LogWarning(
+                $"Error loading configuration for Feed {f.Feed_Name}",
+                $"There was an error loading persisted configuration on feed {f.Feed_Name} (ID={f.Feed_Id}): \"{ex.Message}\""
+            );
+            throw;
         }
     }
 
@@ -481,8 +485,9 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
                 // extract http request values
                 var requestUrl = httpRequest.Url;
                 // Proxy headers take priority over the request's own URL, so a reverse proxy can
-                // set the host, port and scheme that clients see. Any header that is missing falls
-                // back to the value from the request URL.
+                // set the host, port and scheme that clients see. A missing host or scheme falls
+                // back to the request URL's; without X-Forwarded-Port, a forwarded host or the
+                // request's default port gets the scheme's default port.
                 var proxyHost = httpRequest.Headers["X-Forwarded-Host"];
                 var proxyPort = AH.ParseInt(httpRequest.Headers["X-Forwarded-Port"]);
                 var proxyProtocol = httpRequest.Headers["X-Forwarded-Proto"];
@@ -490,7 +495,7 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
                 // determine coalesced values
                 var serverName = AH.CoalesceString(proxyHost, requestUrl.Host);
                 var protocol = AH.CoalesceString(proxyProtocol, requestUrl.Scheme);
-                var portNumber = proxyPort ?? requestUrl.Port;
+                var portNumber = proxyPort ?? (string.IsNullOrEmpty(proxyHost) && !requestUrl.IsDefaultPort ? requestUrl.Port : -1);
 
                 // override
                 var uriBuilder = new UriBuilder(protocol, serverName, portNumber);
@@ -544,7 +549,7 @@ public abstract class Feed : ILogSink, IAlreFenLogContext, IDisposable
                 // determine coalesced values
                 var serverName = AH.CoalesceString(proxyHost, requestUrl.Host);
                 var protocol = AH.CoalesceString(proxyProtocol, requestUrl.Scheme);
-                var portNumber = proxyPort ?? requestUrl.Port;
+                var portNumber = proxyPort ?? (string.IsNullOrEmpty(proxyHost) && !requestUrl.IsDefaultPort ? requestUrl.Port : -1);
 
                 // override
                 var uriBuilder = new UriBuilder(protocol, serverName, portNumber);

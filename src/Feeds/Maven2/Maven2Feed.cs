@@ -200,7 +200,8 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
                     var parentDir = directory.Parent;
                     // Walks upward, stopping at the drop folder, so the drop folder itself is
                     // never deleted. It also stops at the first ancestor that still has content.
-                    while (parentDir != null && parentDir.FullName != dropPath)
+                    // Both paths are made full and have any trailing separator trimmed before they are compared.
+                    while (parentDir != null && Path.TrimEndingDirectorySeparator(parentDir.FullName) != Path.TrimEndingDirectorySeparator(Path.GetFullPath(dropPath)))
                     {
                         // if parent directory is empty, try to clean that up too
                         if (!parentDir.EnumerateFiles().Any() && !parentDir.EnumerateDirectories().Any())
@@ -571,12 +572,12 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
 
         // Invalid versions sort first, then valid ones in version order. Grouping by the
         // unresolved snapshot form keeps the builds of one snapshot next to each other.
-        versionsElem.Add(versions.OrderBy(v => v.Valid).ThenBy(v => v).GroupBy(v => v.ParsedVersion?.GetUnresolvedSnapshot() ?? v.OriginalString).SelectMany(distinctVers => distinctVers, (distinctVers, ver) => new XElement("version", ver)));
+        versionsElem.Add(versions.OrderBy(v => v.Valid).ThenBy(v => v).GroupBy(v => v.ParsedVersion?.GetUnresolvedSnapshot() ?? v.OriginalString).Select(distinctVers => new XElement("version", distinctVers.Key)));
     }
     private async Task<XDocument?> GetLocalMetadataXmlForSnapshotsAsync(PackageNameId nameId, string versionPrefix, CancellationToken cancellationToken)
     {
-        // Keeps only snapshot artifacts whose original version string starts with the prefix.
-        var artifacts = await this.GetPackagesAsync(nameId, null, false, cancellationToken).Where(p => p.Version.OriginalString.StartsWith(versionPrefix) && (p.Version as PackageVersion<Maven2Version>)?.ParsedVersion?.IsSnapshot == true).ToListAsync(cancellationToken);
+        // Keeps only snapshot artifacts of this version, e.g. "1.0-20240115.093000-7" for the prefix "1.0".
+        var artifacts = await this.GetPackagesAsync(nameId, null, false, cancellationToken).Where(p => (p.Version as PackageVersion<Maven2Version>)?.ParsedVersion?.GetUnresolvedSnapshot() == versionPrefix + "-SNAPSHOT").ToListAsync(cancellationToken);
         if (artifacts.Count == 0)
         {
             return null;
