@@ -141,7 +141,7 @@ public static partial class EmbeddedDatabaseMan
 
         using var process = new Process() { StartInfo = psi };
 
-        var output = new List<ProcessOuputLine>();
+        var output = new List<ProcessOutputLine>();
         // Both streams fire on separate threads, so the shared list is locked; a null Data marks
         // end of stream and is ignored.
         process.OutputDataReceived += (s, e) =>
@@ -149,7 +149,7 @@ public static partial class EmbeddedDatabaseMan
             if (e.Data != null)
             {
                 lock (output)
-                    output.Add(new ProcessOuputLine(e.Data, false));
+                    output.Add(new ProcessOutputLine(e.Data, false));
             }
         };
         process.ErrorDataReceived += (s, e) =>
@@ -157,7 +157,7 @@ public static partial class EmbeddedDatabaseMan
             if (e.Data != null)
             {
                 lock (output)
-                    output.Add(new ProcessOuputLine(e.Data, true));
+                    output.Add(new ProcessOutputLine(e.Data, true));
             }
         };
 
@@ -203,18 +203,18 @@ public static partial class EmbeddedDatabaseMan
 
         using var process = new Process() { StartInfo = psi };
 
-        var output = new List<ProcessOuputLine>();
+        var output = new List<ProcessOutputLine>();
         process.Start();
         await process.SafeWaitForExitAsync(
             d =>
             {
                 lock (output)
-                    output.Add(new ProcessOuputLine(d, false));
+                    output.Add(new ProcessOutputLine(d, false));
             },
             d =>
             {
                 lock (output)
-                    output.Add(new ProcessOuputLine(d, true));
+                    output.Add(new ProcessOutputLine(d, true));
             }
         ).ConfigureAwait(false);
 
