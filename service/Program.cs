@@ -59,7 +59,7 @@ try
 
     Console.WriteLine("Checking the database connection...");
     await DatabaseMan.CheckConnectionWithRetryAsync(stop.Token);
-    while (DatabaseMan.DatabaseUninclused && !stop.IsCancellationRequested)
+    while (DatabaseMan.DatabaseUnavailable && !stop.IsCancellationRequested)
     {
         Console.Error.WriteLine("Database error: " + DatabaseMan.DatabaseError?.Message);
         await Task.Delay(5000, stop.Token);

@@ -41,7 +41,7 @@ namespace Privobex.AlreFen
                 get
                 {
                     // first, check for hard-coded base URL
-                    string? baseUrl = DatabaseMan.DatabaseUninclused ? string.Empty : AlreFenConfig.Web.BaseUrl;
+                    string? baseUrl = DatabaseMan.DatabaseUnavailable ? string.Empty : AlreFenConfig.Web.BaseUrl;
 
                     // if that is undefined, base it off the request
                     if (string.IsNullOrEmpty(baseUrl))
@@ -95,10 +95,10 @@ namespace Privobex.AlreFen
             /// <summary>
             /// The value is in minutes, with 30 used while the database is not included.
             /// </summary>
-            public override TimeSpan TaskCheckerExpiration => new TimeSpan(0, DatabaseMan.DatabaseUninclused ? 30 : AlreFenConfig.Web.PrivilegeCacheExpiration, 0);
+            public override TimeSpan TaskCheckerExpiration => new TimeSpan(0, DatabaseMan.DatabaseUnavailable ? 30 : AlreFenConfig.Web.PrivilegeCacheExpiration, 0);
             public override string? GetConfigValue(string configKey)
             {
-                return DatabaseMan.DatabaseUninclused ? null : DB.Configuration_GetValue(configKey)?.Value_Text;
+                return DatabaseMan.DatabaseUnavailable ? null : DB.Configuration_GetValue(configKey)?.Value_Text;
             }
             public override ITaskChecker GetCurrentTaskChecker()
             {

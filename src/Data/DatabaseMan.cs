@@ -16,7 +16,7 @@ public static class DatabaseMan
     /// <summary>
     /// Stays true after a failed check or a schema update error until a later check succeeds.
     /// </summary>
-    public static bool DatabaseUninclused { get; private set; }
+    public static bool DatabaseUnavailable { get; private set; }
     public static Exception? DatabaseError { get; private set; }
 
     [SlimSerializable]
@@ -32,7 +32,7 @@ public static class DatabaseMan
         // exception replaces this message.
         if (string.IsNullOrWhiteSpace(SharedConfig.ConnectionString) && string.IsNullOrWhiteSpace(SharedConfig.PostgresConnectionString))
         {
-            DatabaseMan.DatabaseUninclused = true;
+            DatabaseMan.DatabaseUnavailable = true;
             if (OperatingSystem.IsLinux())
                 DatabaseMan.DatabaseError = new ApplicationException("ConnectionString missing; make sure to configure a ALREFEN_SQL_CONNECTION_STRING or ALREFEN_POSTGRES_CONNECTION_STRING environment variable.");
             else
@@ -45,13 +45,13 @@ public static class DatabaseMan
             {
                 // Any configuration read serves as the probe; its result is ignored.
                 DB.Configuration_GetValue("1000");
-                DatabaseMan.DatabaseUninclused = false;
+                DatabaseMan.DatabaseUnavailable = false;
                 DatabaseMan.DatabaseError = null;
                 break;
             }
             catch (Exception ex)
             {
-                DatabaseMan.DatabaseUninclused = true;
+                DatabaseMan.DatabaseUnavailable = true;
                 DatabaseMan.DatabaseError = ex;
                 // Only database errors are retried; any other exception is recorded and ends the
                 // check at once.
@@ -84,13 +84,13 @@ public static class DatabaseMan
         reinitializeServiceMessenger.Start();
         // Polls once a second until a reinitialization message leads to a successful check; a
         // failed check keeps the flag set and the wait going.
-        while (DatabaseMan.DatabaseUninclused && !cancellationToken.IsCancellationRequested)
+        while (DatabaseMan.DatabaseUnavailable && !cancellationToken.IsCancellationRequested)
             await Task.Delay(1000, cancellationToken);
     }
 
     public static void ChangeScriptError()
     {
-        DatabaseMan.DatabaseUninclused = true;
+        DatabaseMan.DatabaseUnavailable = true;
         DatabaseMan.DatabaseError = new Exception("An error occurred updating the database schema.");
     }
 }
