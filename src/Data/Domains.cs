@@ -1567,15 +1567,15 @@ _ => throw new ArgumentOutOfRangeException(nameof(code))
         }
     }
     /// <summary>
-    /// The Uninclused member is stored as "U" and shown as "Archived". ParseName("Archived")
-    /// returns "U", and the member name itself is not a parseable name.
+    /// The Archived member is stored as "U" and shown as "Archived". ParseName("Archived")
+    /// returns "U".
     /// </summary>
     [DbDataDomain]
     public static class BuildStatus
     {
         public const string Active = "A";
         [Description("Archived")]
-        public const string Uninclused = "U";
+        public const string Archived = "U";
 
         private static readonly ReadOnlyCollection<string> values = Array.AsReadOnly(new string[]
 {
@@ -1591,7 +1591,7 @@ _ => throw new ArgumentOutOfRangeException(nameof(code))
         public static string GetName(string code) => code switch
 {
 Active => "Active",
-Uninclused => "Archived",
+Archived => "Archived",
 _ => throw new ArgumentOutOfRangeException(nameof(code))
 };
 
@@ -1610,7 +1610,7 @@ _ => throw new ArgumentOutOfRangeException(nameof(code))
             }
 
             var code = name.Equals("Active", StringComparison.OrdinalIgnoreCase) ? Active
-: name.Equals("Archived", StringComparison.OrdinalIgnoreCase) ? Uninclused
+: name.Equals("Archived", StringComparison.OrdinalIgnoreCase) ? Archived
 : null;
 
             if (code == null)
