@@ -1561,7 +1561,7 @@ namespace Privobex.AlreFen.Data
             public YNIndicator WarningsDetected_Indicator { get; set; }
         }
 
-        [Obsolete("FeedPackageAccessRules is uninclused.")]
+        [Obsolete("FeedPackageAccessRules is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class FeedPackageAccessRules
         {
@@ -1576,7 +1576,7 @@ namespace Privobex.AlreFen.Data
             public int PackageContainerScanner_Id { get; set; }
         }
 
-        [Obsolete("FeedPackageFilters is uninclused.")]
+        [Obsolete("FeedPackageFilters is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class FeedPackageFilters
         {
@@ -1715,7 +1715,7 @@ namespace Privobex.AlreFen.Data
             public int Policy_Id { get; set; }
         }
 
-        [Obsolete("FeedRetentionRules is uninclused.")]
+        [Obsolete("FeedRetentionRules is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class FeedRetentionRules
         {
@@ -1772,7 +1772,7 @@ namespace Privobex.AlreFen.Data
             public required string FeedUsageInstruction_Name { get; set; }
         }
 
-        [Obsolete("FeedVulnerabilitySources is uninclused.")]
+        [Obsolete("FeedVulnerabilitySources is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class FeedVulnerabilitySources
         {
@@ -1848,7 +1848,7 @@ namespace Privobex.AlreFen.Data
             public int PackageVersion_Id { get; set; }
         }
 
-        [Obsolete("LicenseRules is uninclused.")]
+        [Obsolete("LicenseRules is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class LicenseRules
         {
@@ -2327,7 +2327,7 @@ namespace Privobex.AlreFen.Data
             public string Qualifier_Text { get; set; }
         }
 
-        [Obsolete("PackageVulnerabilities is uninclused.")]
+        [Obsolete("PackageVulnerabilities is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class PackageVulnerabilities
         {
@@ -2335,7 +2335,7 @@ namespace Privobex.AlreFen.Data
             public int Vulnerability_Id { get; set; }
         }
 
-        [Obsolete("PackageVulnerabilities23 is uninclused.")]
+        [Obsolete("PackageVulnerabilities23 is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class PackageVulnerabilities23
         {
@@ -2343,7 +2343,7 @@ namespace Privobex.AlreFen.Data
             public int Vulnerability_Id { get; set; }
         }
 
-        [Obsolete("PgvcIndexPackages is uninclused.")]
+        [Obsolete("PgvcIndexPackages is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class PgvcIndexPackages
         {
@@ -2352,7 +2352,7 @@ namespace Privobex.AlreFen.Data
             public int PgvcVulnerability_Id { get; set; }
         }
 
-        [Obsolete("PgvcVulnerabilities is uninclused.")]
+        [Obsolete("PgvcVulnerabilities is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class PgvcVulnerabilities
         {
@@ -2609,7 +2609,7 @@ namespace Privobex.AlreFen.Data
             public int Project_Id { get; set; }
         }
 
-        [Obsolete("ProjectReleaseComments is uninclused.")]
+        [Obsolete("ProjectReleaseComments is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class ProjectReleaseComments
         {
@@ -2620,7 +2620,7 @@ namespace Privobex.AlreFen.Data
             public int ProjectRelease_Id { get; set; }
         }
 
-        [Obsolete("ProjectReleaseIssues23 is uninclused.")]
+        [Obsolete("ProjectReleaseIssues23 is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class ProjectReleaseIssues23
         {
@@ -2636,7 +2636,7 @@ namespace Privobex.AlreFen.Data
             public int? Vulnerability_Id { get; set; }
         }
 
-        [Obsolete("ProjectReleasePackages23 is uninclused.")]
+        [Obsolete("ProjectReleasePackages23 is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class ProjectReleasePackages23
         {
@@ -2644,7 +2644,7 @@ namespace Privobex.AlreFen.Data
             public int ProjectRelease_Id { get; set; }
         }
 
-        [Obsolete("ProjectReleases is uninclused.")]
+        [Obsolete("ProjectReleases is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class ProjectReleases
         {
@@ -2656,7 +2656,7 @@ namespace Privobex.AlreFen.Data
             public required string Version_Number { get; set; }
         }
 
-        [Obsolete("ProjectReleaseSboms is uninclused.")]
+        [Obsolete("ProjectReleaseSboms is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class ProjectReleaseSboms
         {
@@ -2973,7 +2973,7 @@ namespace Privobex.AlreFen.Data
             public string Tags_Csv { get; set; }
         }
 
-        [Obsolete("Vulnerabilities is uninclused.")]
+        [Obsolete("Vulnerabilities is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class Vulnerabilities
         {
@@ -2993,7 +2993,7 @@ namespace Privobex.AlreFen.Data
             public int? VulnerabilitySource_Id { get; set; }
         }
 
-        [Obsolete("VulnerabilityComments is uninclused.")]
+        [Obsolete("VulnerabilityComments is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class VulnerabilityComments
         {
@@ -3004,7 +3004,7 @@ namespace Privobex.AlreFen.Data
             public int VulnerabilityComment_Id { get; set; }
         }
 
-        [Obsolete("VulnerabilitySources is uninclused.")]
+        [Obsolete("VulnerabilitySources is not in the schema.")]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public class VulnerabilitySources
         {
