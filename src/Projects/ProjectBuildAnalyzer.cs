@@ -61,7 +61,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
             Feed? feed = null;
             IReadOnlyList<FoundLicense>? licenses = null;
             IStandardPackageMetadata? package = null;
-            RemotePackageMetadata? rMeatData = null;
+            RemotePackageMetadata? remoteMetadata = null;
             bool vulnsEnabled = true;
 
             var packageFeed = buildInfo.ProjectBuildPackages_Feeds.FirstOrDefault(f => f.PackageVersion_Id == packageInfo.PackageVersion_Id && f.Feed_Id != null);
@@ -98,19 +98,19 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
             }
             else
             {
-                rMeatData = await RMetadataMan.GetRMetadataAsync(packageVersionId, this);
-                if (rMeatData is not null)
+                remoteMetadata = await RMetadataMan.GetRMetadataAsync(packageVersionId, this);
+                if (remoteMetadata is not null)
                 {
-                    licenses = await LicenseMan.FindLicensesAsync(packageVersionId, rMeatData.License, null, cancellationToken).ToListAsync(cancellationToken).ConfigureAwait(false);
+                    licenses = await LicenseMan.FindLicensesAsync(packageVersionId, remoteMetadata.License, null, cancellationToken).ToListAsync(cancellationToken).ConfigureAwait(false);
                     // Licenses from remote metadata are stored against the package version before
                     // the edition check, so they are kept in every edition.
                     await DB.Packages_RecordPackageLicensesAsync(packageInfo.PackageVersion_Id, licenses).ConfigureAwait(false);
                     if (!LicensingInformation.IsEnterpriseEdition)
                     {
                         this.LogDebug("Remote Metadata was successfully retrieved for this package");
-                        if (rMeatData.Deprecated == true)
-                            this.LogDebug(" * Package is deprecated: " + rMeatData.DeprecatedReason);
-                        if (rMeatData.Listed == false)
+                        if (remoteMetadata.Deprecated == true)
+                            this.LogDebug(" * Package is deprecated: " + remoteMetadata.DeprecatedReason);
+                        if (remoteMetadata.Listed == false)
                             this.LogDebug(" * Package is unlisted");
                         if (licenses.Count > 0)
                             this.LogDebug(" * Licenses: " + string.Join(',', licenses.Select(l => l.Definition.Code)));
@@ -118,7 +118,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
                         // Basic edition discards remote metadata after logging it, so the package
                         // is analysed by PURL only. The licenses found were still recorded to the
                         // database above.
-                        rMeatData = null;
+                        remoteMetadata = null;
                         licenses = GetLicensesFromPURLIfNeeded(packageVersionId);
                     }
                 }
@@ -185,7 +185,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
                     getLatestPatchVersion = () => sFeed.GetLatestPatchVersion(package);    
                 }
             }
-            else if (rMeatData != null) // for packges found by their PURL only
+            else if (remoteMetadata != null) // for packges found by their PURL only
             {
                 getLatestPatchVersion = () => RMetadataMan.GetLatestPatchVersion(packageVersionId, this);
             }
@@ -197,7 +197,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
                 // Prefers feed metadata, then remote metadata, then the bare PURL. This matches
                 // what was filled in above.
                 var report = package != null ? PolicyMan.AnalyzePackage(policies, package, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this)
-                    : rMeatData != null ? PolicyMan.AnalyzeRemoteMeatdata(policies, packageVersionId, rMeatData, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this)
+                    : remoteMetadata != null ? PolicyMan.AnalyzeRemoteMeatdata(policies, packageVersionId, remoteMetadata, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this)
                     : PolicyMan.AnalyzePurl(policies, packageVersionId, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this);
                 var result = report.AnalysisResultCode;
                 var detail = report.GetComplianceIssuesDescription().LongDescription?.ToString();
