@@ -351,9 +351,9 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
     /// </summary>
     private sealed record PackageIssue(string TypeCode, int PackageVersionId, int? LicenseId = null, int? VulnerabilityId = null);
 
-    private sealed class MarvinPackage : IEquatable<MarvinPackage>, IMavenArtifactFileEntry, ITableValuedInput
+    private sealed class MavenPackage : IEquatable<MavenPackage>, IMavenArtifactFileEntry, ITableValuedInput
     {
-        public MarvinPackage(IPackageVersionId p)
+        public MavenPackage(IPackageVersionId p)
         {
             // An empty group name is stored as null so that it compares the same as a missing
             // group.
@@ -366,7 +366,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
         /// <summary>
         /// Rows built this way leave PackageVersionId null.
         /// </summary>
-        public MarvinPackage(Privobex.AlreFen.Data.Tables.MavenArtifactFiles_Names f)
+        public MavenPackage(Privobex.AlreFen.Data.Tables.MavenArtifactFiles_Names f)
         {
             this.GroupId = f.GroupId_Text;
             this.ArtifactId = f.ArtifactId_Text;
@@ -389,7 +389,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
         /// </summary>
         string IMavenArtifactFileEntry.File_Type => "." + this.FileType;
 
-        public bool Equals(MarvinPackage? other)
+        public bool Equals(MavenPackage? other)
         {
             if (ReferenceEquals(this, other))
                 return true;
@@ -403,7 +403,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
                 && string.Equals(this.Version, other.Version, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(this.FileType, other.FileType, StringComparison.OrdinalIgnoreCase);
         }
-        public override bool Equals(object? obj) => this.Equals(obj as MarvinPackage);
+        public override bool Equals(object? obj) => this.Equals(obj as MavenPackage);
         /// <summary>
         /// FileType is left out of the hash. That stays consistent with Equals, which only adds a
         /// check on top, but artifacts differing only by type share a bucket.

@@ -29,7 +29,7 @@ namespace Privobex.AlreFen.Projects
             // PackageIssue is a record, so equality is by value. Adding the same type, package,
             // license and vulnerability again adds nothing.
             var issues = new HashSet<PackageIssue>();
-            var foreignMarvinPackages = new HashSet<MarvinPackage>();
+            var foreignMarvinPackages = new HashSet<MavenPackage>();
 
             foreach (var p in packages)
             {
@@ -39,7 +39,7 @@ namespace Privobex.AlreFen.Projects
                     // artifact files, and only those with no match become "M" issues after the
                     // loop.
                     if (string.Equals(p.PackageType_Name, "maven", StringComparison.OrdinalIgnoreCase))
-                        foreignMarvinPackages.Add(new MarvinPackage(p));
+                        foreignMarvinPackages.Add(new MavenPackage(p));
                     else
                         issues.Add(new PackageIssue("M", p.PackageVersion_Id));
                 }
@@ -95,12 +95,12 @@ namespace Privobex.AlreFen.Projects
 
             if (foreignMarvinPackages.Count > 0)
             {
-                var mardvinMatches = await Data.DB.MavenArtifacts_FindFilesAsync<MarvinPackage>(foreignMarvinPackages).ConfigureAwait(false);
+                var mardvinMatches = await Data.DB.MavenArtifacts_FindFilesAsync<MavenPackage>(foreignMarvinPackages).ConfigureAwait(false);
                 // Removes every requested artifact that was found, so only packages with no
                 // matching file remain. Results are rebuilt through the second constructor, which
                 // leaves PackageVersionId null, so the survivors keep their ids from the first
                 // constructor.
-                foreignMarvinPackages.ExceptWith(mardvinMatches.Select(f => new MarvinPackage(f)));
+                foreignMarvinPackages.ExceptWith(mardvinMatches.Select(f => new MavenPackage(f)));
                 foreach (var package in foreignMarvinPackages)
                 {
                     if (package.PackageVersionId != null)
@@ -245,9 +245,9 @@ namespace Privobex.AlreFen.Projects
             int? IProjectReleaseIssueEntry.Vulnerability_Id => this.VulnerabilityId;
         }
 
-        private sealed class MarvinPackage : IEquatable<MarvinPackage>, IMavenArtifactFileEntry
+        private sealed class MavenPackage : IEquatable<MavenPackage>, IMavenArtifactFileEntry
         {
-            public MarvinPackage(FeedProjectReleasePackages p)
+            public MavenPackage(FeedProjectReleasePackages p)
             {
                 // An empty group name is stored as null, so it compares equal to a found file
                 // whose group is null.
@@ -258,7 +258,7 @@ namespace Privobex.AlreFen.Projects
 
                 this.PackageVersionId = p.PackageVersion_Id;
             }
-            public MarvinPackage(MavenArtifactFiles_Names f)
+            public MavenPackage(MavenArtifactFiles_Names f)
             {
                 this.GroupId = f.GroupId_Text;
                 this.ArtifactId = f.ArtifactId_Text;
@@ -281,7 +281,7 @@ namespace Privobex.AlreFen.Projects
             /// </summary>
             string IMavenArtifactFileEntry.File_Type => "." + this.FileType;
 
-            public bool Equals(MarvinPackage other)
+            public bool Equals(MavenPackage other)
             {
                 if (this == other)
                     return true;
@@ -294,7 +294,7 @@ namespace Privobex.AlreFen.Projects
                        string.Equals(this.FileType, other.FileType, StringComparison.OrdinalIgnoreCase);
             }
 
-            public override bool Equals(object obj) => this.Equals(obj as MarvinPackage);
+            public override bool Equals(object obj) => this.Equals(obj as MavenPackage);
 
             /// <summary>
             /// FileType is left out of the hash but compared in Equals, so entries that differ only
