@@ -29,7 +29,7 @@ namespace Privobex.AlreFen.Projects
             // PackageIssue is a record, so equality is by value. Adding the same type, package,
             // license and vulnerability again adds nothing.
             var issues = new HashSet<PackageIssue>();
-            var foreignMarvinPackages = new HashSet<MavenPackage>();
+            var foreignMavenPackages = new HashSet<MavenPackage>();
 
             foreach (var p in packages)
             {
@@ -39,7 +39,7 @@ namespace Privobex.AlreFen.Projects
                     // artifact files, and only those with no match become "M" issues after the
                     // loop.
                     if (string.Equals(p.PackageType_Name, "maven", StringComparison.OrdinalIgnoreCase))
-                        foreignMarvinPackages.Add(new MavenPackage(p));
+                        foreignMavenPackages.Add(new MavenPackage(p));
                     else
                         issues.Add(new PackageIssue("M", p.PackageVersion_Id));
                 }
@@ -93,15 +93,15 @@ namespace Privobex.AlreFen.Projects
                 }
             }
 
-            if (foreignMarvinPackages.Count > 0)
+            if (foreignMavenPackages.Count > 0)
             {
-                var mardvinMatches = await Data.DB.MavenArtifacts_FindFilesAsync<MavenPackage>(foreignMarvinPackages).ConfigureAwait(false);
+                var mavenMatches = await Data.DB.MavenArtifacts_FindFilesAsync<MavenPackage>(foreignMavenPackages).ConfigureAwait(false);
                 // Removes every requested artifact that was found, so only packages with no
                 // matching file remain. Results are rebuilt through the second constructor, which
                 // leaves PackageVersionId null, so the survivors keep their ids from the first
                 // constructor.
-                foreignMarvinPackages.ExceptWith(mardvinMatches.Select(f => new MavenPackage(f)));
-                foreach (var package in foreignMarvinPackages)
+                foreignMavenPackages.ExceptWith(mavenMatches.Select(f => new MavenPackage(f)));
+                foreach (var package in foreignMavenPackages)
                 {
                     if (package.PackageVersionId != null)
                         issues.Add(new PackageIssue("M", package.PackageVersionId.GetValueOrDefault()));
