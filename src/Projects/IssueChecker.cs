@@ -92,7 +92,7 @@ namespace Privobex.AlreFen.Projects
                         }
                         else
                         {
-                            resolved = !IssueChecker.IsVulnerabiltyAnIssue(vuln);
+                            resolved = !IssueChecker.IsVulnerabilityAnIssue(vuln);
                         }
                     }
 
@@ -287,13 +287,13 @@ namespace Privobex.AlreFen.Projects
         {
             foreach (var vuln in vulnerabilities)
             {
-                if (IsVulnerabiltyAnIssue(vuln))
+                if (IsVulnerabilityAnIssue(vuln))
                     return vuln.Vulnerability_Id;
             }
 
             return null;
         }
-        private static bool IsVulnerabiltyAnIssue(PackageVulnerabilities_Extended v)
+        private static bool IsVulnerabilityAnIssue(PackageVulnerabilities_Extended v)
         {
             // Unassessed vulnerabilities are issues unless downloads of such packages are allowed
             // by configuration.
