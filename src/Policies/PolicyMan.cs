@@ -56,7 +56,7 @@ public static class PolicyMan
         ILogSink? log = null
     ) => Analyze(policies, null, purl, null, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
 
-    public static ComplianceReport AnalyzeRemoteMeatdata(
+    public static ComplianceReport AnalyzeRemoteMetadata(
         IEnumerable<Policy> policies,
         PackageVersionId purl,
         RemotePackageMetadata rMeatdata,

@@ -197,7 +197,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
                 // Prefers feed metadata, then remote metadata, then the bare PURL. This matches
                 // what was filled in above.
                 var report = package != null ? PolicyMan.AnalyzePackage(policies, package, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this)
-                    : remoteMetadata != null ? PolicyMan.AnalyzeRemoteMeatdata(policies, packageVersionId, remoteMetadata, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this)
+                    : remoteMetadata != null ? PolicyMan.AnalyzeRemoteMetadata(policies, packageVersionId, remoteMetadata, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this)
                     : PolicyMan.AnalyzePurl(policies, packageVersionId, licenses, vulns, buildInfo.ProjectBuilds_Extended.Project_Id, getLatestPatchVersion, this);
                 var result = report.AnalysisResultCode;
                 var detail = report.GetComplianceIssuesDescription().LongDescription?.ToString();
