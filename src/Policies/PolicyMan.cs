@@ -59,19 +59,19 @@ public static class PolicyMan
     public static ComplianceReport AnalyzeRemoteMetadata(
         IEnumerable<Policy> policies,
         PackageVersionId purl,
-        RemotePackageMetadata rMeatdata,
+        RemotePackageMetadata remoteMetadata,
         IEnumerable<LicenseMan.FoundLicense>? foundLicenses,
         IEnumerable<VulnerabilityMan.PackageVulnerability>? vulns,
         int? projectId,
         Func<PackageVersion?>? getLatestPatchHandler,
         ILogSink? log
-    ) => Analyze(policies, null, purl, rMeatdata, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
+    ) => Analyze(policies, null, purl, remoteMetadata, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
 
     private static ComplianceReport Analyze(
         IEnumerable<Policy> policies,
         IStandardPackageMetadata? package,
         PackageVersionId purl,
-        RemotePackageMetadata? rMeatdata,
+        RemotePackageMetadata? remoteMetadata,
         IEnumerable<LicenseMan.FoundLicense>? foundLicenses,
         IEnumerable<VulnerabilityMan.PackageVulnerability>? vulns,
         int? projectId,
@@ -108,7 +108,7 @@ public static class PolicyMan
 
         // A report built from only a purl has no package status to go on. It marks itself as not
         // in AlreFen, which turns Noncompliant status results into Inconclusive.
-        var report = new ComplianceReport(package == null && rMeatdata == null);
+        var report = new ComplianceReport(package == null && remoteMetadata == null);
 
         // Exemptions from every applied policy are OR-ed together. An exception in any one policy
         // skips that rule category for the whole analysis, not just for its own policy.
@@ -356,8 +356,8 @@ public static class PolicyMan
         } // end of vulnerabilities rule analysis
 
         // check for other rules - Deprecation, Unlisted, and Overconsumption
-        bool? deprecated = package is IStandardServerPackageMetadata serverPackage ? serverPackage.Deprecated : rMeatdata?.Deprecated == true;
-        bool? listed = package is IStandardServerPackageMetadata listedPackage ? listedPackage.Listed : rMeatdata?.Listed != false;
+        bool? deprecated = package is IStandardServerPackageMetadata serverPackage ? serverPackage.Deprecated : remoteMetadata?.Deprecated == true;
+        bool? listed = package is IStandardServerPackageMetadata listedPackage ? listedPackage.Listed : remoteMetadata?.Listed != false;
 
         // check deprecated rule
         if (!exemptions.HasFlag(PolicyRuleExemptions.Deprecation))
