@@ -528,7 +528,7 @@ public static class PolicyMan
         // found license will either be a specific or unspecified rule
         foreach (var policy in appliedPolicies)
         {
-            var defaultPolicyresult = policy.OtherRules.UnspecifiedLicense ?? PolicyRule.Compliant;
+            var defaultPolicyResult = policy.OtherRules.UnspecifiedLicense ?? PolicyRule.Compliant;
 
             var licenseRule = policy.LicenseRules.FirstOrDefault(l => l.License.Id == licenseId);
             var policyResultForLicense = licenseRule?.Rule;
@@ -543,9 +543,9 @@ public static class PolicyMan
                     overallResult = policyResultForLicense.Value;
                 }
             }
-            else if (defaultPolicyresult != PolicyRule.Compliant)
+            else if (defaultPolicyResult != PolicyRule.Compliant)
             {
-                overallResult = defaultPolicyresult;
+                overallResult = defaultPolicyResult;
             }
 
             // Noncompliant is final, so later policies are not consulted once it is reached.
