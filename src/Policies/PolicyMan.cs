@@ -379,28 +379,28 @@ public static class PolicyMan
                 }
 
                 // get the Active rule of all the policies
-                PolicyRule? overalldeprecationResult = null;
+                PolicyRule? overallDeprecationResult = null;
                 // The rule is still resolved and logged for Maven, but the report is never updated
                 // for it further down.
                 foreach (var policy in appliedPolicies)
                 {
                     if (policy.OtherRules.Deprecated != null)
                     {
-                        overalldeprecationResult = policy.OtherRules.Deprecated;
-                        log.LogDebug($"Policy \"{policy.Name}\" considers deprecation {overalldeprecationResult}");
+                        overallDeprecationResult = policy.OtherRules.Deprecated;
+                        log.LogDebug($"Policy \"{policy.Name}\" considers deprecation {overallDeprecationResult}");
                     }
                 }
 
-                if (overalldeprecationResult == null)
+                if (overallDeprecationResult == null)
                 {
                     log.LogDebug($"No policies define a deprecation rule, so default {PolicyRule.Warn} will be used.");
-                    overalldeprecationResult = PolicyRule.Warn;
+                    overallDeprecationResult = PolicyRule.Warn;
                 }
 
-                if (overalldeprecationResult > PolicyRule.Compliant)
+                if (overallDeprecationResult > PolicyRule.Compliant)
                 {
                     if (purl.Name.FeedType != FeedType.Maven)
-                        report.SetDeprecated(overalldeprecationResult.Value);
+                        report.SetDeprecated(overallDeprecationResult.Value);
                 }
             }
         }
@@ -425,26 +425,26 @@ public static class PolicyMan
                 }
 
                 // get the Active rule of all the policies
-                PolicyRule? overallunlistedResult = null;
+                PolicyRule? overallUnlistedResult = null;
                 foreach (var policy in appliedPolicies)
                 {
                     if (policy.OtherRules.Unlisted != null)
                     {
-                        overallunlistedResult = policy.OtherRules.Unlisted;
-                        log.LogDebug($"Policy \"{policy.Name}\" considers unlisted {overallunlistedResult}");
+                        overallUnlistedResult = policy.OtherRules.Unlisted;
+                        log.LogDebug($"Policy \"{policy.Name}\" considers unlisted {overallUnlistedResult}");
                     }
                 }
 
-                if (overallunlistedResult == null)
+                if (overallUnlistedResult == null)
                 {
                     log.LogDebug($"No policies define an unlisted rule, so default {PolicyRule.Warn} will be used.");
-                    overallunlistedResult = PolicyRule.Warn;
+                    overallUnlistedResult = PolicyRule.Warn;
                 }
 
-                if (overallunlistedResult > PolicyRule.Compliant)
+                if (overallUnlistedResult > PolicyRule.Compliant)
                 {
                     if (purl.Name.FeedType != FeedType.Maven)
-                        report.SetUnlisted(overallunlistedResult.Value);
+                        report.SetUnlisted(overallUnlistedResult.Value);
                 }
             }
         }
