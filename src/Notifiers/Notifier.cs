@@ -265,14 +265,14 @@ internal static class NotifierExtensions
                 return NotificationDispatchResults.NotDispatched;
             }
 
-            var webhok = notifier.CreateWebhook();
-            if (webhok is null)
+            var webhook = notifier.CreateWebhook();
+            if (webhook is null)
             {
                 notifier.LogWarning("Webhook not properly configured on this notifier");
                 return NotificationDispatchResults.NotDispatched;
             }
 
-            var evaluatedHeaders = await TextTemplate.Parse(webhok.Value.headers).EvaluateAsync(new TextTemplateEnvironment
+            var evaluatedHeaders = await TextTemplate.Parse(webhook.Value.headers).EvaluateAsync(new TextTemplateEnvironment
             {
                 ExternalContext = notifier,
                 VariableContext = evaluationContext,
@@ -288,7 +288,7 @@ internal static class NotifierExtensions
                 .Where(a => a.parts.Length == 2)
                 .Select(a => new KeyValuePair<string, string>(a.parts[0].Trim(), a.parts[1].Trim()));
 
-            var evaluatedContent = await TextTemplate.Parse(webhok.Value.content).EvaluateAsync(new TextTemplateEnvironment
+            var evaluatedContent = await TextTemplate.Parse(webhook.Value.content).EvaluateAsync(new TextTemplateEnvironment
             {
                 ExternalContext = notifier,
                 VariableContext = evaluationContext,
@@ -297,7 +297,7 @@ internal static class NotifierExtensions
 
             // The URL is evaluated as a variable expression rather than a text template, and must
             // yield a single scalar; a list or map is rejected.
-            var evaluatedUrl = await ProcessedString.Parse(webhok.Value.url).EvaluateValueAsync(evaluationContext).ConfigureAwait(false);
+            var evaluatedUrl = await ProcessedString.Parse(webhook.Value.url).EvaluateValueAsync(evaluationContext).ConfigureAwait(false);
             if (evaluatedUrl.ValueType != RuntimeValueType.Scalar)
                 throw new FormatException("Target URL did not evaluate to a string.");
 
