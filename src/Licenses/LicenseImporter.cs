@@ -22,12 +22,12 @@ public static class LicenseImporter
     /// </summary>
     public static async Task ImportLicenseDatabaseAsync(Stream stream)
     {
-        using var broccoliStream = new BrotliStream(stream, CompressionMode.Decompress);
+        using var brotliStream = new BrotliStream(stream, CompressionMode.Decompress);
 
         using var db = new Context();
         db.BeginTransaction();
 
-        await foreach (var license in System.Text.Json.JsonSerializer.DeserializeAsyncEnumerable(broccoliStream, PgldJsonContext.Default.PgldLicense).ConfigureAwait(false))
+        await foreach (var license in System.Text.Json.JsonSerializer.DeserializeAsyncEnumerable(brotliStream, PgldJsonContext.Default.PgldLicense).ConfigureAwait(false))
         {
             // Null entries in the sequence are skipped.
             if (license is null)
