@@ -17,7 +17,7 @@ namespace Privobex.AlreFen.Messaging
         /// A period of -1 ms makes the timer fire once; Clean re-arms it while subscriptions
         /// remain.
         /// </summary>
-        private const int cleanupIntervalMillseconds = -1; // never repeat
+        private const int cleanupIntervalMilliseconds = -1; // never repeat
 
         private static readonly EmptyLogEntryList EmptyList = new EmptyLogEntryList();
 
@@ -52,7 +52,7 @@ namespace Privobex.AlreFen.Messaging
                 // none are left.
                 if (this.cleanupTimer == null)
                 {
-                    this.cleanupTimer = new Timer(this.Clean, null, this.IdleTimeout, new TimeSpan(0, 0, 0, 0, cleanupIntervalMillseconds));
+                    this.cleanupTimer = new Timer(this.Clean, null, this.IdleTimeout, new TimeSpan(0, 0, 0, 0, cleanupIntervalMilliseconds));
                 }
             }
 
@@ -116,11 +116,11 @@ namespace Privobex.AlreFen.Messaging
                 {
                     if (this.cleanupTimer != null)
                     {
-                        this.cleanupTimer.Change(idleTimeout, new TimeSpan(0, 0, 0, 0, cleanupIntervalMillseconds));
+                        this.cleanupTimer.Change(idleTimeout, new TimeSpan(0, 0, 0, 0, cleanupIntervalMilliseconds));
                     }
                     else
                     {
-                        this.cleanupTimer = new Timer(this.Clean, null, idleTimeout, new TimeSpan(0, 0, 0, 0, cleanupIntervalMillseconds));
+                        this.cleanupTimer = new Timer(this.Clean, null, idleTimeout, new TimeSpan(0, 0, 0, 0, cleanupIntervalMilliseconds));
                     }
                 }
                 else
