@@ -480,9 +480,9 @@ namespace Privobex.AlreFen.Security.UserDirectory
                 PropertiesToLoad = { "dnsRoot" },
                 Filter = srcFilters
             };
-            var resFfindOneEntry = srcSearcher.FindOne();
-            if (resFfindOneEntry != null)
-                dnsDomainName = resFfindOneEntry.Properties["dnsRoot"][0].ToString();
+            var foundEntry = srcSearcher.FindOne();
+            if (foundEntry != null)
+                dnsDomainName = foundEntry.Properties["dnsRoot"][0].ToString();
             return dnsDomainName;
         }
 
