@@ -133,9 +133,9 @@ namespace Privobex.AlreFen.Extensions.UserDirectories
                    select new
                    {
                        user,
-                       groups = from grup in userGroups
-                                where user.User_Name == grup.User_Name
-                                select grup
+                       groups = from userGroup in userGroups
+                                where user.User_Name == userGroup.User_Name
+                                select userGroup
                    } into a
                    where a.groups.Any(g => string.Equals(g.Group_Name, groupName, StringComparison.OrdinalIgnoreCase))
                    select new BuiltInUser(a.user, a.groups);
