@@ -19,7 +19,7 @@ public readonly struct Color : IEquatable<Color>
         unchecked
         {
             // Only the low 24 bits are kept, so new Color(0x12FFFFFF) equals White.
-            this.RawValue = c & (int)0xFFFFFF;
+            this.RawValue = c & 0xFFFFFF;
         }
     }
     /// <summary>
