@@ -38,8 +38,7 @@ public static class GlobalExtensions
         {
             try
             {
-                var response = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false);
-                return response;
+                return (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false);
             }
             catch (WebException e) when (cancellationToken.IsCancellationRequested)
             {
