@@ -36,8 +36,8 @@ public static class BuildMan
         // Analysis of the promoted build runs only when the target stage asks for issues.
         if (targetStage.Configuration.CreateIssues)
         {
-            using var anal = new ProjectBuildAnalyzer();
-            await anal.AnalyzeBuildAsync(build.ProjectBuild_Id, false, false, cancellationToken).ConfigureAwait(false);
+            using var analyzer = new ProjectBuildAnalyzer();
+            await analyzer.AnalyzeBuildAsync(build.ProjectBuild_Id, false, false, cancellationToken).ConfigureAwait(false);
         }
     }
 }
