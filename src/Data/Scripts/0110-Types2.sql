@@ -1,4 +1,4 @@
--- 0110-Types2.sql: objects the feed types of issue 7 (Universal, VSIX, Bower, Composer, Cargo, Pub, Conan, Terraform) need.
+-- 0110-Types2.sql: objects the feed types Universal, VSIX, Bower, Composer, Cargo, Pub, Conan and Terraform need.
 
 -- Universal_GetPackageVersions: Tables.UniversalFeedPackageVersions_Extended.EnumerateRows passes the group as "*" when it
 -- lists every package of a feed (AH.CoalesceString(nameId?.Group, "*")), so "*" matches every group, as NULL does.

@@ -1,4 +1,4 @@
--- Issue 9 (executions): the privilege import adds each privilege of its JSON on every run, so adding a privilege that already
+-- Executions: the privilege import adds each privilege of its JSON on every run, so adding a privilege that already
 -- stands (same principal, role, feed or feed group and type) returns the existing row instead of a duplicate; a mirrored
 -- import then ends with the privileges of its JSON, each once.
 CREATE OR REPLACE FUNCTION "Security_AddPrivilege"(INOUT "@Privilege_Id" integer, "@Principal_Name" varchar, "@PrincipalType_Code" char, "@Role_Id" integer, "@Feed_Id" integer, "@FeedGroup_Id" integer, "@PrivilegeType_Code" char)
