@@ -185,7 +185,7 @@ public sealed class ProjectBuildAnalyzer : ILogSink, IDisposable
                     getLatestPatchVersion = () => sFeed.GetLatestPatchVersion(package);    
                 }
             }
-            else if (remoteMetadata != null) // for packges found by their PURL only
+            else if (remoteMetadata != null) // for packages found by their PURL only
             {
                 getLatestPatchVersion = () => RMetadataMan.GetLatestPatchVersion(packageVersionId, this);
             }
