@@ -180,15 +180,15 @@ public static class PolicyMan
 
             // These defaults hold only until a policy sets its own value. The highest-priority
             // policy that sets UndectableLicense or UnspecifiedLicense decides it.
-            var defaultUndectableLicense = PolicyRule.Warn;
+            var defaultUndetectableLicense = PolicyRule.Warn;
             var defaultUnspecifiedLicense = PolicyRule.Compliant;
 
             foreach (var policy in appliedPolicies)
             {
-                if (policy.OtherRules.UndectableLicense is PolicyRule undectableLicense)
+                if (policy.OtherRules.UndectableLicense is PolicyRule undetectableLicense)
                 {
-                    defaultUndectableLicense = undectableLicense;
-                    log.LogDebug($"Policy \"{policy.Name}\" specified undectableLicense={defaultUndectableLicense}");
+                    defaultUndetectableLicense = undetectableLicense;
+                    log.LogDebug($"Policy \"{policy.Name}\" specified undectableLicense={defaultUndetectableLicense}");
                 }
 
                 if (policy.OtherRules.UnspecifiedLicense is PolicyRule unspecifiedLicense)
@@ -198,7 +198,7 @@ public static class PolicyMan
                 }
             }
 
-            log.LogDebug($"Default rules: undectableLicense={defaultUndectableLicense}, unspecifiedLicense={defaultUnspecifiedLicense}");
+            log.LogDebug($"Default rules: undectableLicense={defaultUndetectableLicense}, unspecifiedLicense={defaultUnspecifiedLicense}");
 
             // An empty license list still reaches the per-license loop below. Nothing gets added
             // to results there, so the undetectable rule is the only license outcome.
@@ -207,12 +207,12 @@ public static class PolicyMan
                 if (package == null && purl.Name.FeedType != FeedType.Maven)
                     log.LogWarning("The package is not cached or local to any feed; without package metadata, license detection is limited.");
 
-                log.LogDebug($"No licenses detected on package; applying undectableLicense rule ({defaultUndectableLicense})");
+                log.LogDebug($"No licenses detected on package; applying undectableLicense rule ({defaultUndetectableLicense})");
 
                 // This relies on PolicyRule ordering Compliant below Warn below Noncompliant. A
                 // Compliant default records nothing.
-                if (defaultUndectableLicense > PolicyRule.Compliant)
-                    report.SetUndectableLicense(defaultUndectableLicense);
+                if (defaultUndetectableLicense > PolicyRule.Compliant)
+                    report.SetUndectableLicense(defaultUndetectableLicense);
             }
 
             var results = new List<(PolicyRule rule, LicenseMan.FoundLicense lic)>();
