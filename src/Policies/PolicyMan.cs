@@ -212,7 +212,7 @@ public static class PolicyMan
                 // This relies on PolicyRule ordering Compliant below Warn below Noncompliant. A
                 // Compliant default records nothing.
                 if (defaultUndetectableLicense > PolicyRule.Compliant)
-                    report.SetUndectableLicense(defaultUndetectableLicense);
+                    report.SetUndetectableLicense(defaultUndetectableLicense);
             }
 
             var results = new List<(PolicyRule rule, LicenseMan.FoundLicense lic)>();
@@ -664,7 +664,7 @@ public static class PolicyMan
         private ComplianceAnalysisResult overallResult;
         private ComplianceAnalysisResult deprecated;
         private ComplianceAnalysisResult unlisted;
-        private ComplianceAnalysisResult undectableLicense;
+        private ComplianceAnalysisResult undetectableLicense;
         private ComplianceAnalysisResult latestPatch;
         private PackageVersion? newerPatchVersion;
 
@@ -764,7 +764,7 @@ public static class PolicyMan
             if ((int)this.latestPatch > 0)
                 yield return [$"Newer patch version ({this.newerPatchVersion}) is Available"];
 
-            if ((int)this.undectableLicense > 0)
+            if ((int)this.undetectableLicense > 0)
                 yield return ["No license detected"];
         }
 
@@ -798,17 +798,17 @@ public static class PolicyMan
             }
         }
 
-        internal void SetUndectableLicense(PolicyRule value)
+        internal void SetUndetectableLicense(PolicyRule value)
         {
             // A Noncompliant verdict that rests on metadata AlreFen does not have is downgraded to
             // Inconclusive. Warn passes through unchanged.
             if (this.packageNotInAlreFen && value == PolicyRule.Noncompliant)
             {
-                SetValueAndOverallResults(ref this.undectableLicense, ComplianceAnalysisResult.Inconclusive);
+                SetValueAndOverallResults(ref this.undetectableLicense, ComplianceAnalysisResult.Inconclusive);
             }
             else
             {
-                SetValueAndOverallResults(ref this.undectableLicense, value);
+                SetValueAndOverallResults(ref this.undetectableLicense, value);
             }
         }
 
