@@ -502,9 +502,9 @@ namespace Privobex.AlreFen.Security.UserDirectory
                 Filter = srcFilters
             };
 
-            var resFindOneEntry = srcSearcher.FindOne();
-            if (resFindOneEntry != null)
-                netbiosDomainName = resFindOneEntry.Properties["netbiosname"][0].ToString();
+            var foundEntry = srcSearcher.FindOne();
+            if (foundEntry != null)
+                netbiosDomainName = foundEntry.Properties["netbiosname"][0].ToString();
             return netbiosDomainName;
         }
 
