@@ -720,7 +720,7 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
             // Local-only flags and any connector id already in the remote data are dropped, so the
             // only connector id present is the one appended below.
             var properties = package.GetAllProperties()
-                .Where(p => !UninclusedProperties.Contains(p.PropertyName));
+                .Where(p => !ExcludedProperties.Contains(p.PropertyName));
 
             if (connectorId.HasValue)
             {
@@ -738,6 +738,6 @@ public sealed class NuGetConnector : StandardCanonicalConnector<NuGetVersion>, I
         /// Property names are compared case-insensitively, so "isCached" is dropped just like
         /// "IsCached".
         /// </summary>
-        private static readonly FrozenSet<string> UninclusedProperties = new[] { "IsLocalPackage", "IsCached", "AlreFenConnectorId" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
+        private static readonly FrozenSet<string> ExcludedProperties = new[] { "IsLocalPackage", "IsCached", "AlreFenConnectorId" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
     }
 }
