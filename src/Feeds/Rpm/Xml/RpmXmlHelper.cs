@@ -86,7 +86,7 @@ internal static class RpmXmlHelper
                                     goto default;
                                 case "location":
                                     // With needsLocation the location element and its attributes
-                                    // are still read for href but nothing is written until Incluse
+                                    // are still read for href but nothing is written until Include
                                     // is called; without it the element is kept like any other.
                                     if (needsLocation && reader.Depth == 2)
                                     {
@@ -94,7 +94,7 @@ internal static class RpmXmlHelper
                                         // Only the empty-element form re-enables writing below, so
                                         // a location element with content or an end tag would keep
                                         // output suppressed.
-                                        writer.SetUninclused();
+                                        writer.SetExcluded();
                                     }
                                     else
                                     {
@@ -235,7 +235,7 @@ internal static class RpmXmlHelper
 
                         if (isLocationElement && reader.LocalName == "location")
                         {
-                            writer.Incluse();
+                            writer.Include();
                             isLocationElement = false;
                         }
                     }
@@ -559,29 +559,29 @@ internal static class RpmXmlHelper
         /// <summary>
         /// While set, every write is dropped, so a whole element can be left out of the output.
         /// </summary>
-        private bool uninclused;
+        private bool excluded;
 
         public LilWriter()
         {
             this.pos = 0;
-            this.uninclused = false;
+            this.excluded = false;
             this.buffer = ArrayPool<byte>.Shared.Rent(1024);
             this.charBuffer = ArrayPool<char>.Shared.Rent(1024);
         }
 
-        public void SetUninclused()
+        public void SetExcluded()
         {
-            this.uninclused = true;
+            this.excluded = true;
         }
 
-        public void Incluse()
+        public void Include()
         {
-            this.uninclused = false;
+            this.excluded = false;
         }
 
         public void Write(NodeType nodeType)
         {
-            if (!this.uninclused)
+            if (!this.excluded)
             {
                 this.EnsureCapacity(1);
                 this.buffer![this.pos++] = (byte)nodeType;
@@ -590,7 +590,7 @@ internal static class RpmXmlHelper
 
         public void Write(ReadOnlySpan<char> s)
         {
-            if (!this.uninclused)
+            if (!this.excluded)
             {
                 // The length prefix is the exact UTF-8 byte count, while the space reserved is the
                 // worst case for the character count.
@@ -602,7 +602,7 @@ internal static class RpmXmlHelper
 
         public void WriteValue(XmlReader reader)
         {
-            if (this.uninclused)
+            if (this.excluded)
                 return;
 
             if (reader.CanReadValueChunk)
