@@ -662,7 +662,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
     {
         var file = (await DB.MavenArtifacts_GetArtifactFilesAsync(this.FeedId, packageId.Name.Group, packageId.Name.Name, packageId.Version, ".pom", null).ConfigureAwait(false)).FirstOrDefault();
         if (file != null)
-            return new MarvinPackageShim(file);
+            return new MavenPackageShim(file);
 
         return null;
     }
@@ -742,11 +742,11 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
         }
     }
 
-    private sealed class MarvinPackageShim : IStandardPackageMetadata
+    private sealed class MavenPackageShim : IStandardPackageMetadata
     {
         private readonly MavenArtifactFiles_Extended artifact;
 
-        public MarvinPackageShim(MavenArtifactFiles_Extended artifact)
+        public MavenPackageShim(MavenArtifactFiles_Extended artifact)
         {
             this.artifact = artifact;
             this.PUrl = new PackageVersionId(
@@ -946,7 +946,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
         var jars = await DB.MavenArtifacts_GetArtifactFilesAsync(this.FeedId, null, null, null, ".pom", null);
         foreach (var jar in jars)
         {
-            var shim = new MarvinPackageShim(jar);
+            var shim = new MavenPackageShim(jar);
             var licenses = await LicenseMan.FindLicensesAsync(shim, null, cancellationToken).ToListAsync(cancellationToken);
 
             yield return new ComplianceAnalyzerInfo(shim, licenses);
