@@ -506,7 +506,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
             }
 
             // read additional metadata from the POM file
-            byte[]? descripionText = null;
+            byte[]? descriptionText = null;
             string? nameText = null;
             if (streamToScrapePomMetadata != null)
             {
@@ -526,7 +526,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
 
                         var description = (string?)project.Element(nsp + "description");
                         if (!string.IsNullOrWhiteSpace(description))
-                            descripionText = new UTF8Encoding(false).GetBytes(description.Trim());
+                            descriptionText = new UTF8Encoding(false).GetBytes(description.Trim());
                     }
                 }
                 catch
@@ -553,7 +553,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 DateTime.UtcNow,
                 options.HasFlag(InstallPackageOptions.Cache) ? YNIndicator.Yes : YNIndicator.No,
                 nameText,
-                descripionText,
+                descriptionText,
                 latestVersion.OriginalString
             ).ConfigureAwait(false);
         }
@@ -1039,7 +1039,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 var artifact = new ArtifactPomHolder();
                 // This strips ".pom". The resulting base name is used to work out the type of each
                 // sibling file.
-                var fileNameWithouttExtension = pomFile.Name[..^4];
+                var fileNameWithoutExtension = pomFile.Name[..^4];
 
                 using var fileStream = new FileStream(pomFilePath, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
 
@@ -1070,7 +1070,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 // imported, so they stay in the drop path.
                 if (artifact.version.Contains("-SNAPSHOT"))
                 {
-                    this.LogWarning($"SNAPSHOT versions are not supported.  Cannot import { fileNameWithouttExtension }");
+                    this.LogWarning($"SNAPSHOT versions are not supported.  Cannot import { fileNameWithoutExtension }");
                     continue;
                 }
 
@@ -1103,7 +1103,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
 
                     using var primaryFileStream = new FileStream(primaryFilePath, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
 
-                    await this.InstallPackageAsync(groupId, artifact.artifactId, artifact.version!, primaryFile.Name.Replace(fileNameWithouttExtension, ""), primaryFileStream);
+                    await this.InstallPackageAsync(groupId, artifact.artifactId, artifact.version!, primaryFile.Name.Replace(fileNameWithoutExtension, ""), primaryFileStream);
 
                     importedFiles.Add(primaryFilePath);
 
