@@ -315,11 +315,11 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
                     metadataXml = remoteXml;
                 }
 
-                (var remoteLastUdpated, DateTime? remoteTimestamp, BigInteger? remoteBuildNumber) = ParseSnapshotMetadata(remoteXml);
+                (var remoteLastUpdated, DateTime? remoteTimestamp, BigInteger? remoteBuildNumber) = ParseSnapshotMetadata(remoteXml);
                 // This is a lifted nullable comparison, which is false when either side is null.
-                if (remoteLastUdpated > lastUpdated)
+                if (remoteLastUpdated > lastUpdated)
                 {
-                    lastUpdated = remoteLastUdpated;
+                    lastUpdated = remoteLastUpdated;
                     CopyMetadataElement(metadataXml, remoteXml, "lastUpdated");
                 }
                 // A newer timestamp wins. When the timestamps are equal, the higher build number
