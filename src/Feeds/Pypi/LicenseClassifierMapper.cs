@@ -140,7 +140,7 @@ internal static partial class LicenseClassifierMapper
                     // taken as the identifier. For example, "License :: OSI Approved :: Foo
                     // License (FOO-2)" gives "FOO-2". This result is not checked against known
                     // licenses, and classifiers without parentheses are dropped.
-                    var match = LicenseClassiferRegex().Match(classifier);
+                    var match = LicenseClassifierRegex().Match(classifier);
                     if (match.Success)
                     {
                         licenseBuilder.Add(match.Groups[1].Value);
@@ -162,5 +162,5 @@ internal static partial class LicenseClassifierMapper
     /// ExplicitCapture leaves group 1 as the only capture.
     /// </summary>
     [GeneratedRegex(@"\((?<1>.*?)\)", RegexOptions.ExplicitCapture)]
-    private static partial Regex LicenseClassiferRegex();
+    private static partial Regex LicenseClassifierRegex();
 }
