@@ -137,16 +137,16 @@ internal sealed class DockerFeedCleanupTask : FeedCleanupTaskBase<DockerFeed>
                 );
                 return new
                 {
-                    ConatainerState = parsed ? (Privobex.Extensibility.PackageContainerScanners.ContainerState?)a : null,
+                    ContainerState = parsed ? (Privobex.Extensibility.PackageContainerScanners.ContainerState?)a : null,
                     UpdatedDate = (DateTime?)u.Updated_Date
                 };
             });
 
             // A usage entry whose status is anything but Unhealthy, including a status that could
             // not be parsed (null), counts as running.
-            var containerRunning = usg.Any(u => u.ConatainerState != Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy);
+            var containerRunning = usg.Any(u => u.ContainerState != Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy);
 
-            var unhealthyUsages = usg.Where(u => u.ConatainerState == Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy).ToList();
+            var unhealthyUsages = usg.Where(u => u.ContainerState == Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy).ToList();
             // A last-used date is set only when at least one Unhealthy usage exists. It is then
             // the latest update date across all usages, not just the Unhealthy ones.
             var containerLastUsed = unhealthyUsages.Count > 0 ? usg.Max(u => u?.UpdatedDate) : null;
