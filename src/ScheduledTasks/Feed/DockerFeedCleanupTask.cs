@@ -128,7 +128,7 @@ internal sealed class DockerFeedCleanupTask : FeedCleanupTaskBase<DockerFeed>
             long size = blobs2.Aggregate((long)image.ManifestJson_Bytes.Length, (long total, DockerBlobs blob) => total + blob.Blob_Size);
 
             var usageHistory = DB.ContainerUsage_GetUsage(this.Feed.FeedId, image.ContainerConfigBlob_Digest);
-            var usg = usageHistory.Select(u =>
+            var usages = usageHistory.Select(u =>
             {
                 var parsed = Enum.TryParse<Privobex.Extensibility.PackageContainerScanners.ContainerState>(
                     value: u.ContainerStatus_Code,
@@ -144,12 +144,12 @@ internal sealed class DockerFeedCleanupTask : FeedCleanupTaskBase<DockerFeed>
 
             // A usage entry whose status is anything but Unhealthy, including a status that could
             // not be parsed (null), counts as running.
-            var containerRunning = usg.Any(u => u.ContainerState != Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy);
+            var containerRunning = usages.Any(u => u.ContainerState != Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy);
 
-            var unhealthyUsages = usg.Where(u => u.ContainerState == Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy).ToList();
+            var unhealthyUsages = usages.Where(u => u.ContainerState == Privobex.Extensibility.PackageContainerScanners.ContainerState.Unhealthy).ToList();
             // A last-used date is set only when at least one Unhealthy usage exists. It is then
             // the latest update date across all usages, not just the Unhealthy ones.
-            var containerLastUsed = unhealthyUsages.Count > 0 ? usg.Max(u => u?.UpdatedDate) : null;
+            var containerLastUsed = unhealthyUsages.Count > 0 ? usages.Max(u => u?.UpdatedDate) : null;
 
             if (isTagged)
             {
