@@ -271,7 +271,7 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
     {
         ArgumentNullException.ThrowIfNull(purl);
 
-        FeedPackageDownloafUpdater.Instance.RecordDownload(this.FeedId, purl);
+        FeedPackageDownloadUpdater.Instance.RecordDownload(this.FeedId, purl);
     }
     /// <summary>
     /// Adds the specified package to the feed.
@@ -1393,17 +1393,17 @@ public abstract class StandardPackageFeed<TPackageVersionRow, TVersion, TConnect
     /// A process-wide singleton that coalesces download counts so that a burst of downloads does
     /// not cause one database write each. All of its state is guarded by stateLock.
     /// </summary>
-    private sealed class FeedPackageDownloafUpdater
+    private sealed class FeedPackageDownloadUpdater
     {
         private readonly object stateLock = new();
         private readonly Dictionary<PendingRecord, RecordUpdate> pendingRecords = [];
         private Task? updateTask;
 
-        private FeedPackageDownloafUpdater()
+        private FeedPackageDownloadUpdater()
         {
         }
 
-        public static FeedPackageDownloafUpdater Instance { get; } = new();
+        public static FeedPackageDownloadUpdater Instance { get; } = new();
 
         public Task WaitForPendingAsync()
         {
