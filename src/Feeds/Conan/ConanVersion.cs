@@ -48,11 +48,11 @@ public sealed partial class ConanVersion : IComparable<ConanVersion>, IEquatable
         string? bitsBuildSuffix;
         // The build suffix is cut off first, so a "-" after "+" stays in the build part: in
         // "1.0+a-b" the build part is "a-b", which then fails validation.
-        var bitsBuildPluSign = s.IndexOf('+');
-        if (bitsBuildPluSign >= 0)
+        var bitsBuildPlusSign = s.IndexOf('+');
+        if (bitsBuildPlusSign >= 0)
         {
-            bitsBuildSuffix = s[(bitsBuildPluSign + 1)..];
-            s = s[..bitsBuildPluSign];
+            bitsBuildSuffix = s[(bitsBuildPlusSign + 1)..];
+            s = s[..bitsBuildPlusSign];
         }
         else
         {
