@@ -42,24 +42,24 @@ public sealed class BowerPackage : IBasicPackageInfo
     FeedType IBasicPackageInfo.Type => FeedType.Bower;
     string IBasicPackageInfo.Group => string.Empty;
     string IBasicPackageInfo.Name => this.Name;
-    PackageVersion IBasicPackageInfo.Version => ThisUsedToBe.AnEmptyString;
+    PackageVersion IBasicPackageInfo.Version => EmptyBowerVersion.AnEmptyString;
 
     bool IBasicPackageInfo.FromConnector => !this.IsLocal;
     bool IBasicPackageInfo.LocallyStored => this.IsLocal;
 
     Task<object?> IBasicPackageInfo.GetPropertyAsync(string name, CancellationToken cancellationToken) => Task.FromResult<object?>(null);
 
-    private sealed class ThisUsedToBe : IPackageVersion<ThisUsedToBe>, IParsable<ThisUsedToBe>, IEquatable<ThisUsedToBe>, IComparable<ThisUsedToBe>
+    private sealed class EmptyBowerVersion : IPackageVersion<EmptyBowerVersion>, IParsable<EmptyBowerVersion>, IEquatable<EmptyBowerVersion>, IComparable<EmptyBowerVersion>
     {
         bool IPackageVersion.IsPrerelease => false;
-        public static PackageVersion<ThisUsedToBe> AnEmptyString = new(new());
+        public static PackageVersion<EmptyBowerVersion> AnEmptyString = new(new());
         public override bool Equals(object? obj) => true;
         public override int GetHashCode() => 1000;
         public override string ToString() => string.Empty;
-        static ThisUsedToBe IParsable<ThisUsedToBe>.Parse(string s, IFormatProvider? provider) => new();
-        int IComparable<ThisUsedToBe>.CompareTo(ThisUsedToBe? other) => 0;
-        bool IEquatable<ThisUsedToBe>.Equals(ThisUsedToBe? other) => true;
-        static bool IParsable<ThisUsedToBe>.TryParse(string? s, IFormatProvider? provider, out ThisUsedToBe result)
+        static EmptyBowerVersion IParsable<EmptyBowerVersion>.Parse(string s, IFormatProvider? provider) => new();
+        int IComparable<EmptyBowerVersion>.CompareTo(EmptyBowerVersion? other) => 0;
+        bool IEquatable<EmptyBowerVersion>.Equals(EmptyBowerVersion? other) => true;
+        static bool IParsable<EmptyBowerVersion>.TryParse(string? s, IFormatProvider? provider, out EmptyBowerVersion result)
         {
             result = new();
             return true;
