@@ -42,7 +42,7 @@ public sealed class BowerPackage : IBasicPackageInfo
     FeedType IBasicPackageInfo.Type => FeedType.Bower;
     string IBasicPackageInfo.Group => string.Empty;
     string IBasicPackageInfo.Name => this.Name;
-    PackageVersion IBasicPackageInfo.Version => EmptyBowerVersion.AnEmptyString;
+    PackageVersion IBasicPackageInfo.Version => EmptyBowerVersion.Value;
 
     bool IBasicPackageInfo.FromConnector => !this.IsLocal;
     bool IBasicPackageInfo.LocallyStored => this.IsLocal;
@@ -52,7 +52,7 @@ public sealed class BowerPackage : IBasicPackageInfo
     private sealed class EmptyBowerVersion : IPackageVersion<EmptyBowerVersion>, IParsable<EmptyBowerVersion>, IEquatable<EmptyBowerVersion>, IComparable<EmptyBowerVersion>
     {
         bool IPackageVersion.IsPrerelease => false;
-        public static PackageVersion<EmptyBowerVersion> AnEmptyString = new(new());
+        public static PackageVersion<EmptyBowerVersion> Value = new(new());
         public override bool Equals(object? obj) => true;
         public override int GetHashCode() => 1000;
         public override string ToString() => string.Empty;
