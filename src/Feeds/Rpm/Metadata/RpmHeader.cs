@@ -177,7 +177,7 @@ public sealed class RpmHeader : IPackageManifest<RpmHeader>
         if (Lead.Read(reader) is null)
             return null;
 
-        var signaturehHeader = RpmHeaderReader.Open(reader);
+        var signatureHeader = RpmHeaderReader.Open(reader);
 
         // The main header begins on the next 8-byte boundary after the signature header. Example:
         // position 1093 rounds up to 1096, and 1096 stays as is.
@@ -188,7 +188,7 @@ public sealed class RpmHeader : IPackageManifest<RpmHeader>
         stream.Position = headerStart;
         var mainHeader = RpmHeaderReader.Open(reader);
 
-        return new RpmHeader(signaturehHeader, mainHeader, headerStart, stream.Position);
+        return new RpmHeader(signatureHeader, mainHeader, headerStart, stream.Position);
     }
 
 	public IEnumerable<KeyValuePair<uint, object?>> ReadAllValues() => this.metadataHeader.ReadAllValues();
