@@ -280,8 +280,7 @@ public sealed class RpmHeader : IPackageManifest<RpmHeader>
 				throw new InvalidOperationException("Metadata compression error.");
 
 			// have to copy it here because the bytes are going to be pooled
-			var compressed = rentedCompressed.AsSpan()[..(bytesWritten + RpmFeed.BrotliPrefix.Length + 4)].ToArray();
-			return compressed;
+			return rentedCompressed.AsSpan()[..(bytesWritten + RpmFeed.BrotliPrefix.Length + 4)].ToArray();
 		}
 		finally
 		{
