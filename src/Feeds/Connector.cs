@@ -322,13 +322,13 @@ namespace Privobex.AlreFen.Feeds
             ArgumentException.ThrowIfNullOrEmpty(packageName);
 
             var filterMode = this.Config.FilterMode;
-            var csuage = this.feed?.ConnectorFilterUsage ?? ConnectorFilterUsage.ApiRequest;
+            var filterUsage = this.feed?.ConnectorFilterUsage ?? ConnectorFilterUsage.ApiRequest;
             // Filter modes narrow where filters apply. PreventDownloadsOnly skips filtering for
             // download requests, and the details page skips it under both PreventDownloadsOnly and
             // ExcludedFromLists. A connector not bound to a feed is treated as an ApiRequest.
-            if (csuage == ConnectorFilterUsage.DownloadApiRequest && filterMode == ConnectorFilterMode.PreventDownloadsOnly)
+            if (filterUsage == ConnectorFilterUsage.DownloadApiRequest && filterMode == ConnectorFilterMode.PreventDownloadsOnly)
                 return true;
-            else if (csuage == ConnectorFilterUsage.PackageDetailsPage
+            else if (filterUsage == ConnectorFilterUsage.PackageDetailsPage
                 && (filterMode == ConnectorFilterMode.PreventDownloadsOnly || filterMode == ConnectorFilterMode.ExcludedFromLists))
             {
                 return true;
