@@ -135,8 +135,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData
             }
 
             var outerExpression = Expression.Lambda(body, outerParameter);
-            var orderByDelegate = outerExpression.Compile();
-            return orderByDelegate;
+            return outerExpression.Compile();
         }
 
         /// <summary>
