@@ -62,7 +62,7 @@ internal sealed class PypiFeedCleanupTask(PypiFeed feed) : FeedCleanupTaskBase<P
         {
             // Dependents are looked up once per version; with no dependents, dependentLastUsed is
             // null and external usage is false.
-            var conusmers = this.Feed.GetPackageDependents(null, package.Key.Name, package.Key.Version);
+            var consumers = this.Feed.GetPackageDependents(null, package.Key.Name, package.Key.Version);
             yield return new TinyPackageInfo(
                 id: package.Key.Name,
                 version: package.Key.Version,
@@ -72,8 +72,8 @@ internal sealed class PypiFeedCleanupTask(PypiFeed feed) : FeedCleanupTaskBase<P
                 prerelease: !PypiVersion.Parse(package.Key.Version).IsStable,
                 downloads: package.Value.Downloads,
                 // dependent usage
-                dependentLastUsed: conusmers.Count == 0 ? null : conusmers.Max(c => c.Created_Date),
-                dependentIncludesExternal: conusmers.Any(c => c.Dependent_Feed_Id != null)
+                dependentLastUsed: consumers.Count == 0 ? null : consumers.Max(c => c.Created_Date),
+                dependentIncludesExternal: consumers.Any(c => c.Dependent_Feed_Id != null)
             );
         }
     }
