@@ -219,7 +219,7 @@ namespace Privobex.AlreFen.Feeds.Helm
                         {
                             tarReader.CopyEntryContents(s);
                             s.Position = 0;
-                            images.AddRange(FindContaierImagesInValuesYaml(s));
+                            images.AddRange(FindContainerImagesInValuesYaml(s));
                         }
                         catch
                         {
@@ -260,7 +260,7 @@ namespace Privobex.AlreFen.Feeds.Helm
 
             return chart;
         }
-        private static List<HelmChartContainerImage> FindContaierImagesInValuesYaml(Stream valuesYaml)
+        private static List<HelmChartContainerImage> FindContainerImagesInValuesYaml(Stream valuesYaml)
         {
             var images = new List<HelmChartContainerImage>();
             var valueYamlStream = new YamlStream();
