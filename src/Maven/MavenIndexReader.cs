@@ -48,19 +48,19 @@ namespace Privobex.AlreFen.Maven
 
         public Document ReadDocument()
         {
-            int num;
+            int fieldCount;
             try
             {
                 // Running out of data exactly at a record's field count marks the normal end of
                 // the index. Running out inside a record still throws.
-                num = this.ReadInt32();
+                fieldCount = this.ReadInt32();
             }
             catch (EndOfStreamException)
             {
                 return (Document)null;
             }
             Document document = new Document();
-            for (int index = 0; index < num; ++index)
+            for (int index = 0; index < fieldCount; ++index)
             {
                 Field field = this.ReadField();
                 document.Add((IFieldable)field);
@@ -69,36 +69,36 @@ namespace Privobex.AlreFen.Maven
                     // Only the first five '|'-separated parts are used: group, artifact, version,
                     // classifier and packaging. A shorter value adds only the fields it has. For
                     // example, "org.x|lib|1.0" adds g, groupId, a, artifactId and v.
-                    string[] strArray = field.StringValue.Split(new char[1] { '|' });
-                    if (strArray.Length > 0)
+                    string[] parts = field.StringValue.Split(new char[1] { '|' });
+                    if (parts.Length > 0)
                     {
-                        string str1 = strArray[0];
+                        string groupId = parts[0];
                         // Each coordinate is indexed twice: once as an exact term, and once
                         // analyzed under its long name so partial words match. Neither copy is
                         // stored.
-                        document.Add((IFieldable)new Field("g", str1, Field.Store.NO, Field.Index.NOT_ANALYZED));
-                        document.Add((IFieldable)new Field("groupId", str1, Field.Store.NO, Field.Index.ANALYZED));
-                        if (strArray.Length > 1)
+                        document.Add((IFieldable)new Field("g", groupId, Field.Store.NO, Field.Index.NOT_ANALYZED));
+                        document.Add((IFieldable)new Field("groupId", groupId, Field.Store.NO, Field.Index.ANALYZED));
+                        if (parts.Length > 1)
                         {
-                            string str2 = strArray[1];
-                            document.Add((IFieldable)new Field("a", str2, Field.Store.NO, Field.Index.NOT_ANALYZED));
-                            document.Add((IFieldable)new Field("artifactId", str2, Field.Store.NO, Field.Index.ANALYZED));
-                            if (strArray.Length > 2)
+                            string artifactId = parts[1];
+                            document.Add((IFieldable)new Field("a", artifactId, Field.Store.NO, Field.Index.NOT_ANALYZED));
+                            document.Add((IFieldable)new Field("artifactId", artifactId, Field.Store.NO, Field.Index.ANALYZED));
+                            if (parts.Length > 2)
                             {
-                                string str3 = strArray[2];
-                                document.Add((IFieldable)new Field("v", str3, Field.Store.NO, Field.Index.NOT_ANALYZED));
-                                if (strArray.Length > 3)
+                                string version = parts[2];
+                                document.Add((IFieldable)new Field("v", version, Field.Store.NO, Field.Index.NOT_ANALYZED));
+                                if (parts.Length > 3)
                                 {
-                                    string str4 = strArray[3];
+                                    string classifier = parts[3];
                                     // "NA" marks an absent classifier or packaging, so no field is
                                     // added for it.
-                                    if (str4 != "NA")
-                                        document.Add((IFieldable)new Field("l", str4, Field.Store.NO, Field.Index.NOT_ANALYZED));
-                                    if (strArray.Length > 4)
+                                    if (classifier != "NA")
+                                        document.Add((IFieldable)new Field("l", classifier, Field.Store.NO, Field.Index.NOT_ANALYZED));
+                                    if (parts.Length > 4)
                                     {
-                                        string str5 = strArray[4];
-                                        if (str5 != "NA")
-                                            document.Add((IFieldable)new Field("p", str5, Field.Store.NO, Field.Index.NOT_ANALYZED));
+                                        string packaging = parts[4];
+                                        if (packaging != "NA")
+                                            document.Add((IFieldable)new Field("p", packaging, Field.Store.NO, Field.Index.NOT_ANALYZED));
                                     }
                                 }
                             }
@@ -117,8 +117,8 @@ namespace Privobex.AlreFen.Maven
         #region helpers
         private DateTime ReadHeader()
         {
-            int num = this.stream.ReadByte();
-            if (num != 1)
+            int magicNumber = this.stream.ReadByte();
+            if (magicNumber != 1)
                 throw new InvalidDataException("Invalid Maven index.");
             long millis = this.ReadInt64();
             // The header time is milliseconds since the Unix epoch in UTC. One millisecond is
@@ -131,13 +131,13 @@ namespace Privobex.AlreFen.Maven
             Field.Index index = Field.Index.NO;
             // Flag byte: bit 1 means indexed, bit 2 means analyzed (checked only when indexed),
             // and bit 4 means stored. The compressed bit is not read.
-            int num1 = this.stream.ReadByte();
-            if ((num1 & 1) != 0)
+            int flags = this.stream.ReadByte();
+            if ((flags & 1) != 0)
             {
-                bool flag = (num1 & 2) != 0;
-                index = flag ? Field.Index.ANALYZED : Field.Index.NOT_ANALYZED;
+                bool tokenized = (flags & 2) != 0;
+                index = tokenized ? Field.Index.ANALYZED : Field.Index.NOT_ANALYZED;
             }
-            Field.Store store = (num1 & 4) != 0 ? Field.Store.YES : Field.Store.NO;
+            Field.Store store = (flags & 4) != 0 ? Field.Store.YES : Field.Store.NO;
             string name = this.ReadShortString();
             string data = this.ReadLongString();
             return new Field(name, data, store, index);
@@ -203,8 +203,8 @@ namespace Privobex.AlreFen.Maven
             // The shared 8-byte buffer makes these readers unsafe for use from several threads at
             // once.
             byte[] buffer = this.buffer;
-            int num = this.ReadFully(buffer, 2);
-            if (num < 2)
+            int bytesRead = this.ReadFully(buffer, 2);
+            if (bytesRead < 2)
                 throw new EndOfStreamException();
             // All integers are big-endian. For example, the bytes 0x01 0x02 give 258.
             return (ushort)((int)buffer[0] << 8 | (int)buffer[1]);
@@ -213,8 +213,8 @@ namespace Privobex.AlreFen.Maven
         private int ReadInt32()
         {
             byte[] buffer = this.buffer;
-            int num = this.ReadFully(buffer, 4);
-            if (num < 4)
+            int bytesRead = this.ReadFully(buffer, 4);
+            if (bytesRead < 4)
                 throw new EndOfStreamException();
             return (int)buffer[0] << 24 | (int)buffer[1] << 16 | (int)buffer[2] << 8 | (int)buffer[3];
         }
@@ -222,8 +222,8 @@ namespace Privobex.AlreFen.Maven
         private long ReadInt64()
         {
             byte[] buffer = this.buffer;
-            int num = this.stream.Read(buffer, 0, 8);
-            if (num < 8)
+            int bytesRead = this.stream.Read(buffer, 0, 8);
+            if (bytesRead < 8)
                 throw new EndOfStreamException();
             return (long)buffer[0] << 56 | (long)buffer[1] << 48 | (long)buffer[2] << 40 | (long)buffer[3] << 32 | (long)buffer[4] << 24 | (long)buffer[5] << 16 | (long)buffer[6] << 8 | (long)buffer[7];
         }
