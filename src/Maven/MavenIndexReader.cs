@@ -118,7 +118,7 @@ namespace Privobex.AlreFen.Maven
         private DateTime ReadHeader()
         {
             int magicNumber = this.stream.ReadByte();
-            if (magicNumber != 1)
+            if (magicNumber != MAGIC_NUMBER)
                 throw new InvalidDataException("Invalid Maven index.");
             long millis = this.ReadInt64();
             // The header time is milliseconds since the Unix epoch in UTC. One millisecond is
@@ -132,12 +132,12 @@ namespace Privobex.AlreFen.Maven
             // Flag byte: bit 1 means indexed, bit 2 means analyzed (checked only when indexed),
             // and bit 4 means stored. The compressed bit is not read.
             int flags = this.stream.ReadByte();
-            if ((flags & 1) != 0)
+            if ((flags & F_INDEXED) != 0)
             {
-                bool tokenized = (flags & 2) != 0;
+                bool tokenized = (flags & F_TOKENIZED) != 0;
                 index = tokenized ? Field.Index.ANALYZED : Field.Index.NOT_ANALYZED;
             }
-            Field.Store store = (flags & 4) != 0 ? Field.Store.YES : Field.Store.NO;
+            Field.Store store = (flags & F_STORED) != 0 ? Field.Store.YES : Field.Store.NO;
             string name = this.ReadShortString();
             string data = this.ReadLongString();
             return new Field(name, data, store, index);
