@@ -26,7 +26,7 @@ public sealed class PomFile : IPackageManifest<PomFile>
         }
         catch // (XmlException) for malformed xml
         {
-            // ALREFEN-27031; some older XML does not contain all valid XML escapes which makes XDocument.Load throw an exception
+            // Some older XML does not contain all valid XML escapes which makes XDocument.Load throw an exception
             // we can use use RubbishXmlReader to work around this, and continue as normal if it's successful
             try
             {
