@@ -19,7 +19,7 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
     /// <summary>
     /// Built on first use and cached, so the snapshot pattern is matched at most once per instance.
     /// </summary>
-    private readonly Lazy<Match> snapsHitMatch;
+    private readonly Lazy<Match> snapshotMatch;
 
     private Maven2Version(string originalString, BigInteger major, BigInteger? minor, BigInteger? incremental, string? qualifier)
     {
@@ -28,7 +28,7 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
         this.Minor = minor;
         this.Incremental = incremental;
         this.Qualifier = qualifier;
-        this.snapsHitMatch = new Lazy<Match>(() => this.Qualifier != null ? SnapshotQualifierRegex().Match(this.Qualifier) : Match.Empty);
+        this.snapshotMatch = new Lazy<Match>(() => this.Qualifier != null ? SnapshotQualifierRegex().Match(this.Qualifier) : Match.Empty);
     }
 
     public string OriginalString { get; }
@@ -40,13 +40,13 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
     /// An empty qualifier is never stored (parsing turns it into null), so the empty check only
     /// guards directly built instances.
     /// </summary>
-    public bool IsSnapshot => !string.IsNullOrEmpty(this.Qualifier) && this.snapsHitMatch.Value.Success;
+    public bool IsSnapshot => !string.IsNullOrEmpty(this.Qualifier) && this.snapshotMatch.Value.Success;
 
     public DateTime? GetDateFromQualifier()
     {
         // Joins the date and time groups, e.g. "20240115" + "093000" gives 2024-01-15 09:30:00,
         // read as UTC; returns null on an impossible date such as month 13.
-        if (this.snapsHitMatch.Value.Success && DateTime.TryParseExact(this.snapsHitMatch.Value.Groups[2].Value + this.snapsHitMatch.Value.Groups[3].Value, "yyyyMMddHHmmss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date))
+        if (this.snapshotMatch.Value.Success && DateTime.TryParseExact(this.snapshotMatch.Value.Groups[2].Value + this.snapshotMatch.Value.Groups[3].Value, "yyyyMMddHHmmss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var date))
             return date;
 
         return null;
@@ -55,7 +55,7 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
     public BigInteger? GetBuildNumberFromQualifier()
     {
         // Group 4 is the trailing build number, e.g. 7 from "1.0-20240115.093000-7".
-        if (this.snapsHitMatch.Value.Success && BigInteger.TryParse(this.snapsHitMatch.Value.Groups[4].Value, out var num))
+        if (this.snapshotMatch.Value.Success && BigInteger.TryParse(this.snapshotMatch.Value.Groups[4].Value, out var num))
             return num;
 
         return null;
@@ -63,11 +63,11 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
 
     public string? GetUnresolvedSnapshot()
     {
-        if (this.snapsHitMatch.Value.Success)
+        if (this.snapshotMatch.Value.Success)
         {
             // Swaps the timestamp part for "SNAPSHOT", e.g. "1.0-20240115.093000-7" becomes
             // "1.0-SNAPSHOT"; any earlier qualifier text captured by group 1 stays in place.
-            return this.OriginalString.Replace(this.snapsHitMatch.Value.Value, this.snapsHitMatch.Value.Groups[1].Value + "SNAPSHOT");
+            return this.OriginalString.Replace(this.snapshotMatch.Value.Value, this.snapshotMatch.Value.Groups[1].Value + "SNAPSHOT");
         }
 
         return null;
