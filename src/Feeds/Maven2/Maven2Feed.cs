@@ -445,7 +445,7 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
 
         IEnumerable<XElement> GetMatchingArtifactVersions()
         {
-            HashSet<string> snapsHits = new HashSet<string>();
+            HashSet<string> snapshotVersions = new HashSet<string>();
             // All timestamped builds of one snapshot collapse into a single "-SNAPSHOT" entry. The
             // set makes sure that entry is emitted only once.
             foreach (var version in artifacts.Select(v => (PackageVersion<Maven2Version>)v.Version).Distinct())
@@ -453,7 +453,7 @@ public sealed class Maven2Feed : StandardCanonicalPackageFeed<MavenFeedPackageVe
                 if (version.ParsedVersion != null && version.ParsedVersion.IsSnapshot)
                 {
                     var value = version.OriginalString[..version.OriginalString.IndexOf('-')] + "-SNAPSHOT";
-                    if (snapsHits.Add(value))
+                    if (snapshotVersions.Add(value))
                     {
                         yield return new XElement("version", value);
                     }
