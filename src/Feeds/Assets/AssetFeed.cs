@@ -910,7 +910,7 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
         public bool IsDirectory => this.size < 0;
     }
 
-    private sealed class AssetEventActivity(int feedId, string eventCode, AssetItem ass, string userName) : IPackageActivity, IEventActivity
+    private sealed class AssetEventActivity(int feedId, string eventCode, AssetItem asset, string userName) : IPackageActivity, IEventActivity
     {
         string IEventActivity.UserName => userName;
         string IEventActivity.EventCode => eventCode;
@@ -918,6 +918,6 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
         FeedId? IActivity.FeedId => feedId;
         IStandardPackageMetadata IPackageActivity.PackageMetadata => null;
 
-        ValueTask<object> IPackageActivity.GetPropertyAsync(string name, CancellationToken cancellationToken) => ValueTask.FromResult((object)typeof(AssetItem).GetProperty(name)?.GetValue(ass)?.ToString());
+        ValueTask<object> IPackageActivity.GetPropertyAsync(string name, CancellationToken cancellationToken) => ValueTask.FromResult((object)typeof(AssetItem).GetProperty(name)?.GetValue(asset)?.ToString());
     }
 }
