@@ -78,7 +78,7 @@ public sealed class AlreFenImportService : FeedImportService
         {
             var client = new Client(this);
 
-            // check verison
+            // check version
             var version = await client.GetServerReleaseNumberAsync(cancellationToken).ConfigureAwait(false);
             // Development builds report "DEV BUILD" instead of a number and are accepted as they
             // stand. A release number such as "2023.5" parses to major 2023 and passes; anything
