@@ -25,7 +25,7 @@ using static AlreFen.Tests.FeedTypes2Tests;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Connectors of Bower, Composer, Cargo and Pub feeds against local stand-ins of their registries (issue 19): a feed with a connector
+/// Connectors of Bower, Composer, Cargo and Pub feeds against local stand-ins of their registries: a feed with a connector
 /// lists and searches the remote packages beside its own, reads a remote package's metadata and versions, and caches a downloaded
 /// one, which a second download then takes from the feed; an unreachable Bower registry reports its error; the remote metadata providers
 /// of Cargo, Composer and Pub read the same stand-ins.

@@ -18,7 +18,7 @@ namespace AlreFen.Tests;
 /// <summary>
 /// Connectors of the Debian2, legacy Debian, RPM and APK feed types against static trees laid out here from packages built
 /// here (dpkg-deb + dpkg-scanpackages + apt-ftparchive + gpg, rpmbuild + createrepo_c, an APK feed's own APKINDEX), the RPM
-/// import execution run by the dispatcher, and the Debian connector cleanup run from its ScheduledTasks row (issue 18).
+/// import execution run by the dispatcher, and the Debian connector cleanup run from its ScheduledTasks row.
 /// </summary>
 [Collection("AlreFenCore")]
 public sealed class ConnectorsDebianRpmApkTests : IDisposable

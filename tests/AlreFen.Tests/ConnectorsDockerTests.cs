@@ -10,7 +10,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Docker connectors and PullDockerImageExecution (issue 18) against Debian's docker-registry (a real registry v2) on a free
+/// Docker connectors and PullDockerImageExecution against Debian's docker-registry (a real registry v2) on a free
 /// loopback port, with images that the test builds from layers and pushes through the registry's upload API.
 /// </summary>
 [Collection("AlreFenCore")]

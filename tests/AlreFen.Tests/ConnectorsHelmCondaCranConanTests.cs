@@ -16,7 +16,7 @@ using Packages = AlreFen.Tests.FeedTypes3JobTests.Packages;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Connectors of the Helm, Conda, CRAN (issue 18) and Conan (issue 19) feed types against stand-ins laid out from packages
+/// Connectors of the Helm, Conda, CRAN and Conan feed types against stand-ins laid out from packages
 /// built here, and the Helm and Conda feed downloaders run by the dispatcher.
 /// </summary>
 [Collection("AlreFenCore")]

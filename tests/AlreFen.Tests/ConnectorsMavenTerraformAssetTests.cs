@@ -11,7 +11,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Connectors and feed downloaders of Maven2 and legacy Maven (issue 17), and the Terraform connector (issue 19), each against
+/// Connectors and feed downloaders of Maven2 and legacy Maven, and the Terraform connector, each against
 /// a stand-in on a free loopback port that serves packages built here. (AssetConnector has no remote calls to test.)
 /// </summary>
 [Collection("AlreFenCore")]

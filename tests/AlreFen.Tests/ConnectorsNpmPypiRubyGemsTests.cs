@@ -10,7 +10,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Issue 17 for npm, PyPI and RubyGems: a feed with a connector to a stand-in registry on a free loopback port (Verdaccio for npm,
+/// Connectors of npm, PyPI and RubyGems: a feed with a connector to a stand-in registry on a free loopback port (Verdaccio for npm,
 /// a static simple index for PyPI, `gem generate_index`'s tree with the JSON API for RubyGems), and each type's feed downloader run
 /// from its queued row by the dispatcher. The packages are built here.
 /// </summary>
@@ -121,7 +121,7 @@ public class ConnectorsNpmPypiRubyGemsTests
 
     private static string WheelName(string project, string version) => $"{project.Replace('-', '_')}-{version}-py3-none-any.whl";
 
-    // ---- job 1: the feed with a connector ----
+    // ---- the feed with a connector ----
 
     /// <summary>
     /// Versions of a remote package, list (an empty search: a PyPI simple index lists nothing there) and search beside a local package, the download cached in the feed (a second download succeeds
@@ -207,7 +207,7 @@ public class ConnectorsNpmPypiRubyGemsTests
         await ConnectorJobsAsync(feed, remote, ["1.0.0", "1.1.0"], new PackageNameId(FeedType.RubyGems, "local_gem"), true, registry);
     }
 
-    // ---- job 2: the feed downloaders from their queued rows ----
+    // ---- the feed downloaders from their queued rows ----
 
     /// <summary>Runs the execution (by name: PypiFeedDownloadExecution is internal) from its queued row, its connection info written as the web layer writes it.</summary>
     private static async Task<(string Status, List<string> Log)> DownloadAsync(string executionType, int feedId, FeedType type, string url, string[]? names, int maxCount = 0, bool overwrite = false)

@@ -15,8 +15,8 @@ namespace AlreFen.Tests;
 
 /// <summary>
 /// Connectors and feed downloaders of NuGet (V3 static tree + search stand-in, V2 OData stand-in), Universal (universal feed
-/// API stand-in) and VSIX (gallery stand-in), from packages the tests build (issue 17); the extension feed client over the
-/// universal feed stand-in (issue 21).
+/// API stand-in) and VSIX (gallery stand-in), from packages the tests build; the extension feed client over the
+/// universal feed stand-in.
 /// </summary>
 [Collection("AlreFenCore")]
 public sealed class ConnectorsNuGetTests : IDisposable
@@ -318,7 +318,7 @@ public sealed class ConnectorsNuGetTests : IDisposable
             "Acme.Hello", ["Acme.Hello 1.0.0", "Acme.Hello 1.1.0"], ["Acme.Hello 1.0.0", "Acme.Hello 1.1.0", "Acme.Other 2.0.0"]);
     }
 
-    // ---- Extension feed (issue 21) ----
+    // ---- Extension feed ----
 
     /// <summary>
     /// The extension feed's "inedox" group: the newest version of each extension for this product, and one of them

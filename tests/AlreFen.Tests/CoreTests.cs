@@ -23,7 +23,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Core jobs (issue 10) through the real classes against the test database: configuration, built-in users,
+/// Core jobs through the real classes against the test database: configuration, built-in users,
 /// privileges, API keys, licences, SBOM round trip, file systems and the reader/writer lock.
 /// </summary>
 [Collection("AlreFenCore")]

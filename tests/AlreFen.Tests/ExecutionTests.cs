@@ -17,7 +17,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The execution dispatcher and the scheduled-task scheduler (issue 9) against the test database: queued manual executions
+/// The execution dispatcher and the scheduled-task scheduler against the test database: queued manual executions
 /// run from their persisted configuration and end with the status of the highest level logged; cancellation; cron scheduling;
 /// then one test for each manual execution and scheduled task that needs no remote server.
 /// </summary>

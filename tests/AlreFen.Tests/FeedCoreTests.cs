@@ -18,7 +18,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The feed core (issue 5, jobs 7-14) through the core's own classes against the test database: feed verification, retention,
+/// The feed core through the core's own classes against the test database: feed verification, retention,
 /// health check, the asset feed, compliance policies, the connector core and CVSS 3.1 scores; then the rules these rest on.
 /// </summary>
 [Collection("AlreFenCore")]
@@ -43,7 +43,7 @@ public class FeedCoreTests
         public IEnumerable<string> Texts => this.Messages.Select(m => m.Message);
     }
 
-    // ---- job 7: verify a feed ----
+    // ---- verify a feed ----
 
     [Fact]
     public async Task Job7_VerifyFeed_RepairsHashes_DeletesMissingOnlyWhenAsked()
@@ -92,7 +92,7 @@ public class FeedCoreTests
         Assert.Null(await feed.GetItemAsync("gone.txt"));
     }
 
-    // ---- job 8: retention ----
+    // ---- retention ----
 
     [Fact]
     public async Task Job8_Retention_FreeEditionForcesDryRun_SelectsByKeepCountAndWildcards()
@@ -121,7 +121,7 @@ public class FeedCoreTests
         Assert.Equal(5, DB.FeedPackageVersions_GetPackageVersions(feed.FeedId).Count());
     }
 
-    // ---- job 10: health check ----
+    // ---- health check ----
 
     [Fact]
     public async Task Job10_HealthCheck_ReportsIncorrectHashesAndMissingFiles()
@@ -138,7 +138,7 @@ public class FeedCoreTests
         Assert.Null(health.NonnormalizedVersions);
     }
 
-    // ---- job 11: the asset feed ----
+    // ---- the asset feed ----
 
     private static async Task<string> ReadAsync(AssetFeed feed, string path)
     {
@@ -208,7 +208,7 @@ public class FeedCoreTests
         Assert.Equal(["docs", "other", "zipped"], (await feed.ListItemsAsync("/")).Select(i => i.Name).Order());
     }
 
-    // ---- job 12: compliance ----
+    // ---- compliance ----
 
     [Fact]
     public async Task Job12_Compliance_FeedAndSharedPolicies_LicenseRules_BasicEditionKeepsOneSharedPolicy()
@@ -296,7 +296,7 @@ public class FeedCoreTests
         Assert.Equal(30, feed.FeedConfig.DeletionRecordRetentionPeriod);
     }
 
-    // ---- job 13: connector core ----
+    // ---- connector core ----
 
     [Fact]
     public void Job13_Connector_CreateWithoutRow_FiltersAndMetadataCache_UnderTheFreeEdition()
@@ -413,7 +413,7 @@ public class FeedCoreTests
         }
     }
 
-    // ---- job 14: CVSS 3.1 ----
+    // ---- CVSS 3.1 ----
 
     [Theory]
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H", 9.8)]

@@ -12,7 +12,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Feed importers (issue 20): a credentials row holding the service's XML and a queued FeedImportExecution, run by the
+/// Feed importers: a credentials row holding the service's XML and a queued FeedImportExecution, run by the
 /// dispatcher against the service's stand-in in stubs/registries/ over a folder of package files that the test builds.
 /// </summary>
 [Collection("AlreFenCore")]

@@ -15,7 +15,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Feed types NuGet, npm, PyPI, Maven (legacy), Maven2 and RubyGems (issue 6): install, get/list/search, download, status and delete
+/// Feed types NuGet, npm, PyPI, Maven (legacy), Maven2 and RubyGems: install, get/list/search, download, status and delete
 /// through the real feed classes against the test database, on packages built here in each format; then the rules they rest on.
 /// </summary>
 [Collection("AlreFenCore")]

@@ -17,7 +17,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Feed types of issue 7 (Universal, VSIX, Bower, Composer, Cargo, Pub, Conan, Terraform) through the real feed classes against the
+/// Feed types Universal, VSIX, Bower, Composer, Cargo, Pub, Conan and Terraform through the real feed classes against the
 /// test database: (1) install, (2) get/list/search/details/open/files, (3) delete and list/unlist, (4) what the feed gives its clients;
 /// then the rules these rest on (versions, manifests, the cargo publish body, Conan references).
 /// </summary>

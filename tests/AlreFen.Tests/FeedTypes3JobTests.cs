@@ -22,7 +22,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The jobs of the Docker, Helm, Debian, Debian2, RPM, APK, Conda and CRAN feed types (issue 8) through the real classes
+/// The jobs of the Docker, Helm, Debian, Debian2, RPM, APK, Conda and CRAN feed types through the real classes
 /// against the test database, on packages built here.
 /// </summary>
 [Collection("AlreFenCore")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Feed types npm, PyPI, Maven (legacy), Maven2 and RubyGems (issue 6), beyond install/list/delete: browsing grouped packages,
+/// Feed types npm, PyPI, Maven (legacy), Maven2 and RubyGems, beyond install/list/delete: browsing grouped packages,
 /// status, RubyGems latest_specs, Maven2 snapshot and plugin metadata, PyPI wheel repackaging, legacy Maven classifier files,
 /// computed hashes, feed size and promotion; then version rules. Packages are built here in each format.
 /// </summary>

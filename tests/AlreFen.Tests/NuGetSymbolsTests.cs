@@ -13,7 +13,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// NuGet symbols (issues 6 and 9): a .snupkg and a package with .pdb files installed into a feed whose symbol server takes
+/// NuGet symbols: a .snupkg and a package with .pdb files installed into a feed whose symbol server takes
 /// them, the symbols re-index run from its queued execution; then the PDB identity they rest on.
 /// </summary>
 [Collection("AlreFenCore")]

@@ -19,7 +19,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The parts that talk to servers outside the product (issue 21): the OSV vulnerability download, licence activation and key
+/// The parts that talk to servers outside the product: the OSV vulnerability download, licence activation and key
 /// request, the Otter package/container scanner, the licence catalogue import and remote metadata. Each runs against a stand-in on
 /// 127.0.0.1; where the code fixes the host (OSV, the licence catalogue), the product's proxy setting names the stand-in.
 /// </summary>
@@ -191,7 +191,7 @@ public class OutsideServicesTests
         Assert.Equal(new HexString(LicenseMan.CalculateLicenseFileHash(new MemoryStream(Encoding.UTF8.GetBytes("Permission is granted, " + code + ".")))), Assert.Single(licence.FileHashes));
     }
 
-    // ---- Remote metadata (job 6) ----
+    // ---- Remote metadata ----
 
     /// <summary>
     /// Pulls a version through the feed's connector, as a client's download does, so that it is cached with the connector's URL as
