@@ -46,7 +46,7 @@ public class FeedCoreTests
     // ---- verify a feed ----
 
     [Fact]
-    public async Task Job7_VerifyFeed_RepairsHashes_DeletesMissingOnlyWhenAsked()
+    public async Task VerifyFeed_RepairsHashes_DeletesMissingOnlyWhenAsked()
     {
         using var feed = await UniversalFeedAsync(("alpha", "1.0.0"), ("beta", "1.0.0"));
         File.WriteAllText(StoredFile(feed, "alpha*"), "changed");
@@ -72,7 +72,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public async Task Job7_VerifyAssetFeed_IndexesNewFiles_UpdatesHashes_DeletesMissing()
+    public async Task VerifyAssetFeed_IndexesNewFiles_UpdatesHashes_DeletesMissing()
     {
         Init();
         using var feed = AssetFeed.GetAssetFeed(Feed.CreateNewFeed("asset" + Guid.NewGuid().ToString("N")[..8], "Asset"));
@@ -95,7 +95,7 @@ public class FeedCoreTests
     // ---- retention ----
 
     [Fact]
-    public async Task Job8_Retention_FreeEditionForcesDryRun_SelectsByKeepCountAndWildcards()
+    public async Task Retention_FreeEditionForcesDryRun_SelectsByKeepCountAndWildcards()
     {
         using var feed = await UniversalFeedAsync(("lib", "1.0.0"), ("lib", "1.1.0"), ("lib", "2.0.0"), ("lib", "2.1.0-rc"), ("keep-me", "1.0.0"), ("keep-me", "0.9.0"));
         DB.FeedRetentionRules_CreateOrUpdateRule(feed.FeedId, Persistence.SerializeToPersistedObjectXml(new FeedRetentionRuleConfiguration { KeepVersionCount = 2, KeepPackageIds = "acme/KEEP-*" }), true);
@@ -124,7 +124,7 @@ public class FeedCoreTests
     // ---- health check ----
 
     [Fact]
-    public async Task Job10_HealthCheck_ReportsIncorrectHashesAndMissingFiles()
+    public async Task HealthCheck_ReportsIncorrectHashesAndMissingFiles()
     {
         using var feed = await UniversalFeedAsync(("good", "1.0.0"), ("bad", "1.0.0"), ("gone", "1.0.0"));
         Assert.Null((await feed.CheckHealthAsync()).IncorrectHashes);
@@ -149,7 +149,7 @@ public class FeedCoreTests
     private static MemoryStream Text(string s) => new(Encoding.UTF8.GetBytes(s));
 
     [Fact]
-    public async Task Job11_AssetFeed_DirectoriesFilesVersionsRenameMoveDeleteAndArchives()
+    public async Task AssetFeed_DirectoriesFilesVersionsRenameMoveDeleteAndArchives()
     {
         Init();
         var feedId = Feed.CreateNewFeed("asset" + Guid.NewGuid().ToString("N")[..8], "Asset");
@@ -211,7 +211,7 @@ public class FeedCoreTests
     // ---- compliance ----
 
     [Fact]
-    public async Task Job12_Compliance_FeedAndSharedPolicies_LicenseRules_BasicEditionKeepsOneSharedPolicy()
+    public async Task Compliance_FeedAndSharedPolicies_LicenseRules_BasicEditionKeepsOneSharedPolicy()
     {
         Init();
         var tag = Guid.NewGuid().ToString("N")[..8];
@@ -286,7 +286,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public void Job12_BaseFeedConfigOfATypedFeed_KeepsItsNullableSettings()
+    public void BaseFeedConfigOfATypedFeed_KeepsItsNullableSettings()
     {
         Init();
         var feedId = Feed.CreateNewFeed("npm" + Guid.NewGuid().ToString("N")[..8], "npm");
@@ -299,7 +299,7 @@ public class FeedCoreTests
     // ---- connector core ----
 
     [Fact]
-    public void Job13_Connector_CreateWithoutRow_FiltersAndMetadataCache_UnderTheFreeEdition()
+    public void Connector_CreateWithoutRow_FiltersAndMetadataCache_UnderTheFreeEdition()
     {
         Init();
         var connector = Connector.CreateConnector(FeedType.Npm, "https://registry.example.test/", "user", "secret");
@@ -332,7 +332,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public async Task Job13_Connector_MetadataFetch_GoesDirectWhenTheCacheIsOff()
+    public async Task Connector_MetadataFetch_GoesDirectWhenTheCacheIsOff()
     {
         Init();
         var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -379,7 +379,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public void Job13_CachedIndexFileMan_CreatesLocksAndRecreatesOnNewerSchema()
+    public void CachedIndexFileMan_CreatesLocksAndRecreatesOnNewerSchema()
     {
         Init();
         var connectorId = DB.Connectors_CreateOrUpdateConnector("RPM", "rpmconn" + Guid.NewGuid().ToString("N")[..8], "https://rpm.example.test/", new ConnectorConfig().ToXml())!.Value;
@@ -420,7 +420,7 @@ public class FeedCoreTests
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:L/UI:N/S:C/C:H/I:H/A:H", 9.9)]
     [InlineData("CVSS:3.1/S:C/C:L/I:L/A:N/AV:N/AC:L/PR:N/UI:R", 6.1)]
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:N/I:N/A:N", 0.0)]
-    public void Job14_Cvss31_BaseScoreFromVector(string vector, double score)
+    public void Cvss31_BaseScoreFromVector(string vector, double score)
     {
         var cvss = CVSS31.Parse(vector);
         Assert.Equal((decimal)score, cvss.CalculateBaseScore());
@@ -432,7 +432,7 @@ public class FeedCoreTests
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H")]
     [InlineData("CVSS:3.1/AV:N/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H")]
     [InlineData("CVSS:3.1/AV:X/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H")]
-    public void Job14_Cvss31_RejectsBadVectors(string vector)
+    public void Cvss31_RejectsBadVectors(string vector)
     {
         Assert.False(CVSS31.TryParse(vector, out _));
         Assert.Throws<FormatException>(() => CVSS31.Parse(vector));
