@@ -50,7 +50,7 @@ public class FeedImporterTests
     public async Task AlreFenImport_CopiesTheSourceFeedsPackages()
     {
         var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", FeedTypes2Tests.UPack("acme", "tool", "2.0.0")));
-        Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("Acme.Lib.1.2.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.2.0").ToArray()));
+        Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("Acme.Lib.1.2.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.2.0").ToArray()));
         using var server = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
 
         var universal = NewFeed<Feed>("Universal");
@@ -68,8 +68,8 @@ public class FeedImporterTests
     public async Task ArtifactoryImport_DebianDropPathMaven2AndComposer()
     {
         var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", FeedTypes3JobTests.Packages.Deb("tool", "2.1", "all")));
-        Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("notes.txt", "x"u8.ToArray()));
-        Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Encoding.UTF8.GetBytes(FeedTypes1Tests.Pom("demo", "1.0.0"))), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
+        Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("notes.txt", "x"u8.ToArray()));
+        Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Encoding.UTF8.GetBytes(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Pom("demo", "1.0.0"))), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
             ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
         Folder(root, "composer-local", ("acme/widget-1.2.0.zip", FeedTypes2Tests.ComposerZip("acme/widget")));
         using var server = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
@@ -104,7 +104,7 @@ public class FeedImporterTests
     [Fact]
     public async Task WrongCredentials_EndTheImportWithTheErrorLogged()
     {
-        var root = Folder(null, "repo", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()));
+        var root = Folder(null, "repo", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()));
         using var alrefen = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
         using var artifactory = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
         using var sona = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw");
@@ -138,11 +138,11 @@ public class FeedImporterTests
     {
         var maven = Enumerable.Range(0, 3).SelectMany(i => new[]
         {
-            ($"com/example/demo/1.{i}.0/demo-1.{i}.0.pom", Encoding.UTF8.GetBytes(FeedTypes1Tests.Pom("demo", $"1.{i}.0"))),
+            ($"com/example/demo/1.{i}.0/demo-1.{i}.0.pom", Encoding.UTF8.GetBytes(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Pom("demo", $"1.{i}.0"))),
             ($"com/example/demo/1.{i}.0/demo-1.{i}.0.pom.sha1", "0000"u8.ToArray()),
         }).ToArray();
         var root = Folder(null, "maven-hosted", maven);
-        Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", FeedTypes1Tests.Wheel("1.0.0").ToArray()), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", FeedTypes1Tests.Wheel("1.1.0").ToArray()));
+        Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Wheel("1.0.0").ToArray()), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Wheel("1.1.0").ToArray()));
         Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
         Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", FeedTypes2Tests.Crate("hello", "0.1.0")));
         using var server = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
@@ -170,8 +170,8 @@ public class FeedImporterTests
     [Fact]
     public async Task AzureImport_ThroughTheProxySetting_SkipsUpstreamPackages()
     {
-        var root = Folder(null, "shared", ("Acme.Lib.1.0.0.nupkg", FeedTypes1Tests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("_upstream/Newtonsoft.Json.13.0.1.nupkg", FeedTypes1Tests.Nupkg("Newtonsoft.Json", "13.0.1").ToArray()),
-            ("com/example/demo/1.0.0/demo-1.0.0.pom", Encoding.UTF8.GetBytes(FeedTypes1Tests.Pom("demo", "1.0.0"))));
+        var root = Folder(null, "shared", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("_upstream/Newtonsoft.Json.13.0.1.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Newtonsoft.Json", "13.0.1").ToArray()),
+            ("com/example/demo/1.0.0/demo-1.0.0.pom", Encoding.UTF8.GetBytes(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Pom("demo", "1.0.0"))));
         using var proxy = new FixedHostProxy("azure_api.py", root, "acme", "pat123");
         var nuget = NewFeed<Feed>("NuGet");
         var maven = NewFeed<Feed>("Maven2");

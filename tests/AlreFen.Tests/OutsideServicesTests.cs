@@ -36,8 +36,8 @@ public class OutsideServicesTests
         var advisory = Unique("OSV-");
         var name = Unique("osv-test-");
         var feed = NewFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", new Privobex.AlreFen.Feeds.NuGet.NuGetFeedConfig { VulnerabilitiesEnabled = true });
-        var vulnerable = await feed.AddPackageAsync(FeedTypes1Tests.Nupkg(name, "1.1.0"));
-        var fixedOne = await feed.AddPackageAsync(FeedTypes1Tests.Nupkg(name, "1.2.0"));
+        var vulnerable = await feed.AddPackageAsync(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(name, "1.1.0"));
+        var fixedOne = await feed.AddPackageAsync(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(name, "1.2.0"));
 
         // The archive of each ecosystem that the task asks OSV's storage for, made from an advisory written here: versions before
         // 1.2.0 of one package (Maven's as group:artifact).
@@ -341,7 +341,7 @@ public class OutsideServicesTests
                 var id = Unique("Rm.NuGet.");
                 cases.Add(new("nuget", NewFeedWithConnector<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json", cacheConnectors: true), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
                     more => NuGetSource(Directory.CreateDirectory(Path.Combine(dir, "v3")).FullName, root + "v3/",
-                        [(FeedTypes1Tests.Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (FeedTypes1Tests.Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (FeedTypes1Tests.Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
+                        [(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
                     "MIT", Deprecated: "Use 2.0.0"));
             }
             {
@@ -373,7 +373,7 @@ public class OutsideServicesTests
                 var root = NewServer("alrefen-rm-gem-", out var dir, "rubygems_server.py");
                 var name = Unique("rm_gem_");
                 var gems = Directory.CreateDirectory(Path.Combine(dir, "gems")).FullName;
-                void Gem(string version, string licence) => File.WriteAllBytes(Path.Combine(gems, $"{name}-{version}.gem"), FeedTypes1Tests.Gem(name, version, licence).ToArray());
+                void Gem(string version, string licence) => File.WriteAllBytes(Path.Combine(gems, $"{name}-{version}.gem"), FeedTypesNuGetNpmPypiMavenRubyGemsTests.Gem(name, version, licence).ToArray());
                 cases.Add(new("gem", NewFeedWithConnector<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root, cacheConnectors: true), new(new(FeedType.RubyGems, name), "1.0.0"), root,
                     more => { Gem("1.0.0", "BSD-3-Clause"); Gem("2.0.0", "BSD-3-Clause"); if (more) Gem("3.0.0", "MIT"); }, "BSD-3-Clause"));
             }

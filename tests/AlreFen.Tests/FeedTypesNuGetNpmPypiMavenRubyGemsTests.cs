@@ -19,7 +19,7 @@ namespace AlreFen.Tests;
 /// through the real feed classes against the test database, on packages built here in each format; then the rules they rest on.
 /// </summary>
 [Collection("AlreFenCore")]
-public partial class FeedTypes1Tests
+public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
 {
     private static void Init() => TestDatabase.InitCore();
 

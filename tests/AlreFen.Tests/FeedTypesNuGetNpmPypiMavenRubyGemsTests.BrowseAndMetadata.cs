@@ -16,7 +16,7 @@ namespace AlreFen.Tests;
 /// status, RubyGems latest_specs, Maven2 snapshot and plugin metadata, PyPI wheel repackaging, legacy Maven classifier files,
 /// computed hashes, feed size and promotion; then version rules. Packages are built here in each format.
 /// </summary>
-public partial class FeedTypes1Tests
+public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
 {
     internal static MemoryStream Wheel(string version) => Zip(
         ("foo_bar/__init__.py", "x = 1\n"),
