@@ -20,7 +20,7 @@ using Tomlyn.Model;
 using Xunit;
 using Xunit.Abstractions;
 using YamlDotNet.Serialization;
-using static AlreFen.Tests.FeedTypes2Tests;
+using static AlreFen.Tests.FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests;
 
 namespace AlreFen.Tests;
 

@@ -30,7 +30,7 @@ public class FeedCoreTests
     {
         var feed = NewFeed<UPackFeed>("Universal");
         foreach (var (n, v) in packages)
-            await feed.AddPackageAsync(new MemoryStream(FeedTypes2Tests.UPack("acme", n, v, ("package/a.txt", n + v))));
+            await feed.AddPackageAsync(new MemoryStream(FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", n, v, ("package/a.txt", n + v))));
         return feed;
     }
 

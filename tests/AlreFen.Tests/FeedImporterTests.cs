@@ -49,7 +49,7 @@ public class FeedImporterTests
     [Fact]
     public async Task AlreFenImport_CopiesTheSourceFeedsPackages()
     {
-        var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", FeedTypes2Tests.UPack("acme", "tool", "2.0.0")));
+        var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "hello", "1.0.0")), ("hello-1.1.0.upack", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "hello", "1.1.0")), ("tool-2.0.0.upack", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "tool", "2.0.0")));
         Folder(root, "libs", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("Acme.Lib.1.2.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.2.0").ToArray()));
         using var server = StandIn.Registry("alrefen_api.py", root, "--api-key", "secret");
 
@@ -71,7 +71,7 @@ public class FeedImporterTests
         Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("notes.txt", "x"u8.ToArray()));
         Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Encoding.UTF8.GetBytes(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Pom("demo", "1.0.0"))), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
             ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
-        Folder(root, "composer-local", ("acme/widget-1.2.0.zip", FeedTypes2Tests.ComposerZip("acme/widget")));
+        Folder(root, "composer-local", ("acme/widget-1.2.0.zip", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.ComposerZip("acme/widget")));
         using var server = StandIn.Registry("artifactory_api.py", root, "--user", "reader", "--password", "pw");
         var service = new ArtifactoryImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
 
@@ -126,7 +126,7 @@ public class FeedImporterTests
     [Fact]
     public async Task AlreFenImport_NeedsRelease23OrLater()
     {
-        var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypes2Tests.UPack("acme", "hello", "1.0.0")));
+        var root = Folder(null, "apps", ("hello-1.0.0.upack", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "hello", "1.0.0")));
         using var server = StandIn.Registry("alrefen_api.py", root, "--release", "22.3.5");
         var (row, log) = await ImportAsync(NewFeed<Feed>("Universal"), new AlreFenImportService { ServiceUrl = server.Url }, new AlreFenImportOptions { FeedName = "apps" });
         Assert.Equal("E", row.ExecutionStatus_Code);
@@ -144,7 +144,7 @@ public class FeedImporterTests
         var root = Folder(null, "maven-hosted", maven);
         Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Wheel("1.0.0").ToArray()), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Wheel("1.1.0").ToArray()));
         Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
-        Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", FeedTypes2Tests.Crate("hello", "0.1.0")));
+        Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.Crate("hello", "0.1.0")));
         using var server = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
         var service = new SonaImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };
 

@@ -329,7 +329,7 @@ public class FeedTypes3JobTests
         {
             "Helm" => Packages.HelmChart(),
             "RPM" => Packages.Rpm(0),
-            "Romp" => FeedTypes2Tests.UPack("acme", "hello", "1.0.0"),
+            "Romp" => FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "hello", "1.0.0"),
             _ => Packages.Deb("hello3", "1.0-1", "amd64"),
         };
         dynamic feed = NewFeed<Feed>(type);

@@ -121,7 +121,7 @@ public class NuGetSymbolsTests
         var drop = Directory.CreateTempSubdirectory("nuget-drop").FullName;
         File.WriteAllBytes(Path.Combine(drop, "Sym.Lib.4.0.0.snupkg"), Nupkg("Sym.Lib", "4.0.0", "SymbolsPackage", ("lib/net8.0/Lib.pdb", PortablePdb(snupkgPdb))).ToArray());
         File.WriteAllBytes(Path.Combine(drop, "Sym.Lib.4.0.0.nupkg"), Nupkg("Sym.Lib", "4.0.0", null, dll).ToArray());
-        Assert.Equal("S", (await FeedTypes2Tests.ImportFromPathAsync(feed.FeedId, drop, true)).ExecutionStatus_Code);
+        Assert.Equal("S", (await FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.ImportFromPathAsync(feed.FeedId, drop, true)).ExecutionStatus_Code);
         Assert.NotNull(DB.NuGet_GetSymbolPackage(feed.FeedId, "Sym.Lib", "4.0.0"));
 
         // a feed that takes no symbols refuses a .snupkg and records no legacy symbols

@@ -22,7 +22,7 @@ namespace AlreFen.Tests;
 /// then the rules these rest on (versions, manifests, the cargo publish body, Conan references).
 /// </summary>
 [Collection("AlreFenCore")]
-public class FeedTypes2Tests
+public class FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests
 {
     private static void Init() => TestDatabase.InitCore();
 
