@@ -46,7 +46,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
     }
 
     private static string ReadFromTarGz(string path, Func<string, bool> entryName)
-        => Encoding.UTF8.GetString(FeedTypes3JobTests.Packages.ReadTar(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)).First(e => entryName(e.Key)).Value);
+        => Encoding.UTF8.GetString(FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.ReadTar(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)).First(e => entryName(e.Key)).Value);
 
     private async Task<RemotePackageMetadata?> RemoteMetadataAsync(string type, string url, PackageVersionId version)
     {

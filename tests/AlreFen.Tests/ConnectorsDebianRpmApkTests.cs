@@ -146,8 +146,8 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         // The remote repository: .apk files and the APKINDEX.tar.gz that an APK feed of its own writes for them.
         var root = TempDir();
         var upstream = NewFeed<ApkFeed>("APK");
-        var (remoteApk, _) = FeedTypes3JobTests.Packages.Apk("remote-apk", "1.0-r0");
-        foreach (var (name, apk) in new[] { ("remote-apk-1.0-r0.apk", remoteApk), ("remote-other-2.0-r0.apk", FeedTypes3JobTests.Packages.Apk("remote-other", "2.0-r0").Apk) })
+        var (remoteApk, _) = FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Apk("remote-apk", "1.0-r0");
+        foreach (var (name, apk) in new[] { ("remote-apk-1.0-r0.apk", remoteApk), ("remote-other-2.0-r0.apk", FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Apk("remote-other", "2.0-r0").Apk) })
         {
             await upstream.AddPackageAsync(new MemoryStream(apk));
             File.WriteAllBytes(Path.Combine(root, name), apk);
@@ -156,7 +156,7 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
             await upstream.WriteApkIndexBinaryAsync("x86_64", index);
         using var server = StandIn.StaticFiles(root);
         var feed = NewFeedWithConnector<ApkFeed>("APK", server.Url, cacheConnectors: true);
-        await feed.AddPackageAsync(new MemoryStream(FeedTypes3JobTests.Packages.Apk("local-apk", "3.0-r0").Apk));
+        await feed.AddPackageAsync(new MemoryStream(FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Apk("local-apk", "3.0-r0").Apk));
 
         var all = await feed.SearchLatestPackagesAsync(null, 100, true);
         Assert.Empty(all.Errors);
@@ -185,11 +185,11 @@ public sealed class ConnectorsDebianRpmApkTests : IDisposable
         var root = TempDir();
         var upstream = NewFeed<ApkFeed>("APK");
         foreach (var (name, version) in new[] { ("remote-apk", "1.0-r0"), ("remote-other", "2.0-r0") })
-            await upstream.AddPackageAsync(new MemoryStream(FeedTypes3JobTests.Packages.Apk(name, version).Apk));
+            await upstream.AddPackageAsync(new MemoryStream(FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Apk(name, version).Apk));
         var index = new MemoryStream();
         await upstream.WriteApkIndexBinaryAsync("x86_64", index);
         var text = "\n\n" + ReadApkIndex(index.ToArray()).Replace("\n\n", "\n\n\n");
-        File.WriteAllBytes(Path.Combine(root, "APKINDEX.tar.gz"), FeedTypes3JobTests.Packages.TarGz(("APKINDEX", text)));
+        File.WriteAllBytes(Path.Combine(root, "APKINDEX.tar.gz"), FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.TarGz(("APKINDEX", text)));
         using var server = StandIn.StaticFiles(root);
         var feed = NewFeedWithConnector<ApkFeed>("APK", server.Url);
 

@@ -11,7 +11,7 @@ using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Helm;
 using Xunit;
 using YamlDotNet.RepresentationModel;
-using Packages = AlreFen.Tests.FeedTypes3JobTests.Packages;
+using Packages = AlreFen.Tests.FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages;
 
 namespace AlreFen.Tests;
 

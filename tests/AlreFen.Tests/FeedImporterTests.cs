@@ -67,7 +67,7 @@ public class FeedImporterTests
     [Fact]
     public async Task ArtifactoryImport_DebianDropPathMaven2AndComposer()
     {
-        var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", FeedTypes3JobTests.Packages.Deb("tool", "2.1", "all")));
+        var root = Folder(null, "debian-local", ("pool/bookworm/main/hello_1.0-1_amd64.deb", FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Deb("hello", "1.0-1", "amd64")), ("pool/bookworm/contrib/tool_2.1_all.deb", FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Deb("tool", "2.1", "all")));
         Folder(root, "nuget-local", ("Acme.Lib.1.0.0.nupkg", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg("Acme.Lib", "1.0.0").ToArray()), ("notes.txt", "x"u8.ToArray()));
         Folder(root, "maven-local", ("com/example/demo/1.0.0/demo-1.0.0.pom", Encoding.UTF8.GetBytes(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Pom("demo", "1.0.0"))), ("com/example/demo/1.0.0/demo-1.0.0.jar", Zip(("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n"))),
             ("com/example/demo/1.0.0/demo-1.0.0.pom.sha1", "0000"u8.ToArray()));
@@ -143,7 +143,7 @@ public class FeedImporterTests
         }).ToArray();
         var root = Folder(null, "maven-hosted", maven);
         Folder(root, "pypi-hosted", ("packages/foo_bar/1.0.0/foo_bar-1.0.0-py3-none-any.whl", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Wheel("1.0.0").ToArray()), ("packages/foo_bar/1.1.0/foo_bar-1.1.0-py3-none-any.whl", FeedTypesNuGetNpmPypiMavenRubyGemsTests.Wheel("1.1.0").ToArray()));
-        Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", FeedTypes3JobTests.Packages.Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
+        Folder(root, "apt-hosted", ("pool/h/hello/hello_1.0-1_amd64.deb", FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Deb("hello", "1.0-1", "amd64")), ("dists/bookworm/Release", "Suite: bookworm\n"u8.ToArray()));
         Folder(root, "cargo-hosted", ("crates/hello/0.1.0/hello-0.1.0.crate", FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.Crate("hello", "0.1.0")));
         using var server = StandIn.Registry("sona_api.py", root, "--user", "reader", "--password", "pw", "--page-size", "2");
         var service = new SonaImportService { ServiceUrl = server.Url, UserName = "reader", Password = "pw" };

@@ -365,7 +365,7 @@ public class OutsideServicesTests
                 // Conda channel (the provider reads it through the connector that has its URL)
                 var root = NewServer("alrefen-rm-conda-", out var dir);
                 cases.Add(new("conda", NewFeedWithConnector<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root, cacheConnectors: true), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
-                    more => ConnectorsHelmCondaCranConanTests.CondaChannel(dir, DateTime.UtcNow, [.. new[] { "1.0.1", "1.0.2" }.Concat(more ? ["3.0.0"] : []).Select(v => ("mycpkg", v, "py_0", ".tar.bz2", FeedTypes3JobTests.Packages.CondaTarBz2(v, "py_0")))]), "MIT"));
+                    more => ConnectorsHelmCondaCranConanTests.CondaChannel(dir, DateTime.UtcNow, [.. new[] { "1.0.1", "1.0.2" }.Concat(more ? ["3.0.0"] : []).Select(v => ("mycpkg", v, "py_0", ".tar.bz2", FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.CondaTarBz2(v, "py_0")))]), "MIT"));
             }
 
             {

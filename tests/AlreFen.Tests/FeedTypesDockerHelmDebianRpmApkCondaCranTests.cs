@@ -26,7 +26,7 @@ namespace AlreFen.Tests;
 /// against the test database, on packages built here.
 /// </summary>
 [Collection("AlreFenCore")]
-public class FeedTypes3JobTests
+public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
 {
     private static void Init() => TestDatabase.InitCore();
 
