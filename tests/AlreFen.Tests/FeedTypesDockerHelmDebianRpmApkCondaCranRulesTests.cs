@@ -15,7 +15,7 @@ namespace AlreFen.Tests;
 /// The rules the Docker/Helm/Debian/RPM/APK/Conda/CRAN jobs rest on: version ordering, the .deb container,
 /// verified downloads.
 /// </summary>
-public class FeedTypes3RulesTests
+public class FeedTypesDockerHelmDebianRpmApkCondaCranRulesTests
 {
     [Theory]
     [InlineData("1.0~rc1", "1.0")]
