@@ -56,22 +56,22 @@ public static class PolicyMan
         ILogSink? log = null
     ) => Analyze(policies, null, purl, null, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
 
-    public static ComplianceReport AnalyzeRemoteMeatdata(
+    public static ComplianceReport AnalyzeRemoteMetadata(
         IEnumerable<Policy> policies,
         PackageVersionId purl,
-        RemotePackageMetadata rMeatdata,
+        RemotePackageMetadata remoteMetadata,
         IEnumerable<LicenseMan.FoundLicense>? foundLicenses,
         IEnumerable<VulnerabilityMan.PackageVulnerability>? vulns,
         int? projectId,
         Func<PackageVersion?>? getLatestPatchHandler,
         ILogSink? log
-    ) => Analyze(policies, null, purl, rMeatdata, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
+    ) => Analyze(policies, null, purl, remoteMetadata, foundLicenses, vulns, projectId, getLatestPatchHandler, log);
 
     private static ComplianceReport Analyze(
         IEnumerable<Policy> policies,
         IStandardPackageMetadata? package,
         PackageVersionId purl,
-        RemotePackageMetadata? rMeatdata,
+        RemotePackageMetadata? remoteMetadata,
         IEnumerable<LicenseMan.FoundLicense>? foundLicenses,
         IEnumerable<VulnerabilityMan.PackageVulnerability>? vulns,
         int? projectId,
@@ -108,7 +108,7 @@ public static class PolicyMan
 
         // A report built from only a purl has no package status to go on. It marks itself as not
         // in AlreFen, which turns Noncompliant status results into Inconclusive.
-        var report = new ComplianceReport(package == null && rMeatdata == null);
+        var report = new ComplianceReport(package == null && remoteMetadata == null);
 
         // Exemptions from every applied policy are OR-ed together. An exception in any one policy
         // skips that rule category for the whole analysis, not just for its own policy.
@@ -180,15 +180,15 @@ public static class PolicyMan
 
             // These defaults hold only until a policy sets its own value. The highest-priority
             // policy that sets UndectableLicense or UnspecifiedLicense decides it.
-            var defaultUndectableLicense = PolicyRule.Warn;
+            var defaultUndetectableLicense = PolicyRule.Warn;
             var defaultUnspecifiedLicense = PolicyRule.Compliant;
 
             foreach (var policy in appliedPolicies)
             {
-                if (policy.OtherRules.UndectableLicense is PolicyRule undectableLicense)
+                if (policy.OtherRules.UndectableLicense is PolicyRule undetectableLicense)
                 {
-                    defaultUndectableLicense = undectableLicense;
-                    log.LogDebug($"Policy \"{policy.Name}\" specified undectableLicense={defaultUndectableLicense}");
+                    defaultUndetectableLicense = undetectableLicense;
+                    log.LogDebug($"Policy \"{policy.Name}\" specified undectableLicense={defaultUndetectableLicense}");
                 }
 
                 if (policy.OtherRules.UnspecifiedLicense is PolicyRule unspecifiedLicense)
@@ -198,7 +198,7 @@ public static class PolicyMan
                 }
             }
 
-            log.LogDebug($"Default rules: undectableLicense={defaultUndectableLicense}, unspecifiedLicense={defaultUnspecifiedLicense}");
+            log.LogDebug($"Default rules: undectableLicense={defaultUndetectableLicense}, unspecifiedLicense={defaultUnspecifiedLicense}");
 
             // An empty license list still reaches the per-license loop below. Nothing gets added
             // to results there, so the undetectable rule is the only license outcome.
@@ -207,12 +207,12 @@ public static class PolicyMan
                 if (package == null && purl.Name.FeedType != FeedType.Maven)
                     log.LogWarning("The package is not cached or local to any feed; without package metadata, license detection is limited.");
 
-                log.LogDebug($"No licenses detected on package; applying undectableLicense rule ({defaultUndectableLicense})");
+                log.LogDebug($"No licenses detected on package; applying undectableLicense rule ({defaultUndetectableLicense})");
 
                 // This relies on PolicyRule ordering Compliant below Warn below Noncompliant. A
                 // Compliant default records nothing.
-                if (defaultUndectableLicense > PolicyRule.Compliant)
-                    report.SetUndectableLicense(defaultUndectableLicense);
+                if (defaultUndetectableLicense > PolicyRule.Compliant)
+                    report.SetUndetectableLicense(defaultUndetectableLicense);
             }
 
             var results = new List<(PolicyRule rule, LicenseMan.FoundLicense lic)>();
@@ -356,8 +356,8 @@ public static class PolicyMan
         } // end of vulnerabilities rule analysis
 
         // check for other rules - Deprecation, Unlisted, and Overconsumption
-        bool? deprecated = package is IStandardServerPackageMetadata serverPackage ? serverPackage.Deprecated : rMeatdata?.Deprecated == true;
-        bool? listed = package is IStandardServerPackageMetadata listedPackage ? listedPackage.Listed : rMeatdata?.Listed != false;
+        bool? deprecated = package is IStandardServerPackageMetadata serverPackage ? serverPackage.Deprecated : remoteMetadata?.Deprecated == true;
+        bool? listed = package is IStandardServerPackageMetadata listedPackage ? listedPackage.Listed : remoteMetadata?.Listed != false;
 
         // check deprecated rule
         if (!exemptions.HasFlag(PolicyRuleExemptions.Deprecation))
@@ -379,28 +379,28 @@ public static class PolicyMan
                 }
 
                 // get the Active rule of all the policies
-                PolicyRule? overalldeprecationResult = null;
+                PolicyRule? overallDeprecationResult = null;
                 // The rule is still resolved and logged for Maven, but the report is never updated
                 // for it further down.
                 foreach (var policy in appliedPolicies)
                 {
                     if (policy.OtherRules.Deprecated != null)
                     {
-                        overalldeprecationResult = policy.OtherRules.Deprecated;
-                        log.LogDebug($"Policy \"{policy.Name}\" considers deprecation {overalldeprecationResult}");
+                        overallDeprecationResult = policy.OtherRules.Deprecated;
+                        log.LogDebug($"Policy \"{policy.Name}\" considers deprecation {overallDeprecationResult}");
                     }
                 }
 
-                if (overalldeprecationResult == null)
+                if (overallDeprecationResult == null)
                 {
                     log.LogDebug($"No policies define a deprecation rule, so default {PolicyRule.Warn} will be used.");
-                    overalldeprecationResult = PolicyRule.Warn;
+                    overallDeprecationResult = PolicyRule.Warn;
                 }
 
-                if (overalldeprecationResult > PolicyRule.Compliant)
+                if (overallDeprecationResult > PolicyRule.Compliant)
                 {
                     if (purl.Name.FeedType != FeedType.Maven)
-                        report.SetDeprecated(overalldeprecationResult.Value);
+                        report.SetDeprecated(overallDeprecationResult.Value);
                 }
             }
         }
@@ -425,26 +425,26 @@ public static class PolicyMan
                 }
 
                 // get the Active rule of all the policies
-                PolicyRule? overallunlistedResult = null;
+                PolicyRule? overallUnlistedResult = null;
                 foreach (var policy in appliedPolicies)
                 {
                     if (policy.OtherRules.Unlisted != null)
                     {
-                        overallunlistedResult = policy.OtherRules.Unlisted;
-                        log.LogDebug($"Policy \"{policy.Name}\" considers unlisted {overallunlistedResult}");
+                        overallUnlistedResult = policy.OtherRules.Unlisted;
+                        log.LogDebug($"Policy \"{policy.Name}\" considers unlisted {overallUnlistedResult}");
                     }
                 }
 
-                if (overallunlistedResult == null)
+                if (overallUnlistedResult == null)
                 {
                     log.LogDebug($"No policies define an unlisted rule, so default {PolicyRule.Warn} will be used.");
-                    overallunlistedResult = PolicyRule.Warn;
+                    overallUnlistedResult = PolicyRule.Warn;
                 }
 
-                if (overallunlistedResult > PolicyRule.Compliant)
+                if (overallUnlistedResult > PolicyRule.Compliant)
                 {
                     if (purl.Name.FeedType != FeedType.Maven)
-                        report.SetUnlisted(overallunlistedResult.Value);
+                        report.SetUnlisted(overallUnlistedResult.Value);
                 }
             }
         }
@@ -528,7 +528,7 @@ public static class PolicyMan
         // found license will either be a specific or unspecified rule
         foreach (var policy in appliedPolicies)
         {
-            var defaultPolicyresult = policy.OtherRules.UnspecifiedLicense ?? PolicyRule.Compliant;
+            var defaultPolicyResult = policy.OtherRules.UnspecifiedLicense ?? PolicyRule.Compliant;
 
             var licenseRule = policy.LicenseRules.FirstOrDefault(l => l.License.Id == licenseId);
             var policyResultForLicense = licenseRule?.Rule;
@@ -543,9 +543,9 @@ public static class PolicyMan
                     overallResult = policyResultForLicense.Value;
                 }
             }
-            else if (defaultPolicyresult != PolicyRule.Compliant)
+            else if (defaultPolicyResult != PolicyRule.Compliant)
             {
-                overallResult = defaultPolicyresult;
+                overallResult = defaultPolicyResult;
             }
 
             // Noncompliant is final, so later policies are not consulted once it is reached.
@@ -664,7 +664,7 @@ public static class PolicyMan
         private ComplianceAnalysisResult overallResult;
         private ComplianceAnalysisResult deprecated;
         private ComplianceAnalysisResult unlisted;
-        private ComplianceAnalysisResult undectableLicense;
+        private ComplianceAnalysisResult undetectableLicense;
         private ComplianceAnalysisResult latestPatch;
         private PackageVersion? newerPatchVersion;
 
@@ -764,7 +764,7 @@ public static class PolicyMan
             if ((int)this.latestPatch > 0)
                 yield return [$"Newer patch version ({this.newerPatchVersion}) is Available"];
 
-            if ((int)this.undectableLicense > 0)
+            if ((int)this.undetectableLicense > 0)
                 yield return ["No license detected"];
         }
 
@@ -798,17 +798,17 @@ public static class PolicyMan
             }
         }
 
-        internal void SetUndectableLicense(PolicyRule value)
+        internal void SetUndetectableLicense(PolicyRule value)
         {
             // A Noncompliant verdict that rests on metadata AlreFen does not have is downgraded to
             // Inconclusive. Warn passes through unchanged.
             if (this.packageNotInAlreFen && value == PolicyRule.Noncompliant)
             {
-                SetValueAndOverallResults(ref this.undectableLicense, ComplianceAnalysisResult.Inconclusive);
+                SetValueAndOverallResults(ref this.undetectableLicense, ComplianceAnalysisResult.Inconclusive);
             }
             else
             {
-                SetValueAndOverallResults(ref this.undectableLicense, value);
+                SetValueAndOverallResults(ref this.undetectableLicense, value);
             }
         }
 

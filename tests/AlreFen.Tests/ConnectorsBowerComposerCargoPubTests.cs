@@ -20,12 +20,12 @@ using Tomlyn.Model;
 using Xunit;
 using Xunit.Abstractions;
 using YamlDotNet.Serialization;
-using static AlreFen.Tests.FeedTypes2Tests;
+using static AlreFen.Tests.FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests;
 
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Connectors of Bower, Composer, Cargo and Pub feeds against local stand-ins of their registries (issue 19): a feed with a connector
+/// Connectors of Bower, Composer, Cargo and Pub feeds against local stand-ins of their registries: a feed with a connector
 /// lists and searches the remote packages beside its own, reads a remote package's metadata and versions, and caches a downloaded
 /// one, which a second download then takes from the feed; an unreachable Bower registry reports its error; the remote metadata providers
 /// of Cargo, Composer and Pub read the same stand-ins.
@@ -46,7 +46,7 @@ public class ConnectorsBowerComposerCargoPubTests(ITestOutputHelper output)
     }
 
     private static string ReadFromTarGz(string path, Func<string, bool> entryName)
-        => Encoding.UTF8.GetString(FeedTypes3JobTests.Packages.ReadTar(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)).First(e => entryName(e.Key)).Value);
+        => Encoding.UTF8.GetString(FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.ReadTar(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)).First(e => entryName(e.Key)).Value);
 
     private async Task<RemotePackageMetadata?> RemoteMetadataAsync(string type, string url, PackageVersionId version)
     {

@@ -11,12 +11,12 @@ using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Helm;
 using Xunit;
 using YamlDotNet.RepresentationModel;
-using Packages = AlreFen.Tests.FeedTypes3JobTests.Packages;
+using Packages = AlreFen.Tests.FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages;
 
 namespace AlreFen.Tests;
 
 /// <summary>
-/// Connectors of the Helm, Conda, CRAN (issue 18) and Conan (issue 19) feed types against stand-ins laid out from packages
+/// Connectors of the Helm, Conda, CRAN and Conan feed types against stand-ins laid out from packages
 /// built here, and the Helm and Conda feed downloaders run by the dispatcher.
 /// </summary>
 [Collection("AlreFenCore")]

@@ -18,7 +18,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The feed core (issue 5, jobs 7-14) through the core's own classes against the test database: feed verification, retention,
+/// The feed core through the core's own classes against the test database: feed verification, retention,
 /// health check, the asset feed, compliance policies, the connector core and CVSS 3.1 scores; then the rules these rest on.
 /// </summary>
 [Collection("AlreFenCore")]
@@ -30,7 +30,7 @@ public class FeedCoreTests
     {
         var feed = NewFeed<UPackFeed>("Universal");
         foreach (var (n, v) in packages)
-            await feed.AddPackageAsync(new MemoryStream(FeedTypes2Tests.UPack("acme", n, v, ("package/a.txt", n + v))));
+            await feed.AddPackageAsync(new MemoryStream(FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", n, v, ("package/a.txt", n + v))));
         return feed;
     }
 
@@ -43,10 +43,10 @@ public class FeedCoreTests
         public IEnumerable<string> Texts => this.Messages.Select(m => m.Message);
     }
 
-    // ---- job 7: verify a feed ----
+    // ---- verify a feed ----
 
     [Fact]
-    public async Task Job7_VerifyFeed_RepairsHashes_DeletesMissingOnlyWhenAsked()
+    public async Task VerifyFeed_RepairsHashes_DeletesMissingOnlyWhenAsked()
     {
         using var feed = await UniversalFeedAsync(("alpha", "1.0.0"), ("beta", "1.0.0"));
         File.WriteAllText(StoredFile(feed, "alpha*"), "changed");
@@ -72,7 +72,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public async Task Job7_VerifyAssetFeed_IndexesNewFiles_UpdatesHashes_DeletesMissing()
+    public async Task VerifyAssetFeed_IndexesNewFiles_UpdatesHashes_DeletesMissing()
     {
         Init();
         using var feed = AssetFeed.GetAssetFeed(Feed.CreateNewFeed("asset" + Guid.NewGuid().ToString("N")[..8], "Asset"));
@@ -92,10 +92,10 @@ public class FeedCoreTests
         Assert.Null(await feed.GetItemAsync("gone.txt"));
     }
 
-    // ---- job 8: retention ----
+    // ---- retention ----
 
     [Fact]
-    public async Task Job8_Retention_FreeEditionForcesDryRun_SelectsByKeepCountAndWildcards()
+    public async Task Retention_FreeEditionForcesDryRun_SelectsByKeepCountAndWildcards()
     {
         using var feed = await UniversalFeedAsync(("lib", "1.0.0"), ("lib", "1.1.0"), ("lib", "2.0.0"), ("lib", "2.1.0-rc"), ("keep-me", "1.0.0"), ("keep-me", "0.9.0"));
         DB.FeedRetentionRules_CreateOrUpdateRule(feed.FeedId, Persistence.SerializeToPersistedObjectXml(new FeedRetentionRuleConfiguration { KeepVersionCount = 2, KeepPackageIds = "acme/KEEP-*" }), true);
@@ -121,10 +121,10 @@ public class FeedCoreTests
         Assert.Equal(5, DB.FeedPackageVersions_GetPackageVersions(feed.FeedId).Count());
     }
 
-    // ---- job 10: health check ----
+    // ---- health check ----
 
     [Fact]
-    public async Task Job10_HealthCheck_ReportsIncorrectHashesAndMissingFiles()
+    public async Task HealthCheck_ReportsIncorrectHashesAndMissingFiles()
     {
         using var feed = await UniversalFeedAsync(("good", "1.0.0"), ("bad", "1.0.0"), ("gone", "1.0.0"));
         Assert.Null((await feed.CheckHealthAsync()).IncorrectHashes);
@@ -138,7 +138,7 @@ public class FeedCoreTests
         Assert.Null(health.NonnormalizedVersions);
     }
 
-    // ---- job 11: the asset feed ----
+    // ---- the asset feed ----
 
     private static async Task<string> ReadAsync(AssetFeed feed, string path)
     {
@@ -149,7 +149,7 @@ public class FeedCoreTests
     private static MemoryStream Text(string s) => new(Encoding.UTF8.GetBytes(s));
 
     [Fact]
-    public async Task Job11_AssetFeed_DirectoriesFilesVersionsRenameMoveDeleteAndArchives()
+    public async Task AssetFeed_DirectoriesFilesVersionsRenameMoveDeleteAndArchives()
     {
         Init();
         var feedId = Feed.CreateNewFeed("asset" + Guid.NewGuid().ToString("N")[..8], "Asset");
@@ -208,10 +208,10 @@ public class FeedCoreTests
         Assert.Equal(["docs", "other", "zipped"], (await feed.ListItemsAsync("/")).Select(i => i.Name).Order());
     }
 
-    // ---- job 12: compliance ----
+    // ---- compliance ----
 
     [Fact]
-    public async Task Job12_Compliance_FeedAndSharedPolicies_LicenseRules_BasicEditionKeepsOneSharedPolicy()
+    public async Task Compliance_FeedAndSharedPolicies_LicenseRules_BasicEditionKeepsOneSharedPolicy()
     {
         Init();
         var tag = Guid.NewGuid().ToString("N")[..8];
@@ -286,7 +286,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public void Job12_BaseFeedConfigOfATypedFeed_KeepsItsNullableSettings()
+    public void BaseFeedConfigOfATypedFeed_KeepsItsNullableSettings()
     {
         Init();
         var feedId = Feed.CreateNewFeed("npm" + Guid.NewGuid().ToString("N")[..8], "npm");
@@ -296,10 +296,10 @@ public class FeedCoreTests
         Assert.Equal(30, feed.FeedConfig.DeletionRecordRetentionPeriod);
     }
 
-    // ---- job 13: connector core ----
+    // ---- connector core ----
 
     [Fact]
-    public void Job13_Connector_CreateWithoutRow_FiltersAndMetadataCache_UnderTheFreeEdition()
+    public void Connector_CreateWithoutRow_FiltersAndMetadataCache_UnderTheFreeEdition()
     {
         Init();
         var connector = Connector.CreateConnector(FeedType.Npm, "https://registry.example.test/", "user", "secret");
@@ -332,7 +332,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public async Task Job13_Connector_MetadataFetch_GoesDirectWhenTheCacheIsOff()
+    public async Task Connector_MetadataFetch_GoesDirectWhenTheCacheIsOff()
     {
         Init();
         var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -379,7 +379,7 @@ public class FeedCoreTests
     }
 
     [Fact]
-    public void Job13_CachedIndexFileMan_CreatesLocksAndRecreatesOnNewerSchema()
+    public void CachedIndexFileMan_CreatesLocksAndRecreatesOnNewerSchema()
     {
         Init();
         var connectorId = DB.Connectors_CreateOrUpdateConnector("RPM", "rpmconn" + Guid.NewGuid().ToString("N")[..8], "https://rpm.example.test/", new ConnectorConfig().ToXml())!.Value;
@@ -413,14 +413,14 @@ public class FeedCoreTests
         }
     }
 
-    // ---- job 14: CVSS 3.1 ----
+    // ---- CVSS 3.1 ----
 
     [Theory]
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H", 9.8)]
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:L/UI:N/S:C/C:H/I:H/A:H", 9.9)]
     [InlineData("CVSS:3.1/S:C/C:L/I:L/A:N/AV:N/AC:L/PR:N/UI:R", 6.1)]
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:N/I:N/A:N", 0.0)]
-    public void Job14_Cvss31_BaseScoreFromVector(string vector, double score)
+    public void Cvss31_BaseScoreFromVector(string vector, double score)
     {
         var cvss = CVSS31.Parse(vector);
         Assert.Equal((decimal)score, cvss.CalculateBaseScore());
@@ -432,7 +432,7 @@ public class FeedCoreTests
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H")]
     [InlineData("CVSS:3.1/AV:N/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H")]
     [InlineData("CVSS:3.1/AV:X/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H")]
-    public void Job14_Cvss31_RejectsBadVectors(string vector)
+    public void Cvss31_RejectsBadVectors(string vector)
     {
         Assert.False(CVSS31.TryParse(vector, out _));
         Assert.Throws<FormatException>(() => CVSS31.Parse(vector));

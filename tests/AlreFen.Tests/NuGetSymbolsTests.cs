@@ -13,7 +13,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// NuGet symbols (issues 6 and 9): a .snupkg and a package with .pdb files installed into a feed whose symbol server takes
+/// NuGet symbols: a .snupkg and a package with .pdb files installed into a feed whose symbol server takes
 /// them, the symbols re-index run from its queued execution; then the PDB identity they rest on.
 /// </summary>
 [Collection("AlreFenCore")]
@@ -121,7 +121,7 @@ public class NuGetSymbolsTests
         var drop = Directory.CreateTempSubdirectory("nuget-drop").FullName;
         File.WriteAllBytes(Path.Combine(drop, "Sym.Lib.4.0.0.snupkg"), Nupkg("Sym.Lib", "4.0.0", "SymbolsPackage", ("lib/net8.0/Lib.pdb", PortablePdb(snupkgPdb))).ToArray());
         File.WriteAllBytes(Path.Combine(drop, "Sym.Lib.4.0.0.nupkg"), Nupkg("Sym.Lib", "4.0.0", null, dll).ToArray());
-        Assert.Equal("S", (await FeedTypes2Tests.ImportFromPathAsync(feed.FeedId, drop, true)).ExecutionStatus_Code);
+        Assert.Equal("S", (await FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.ImportFromPathAsync(feed.FeedId, drop, true)).ExecutionStatus_Code);
         Assert.NotNull(DB.NuGet_GetSymbolPackage(feed.FeedId, "Sym.Lib", "4.0.0"));
 
         // a feed that takes no symbols refuses a .snupkg and records no legacy symbols

@@ -19,7 +19,7 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The parts that talk to servers outside the product (issue 21): the OSV vulnerability download, licence activation and key
+/// The parts that talk to servers outside the product: the OSV vulnerability download, licence activation and key
 /// request, the Otter package/container scanner, the licence catalogue import and remote metadata. Each runs against a stand-in on
 /// 127.0.0.1; where the code fixes the host (OSV, the licence catalogue), the product's proxy setting names the stand-in.
 /// </summary>
@@ -36,8 +36,8 @@ public class OutsideServicesTests
         var advisory = Unique("OSV-");
         var name = Unique("osv-test-");
         var feed = NewFeed<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", new Privobex.AlreFen.Feeds.NuGet.NuGetFeedConfig { VulnerabilitiesEnabled = true });
-        var vulnerable = await feed.AddPackageAsync(FeedTypes1Tests.Nupkg(name, "1.1.0"));
-        var fixedOne = await feed.AddPackageAsync(FeedTypes1Tests.Nupkg(name, "1.2.0"));
+        var vulnerable = await feed.AddPackageAsync(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(name, "1.1.0"));
+        var fixedOne = await feed.AddPackageAsync(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(name, "1.2.0"));
 
         // The archive of each ecosystem that the task asks OSV's storage for, made from an advisory written here: versions before
         // 1.2.0 of one package (Maven's as group:artifact).
@@ -191,7 +191,7 @@ public class OutsideServicesTests
         Assert.Equal(new HexString(LicenseMan.CalculateLicenseFileHash(new MemoryStream(Encoding.UTF8.GetBytes("Permission is granted, " + code + ".")))), Assert.Single(licence.FileHashes));
     }
 
-    // ---- Remote metadata (job 6) ----
+    // ---- Remote metadata ----
 
     /// <summary>
     /// Pulls a version through the feed's connector, as a client's download does, so that it is cached with the connector's URL as
@@ -341,7 +341,7 @@ public class OutsideServicesTests
                 var id = Unique("Rm.NuGet.");
                 cases.Add(new("nuget", NewFeedWithConnector<Privobex.AlreFen.Feeds.NuGet.NuGetFeed>("NuGet", root + "v3/index.json", cacheConnectors: true), new(new(FeedType.NuGet, id), "1.0.0"), root + "v3/index.json",
                     more => NuGetSource(Directory.CreateDirectory(Path.Combine(dir, "v3")).FullName, root + "v3/",
-                        [(FeedTypes1Tests.Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (FeedTypes1Tests.Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (FeedTypes1Tests.Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
+                        [(FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(id, "1.0.0"), true, "Use 2.0.0"), (FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(id, "2.0.0"), true, null), .. more ? new[] { (FeedTypesNuGetNpmPypiMavenRubyGemsTests.Nupkg(id, "3.0.0"), true, (string?)null) } : []]),
                     "MIT", Deprecated: "Use 2.0.0"));
             }
             {
@@ -365,7 +365,7 @@ public class OutsideServicesTests
                 // Conda channel (the provider reads it through the connector that has its URL)
                 var root = NewServer("alrefen-rm-conda-", out var dir);
                 cases.Add(new("conda", NewFeedWithConnector<Privobex.AlreFen.Feeds.Conda.CondaFeed>("Conda", root, cacheConnectors: true), new(new(FeedType.Conda, "mycpkg"), "1.0.1"), root,
-                    more => ConnectorsHelmCondaCranConanTests.CondaChannel(dir, DateTime.UtcNow, [.. new[] { "1.0.1", "1.0.2" }.Concat(more ? ["3.0.0"] : []).Select(v => ("mycpkg", v, "py_0", ".tar.bz2", FeedTypes3JobTests.Packages.CondaTarBz2(v, "py_0")))]), "MIT"));
+                    more => ConnectorsHelmCondaCranConanTests.CondaChannel(dir, DateTime.UtcNow, [.. new[] { "1.0.1", "1.0.2" }.Concat(more ? ["3.0.0"] : []).Select(v => ("mycpkg", v, "py_0", ".tar.bz2", FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.CondaTarBz2(v, "py_0")))]), "MIT"));
             }
 
             {
@@ -373,7 +373,7 @@ public class OutsideServicesTests
                 var root = NewServer("alrefen-rm-gem-", out var dir, "rubygems_server.py");
                 var name = Unique("rm_gem_");
                 var gems = Directory.CreateDirectory(Path.Combine(dir, "gems")).FullName;
-                void Gem(string version, string licence) => File.WriteAllBytes(Path.Combine(gems, $"{name}-{version}.gem"), FeedTypes1Tests.Gem(name, version, licence).ToArray());
+                void Gem(string version, string licence) => File.WriteAllBytes(Path.Combine(gems, $"{name}-{version}.gem"), FeedTypesNuGetNpmPypiMavenRubyGemsTests.Gem(name, version, licence).ToArray());
                 cases.Add(new("gem", NewFeedWithConnector<Privobex.AlreFen.Feeds.RubyGems.RubyGemsFeed>("RubyGems", root, cacheConnectors: true), new(new(FeedType.RubyGems, name), "1.0.0"), root,
                     more => { Gem("1.0.0", "BSD-3-Clause"); Gem("2.0.0", "BSD-3-Clause"); if (more) Gem("3.0.0", "MIT"); }, "BSD-3-Clause"));
             }

@@ -506,7 +506,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
             }
 
             // read additional metadata from the POM file
-            byte[]? descripionText = null;
+            byte[]? descriptionText = null;
             string? nameText = null;
             if (streamToScrapePomMetadata != null)
             {
@@ -526,7 +526,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
 
                         var description = (string?)project.Element(nsp + "description");
                         if (!string.IsNullOrWhiteSpace(description))
-                            descripionText = new UTF8Encoding(false).GetBytes(description.Trim());
+                            descriptionText = new UTF8Encoding(false).GetBytes(description.Trim());
                     }
                 }
                 catch
@@ -553,7 +553,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 DateTime.UtcNow,
                 options.HasFlag(InstallPackageOptions.Cache) ? YNIndicator.Yes : YNIndicator.No,
                 nameText,
-                descripionText,
+                descriptionText,
                 latestVersion.OriginalString
             ).ConfigureAwait(false);
         }
@@ -662,7 +662,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
     {
         var file = (await DB.MavenArtifacts_GetArtifactFilesAsync(this.FeedId, packageId.Name.Group, packageId.Name.Name, packageId.Version, ".pom", null).ConfigureAwait(false)).FirstOrDefault();
         if (file != null)
-            return new MarvinPackageShim(file);
+            return new MavenPackageShim(file);
 
         return null;
     }
@@ -742,11 +742,11 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
         }
     }
 
-    private sealed class MarvinPackageShim : IStandardPackageMetadata
+    private sealed class MavenPackageShim : IStandardPackageMetadata
     {
         private readonly MavenArtifactFiles_Extended artifact;
 
-        public MarvinPackageShim(MavenArtifactFiles_Extended artifact)
+        public MavenPackageShim(MavenArtifactFiles_Extended artifact)
         {
             this.artifact = artifact;
             this.PUrl = new PackageVersionId(
@@ -946,7 +946,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
         var jars = await DB.MavenArtifacts_GetArtifactFilesAsync(this.FeedId, null, null, null, ".pom", null);
         foreach (var jar in jars)
         {
-            var shim = new MarvinPackageShim(jar);
+            var shim = new MavenPackageShim(jar);
             var licenses = await LicenseMan.FindLicensesAsync(shim, null, cancellationToken).ToListAsync(cancellationToken);
 
             yield return new ComplianceAnalyzerInfo(shim, licenses);
@@ -1039,7 +1039,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 var artifact = new ArtifactPomHolder();
                 // This strips ".pom". The resulting base name is used to work out the type of each
                 // sibling file.
-                var fileNameWithouttExtension = pomFile.Name[..^4];
+                var fileNameWithoutExtension = pomFile.Name[..^4];
 
                 using var fileStream = new FileStream(pomFilePath, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
 
@@ -1070,7 +1070,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
                 // imported, so they stay in the drop path.
                 if (artifact.version.Contains("-SNAPSHOT"))
                 {
-                    this.LogWarning($"SNAPSHOT versions are not supported.  Cannot import { fileNameWithouttExtension }");
+                    this.LogWarning($"SNAPSHOT versions are not supported.  Cannot import { fileNameWithoutExtension }");
                     continue;
                 }
 
@@ -1103,7 +1103,7 @@ public sealed class MavenFeed : Feed<MavenConnector>, IPackageReplicationFeed, I
 
                     using var primaryFileStream = new FileStream(primaryFilePath, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete, 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
 
-                    await this.InstallPackageAsync(groupId, artifact.artifactId, artifact.version!, primaryFile.Name.Replace(fileNameWithouttExtension, ""), primaryFileStream);
+                    await this.InstallPackageAsync(groupId, artifact.artifactId, artifact.version!, primaryFile.Name.Replace(fileNameWithoutExtension, ""), primaryFileStream);
 
                     importedFiles.Add(primaryFilePath);
 

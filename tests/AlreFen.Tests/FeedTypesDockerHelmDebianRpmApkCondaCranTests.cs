@@ -22,11 +22,11 @@ using Xunit;
 namespace AlreFen.Tests;
 
 /// <summary>
-/// The jobs of the Docker, Helm, Debian, Debian2, RPM, APK, Conda and CRAN feed types (issue 8) through the real classes
+/// The jobs of the Docker, Helm, Debian, Debian2, RPM, APK, Conda and CRAN feed types through the real classes
 /// against the test database, on packages built here.
 /// </summary>
 [Collection("AlreFenCore")]
-public class FeedTypes3JobTests
+public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
 {
     private static void Init() => TestDatabase.InitCore();
 
@@ -329,7 +329,7 @@ public class FeedTypes3JobTests
         {
             "Helm" => Packages.HelmChart(),
             "RPM" => Packages.Rpm(0),
-            "Romp" => FeedTypes2Tests.UPack("acme", "hello", "1.0.0"),
+            "Romp" => FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "hello", "1.0.0"),
             _ => Packages.Deb("hello3", "1.0-1", "amd64"),
         };
         dynamic feed = NewFeed<Feed>(type);
