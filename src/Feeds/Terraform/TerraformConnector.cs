@@ -86,7 +86,7 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
         return new RegistryModule(this, JsonDocument.Parse(contentStream).RootElement);
     }
 
-    async Task<Stream?> IStandardConnector<ITerraformModule, TerraformConnector>.DownloadPackageAsync(ITerraformModule packageMeatdata, CancellationToken cancellationToken)
+    async Task<Stream?> IStandardConnector<ITerraformModule, TerraformConnector>.DownloadPackageAsync(ITerraformModule packageMetadata, CancellationToken cancellationToken)
     {
         using var contentStream = new TemporaryStream();
         if (!await DownloadContentAsync().ConfigureAwait(false))
@@ -104,7 +104,7 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
 
         async Task<bool> DownloadContentAsync()
         {
-            var url = await this.ResolveModuleUrlAsync($"/{packageMeatdata.Namespace}/{packageMeatdata.ModuleName}/{packageMeatdata.Provider}/{packageMeatdata.Version}/download", cancellationToken).ConfigureAwait(false);
+            var url = await this.ResolveModuleUrlAsync($"/{packageMetadata.Namespace}/{packageMetadata.ModuleName}/{packageMetadata.Provider}/{packageMetadata.Version}/download", cancellationToken).ConfigureAwait(false);
             var response = await this.GetDirectResponseAsync(url, cancellationToken).ConfigureAwait(false);
             var xGet = response.HttpResponse.Headers["X-Terraform-Get"];
             if (string.IsNullOrEmpty(xGet))
@@ -198,9 +198,9 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
         {
             var metadata = new UniversalPackageMetadata
             {
-                Group = packageMeatdata.Namespace,
-                Name = packageMeatdata.ModuleName + "." + packageMeatdata.Provider,
-                Version = UniversalPackageVersion.Parse(packageMeatdata.Version.OriginalString)
+                Group = packageMetadata.Namespace,
+                Name = packageMetadata.ModuleName + "." + packageMetadata.Provider,
+                Version = UniversalPackageVersion.Parse(packageMetadata.Version.OriginalString)
             };
 
             var modulePackaging = new JsonObject
@@ -209,11 +209,11 @@ public sealed class TerraformConnector : StandardCanonicalConnector<SemanticVers
                 ["using"] = $"AlreFen/{SDK.ProductVersion:3}"
             };
 
-            if (packageMeatdata.Connector is not null)
+            if (packageMetadata.Connector is not null)
                 modulePackaging["registry"] = this.ConnectorUrl;
 
-            if (packageMeatdata.ConnectorRegistryInfo is not null)
-                modulePackaging["registryMetadata"] = JsonObject.Create(packageMeatdata.ConnectorRegistryInfo.Value);
+            if (packageMetadata.ConnectorRegistryInfo is not null)
+                modulePackaging["registryMetadata"] = JsonObject.Create(packageMetadata.ConnectorRegistryInfo.Value);
 
             metadata["modulePackaging"] = modulePackaging;
             return metadata;
