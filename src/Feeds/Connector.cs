@@ -311,7 +311,7 @@ namespace Privobex.AlreFen.Feeds
             // Feed types without a URL-based connector, such as Bower, Debian or Terraform, end up
             // here.
             if (connector == null)
-                throw new ArgumentException("Uninclused");
+                throw new ArgumentException("Unsupported");
             connector.Config.UserName = username;
             connector.Config.Password = password;
             return connector;
