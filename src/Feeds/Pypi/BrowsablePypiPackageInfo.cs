@@ -174,24 +174,10 @@ namespace Privobex.AlreFen.Feeds.Pypi
                 {
                     // Links only when the version part names a single exact version (plain or
                     // pinned with "=="); a range or marker such as ">=2.0" gives no link.
-                    if (GetExactVersion(DisplayVersion) is not string v)
+                    if (CommonPypiPackageInfo.GetExactVersion(DisplayVersion) is not string v)
                         return null;
                     return new BrowsablePackageId(this.DisplayName, PypiVersion.Parse(v));
                 }
-            }
-
-            private static string GetExactVersion(string spec)
-            {
-                if (spec == null)
-                    return null;
-                var v = spec.Trim().TrimStart('(').TrimEnd(')').Trim();
-                if (v.StartsWith("=="))
-                    v = v.Substring(2).Trim();
-                else if (v.Length == 0 || !char.IsDigit(v[0]))
-                    return null;
-                if (v.Length == 0 || v.IndexOfAny([',', ';', ' ', '*', '<', '>', '=', '!', '~', '[']) >= 0)
-                    return null;
-                return v;
             }
         }
 

@@ -119,20 +119,20 @@ namespace Privobex.AlreFen.Feeds.Pypi
             /// "=="); a range or marker gives no link.
             /// </summary>
             public override CommonPackageId LinkedPackage => GetExactVersion(this.DisplayVersion) is not string v ? null : new CommonPackageId(this.DisplayName, PypiVersion.Parse(v));
+        }
 
-            private static string GetExactVersion(string spec)
-            {
-                if (spec == null)
-                    return null;
-                var v = spec.Trim().TrimStart('(').TrimEnd(')').Trim();
-                if (v.StartsWith("=="))
-                    v = v.Substring(2).Trim();
-                else if (v.Length == 0 || !char.IsDigit(v[0]))
-                    return null;
-                if (v.Length == 0 || v.IndexOfAny([',', ';', ' ', '*', '<', '>', '=', '!', '~', '[']) >= 0)
-                    return null;
-                return v;
-            }
+        internal static string GetExactVersion(string spec)
+        {
+            if (spec == null)
+                return null;
+            var v = spec.Trim().TrimStart('(').TrimEnd(')').Trim();
+            if (v.StartsWith("=="))
+                v = v.Substring(2).Trim();
+            else if (v.Length == 0 || !char.IsDigit(v[0]))
+                return null;
+            if (v.Length == 0 || v.IndexOfAny([',', ';', ' ', '*', '<', '>', '=', '!', '~', '[']) >= 0)
+                return null;
+            return v;
         }
         /// <summary>
         /// Gets metadata about the package.
