@@ -8,6 +8,7 @@ using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.AlreFen.Feeds.Npm;
 using Privobex.AlreFen.Feeds.NuGet;
+using Privobex.AlreFen.Feeds.NuGet.V2;
 using Privobex.AlreFen.Feeds.Pypi;
 using Privobex.AlreFen.Feeds.RubyGems;
 using Xunit;
@@ -288,6 +289,21 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
         Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), versions.LastUpdated);
         var snapshot = "<metadata><version>1.2-SNAPSHOT</version><versioning><snapshotVersions><snapshotVersion><extension>jar</extension><value>1.2-20240102.030405-3</value></snapshotVersion></snapshotVersions></versioning></metadata>";
         Assert.Equal("1.2-20240102.030405-3", MavenArtifactVersions.FromXml(System.Xml.XmlReader.Create(new StringReader(snapshot))).Versions.Single().ToString());
+    }
+
+    // $filter text as the NuGet V2 feed compiles it: OData operator precedence and datetime literals.
+    [Theory]
+    [InlineData("Id eq 'A' or Id eq 'B' and IsPrerelease", true)]
+    [InlineData("DownloadCount add 2 mul 3 eq 16", true)]
+    [InlineData("DownloadCount sub 4 mod 3 eq 9", true)]
+    [InlineData("DownloadCount gt 5 and DownloadCount lt 20", true)]
+    public void NuGetV2ODataFilter_PrecedenceAndDatetime(string filter, bool matches)
+    {
+        var compile = typeof(AlreFenFeedPackageV2).Assembly.GetType("Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterParser")!.GetMethod("Compile")!;
+        var compiled = compile.Invoke(null, [filter])!;
+        var predicate = (Func<AlreFenFeedPackageV2, bool>)compiled.GetType().GetProperty("Delegate")!.GetValue(compiled)!;
+        var package = new AlreFenFeedPackageV2([new("Id", "A"), new("DownloadCount", 10), new("IsPrerelease", false), new("Published", new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc))]);
+        Assert.Equal(matches, predicate(package));
     }
 
     [Fact]

@@ -263,8 +263,8 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData.FilterExpressions
 
         private static int GetPrecedence(string op)
         {
-            // Higher numbers bind tighter. Arithmetic ranks below comparison and logic here, so a
-            // add 1 eq 2 groups as a add (1 eq 2).
+            // Higher numbers bind tighter. Arithmetic ranks above comparison and "and" above "or",
+            // so a add 1 mul 2 eq 3 groups as (a add (1 mul 2)) eq 3.
             switch (op)
             {
                 case "not":
@@ -275,18 +275,19 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData.FilterExpressions
                 case "ge":
                 case "lt":
                 case "le":
-                    return 9;
+                    return 7;
                 case "and":
+                    return 6;
                 case "or":
-                    return 8;
+                    return 5;
                 case "add":
                 case "sub":
-                    return 7;
+                    return 8;
                 case "mul":
                 case "div":
-                    return 6;
+                    return 9;
                 case "mod":
-                    return 5;
+                    return 9;
                 default:
                     throw new ArgumentException();
             }

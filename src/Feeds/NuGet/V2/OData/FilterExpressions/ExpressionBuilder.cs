@@ -92,7 +92,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterExpressions
                 {
                     // Because of ">=", equal precedence is evaluated first, so "a sub b sub c"
                     // groups as "(a sub b) sub c". Here a larger number binds tighter, so "not"
-                    // (10) groups before comparisons (9).
+                    // (10) groups before comparisons (7).
                     while (opr.Count > 0 && opr.Peek() != "(" && GetPrecedence(opr.Peek()) >= GetPrecedence(token.Value))
                         evaluateTop();
                     opr.Push(token.Value);
@@ -237,18 +237,19 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterExpressions
                 case "ge":
                 case "lt":
                 case "le":
-                    return 9;
+                    return 7;
                 case "and":
+                    return 6;
                 case "or":
-                    return 8;
+                    return 5;
                 case "add":
                 case "sub":
-                    return 7;
+                    return 8;
                 case "mul":
                 case "div":
-                    return 6;
+                    return 9;
                 case "mod":
-                    return 5;
+                    return 9;
                 default:
                     throw new ArgumentException();
             }
