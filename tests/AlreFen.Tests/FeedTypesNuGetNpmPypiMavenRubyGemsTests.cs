@@ -297,6 +297,8 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
     [InlineData("DownloadCount add 2 mul 3 eq 16", true)]
     [InlineData("DownloadCount sub 4 mod 3 eq 9", true)]
     [InlineData("DownloadCount gt 5 and DownloadCount lt 20", true)]
+    [InlineData("Published gt datetime'2020-01-01T00:00:00'", true)]
+    [InlineData("Published lt DateTime'2020-01-01T00:00:00Z'", false)]
     public void NuGetV2ODataFilter_PrecedenceAndDatetime(string filter, bool matches)
     {
         var compile = typeof(AlreFenFeedPackageV2).Assembly.GetType("Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterParser")!.GetMethod("Compile")!;

@@ -21,8 +21,8 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData.FilterExpressions
         private sealed class Token
         {
             /// <summary>
-            /// The literal patterns are tried in order: numbers, then quoted strings, then
-            /// booleans. A symbol is tried only after the single-character punctuation.
+            /// The literal patterns are tried in order: numbers, then quoted strings (a
+            /// datetime'...' literal included), then booleans. A symbol is tried only after the single-character punctuation.
             /// </summary>
             private static readonly Regex NumericRegex = new Regex(@"^\d*\.?\d+", RegexOptions.Compiled);
             /// <summary>
@@ -30,7 +30,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData.FilterExpressions
             /// token. The doubled quote is kept in the token value, because ParseLiteral only
             /// strips the outer quotes.
             /// </summary>
-            private static readonly Regex StringRegex = new Regex(@"^'(''|[^'])*'", RegexOptions.Compiled);
+            private static readonly Regex StringRegex = new Regex(@"^(?i:datetime)?'(''|[^'])*'", RegexOptions.Compiled);
             private static readonly Regex BooleanRegex = new Regex(@"^(true|false)\b", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
             private static readonly Regex SymbolRegex = new Regex(@"^\w+\b", RegexOptions.Compiled);
 

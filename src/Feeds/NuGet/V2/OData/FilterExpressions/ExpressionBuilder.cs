@@ -262,7 +262,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterExpressions
             /// "5".
             /// </summary>
             private static readonly Regex NumericRegex = new Regex("^\\d*\\.?\\d+", RegexOptions.Compiled);
-            private static readonly Regex StringRegex = new Regex("^'(''|[^'])*'", RegexOptions.Compiled);
+            private static readonly Regex StringRegex = new Regex("^(?i:datetime)?'(''|[^'])*'", RegexOptions.Compiled);
             private static readonly Regex BooleanRegex = new Regex("^(true|false)\\b", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
             /// <summary>
             /// A word that is not a literal is returned as a symbol. This covers operators,
