@@ -168,6 +168,11 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
     [InlineData("1.0.0.dev1", "1.0.0a1", -1)]
     [InlineData("1.0.0.post1", "1.0.0", 1)]
     [InlineData("1!0.5", "2.0", 1)]
+    [InlineData("1.0a1.dev1", "1.0a1", -1)]
+    [InlineData("1.0.post1.dev1", "1.0.post1", -1)]
+    [InlineData("1.0a1.post1", "1.0a2", -1)]
+    [InlineData("1.0a2.dev0", "1.0a1", 1)]
+    [InlineData("1.0.post2.dev0", "1.0.post1", 1)]
     public void PypiVersion_OrdersAsPep440(string a, string b, int sign) =>
         Assert.Equal(sign, Math.Sign(PypiVersion.Compare(PypiVersion.Parse(a), PypiVersion.Parse(b))));
 

@@ -212,6 +212,15 @@ public abstract partial class PypiVersion : IEquatable<PypiVersion>, IComparable
             if (compareRest != 0)
                 return compareRest;
 
+            // Both sides have the same PreType here, and TryParse sets Pre exactly when PreType is
+            // set, so other.Pre has a value whenever this.Pre does.
+            if (this.Pre.HasValue)
+            {
+                c = this.Pre.Value.CompareTo(other.Pre!.Value);
+                if (c != 0)
+                    return c;
+            }
+
             if (this.Post.HasValue)
             {
                 if (!other.Post.HasValue)
@@ -223,26 +232,6 @@ public abstract partial class PypiVersion : IEquatable<PypiVersion>, IComparable
                     return -1;
             }
 
-            if (this.Dev.HasValue)
-            {
-                if (!other.Dev.HasValue)
-                    return 1;
-            }
-            if (!this.Dev.HasValue)
-            {
-                if (other.Dev.HasValue)
-                    return -1;
-            }
-
-            // Both sides have the same PreType here, and TryParse sets Pre exactly when PreType is
-            // set, so other.Pre has a value whenever this.Pre does.
-            if (this.Pre.HasValue)
-            {
-                c = this.Pre.Value.CompareTo(other.Pre!.Value);
-                if (c != 0)
-                    return c;
-            }
-
             // The presence checks above have already returned when only one side has a post
             // number, so other.Post is set here.
             if (this.Post.HasValue)
@@ -250,6 +239,18 @@ public abstract partial class PypiVersion : IEquatable<PypiVersion>, IComparable
                 c = this.Post.Value.CompareTo(other.Post!.Value);
                 if (c != 0)
                     return c;
+            }
+
+            // A dev release sorts before the same version without a dev part.
+            if (this.Dev.HasValue)
+            {
+                if (!other.Dev.HasValue)
+                    return -1;
+            }
+            if (!this.Dev.HasValue)
+            {
+                if (other.Dev.HasValue)
+                    return 1;
             }
 
             // As with Post, the presence checks above guarantee other.Dev is set here.
