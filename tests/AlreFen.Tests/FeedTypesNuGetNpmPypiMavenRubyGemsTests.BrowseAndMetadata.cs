@@ -201,4 +201,15 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
         Assert.Equal("1.2.0-SNAPSHOT", v.GetUnresolvedSnapshot());
         Assert.False(PackageVersion<Maven2Version>.Parse("1.2.0").ParsedVersion.IsSnapshot);
     }
+
+    [Theory]
+    [InlineData("1.0-SNAPSHOT", "1.0", -1)]
+    [InlineData("1.0-alpha-1", "1.0", -1)]
+    [InlineData("1.0-RC1", "1.0", -1)]
+    [InlineData("1.0-20240115.093000-7", "1.0", -1)]
+    [InlineData("1.0-rc1", "1.0-beta-2", 1)]
+    [InlineData("1.0-sp1", "1.0", 1)]
+    [InlineData("1.0-1", "1.0", 1)]
+    public void Maven2Version_ReleaseAboveItsPreReleases(string a, string b, int sign) =>
+        Assert.Equal(sign, Math.Sign(Maven2Version.Compare(PackageVersion<Maven2Version>.Parse(a).ParsedVersion, PackageVersion<Maven2Version>.Parse(b).ParsedVersion)));
 }

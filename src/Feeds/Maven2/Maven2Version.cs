@@ -125,15 +125,23 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
         if (comparison != 0)
             return comparison;
 
+        // A pre-release qualifier (alpha, beta, milestone, rc/cr, or a plain or timestamped snapshot)
+        // sorts below any other, so 1.0-SNAPSHOT and 1.0-alpha-1 come before the release 1.0.
+        comparison = IsPreReleaseQualifier(v2).CompareTo(IsPreReleaseQualifier(v1));
+        if (comparison != 0)
+            return comparison;
+
         // NOTE: Qualifiers are compared numerically when both are integers,
         //       otherwise case-insensitively as text.
         if (int.TryParse(v1.Qualifier ?? "0", out var num1) && int.TryParse(v2.Qualifier ?? "0", out var num2))
             return num1.CompareTo(num2);
 
-        // Text comparison is ordinal, so "10a" sorts before "9a", and an absent qualifier ("0")
-        // sorts before most letters.
+        // Text comparison is ordinal, so "10a" sorts before "9a", alpha < beta < milestone < rc <
+        // snapshot, and an absent qualifier ("0") sorts before other text such as "sp1".
         return string.Compare(v1.Qualifier ?? "0", v2.Qualifier ?? "0", StringComparison.OrdinalIgnoreCase);
     }
+
+    private static bool IsPreReleaseQualifier(Maven2Version v) => v.IsSnapshot || (v.Qualifier != null && PreReleaseQualifierRegex().IsMatch(v.Qualifier));
 
     bool IEquatable<Maven2Version>.Equals(Maven2Version? other) => Equals(this, other);
     int IComparable<Maven2Version>.CompareTo(Maven2Version? other) => Compare(this, other);
@@ -197,4 +205,9 @@ public sealed partial class Maven2Version : IEquatable<Maven2Version>, IComparab
     /// </summary>
     [GeneratedRegex(@"^(?<1>.*-)?(?<2>\d{8})\.(?<3>\d{6})-(?<4>\d+)$", RegexOptions.ExplicitCapture | RegexOptions.Compiled)]
     private static partial Regex SnapshotQualifierRegex();
+    /// <summary>
+    /// Matches a qualifier that starts with a pre-release word, e.g. "SNAPSHOT", "alpha-1", "RC1" or "M2".
+    /// </summary>
+    [GeneratedRegex(@"^(alpha|beta|milestone|rc|cr|snapshot|[abm](?=[0-9]))(?![a-z])", RegexOptions.ExplicitCapture | RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    private static partial Regex PreReleaseQualifierRegex();
 }
