@@ -168,6 +168,11 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
     [InlineData("1.0.0.dev1", "1.0.0a1", -1)]
     [InlineData("1.0.0.post1", "1.0.0", 1)]
     [InlineData("1!0.5", "2.0", 1)]
+    [InlineData("1.0a1.dev1", "1.0a1", -1)]
+    [InlineData("1.0.post1.dev1", "1.0.post1", -1)]
+    [InlineData("1.0a1.post1", "1.0a2", -1)]
+    [InlineData("1.0a2.dev0", "1.0a1", 1)]
+    [InlineData("1.0.post2.dev0", "1.0.post1", 1)]
     public void PypiVersion_OrdersAsPep440(string a, string b, int sign) =>
         Assert.Equal(sign, Math.Sign(PypiVersion.Compare(PypiVersion.Parse(a), PypiVersion.Parse(b))));
 
@@ -196,4 +201,15 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
         Assert.Equal("1.2.0-SNAPSHOT", v.GetUnresolvedSnapshot());
         Assert.False(PackageVersion<Maven2Version>.Parse("1.2.0").ParsedVersion.IsSnapshot);
     }
+
+    [Theory]
+    [InlineData("1.0-SNAPSHOT", "1.0", -1)]
+    [InlineData("1.0-alpha-1", "1.0", -1)]
+    [InlineData("1.0-RC1", "1.0", -1)]
+    [InlineData("1.0-20240115.093000-7", "1.0", -1)]
+    [InlineData("1.0-rc1", "1.0-beta-2", 1)]
+    [InlineData("1.0-sp1", "1.0", 1)]
+    [InlineData("1.0-1", "1.0", 1)]
+    public void Maven2Version_ReleaseAboveItsPreReleases(string a, string b, int sign) =>
+        Assert.Equal(sign, Math.Sign(Maven2Version.Compare(PackageVersion<Maven2Version>.Parse(a).ParsedVersion, PackageVersion<Maven2Version>.Parse(b).ParsedVersion)));
 }
