@@ -124,7 +124,7 @@ public sealed class RubyGemsConnector : StandardCanonicalConnector<RubyGemVersio
             // request.
             if (version == null || PackageVersion<RubyGemVersion>.Parse(version) == PackageVersion<RubyGemVersion>.Parse(elementVersion))
             {
-                var gemSpec = version == null ? null : await this.TryGetGemSpecAsync(new PackageVersionId(name, elementVersion, default, default)).ConfigureAwait(false);
+                var gemSpec = version == null ? null : await this.TryGetGemSpecAsync(new PackageVersionId(name, elementVersion, "platform=" + (element.TryGetProperty("platform", out var platform) ? platform.GetString() : null))).ConfigureAwait(false);
 
                 // Clone is required: the JsonDocument is disposed when this iterator finishes, and
                 // the package keeps reading the element afterwards.
