@@ -72,7 +72,7 @@ public class ConnectorsNpmPypiRubyGemsTests
     }
 
     /// <summary>Builds a gem with `gem build` into <paramref name="outDir"/> and returns its path.</summary>
-    private static string BuildGem(string outDir, string name, string version)
+    private static string BuildGem(string outDir, string name, string version, string platform = "ruby", string dependency = "")
     {
         var src = TempDir();
         Directory.CreateDirectory(Path.Combine(src, "lib"));
@@ -85,20 +85,27 @@ public class ConnectorsNpmPypiRubyGemsTests
               s.authors = ["Alice"]
               s.licenses = ["MIT"]
               s.files = ["lib/{{name}}.rb"]
+              s.platform = "{{platform}}"
+              {{(dependency == "" ? "" : $"s.add_dependency \"{dependency}\"")}}
             end
             """);
-        var path = Path.Combine(outDir, $"{name}-{version}.gem");
+        var path = Path.Combine(outDir, platform == "ruby" ? $"{name}-{version}.gem" : $"{name}-{version}-{platform}.gem");
         Run("gem", src, "build", "g.gemspec", "-o", path);
         return path;
     }
 
     /// <summary>Gems built with `gem build`, laid out with `gem generate_index`, served by stubs/registries/rubygems_server.py.</summary>
-    private static StandIn RubyGemsRegistry(params (string Name, string Version)[] gems)
+    private static StandIn RubyGemsRegistry(params (string Name, string Version)[] gems) => RubyGemsRegistry(dir =>
     {
-        var repo = TempDir();
-        var dir = Directory.CreateDirectory(Path.Combine(repo, "gems")).FullName;
         foreach (var (name, version) in gems)
             BuildGem(dir, name, version);
+    });
+
+    /// <summary>The gems that <paramref name="buildGems"/> builds into the folder it is given, laid out and served as above.</summary>
+    private static StandIn RubyGemsRegistry(Action<string> buildGems)
+    {
+        var repo = TempDir();
+        buildGems(Directory.CreateDirectory(Path.Combine(repo, "gems")).FullName);
         Run("gem", repo, "generate_index", "-d", repo);
         return StandIn.Registry("rubygems_server.py", repo);
     }
@@ -281,5 +288,31 @@ public class ConnectorsNpmPypiRubyGemsTests
         Assert.Contains("The package no_such_gem could not be found.", log);
         var local = await ToListAsync(((IStandardCanonicalPackageFeed)Feed.GetFeed(fresh.FeedId)!).GetPackagesAsync(new PackageNameId(FeedType.RubyGems, "remote_gem"), null, false, default));
         Assert.Equal(["1.0.0", "1.1.0"], local.Select(p => p.Version.ToString()).Order());
+    }
+
+    /// <summary>
+    /// A version with a plain build and an x86_64-linux build, each with its own dependency (the registry lists the platform
+    /// build first): the platform build's metadata comes from its own gemspec, and a download into a feed that already has the
+    /// platform build still adds the plain one.
+    /// </summary>
+    [Fact]
+    public async Task RubyGems_PlatformBuilds()
+    {
+        using var registry = RubyGemsRegistry(dir =>
+        {
+            BuildGem(dir, "remote_gem", "1.0.0", dependency: "plain_dep");
+            BuildGem(dir, "remote_gem", "1.0.0", "x86_64-linux", "linux_dep");
+        });
+        var name = new PackageNameId(FeedType.RubyGems, "remote_gem");
+        var feed = NewFeedWithConnector<RubyGemsFeed>("RubyGems", registry.Url);
+        var linux = await feed.GetPackageAsync(new PackageVersionId(name, "1.0.0", "platform=x86_64-linux"));
+        Assert.Equal("x86_64-linux", linux!.Platform);
+        Assert.Equal(["linux_dep"], linux.RuntimeDependencies.Select(d => d.Name));
+
+        var fresh = NewFeed<RubyGemsFeed>("RubyGems");
+        await fresh.AddPackageAsync(new MemoryStream(File.ReadAllBytes(BuildGem(TempDir(), "remote_gem", "1.0.0", "x86_64-linux", "linux_dep"))));
+        await DownloadAsync("RubyGemsFeedDownloadExecution", fresh.FeedId, FeedType.RubyGems, registry.Url, ["remote_gem"]);
+        var local = await ToListAsync(((IStandardCanonicalPackageFeed)Feed.GetFeed(fresh.FeedId)!).GetPackagesAsync(name, null, false, default));
+        Assert.Equal(["platform=ruby", "platform=x86_64-linux"], local.Select(p => p.PUrl.Qualifier.ToString()).Order());
     }
 }

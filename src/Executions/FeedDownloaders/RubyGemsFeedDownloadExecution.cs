@@ -46,19 +46,19 @@ public sealed class RubyGemsFeedDownloadExecution : FeedDownloadExecution<RubyGe
             // Looks the version up again to get downloadable entries; several entries can match
             // one name and version.
             var packages = await connector.GetPackagesAsync(new PackageNameId(FeedType.RubyGems, package.Name), package.Version.ToString(), context.CancellationToken).ToListAsync();
-            // The try wraps the whole loop, so one existing package skips the remaining entries
-            // for this version.
-            try
+            // Each entry is tried on its own, so one existing package does not skip the remaining
+            // entries for this version.
+            foreach (var downloadPackage in packages)
             {
-                foreach (var downloadPackage in packages)
+                try
                 {
                     using var packageStream = await connector.DownloadPackageAsync(downloadPackage, context.CancellationToken);
                     await feed.AddPackageAsync(packageStream, options: this.Overwrite ? InstallPackageOptions.Overwrite : InstallPackageOptions.DoNotOverwrite, cancellationToken: context.CancellationToken);
                 }
-            }
-            catch (PackageAlreadyExistsException)
-            {
-                context.Log.LogWarning($"{package} already exists.");
+                catch (PackageAlreadyExistsException)
+                {
+                    context.Log.LogWarning($"{package} already exists.");
+                }
             }
         }
     }
