@@ -2,7 +2,10 @@ using System.Formats.Tar;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
+using Privobex.AlreFen.Data;
+using Privobex.AlreFen.Feeds;
 using Privobex.AlreFen.Feeds.Apk;
+using Privobex.AlreFen.Feeds.Conda;
 using Privobex.AlreFen.Feeds.Cran;
 using Privobex.AlreFen.Feeds.Debian;
 using Privobex.AlreFen.Feeds.Debian2;
@@ -127,6 +130,23 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranRulesTests
             cached.CopyTo(Stream.Null);
         });
         Assert.False(File.Exists(path));
+    }
+
+    [Fact]
+    public void CondaManifest_StoredRowKeepsLinkScriptAndPrefixFlags()
+    {
+        var index = """{"name":"mycpkg","version":"1.0","build":"py_0","build_number":0,"subdir":"noarch"}""";
+        var tar = FeedTypesDockerHelmDebianRpmApkCondaCranTests.Packages.Tar(("info/index.json", Encoding.UTF8.GetBytes(index)),
+            ("info/has_prefix", "/opt/prefix binary lib/x.so\n"u8.ToArray()), ("info/files", "etc/conda/activate.d/x.sh\n"u8.ToArray()), ("bin/.mycpkg-post-link.sh", []));
+        var package = new MemoryStream();
+        using (var bz = new SharpCompress.Compressors.BZip2.BZip2Stream(package, SharpCompress.Compressors.CompressionMode.Compress, false))
+            bz.Write(tar);
+
+        var (read, serialized) = CondaPackageManifest.ReadAndParseMetadataFromPackage(new MemoryStream(package.ToArray()), new PackageInstallContext());
+        var row = new Tables.CondaFeedPackageVersions_Extended { Feed_Name = "c", FeedType_Name = "Conda", Package_Name = "mycpkg", Package_Version = "1.0", PackageType_Name = "conda", Manifest_Bytes = serialized, Qualifier_Text = read.PUrl.Qualifier.ToString() };
+        var stored = CondaPackageManifest.ReadMetadataFromDataRow(row);
+        Assert.Equal((true, true, true, false, false), (stored.PostLink, stored.BinaryPrefix, stored.ActivateD, stored.PreLink, stored.TextPrefix));
+        Assert.Equal((CondaArchiveFormat.TarBz2, ".tar.bz2"), (stored.Format, stored.Extension));
     }
 
     private static MemoryStream BuildDeb(string control, string compression)

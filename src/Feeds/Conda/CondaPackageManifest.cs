@@ -226,12 +226,20 @@ public sealed partial class CondaPackageManifest : IPackageManifest<CondaPackage
         var indexElement = json.RootElement.GetProperty("index").Clone();
         var aboutElement = json.RootElement.TryGetProperty("about", out var aboutEl) ? aboutEl.Clone() : default;
         var runExportsElement = json.RootElement.TryGetProperty("run_exports", out var runExportsEl) ? runExportsEl.Clone() : default;
+        var extraElement = json.RootElement.TryGetProperty("extra", out var extraEl) ? extraEl.Clone() : default;
 
         var metadata = new CondaPackageManifest(indexElement, aboutElement, runExportsElement)
         {
             Format = purl["type"] == "tar.bz2" ? CondaArchiveFormat.TarBz2 : CondaArchiveFormat.Conda,
             IconHash = value.IconHash_Bytes,
             IconSize = value.Icon_Size,
+            ActivateD = GetOptBool(extraElement, "activate.d") ?? false,
+            DeactivateD = GetOptBool(extraElement, "deactivate.d") ?? false,
+            PostLink = GetOptBool(extraElement, "post-link") ?? false,
+            PreLink = GetOptBool(extraElement, "pre-link") ?? false,
+            PreUnlink = GetOptBool(extraElement, "pre-unlink") ?? false,
+            BinaryPrefix = GetOptBool(extraElement, "binary_prefix") ?? false,
+            TextPrefix = GetOptBool(extraElement, "text_prefix") ?? false,
         };
 
         return metadata;
@@ -370,8 +378,8 @@ public sealed partial class CondaPackageManifest : IPackageManifest<CondaPackage
                 writer.WriteEndObject();
             }
 
-            // The "extra" flags exist only in the stored JSON. The constructor that rebuilds from
-            // a stored row reads only index, about and run_exports.
+            // The "extra" flags exist only in the stored JSON, and ReadMetadataFromDataRow reads
+            // them back from it.
             writer.WritePropertyName("extra");
             writer.WriteStartObject();
 
