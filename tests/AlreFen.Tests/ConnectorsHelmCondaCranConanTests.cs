@@ -17,7 +17,7 @@ namespace AlreFen.Tests;
 
 /// <summary>
 /// Connectors of the Helm, Conda, CRAN and Conan feed types against stand-ins laid out from packages
-/// built here, and the Helm and Conda feed downloaders run by the dispatcher.
+/// built here, the Helm and Conda feed downloaders run by the dispatcher, and the Conan drop-path import.
 /// </summary>
 [Collection("AlreFenCore")]
 public class ConnectorsHelmCondaCranConanTests
@@ -370,5 +370,22 @@ public class ConnectorsHelmCondaCranConanTests
 
         using var broken = NewFeedWithConnector<ConanFeed>("Conan", Unreachable);
         await Assert.ThrowsAnyAsync<System.Net.WebException>(() => ToListAsync(broken.ListRecipeRevisionsAsync(id, default)));
+    }
+
+    [Fact]
+    public async Task Conan_DropPathImportKeepsFilesUnlessDeleteIsAsked()
+    {
+        var drop = NewDir("conan-drop-");
+        var id = new ConanPackageId("zlib", "1.3.1", "acme", "stable");
+        ConanRevision(drop, id, RRev, DateTime.UtcNow, [("conanfile.py", ConanFile("zlib", "Zlib"))]);
+        var recipe = Path.Combine(drop, "acme", "stable", "zlib", "1.3.1", RRev, "conanfile.py");
+        using var feed = NewFeed<ConanFeed>("Conan");
+
+        await ((ISpecializedDropPathFeed)feed).ImportItemsAsync(drop, false, false, default);
+        Assert.True(File.Exists(recipe));
+        Assert.Equal(["conanfile.py"], await ToListAsync(feed.ListRecipeFilesAsync(id, RRev, default)));
+
+        await ((ISpecializedDropPathFeed)feed).ImportItemsAsync(drop, true, true, default);
+        Assert.False(File.Exists(recipe));
     }
 }
