@@ -122,6 +122,20 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
         Assert.Equal(HashAlgorithmTag.Sha512, sig.HashAlgorithm);
     }
 
+    /// <summary>Size and checksum fields written in the package's own control file do not replace those of the uploaded file.</summary>
+    [Fact]
+    public async Task LegacyDebian_InstallKeepsComputedSizeAndHashes()
+    {
+        Init();
+        var feed = NewFeed<DebianFeed>("Debian");
+        var deb = Packages.Deb("hello3", "2.0-1", "amd64", "Size: 1\nMD5sum: 00\nSHA256: 00\n");
+        await feed.InstallPackageAsync("main", new MemoryStream(deb), InstallPackageOptions.Default);
+        var package = await feed.TryGetPackageVersionAsync("main", "hello3", "amd64", "2.0-1");
+        Assert.Equal(deb.Length, package!.Size);
+        Assert.Equal(Convert.ToHexStringLower(SHA256.HashData(deb)), package.Sha256!.ToString());
+        Assert.Equal(Convert.ToHexStringLower(MD5.HashData(deb)), package.Md5!.ToString());
+    }
+
     [Fact]
     public async Task Helm_InstallIndexYamlAndImages()
     {
@@ -377,12 +391,12 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
             return result;
         }
 
-        public static byte[] Deb(string name, string version, string arch)
+        public static byte[] Deb(string name, string version, string arch, string extraControl = "")
         {
             var members = new (string Name, byte[] Data)[]
             {
                 ("debian-binary", "2.0\n"u8.ToArray()),
-                ("control.tar.gz", TarGz(("./control", $"Package: {name}\nVersion: {version}\nArchitecture: {arch}\nMaintainer: T <t@example.com>\nDepends: libc6 (>= 2.34)\nDescription: greeting\n more\n"))),
+                ("control.tar.gz", TarGz(("./control", $"Package: {name}\nVersion: {version}\nArchitecture: {arch}\nMaintainer: T <t@example.com>\nDepends: libc6 (>= 2.34)\n{extraControl}Description: greeting\n more\n"))),
                 ("data.tar.gz", TarGz(("./usr/share/doc/" + name + "/README", "hi\n"))),
             };
             var deb = new MemoryStream();

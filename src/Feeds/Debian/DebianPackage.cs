@@ -78,10 +78,10 @@ public sealed class DebianPackage : IStandardServerPackageMetadata, IReadOnlyDic
                 {
                     using (var s = controlReader.OpenEntryStream())
                     {
-                        // Control fields are written after the computed ones, so a Size or
-                        // checksum field inside the control file overrides them.
+                        // Control fields are added after the computed ones, so a Size or
+                        // checksum field inside the control file does not override them.
                         foreach (var p in new DebianControlReader(s).Single)
-                            data[p.Key] = p.Value;
+                            data.TryAdd(p.Key, p.Value);
                     }
 
                     return new DebianPackage(component, data);
