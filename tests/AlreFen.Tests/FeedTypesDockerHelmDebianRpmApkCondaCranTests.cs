@@ -230,6 +230,29 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
         await DeleteAsync(feed, id);
     }
 
+    /// <summary>A stored package without a SHA-256 (one imported from a legacy feed) still gets its entries in other and filelists.</summary>
+    [Fact]
+    public async Task Rpm_RepoDataOfAPackageWithoutSha256()
+    {
+        Init();
+        var feed = NewFeed<RpmFeed>("RPM");
+        await feed.AddPackageAsync(new MemoryStream(Packages.Rpm(0)));
+        using (var conn = new Npgsql.NpgsqlConnection(SharedConfig.PostgresConnectionString))
+        {
+            conn.Open();
+            using var cmd = new Npgsql.NpgsqlCommand("UPDATE \"FeedPackageVersions\" SET \"Hash_SHA256_Bytes\" = NULL WHERE \"Feed_Id\" = @id", conn);
+            cmd.Parameters.AddWithValue("id", feed.FeedId);
+            Assert.Equal(1, cmd.ExecuteNonQuery());
+        }
+        foreach (var d in await feed.EnsureIndexAsync())
+        {
+            using var gz = new GZipStream((await feed.FileSystem.OpenReadAsync($"repodata/{Convert.ToHexStringLower(d.SHA256_Bytes!)}-{d.DataType_Name}.xml.gz"))!, CompressionMode.Decompress);
+            var xml = new StreamReader(gz).ReadToEnd();
+            Assert.Contains("hellorpm", xml);
+            Assert.DoesNotContain("pkgid=\"\"", xml);
+        }
+    }
+
     [Fact]
     public async Task Docker_PushPullTagsScanPromoteAndCollect()
     {

@@ -18,7 +18,8 @@ internal class FileListRpmIndexWriter : RpmIndexWriter
         w.WriteStartElement("package");
         // The pkgid is the hex form of the package SHA-256, so it matches the checksum in the
         // primary index.
-        w.WriteAttributeString("pkgid", new HexString(package.SHA256).ToString());
+        if (package.SHA256 != null)
+            w.WriteAttributeString("pkgid", new HexString(package.SHA256).ToString());
         w.WriteAttributeString("name", package.Name);
         w.WriteAttributeString("arch", package.Arch);
 

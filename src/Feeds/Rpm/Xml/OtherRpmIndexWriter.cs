@@ -16,7 +16,8 @@ internal sealed class OtherRpmIndexWriter : RpmIndexWriter
         var w = this.XmlWriter;
 
         w.WriteStartElement("package");
-        w.WriteAttributeString("pkgid", new HexString(package.SHA256).ToString());
+        if (package.SHA256 != null)
+            w.WriteAttributeString("pkgid", new HexString(package.SHA256).ToString());
         w.WriteAttributeString("name", package.Name);
         w.WriteAttributeString("arch", package.Arch);
 
