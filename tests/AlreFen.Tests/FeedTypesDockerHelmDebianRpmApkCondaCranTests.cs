@@ -122,6 +122,20 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
         Assert.Equal(HashAlgorithmTag.Sha512, sig.HashAlgorithm);
     }
 
+    /// <summary>Size and checksum fields written in the package's own control file do not replace those of the uploaded file.</summary>
+    [Fact]
+    public async Task LegacyDebian_InstallKeepsComputedSizeAndHashes()
+    {
+        Init();
+        var feed = NewFeed<DebianFeed>("Debian");
+        var deb = Packages.Deb("hello3", "2.0-1", "amd64", "Size: 1\nMD5sum: 00\nSHA256: 00\n");
+        await feed.InstallPackageAsync("main", new MemoryStream(deb), InstallPackageOptions.Default);
+        var package = await feed.TryGetPackageVersionAsync("main", "hello3", "amd64", "2.0-1");
+        Assert.Equal(deb.Length, package!.Size);
+        Assert.Equal(Convert.ToHexStringLower(SHA256.HashData(deb)), package.Sha256!.ToString());
+        Assert.Equal(Convert.ToHexStringLower(MD5.HashData(deb)), package.Md5!.ToString());
+    }
+
     [Fact]
     public async Task Helm_InstallIndexYamlAndImages()
     {
@@ -214,6 +228,29 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
         feed.ManageKeysAutomatically = false;
         Assert.False(((RpmFeed)Feed.GetFeed(feed.FeedId)!).ManageKeysAutomatically);
         await DeleteAsync(feed, id);
+    }
+
+    /// <summary>A stored package without a SHA-256 (one imported from a legacy feed) still gets its entries in other and filelists.</summary>
+    [Fact]
+    public async Task Rpm_RepoDataOfAPackageWithoutSha256()
+    {
+        Init();
+        var feed = NewFeed<RpmFeed>("RPM");
+        await feed.AddPackageAsync(new MemoryStream(Packages.Rpm(0)));
+        using (var conn = new Npgsql.NpgsqlConnection(SharedConfig.PostgresConnectionString))
+        {
+            conn.Open();
+            using var cmd = new Npgsql.NpgsqlCommand("UPDATE \"FeedPackageVersions\" SET \"Hash_SHA256_Bytes\" = NULL WHERE \"Feed_Id\" = @id", conn);
+            cmd.Parameters.AddWithValue("id", feed.FeedId);
+            Assert.Equal(1, cmd.ExecuteNonQuery());
+        }
+        foreach (var d in await feed.EnsureIndexAsync())
+        {
+            using var gz = new GZipStream((await feed.FileSystem.OpenReadAsync($"repodata/{Convert.ToHexStringLower(d.SHA256_Bytes!)}-{d.DataType_Name}.xml.gz"))!, CompressionMode.Decompress);
+            var xml = new StreamReader(gz).ReadToEnd();
+            Assert.Contains("hellorpm", xml);
+            Assert.DoesNotContain("pkgid=\"\"", xml);
+        }
     }
 
     [Fact]
@@ -377,12 +414,12 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
             return result;
         }
 
-        public static byte[] Deb(string name, string version, string arch)
+        public static byte[] Deb(string name, string version, string arch, string extraControl = "")
         {
             var members = new (string Name, byte[] Data)[]
             {
                 ("debian-binary", "2.0\n"u8.ToArray()),
-                ("control.tar.gz", TarGz(("./control", $"Package: {name}\nVersion: {version}\nArchitecture: {arch}\nMaintainer: T <t@example.com>\nDepends: libc6 (>= 2.34)\nDescription: greeting\n more\n"))),
+                ("control.tar.gz", TarGz(("./control", $"Package: {name}\nVersion: {version}\nArchitecture: {arch}\nMaintainer: T <t@example.com>\nDepends: libc6 (>= 2.34)\n{extraControl}Description: greeting\n more\n"))),
                 ("data.tar.gz", TarGz(("./usr/share/doc/" + name + "/README", "hi\n"))),
             };
             var deb = new MemoryStream();
