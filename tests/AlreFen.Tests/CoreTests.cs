@@ -454,6 +454,20 @@ public class CoreTests
     }
 
     [Fact]
+    public void ProjectPolicies_AreOnlyThoseLinkedToTheProject()
+    {
+        Init();
+        var linked = DB.Policies_CreateOrUpdatePolicy(Unique("linked-policy-"), null, null)!.Value;
+        var unlinked = DB.Policies_CreateOrUpdatePolicy(Unique("unlinked-policy-"), null, null)!.Value;
+        var projectId = DB.Projects_CreateOrUpdateProject(Unique("linked-app-"), null, null, null, PolicyIds_Csv: linked.ToString())!.Value;
+        Privobex.AlreFen.Policies.PolicyMan.InvalidateCache();
+
+        var ids = Privobex.AlreFen.Policies.PolicyMan.GetProjectPolicies(projectId).Select(p => p.Id).ToList();
+        Assert.Contains(linked, ids);
+        Assert.DoesNotContain(unlinked, ids);
+    }
+
+    [Fact]
     public async Task RemoteMetadata_IsServedFromTheCache()
     {
         Init();
