@@ -421,7 +421,7 @@ public class FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests
     public void Manifests_AreReadFromPackages()
     {
         // What the install jobs above do not see: the raw manifest kept beside the parsed one, a licence read from
-        // a conanfile, and a package without its manifest.
+        // a conanfile, a package without its manifest, and the group and name of composer requirements.
         Init();
         var (cargo, toml) = ReadManifest<CargoMetadata>(Crate("hello-rs", "0.1.0"), null);
         Assert.Equal("pkg:cargo/hello-rs@0.1.0", cargo.PUrl.ToString());
@@ -431,6 +431,8 @@ public class FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests
         Assert.Equal("A compression library", conan.Description);
         Assert.IsType<Privobex.AlreFen.Licenses.PackageLicenseDeclaration.Spdx>(conan.LicenseDeclaration);
         Assert.Throws<InvalidPackageException>(() => ReadManifest<VsixManifest>(Zip(("other.txt", "x")), null));
+        var (composer, _) = ReadManifest<ComposerManifest>(Zip(("composer.json", """{"name":"acme/widget","version":"1.0.0","require":{"php":">=8.1","acme/util":"^1.0"}}""")), null);
+        Assert.Equal([(null, "php"), ("acme", "util")], composer.Dependencies.Select(d => (d.Group, d.Name)));
     }
 
     private static (T, byte[]) ReadManifest<T>(byte[] package, PackageInstallContext? context) where T : IPackageManifest<T>

@@ -363,12 +363,11 @@ public sealed partial class ComposerManifest : IPackageManifest<ComposerManifest
         public string FullName = name;
 
         /// <summary>
-        /// Name is the part before the slash and Group the part after it, the reverse of the
-        /// manifest's own Group and Name. A name without a slash, such as "php", makes Group throw
-        /// IndexOutOfRangeException.
+        /// Split on the first slash as the manifest's own name is: Group is the part before it
+        /// and Name the part after it. A name without a slash, such as "php", has no Group.
         /// </summary>
-        public string Name => this.FullName.Split('/')[0];
-        public string Group => this.FullName.Split('/')[1];
+        public string Name => this.FullName[(this.FullName.IndexOf('/') + 1)..];
+        public string? Group => this.FullName.IndexOf('/') is var i and >= 0 ? this.FullName[..i] : null;
         public string Version { get; } = version;
 
         public override string DisplayName => this.FullName;
