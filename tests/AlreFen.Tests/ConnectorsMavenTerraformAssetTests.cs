@@ -193,4 +193,20 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Equal(["1.0.0/tool-1.0.0-sources.jar", "1.0.0/tool-1.0.0.jar", "1.0.0/tool-1.0.0.pom"], Files("tool"));
         Assert.Equal(6, Files("demo").Count);
     }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("com.example:demo com.example:tool")]
+    public async Task MavenLegacy_Downloader_GoesOnPastAnArtifactWhosePomIsMissing(string? names)
+    {
+        var repo = MavenRepository(("com.example", "demo", "1.0.0"), ("com.example", "tool", "1.0.0"));
+        File.Delete(Path.Combine(repo, "com/example/demo/1.0.0/demo-1.0.0.pom"));
+        using var standIn = StandIn.StaticFiles(repo);
+        var feed = NewFeed<MavenFeed>("Maven");
+
+        var (_, log) = await RunFeedDownloadAsync(new MavenFeedDownloadExecution { FeedId = feed.FeedId }, FeedType.Maven, standIn.Url, names?.Split(' '));
+        Assert.Contains(log, l => l.Text.Contains("Import complete."));
+        Assert.Equal(["tool-1.0.0-sources.jar", "tool-1.0.0.jar", "tool-1.0.0.pom"], DB.Context.Default.MavenArtifacts_GetArtifactFiles(feed.FeedId, "com.example", "tool", null!)
+            .Select(f => $"{f.FileName_Text}{f.File_Type}").Order());
+    }
 }

@@ -50,6 +50,11 @@ public sealed class MavenFeedDownloadExecution : FeedDownloadExecution<MavenFeed
         foreach (var info in this.GetPackagesToDownload())
         {
             var artifact = await connector.GetArtifactVersionAsync(info.GroupId, info.ArtifactId, info.Version.ToString());
+            if (artifact is null)
+            {
+                context.Log.LogWarning($"Artifact {info.ArtifactId} {info.Version} not found.");
+                continue;
+            }
             context.Log.LogDebug($"Pulling Artifact {artifact.ArtifactId} .pom file.");
             await PullIndexPackageAsync(feed, connector, context, artifact, ".pom");
 
@@ -221,12 +226,18 @@ public sealed class MavenFeedDownloadExecution : FeedDownloadExecution<MavenFeed
 
             context.Log.LogDebug($"Pulling Artifact {info.ArtifactId} pom file.");
 
-            // The POM is pulled outside any try block, so a failure here ends the whole run.
-            using var stream = await connector.OpenFileAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), ".pom", null);
-
-            if(stream is not null)
+            try
             {
-                await feed.InstallPackageAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), ".pom", stream);
+                using var stream = await connector.OpenFileAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), ".pom", null);
+
+                if(stream is not null)
+                {
+                    await feed.InstallPackageAsync(info.GroupId, info.ArtifactId, info.Version.ToString(), ".pom", stream);
+                }
+            }
+            catch
+            {
+                context.Log.LogWarning($"Artifact {info.ArtifactId} pom file not found.");
             }
 
             foreach (var file in files)
