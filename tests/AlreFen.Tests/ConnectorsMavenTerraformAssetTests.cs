@@ -3,6 +3,7 @@ using Privobex.AlreFen;
 using Privobex.AlreFen.Data;
 using Privobex.AlreFen.Executions.FeedDownloaders;
 using Privobex.AlreFen.Feeds;
+using Privobex.AlreFen.Feeds.Assets;
 using Privobex.AlreFen.Feeds.Maven;
 using Privobex.AlreFen.Feeds.Maven2;
 using Privobex.AlreFen.Feeds.Terraform;
@@ -208,5 +209,16 @@ public class ConnectorsMavenTerraformAssetTests
         Assert.Contains(log, l => l.Text.Contains("Import complete."));
         Assert.Equal(["tool-1.0.0-sources.jar", "tool-1.0.0.jar", "tool-1.0.0.pom"], DB.Context.Default.MavenArtifacts_GetArtifactFiles(feed.FeedId, "com.example", "tool", null!)
             .Select(f => $"{f.FileName_Text}{f.File_Type}").Order());
+    }
+
+    [Fact]
+    public async Task Asset_VersionedDelete_RemovesTheLiveFileWhenItsContentIsAlreadyArchived()
+    {
+        using var feed = NewFeed<AssetFeed>("Asset", new AssetFeedConfig { VersioningEnabled = true });
+        await feed.CreateFileAsync("a.txt", false, new MemoryStream("same"u8.ToArray()));
+        await feed.CreateFileAsync("b.txt", false, new MemoryStream("same"u8.ToArray()));
+        await feed.DeleteFileAsync("a.txt");
+        await feed.DeleteFileAsync("b.txt");
+        Assert.False(File.Exists(Path.Combine(feed.StoragePath, "b.txt")));
     }
 }

@@ -743,6 +743,10 @@ public sealed partial class AssetFeed : Feed<AssetConnector>, ISpecializedDropPa
         {
             await this.FileSystem.MoveFileAsync(item.FullName, archivePath).ConfigureAwait(false);
         }
+        else
+        {
+            await this.FileSystem.DeleteFileAsync(item.FullName).ConfigureAwait(false);
+        }
     }
 
     internal override Connector GetFeedConnector(Privobex.AlreFen.Data.Tables.Connectors c)
