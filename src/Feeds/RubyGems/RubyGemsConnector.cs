@@ -213,7 +213,7 @@ public sealed class RubyGemsConnector : StandardCanonicalConnector<RubyGemVersio
         }
         else
         {
-            // https://rubygems.org/quick/Marshal.4.8/arm64-darwin/minitest-5.14.2.gemspec.rz
+            // https://rubygems.org/quick/Marshal.4.8/minitest-5.14.2-arm64-darwin.gemspec.rz
             url = $"quick/Marshal.4.8/{Uri.EscapeDataString(purl.Name.Name)}-{Uri.EscapeDataString(purl.Version)}-{Uri.EscapeDataString(purl.Qualifier["platform"]!)}.gemspec.rz";
         }
         url = this.ResolveUrl(url);
