@@ -285,7 +285,6 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData.FilterExpressions
                     return 8;
                 case "mul":
                 case "div":
-                    return 9;
                 case "mod":
                     return 9;
                 default:

@@ -247,7 +247,6 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterExpressions
                     return 8;
                 case "mul":
                 case "div":
-                    return 9;
                 case "mod":
                     return 9;
                 default:
