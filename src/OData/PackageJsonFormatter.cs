@@ -74,10 +74,10 @@ namespace Privobex.AlreFen.OData
             writer.Write(']');
 
             // Count goes after the results array inside "d", for example
-            // {"d":{"results":[...],"count":42}}.
+            // {"d":{"results":[...],"__count":42}}.
             if (packages.TotalCount != null)
             {
-                writer.Write(",\"count\":");
+                writer.Write(",\"__count\":");
                 writer.Write(packages.TotalCount.Value);
             }
             writer.Write("}}");

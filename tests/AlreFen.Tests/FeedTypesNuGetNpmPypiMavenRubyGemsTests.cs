@@ -299,13 +299,34 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
     [InlineData("DownloadCount gt 5 and DownloadCount lt 20", true)]
     [InlineData("Published gt datetime'2020-01-01T00:00:00'", true)]
     [InlineData("Published lt DateTime'2020-01-01T00:00:00Z'", false)]
-    public void NuGetV2ODataFilter_PrecedenceAndDatetime(string filter, bool matches)
+    [InlineData("VersionDownloadCount eq 1.5", false, "de-DE")]
+    public void NuGetV2ODataFilter_PrecedenceAndDatetime(string filter, bool matches, string? culture = null)
     {
         var compile = typeof(AlreFenFeedPackageV2).Assembly.GetType("Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterParser")!.GetMethod("Compile")!;
-        var compiled = compile.Invoke(null, [filter])!;
-        var predicate = (Func<AlreFenFeedPackageV2, bool>)compiled.GetType().GetProperty("Delegate")!.GetValue(compiled)!;
-        var package = new AlreFenFeedPackageV2([new("Id", "A"), new("DownloadCount", 10), new("IsPrerelease", false), new("Published", new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc))]);
-        Assert.Equal(matches, predicate(package));
+        var previousCulture = System.Globalization.CultureInfo.CurrentCulture;
+        if (culture != null)
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
+        try
+        {
+            var compiled = compile.Invoke(null, [filter])!;
+            var predicate = (Func<AlreFenFeedPackageV2, bool>)compiled.GetType().GetProperty("Delegate")!.GetValue(compiled)!;
+            var package = new AlreFenFeedPackageV2([new("Id", "A"), new("DownloadCount", 10), new("VersionDownloadCount", 15), new("IsPrerelease", false), new("Published", new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc))]);
+            Assert.Equal(matches, predicate(package));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = previousCulture;
+        }
+    }
+
+    // The V2 OData JSON output carries an inline count in "d" as "__count", the key verbose OData clients read.
+    [Fact]
+    public void NuGetV2ODataJson_WritesTheInlineCountAsUnderscoreCount()
+    {
+        var package = new AlreFenFeedPackageV2([new("Id", "A")]);
+        var writer = new StringWriter();
+        Privobex.AlreFen.Feeds.NuGet.V2.OData.PackageFormatters.Json.WriteQuery(new SimpleResultSet<AlreFenFeedPackageV2>([package], 42), writer, "Packages", "http://localhost/", "feed", InlineCountMode.AllPages, null!);
+        Assert.EndsWith("],\"__count\":42}}", writer.ToString());
     }
 
     [Fact]

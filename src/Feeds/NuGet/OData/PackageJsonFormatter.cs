@@ -76,10 +76,10 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData
             writer.Write(']');
 
             // The count sits next to results inside "d", for example
-            // {"d":{"results":[...],"count":42}}.
+            // {"d":{"results":[...],"__count":42}}.
             if (packages.TotalCount != null)
             {
-                writer.Write(",\"count\":");
+                writer.Write(",\"__count\":");
                 writer.Write(packages.TotalCount.Value);
             }
 

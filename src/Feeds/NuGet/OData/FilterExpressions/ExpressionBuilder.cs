@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -251,7 +252,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.OData.FilterExpressions
                 return new LiteralFilterExpression<long>(l);
 
             decimal dec;
-            if (decimal.TryParse(value, out dec))
+            if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out dec))
                 return new LiteralFilterExpression<decimal>(dec);
 
             bool b;

@@ -69,7 +69,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData
 
             if (packages.TotalCount != null)
             {
-                writer.Write(@",""count"":");
+                writer.Write(@",""__count"":");
                 writer.Write(packages.TotalCount.Value);
             }
 

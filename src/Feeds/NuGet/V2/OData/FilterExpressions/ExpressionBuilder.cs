@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -213,7 +214,7 @@ namespace Privobex.AlreFen.Feeds.NuGet.V2.OData.FilterExpressions
                 return new LiteralFilterExpression<long>(longNumber);
 
 #pragma warning disable BCL0009 // Avoid using inexact floats
-            if (decimal.TryParse(value, out decimal number))
+            if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal number))
                 return new LiteralFilterExpression<decimal>(number);
 
             if (bool.TryParse(value, out bool boolean))
