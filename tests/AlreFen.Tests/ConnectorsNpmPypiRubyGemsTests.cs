@@ -71,8 +71,8 @@ public class ConnectorsNpmPypiRubyGemsTests
         return StandIn.Registry("pypi_simple_index.py", root);
     }
 
-    /// <summary>Builds a gem with `gem build` into <paramref name="outDir"/> and returns its path.</summary>
-    private static string BuildGem(string outDir, string name, string version, string platform = "ruby", string dependency = "")
+    /// <summary>Builds a gem with `gem build` into <paramref name="outDir"/> and returns its path; <paramref name="extra"/> is added to the gemspec.</summary>
+    private static string BuildGem(string outDir, string name, string version, string platform = "ruby", string dependency = "", string extra = "")
     {
         var src = TempDir();
         Directory.CreateDirectory(Path.Combine(src, "lib"));
@@ -87,6 +87,7 @@ public class ConnectorsNpmPypiRubyGemsTests
               s.files = ["lib/{{name}}.rb"]
               s.platform = "{{platform}}"
               {{(dependency == "" ? "" : $"s.add_dependency \"{dependency}\"")}}
+              {{extra}}
             end
             """);
         var path = Path.Combine(outDir, platform == "ruby" ? $"{name}-{version}.gem" : $"{name}-{version}-{platform}.gem");
@@ -204,7 +205,12 @@ public class ConnectorsNpmPypiRubyGemsTests
     {
         using var registry = RubyGemsRegistry(("remote_gem", "1.0.0"), ("remote_gem", "1.1.0"), ("other_gem", "1.0.0"));
         var feed = NewFeedWithConnector<RubyGemsFeed>("RubyGems", registry.Url, cacheConnectors: true);
-        await feed.AddPackageAsync(new MemoryStream(File.ReadAllBytes(BuildGem(TempDir(), "local_gem", "2.0.0"))));
+        await feed.AddPackageAsync(new MemoryStream(File.ReadAllBytes(BuildGem(TempDir(), "local_gem", "2.0.0",
+            extra: """s.homepage = "https://h.example/"; s.metadata = { "homepage_uri" => "https://hu.example/", "documentation_uri" => "https://d.example/", "bug_tracker_uri" => "https://b.example/", "source_code_uri" => "https://s.example/", "mailing_list_uri" => "https://m.example/", "wiki_uri" => "https://w.example/" }"""))));
+        // The pushed gemspec's URLs are stored with the gem and read back with it.
+        var localGem = await feed.GetPackageAsync(new PackageVersionId(new PackageNameId(FeedType.RubyGems, "local_gem"), "2.0.0", "platform=ruby"));
+        Assert.Equal(["https://h.example/", "https://hu.example/", "https://d.example/", "https://b.example/", "https://s.example/", "https://m.example/", "https://w.example/"],
+            new[] { localGem!.ProjectUrl, localGem.HomepageUrl, localGem.DocumentationUrl, localGem.BugTrackerUrl, localGem.SourceCodeUrl, localGem.MailingListUrl, localGem.WikiUrl });
         var remote = new PackageVersionId(new PackageNameId(FeedType.RubyGems, "remote_gem"), "1.1.0");
         var metadata = await feed.GetPackageAsync(remote);
         Assert.Equal("Gem remote_gem 1.1.0", metadata!.GemSpec?.Summary);
@@ -293,21 +299,38 @@ public class ConnectorsNpmPypiRubyGemsTests
     /// <summary>
     /// A version with a plain build and an x86_64-linux build, each with its own dependency (the registry lists the platform
     /// build first): the platform build's metadata comes from its own gemspec, and a download into a feed that already has the
-    /// platform build still adds the plain one.
+    /// platform build still adds the plain one. A local copy of a registry gem, stored without a platform qualifier, is one
+    /// "ruby" row of the full specs file.
     /// </summary>
     [Fact]
     public async Task RubyGems_PlatformBuilds()
     {
+        var shared = Unique("shared_gem_");
         using var registry = RubyGemsRegistry(dir =>
         {
             BuildGem(dir, "remote_gem", "1.0.0", dependency: "plain_dep");
             BuildGem(dir, "remote_gem", "1.0.0", "x86_64-linux", "linux_dep");
+            BuildGem(dir, shared, "1.0.0");
         });
         var name = new PackageNameId(FeedType.RubyGems, "remote_gem");
         var feed = NewFeedWithConnector<RubyGemsFeed>("RubyGems", registry.Url);
         var linux = await feed.GetPackageAsync(new PackageVersionId(name, "1.0.0", "platform=x86_64-linux"));
         Assert.Equal("x86_64-linux", linux!.Platform);
         Assert.Equal(["linux_dep"], linux.RuntimeDependencies.Select(d => d.Name));
+
+        await feed.AddPackageAsync(new MemoryStream(File.ReadAllBytes(BuildGem(TempDir(), shared, "1.0.0"))));
+        using (var conn = new Npgsql.NpgsqlConnection(SharedConfig.PostgresConnectionString))
+        {
+            conn.Open();
+            using var cmd = new Npgsql.NpgsqlCommand("UPDATE \"PackageVersionIds\" SET \"Qualifier_Text\" = NULL WHERE \"PackageName_Id\" IN (SELECT \"PackageName_Id\" FROM \"PackageNameIds\" WHERE \"Package_Name\" = @n)", conn);
+            cmd.Parameters.AddWithValue("n", shared);
+            Assert.Equal(1, cmd.ExecuteNonQuery());
+        }
+        var specs = Path.Combine(TempDir(), "specs.4.8");
+        using (var file = File.Create(specs))
+            await feed.WriteFullSpecsAsync(file);
+        Assert.Equal(["remote_gem 1.0.0 \"ruby\"", "remote_gem 1.0.0 \"x86_64-linux\"", $"{shared} 1.0.0 \"ruby\""],
+            Run("ruby", null, "-e", "Marshal.load(File.binread(ARGV[0])).each { |n, v, p| puts [n, v, p.inspect].join(' ') }", specs).Split('\n', StringSplitOptions.RemoveEmptyEntries).Order());
 
         var fresh = NewFeed<RubyGemsFeed>("RubyGems");
         await fresh.AddPackageAsync(new MemoryStream(File.ReadAllBytes(BuildGem(TempDir(), "remote_gem", "1.0.0", "x86_64-linux", "linux_dep"))));

@@ -46,18 +46,18 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
 
     protected override async Task AfterPackageIndexedAsync(Context db, int packageNameId, int packageVersionId, RubyGemSpec manifest, PackageInstallContext context, CancellationToken cancellationToken)
     {
-        // Records the gem in the RubyGems table with every URL null. For an existing gem the
-        // stored URLs may be overwritten with null.
+        // Records the gem in the RubyGems table with the URLs of the indexed gemspec: its homepage
+        // and the *_uri keys of its metadata (homepage_uri wins over homepage).
         await db.RubyGems_CreateOrUpdatePackageAsync(
             Feed_Id: this.FeedId,
             PackageName_Id: packageNameId,
-            Homepage_Url: null,
-            Documentation_Url: null,
-            BugTracker_Url: null,
-            Project_Url: null,
-            SourceCode_Url: null,
-            MailingList_Url: null,
-            Wiki_Url: null
+            Homepage_Url: AH.CoalesceString(manifest.Metadata.GetValueOrDefault("homepage_uri"), manifest.Homepage),
+            Documentation_Url: manifest.Metadata.GetValueOrDefault("documentation_uri"),
+            BugTracker_Url: manifest.Metadata.GetValueOrDefault("bug_tracker_uri"),
+            Project_Url: manifest.Homepage,
+            SourceCode_Url: manifest.Metadata.GetValueOrDefault("source_code_uri"),
+            MailingList_Url: manifest.Metadata.GetValueOrDefault("mailing_list_uri"),
+            Wiki_Url: manifest.Metadata.GetValueOrDefault("wiki_uri")
         );
 
         await base.AfterPackageIndexedAsync(db, packageNameId, packageVersionId, manifest, context, cancellationToken);
@@ -208,9 +208,8 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
 
         foreach (var gem in gems)
         {
-            // A local version with no platform qualifier gets a null platform here; no "ruby"
-            // default is applied.
-            list.Add(new MarshaledGemRow(gem.Package_Name, PackageVersion<RubyGemVersion>.Parse(gem.Package_Version).ParsedVersion, platformPool.Intern(new PUrlQualifier(gem.Qualifier_Text)["platform"])));
+            // A local version with no platform qualifier gets the default "ruby" platform.
+            list.Add(new MarshaledGemRow(gem.Package_Name, PackageVersion<RubyGemVersion>.Parse(gem.Package_Version).ParsedVersion, platformPool.Intern(new PUrlQualifier(gem.Qualifier_Text)["platform"] ?? "ruby")));
         }
 
         await addConnectorPackagesAsync(list, platformPool);
