@@ -209,7 +209,7 @@ public class ConnectorsNpmPypiRubyGemsTests
             extra: """s.homepage = "https://h.example/"; s.metadata = { "homepage_uri" => "https://hu.example/", "documentation_uri" => "https://d.example/", "bug_tracker_uri" => "https://b.example/", "source_code_uri" => "https://s.example/", "mailing_list_uri" => "https://m.example/", "wiki_uri" => "https://w.example/" }"""))));
         // The pushed gemspec's URLs are stored with the gem and read back with it.
         var localGem = await feed.GetPackageAsync(new PackageVersionId(new PackageNameId(FeedType.RubyGems, "local_gem"), "2.0.0", "platform=ruby"));
-        Assert.Equal(["https://h.example/", "https://hu.example/", "https://d.example/", "https://b.example/", "https://s.example/", "https://m.example/", "https://w.example/"],
+        Assert.Equal([null, "https://hu.example/", "https://d.example/", "https://b.example/", "https://s.example/", "https://m.example/", "https://w.example/"],
             new[] { localGem!.ProjectUrl, localGem.HomepageUrl, localGem.DocumentationUrl, localGem.BugTrackerUrl, localGem.SourceCodeUrl, localGem.MailingListUrl, localGem.WikiUrl });
         var remote = new PackageVersionId(new PackageNameId(FeedType.RubyGems, "remote_gem"), "1.1.0");
         var metadata = await feed.GetPackageAsync(remote);

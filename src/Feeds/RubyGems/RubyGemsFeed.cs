@@ -47,14 +47,15 @@ public sealed class RubyGemsFeed(Privobex.AlreFen.Data.Tables.Feeds f, Context? 
     protected override async Task AfterPackageIndexedAsync(Context db, int packageNameId, int packageVersionId, RubyGemSpec manifest, PackageInstallContext context, CancellationToken cancellationToken)
     {
         // Records the gem in the RubyGems table with the URLs of the indexed gemspec: its homepage
-        // and the *_uri keys of its metadata (homepage_uri wins over homepage).
+        // and the *_uri keys of its metadata (homepage_uri wins over homepage). A gemspec names no
+        // project page, so that one stays null.
         await db.RubyGems_CreateOrUpdatePackageAsync(
             Feed_Id: this.FeedId,
             PackageName_Id: packageNameId,
             Homepage_Url: AH.CoalesceString(manifest.Metadata.GetValueOrDefault("homepage_uri"), manifest.Homepage),
             Documentation_Url: manifest.Metadata.GetValueOrDefault("documentation_uri"),
             BugTracker_Url: manifest.Metadata.GetValueOrDefault("bug_tracker_uri"),
-            Project_Url: manifest.Homepage,
+            Project_Url: null,
             SourceCode_Url: manifest.Metadata.GetValueOrDefault("source_code_uri"),
             MailingList_Url: manifest.Metadata.GetValueOrDefault("mailing_list_uri"),
             Wiki_Url: manifest.Metadata.GetValueOrDefault("wiki_uri")
