@@ -224,9 +224,12 @@ namespace Privobex.AlreFen
                 else
                 {
                     var connStringEl = doc.Root.Element("ConnectionString");
-                    // The new element is placed right after ConnectionString. This assumes that
-                    // element exists; if it is absent, connStringEl is null.
-                    connStringEl.AddAfterSelf(new XElement("PostgresConnectionString", connectionString));
+                    // The new element is placed right after ConnectionString, or at the end of the
+                    // root when there is no ConnectionString element.
+                    if (connStringEl != null)
+                        connStringEl.AddAfterSelf(new XElement("PostgresConnectionString", connectionString));
+                    else
+                        doc.Root.Add(new XElement("PostgresConnectionString", connectionString));
                 }
 
                 doc.Save(configPath);
@@ -253,8 +256,12 @@ namespace Privobex.AlreFen
                 var doc = XDocument.Load(configPath);
                 // The Enabled attribute is what the config file exposes as PostgresEnabled.
                 // Setting it to true makes getIsPostgresEnabled choose PostgreSQL on the next
-                // load.
-                doc.Root.Element("PostgresConnectionString").SetAttributeValue("Enabled", true);
+                // load. A missing element is added empty, so the string still comes from its
+                // other sources.
+                var pgEl = doc.Root.Element("PostgresConnectionString");
+                if (pgEl == null)
+                    doc.Root.Add(pgEl = new XElement("PostgresConnectionString"));
+                pgEl.SetAttributeValue("Enabled", true);
 
                 doc.Save(configPath);
             }
@@ -275,7 +282,11 @@ namespace Privobex.AlreFen
             if (File.Exists(configPath))
             {
                 var doc = XDocument.Load(configPath);
-                doc.Root.Element("PostgresConnectionString").SetAttributeValue("Enabled", false);
+                // As in DisableSqlServer, a missing element is added so the preference is stored.
+                var pgEl = doc.Root.Element("PostgresConnectionString");
+                if (pgEl == null)
+                    doc.Root.Add(pgEl = new XElement("PostgresConnectionString"));
+                pgEl.SetAttributeValue("Enabled", false);
 
                 doc.Save(configPath);
             }

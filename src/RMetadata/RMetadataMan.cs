@@ -649,7 +649,7 @@ public static class RMetadataMan
     }
 
     /// <summary>
-    /// Pypi and Pub are not mapped here, and any unmapped type throws NotImplementedException.
+    /// Parses a version with the version type of the feed type; an unmapped type throws NotImplementedException.
     /// </summary>
     internal static PackageVersion ToPackageVersion(FeedType? type, string version)
         => type switch
@@ -657,6 +657,8 @@ public static class RMetadataMan
             FeedType.NuGet => PackageVersion<NuGetVersion>.Parse(version, null),
             FeedType.Npm => PackageVersion<SemanticVersion2>.Parse(version, null),
             FeedType.Maven2 => PackageVersion<Maven2Version>.Parse(version, null),
+            FeedType.Pypi => PackageVersion<PypiVersion>.Parse(version, null),
+            FeedType.Pub => PackageVersion<SemanticVersion2Rc1>.Parse(version, null),
             FeedType.Conda => PackageVersion<PypiVersion>.Parse(version, null),
             FeedType.RubyGems => PackageVersion<RubyGemVersion>.Parse(version, null),
             FeedType.Cran => PackageVersion<CranVersion>.Parse(version, null),

@@ -46,6 +46,42 @@ public class CoreTests
     }
 
     [Fact]
+    public void SharedConfig_StoresPostgresSettingsInAConfigFileWithoutTheirElements()
+    {
+        Init();
+        var path = SharedConfig.ConfigurationFilePath;
+        var folder = Path.GetDirectoryName(path)!;
+        var folderExisted = Directory.Exists(folder);
+        var original = File.Exists(path) ? File.ReadAllBytes(path) : null;
+        try
+        {
+            Directory.CreateDirectory(folder);
+            // A file with neither a ConnectionString nor a PostgresConnectionString element.
+            File.WriteAllText(path, "<AlreFenConfig />");
+            SharedConfig.EnableSqlServer();
+            Assert.False(PrivobexProductConfigurationFile.Load(path)!.PostgresEnabled);
+
+            File.WriteAllText(path, "<AlreFenConfig />");
+            SharedConfig.DisableSqlServer();
+            Assert.True(PrivobexProductConfigurationFile.Load(path)!.PostgresEnabled);
+
+            // The string given is the one in use, so the cached value stays as the other tests expect.
+            File.WriteAllText(path, "<AlreFenConfig />");
+            SharedConfig.AddPostgreSqlConnection(TestDatabase.Installed);
+            Assert.Equal(TestDatabase.Installed, PrivobexProductConfigurationFile.Load(path)!.PostgresConnectionString);
+        }
+        finally
+        {
+            if (original != null)
+                File.WriteAllBytes(path, original);
+            else
+                File.Delete(path);
+            if (!folderExisted)
+                Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
     public void AlreFenConfig_WritesAndReadsSettingsThroughTheDatabase()
     {
         Init();
@@ -490,6 +526,33 @@ public class CoreTests
 
         // A package no provider's patterns match has no remote metadata.
         Assert.Null(await Privobex.AlreFen.RMetadata.RMetadataMan.GetRMetadataAsync(PackageVersionId.Parse("pkg:npm/other-pkg@1.0.0"), Privobex.Diagnostics.LogSinkShim.Null));
+    }
+
+    [Theory]
+    [InlineData("npm", "1.2.3", "1.2.10", "1.3.0", "1.2.10")]
+    [InlineData("pub", "1.2.0", "1.2.5", "1.3.0", "1.2.5")]
+    // PypiVersion keeps IPackageVersion's MajorMinorEquals (false), so, as in a PyPI feed's own
+    // GetLatestPatchVersion, no version matches; the call still must not throw.
+    [InlineData("pypi", "1.2.0", "1.2.5", "1.3.0", null)]
+    public void RemoteMetadata_GivesTheLatestPatchVersionFromTheCache(string type, string version, string patch, string minor, string? expected)
+    {
+        Init();
+        var name = Unique("patch-pkg-");
+        var providerId = DB.RMetadata_CreateOrUpdateProvider(type, $"http://127.0.0.1:1/{type}/",
+            Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RMetadataProviderConfig { SearchPatterns = [name] }));
+        Privobex.AlreFen.RMetadata.RMetadataMan.ResetProviderCache();
+
+        var versionId = PackageVersionId.Parse($"pkg:{type}/{name}@{version}");
+        DB.RMetadata_SetPackage(providerId, versionId.Name.EnsureDatabaseId().Id, DateTime.UtcNow, "S", minor, minor);
+        foreach (var v in new[] { version, patch, minor })
+        {
+            DB.RMetadata_SetPackageVersion(providerId, versionId.Name.EnsureDatabaseId().Id, v,
+                Privobex.Serialization.Persistence.SerializeToPersistedObjectXml(new Privobex.AlreFen.RMetadata.RPackageInfo { VersionOnly = true }));
+        }
+
+        // Only versions of the same major.minor count, parsed with the feed type's version type.
+        var latest = Privobex.AlreFen.RMetadata.RMetadataMan.GetLatestPatchVersion(versionId, Privobex.Diagnostics.LogSinkShim.Null);
+        Assert.Equal(expected, latest?.ToNormalizedUniqueString());
     }
 
     [Fact]
