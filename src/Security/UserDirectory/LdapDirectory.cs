@@ -215,7 +215,8 @@ namespace Privobex.AlreFen.Security.UserDirectory
             var users = new List<LdapUser>();
             using (var searcher = this.CreateUserSearcher(filter))
             {
-                foreach (SearchResult result in searcher.FindAll())
+                using var results = searcher.FindAll();
+                foreach (SearchResult result in results)
                 {
                     var user = this.CreateUserFromSearchResult(result);
                     if (user != null)
@@ -246,7 +247,8 @@ namespace Privobex.AlreFen.Security.UserDirectory
             var groups = new List<BasicGroupInfo>();
             using (var searcher = this.CreateGroupSearcher(filter))
             {
-                foreach (SearchResult result in searcher.FindAll())
+                using var results = searcher.FindAll();
+                foreach (SearchResult result in results)
                 {
                     // Groups without the user-name property are skipped.
                     if (result.Properties[this.UserNamePropertyName].Count > 0)

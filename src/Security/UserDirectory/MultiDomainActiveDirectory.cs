@@ -215,7 +215,8 @@ namespace Privobex.AlreFen.Security.UserDirectory
                 using (var searcher = this.CreateSearcher(id.Domain))
                 {
                     searcher.Filter = filter;
-                    foreach (SearchResult result in searcher.FindAll())
+                    using var results = searcher.FindAll();
+                    foreach (SearchResult result in results)
                     {
                         var resultId = DomainId.GetFromSearchResult(result);
                         if (resultId != null)
@@ -299,7 +300,7 @@ namespace Privobex.AlreFen.Security.UserDirectory
             using (var searcher = CreateSearcher(searchDomain))
             {
                 searcher.Filter = filter;
-                var results = searcher.FindAll();
+                using var results = searcher.FindAll();
                 // Results are yielded lazily, so the directory is only queried as the caller
                 // enumerates.
                 foreach (SearchResult result in results)
@@ -350,6 +351,7 @@ namespace Privobex.AlreFen.Security.UserDirectory
                         continue;
                     }
 
+                    using (results)
                     foreach (SearchResult result in results)
                     {
                         var resultId = DomainId.GetFromSearchResultEx(result);
