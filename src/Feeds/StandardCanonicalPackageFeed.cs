@@ -455,10 +455,8 @@ public abstract class StandardCanonicalPackageFeed<TPackageVersionRow, TVersion,
                 if (!connector.IsPackageIncluded(package.Name))
                     continue;
 
-                // This check uses the list's default equality rather than the package comparer, so
-                // a connector package is left out only when the list considers it equal to a local
-                // one.
-                if (localPackages.Contains(package))
+                // A connector package that is also a local one (same package URL) is listed once.
+                if (localPackages.Contains(package, PackageComparer.Instance))
                     continue;
 
                 yield return package;

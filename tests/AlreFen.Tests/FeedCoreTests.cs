@@ -366,6 +366,22 @@ public class FeedCoreTests
         Assert.Equal(2, hits);
     }
 
+    [Fact]
+    public async Task Connector_LatestVersions_ListALocalPackageThatTheConnectorAlsoServesOnce()
+    {
+        var hello = FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "hello", "1.0.0", ("package/a.txt", "hello"));
+        var dir = Directory.CreateTempSubdirectory("alrefen-upack-").FullName;
+        File.WriteAllBytes(Path.Combine(dir, "hello-1.0.0.upack"), hello);
+        File.WriteAllBytes(Path.Combine(dir, "other-2.0.0.upack"), FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests.UPack("acme", "other", "2.0.0", ("package/a.txt", "other")));
+        using var registry = StandIn.Registry("upack_feed.py", dir);
+        using var feed = NewFeedWithConnector<UPackFeed>("Universal", registry.Url + "upack/Remote/");
+        await feed.AddPackageAsync(new MemoryStream(hello));
+
+        var listed = await ToListAsync(feed.GetLatestPackageVersionsAsync());
+        Assert.Equal(["acme/hello 1.0.0 Local", "acme/other 2.0.0 Remote"], listed.Select(p => $"{p.PUrl.Name.Group}/{p.PUrl.Name.Name} {p.Version} {p.PackageState}").Order());
+        Directory.Delete(dir, true);
+    }
+
     private sealed class TestIndex(System.Data.SQLite.SQLiteConnection conn, Dictionary<string, string?> config, Connector connector)
         : CachedIndexFile(conn, config, connector), ICachedIndexFile<TestIndex, Privobex.AlreFen.Feeds.Rpm.RpmConnector>
     {
