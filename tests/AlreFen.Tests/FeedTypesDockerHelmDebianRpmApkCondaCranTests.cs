@@ -134,6 +134,10 @@ public class FeedTypesDockerHelmDebianRpmApkCondaCranTests
         Assert.Equal(deb.Length, package!.Size);
         Assert.Equal(Convert.ToHexStringLower(SHA256.HashData(deb)), package.Sha256!.ToString());
         Assert.Equal(Convert.ToHexStringLower(MD5.HashData(deb)), package.Md5!.ToString());
+        // the same digests as the package info reports them
+        var info = (IBasicPackageInfo)package;
+        Assert.Equal(MD5.HashData(deb), info.GetPackageHash(PackageHashAlgorithm.MD5));
+        Assert.Equal(SHA256.HashData(deb), info.GetPackageHash(PackageHashAlgorithm.SHA256));
     }
 
     [Fact]

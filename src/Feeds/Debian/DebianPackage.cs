@@ -260,14 +260,15 @@ public sealed class DebianPackage : IStandardServerPackageMetadata, IReadOnlyDic
     string? IStandardServerPackageMetadata.OriginUrl => null;
     PackageLicenseDeclaration IStandardPackageMetadata.GetLicenseDeclaration() => new PackageLicenseDeclaration.None();
     /// <summary>
-    /// Only SHA-1 and SHA-512 are reported here. MD5 and SHA-256 are kept but are returned as null
-    /// for every other algorithm.
+    /// Returns the stored MD5, SHA-1, SHA-256 or SHA-512 digest, or null when it is not stored.
     /// </summary>
     byte[]? IBasicPackageInfo.GetPackageHash(PackageHashAlgorithm algorithm)
     {
         return algorithm switch
         {
+            PackageHashAlgorithm.MD5 => this.Md5?.ToByteArray(),
             PackageHashAlgorithm.SHA1 => this.Sha1?.ToByteArray(),
+            PackageHashAlgorithm.SHA256 => this.Sha256?.ToByteArray(),
             PackageHashAlgorithm.SHA512 => this.Sha512?.ToByteArray(),
             _ => null,
         };
