@@ -176,6 +176,15 @@ public partial class FeedTypesNuGetNpmPypiMavenRubyGemsTests
     public void PypiVersion_OrdersAsPep440(string a, string b, int sign) =>
         Assert.Equal(sign, Math.Sign(PypiVersion.Compare(PypiVersion.Parse(a), PypiVersion.Parse(b))));
 
+    // PEP 440: a post-release is a final release; pre and dev releases are not.
+    [Theory]
+    [InlineData("1.0", true)]
+    [InlineData("1.0.post1", true)]
+    [InlineData("1.0.post1.dev1", false)]
+    [InlineData("1.0rc1", false)]
+    public void PypiVersion_IsStableAsPep440(string version, bool stable) =>
+        Assert.Equal(stable, PypiVersion.Parse(version).IsStable);
+
     [Theory]
     [InlineData("1.0.0", "1.0.0.pre", 1)]
     [InlineData("1.10", "1.9", 1)]

@@ -152,7 +152,8 @@ public abstract partial class PypiVersion : IEquatable<PypiVersion>, IComparable
         public BigInteger? Dev { get; }
         public string? Local { get; }
 
-        public override bool IsStable => this.PreType is null && this.Post is null && this.Dev is null;
+        // A post-release is a final release; only pre and dev releases are unstable.
+        public override bool IsStable => this.PreType is null && this.Dev is null;
         /// <summary>
         /// Drops only the local label. OriginalString is kept unchanged, so it still contains any
         /// "+local" text from the input.
