@@ -426,6 +426,14 @@ public class FeedTypesUniversalVsixBowerComposerCargoPubConanTerraformTests
         var (cargo, toml) = ReadManifest<CargoMetadata>(Crate("hello-rs", "0.1.0"), null);
         Assert.Equal("pkg:cargo/hello-rs@0.1.0", cargo.PUrl.ToString());
         Assert.StartsWith("[package]", Encoding.UTF8.GetString(toml));
+        // a registry index entry of schema v2, as the connector reads it: "features2" joins "features", "v" is no resolver
+        using (var entry = System.Text.Json.JsonDocument.Parse("""{"name":"hello-rs","vers":"0.1.0","deps":[],"features":{"default":["std"],"std":[]},"features2":{"serde":["dep:serde"]},"v":2}"""))
+        {
+            var indexed = new CargoMetadata(entry.RootElement);
+            Assert.Equal(["default", "serde", "std"], indexed.Features!.Keys.Order());
+            Assert.Equal(["dep:serde"], indexed.Features["serde"]);
+            Assert.Null(indexed.Resolver);
+        }
         var conanPurl = ConanFeed.CreatePUrl(new ConanPackageId("zlib", "1.3.1"), RRev, "conanfile.py");
         var (conan, _) = ReadManifest<ConanPackageManifest>(Encoding.UTF8.GetBytes(ConanFile), new PackageInstallContext { PUrl = conanPurl });
         Assert.Equal("A compression library", conan.Description);

@@ -140,11 +140,15 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
         this.TargetDependencies = targetDependencies;
 
         // "The publish algorithm will fill this in with an empty object if it is missing"
-        this.Features = root.TryGetProperty("features", out var featuresProp)
+        var entryFeatures = root.TryGetProperty("features", out var featuresProp)
             ? featuresProp.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.ValueKind == JsonValueKind.Null ? [] : p.Value.EnumerateArray().Select(b => b.GetString()!).ToArray())
             : null;
-        // The index "v" field is stored in Resolver; it is only set when it parses as an Int32.
-        this.Resolver = root.TryGetProperty("v", out var v) && v.TryGetInt32(out var vInt) ? vInt : null;
+        // An entry of index schema "v": 2 keeps some features in "features2"; they are merged into
+        // Features. "v" is the entry's schema version, not a resolver, so Resolver stays null here.
+        if (root.TryGetProperty("features2", out var features2Prop))
+            foreach (var f in features2Prop.EnumerateObject())
+                (entryFeatures ??= [])[f.Name] = f.Value.ValueKind == JsonValueKind.Null ? [] : f.Value.EnumerateArray().Select(b => b.GetString()!).ToArray();
+        this.Features = entryFeatures;
         this.Links = root.GetOptionalString("links");
         this.RustVersion = root.GetOptionalString("rust_version");
 
@@ -212,7 +216,7 @@ public sealed class CargoMetadata : IPackageManifest<CargoMetadata>
     public string? Description { get; }
     public string? Readme { get; }
     /// <summary>
-    /// Features from the manifest or registry index entry. <see langword="null"/> if a manifest's <see cref="Resolver"/> is <c>2</c>.
+    /// Features from the manifest, or from the registry index entry with its "features2" merged in. <see langword="null"/> if a manifest's <see cref="Resolver"/> is <c>2</c>.
     /// </summary>
     public IReadOnlyDictionary<string, string[]>? Features { get; }
     /// <summary>
