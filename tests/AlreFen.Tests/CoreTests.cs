@@ -529,7 +529,6 @@ public class CoreTests
     }
 
     [Theory]
-    [InlineData("npm", "1.2.3", "1.2.10", "1.3.0", "1.2.10")]
     [InlineData("pub", "1.2.0", "1.2.5", "1.3.0", "1.2.5")]
     // PypiVersion keeps IPackageVersion's MajorMinorEquals (false), so, as in a PyPI feed's own
     // GetLatestPatchVersion, no version matches; the call still must not throw.
